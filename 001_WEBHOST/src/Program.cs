@@ -1,0 +1,141 @@
+using System;
+using System.IO;
+using System.ServiceModel;
+using System.Web.Http;
+using System.Web.Http.SelfHost;
+using System.Xml;
+
+namespace WEBHOST
+{
+    class Program
+    {
+        static ServiceHost mWCFHost = null;
+
+        public static bool WCFHosted;
+
+        static void Main(string[] args)
+        {
+            try
+            {
+                string hostAddress = "";
+                if (SdlUtils.SdlCache.IsLordaliaDevelopmentPC())
+                {
+                    hostAddress = "http://localhost:8523";
+                }
+                else
+                {
+                    if (args.Length == 0)
+                    {
+                        // no host address received
+                        SBase.Utils.WriteLog("No startup parameters received !", SBase.Utils.LogType.EXCEPTION);
+                        return;
+                    }
+                    hostAddress = args[0];
+                }
+                if (SBase.Utils.IsHostedByLordalia() == true)
+                {
+                    int venueId = getVenueID(hostAddress);
+                    if (venueId > 0)
+                    {
+                        SdlUtils.DBScripts.UpdateDBScripts(venueId);
+                    }
+                }
+
+                SdlUtils.SdlDBScripts SdlDBScriptsLoader = new SdlUtils.SdlDBScripts();
+                SdlDBScriptsLoader.DoMetaUpdate();
+
+
+                // Check if WCF should also be hosted
+                try
+                {
+                    if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "old.host"))
+                    {
+                        int portNo = getNewPort();
+                        if (portNo > 0)
+                        {
+                            XmlDocument mXMLDoc = new XmlDocument();
+                            mXMLDoc.XmlResolver = null;
+                            mXMLDoc.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+
+                            XmlNodeList xmlnodes = mXMLDoc.GetElementsByTagName("baseAddresses");
+
+                            if (xmlnodes != null)
+                            {
+                                if (xmlnodes[0].ChildNodes.Count > 1)
+                                {
+                                    xmlnodes[0].RemoveChild(xmlnodes[0].ChildNodes[0]);
+                                }
+                                xmlnodes[0].ChildNodes[0].Attributes.GetNamedItem("baseAddress").Value = "http://localhost:" + portNo.ToString() + "/LordaliaServer";
+                            }
+                            mXMLDoc.Save(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+                            System.Configuration.ConfigurationManager.RefreshSection("system.serviceModel");
+                            mWCFHost = new ServiceHost((typeof(LordaliaServer.LordaliaServer)));
+                            mWCFHost.Open();
+                            WCFHosted = true;
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    // eat the error
+                }
+
+
+                SdlUtils.SdlCache sdlCache = new SdlUtils.SdlCache();
+                var config = new HttpSelfHostConfiguration(hostAddress);
+                config.Formatters.XmlFormatter.SupportedMediaTypes.Clear();
+                config.MaxReceivedMessageSize = 2147483647;
+
+                config.Routes.MapHttpRoute("DefaultApiRoute", "LordaliaServer/{controller}/{action}/{id}", new { controller = "WEB", id = RouteParameter.Optional });
+                
+                using (HttpSelfHostServer server = new HttpSelfHostServer(config))
+                {
+                    server.OpenAsync().Wait();
+                    Console.WriteLine("Web Server running on " + hostAddress + "/LordaliaServer/WEB/");
+                    Console.WriteLine("Press Enter to quit.");
+                    Console.ReadLine();
+                }
+            }
+            catch (Exception ex)
+            {
+                SBase.Utils.WriteLog(ex, SBase.Utils.LogType.EXCEPTION);
+            }
+        }
+
+        
+        static int getVenueID(string pHostAddress)
+        {
+            try
+            {
+                pHostAddress = pHostAddress.Replace("http://", "");
+                pHostAddress = pHostAddress.Substring(pHostAddress.IndexOf(":") + 1);
+                return Convert.ToInt32(pHostAddress);
+            }
+            catch (Exception ex)
+            {
+                SBase.Utils.WriteLog(ex, SBase.Utils.LogType.EXCEPTION);
+                return -1;
+            }
+        }
+
+        static int getNewPort()
+        {
+            try
+            {
+                using (StreamReader reader = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + "old.host"))
+                {
+                    string txt = reader.ReadLine();
+                    if ((txt != null) && (txt.Trim() != ""))
+                    {
+                        return Convert.ToInt32(txt);
+                    }
+                }
+            }
+            catch
+            {
+                // eat the error
+            }
+            return 0;
+        }
+    }
+}

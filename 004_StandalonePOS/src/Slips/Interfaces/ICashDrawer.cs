@@ -1,0 +1,8 @@
+namespace StandalonePOS.Slips.Interfaces
+{
+	public interface ICashDrawer
+	{
+		string PrinterName { get; set; }
+		int SlipQueueID { get; set; }
+	}
+}
