@@ -23,6 +23,7 @@ namespace WEBHOST
         public static Response UpdateDBScripts(int pVenueID)
         {
             mResponse = new Response();
+            SdlUtils.SdlDBScripts.CreateScriptsTable(AppDomain.CurrentDomain.BaseDirectory + "UpdateDB.xml");
             
             // remove columns that were removed in later versions
             try
@@ -59,7 +60,7 @@ namespace WEBHOST
                     database.ExecuteNonQuery();
                 }
             }
-            string xmlFilePath = AppDomain.CurrentDomain.BaseDirectory + "\\" + "UpdateDB.xml";
+            string xmlFilePath = AppDomain.CurrentDomain.BaseDirectory + "UpdateDB.xml";
             if (File.Exists(xmlFilePath) == false)
             {
                 Utils.WriteLog("Error executing scripts", Utils.LogType.EXCEPTION);
@@ -151,7 +152,7 @@ namespace WEBHOST
             try
             {
                 string cmd = @"IF NOT EXISTS (SELECT * FROM SsScripts WHERE ScriptID=" + pScript.mScriptID.ToString() + ") BEGIN INSERT INTO SsScripts (ScriptID,Name,ReplicationOnly,Script) VALUES ('" +
-               SdlBase.SdlDB.SQLSetIdStr(pScript.mScriptID) + "','" + pScript.mName.Replace("'", "''") + "','" + SdlBase.SdlDB.SQLBoolean(pScript.mReplicationOnly) + "','" + pScript.mScript + "') END";
+               SdlBase.SdlDB.SQLSetIdStr(pScript.mScriptID) + "','" + pScript.mName.Replace("'", "''") + "','" + SdlBase.SdlDB.SQLBoolean(pScript.mReplicationOnly) + "','" + pScript.mScript.Replace("'", "''") + "') END";
                 using (IDatabase database = DatabaseHandler.GetDatabaseHandler())
                 {
                     database.CreateCommand(cmd, null);

@@ -37,7 +37,7 @@ namespace WEBHOST
                     int venueId = getVenueID(hostAddress);
                     if (venueId > 0)
                     {
-                        SdlUtils.DBScripts.UpdateDBScripts(venueId);
+                        DBScripts.UpdateDBScripts(venueId);
                     }
                 }
 

@@ -1,0 +1,100 @@
+using System;
+using System.Configuration;
+using System.Data.Common;
+using System.IO;
+
+namespace SBase
+{
+    public static class Utils
+    {
+        #region Logging
+
+        public enum LogType
+        {
+            Both,
+            Crs,
+            Debug,
+            DEBUG,
+            Email,
+            EmailAdmin,
+            E_REMOTESOCKET,
+            Error,
+            ERROR,
+            Exception,
+            EXCEPTION,
+            ExceptionThrown,
+            Fatal,
+            File,
+            Message,
+            RES,
+            SDLRUN,
+            ServiceLog,
+            System,
+            SYSTEM,
+            WebserviceDetailed
+        }
+
+        static readonly object mLogLock = new object();
+
+        /// <summary>The log file beside the program, one line an entry.</summary>
+        public static string LogFilePath
+        {
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Lordalia.log"); }
+        }
+
+        public static void WriteLog(string pMessage, LogType pLogType)
+        {
+            string lLine = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + pLogType.ToString() + "] " + pMessage;
+            lock (mLogLock)
+            {
+                try
+                {
+                    File.AppendAllText(LogFilePath, lLine + Environment.NewLine);
+                }
+                catch (Exception)
+                {
+                    // the console still gets the line
+                }
+            }
+            Console.Error.WriteLine(lLine);
+        }
+
+        public static void WriteLog(Exception pException, LogType pLogType)
+        {
+            WriteLog(pException == null ? "(no exception)" : pException.ToString(), pLogType);
+        }
+
+        #endregion
+
+        #region Settings
+
+        /// <summary>True where the program runs on the maker's hosting (appSetting HostedByLordalia).</summary>
+        public static bool IsHostedByLordalia()
+        {
+            return GetSettingBoolean("HostedByLordalia");
+        }
+
+        public static bool GetSettingBoolean(string pKey)
+        {
+            bool lValue;
+            return Boolean.TryParse(ConfigurationManager.AppSettings[pKey], out lValue) && lValue;
+        }
+
+        #endregion
+
+        #region Database
+
+        /// <summary>Counts the rows of a table that a WHERE clause (with its keyword) selects.</summary>
+        public static int CountRows(string pTable, string pWhere)
+        {
+            using (DbConnection lConnection = Database.ConnectionFactory.Open())
+            using (DbCommand lCommand = lConnection.CreateCommand())
+            {
+                lCommand.CommandText = "SELECT COUNT(*) FROM " + pTable + " " + pWhere;
+                return Convert.ToInt32(lCommand.ExecuteScalar());
+            }
+        }
+
+        #endregion
+    }
+}

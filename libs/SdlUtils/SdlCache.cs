@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using SBase;
+
+namespace SdlUtils
+{
+    /// <summary>
+    /// The program-wide cache of data read from the database. Each cached item is loaded on first use and kept
+    /// until ResetAll drops everything (the web host does so on every request).
+    /// </summary>
+    public partial class SdlCache
+    {
+        static readonly Dictionary<string, object> mItems = new Dictionary<string, object>();
+
+        /// <summary>Loads the cache from the database.</summary>
+        public SdlCache()
+        {
+            Reload();
+        }
+
+        /// <summary>True on the maker's development PCs (appSetting LordaliaDevelopmentPC).</summary>
+        public static bool IsLordaliaDevelopmentPC()
+        {
+            return Utils.GetSettingBoolean("LordaliaDevelopmentPC");
+        }
+
+        /// <summary>Drops every cached item and loads them all again.</summary>
+        public static void Reload()
+        {
+            ResetAll();
+            getItem("ActiveVenue", SdlVenueInfo.LoadActiveVenue);
+        }
+
+        /// <summary>Drops every cached item: each is read from the database again on its next use.</summary>
+        public static void ResetAll()
+        {
+            lock (mItems)
+            {
+                mItems.Clear();
+            }
+        }
+
+        /// <summary>The venue that this database belongs to.</summary>
+        public static SdlVenueInfo ActiveVenue
+        {
+            get { return getItem("ActiveVenue", SdlVenueInfo.LoadActiveVenue); }
+        }
+
+        /// <summary>The cached item under pKey, loaded by pLoader when it is not held.</summary>
+        static T getItem<T>(string pKey, Func<T> pLoader)
+        {
+            lock (mItems)
+            {
+                object lItem;
+                if (!mItems.TryGetValue(pKey, out lItem))
+                {
+                    lItem = pLoader();
+                    mItems[pKey] = lItem;
+                }
+                return (T)lItem;
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+#!/usr/bin/env bash
+# Builds the solution, starts the SQL Server stand-in and runs the tests under Mono; ends with "N passed, N failed".
+set -uo pipefail
+cd "$(dirname "$0")"
+dotnet build Lordalia.slnx -nologo -v q || exit 1
+./stubs/sqlserver/start.sh || exit 1
+RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+( cd tests/bin/Debug && mono "$RUNNER" Lordalia.Tests.dll -noshadow -xml results.xml "$@" )
+python3 - <<'PY'
+import sys, xml.etree.ElementTree as ET
+a = ET.parse("tests/bin/Debug/results.xml").getroot().find("assembly")
+passed, failed = int(a.get("passed")), int(a.get("failed")) + int(a.get("errors", 0))
+print(f"{passed} passed, {failed} failed")
+sys.exit(1 if failed or not passed else 0)
+PY

@@ -1,0 +1,124 @@
+// Stand-in for SQL Server's ADO.NET provider: connections, commands and adapters over Npgsql (PostgreSQL),
+// each command's T-SQL turned into PostgreSQL by TSqlTranslator before it runs.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using Npgsql;
+
+namespace TSqlStandIn
+{
+    public sealed class TSqlProviderFactory : DbProviderFactory
+    {
+        public static readonly TSqlProviderFactory Instance = new TSqlProviderFactory();
+
+        public override DbConnection CreateConnection() { return new TSqlConnection(); }
+        public override DbCommand CreateCommand() { return new TSqlCommand(); }
+        public override DbParameter CreateParameter() { return new NpgsqlParameter(); }
+        public override DbDataAdapter CreateDataAdapter() { return new TSqlDataAdapter(); }
+        public override DbConnectionStringBuilder CreateConnectionStringBuilder() { return new NpgsqlConnectionStringBuilder(); }
+    }
+
+    public sealed class TSqlDataAdapter : DbDataAdapter
+    {
+    }
+
+    public sealed class TSqlConnection : DbConnection
+    {
+        static readonly HashSet<string> mInstalled = new HashSet<string>();
+        internal readonly NpgsqlConnection Inner = new NpgsqlConnection();
+
+        public override string ConnectionString { get { return Inner.ConnectionString; } set { Inner.ConnectionString = value; } }
+        public override string Database { get { return Inner.Database; } }
+        public override string DataSource { get { return Inner.DataSource; } }
+        public override string ServerVersion { get { return Inner.ServerVersion; } }
+        public override ConnectionState State { get { return Inner.State; } }
+        protected override DbProviderFactory DbProviderFactory { get { return TSqlProviderFactory.Instance; } }
+
+        public override void ChangeDatabase(string pDatabaseName) { Inner.ChangeDatabase(pDatabaseName); }
+        public override void Close() { Inner.Close(); }
+
+        /// <summary>Opens the connection; the first open of a database installs the T-SQL functions and operators.</summary>
+        public override void Open()
+        {
+            Inner.Open();
+            lock (mInstalled)
+            {
+                if (mInstalled.Add(Inner.ConnectionString))
+                {
+                    using (Stream lStream = typeof(TSqlConnection).Assembly.GetManifestResourceStream("TSqlStandIn.install.sql"))
+                    using (NpgsqlCommand lCommand = new NpgsqlCommand(new StreamReader(lStream).ReadToEnd(), Inner))
+                    {
+                        lCommand.ExecuteNonQuery();
+                    }
+                    Inner.ReloadTypes();
+                }
+            }
+        }
+
+        protected override DbTransaction BeginDbTransaction(IsolationLevel pLevel) { return Inner.BeginTransaction(pLevel); }
+        protected override DbCommand CreateDbCommand() { return new TSqlCommand { Connection = this }; }
+
+        protected override void Dispose(bool pDisposing)
+        {
+            if (pDisposing)
+            {
+                Inner.Dispose();
+            }
+            base.Dispose(pDisposing);
+        }
+    }
+
+    public sealed class TSqlCommand : DbCommand
+    {
+        readonly NpgsqlCommand mInner = new NpgsqlCommand();
+        TSqlConnection mConnection;
+
+        public override string CommandText { get; set; }
+        public override int CommandTimeout { get { return mInner.CommandTimeout; } set { mInner.CommandTimeout = value; } }
+        public override CommandType CommandType { get; set; }
+        public override bool DesignTimeVisible { get; set; }
+        public override UpdateRowSource UpdatedRowSource { get; set; }
+        protected override DbConnection DbConnection { get { return mConnection; } set { mConnection = (TSqlConnection)value; mInner.Connection = mConnection == null ? null : mConnection.Inner; } }
+        protected override DbParameterCollection DbParameterCollection { get { return mInner.Parameters; } }
+        protected override DbTransaction DbTransaction { get { return mInner.Transaction; } set { mInner.Transaction = (NpgsqlTransaction)value; } }
+
+        public override void Cancel() { mInner.Cancel(); }
+        public override void Prepare() { }
+        protected override DbParameter CreateDbParameter() { return mInner.CreateParameter(); }
+
+        /// <summary>The PostgreSQL text for the command's T-SQL (a stored procedure is called as a function).</summary>
+        void translate()
+        {
+            if (CommandType == CommandType.StoredProcedure)
+            {
+                List<string> lArguments = new List<string>();
+                foreach (NpgsqlParameter lParameter in mInner.Parameters)
+                {
+                    string lName = lParameter.ParameterName.TrimStart('@');
+                    lArguments.Add(lName + " => @" + lName);
+                }
+                mInner.CommandText = "SELECT * FROM " + CommandText + "(" + String.Join(", ", lArguments) + ")";
+            }
+            else
+            {
+                mInner.CommandText = TSqlTranslator.Translate(CommandText, mInner.Parameters);
+            }
+            mInner.CommandType = CommandType.Text;
+        }
+
+        public override int ExecuteNonQuery() { translate(); return mInner.ExecuteNonQuery(); }
+        public override object ExecuteScalar() { translate(); return mInner.ExecuteScalar(); }
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior pBehavior) { translate(); return mInner.ExecuteReader(pBehavior); }
+
+        protected override void Dispose(bool pDisposing)
+        {
+            if (pDisposing)
+            {
+                mInner.Dispose();
+            }
+            base.Dispose(pDisposing);
+        }
+    }
+}
