@@ -17,7 +17,7 @@ namespace Lordalia.Tests
             Assert.Equal(lScripts, Db.Rows("SELECT ScriptID FROM SsScriptsRun").Count);
             Assert.Contains("Script 2 (Venue) applied", ProgramFixture.Log());
 
-            Process lSecond = ProgramFixture.StartProgram("http://localhost:18525");
+            Process lSecond = ProgramFixture.StartProgram("http://localhost:" + (ProgramFixture.Port + 2));
             lSecond.StandardInput.Close();
             Assert.True(lSecond.WaitForExit(60000));
 

@@ -15,18 +15,20 @@ namespace Lordalia.Tests
     /// </summary>
     public class ProgramFixture : IDisposable
     {
-        public const string Address = "http://localhost:18523";
-        public const int WcfPort = 18524;
+        public static readonly int Port = Int32.Parse(Environment.GetEnvironmentVariable("LORDALIA_TEST_PORT") ?? "18523");
+        public static readonly string Address = "http://localhost:" + Port;
+        public static readonly int WcfPort = Port + 1;
         public static readonly string Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "program");
         readonly Process mProgram;
 
         public ProgramFixture()
         {
+            string lDatabase = new DbConnectionStringBuilder() { ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Lordalia"].ConnectionString }["Database"].ToString();
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler("postgres"))
             {
-                lDb.CreateCommand("DROP DATABASE IF EXISTS lordalia_test WITH (FORCE)");
+                lDb.CreateCommand("DROP DATABASE IF EXISTS " + lDatabase + " WITH (FORCE)");
                 lDb.ExecuteNonQuery();
-                lDb.CreateCommand("CREATE DATABASE lordalia_test");
+                lDb.CreateCommand("CREATE DATABASE " + lDatabase);
                 lDb.ExecuteNonQuery();
             }
             Directory.CreateDirectory(Folder);
