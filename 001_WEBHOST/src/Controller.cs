@@ -4,7 +4,7 @@ using SdlBase.LordaliaWCF.Enums;
 using SdlUtils;
 using SdlUtils.Structs;
 using StandalonePOS;
-using StandalonePOS.Structs;
+using static StandalonePOS.Structs;
 using StandalonePOS.RemoteReservations;
 using StandalonePOS.Slips;
 using StandalonePOS.Slips.Models;
@@ -25,7 +25,7 @@ using POSSlipBuilder.Models;
 namespace WEBHOST
 {
     [ReloadCacheActionFilter]
-    public class WEBController : ApiController
+    public partial class WEBController : ApiController
     {
         #region LoadLists
 
@@ -356,7 +356,7 @@ namespace WEBHOST
                 lresult.ResponseMessage = "Client could not connect to Remote System!";
 
 
-                LordaliaPostingsStruct lPost = new LordaliaPostingsStruct();
+                SemperPostingsStruct lPost = new SemperPostingsStruct();
                 lPost.PosTabID = pPosTabID;
                 lPost.ExternalReservationID = pExternalReservationID;
                 lPost.Name = pName;
@@ -754,7 +754,7 @@ namespace WEBHOST.Attributes
         {
             try
             {
-                if (!SdlBase.SdlCache.IsLordaliaDevelopmentPC())
+                if (!SdlUtils.SdlCache.IsLordaliaDevelopmentPC())
                 {
                     if (Utils.IsHostedByLordalia())
                     {

@@ -15,7 +15,7 @@ using SBase;
 namespace WEBHOST
 {
     [ReloadCacheActionFilter]
-    public class WEBController : ApiController
+    public partial class WEBController : ApiController
     {
         #region Recipes
         [HttpPost]

@@ -142,7 +142,7 @@ namespace StandalonePOS
             {
                 SdhRecipe lRecipe = SdlUtils.Recipes.Load(pRecipeID, DateTime.Now);
 
-                foreach (Structs.RecipeProductDetails structTmp in lRecipe.Products)
+                foreach (SdlUtils.Structs.RecipeProductDetails structTmp in lRecipe.Products)
                 {
                     RecipeExclusionsStruct structToAdd;
                     structToAdd = new RecipeExclusionsStruct();
@@ -232,7 +232,7 @@ namespace StandalonePOS
 
                     if (resTran.ConfResID > 0)
                         tranSwop.TerminalID = "Conf";
-                    else if (Devices.MayExecuteApp(128) && !Devices.MayExecuteApp(2))
+                    else if (SdlUtils.Devices.MayExecuteApp(128) && !SdlUtils.Devices.MayExecuteApp(2))
                         tranSwop.TerminalID = "Conf";
                     else
                         tranSwop.TerminalID = "Acc";
@@ -253,7 +253,7 @@ namespace StandalonePOS
                         tranSwop.UnitPrice = swop.UnitPrice;
                     }
 
-                    List<Structs.TaxInfo> lTaxInfo = null;
+                    List<SdlUtils.Structs.TaxInfo> lTaxInfo = null;
 
                     lTaxInfo = SdhTaxes.GetTaxInfos(tranSwop.CategoryID > 0 ? tranSwop.CategoryID : SdlCache.GetProductTypeID(tranSwop.ProductID), tranSwop.ReservationID);
 
@@ -294,7 +294,7 @@ namespace StandalonePOS
             List<int> lProducts = new List<int>();
             int recipeTranID = -1;
             bool createCredit = false;
-            SdhTransaction tran = new SdhTransaction(default(Enums.TransactionTypes));
+            SdhTransaction tran = new SdhTransaction(default(SdlUtils.Enums.TransactionTypes));
             tran.Load(pTranID);
 
             if (tran == null)
@@ -339,7 +339,7 @@ namespace StandalonePOS
         private static int createCreditTransaction(List<RecipeExclusionsStruct> pRecipeList, int pProductID, SdhTransaction pTran, int pActiveUserID, string pTerminalNo)
         {
             SdhTransaction creditTran = null;
-            creditTran = new SdhTransaction(default(Enums.TransactionTypes));
+            creditTran = new SdhTransaction(default(SdlUtils.Enums.TransactionTypes));
             creditTran.Quantity = 1;
             creditTran.Comments = "(CR) "+ pTran.Comments;
             creditTran.IsPOSPrinted = true;
@@ -360,11 +360,11 @@ namespace StandalonePOS
             {
                 if (structTmp.Exclude && structTmp.Credit)
                 {
-                    Structs.RecipeProductDetails? lRecipeProduct = getRecipeProduct(pProductID, structTmp.ProductID);
+                    SdlUtils.Structs.RecipeProductDetails? lRecipeProduct = getRecipeProduct(pProductID, structTmp.ProductID);
 
                     if (lRecipeProduct != null)
                     {
-                        Structs.RecipeProductDetails lExclProd = (Structs.RecipeProductDetails)lRecipeProduct;
+                        SdlUtils.Structs.RecipeProductDetails lExclProd = (SdlUtils.Structs.RecipeProductDetails)lRecipeProduct;
 
                         creditTran.Amount += (lExclProd.CostPrice * lExclProd.Units);
                     }
@@ -379,7 +379,7 @@ namespace StandalonePOS
                 {
                     foreach (SdlExpenseType item in SdlCache.ExpenseTypes.Where(a => a.ExpenseTypeID == creditTran.ExpenseTypeID).ToList())
                     {
-                        List<Structs.TaxInfo> lExpenseTax = SdlCache.GetExpenseTaxInfos(creditTran.ExpenseTypeID);
+                        List<SdlUtils.Structs.TaxInfo> lExpenseTax = SdlCache.GetExpenseTaxInfos(creditTran.ExpenseTypeID);
                         if (item.IsTaxable && lExpenseTax != null)
                         {
                             for (int j = 0; j < lExpenseTax.Count; j++)
@@ -405,12 +405,12 @@ namespace StandalonePOS
             return creditTran.TransactionID;
         }
 
-        private static Structs.RecipeProductDetails? getRecipeProduct(int pRecipeID, int pProductID)
+        private static SdlUtils.Structs.RecipeProductDetails? getRecipeProduct(int pRecipeID, int pProductID)
         {
-            Structs.RecipeProductDetails? lRecipeProduct = null;
+            SdlUtils.Structs.RecipeProductDetails? lRecipeProduct = null;
             SdhRecipe lRecipe = SdlUtils.Recipes.Load(pRecipeID, DateTime.Now);
 
-            foreach (Structs.RecipeProductDetails structTmp in lRecipe.Products)
+            foreach (SdlUtils.Structs.RecipeProductDetails structTmp in lRecipe.Products)
             {
                 if (pProductID == structTmp.ProductId)
                 {
@@ -471,7 +471,7 @@ namespace StandalonePOS
                 ProductDisplay = productDisplay,
                 RateType = SdhMonthRates.GetRateType(pProduct.ProductID, pRateNameID, DateTime.Now),
                 Price = SdhMonthRates.GetProductPriceForDate(pRateNameID, pProduct.ProductID, DateTime.Now),
-                ReturnedType = SdhProductTypes.getProductType(pProduct.ProductTypeID).IsReturnedCategory ? Enums.ReturnedTypes.Returned : Enums.ReturnedTypes.NONE
+                ReturnedType = SdhProductTypes.getProductType(pProduct.ProductTypeID).IsReturnedCategory ? SdlUtils.Enums.ReturnedTypes.Returned : SdlUtils.Enums.ReturnedTypes.NONE
             };
         }
 

@@ -29,7 +29,7 @@ namespace StandalonePOS
 
                 strSQL += " WHERE IsActive=" + DatabaseHandler.SQLBoolean(true);
 
-                using (DatabaseInterface.IDatabase D = DatabaseHandler.GetDatabaseHandler(""))
+                using (DatabaseHandlers.DatabaseInterface.IDatabase D = DatabaseHandler.GetDatabaseHandler(""))
                 {
                     D.CreateCommand(strSQL, null);
 

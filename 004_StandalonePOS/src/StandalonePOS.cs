@@ -251,7 +251,7 @@ namespace StandalonePOS.RemoteReservations
 
     public class LordaliaRemoteReservations : IRemoteReservations
     {
-        public RemoteResTypeEnum SystemType { get { return RemoteResTypeEnum.Lordalia; } }
+        public RemoteResTypeEnum SystemType { get { return RemoteResTypeEnum.Semper; } }
 
         public bool IsActive()
         {
@@ -342,7 +342,7 @@ namespace StandalonePOS.RemoteReservations
 
         public bool PostTable<T>(T pPostingsObjct, int pActiveUserID, out string pErrMessage)
         {
-            Structs.LordaliaPostingsStruct args = (Structs.LordaliaPostingsStruct) (object) pPostingsObjct;
+            Structs.SemperPostingsStruct args = (Structs.SemperPostingsStruct) (object) pPostingsObjct;
 
             pErrMessage = "POS Table does not exist!";
             if (args.PosTabID <= 0) {
@@ -469,7 +469,7 @@ namespace StandalonePOS.Slips
                 }
             }
 
-            SdhVenue venue = SdlCache.ActiveVenue;
+            var venue = SdlCache.ActiveVenue;
 
             if (!string.IsNullOrEmpty(pPrintDocketInfo.AccountName) && posTab != null) {
                 pPosTableName = "Table : " + posTab.Name + " - " + pPrintDocketInfo.AccountName + "   Covers : " + posTab.Covers;

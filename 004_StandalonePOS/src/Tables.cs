@@ -5,7 +5,7 @@ using System.Data.Common;
 using System.Data.SqlTypes;
 using System.Linq;
 using System.Threading;
-using Structs;
+using static StandalonePOS.Structs;
 using StandalonePOS.RemoteReservations;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
@@ -676,7 +676,7 @@ namespace StandalonePOS
                     return RetStruct;
                 }
 
-                if (iRemoteRes.SystemType == RemoteResTypeEnum.HTNGv2 && !new LordaliaRemoteReservations().ReverseBatch(ref pTable))
+                if (iRemoteRes.SystemType == RemoteResTypeEnum.Semper && !new LordaliaRemoteReservations().ReverseBatch(ref pTable))
                 {
                     RetStruct.ResponseMessage = "Client could not connect to Remote System!";
                     RetStruct.Result = false;

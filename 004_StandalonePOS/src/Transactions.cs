@@ -289,11 +289,11 @@ namespace StandalonePOS
                                 mDescription = "Allocated To Remote Account";
                                 var _remoteReservations =
                                RemoteReservations.RemoteReservationsWrapper.GetRemoteReservations();
-                                if (_remoteReservations.SystemType == RemoteReservationsSystemType.SEMPER && _remoteReservations.IsActive())
+                                if (_remoteReservations.SystemType == RemoteReservations.RemoteResTypeEnum.Semper && _remoteReservations.IsActive())
                                 {
                                     var mRemoteAccounts = new List<POSRemoteResAccount>();
                                     if (mRemoteAccounts.Count <= 0)
-                                        mRemoteAccounts = new RemoteReservations.SemperRemoteReservations().GetRemoteAccounts<POSRemoteResAccount>();
+                                        mRemoteAccounts = new RemoteReservations.LordaliaRemoteReservations().GetRemoteAccounts<POSRemoteResAccount>();
                                     if (mRemoteAccounts != null && mRemoteAccounts.Count > 0)
                                     {
                                         var mAccount = mRemoteAccounts.FirstOrDefault(A => A.AccountNumber == mExternalAccountID.ToString());
@@ -780,7 +780,7 @@ namespace StandalonePOS
                 }
                 else
                 {
-                    mCloseType = (Devices.MayExecuteApp((int)ProgramTypes.DeliveryAndCollection) && !Devices.MayExecuteApp((int)ProgramTypes.PointOfSale)) ? "Conf" : "Acc";
+                    mCloseType = (SdlUtils.Devices.MayExecuteApp((int)ProgramTypes.DeliveryAndCollection) && !SdlUtils.Devices.MayExecuteApp((int)ProgramTypes.PointOfSale)) ? "Conf" : "Acc";
                 }
                
                 if (_completeIDList.Count > 0)

@@ -104,23 +104,23 @@ namespace StandalonePOS.Slips
 				{
 					_database.CreateCommand(SQL);
 
-					_database.AddParameter("@QueueID", DbType.Int16, QueueID, ParameterDirection.Input);
-					_database.AddParameter("@PosTabID", DbType.Int16, PosTabID, ParameterDirection.Input);
-					_database.AddParameter("@UserID", DbType.Int16, UserID, ParameterDirection.Input);
-					_database.AddParameter("@POSTerminalID", DbType.Int16, POSTerminalID, ParameterDirection.Input);
-					_database.AddParameter("@SlipType", DbType.Int16, SlipType, ParameterDirection.Input);
+					_database.AddParameter("@QueueID", DbType.Int32, QueueID, ParameterDirection.Input);
+					_database.AddParameter("@PosTabID", DbType.Int32, PosTabID, ParameterDirection.Input);
+					_database.AddParameter("@UserID", DbType.Int32, UserID, ParameterDirection.Input);
+					_database.AddParameter("@POSTerminalID", DbType.Int32, POSTerminalID, ParameterDirection.Input);
+					_database.AddParameter("@SlipType", DbType.Int32, SlipType, ParameterDirection.Input);
 					_database.AddParameter("@DateQueued", DbType.DateTime, DateQueued, ParameterDirection.Input);
 					_database.AddParameter("@TransactionIDs", DbType.String, String.Join(",", TransactionIDs.Select(n => n.ToString()).ToArray()), ParameterDirection.Input);
-					_database.AddParameter("@CashupID", DbType.Int16, CashupID, ParameterDirection.Input);
-					_database.AddParameter("@ReservationID", DbType.Int16, ReservationID, ParameterDirection.Input);
+					_database.AddParameter("@CashupID", DbType.Int32, CashupID, ParameterDirection.Input);
+					_database.AddParameter("@ReservationID", DbType.Int32, ReservationID, ParameterDirection.Input);
 					_database.AddParameter("@AccountName", DbType.String, AccountName, ParameterDirection.Input);
 					_database.AddParameter("@RoomName", DbType.String, RoomName, ParameterDirection.Input);
 					_database.AddParameter("@PrintRaw", DbType.Boolean, PrintRaw, ParameterDirection.Input);
 					_database.AddParameter("@UserFirstName", DbType.String, UserFirstName, ParameterDirection.Input);
 					_database.AddParameter("@UserLastName", DbType.String, UserLastName, ParameterDirection.Input);
-					_database.AddParameter("@SupervisorID", DbType.Int16, SupervisorID, ParameterDirection.Input);
+					_database.AddParameter("@SupervisorID", DbType.Int32, SupervisorID, ParameterDirection.Input);
 					_database.AddParameter("@ShowDeletedTables", DbType.Boolean, ShowDeletedTables, ParameterDirection.Input);
-					_database.AddParameter("@InvoiceID", DbType.Int16, InvoiceID, ParameterDirection.Input);
+					_database.AddParameter("@InvoiceID", DbType.Int32, InvoiceID, ParameterDirection.Input);
 					_database.AddParameter("@FailureReason", DbType.String, FailureReason, ParameterDirection.Input);
 					_database.AddParameter("@ProductsPerPrinterList", DbType.String, ConvertJsonToString(ProductsPerPrinterList), ParameterDirection.Input);
 					_database.AddParameter("@OrderItems", DbType.String, ConvertJsonToString(OrderItems), ParameterDirection.Input);
@@ -155,7 +155,7 @@ namespace StandalonePOS.Slips
 				{
 					_database.CreateCommand(SQL);
 
-					_database.AddParameter("@QueueID", DbType.Int16, pQueueID, ParameterDirection.Input);
+					_database.AddParameter("@QueueID", DbType.Int32, pQueueID, ParameterDirection.Input);
 
 					using(var dr = _database.ExecuteReader())
 					{
@@ -209,7 +209,7 @@ namespace StandalonePOS.Slips
 				using(IDatabase _database = DatabaseHandler.GetDatabaseHandler(String.Empty))
 				{
 					_database.CreateCommand(SQL);
-					_database.AddParameter("@QueueID", DbType.Int16, pQueueID, ParameterDirection.Input);
+					_database.AddParameter("@QueueID", DbType.Int32, pQueueID, ParameterDirection.Input);
 					blRes = _database.ExecuteNonQuery() > 0;
 				}
 			}
@@ -236,7 +236,7 @@ namespace StandalonePOS.Slips
 				using(IDatabase _database = DatabaseHandler.GetDatabaseHandler(String.Empty))
 				{
 					_database.CreateCommand(SQL);
-					_database.AddParameter("@QueueID", DbType.Int16, pQueueID, ParameterDirection.Input);
+					_database.AddParameter("@QueueID", DbType.Int32, pQueueID, ParameterDirection.Input);
 					_database.AddParameter("@FailureReason", DbType.String, pReason, ParameterDirection.Input);
 					blRes = _database.ExecuteNonQuery() > 0;
 				}

@@ -1,0 +1,434 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SBase;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
+
+namespace SdlUtils
+{
+    /// <summary>Reads rows with one query; each row is mapped by the caller.</summary>
+    static class PosDb
+    {
+        public static List<T> Rows<T>(string pSQL, Func<IDatabase, DbDataReader, T> pMap)
+        {
+            List<T> lList = new List<T>();
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand(pSQL, null);
+                using (DbDataReader lReader = lDb.ExecuteReader())
+                {
+                    while (lReader.Read())
+                    {
+                        lList.Add(pMap(lDb, lReader));
+                    }
+                }
+            }
+            return lList;
+        }
+
+        public static int Execute(string pSQL)
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand(pSQL, null);
+                return lDb.ExecuteNonQuery();
+            }
+        }
+    }
+
+    #region Users
+
+    /// <summary>A user of the program (SdUsers), with the rights held (SxUserRights).</summary>
+    public partial class SdlUser
+    {
+        public int UserID;
+        public string Username = "";
+        public string Firstname = "";
+        public string Lastname = "";
+        public string LoginPassword = "";
+        public bool IsActive;
+        public bool IsSuperUser;
+        public AuthApp AuthApps;
+        public bool FloatControl;
+        public decimal FloatAmount;
+        public List<int> Rights = new List<int>();
+
+        /// <summary>Loads the user; false where there is none.</summary>
+        public bool Load(int pUserID)
+        {
+            SdlUser lUser = SdlUsers.LoadAll("WHERE UserID=" + pUserID.ToString()).FirstOrDefault();
+            if (lUser == null)
+            {
+                return false;
+            }
+            UserID = lUser.UserID;
+            Username = lUser.Username;
+            Firstname = lUser.Firstname;
+            Lastname = lUser.Lastname;
+            LoginPassword = lUser.LoginPassword;
+            IsActive = lUser.IsActive;
+            IsSuperUser = lUser.IsSuperUser;
+            AuthApps = lUser.AuthApps;
+            FloatControl = lUser.FloatControl;
+            FloatAmount = lUser.FloatAmount;
+            Rights = lUser.Rights;
+            return true;
+        }
+    }
+
+    public partial class SdlUsers
+    {
+        public static List<SdlUser> LoadAll()
+        {
+            return LoadAll("");
+        }
+
+        public static List<SdlUser> LoadAll(string pWhere)
+        {
+            List<SdlUser> lUsers = PosDb.Rows("SELECT UserID, Username, Firstname, Lastname, LoginPassword, IsActive, IsSuperUser, AuthApps, FloatControl, FloatAmount FROM SdUsers WITH (NOLOCK) " + pWhere,
+                (D, R) => new SdlUser()
+                {
+                    UserID = D.SQLGetId(R, 0), Username = D.SQLGetString(R, 1), Firstname = D.SQLGetString(R, 2), Lastname = D.SQLGetString(R, 3),
+                    LoginPassword = D.SQLGetString(R, 4), IsActive = D.SQLGetBoolean(R, 5), IsSuperUser = D.SQLGetBoolean(R, 6), AuthApps = (AuthApp)D.SQLGetId(R, 7),
+                    FloatControl = D.SQLGetBoolean(R, 8), FloatAmount = D.SQLGetDecimal(R, 9)
+                });
+            foreach (var lRight in PosDb.Rows("SELECT UserID, RightID FROM SxUserRights WITH (NOLOCK)", (D, R) => new KeyValuePair<int, int>(D.SQLGetId(R, 0), D.SQLGetId(R, 1))))
+            {
+                SdlUser lUser = lUsers.FirstOrDefault(U => U.UserID == lRight.Key);
+                if (lUser != null)
+                {
+                    lUser.Rights.Add(lRight.Value);
+                }
+            }
+            return lUsers;
+        }
+
+        public static string getUserFirstLastName(int pUserID)
+        {
+            return SdlCache.UserDisplayName(pUserID);
+        }
+    }
+
+    #endregion
+
+    #region Accounts and contacts
+
+    /// <summary>Debtor and house accounts (SdAccounts).</summary>
+    public partial class SdlAccount
+    {
+        public static List<AccountsStruct> LoadAll()
+        {
+            return PosDb.Rows("SELECT AccountID, AccountNumber, Name, AccountTypeID, IsActive FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) ORDER BY Name",
+                (D, R) => new AccountsStruct() { mAccountID = D.SQLGetId(R, 0), mAccountNumber = D.SQLGetString(R, 1), mName = D.SQLGetString(R, 2), mAccountTypeID = D.SQLGetId(R, 3), mIsActive = D.SQLGetBoolean(R, 4) });
+        }
+
+        public static string GetName(int pAccountID)
+        {
+            return PosDb.Rows("SELECT Name FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WHERE AccountID=" + pAccountID.ToString(), (D, R) => D.SQLGetString(R, 0)).FirstOrDefault() ?? "";
+        }
+
+        /// <summary>True where the account has a credit limit that its balance plus pTotal would pass.</summary>
+        public static bool CreditLimitExceeded(int pAccountID, decimal pTotal)
+        {
+            var lLimit = PosDb.Rows("SELECT HasCreditLimit, CreditLimit FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WHERE AccountID=" + pAccountID.ToString(),
+                                    (D, R) => new KeyValuePair<bool, decimal>(D.SQLGetBoolean(R, 0), D.SQLGetDecimal(R, 1))).FirstOrDefault();
+            if (!lLimit.Key)
+            {
+                return false;
+            }
+            DebtorAgeing lAgeing = SdhDebtor.GetDebtorAgeingDebtors().FirstOrDefault(A => A.accountID == pAccountID);
+            return lAgeing.balance + pTotal > lLimit.Value;
+        }
+    }
+
+    /// <summary>A contact (SdContacts).</summary>
+    public partial class SdlContact
+    {
+        public int ContactID;
+        public string Firstname = "";
+        public string Lastname = "";
+
+        public static SdlContact getContact(int pContactID)
+        {
+            return PosDb.Rows("SELECT ContactID, Firstname, Lastname FROM " + SdlCache.GetSharedTableName("SdContacts") + " WHERE ContactID=" + pContactID.ToString(),
+                (D, R) => new SdlContact() { ContactID = D.SQLGetId(R, 0), Firstname = D.SQLGetString(R, 1), Lastname = D.SQLGetString(R, 2) }).FirstOrDefault();
+        }
+    }
+
+    /// <summary>Debtors' balances.</summary>
+    public partial class SdhDebtor
+    {
+        /// <summary>Each account's balance: its lines not paid in cash and not cancelled.</summary>
+        public static List<DebtorAgeing> GetDebtorAgeingDebtors()
+        {
+            return PosDb.Rows("SELECT AccountID, SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE AccountID IS NOT NULL AND Cancel_TransactionID IS NULL GROUP BY AccountID",
+                (D, R) => new DebtorAgeing() { accountID = D.SQLGetId(R, 0), balance = D.SQLGetDecimal(R, 1) });
+        }
+    }
+
+    /// <summary>Reservations (SdReservations).</summary>
+    public partial class SdhReservation
+    {
+        /// <summary>The guest's name of a reservation (its group's name where it has no guest).</summary>
+        public static string GetGuestName(int pReservationID)
+        {
+            return PosDb.Rows("SELECT ISNULL(C.Firstname,'') + ' ' + ISNULL(C.Lastname,''), ISNULL(R.GroupName,'') FROM SdReservations R LEFT JOIN " + SdlCache.GetSharedTableName("SdContacts") +
+                              " C ON C.ContactID=R.ContactID WHERE R.ReservationID=" + pReservationID.ToString(),
+                              (D, R) => D.SQLGetString(R, 0).Trim().Length > 0 ? D.SQLGetString(R, 0).Trim() : D.SQLGetString(R, 1)).FirstOrDefault() ?? "";
+        }
+    }
+
+    #endregion
+
+    #region Payment and expense types, devices, levies, taxes
+
+    /// <summary>A reason a payout is made (SdlPayoutReasons).</summary>
+    public partial class SdlPayoutReason
+    {
+        public int PayoutReasonID;
+        public string Reason;
+    }
+
+    public partial class SdlPayoutReasons
+    {
+        public static List<SdlPayoutReason> GetPayoutReasons()
+        {
+            return PosDb.Rows("SELECT PayoutReasonID, Reason FROM SdlPayoutReasons WITH (NOLOCK) WHERE IsActive=" + DatabaseHandler.SQLBoolean(true) + " ORDER BY Reason",
+                (D, R) => new SdlPayoutReason() { PayoutReasonID = D.SQLGetId(R, 0), Reason = D.SQLGetString(R, 1) });
+        }
+    }
+
+    /// <summary>An expense type (SdlExpenseTypes): discounts, gratuities, refunds.</summary>
+    public partial class SdlExpenseType
+    {
+        public int ExpenseTypeID;
+        public string Description;
+        public bool IsTaxable;
+        public int TaxID;
+    }
+
+    public partial class SdlExpenseTypes
+    {
+        public static List<SdlExpenseType> LoadAll()
+        {
+            return PosDb.Rows("SELECT ExpenseTypeID, Description, IsTaxable, TaxID FROM SdlExpenseTypes WITH (NOLOCK)",
+                (D, R) => new SdlExpenseType() { ExpenseTypeID = D.SQLGetId(R, 0), Description = D.SQLGetString(R, 1), IsTaxable = D.SQLGetBoolean(R, 2), TaxID = D.SQLGetId(R, 3) });
+        }
+
+        public static string GetExpenseTypeDescription(int pExpenseTypeID)
+        {
+            return SdlCache.GetExpenseTypeDescription(pExpenseTypeID);
+        }
+    }
+
+    /// <summary>A payment type (SdlPaymentTypes).</summary>
+    public partial class SdlPaymentType
+    {
+        public int PaymentTypeID;
+        public string Description;
+        public bool IsActive;
+
+        public static List<SdlPaymentType> LoadAll()
+        {
+            return PosDb.Rows("SELECT PaymentTypeID, Description, IsActive FROM SdlPaymentTypes WITH (NOLOCK)",
+                (D, R) => new SdlPaymentType() { PaymentTypeID = D.SQLGetId(R, 0), Description = D.SQLGetString(R, 1), IsActive = D.SQLGetBoolean(R, 2) });
+        }
+    }
+
+    /// <summary>A card payment device (SdlPaymentDevices): its kind and where it listens.</summary>
+    public partial class SdlPaymentDevices
+    {
+        public int PaymentDeviceID;
+        public string Name;
+        public int DeviceType;
+        public string IPAddress;
+        public int IPPort;
+
+        public static List<SdlPaymentDevices> LoadAll()
+        {
+            return PosDb.Rows("SELECT PaymentDeviceID, Name, DeviceType, IPAddress, IPPort FROM SdlPaymentDevices WITH (NOLOCK) WHERE IsActive=" + DatabaseHandler.SQLBoolean(true),
+                (D, R) => new SdlPaymentDevices() { PaymentDeviceID = D.SQLGetId(R, 0), Name = D.SQLGetString(R, 1), DeviceType = D.SQLGetId(R, 2), IPAddress = D.SQLGetString(R, 3), IPPort = D.SQLGetId(R, 4) });
+        }
+    }
+
+    /// <summary>Levies (SdlLevies).</summary>
+    public partial class SdlLevies
+    {
+        public static List<LevyInfo> LoadAll()
+        {
+            return PosDb.Rows("SELECT LevyID, Name, Percentage, IsActive, AccomOnly FROM SdlLevies WITH (NOLOCK)",
+                (D, R) => new LevyInfo() { mLevyID = D.SQLGetId(R, 0), mName = D.SQLGetString(R, 1), mPercentage = D.SQLGetDecimal(R, 2), mIsActive = D.SQLGetBoolean(R, 3), mAccomOnly = D.SQLGetBoolean(R, 4) });
+        }
+    }
+
+    /// <summary>Taxes (SdlTaxes) and the taxes of a category.</summary>
+    public partial class SdhTaxes
+    {
+        public static List<TaxInfo> LoadAll()
+        {
+            return SdlCache.Taxes;
+        }
+
+        internal static List<TaxInfo> load()
+        {
+            return PosDb.Rows("SELECT TaxID, Name, Percentage, IsActive FROM SdlTaxes WITH (NOLOCK)",
+                (D, R) => new TaxInfo() { mTaxID = D.SQLGetId(R, 0), mName = D.SQLGetString(R, 1), mPercentage = (double)D.SQLGetDecimal(R, 2), mIsActive = D.SQLGetBoolean(R, 3) });
+        }
+
+        /// <summary>The taxes on a category (SdlProductTypes.TaxID); pReservationID is the reservation the line is for, if any.</summary>
+        public static List<TaxInfo> GetTaxInfos(int pProductTypeID, int pReservationID)
+        {
+            SdhProductType lType = SdlCache.GetProductType(pProductTypeID);
+            if (lType == null || lType.TaxID <= 0)
+            {
+                return new List<TaxInfo>();
+            }
+            return LoadAll().Where(T => T.mTaxID == lType.TaxID).ToList();
+        }
+    }
+
+    #endregion
+
+    #region POS lists
+
+    /// <summary>A comment the POS offers for a product (a modifier option, SdlSellingOptions).</summary>
+    public partial class SellingOptions
+    {
+        public int CommentID;
+        public string Comment;
+
+        public static List<SellingOptions> LoadAll()
+        {
+            return PosDb.Rows("SELECT CommentID, Comment FROM SdlSellingOptions WITH (NOLOCK) ORDER BY Comment", (D, R) => new SellingOptions() { CommentID = D.SQLGetId(R, 0), Comment = D.SQLGetString(R, 1) });
+        }
+    }
+
+    /// <summary>A table name the POS offers (SdlPredefinedTables).</summary>
+    public partial class PredefinedTable
+    {
+        public int PredefinedTableID;
+        public string Name;
+    }
+
+    public partial class PredefinedTables
+    {
+        public static List<PredefinedTable> LoadAll()
+        {
+            return PosDb.Rows("SELECT PredefinedTableID, Name FROM SdlPredefinedTables WITH (NOLOCK) ORDER BY Name", (D, R) => new PredefinedTable() { PredefinedTableID = D.SQLGetId(R, 0), Name = D.SQLGetString(R, 1) });
+        }
+    }
+
+    /// <summary>A sub-category of products (SdlSubCategories).</summary>
+    public partial class SubCategory
+    {
+        public int SubCategoryID;
+        public int ProductTypeID;
+        public string Name;
+        public string Description;
+        public int OnlineOrderingDisplayIndex;
+        public bool IsActive;
+
+        public static List<SubCategory> LoadAll()
+        {
+            return PosDb.Rows("SELECT SubCategoryID, ProductTypeID, Name, Description, OnlineOrderingDisplayIndex, IsActive FROM SdlSubCategories WITH (NOLOCK)",
+                (D, R) => new SubCategory() { SubCategoryID = D.SQLGetId(R, 0), ProductTypeID = D.SQLGetId(R, 1), Name = D.SQLGetString(R, 2), Description = D.SQLGetString(R, 3), OnlineOrderingDisplayIndex = D.SQLGetId(R, 4), IsActive = D.SQLGetBoolean(R, 5) });
+        }
+    }
+
+    /// <summary>The interfaces the venue runs: the fiscal device (ESD) from SdVenue.ESDDeviceID.</summary>
+    public partial class SdlInterfaces
+    {
+        public int ESDDeviceID;
+
+        public bool ESDActive
+        {
+            get { return ESDDeviceID > 0; }
+        }
+
+        public static SdlInterfaces Load()
+        {
+            return new SdlInterfaces() { ESDDeviceID = SdlCache.ActiveVenue.ESDDeviceID };
+        }
+    }
+
+    /// <summary>The programs this site's licence lets it run (SdVenue.LicensedApps, a set of ProgramTypes bits).</summary>
+    public partial class Devices
+    {
+        public static bool MayExecuteApp(int pProgramType)
+        {
+            return (SdlCache.ActiveVenue.LicensedApps & pProgramType) != 0;
+        }
+    }
+
+    #endregion
+
+    #region Activity log, sequences, SQL text
+
+    /// <summary>The activity log (SdActivityLog).</summary>
+    public partial class SdlActivityLog
+    {
+        public static void AddActivity(string pActivity, ActivityCategory pCategory, int pLinkID, int pUserID)
+        {
+            try
+            {
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand("INSERT INTO SdActivityLog (Activity, CategoryID, LinkID, UserID, DateCreated) VALUES (@Activity, @CategoryID, @LinkID, @UserID, GETDATE())", null);
+                    lDb.AddParameter("@Activity", DbType.String, pActivity ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@CategoryID", DbType.Int32, (int)pCategory, ParameterDirection.Input);
+                    lDb.AddParameter("@LinkID", DbType.Int32, pLinkID, ParameterDirection.Input);
+                    lDb.AddParameter("@UserID", DbType.Int32, pUserID, ParameterDirection.Input);
+                    lDb.ExecuteNonQuery();
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
+            }
+        }
+    }
+
+    /// <summary>Named counters (SdSequences) that give new IDs.</summary>
+    public partial class SdlSequence
+    {
+        static readonly object mLock = new object();
+
+        /// <summary>The next value of the named counter (1 for a new counter).</summary>
+        public static int GetNextValue(string pName)
+        {
+            lock (mLock)
+            {
+                string lName = pName.Replace("'", "''");
+                if (PosDb.Execute("UPDATE SdSequences SET Value=Value+1 WHERE Name='" + lName + "'") <= 0)
+                {
+                    PosDb.Execute("INSERT INTO SdSequences (Name, Value) VALUES ('" + lName + "', 1)");
+                }
+                return PosDb.Rows("SELECT Value FROM SdSequences WHERE Name='" + lName + "'", (D, R) => D.SQLGetId(R, 0)).First();
+            }
+        }
+    }
+
+    /// <summary>SQL text for values of a table's columns.</summary>
+    public partial class Tables
+    {
+        /// <summary>A text value for a column, cut to the column's length; NULL for an empty value where pNullIfEmpty.</summary>
+        public static string SQLString(string pTable, string pColumn, string pValue, bool pNullIfEmpty)
+        {
+            int lLength = PosDb.Rows("SELECT CHARACTER_MAXIMUM_LENGTH FROM INFORMATION_SCHEMA.COLUMNS WHERE LOWER(TABLE_NAME)='" + pTable.ToLowerInvariant() +
+                                     "' AND LOWER(COLUMN_NAME)='" + pColumn.ToLowerInvariant() + "'", (D, R) => D.SQLGetId(R, 0)).FirstOrDefault();
+            string lValue = pValue ?? "";
+            if (lLength > 0 && lValue.Length > lLength)
+            {
+                lValue = lValue.Substring(0, lLength);
+            }
+            return Utils.SQLString(lValue, pNullIfEmpty);
+        }
+    }
+
+    #endregion
+}

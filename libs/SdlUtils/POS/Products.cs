@@ -1,0 +1,344 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SBase;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
+
+namespace SdlUtils
+{
+    /// <summary>A product (SdlProducts) as the point of sale sells it.</summary>
+    public partial class SdhProduct
+    {
+        public int ProductID;
+        public string Name = "";
+        public string Description = "";
+        public int ProductTypeID;
+        public int CategoryID2;
+        public int CategoryID3;
+        public int CategoryID4;
+        public int CategoryID5;
+        public int SubCategoryID;
+        public int SubCategoryID2;
+        public int SubCategoryID3;
+        public int SubCategoryID4;
+        public int SubCategoryID5;
+        public bool IsActive;
+        public bool NeverSold;
+        public bool IsSmallProduct;
+        public bool OnlySoldSmallerUnits;
+        public bool IsRecipe;
+        public bool IsStockItem;
+        public bool IsPortioned;
+        public int PortionedProductID;
+        public bool SoldViaScale;
+        public int SmallUnitsProductID;
+        public bool IsBulkProduct;
+        public int MeasurementTypeID;
+        public decimal SalesQuantity;
+        public int ScaleProductID;
+        public decimal RRP;
+        public decimal StaffPrice;
+        public List<int> SellingOptions = new List<int>();
+        public bool CanBeSoldAsDouble;
+        public string BarCode = "";
+        public int MasterProductID;
+
+        /// <summary>Adds pQuantity to the stock on hand of the product in a storage area (a stock take sets it instead).</summary>
+        public static bool UpdateStockOnHand(int pProductID, int pStorageAreaID, decimal pQuantity, decimal pSalesQuantity, bool pIsStockTake, int pActiveUserID,
+                                             decimal pCostPrice = 0, string pReference = "", string pComment = "", int pTransactionID = -1)
+        {
+            try
+            {
+                string lWhere = " WHERE ProductID=" + pProductID.ToString() + " AND StorageAreaID=" + pStorageAreaID.ToString();
+                string lQty = pQuantity.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                if (PosDb.Execute("UPDATE SdStockOnHand SET Quantity=" + (pIsStockTake ? lQty : "Quantity+" + lQty) + lWhere) <= 0)
+                {
+                    PosDb.Execute("INSERT INTO SdStockOnHand (ProductID, StorageAreaID, Quantity) VALUES (" + pProductID + ", " + pStorageAreaID + ", " + lQty + ")");
+                }
+                SdlActivityLog.AddActivity("Stock of product " + pProductID + " in storage area " + pStorageAreaID + (pIsStockTake ? " set to " : " changed by ") + lQty +
+                                           (pTransactionID > 0 ? " (transaction " + pTransactionID + ")" : "") + (String.IsNullOrEmpty(pComment) ? "" : " " + pComment),
+                                           ActivityCategory.Transactions, pProductID, pActiveUserID);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
+                throw new Exception("Could not update stock on hand", ex);
+            }
+        }
+
+        /// <summary>The unit price the product was last sold at (0 where never).</summary>
+        public static decimal GetProductLastPrice(int pProductID)
+        {
+            return PosDb.Rows("SELECT TOP 1 UnitPrice FROM SdTransactions WITH (NOLOCK) WHERE ProductID=" + pProductID.ToString() + " AND Cancel_TransactionID IS NULL AND UnitPrice>0 ORDER BY DateCreated DESC",
+                              (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
+        }
+    }
+
+    public partial class SdhProducts
+    {
+        public static List<SdhProduct> LoadAll()
+        {
+            return PosDb.Rows("SELECT ProductID, Name, Description, ProductTypeID, CategoryID2, CategoryID3, CategoryID4, CategoryID5, SubCategoryID, SubCategoryID2, SubCategoryID3, SubCategoryID4, SubCategoryID5, " +
+                              "IsActive, NeverSold, IsSmallProduct, OnlySoldSmallerUnits, IsRecipe, IsStockItem, IsPortioned, PortionedProductID, SoldViaScale, SmallUnitsProductID, IsBulkProduct, " +
+                              "MeasurementTypeID, SalesQuantity, ScaleProductID, RRP, StaffPrice, SellingOptions, CanBeSoldAsDouble, BarCode, MasterProductID FROM SdlProducts WITH (NOLOCK)",
+                (D, R) =>
+                {
+                    int i = 0;
+                    SdhProduct P = new SdhProduct();
+                    P.ProductID = D.SQLGetId(R, i++); P.Name = D.SQLGetString(R, i++); P.Description = D.SQLGetString(R, i++); P.ProductTypeID = D.SQLGetId(R, i++);
+                    P.CategoryID2 = D.SQLGetId(R, i++); P.CategoryID3 = D.SQLGetId(R, i++); P.CategoryID4 = D.SQLGetId(R, i++); P.CategoryID5 = D.SQLGetId(R, i++);
+                    P.SubCategoryID = D.SQLGetId(R, i++); P.SubCategoryID2 = D.SQLGetId(R, i++); P.SubCategoryID3 = D.SQLGetId(R, i++); P.SubCategoryID4 = D.SQLGetId(R, i++); P.SubCategoryID5 = D.SQLGetId(R, i++);
+                    P.IsActive = D.SQLGetBoolean(R, i++); P.NeverSold = D.SQLGetBoolean(R, i++); P.IsSmallProduct = D.SQLGetBoolean(R, i++); P.OnlySoldSmallerUnits = D.SQLGetBoolean(R, i++);
+                    P.IsRecipe = D.SQLGetBoolean(R, i++); P.IsStockItem = D.SQLGetBoolean(R, i++); P.IsPortioned = D.SQLGetBoolean(R, i++); P.PortionedProductID = D.SQLGetId(R, i++);
+                    P.SoldViaScale = D.SQLGetBoolean(R, i++); P.SmallUnitsProductID = D.SQLGetId(R, i++); P.IsBulkProduct = D.SQLGetBoolean(R, i++); P.MeasurementTypeID = D.SQLGetId(R, i++);
+                    P.SalesQuantity = D.SQLGetDecimal(R, i++); P.ScaleProductID = D.SQLGetId(R, i++); P.RRP = D.SQLGetDecimal(R, i++); P.StaffPrice = D.SQLGetDecimal(R, i++);
+                    string lOptions = D.SQLGetString(R, i++);
+                    P.SellingOptions = lOptions.Length > 0 ? lOptions.Split(',').Select(Int32.Parse).ToList() : new List<int>();
+                    P.CanBeSoldAsDouble = D.SQLGetBoolean(R, i++); P.BarCode = D.SQLGetString(R, i++); P.MasterProductID = D.SQLGetId(R, i++);
+                    return P;
+                });
+        }
+
+        public static SdhProduct GetProduct(int pProductID)
+        {
+            return SdlCache.GetProduct(pProductID);
+        }
+
+        /// <summary>The stock on hand of a product in a storage area.</summary>
+        public static decimal GetCurrentBalanceInStorageArea(int pProductID, int pStorageAreaID)
+        {
+            return PosDb.Rows("SELECT Quantity FROM SdStockOnHand WITH (NOLOCK) WHERE ProductID=" + pProductID.ToString() + " AND StorageAreaID=" + pStorageAreaID.ToString(),
+                              (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
+        }
+
+        /// <summary>The stock of a product sold in smaller units: its master's stock times the units in one master.</summary>
+        public static decimal GetCurrentBalanceInStorageAreaForSmaillerUnit(int pProductID, int pStorageAreaID)
+        {
+            SdhProduct lProduct = GetProduct(pProductID);
+            SdhProduct lMaster = lProduct == null ? null : GetProduct(lProduct.MasterProductID);
+            if (lMaster == null)
+            {
+                return 0;
+            }
+            return GetCurrentBalanceInStorageArea(lMaster.ProductID, pStorageAreaID) * (lMaster.SalesQuantity > 0 ? lMaster.SalesQuantity : 1);
+        }
+    }
+
+    /// <summary>A product category (SdlProductTypes).</summary>
+    public partial class SdhProductType
+    {
+        public int ProductTypeID;
+        public string Name = "";
+        public string Description = "";
+        public bool IsActive;
+        public bool PlateControl;
+        public bool BlockPOS;
+        public bool IsReturnedCategory;
+        public bool IsAccommodation;
+        public int TaxID;
+    }
+
+    public partial class SdhProductTypes
+    {
+        public static List<SdhProductType> LoadAll()
+        {
+            return PosDb.Rows("SELECT ProductTypeID, Name, Description, IsActive, PlateControl, BlockPOS, IsReturnedCategory, IsAccommodation, TaxID FROM SdlProductTypes WITH (NOLOCK)",
+                (D, R) => new SdhProductType()
+                {
+                    ProductTypeID = D.SQLGetId(R, 0), Name = D.SQLGetString(R, 1), Description = D.SQLGetString(R, 2), IsActive = D.SQLGetBoolean(R, 3), PlateControl = D.SQLGetBoolean(R, 4),
+                    BlockPOS = D.SQLGetBoolean(R, 5), IsReturnedCategory = D.SQLGetBoolean(R, 6), IsAccommodation = D.SQLGetBoolean(R, 7), TaxID = D.SQLGetId(R, 8)
+                });
+        }
+
+        /// <summary>The category (an empty one where there is none).</summary>
+        public static SdhProductType getProductType(int pProductTypeID)
+        {
+            return SdlCache.GetProductType(pProductTypeID) ?? new SdhProductType() { ProductTypeID = pProductTypeID };
+        }
+    }
+
+    /// <summary>Which storage area and printer a terminal uses for a category (SxPosTerminalCategories).</summary>
+    public partial class CategoryStoragePrinter
+    {
+        public int CategoryID;
+        public int StorageAreaID;
+        public string Printer = "";
+    }
+
+    /// <summary>A POS terminal (SdPosTerminals) with its categories.</summary>
+    public partial class SdhTerminal
+    {
+        public int PosTerminalID = -1;
+        public string TermNo = "";
+        public string TerminalName = "";
+        public string Printer = "";
+        public bool PrintRaw = true;
+        public bool ExcludeResSystem;
+        public int RateNameID = -1;
+        public List<int> ProductTypes = new List<int>();
+        public List<CategoryStoragePrinter> CategoryStoragePrinterList = new List<CategoryStoragePrinter>();
+    }
+
+    public partial class SdhTerminals
+    {
+        public static List<SdhTerminal> LoadAll()
+        {
+            List<SdhTerminal> lTerminals = PosDb.Rows("SELECT PosTerminalID, TerminalNo, TerminalName, Printer, PrintRaw, ExcludeResSystem, RateNameID FROM SdPosTerminals WITH (NOLOCK)",
+                (D, R) => new SdhTerminal()
+                {
+                    PosTerminalID = D.SQLGetId(R, 0), TermNo = D.SQLGetString(R, 1), TerminalName = D.SQLGetString(R, 2), Printer = D.SQLGetString(R, 3),
+                    PrintRaw = D.SQLGetBoolean(R, 4), ExcludeResSystem = D.SQLGetBoolean(R, 5), RateNameID = R.IsDBNull(6) ? -1 : D.SQLGetId(R, 6)
+                });
+            foreach (var lRow in PosDb.Rows("SELECT PosTerminalID, CategoryID, StorageAreaID, Printer FROM SxPosTerminalCategories WITH (NOLOCK)",
+                (D, R) => new KeyValuePair<int, CategoryStoragePrinter>(D.SQLGetId(R, 0), new CategoryStoragePrinter() { CategoryID = D.SQLGetId(R, 1), StorageAreaID = D.SQLGetId(R, 2), Printer = D.SQLGetString(R, 3) })))
+            {
+                SdhTerminal lTerminal = lTerminals.FirstOrDefault(T => T.PosTerminalID == lRow.Key);
+                if (lTerminal != null)
+                {
+                    lTerminal.CategoryStoragePrinterList.Add(lRow.Value);
+                    if (!lTerminal.ProductTypes.Contains(lRow.Value.CategoryID))
+                    {
+                        lTerminal.ProductTypes.Add(lRow.Value.CategoryID);
+                    }
+                }
+            }
+            return lTerminals;
+        }
+
+        /// <summary>The terminal (an empty one where there is none).</summary>
+        public static SdhTerminal Load(int pPosTerminalID)
+        {
+            return SdlCache.Terminals.FirstOrDefault(T => T.PosTerminalID == pPosTerminalID) ?? new SdhTerminal();
+        }
+    }
+
+    /// <summary>A recipe: the ingredients that one unit of a product uses (SdRecipeProducts).</summary>
+    public partial class SdhRecipe
+    {
+        public int RecipeID;
+        public List<RecipeProductDetails> Products = new List<RecipeProductDetails>();
+    }
+
+    public partial class Recipes
+    {
+        public static SdhRecipe Load(int pRecipeID, DateTime pDate)
+        {
+            return new SdhRecipe()
+            {
+                RecipeID = pRecipeID,
+                Products = PosDb.Rows("SELECT ProductID, Units, CostPrice FROM SdRecipeProducts WITH (NOLOCK) WHERE RecipeID=" + pRecipeID.ToString(),
+                                      (D, R) => new RecipeProductDetails() { ProductId = D.SQLGetId(R, 0), Units = D.SQLGetDecimal(R, 1), CostPrice = D.SQLGetDecimal(R, 2) })
+            };
+        }
+
+        public static List<int> GetRecipeProductIDs(int pRecipeID, DateTime pDate)
+        {
+            return Load(pRecipeID, pDate).Products.Select(P => P.ProductId).ToList();
+        }
+
+        public static decimal GetRecipeProductQty(int pRecipeID, int pProductID, DateTime pDate)
+        {
+            return Load(pRecipeID, pDate).Products.Where(P => P.ProductId == pProductID).Sum(P => P.Units);
+        }
+    }
+
+    /// <summary>Stock written off (SdStockLosses): sold lines whose stock does not come back.</summary>
+    public partial class StockLoss
+    {
+        public static bool Save(int pTransactionID, int pProductID, int pStorageAreaID, int pSalesDepartmentID, int pPosTabID, decimal pQuantity, string pReason)
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("INSERT INTO SdStockLosses (TransactionID, ProductID, StorageAreaID, SalesDepartmentID, PosTabID, Quantity, Reason, DateCreated) " +
+                                  "VALUES (@TransactionID, @ProductID, @StorageAreaID, @SalesDepartmentID, @PosTabID, @Quantity, @Reason, GETDATE())", null);
+                lDb.AddParameter("@TransactionID", DbType.Int32, pTransactionID, ParameterDirection.Input);
+                lDb.AddParameter("@ProductID", DbType.Int32, pProductID, ParameterDirection.Input);
+                lDb.AddParameter("@StorageAreaID", DbType.Int32, pStorageAreaID, ParameterDirection.Input);
+                lDb.AddParameter("@SalesDepartmentID", DbType.Int32, pSalesDepartmentID, ParameterDirection.Input);
+                lDb.AddParameter("@PosTabID", DbType.Int32, pPosTabID, ParameterDirection.Input);
+                lDb.AddParameter("@Quantity", DbType.Decimal, pQuantity, ParameterDirection.Input);
+                lDb.AddParameter("@Reason", DbType.String, pReason ?? "", ParameterDirection.Input);
+                return lDb.ExecuteNonQuery() == 1;
+            }
+        }
+    }
+
+    /// <summary>Staff (employee account) pricing.</summary>
+    public partial class PosEmployeeAccount
+    {
+        /// <summary>True where the user has an active employee account (SdAccounts.UserID).</summary>
+        public static bool AllowEmployeeAccount(int pUserID)
+        {
+            return Utils.CountRows(SdlCache.GetSharedTableName("SdAccounts"), "WHERE UserID=" + pUserID.ToString() + " AND AccountTypeID=" + ((int)AccountTypes.Employee).ToString() +
+                                   " AND IsActive=" + DatabaseHandler.SQLBoolean(true)) > 0;
+        }
+
+        public static bool IsStaffAcc(int pAccountID)
+        {
+            return SdlCache.Accounts.Any(A => A.mAccountID == pAccountID && A.mAccountTypeID == (int)AccountTypes.Employee);
+        }
+
+        /// <summary>The staff price of pQty units: the product's staff price where it has one, else the price asked.</summary>
+        public static decimal GetStaffAmount(SdhProduct pProduct, decimal pAmountPrice, int pQty, int pPOSTabID, int pStorageAreaID, int pAccountID)
+        {
+            if (pProduct == null || pProduct.StaffPrice <= 0)
+            {
+                return pAmountPrice;
+            }
+            return pProduct.StaffPrice * (pQty > 0 ? pQty : 1);
+        }
+
+        /// <summary>Reprices the tab's open sale lines at staff prices.</summary>
+        public static bool ApplyStaffAmountToTable(SdhPosTab pTab, int pActiveUserID)
+        {
+            bool lChanged = false;
+            foreach (SdhTransaction lTran in new SdhTransaction().LoadTransactions(" WHERE PosTabID=" + pTab.PosTabID.ToString() + " AND Cancel_TransactionID IS NULL AND ProductID IS NOT NULL"))
+            {
+                decimal lAmount = GetStaffAmount(SdlCache.GetProduct(lTran.ProductID), lTran.Amount, lTran.Quantity, pTab.PosTabID, lTran.StorageAreaID, pTab.AccountID);
+                if (lAmount != lTran.Amount)
+                {
+                    lTran.Amount = lAmount;
+                    lTran.UnitPrice = lTran.Quantity != 0 ? lAmount / lTran.Quantity : lAmount;
+                    lTran.Tax1 = SdlCache.CalculateTax(lAmount, lTran.Tax1ID);
+                    lChanged = lTran.EditTransaction(" - Staff price", pActiveUserID) || lChanged;
+                }
+            }
+            return lChanged;
+        }
+    }
+
+    /// <summary>Display helpers.</summary>
+    public static partial class SdlExtensions
+    {
+        /// <summary>An amount with the venue's currency symbol and two decimals.</summary>
+        public static string CurrenceyFormat(this decimal pValue)
+        {
+            return SdlCache.ActiveVenue.CurrencySymbol + pValue.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+        }
+    }
+}
+
+namespace SdlUtils.Conversion
+{
+    /// <summary>Values made ready for SQL.</summary>
+    public static class ConversionExtensions
+    {
+        /// <summary>A text value for a parameter: never null, trimmed where pTrim.</summary>
+        public static string SQLStringPar(this string pValue, bool pTrim)
+        {
+            string lValue = pValue ?? "";
+            return pTrim ? lValue.Trim() : lValue;
+        }
+
+        /// <summary>An ID written into SQL: NULL where there is none.</summary>
+        public static string SQLSetIdStr(this int pID)
+        {
+            return SdlBase.SdlDB.SQLSetIdStr(pID);
+        }
+    }
+}

@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SBase;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
+
+namespace SdlUtils
+{
+    /// <summary>A rate name (SdlRateNames).</summary>
+    public partial class SdhRateName
+    {
+        public int RateNameID;
+        public string Name = "";
+        public string Description = "";
+        public bool IsActive;
+        public bool IsPackage;
+        public bool ShowInPOS;
+    }
+
+    public partial class SdhRateNames
+    {
+        public static List<SdhRateName> LoadAll()
+        {
+            return PosDb.Rows("SELECT RateNameID, Name, Description, IsActive, IsPackage, ShowInPOS FROM SdlRateNames WITH (NOLOCK) ORDER BY Name",
+                (D, R) => new SdhRateName() { RateNameID = D.SQLGetId(R, 0), Name = D.SQLGetString(R, 1), Description = D.SQLGetString(R, 2), IsActive = D.SQLGetBoolean(R, 3), IsPackage = D.SQLGetBoolean(R, 4), ShowInPOS = D.SQLGetBoolean(R, 5) });
+        }
+
+        /// <summary>
+        /// The IDs of the rate names of a kind (rates or packages) that have values for the product (or category) where given,
+        /// active unless pInclInActive, and for the POS only those it shows.
+        /// </summary>
+        public static List<int> GetRateNameIDs(int pProductID, int pProductTypeID, RateConsts pKind, bool pInclInActive, bool pInternetOnly, SdlBase.LordaliaWCF.Enums.ShAppTypes pAppType)
+        {
+            List<int> lPriced = PosDb.Rows("SELECT DISTINCT RateNameID FROM SdRateValues WITH (NOLOCK) WHERE 1=1" +
+                                           (pProductID > 0 ? " AND ProductID=" + pProductID.ToString() : "") + (pProductTypeID > 0 ? " AND ProductTypeID=" + pProductTypeID.ToString() : ""),
+                                           (D, R) => D.SQLGetId(R, 0));
+            return SdlCache.RateNames.Where(N => N.IsPackage == (pKind == RateConsts.Package) && (pInclInActive || N.IsActive)
+                                                && (pAppType != SdlBase.LordaliaWCF.Enums.ShAppTypes.POS || N.ShowInPOS)
+                                                && ((pProductID <= 0 && pProductTypeID <= 0) || lPriced.Contains(N.RateNameID)))
+                                     .Select(N => N.RateNameID).ToList();
+        }
+
+        public static bool IsPackageFromDB(int pRateNameID)
+        {
+            return PosDb.Rows("SELECT IsPackage FROM SdlRateNames WHERE RateNameID=" + pRateNameID.ToString(), (D, R) => D.SQLGetBoolean(R, 0)).FirstOrDefault();
+        }
+    }
+
+    /// <summary>A month of a rate name's prices (SdRateValues, one row a product and day).</summary>
+    public partial class SdhMonthRates
+    {
+        /// <summary>The prices of one product (or room category) for each day of the month.</summary>
+        public class kRateVals
+        {
+            public int mProductID;
+            public int mProductTypeID;
+            public int mRateType;
+            public decimal[] mUnit = new decimal[31];
+            public decimal[] mAdultpp = new decimal[31];
+            public decimal[] mChild1pp = new decimal[31];
+            public decimal[] mChild2pp = new decimal[31];
+            public decimal[] mChild3pp = new decimal[31];
+        }
+
+        public int RateNameID;
+        public List<kRateVals> mRateVals = new List<kRateVals>();
+
+        /// <summary>Loads the rate name's prices for a month.</summary>
+        public void Load(int pRateNameID, int pMonth, int pYear)
+        {
+            RateNameID = pRateNameID;
+            mRateVals = new List<kRateVals>();
+            DateTime lFrom = new DateTime(pYear, pMonth, 1);
+            foreach (var lRow in PosDb.Rows("SELECT ProductID, ProductTypeID, RateType, RateDate, Unit, Adultpp, Child1pp, Child2pp, Child3pp FROM SdRateValues WITH (NOLOCK) WHERE RateNameID=" + pRateNameID.ToString() +
+                                            " AND RateDate>='" + lFrom.ToString("yyyy-MM-dd") + "' AND RateDate<'" + lFrom.AddMonths(1).ToString("yyyy-MM-dd") + "'",
+                                            (D, R) => new object[] { D.SQLGetId(R, 0), D.SQLGetId(R, 1), D.SQLGetId(R, 2), D.SQLGetDateTime(R, 3), D.SQLGetDecimal(R, 4), D.SQLGetDecimal(R, 5), D.SQLGetDecimal(R, 6), D.SQLGetDecimal(R, 7), D.SQLGetDecimal(R, 8) }))
+            {
+                kRateVals lVals = mRateVals.FirstOrDefault(V => V.mProductID == (int)lRow[0] && V.mProductTypeID == (int)lRow[1]);
+                if (lVals == null)
+                {
+                    lVals = new kRateVals() { mProductID = (int)lRow[0], mProductTypeID = (int)lRow[1], mRateType = (int)lRow[2] };
+                    mRateVals.Add(lVals);
+                }
+                int lDay = ((DateTime)lRow[3]).Day - 1;
+                lVals.mUnit[lDay] = (decimal)lRow[4];
+                lVals.mAdultpp[lDay] = (decimal)lRow[5];
+                lVals.mChild1pp[lDay] = (decimal)lRow[6];
+                lVals.mChild2pp[lDay] = (decimal)lRow[7];
+                lVals.mChild3pp[lDay] = (decimal)lRow[8];
+            }
+        }
+
+        /// <summary>The product's price on a date under a rate name (per unit, or per adult where charged per person).</summary>
+        public static decimal GetProductPriceForDate(int pRateNameID, int pProductID, DateTime pDate)
+        {
+            SdhMonthRates lRates = new SdhMonthRates();
+            lRates.Load(pRateNameID, pDate.Month, pDate.Year);
+            kRateVals lVals = lRates.mRateVals.FirstOrDefault(V => V.mProductID == pProductID);
+            if (lVals == null)
+            {
+                return 0;
+            }
+            return lVals.mRateType == (int)RateTypeConsts.PER_PERSON ? lVals.mAdultpp[pDate.Day - 1] : lVals.mUnit[pDate.Day - 1];
+        }
+
+        /// <summary>How the product is charged under a rate name on a date (per unit where it has no price).</summary>
+        public static RateTypeConsts GetRateType(int pProductID, int pRateNameID, DateTime pDate)
+        {
+            SdhMonthRates lRates = new SdhMonthRates();
+            lRates.Load(pRateNameID, pDate.Month, pDate.Year);
+            kRateVals lVals = lRates.mRateVals.FirstOrDefault(V => V.mProductID == pProductID);
+            return lVals == null ? RateTypeConsts.PER_UNIT : (RateTypeConsts)lVals.mRateType;
+        }
+    }
+
+    /// <summary>
+    /// A POS rate rule (SdlPOSRateRules): a special that puts a product on a tab for free on some weekdays and hours.
+    /// POSRateRuleID is the kind of rule: 1 a product price, 2 a product of a category, 3/4 a tab total of at least
+    /// ReplaceValue3, 5/6 at least ReplaceValue1 items of a category, 7 any item of a category.
+    /// </summary>
+    public partial class SdlPOSRateRules
+    {
+        public int POSRateRuleLinkID;
+        public int POSRateRuleID;
+        public string Description = "";
+        public string TerminalNo = "";
+        public string WeekDays = "";
+        public string ValueFrom = "";
+        public string ValueTo = "";
+        public int ProductID;
+        public int ProductTypeID;
+        public decimal ReplaceValue1;
+        public decimal ReplaceValue3;
+        public bool IsActive;
+
+        /// <summary>The rules of a kind (all for -1), of a terminal (and of none where pInclNoTerminal), active unless pInclInActive.</summary>
+        public static List<SdlPOSRateRules> LoadAll(int pPOSRateRuleID, bool pInclNoTerminal, bool pInclInActive, string pTerminalNo)
+        {
+            string lWhere = " WHERE 1=1";
+            if (pPOSRateRuleID > 0)
+            {
+                lWhere += " AND POSRateRuleID=" + pPOSRateRuleID.ToString();
+            }
+            if (!pInclInActive)
+            {
+                lWhere += " AND IsActive=" + DatabaseHandler.SQLBoolean(true);
+            }
+            if (!String.IsNullOrEmpty(pTerminalNo))
+            {
+                lWhere += " AND (TerminalNo=" + Utils.SQLString(pTerminalNo.Trim(), false) + (pInclNoTerminal ? " OR TerminalNo IS NULL OR TerminalNo=''" : "") + ")";
+            }
+            return PosDb.Rows("SELECT POSRateRuleLinkID, POSRateRuleID, Description, TerminalNo, WeekDays, ValueFrom, ValueTo, ProductID, ProductTypeID, ReplaceValue1, ReplaceValue3, IsActive FROM SdlPOSRateRules WITH (NOLOCK)" + lWhere + " ORDER BY POSRateRuleLinkID",
+                (D, R) => new SdlPOSRateRules()
+                {
+                    POSRateRuleLinkID = D.SQLGetId(R, 0), POSRateRuleID = D.SQLGetId(R, 1), Description = D.SQLGetString(R, 2), TerminalNo = D.SQLGetString(R, 3), WeekDays = D.SQLGetString(R, 4),
+                    ValueFrom = D.SQLGetString(R, 5), ValueTo = D.SQLGetString(R, 6), ProductID = D.SQLGetId(R, 7), ProductTypeID = D.SQLGetId(R, 8), ReplaceValue1 = D.SQLGetDecimal(R, 9),
+                    ReplaceValue3 = D.SQLGetDecimal(R, 10), IsActive = D.SQLGetBoolean(R, 11)
+                });
+        }
+
+        /// <summary>
+        /// What the tab holds for the rule: its special line (a free line of the rule's product), the quantity charged in the
+        /// rule's category (specials left out) and the tab's sales total.
+        /// </summary>
+        public static PosRulesTabDetails GetPosRulesTabDetails(SdlPOSRateRules pRule, int pPosTabID, DateTime pChargeDate)
+        {
+            List<SdhTransaction> lLines = new SdhTransaction().LoadTransactions(" WHERE PosTabID=" + pPosTabID.ToString() + " AND Cancel_TransactionID IS NULL AND PaymentTypeID IS NULL AND ExpenseTypeID IS NULL ORDER BY DateCreated");
+            List<SdhTransaction> lSpecials = lLines.Where(T => T.POSRateRuleID == pRule.POSRateRuleID && T.ProductID == pRule.ProductID && T.Amount == 0).ToList();
+            List<SdhTransaction> lSales = lLines.Where(T => !lSpecials.Contains(T)).ToList();
+            return new PosRulesTabDetails()
+            {
+                TransactionID = lSpecials.Count > 0 ? lSpecials[0].TransactionID : -1,
+                CountChargedProducts = lSales.Where(T => T.CategoryID == pRule.ProductTypeID || SdlCache.GetProductTypeID(T.ProductID) == pRule.ProductTypeID).Sum(T => (int)T.Quantity),
+                Amount = lSales.Sum(T => T.Amount),
+                DiscountsApplied = lSpecials.Select(T => T.TransactionID).ToList()
+            };
+        }
+
+        /// <summary>True where the rule applies to the tab now: terminal, weekday and hours, and what its kind asks of the tab.</summary>
+        public static bool PosRateRuleValid(SdlPOSRateRules pRule, PosRateRulesStruct pArgs)
+        {
+            if (!String.IsNullOrEmpty(pRule.TerminalNo) && pRule.TerminalNo.Trim() != (pArgs.TerminalNo ?? "").Trim())
+            {
+                return false;
+            }
+            DateTime lNow = pArgs.ChargeDate == DateTime.MinValue ? DateTime.Now : pArgs.ChargeDate;
+            string[] lDays = (pRule.WeekDays ?? "").Split(',');
+            if (lDays.Length != 7 || lDays[(int)lNow.DayOfWeek].Trim() != "1")
+            {
+                return false;
+            }
+            DateTime lFrom, lTo;
+            if (!String.IsNullOrEmpty(pRule.ValueFrom) && !String.IsNullOrEmpty(pRule.ValueTo) && DateTime.TryParse(pRule.ValueFrom, out lFrom) && DateTime.TryParse(pRule.ValueTo, out lTo))
+            {
+                if (lNow.TimeOfDay < new TimeSpan(lFrom.Hour, lFrom.Minute, 0) || lNow.TimeOfDay > new TimeSpan(lTo.Hour, lTo.Minute, 59))
+                {
+                    return false;
+                }
+            }
+            if (pRule.POSRateRuleID == 1)
+            {
+                return true;
+            }
+            if ((pRule.POSRateRuleID == 2 && pRule.ProductID <= 0) || pRule.ProductTypeID <= 0 && pRule.POSRateRuleID != 3 && pRule.POSRateRuleID != 4)
+            {
+                return false;
+            }
+            PosRulesTabDetails lDetails = GetPosRulesTabDetails(pRule, pArgs.PosTabID, lNow);
+            switch (pRule.POSRateRuleID)
+            {
+                case 3:
+                case 4:
+                    return lDetails.TransactionID <= 0 && lDetails.Amount >= pRule.ReplaceValue3;
+                case 5:
+                case 6:
+                    return lDetails.TransactionID <= 0 && lDetails.CountChargedProducts >= pRule.ReplaceValue1;
+                default:
+                    return lDetails.TransactionID <= 0 && lDetails.CountChargedProducts >= 1;
+            }
+        }
+
+        /// <summary>Charges the free line of each rule that applies to the tab; returns the lines charged.</summary>
+        public static List<SdhTransaction> ChargePosRateRule(PosRateRulesStruct pArgs)
+        {
+            List<SdhTransaction> lCharged = new List<SdhTransaction>();
+            foreach (SdlPOSRateRules lRule in pArgs.PosRateRules ?? new List<SdlPOSRateRules>())
+            {
+                if (lRule.ProductID <= 0 || !PosRateRuleValid(lRule, pArgs))
+                {
+                    continue;
+                }
+                SdhProduct lProduct = SdlCache.GetProduct(lRule.ProductID);
+                SdhTransaction lTran = new SdhTransaction(TransactionTypes.Sale);
+                lTran.PosTabID = pArgs.PosTabID;
+                lTran.ProductID = lRule.ProductID;
+                lTran.CategoryID = lProduct == null ? -1 : lProduct.ProductTypeID;
+                lTran.Comments = (lProduct == null ? "" : lProduct.Description) + " (" + lRule.Description + ")";
+                lTran.Quantity = 1;
+                lTran.Amount = 0;
+                lTran.POSRateRuleID = lRule.POSRateRuleID;
+                lTran.POSRateRuleLinkID = lRule.POSRateRuleLinkID;
+                lTran.PosRateRuleApplied = true;
+                lTran.POSTerminalID = pArgs.TerminalNo;
+                if (lTran.SaveNew(-1, -1, lRule.ProductID, -1, true, pArgs.ActiveUserID))
+                {
+                    lCharged.Add(lTran);
+                }
+            }
+            return lCharged;
+        }
+    }
+
+    /// <summary>A modifier rule (SdlModifierRules): a discount on a product's modifiers on some weekdays and hours.</summary>
+    public partial class SdlModifierRules
+    {
+        public int ModifierRuleLinkID;
+        public int ModifierRuleID;
+        public int ProductID;
+        public string WeekDays = "";
+        public string ValueFrom = "";
+        public string ValueTo = "";
+        public decimal ReplaceValueY;
+        public bool IsActive;
+
+        public static List<SdlModifierRules> LoadAll(int pModifierRuleID, bool pInclInActive)
+        {
+            return PosDb.Rows("SELECT ModifierRuleLinkID, ModifierRuleID, ProductID, WeekDays, ValueFrom, ValueTo, ReplaceValueY, IsActive FROM SdlModifierRules WITH (NOLOCK) WHERE 1=1" +
+                              (pModifierRuleID > 0 ? " AND ModifierRuleID=" + pModifierRuleID.ToString() : "") + (pInclInActive ? "" : " AND IsActive=" + DatabaseHandler.SQLBoolean(true)),
+                (D, R) => new SdlModifierRules()
+                {
+                    ModifierRuleLinkID = D.SQLGetId(R, 0), ModifierRuleID = D.SQLGetId(R, 1), ProductID = D.SQLGetId(R, 2), WeekDays = D.SQLGetString(R, 3),
+                    ValueFrom = D.SQLGetString(R, 4), ValueTo = D.SQLGetString(R, 5), ReplaceValueY = D.SQLGetDecimal(R, 6), IsActive = D.SQLGetBoolean(R, 7)
+                });
+        }
+    }
+}

@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SBase;
+using SdlUtils.Enums;
+
+namespace SdlUtils
+{
+    /// <summary>An invoice (SdInvoices) and the transactions on it (SxInvoiceTransaction; SdTransactions.InvoiceID).</summary>
+    public partial class SdhInvoice
+    {
+        public int InvoiceID = -1;
+        public int AccountID = -1;
+        public string Comments = "";
+        public decimal Amount;
+        public bool IsCancelled;
+        public DateTime DateCreated;
+        public string BuyerAddress = "";
+        public string BuyerLPONumber = "";
+        public string BuyerRegName = "";
+        public string BuyerTaxAccName = "";
+        public string BuyerTPIN = "";
+        public List<SdhTransaction> Transactions = new List<SdhTransaction>();
+
+        public SdhInvoice()
+        {
+        }
+
+        public SdhInvoice(int pInvoiceID)
+        {
+            Load(pInvoiceID);
+        }
+
+        /// <summary>Loads the invoice with its transactions; false where there is none.</summary>
+        public bool Load(int pInvoiceID)
+        {
+            var lRow = PosDb.Rows("SELECT InvoiceID, AccountID, Comments, Amount, IsCancelled, DateCreated, BuyerAddress, BuyerLPONumber, BuyerRegName, BuyerTaxAccName, BuyerTPIN FROM SdInvoices WHERE InvoiceID=" + pInvoiceID.ToString(),
+                (D, R) => new object[] { D.SQLGetId(R, 0), R.IsDBNull(1) ? -1 : D.SQLGetId(R, 1), D.SQLGetString(R, 2), D.SQLGetDecimal(R, 3), D.SQLGetBoolean(R, 4), D.SQLGetDateTime(R, 5),
+                                         D.SQLGetString(R, 6), D.SQLGetString(R, 7), D.SQLGetString(R, 8), D.SQLGetString(R, 9), D.SQLGetString(R, 10) }).FirstOrDefault();
+            if (lRow == null)
+            {
+                return false;
+            }
+            InvoiceID = (int)lRow[0];
+            AccountID = (int)lRow[1];
+            Comments = (string)lRow[2];
+            Amount = (decimal)lRow[3];
+            IsCancelled = (bool)lRow[4];
+            DateCreated = (DateTime)lRow[5];
+            BuyerAddress = (string)lRow[6];
+            BuyerLPONumber = (string)lRow[7];
+            BuyerRegName = (string)lRow[8];
+            BuyerTaxAccName = (string)lRow[9];
+            BuyerTPIN = (string)lRow[10];
+            Transactions = new SdhTransaction().LoadTransactions(" WHERE TransactionID IN (SELECT X.TransactionID FROM SxInvoiceTransaction X WHERE X.InvoiceID=" + InvoiceID.ToString() +
+                                                                 " AND X.IsCancelled=" + DatabaseHandler.SQLBoolean(false) + ") ORDER BY DateCreated");
+            return true;
+        }
+
+        /// <summary>Adds transactions (not cancelled, not on another standing invoice) to the invoice.</summary>
+        public void AddTransactions(List<int> pTransactionIDs)
+        {
+            foreach (int lID in pTransactionIDs)
+            {
+                if (Transactions.Any(T => T.TransactionID == lID) || SdhTransaction.IsInvoiced(lID))
+                {
+                    continue;
+                }
+                SdhTransaction lTran = new SdhTransaction();
+                if (lTran.Load(lID) && lTran.Cancel_TransactionID <= 0)
+                {
+                    Transactions.Add(lTran);
+                }
+            }
+        }
+
+        /// <summary>Saves a new invoice for its transactions; false (with the reason) where there is nothing to invoice.</summary>
+        public bool SaveInvoice(int pActiveUserID, out string pMessage)
+        {
+            pMessage = "";
+            if (Transactions.Count <= 0)
+            {
+                pMessage = "There are no transactions to invoice";
+                return false;
+            }
+            if (AccountID > 0 && SdlAccount.CreditLimitExceeded(AccountID, 0))
+            {
+                pMessage = "The account's credit limit is exceeded";
+                return false;
+            }
+            try
+            {
+                InvoiceID = SdlSequence.GetNextValue("SdInvoices");
+                Amount = Transactions.Sum(T => T.Amount);
+                DateCreated = DateTime.Now;
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand("INSERT INTO SdInvoices (InvoiceID, AccountID, Comments, Amount, IsCancelled, DateCreated, UserID, BuyerAddress, BuyerLPONumber, BuyerRegName, BuyerTaxAccName, BuyerTPIN) " +
+                                      "VALUES (@InvoiceID, @AccountID, @Comments, @Amount, @IsCancelled, @DateCreated, @UserID, @BuyerAddress, @BuyerLPONumber, @BuyerRegName, @BuyerTaxAccName, @BuyerTPIN)", null);
+                    lDb.AddParameter("@InvoiceID", DbType.Int32, InvoiceID, ParameterDirection.Input);
+                    lDb.AddParameter("@AccountID", DbType.Int32, AccountID > 0 ? (object)AccountID : null, ParameterDirection.Input);
+                    lDb.AddParameter("@Comments", DbType.String, Comments ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@Amount", DbType.Decimal, Amount, ParameterDirection.Input);
+                    lDb.AddParameter("@IsCancelled", DbType.Boolean, false, ParameterDirection.Input);
+                    lDb.AddParameter("@DateCreated", DbType.DateTime, DateCreated, ParameterDirection.Input);
+                    lDb.AddParameter("@UserID", DbType.Int32, pActiveUserID, ParameterDirection.Input);
+                    lDb.AddParameter("@BuyerAddress", DbType.String, BuyerAddress ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@BuyerLPONumber", DbType.String, BuyerLPONumber ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@BuyerRegName", DbType.String, BuyerRegName ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@BuyerTaxAccName", DbType.String, BuyerTaxAccName ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@BuyerTPIN", DbType.String, BuyerTPIN ?? "", ParameterDirection.Input);
+                    lDb.ExecuteNonQuery();
+                }
+                foreach (SdhTransaction lTran in Transactions)
+                {
+                    PosDb.Execute("INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, IsCancelled) VALUES (" + InvoiceID + ", " + lTran.TransactionID + ", " + DatabaseHandler.SQLBoolean(false) + ")");
+                    lTran.InvoiceID = InvoiceID;
+                }
+                PosDb.Execute("UPDATE SdTransactions SET InvoiceID=" + InvoiceID + (AccountID > 0 ? ", AccountID=" + AccountID + ", IsCashSale=" + DatabaseHandler.SQLBoolean(false) : "") +
+                              " WHERE TransactionID IN (" + String.Join(",", Transactions.Select(T => T.TransactionID.ToString()).ToArray()) + ")");
+                SdlActivityLog.AddActivity("Invoice " + InvoiceID + " created : " + Comments, ActivityCategory.Transactions, InvoiceID, pActiveUserID);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
+                pMessage = ex.Message;
+                return false;
+            }
+        }
+
+        /// <summary>Cancels an invoice: its transactions are free to invoice again (logged unless pSilent).</summary>
+        public bool VoidInvoice(int pInvoiceID, string pReason, int pActiveUserID, bool pSilent)
+        {
+            if (pInvoiceID <= 0)
+            {
+                return false;
+            }
+            PosDb.Execute("UPDATE SxInvoiceTransaction SET IsCancelled=" + DatabaseHandler.SQLBoolean(true) + " WHERE InvoiceID=" + pInvoiceID);
+            PosDb.Execute("UPDATE SdTransactions SET InvoiceID=NULL WHERE InvoiceID=" + pInvoiceID);
+            bool lDone = PosDb.Execute("UPDATE SdInvoices SET IsCancelled=" + DatabaseHandler.SQLBoolean(true) + ", CancelReason=" + Utils.SQLString(pReason, false) + " WHERE InvoiceID=" + pInvoiceID) > 0;
+            if (!pSilent)
+            {
+                SdlActivityLog.AddActivity("Invoice " + pInvoiceID + " cancelled : " + pReason, ActivityCategory.Transactions, pInvoiceID, pActiveUserID);
+            }
+            IsCancelled = lDone || IsCancelled;
+            return lDone;
+        }
+    }
+}

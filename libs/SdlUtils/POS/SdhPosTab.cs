@@ -1,0 +1,402 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Data.SqlTypes;
+using System.Linq;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SBase;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
+
+namespace SdlUtils
+{
+    /// <summary>A POS tab (table) of SdPosTabs: its name, covers, waiter, the guest/account it is for, and its state.</summary>
+    public partial class SdhPosTab
+    {
+        #region Fields
+
+        public int PosTabID;
+        public string Name;
+        public int Covers;
+        public int UserID;
+        public string UserDisplayName;
+        public bool Closed;
+        public DateTime Closed_Date;
+        public int Closed_UserID;
+        public DateTime DateCreated;
+        public List<int> SeparatorIndexes;
+        public int ExternalReservationID;
+        public int ExternalAccountID;
+        public int ExternalResContactID;
+        public int ExternalResAccountID;
+        public int AccountID;
+        public int ContactID;
+        public List<int> Rooms;
+        public int HeldByUserID;
+        public string OpenTerminalID;
+        public string BuyerAddress;
+        public string BuyerLPONumber;
+        public string BuyerRegName;
+        public string BuyerTaxAccName;
+        public string BuyerTPIN;
+
+        #endregion
+
+        const string kColumns = "PosTabID,Name,Covers,UserID,Closed,Closed_Date,Closed_UserID,DateCreated,SeparatorIndexes,ExternalReservationID,ExternalAccountID," +
+                                "ExternalResContactID,ExternalResAccountID,AccountID,ContactID,Rooms,HeldByUserID,OpenTerminalID,BuyerAddress,BuyerLPONumber,BuyerRegName,BuyerTaxAccName,BuyerTPIN";
+
+        public SdhPosTab()
+        {
+            Initialise();
+        }
+
+        /// <summary>Empties the tab for a new one.</summary>
+        public void Initialise()
+        {
+            PosTabID = UserID = Closed_UserID = ExternalReservationID = ExternalAccountID = ExternalResContactID = ExternalResAccountID = AccountID = ContactID = HeldByUserID = -1;
+            Name = UserDisplayName = OpenTerminalID = BuyerAddress = BuyerLPONumber = BuyerRegName = BuyerTaxAccName = BuyerTPIN = "";
+            Covers = 1;
+            Closed = false;
+            Closed_Date = SqlDateTime.MinValue.Value;
+            DateCreated = DateTime.Now;
+            SeparatorIndexes = new List<int>();
+            Rooms = new List<int>();
+        }
+
+        #region Load
+
+        /// <summary>Loads the tab; false where there is none.</summary>
+        public bool Load(int pPosTabID)
+        {
+            List<SdhPosTab> lTabs = loadTabs("WHERE PosTabID=" + pPosTabID.ToString());
+            if (lTabs.Count <= 0)
+            {
+                return false;
+            }
+            SdhPosTab lTab = lTabs[0];
+            foreach (System.Reflection.FieldInfo lField in typeof(SdhPosTab).GetFields())
+            {
+                lField.SetValue(this, lField.GetValue(lTab));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Open tabs (pClosed false) or closed tabs closed (or, by pByCreated, created) from pFrom up to pTo; of one waiter where pUserID is above 0.
+        /// </summary>
+        public static List<SdhPosTab> LoadPosTabs(bool pClosed, bool pByCreated, DateTime pFrom, DateTime pTo, int pUserID)
+        {
+            string lWhere = "WHERE Closed=" + DatabaseHandler.SQLBoolean(pClosed);
+            if (pClosed)
+            {
+                string lDate = pByCreated ? "DateCreated" : "Closed_Date";
+                lWhere += " AND " + lDate + ">='" + pFrom.ToString("yyyy-MM-dd HH:mm:ss") + "' AND " + lDate + "<'" + pTo.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+            }
+            if (pUserID > 0)
+            {
+                lWhere += " AND UserID=" + pUserID.ToString();
+            }
+            return loadTabs(lWhere + " ORDER BY Name");
+        }
+
+        static List<SdhPosTab> loadTabs(string pWhere)
+        {
+            List<SdhPosTab> lList = new List<SdhPosTab>();
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("SELECT " + kColumns + " FROM SdPosTabs WITH (NOLOCK) " + pWhere, null);
+                using (DbDataReader lReader = lDb.ExecuteReader())
+                {
+                    while (lReader.Read())
+                    {
+                        int i = 0;
+                        SdhPosTab lTab = new SdhPosTab();
+                        lTab.PosTabID = lDb.SQLGetId(lReader, i++);
+                        lTab.Name = lDb.SQLGetString(lReader, i++);
+                        lTab.Covers = lDb.SQLGetId(lReader, i++);
+                        lTab.UserID = lDb.SQLGetId(lReader, i++);
+                        lTab.Closed = lDb.SQLGetBoolean(lReader, i++);
+                        lTab.Closed_Date = lDb.SQLGetDateTime(lReader, i++);
+                        lTab.Closed_UserID = getId(lDb, lReader, i++);
+                        lTab.DateCreated = lDb.SQLGetDateTime(lReader, i++);
+                        lTab.SeparatorIndexes = toList(lDb.SQLGetString(lReader, i++));
+                        lTab.ExternalReservationID = getId(lDb, lReader, i++);
+                        lTab.ExternalAccountID = getId(lDb, lReader, i++);
+                        lTab.ExternalResContactID = getId(lDb, lReader, i++);
+                        lTab.ExternalResAccountID = getId(lDb, lReader, i++);
+                        lTab.AccountID = getId(lDb, lReader, i++);
+                        lTab.ContactID = getId(lDb, lReader, i++);
+                        lTab.Rooms = toList(lDb.SQLGetString(lReader, i++));
+                        lTab.HeldByUserID = getId(lDb, lReader, i++);
+                        lTab.OpenTerminalID = lDb.SQLGetString(lReader, i++);
+                        lTab.BuyerAddress = lDb.SQLGetString(lReader, i++);
+                        lTab.BuyerLPONumber = lDb.SQLGetString(lReader, i++);
+                        lTab.BuyerRegName = lDb.SQLGetString(lReader, i++);
+                        lTab.BuyerTaxAccName = lDb.SQLGetString(lReader, i++);
+                        lTab.BuyerTPIN = lDb.SQLGetString(lReader, i++);
+                        lTab.UserDisplayName = SdlCache.UserDisplayName(lTab.UserID);
+                        lList.Add(lTab);
+                    }
+                }
+            }
+            return lList;
+        }
+
+        static int getId(IDatabase pDb, DbDataReader pReader, int pIndex)
+        {
+            return pReader.IsDBNull(pIndex) ? -1 : pDb.SQLGetId(pReader, pIndex);
+        }
+
+        static List<int> toList(string pCSV)
+        {
+            return String.IsNullOrEmpty(pCSV) ? new List<int>() : pCSV.Split(',').Select(Int32.Parse).ToList();
+        }
+
+        static string toCSV(List<int> pList)
+        {
+            return pList == null ? "" : String.Join(",", pList.Select(I => I.ToString()).ToArray());
+        }
+
+        /// <summary>The tab's name.</summary>
+        public static string GetName(int pPosTabID)
+        {
+            SdhPosTab lTab = new SdhPosTab();
+            return lTab.Load(pPosTabID) ? lTab.Name : "";
+        }
+
+        /// <summary>The user holding the tab (its waiter where nobody holds it).</summary>
+        public static int GetHeldByUserID(int pPosTabID)
+        {
+            SdhPosTab lTab = new SdhPosTab();
+            if (!lTab.Load(pPosTabID))
+            {
+                return -1;
+            }
+            return lTab.HeldByUserID > 0 ? lTab.HeldByUserID : lTab.UserID;
+        }
+
+        /// <summary>True where an open line of the tab is in a plate-controlled category.</summary>
+        public static bool PosTabHasPlateControlItem(int pPosTabID)
+        {
+            return Utils.CountRows("SdTransactions", "WHERE PosTabID=" + pPosTabID.ToString() + " AND Cancel_TransactionID IS NULL AND CategoryID IN " +
+                                   "(SELECT ProductTypeID FROM SdlProductTypes WHERE PlateControl=" + DatabaseHandler.SQLBoolean(true) + ")") > 0;
+        }
+
+        #endregion
+
+        #region Save
+
+        /// <summary>Saves the tab (a new one gets its ID); returns { saved, PosTabID }.</summary>
+        public List<object> Save()
+        {
+            bool lNew = PosTabID <= 0;
+            if (lNew)
+            {
+                PosTabID = SdlSequence.GetNextValue("SdPosTabs");
+                DateCreated = DateTime.Now;
+            }
+            string[] lColumns = kColumns.Split(',');
+            string lSQL = lNew ? "INSERT INTO SdPosTabs (" + kColumns + ") VALUES (" + String.Join(",", lColumns.Select(C => "@" + C).ToArray()) + ")"
+                               : "UPDATE SdPosTabs SET " + String.Join(",", lColumns.Skip(1).Select(C => C + "=@" + C).ToArray()) + " WHERE PosTabID=@PosTabID";
+            try
+            {
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand(lSQL, null);
+                    lDb.AddParameter("@PosTabID", DbType.Int32, PosTabID, ParameterDirection.Input);
+                    lDb.AddParameter("@Name", DbType.String, Name ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@Covers", DbType.Int32, Covers, ParameterDirection.Input);
+                    lDb.AddParameter("@UserID", DbType.Int32, idValue(UserID), ParameterDirection.Input);
+                    lDb.AddParameter("@Closed", DbType.Boolean, Closed, ParameterDirection.Input);
+                    lDb.AddParameter("@Closed_Date", DbType.DateTime, Closed_Date <= SqlDateTime.MinValue.Value ? null : (object)Closed_Date, ParameterDirection.Input);
+                    lDb.AddParameter("@Closed_UserID", DbType.Int32, idValue(Closed_UserID), ParameterDirection.Input);
+                    lDb.AddParameter("@DateCreated", DbType.DateTime, DateCreated, ParameterDirection.Input);
+                    lDb.AddParameter("@SeparatorIndexes", DbType.String, toCSV(SeparatorIndexes), ParameterDirection.Input);
+                    lDb.AddParameter("@ExternalReservationID", DbType.Int32, idValue(ExternalReservationID), ParameterDirection.Input);
+                    lDb.AddParameter("@ExternalAccountID", DbType.Int32, idValue(ExternalAccountID), ParameterDirection.Input);
+                    lDb.AddParameter("@ExternalResContactID", DbType.Int32, idValue(ExternalResContactID), ParameterDirection.Input);
+                    lDb.AddParameter("@ExternalResAccountID", DbType.Int32, idValue(ExternalResAccountID), ParameterDirection.Input);
+                    lDb.AddParameter("@AccountID", DbType.Int32, idValue(AccountID), ParameterDirection.Input);
+                    lDb.AddParameter("@ContactID", DbType.Int32, idValue(ContactID), ParameterDirection.Input);
+                    lDb.AddParameter("@Rooms", DbType.String, toCSV(Rooms), ParameterDirection.Input);
+                    lDb.AddParameter("@HeldByUserID", DbType.Int32, idValue(HeldByUserID), ParameterDirection.Input);
+                    lDb.AddParameter("@OpenTerminalID", DbType.String, OpenTerminalID ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@BuyerAddress", DbType.String, BuyerAddress ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@BuyerLPONumber", DbType.String, BuyerLPONumber ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@BuyerRegName", DbType.String, BuyerRegName ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@BuyerTaxAccName", DbType.String, BuyerTaxAccName ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@BuyerTPIN", DbType.String, BuyerTPIN ?? "", ParameterDirection.Input);
+                    bool lSaved = lDb.ExecuteNonQuery() == 1;
+                    return new List<object>() { lSaved, PosTabID };
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
+                throw new Exception("Could not save the POS table", ex);
+            }
+        }
+
+        static object idValue(int pID)
+        {
+            return pID > 0 ? (object)pID : null;
+        }
+
+        /// <summary>Closes the tab; an open tab that still has a balance to pay may not close unless pForce.</summary>
+        public static bool CloseTable(int pPosTabID, int pActiveUserID, bool pForce)
+        {
+            SdhPosTab lTab = new SdhPosTab();
+            if (!lTab.Load(pPosTabID) || lTab.Closed)
+            {
+                return false;
+            }
+            if (!pForce && lTab.ExternalReservationID <= 0 && lTab.ExternalAccountID <= 0)
+            {
+                decimal lBalance = 0;
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand("SELECT SUM(Amount) FROM SdTransactions WHERE PosTabID=" + pPosTabID.ToString() + " AND Cancel_TransactionID IS NULL " +
+                                      "AND ReservationID IS NULL AND Conf_ReservationID IS NULL AND AccountID IS NULL", null);
+                    using (DbDataReader lReader = lDb.ExecuteReader())
+                    {
+                        if (lReader.Read())
+                        {
+                            lBalance = lDb.SQLGetDecimal(lReader, 0);
+                        }
+                    }
+                }
+                if (lBalance > 0)
+                {
+                    return false;
+                }
+            }
+            lTab.Closed = true;
+            lTab.Closed_Date = DateTime.Now;
+            lTab.Closed_UserID = pActiveUserID;
+            lTab.HeldByUserID = -1;
+            return (bool)lTab.Save()[0];
+        }
+
+        /// <summary>Takes or releases the hold of a user on the tab.</summary>
+        public static void UpdateHeldByUserID(int pPosTabID, bool pTakeHold, int pActiveUserID)
+        {
+            try
+            {
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand("UPDATE SdPosTabs SET HeldByUserID=" + (pTakeHold ? SdlBase.SdlDB.SQLSetIdStr(pActiveUserID) : "NULL") + " WHERE PosTabID=" + pPosTabID.ToString(), null);
+                    lDb.ExecuteNonQuery();
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
+            }
+        }
+
+        #endregion
+
+        #region Reservations
+
+        /// <summary>
+        /// The in-house reservations a tab may be charged to: each checked-in (and, where the venue allows, checked-out) reservation
+        /// not blocked from the POS, with its guest and, where not blocked, its other account.
+        /// </summary>
+        public static List<ReserTagInfo> LoadInHouseReservations()
+        {
+            List<ReserTagInfo> lList = new List<ReserTagInfo>();
+            string lContacts = SdlCache.GetSharedTableName("SdContacts");
+            string lAccounts = SdlCache.GetSharedTableName("SdAccounts");
+            string lSQL = "SELECT R.ReservationID, R.IsConference, ISNULL(P.Name,''), R.DateArrival, R.DateDepart, R.ContactID, ISNULL(C.Firstname,''), ISNULL(C.Lastname,''), " +
+                          "C.BlockFromPOS, R.Other_AccountID, ISNULL(A.Name,''), A.BlockPOS " +
+                          "FROM SdReservations R LEFT JOIN SdlProducts P ON P.ProductID=R.ProductID LEFT JOIN " + lContacts + " C ON C.ContactID=R.ContactID " +
+                          "LEFT JOIN " + lAccounts + " A ON A.AccountID=R.Other_AccountID " +
+                          "WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R.POSBlock=" + DatabaseHandler.SQLBoolean(false) + " AND R.IsTentative=" + DatabaseHandler.SQLBoolean(false) +
+                          " AND (R.ReservationStatusID=" + ((int)ResStatus.CheckedIn).ToString() +
+                          (SdlCache.ActiveVenue.ActiveOutsInPOS ? " OR R.ReservationStatusID=" + ((int)ResStatus.CheckedOut).ToString() : "") + ") ORDER BY P.Name, R.ReservationID";
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand(lSQL, null);
+                using (DbDataReader lReader = lDb.ExecuteReader())
+                {
+                    while (lReader.Read())
+                    {
+                        ReserTagInfo lGuest = new ReserTagInfo()
+                        {
+                            ResID = lDb.SQLGetId(lReader, 0),
+                            IsConference = lDb.SQLGetBoolean(lReader, 1),
+                            Room = lDb.SQLGetBoolean(lReader, 1) ? "Conference" : lDb.SQLGetString(lReader, 2),
+                            Arrival = lDb.SQLGetDateTime(lReader, 3),
+                            Departure = lDb.SQLGetDateTime(lReader, 4),
+                            ContactID = lDb.SQLGetId(lReader, 5),
+                            AccountID = -1,
+                            Name = (lDb.SQLGetString(lReader, 6) + " " + lDb.SQLGetString(lReader, 7)).Trim()
+                        };
+                        if (!lDb.SQLGetBoolean(lReader, 8))
+                        {
+                            lList.Add(lGuest);
+                        }
+                        if (lDb.SQLGetId(lReader, 9) > 0 && !lDb.SQLGetBoolean(lReader, 11))
+                        {
+                            lList.Add(new ReserTagInfo()
+                            {
+                                ResID = lGuest.ResID, IsConference = lGuest.IsConference, Room = lGuest.Room, Arrival = lGuest.Arrival, Departure = lGuest.Departure,
+                                ContactID = -1, AccountID = lDb.SQLGetId(lReader, 9), Name = lDb.SQLGetString(lReader, 10)
+                            });
+                        }
+                    }
+                }
+            }
+            return lList;
+        }
+
+        /// <summary>
+        /// The products pre-charged to a reservation (of one account or contact where given) that the POS has not processed yet.
+        /// </summary>
+        public static List<ReservationProductDetails> GetResUnProcessedProducts(int pReservationID, int pAccountID, int pContactID)
+        {
+            List<ReservationProductDetails> lList = new List<ReservationProductDetails>();
+            string lSQL = "SELECT T.TransactionID, T.ReservationID, T.AccountID, T.ContactID, T.ProductID, ISNULL(P.Name,''), T.Quantity, T.Amount, T.IsPOSPrinted, " +
+                          "(SELECT PT.BlockPOS FROM SdlProductTypes PT WHERE PT.ProductTypeID=P.ProductTypeID) " +
+                          "FROM SdTransactions T LEFT JOIN SdlProducts P ON P.ProductID=T.ProductID " +
+                          "WHERE T.ReservationID=" + pReservationID.ToString() + " AND T.Cancel_TransactionID IS NULL AND T.ProductID IS NOT NULL AND T.PosTabID IS NULL " +
+                          "AND T.IsPOSPrinted=" + DatabaseHandler.SQLBoolean(false);
+            if (pAccountID > 0)
+            {
+                lSQL += " AND T.AccountID=" + pAccountID.ToString();
+            }
+            else if (pContactID > 0)
+            {
+                lSQL += " AND (T.ContactID=" + pContactID.ToString() + " OR T.ContactID IS NULL)";
+            }
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand(lSQL + " ORDER BY T.DateCreated", null);
+                using (DbDataReader lReader = lDb.ExecuteReader())
+                {
+                    while (lReader.Read())
+                    {
+                        lList.Add(new ReservationProductDetails()
+                        {
+                            TransactionID = lDb.SQLGetId(lReader, 0),
+                            ReservationID = lDb.SQLGetId(lReader, 1),
+                            AccountID = getId(lDb, lReader, 2),
+                            ContactID = getId(lDb, lReader, 3),
+                            ProductID = lDb.SQLGetId(lReader, 4),
+                            ProductName = lDb.SQLGetString(lReader, 5),
+                            Quantity = lDb.SQLGetId(lReader, 6),
+                            Amount = lDb.SQLGetDecimal(lReader, 7),
+                            IsPOSPrinted = lDb.SQLGetBoolean(lReader, 8),
+                            BlockPOS = lDb.SQLGetBoolean(lReader, 9)
+                        });
+                    }
+                }
+            }
+            return lList;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,536 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Data.SqlTypes;
+using System.Linq;
+using System.Reflection;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SBase;
+using SdlUtils.Enums;
+
+namespace SdlUtils
+{
+    /// <summary>
+    /// One line of SdTransactions: a sale, payment, expense or payout, on a POS tab, a reservation or an account.
+    /// The public fields are the columns (Conf_ReservationID is held as ConfResID); an ID of 0 or less is stored as NULL.
+    /// </summary>
+    public partial class SdhTransaction
+    {
+        #region Columns
+
+        public int TransactionID;
+        public int PosTabID;
+        public int ProductID;
+        public int CategoryID;
+        public int SubCategoryID;
+        public int ReservationID;
+        public int ConfResID;
+        public int AccountID;
+        public int ContactID;
+        public int Room_ProductID;
+        public int UserID;
+        public int ChargedByUserID;
+        public int LevyID;
+        public int LevySource_TransactionID;
+        public int Modifier_TransactionID;
+        public int ModifierExpenseTranID;
+        public int POSRateRuleID;
+        public int POSRateRuleLinkID;
+        public int PaymentTypeID;
+        public int ExpenseTypeID;
+        public int Cancel_TransactionID;
+        public int InvoiceID;
+        public int MonthEndID;
+        public int SalesReconID;
+        public int Pastel_ExportID;
+        public int RecipeCredit_TransactionID;
+        public int PaymentDeviceID;
+        public int Tip_UserID;
+        public int Tip_AccountID;
+        public int PackageID;
+        public int RateNameID;
+        public int StorageAreaID;
+        public int Tax1ID;
+        public int ModifierRuleID;
+        public int OriginalReservationID;
+        public int SalesDepartmentID;
+        public short Quantity;
+        public decimal Amount;
+        public decimal AmountInclLevies;
+        public decimal UnitPrice;
+        public decimal Tax1;
+        public double Tax1Perc;
+        public decimal CostPrice;
+        public decimal PromotionalValue;
+        public decimal CashChangeAmount;
+        public string Comments;
+        public string POSComment;
+        public string ProcessMessage;
+        public string PayoutReason;
+        public string ReturnedReason;
+        public string TaxLabel;
+        public string POSTerminalID;
+        public string TerminalID;
+        public string CreditCardReference;
+        public string Barcode;
+        public bool IsPOSPrinted;
+        public bool IsPOSDouble;
+        public bool HasBeenPlated;
+        public bool PosRateRuleApplied;
+        public bool IsTransferred;
+        public bool IsPrePaid;
+        public bool StockUpdated;
+        public bool IsStockProcessed;
+        public bool StockExcluded;
+        public bool IsCashSale;
+        public bool IsExpense;
+        public bool IsLongStay;
+        public bool ConsumedIndicator;
+        public DateTime DateCreated;
+        public DateTime DateEffective;
+        public DateTime ReturnedDate;
+        public ReturnedTypes ReturnedType;
+
+        /// <summary>The ingredients of a recipe line left out (SdTransactions.RecipeExclusions, a list of product IDs).</summary>
+        public List<int> RecipeExclusions;
+
+        /// <summary>The kind of line; not stored, it follows from the payment/expense columns.</summary>
+        public TransactionTypes TransactionType;
+
+        #endregion
+
+        /// <summary>What UpdateID changes.</summary>
+        public enum UpdateType
+        {
+            PaymentType = 0,
+            Reservation = 1
+        }
+
+        static readonly FieldInfo[] mColumns = typeof(SdhTransaction).GetFields(BindingFlags.Public | BindingFlags.Instance)
+            .Where(F => F.Name != "TransactionType").ToArray();
+
+        static string columnName(FieldInfo pField)
+        {
+            return pField.Name == "ConfResID" ? "Conf_ReservationID" : pField.Name;
+        }
+
+        static readonly string mSelect = "SELECT " + String.Join(",", mColumns.Select(F => "SdTransactions." + columnName(F)).ToArray()) + " FROM SdTransactions ";
+
+        public SdhTransaction()
+        {
+            Initialise(TransactionTypes.Sale);
+        }
+
+        public SdhTransaction(TransactionTypes pType)
+        {
+            Initialise(pType);
+        }
+
+        /// <summary>Empties the line for a new transaction of the given kind.</summary>
+        public void Initialise(TransactionTypes pType)
+        {
+            foreach (FieldInfo lField in mColumns)
+            {
+                if (lField.FieldType == typeof(int))
+                {
+                    lField.SetValue(this, -1);
+                }
+            }
+            Quantity = 1;
+            Amount = AmountInclLevies = UnitPrice = Tax1 = CostPrice = PromotionalValue = CashChangeAmount = 0;
+            Tax1Perc = 0;
+            Comments = POSComment = ProcessMessage = PayoutReason = ReturnedReason = TaxLabel = POSTerminalID = TerminalID = CreditCardReference = Barcode = "";
+            IsPOSPrinted = IsPOSDouble = HasBeenPlated = PosRateRuleApplied = IsTransferred = IsPrePaid = StockUpdated = IsStockProcessed = StockExcluded = IsLongStay = ConsumedIndicator = false;
+            IsCashSale = true;
+            IsExpense = pType == TransactionTypes.Expense;
+            DateCreated = DateEffective = DateTime.Now;
+            ReturnedDate = SqlDateTime.MinValue.Value;
+            ReturnedType = ReturnedTypes.None;
+            RecipeExclusions = new List<int>();
+            TransactionType = pType;
+        }
+
+        #region Load
+
+        /// <summary>Loads one line; false where there is none.</summary>
+        public bool Load(int pTransactionID)
+        {
+            List<SdhTransaction> lList = LoadTransactions(" WHERE SdTransactions.TransactionID=" + pTransactionID.ToString());
+            if (lList.Count <= 0)
+            {
+                return false;
+            }
+            copyFrom(lList[0]);
+            return true;
+        }
+
+        /// <summary>The lines that a WHERE clause (with its keyword, and any ORDER BY) selects.</summary>
+        public List<SdhTransaction> LoadTransactions(string pWhere, int pTimeout = 30)
+        {
+            List<SdhTransaction> lList = new List<SdhTransaction>();
+            try
+            {
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand(mSelect + pWhere, null);
+                    lDb.SetCommandTimeout(pTimeout);
+                    using (DbDataReader lReader = lDb.ExecuteReader())
+                    {
+                        while (lReader.Read())
+                        {
+                            SdhTransaction lTran = new SdhTransaction(TransactionType);
+                            for (int i = 0; i < mColumns.Length; i++)
+                            {
+                                lTran.setColumn(mColumns[i], lDb, lReader, i);
+                            }
+                            lTran.TransactionType = lTran.PaymentTypeID > 0 ? (lTran.PaymentTypeID == (int)PaymentTypes.Payout ? TransactionTypes.Payout : TransactionTypes.EPayment)
+                                                  : lTran.ExpenseTypeID > 0 ? TransactionTypes.Expense : TransactionTypes.Sale;
+                            lList.Add(lTran);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
+                throw new Exception("Could not load transactions", ex);
+            }
+            return lList;
+        }
+
+        void setColumn(FieldInfo pField, IDatabase pDb, DbDataReader pReader, int pIndex)
+        {
+            Type lType = pField.FieldType;
+            object lValue;
+            if (lType == typeof(int))
+            {
+                lValue = pReader.IsDBNull(pIndex) ? -1 : pDb.SQLGetId(pReader, pIndex);
+            }
+            else if (lType == typeof(short))
+            {
+                lValue = pReader.IsDBNull(pIndex) ? (short)0 : Convert.ToInt16(pReader.GetValue(pIndex));
+            }
+            else if (lType == typeof(decimal))
+            {
+                lValue = pDb.SQLGetDecimal(pReader, pIndex);
+            }
+            else if (lType == typeof(double))
+            {
+                lValue = pReader.IsDBNull(pIndex) ? 0.0 : Convert.ToDouble(pReader.GetValue(pIndex));
+            }
+            else if (lType == typeof(string))
+            {
+                lValue = pDb.SQLGetString(pReader, pIndex);
+            }
+            else if (lType == typeof(bool))
+            {
+                lValue = pDb.SQLGetBoolean(pReader, pIndex);
+            }
+            else if (lType == typeof(DateTime))
+            {
+                lValue = pReader.IsDBNull(pIndex) ? SqlDateTime.MinValue.Value : pDb.SQLGetDateTime(pReader, pIndex);
+            }
+            else if (lType == typeof(ReturnedTypes))
+            {
+                lValue = pReader.IsDBNull(pIndex) ? ReturnedTypes.None : (ReturnedTypes)Convert.ToByte(pReader.GetValue(pIndex));
+            }
+            else
+            {
+                string lText = pDb.SQLGetString(pReader, pIndex);
+                lValue = lText.Length > 0 ? lText.Split(',').Select(Int32.Parse).ToList() : new List<int>();
+            }
+            pField.SetValue(this, lValue);
+        }
+
+        void copyFrom(SdhTransaction pOther)
+        {
+            foreach (FieldInfo lField in mColumns)
+            {
+                lField.SetValue(this, lField.GetValue(pOther));
+            }
+            TransactionType = pOther.TransactionType;
+        }
+
+        #endregion
+
+        #region Save
+
+        /// <summary>
+        /// Saves the line as a new transaction of the active user; the account, reservation, product and payment type are
+        /// set from the arguments where given (above 0).
+        /// </summary>
+        public bool SaveNew(int pAccountID, int pResID, int pProductID, int pPaymentID, bool pIsCashSale, int pActiveUserID)
+        {
+            if (pAccountID > 0)
+            {
+                AccountID = pAccountID;
+            }
+            if (pResID > 0)
+            {
+                ReservationID = pResID;
+            }
+            if (pProductID > 0)
+            {
+                ProductID = pProductID;
+            }
+            if (pPaymentID > 0)
+            {
+                PaymentTypeID = pPaymentID;
+            }
+            IsCashSale = pIsCashSale;
+            UserID = pActiveUserID;
+            if (UnitPrice == 0 && Quantity != 0)
+            {
+                UnitPrice = Amount / Quantity;
+            }
+            DateCreated = DateTime.Now;
+            TransactionID = SdlSequence.GetNextValue("SdTransactions");
+            try
+            {
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand("INSERT INTO SdTransactions (" + String.Join(",", mColumns.Select(F => columnName(F)).ToArray()) + ") VALUES (" +
+                                      String.Join(",", mColumns.Select(F => "@" + F.Name).ToArray()) + ")", null);
+                    addParameters(lDb);
+                    return lDb.ExecuteNonQuery() == 1;
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
+                throw new Exception("Could not save the transaction", ex);
+            }
+        }
+
+        /// <summary>Saves a refund (an expense line that pays money back) as a new transaction.</summary>
+        public bool SaveNewRefund(int pAccountID, int pResID, int pProductID, int pPaymentID, bool pIsCashSale, int pActiveUserID)
+        {
+            IsExpense = true;
+            if (Amount > 0)
+            {
+                Amount = -Amount;
+            }
+            return SaveNew(pAccountID, pResID, pProductID, pPaymentID, pIsCashSale, pActiveUserID);
+        }
+
+        /// <summary>Writes the line's columns back and logs the change with its reason.</summary>
+        public bool EditTransaction(string pReason, int pActiveUserID, bool pLogOnly = false, int pSupervisorUserID = -1)
+        {
+            try
+            {
+                int lRows;
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand("UPDATE SdTransactions SET " + String.Join(",", mColumns.Where(F => F.Name != "TransactionID").Select(F => columnName(F) + "=@" + F.Name).ToArray()) +
+                                      " WHERE TransactionID=@TransactionID", null);
+                    addParameters(lDb);
+                    lRows = lDb.ExecuteNonQuery();
+                }
+                if (lRows > 0)
+                {
+                    SdlActivityLog.AddActivity("Transaction " + TransactionID + " edited" + (pReason ?? "") + (pSupervisorUserID > 0 ? " (supervisor " + SdlUsers.getUserFirstLastName(pSupervisorUserID) + ")" : ""),
+                                               ActivityCategory.Transactions, TransactionID, pActiveUserID);
+                }
+                return lRows > 0;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
+                throw new Exception("Could not edit the transaction", ex);
+            }
+        }
+
+        /// <summary>
+        /// Cancels the line: a reversing line is saved, and each of the two names the other in Cancel_TransactionID,
+        /// so that neither counts any more.
+        /// </summary>
+        public bool CancelTransaction(string pReason, int pActiveUserID, int pSupervisorUserID = -1)
+        {
+            if (TransactionID <= 0 || Cancel_TransactionID > 0)
+            {
+                return false;
+            }
+            SdhTransaction lReverse = new SdhTransaction(TransactionType);
+            lReverse.copyFrom(this);
+            lReverse.Amount = -Amount;
+            lReverse.AmountInclLevies = -AmountInclLevies;
+            lReverse.Tax1 = -Tax1;
+            lReverse.Quantity = (short)-Quantity;
+            lReverse.Comments = "Cancelled : " + Comments + " - " + pReason;
+            lReverse.Cancel_TransactionID = TransactionID;
+            lReverse.IsPOSPrinted = true;
+            if (!lReverse.SaveNew(-1, -1, -1, -1, IsCashSale, pSupervisorUserID > 0 ? pSupervisorUserID : pActiveUserID))
+            {
+                return false;
+            }
+            Cancel_TransactionID = lReverse.TransactionID;
+            return EditTransaction(" - Cancelled : " + pReason, pActiveUserID, false, pSupervisorUserID);
+        }
+
+        void addParameters(IDatabase pDb)
+        {
+            foreach (FieldInfo lField in mColumns)
+            {
+                object lValue = lField.GetValue(this);
+                DbType lType = DbType.String;
+                if (lField.FieldType == typeof(int))
+                {
+                    lType = DbType.Int32;
+                    lValue = (int)lValue > 0 ? lValue : null;
+                }
+                else if (lField.FieldType == typeof(short))
+                {
+                    lType = DbType.Int16;
+                }
+                else if (lField.FieldType == typeof(decimal))
+                {
+                    lType = DbType.Decimal;
+                }
+                else if (lField.FieldType == typeof(double))
+                {
+                    lType = DbType.Double;
+                }
+                else if (lField.FieldType == typeof(bool))
+                {
+                    lType = DbType.Boolean;
+                }
+                else if (lField.FieldType == typeof(DateTime))
+                {
+                    lType = DbType.DateTime;
+                    lValue = (DateTime)lValue <= SqlDateTime.MinValue.Value ? null : lValue;
+                }
+                else if (lField.FieldType == typeof(ReturnedTypes))
+                {
+                    lType = DbType.Int16;
+                    lValue = (short)(byte)lValue;
+                }
+                else if (lField.FieldType == typeof(List<int>))
+                {
+                    List<int> lList = (List<int>)lValue;
+                    lValue = lList == null ? "" : String.Join(",", lList.Select(I => I.ToString()).ToArray());
+                }
+                pDb.AddParameter("@" + lField.Name, lType, lValue, ParameterDirection.Input);
+            }
+        }
+
+        #endregion
+
+        #region Static changes
+
+        /// <summary>Marks the tab's lines as printed at the POS (only the lines without a product where pNonProductOnly).</summary>
+        public static void UpdatePOSPrinted(int pPosTabID, bool pNonProductOnly)
+        {
+            execute("UPDATE SdTransactions SET IsPOSPrinted=" + DatabaseHandler.SQLBoolean(true) + " WHERE PosTabID=" + pPosTabID.ToString() +
+                    " AND Cancel_TransactionID IS NULL" + (pNonProductOnly ? " AND ProductID IS NULL" : ""));
+        }
+
+        /// <summary>Moves lines to another tab.</summary>
+        public static bool TransferPOSTrans(List<int> pTransIDs, int pPosTabID, int pActiveUserID, int pSupervisorUserID)
+        {
+            if (pTransIDs == null || pTransIDs.Count <= 0 || pPosTabID <= 0)
+            {
+                return false;
+            }
+            bool lDone = execute("UPDATE SdTransactions SET PosTabID=" + pPosTabID.ToString() + " WHERE TransactionID IN (" + idList(pTransIDs) + ")") > 0;
+            SdlActivityLog.AddActivity("Transactions " + idList(pTransIDs) + " moved to table " + pPosTabID, ActivityCategory.POS, pPosTabID, pSupervisorUserID > 0 ? pSupervisorUserID : pActiveUserID);
+            return lDone;
+        }
+
+        /// <summary>Allocates lines to a reservation's guest or account (pCloseType "Acc" or "Conf" is the terminal they land on).</summary>
+        public static bool TransferPOSTrans(List<int> pTransIDs, int pContactID, int pAccountID, int pResID, int pActiveUserID, bool pIsPrePaid, int pPackageID, string pCloseType)
+        {
+            if (pTransIDs == null || pTransIDs.Count <= 0)
+            {
+                return false;
+            }
+            bool lConf = pCloseType == "Conf";
+            return execute("UPDATE SdTransactions SET " + (lConf ? "Conf_ReservationID" : "ReservationID") + "=" + SdlBase.SdlDB.SQLSetIdStr(pResID) +
+                           ",AccountID=" + SdlBase.SdlDB.SQLSetIdStr(pAccountID) + ",ContactID=" + SdlBase.SdlDB.SQLSetIdStr(pContactID) +
+                           ",PackageID=" + SdlBase.SdlDB.SQLSetIdStr(pPackageID) + ",IsPrePaid=" + DatabaseHandler.SQLBoolean(pIsPrePaid) +
+                           ",IsCashSale=" + DatabaseHandler.SQLBoolean(false) + ",TerminalID=" + Utils.SQLString(pCloseType, false) +
+                           ",Originator_UserID=" + pActiveUserID.ToString() + " WHERE TransactionID IN (" + idList(pTransIDs) + ")") > 0;
+        }
+
+        /// <summary>Allocates lines to an account.</summary>
+        public static bool TransferToAccount(List<int> pTransIDs, int pAccountID, int pActiveUserID, bool pIsPrePaid, bool pIsConference, int pPackageID, string pCloseType)
+        {
+            return TransferPOSTrans(pTransIDs, -1, pAccountID, -1, pActiveUserID, pIsPrePaid, pPackageID, pCloseType);
+        }
+
+        /// <summary>Allocates one line to a reservation.</summary>
+        public static bool TransferToReservation(int pTransID, int pResID, int pActiveUserID, int pPackageID)
+        {
+            return TransferPOSTrans(new List<int>() { pTransID }, -1, -1, pResID, pActiveUserID, false, pPackageID, "Acc");
+        }
+
+        /// <summary>Moves every open line of one tab to another and closes the first.</summary>
+        public static bool CombinePOSTables(int pOldTabID, int pNewTabID, int pActiveUserID)
+        {
+            if (pOldTabID <= 0 || pNewTabID <= 0 || pOldTabID == pNewTabID)
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET PosTabID=" + pNewTabID.ToString() + " WHERE PosTabID=" + pOldTabID.ToString() + " AND Cancel_TransactionID IS NULL");
+            return SdhPosTab.CloseTable(pOldTabID, pActiveUserID, false);
+        }
+
+        /// <summary>Cancels the lines charged with a modifier line (ModifierExpenseTranID) and returns them.</summary>
+        public static List<SdhTransaction> CancelModifierExpenseTransaction(int pTransactionID, string pReason, int pActiveUserID)
+        {
+            List<SdhTransaction> lList = new SdhTransaction().LoadTransactions(" WHERE Cancel_TransactionID IS NULL AND ModifierExpenseTranID=" + pTransactionID.ToString());
+            foreach (SdhTransaction lTran in lList)
+            {
+                lTran.CancelTransaction(pReason, pActiveUserID);
+            }
+            return lList;
+        }
+
+        /// <summary>True where the line is on an invoice that stands.</summary>
+        public static bool IsInvoiced(int pTransactionID)
+        {
+            return Utils.CountRows("SxInvoiceTransaction", "WHERE TransactionID=" + pTransactionID.ToString() + " AND IsCancelled=" + DatabaseHandler.SQLBoolean(false)) > 0;
+        }
+
+        /// <summary>Changes one linked ID of a line.</summary>
+        public static bool UpdateID(UpdateType pType, int pTransactionID, int pID, int pOriginalReservationID)
+        {
+            string lSet = pType == UpdateType.PaymentType ? "PaymentTypeID=" + SdlBase.SdlDB.SQLSetIdStr(pID)
+                                                          : "ReservationID=" + SdlBase.SdlDB.SQLSetIdStr(pID) + ",OriginalReservationID=" + SdlBase.SdlDB.SQLSetIdStr(pOriginalReservationID);
+            return execute("UPDATE SdTransactions SET " + lSet + " WHERE TransactionID=" + pTransactionID.ToString()) > 0;
+        }
+
+        /// <summary>Adds a gratuity (expense 26) for the waiter of a payment.</summary>
+        public static bool AddGratuity(SdhTransaction pPayment, decimal pAmount)
+        {
+            SdhTransaction lTip = new SdhTransaction(TransactionTypes.Expense);
+            lTip.ExpenseTypeID = 26;
+            lTip.Comments = SdlCache.GetExpenseTypeDescription(26);
+            lTip.Amount = pAmount;
+            lTip.PosTabID = pPayment.PosTabID;
+            lTip.POSTerminalID = pPayment.POSTerminalID;
+            lTip.PaymentDeviceID = pPayment.PaymentDeviceID;
+            lTip.CreditCardReference = pPayment.CreditCardReference;
+            lTip.Tip_UserID = pPayment.UserID;
+            lTip.IsPOSPrinted = true;
+            return lTip.SaveNew(-1, -1, -1, -1, true, pPayment.UserID);
+        }
+
+        static string idList(List<int> pIDs)
+        {
+            return String.Join(",", pIDs.Select(I => I.ToString()).ToArray());
+        }
+
+        static int execute(string pSQL)
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand(pSQL, null);
+                return lDb.ExecuteNonQuery();
+            }
+        }
+
+        #endregion
+    }
+}
