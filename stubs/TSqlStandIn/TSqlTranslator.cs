@@ -186,8 +186,8 @@ namespace TSqlStandIn
         static List<Token> rewrite(List<Token> pTokens)
         {
             List<Token> lOut = new List<Token>();
-            Token lFirst = significant(pTokens).FirstOrDefault();
-            bool lDefinition = lFirst != null && (lFirst.Is("CREATE") || lFirst.Is("ALTER"));
+            List<Token> lWords = significant(pTokens).ToList();
+            bool lDefinition = Enumerable.Range(1, Math.Max(0, lWords.Count - 1)).Any(i => lWords[i].Is("TABLE") && (lWords[i - 1].Is("CREATE") || lWords[i - 1].Is("ALTER")));
             for (int i = 0; i < pTokens.Count; i++)
             {
                 Token t = pTokens[i];

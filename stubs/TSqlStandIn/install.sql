@@ -74,3 +74,7 @@ CREATE OR REPLACE FUNCTION sp_refreshview(p_view text) RETURNS void LANGUAGE plp
 BEGIN
   EXECUTE format('CREATE OR REPLACE VIEW %I AS %s', lower(p_view), pg_get_viewdef(lower(p_view)::regclass));
 END $$;
+
+-- OBJECT_ID: the object's id, NULL where there is none (schema prefix and brackets dropped).
+CREATE OR REPLACE FUNCTION object_id(p_name text, p_type text DEFAULT NULL) RETURNS oid LANGUAGE sql STABLE AS $$
+  SELECT to_regclass(lower(replace(replace(regexp_replace(p_name, '^.*\.', ''), '[', ''), ']', '')))::oid $$;
