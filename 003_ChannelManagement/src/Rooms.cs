@@ -9,14 +9,14 @@ using static ChannelManagement.ChannelManagementStructs;
 using static ChannelManagement.Classes.WebRoomType;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
-using static SPMS2CRS.SdlImage;
+using ImageStruct = SPMS2CRS.SdlImage.ImageStruct;
 using SPMS2CRS;
 
 namespace ChannelManagement
 {
     public class Rooms
     {
-        private VenueChannelInfo mVenueChannelInfo;
+        private SPMS2CRS.VenueChannelInfo mVenueChannelInfo;
         private int mVenueID;
         private int mChannelID;
         private int mChannelPropertyID;
@@ -253,7 +253,7 @@ namespace ChannelManagement
 
                             if (vData.Uploaded)
                             {
-                                SdlRoom vSdlRoom = mWebRooms.FirstOrDefault(R => R.ProductID == vData.ProductID);
+                                vSdlRoom = mWebRooms.FirstOrDefault(R => R.ProductID == vData.ProductID);
 
 
                                 if (vSdlRoom != null && vSdlRoom.ProductID > 0)
@@ -284,7 +284,7 @@ namespace ChannelManagement
                             }
                             else if (vData.ProductID > 0)
                             {
-                                SdlRoom vSdlRoom = mWebRooms.FirstOrDefault(R => R.ProductID == vData.ProductID);
+                                vSdlRoom = mWebRooms.FirstOrDefault(R => R.ProductID == vData.ProductID);
 
 
                                 if (vSdlRoom != null && vSdlRoom.ProductID > 0)
@@ -595,7 +595,7 @@ namespace ChannelManagement
                             foreach (ImageStruct img in vImages)
                             {
                                 if (img.TagID == itm.TagID)
-                                    switch (img.TagFieldName)
+                                    switch (img.ImageFieldName)
                                     {
                                         case "Image1":
                                             vImage1 = SdlUtils.SdlImage.Map(img);

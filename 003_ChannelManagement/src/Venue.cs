@@ -7,10 +7,13 @@ using SBase;
 using SPMS2CRS;
 using SdlUtils;
 using SdlUtils.Structs;
+using SdlAttractions = SdlUtils.SdlAttractions;
+using SdlImage = SdlUtils.SdlImage;
+using SdlRestaurant = SdlUtils.SdlRestaurant;
 
 namespace ChannelManagement
 {
-    public class ChannelManagementStructs
+    public partial class ChannelManagementStructs
     {
         public ChannelManagementStructs()
         {

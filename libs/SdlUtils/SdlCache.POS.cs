@@ -19,6 +19,7 @@ namespace SdlUtils
         public static List<SdlUser> Users
         {
             get { return getItem("Users", SdlUsers.LoadAll); }
+            set { setItem("Users", value); }
         }
 
         public static List<AccountsStruct> Accounts

@@ -6,10 +6,10 @@ using System.IO;
 using System.Linq;
 using SBase;
 using ChannelManagement.Classes;
-using ChannelManagementStructs;
+using static ChannelManagement.ChannelManagementStructs;
 using SdlUtils.Structs;
 
-using SPMS2CRS.SdlDB;
+using static SPMS2CRS.SdlDB;
 using SdlUtils;
 using SdlUtils.Enums;
 using PropertyInfoStruct = SPMS2CRS.SdlDB.PropertyInfoStruct;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ChannelManagement.Classes;
-using ChannelManagementStructs;
+using static ChannelManagement.ChannelManagementStructs;
 using SBase;
 using SdlUtils;
 using SdlUtils.Structs;
@@ -16,7 +16,7 @@ namespace ChannelManagement.Channels
     {
         #region Data Members
 
-        VenueChannelInfo mVenueChannelInfo;
+        SPMS2CRS.VenueChannelInfo mVenueChannelInfo;
         int mVenueID;
         int mChannelID;
 
@@ -132,7 +132,7 @@ namespace ChannelManagement.Channels
 
         #region Upload
 
-        public static ResponseStruct UploadSpecials(List<SemperActiveSpecial> pSpecials, int pVenueID, int pChannelID, int pActiveUserID)
+        public static ResponseStruct UploadSpecials(List<LordaliaActiveSpecial> pSpecials, int pVenueID, int pChannelID, int pActiveUserID)
         {
             ResponseStruct O = new ResponseStruct { Result = true, MessageText = "Specials uploaded successfully !" };
 
@@ -144,7 +144,7 @@ namespace ChannelManagement.Channels
                 Products products = new Products(pVenueID, pChannelID, -1);
                 SdlProduct[] SPMSProducts = Products.LoadProductsFromWeb(pVenueID);
 
-                foreach (SemperActiveSpecial S in pSpecials)
+                foreach (LordaliaActiveSpecial S in pSpecials)
                 {
                     SdlChannelVenueSpecial special = new SdlChannelVenueSpecial
                     {
@@ -1153,9 +1153,9 @@ namespace ChannelManagement.Channels
             return Rval;
         }
 
-        public static List<SemperActiveSpecial> GetActiveSpecials(int pVenueID)
+        public static List<LordaliaActiveSpecial> GetActiveSpecials(int pVenueID)
         {
-            List<SemperActiveSpecial> O = new List<SemperActiveSpecial>();
+            List<LordaliaActiveSpecial> O = new List<LordaliaActiveSpecial>();
 
             try
             {
@@ -1165,7 +1165,7 @@ namespace ChannelManagement.Channels
                 {
                     foreach (SdlChannelVenueSpecial S in Specials)
                     {
-                        SemperActiveSpecial special = new SemperActiveSpecial
+                        LordaliaActiveSpecial special = new LordaliaActiveSpecial
                         {
                             SpecialID = S.SpecialID,
                             Description = S.Description,

@@ -3,9 +3,9 @@ using System;
 namespace ChannelManagement.Classes
 {
 	/// <summary>
-	/// This is for the bare bones of GarletorLanguage
+	/// This is for the bare bones of SdlLanguage
 	/// </summary>
-	public class GarletorLanguage
+	public class SdlLanguage
 	{
         public int LanguageID { get; set; }
         public String Name { get; set; }
@@ -13,9 +13,9 @@ namespace ChannelManagement.Classes
         public String Alpha3Code { get; set; }
         public string AirbnbLocale { get; set; }
 
-        public static GarletorLanguage Map(SPMS2CRS.GarletorLanguage pLanguage)
+        public static SdlLanguage Map(SPMS2CRS.SdlLanguage pLanguage)
         {
-            return new GarletorLanguage
+            return new SdlLanguage
             {
                 Alpha2Code = pLanguage.Alpha2Code,
                 Alpha3Code = pLanguage.Alpha3Code,
@@ -25,9 +25,9 @@ namespace ChannelManagement.Classes
             };
         }
 
-        public static SPMS2CRS.GarletorLanguage Map(GarletorLanguage pLanguage)
+        public static SPMS2CRS.SdlLanguage Map(SdlLanguage pLanguage)
         {
-            return new SPMS2CRS.GarletorLanguage
+            return new SPMS2CRS.SdlLanguage
             {
                 Alpha2Code = pLanguage.Alpha2Code,
                 Alpha3Code = pLanguage.Alpha3Code,

@@ -1,7 +1,7 @@
 using SdlUtils;
 using System;
 using System.Drawing;
-using ALVOVIK2CRS;
+using SPMS2CRS;
 
 namespace ChannelManagement.Classes
 
@@ -135,7 +135,7 @@ namespace ChannelManagement.Classes
         public string MobileNo { get; set; }
         public string Emails { get; set; }
 
-        public static SdlChannel Map(ALVOVIK2CRS.SdlChannel pChannel)
+        public static SdlChannel Map(SPMS2CRS.SdlChannel pChannel)
         {
             return new SdlChannel()
             {
@@ -262,9 +262,9 @@ namespace ChannelManagement.Classes
             };
         }
 
-        public static ALVOVIK2CRS.SdlChannel Map(SdlChannel pChannel)
+        public static SPMS2CRS.SdlChannel Map(SdlChannel pChannel)
         {
-            return new ALVOVIK2CRS.SdlChannel()
+            return new SPMS2CRS.SdlChannel()
             {
                 AdminCell = pChannel.AdminCell,
                 AdminEmail = pChannel.AdminEmail,

@@ -80,7 +80,7 @@ namespace ChannelManagement.Classes
             public int RateNameID;
             public string RateCode;
 
-            public static VenueChannelRatesStruct Map(ALVOVIK2CRS.VenueChannelRatesStruct pVenueChannelRatesStruct)
+            public static VenueChannelRatesStruct Map(SPMS2CRS.VenueChannelRatesStruct pVenueChannelRatesStruct)
             {
                 return new VenueChannelRatesStruct()
                 {
@@ -92,9 +92,9 @@ namespace ChannelManagement.Classes
                 };
             }
 
-            public static ALVOVIK2CRS.VenueChannelRatesStruct Map(VenueChannelRatesStruct pVenueChannelRatesStruct)
+            public static SPMS2CRS.VenueChannelRatesStruct Map(VenueChannelRatesStruct pVenueChannelRatesStruct)
             {
-                return new ALVOVIK2CRS.VenueChannelRatesStruct()
+                return new SPMS2CRS.VenueChannelRatesStruct()
                 {
                     ChannelID = pVenueChannelRatesStruct.ChannelID,
                     RateCode = pVenueChannelRatesStruct.RateCode,
@@ -105,7 +105,7 @@ namespace ChannelManagement.Classes
             }
         }
 
-        public static SdlVenueChannel Map(ALVOVIK2CRS.SdlVenueChannel pVenueChannel)
+        public static SdlVenueChannel Map(SPMS2CRS.SdlVenueChannel pVenueChannel)
         {
             SdlVenueChannel oResult = new SdlVenueChannel()
             {
@@ -148,9 +148,9 @@ namespace ChannelManagement.Classes
             return oResult;
         }
 
-        public static ALVOVIK2CRS.SdlVenueChannel Map(SdlVenueChannel pVenueChannel)
+        public static SPMS2CRS.SdlVenueChannel Map(SdlVenueChannel pVenueChannel)
         {
-            ALVOVIK2CRS.SdlVenueChannel oResult = new ALVOVIK2CRS.SdlVenueChannel()
+            SPMS2CRS.SdlVenueChannel oResult = new SPMS2CRS.SdlVenueChannel()
             {
                 AcceptedContract = pVenueChannel.AcceptedContract,
                 ChannelID = pVenueChannel.ChannelID,
@@ -187,7 +187,7 @@ namespace ChannelManagement.Classes
                 MobileNo = pVenueChannel.MobileNo,
                 Emails = pVenueChannel.Emails
             };
-            oResult.Rates = new List<ALVOVIK2CRS.VenueChannelRatesStruct>();
+            oResult.Rates = new List<SPMS2CRS.VenueChannelRatesStruct>();
             if (!SdlUtils.SdlCache.ListIsNullOrEmpty(pVenueChannel.Rates))
             {
                 for (int i = 0; i < pVenueChannel.Rates.Count; i++)

@@ -1,0 +1,131 @@
+using System;
+using System.Collections;
+using System.Drawing;
+
+namespace SPMS2CRS
+{
+    /// <summary>A venue as the hub holds it (SdVenues): its profile, policies, status colours, website and Google Hotels settings.</summary>
+    [Serializable]
+    public partial class SdlVenue
+    {
+        public int VenueID { get; set; }
+        public int Rooms { get; set; }
+        public string Name { get; set; }
+        public string Groupname1 { get; set; }
+        public string Groupname2 { get; set; }
+        public string Groupname3 { get; set; }
+        public string PostalAddress { get; set; }
+        public string PostalProv { get; set; }
+        public string PostalCode { get; set; }
+        public string PostalCity { get; set; }
+        public int PostalCountryID { get; set; }
+        public string PhysicalAddress { get; set; }
+        public string PhysicalProv { get; set; }
+        public string PhysicalCode { get; set; }
+        public string PhysicalCity { get; set; }
+        public int PhysicalCountryID { get; set; }
+        public string AdminLastname { get; set; }
+        public string Child1Text { get; set; }
+        public string Child2Text { get; set; }
+        public string Child3Text { get; set; }
+        public string TechicalLastname { get; set; }
+        public string TechicalFirstname { get; set; }
+        public string TechicalCell { get; set; }
+        public string TechicalTell { get; set; }
+        public string TechicalFax { get; set; }
+        public string TechicalEmail { get; set; }
+        public float CommPerc { get; set; }
+        public decimal CommAmount { get; set; }
+        public decimal CommMontlyAmount { get; set; }
+        public int CommCurrency { get; set; }
+        public int CommAuthorised { get; set; }
+        public ArrayList Location { get; set; }
+        public string VenueType { get; set; }
+        public decimal SinglesFrom { get; set; }
+        public decimal DormsFrom { get; set; }
+        public decimal SharingFrom { get; set; }
+        public int StarGrading { get; set; }
+        public bool UseTax { get; set; }
+        public float TaxPercentage { get; set; }
+        public string AdminFirstname { get; set; }
+        public string AfterHoursCell { get; set; }
+        public string AdminCell { get; set; }
+        public string AdminTell { get; set; }
+        public string AdminFax { get; set; }
+        public string AdminEmail { get; set; }
+        public string Website { get; set; }
+        public string ChildPolicy { get; set; }
+        public int MaxGuests { get; set; }
+        public string WebDescriptionShort { get; set; }
+        public string TermsAndConditions { get; set; }
+        public string Attractions { get; set; }
+        public string EventsAcivities { get; set; }
+        public string LanguagesSpoken { get; set; }
+        public string TimeArrive { get; set; }
+        public string TimeDepart { get; set; }
+        public string Directions { get; set; }
+        public string WebCancellationPolicy { get; set; }
+        public string DistFromAirport { get; set; }
+        public string AirportName { get; set; }
+        public double Longitude { get; set; }
+        public double Latitude { get; set; }
+        public bool EnforceModeOfTravel { get; set; }
+        public bool EnforceBusinessSource { get; set; }
+        public string ProvisionalStatusFontColour { get; set; }
+        public string ProvisionalStatusFillColour { get; set; }
+        public string ConfirmedStatusFontColour { get; set; }
+        public string ConfirmedStatusFillColour { get; set; }
+        public string InHouseStatusFontColour { get; set; }
+        public string InHouseStatusFillColour { get; set; }
+        public string CheckedOutStatusFontColour { get; set; }
+        public string CheckedOutStatusFillColour { get; set; }
+        public string ActiveOutStatusFontColour { get; set; }
+        public string ActiveOutStatusFillColour { get; set; }
+        public ArrayList FacilitiesProvided { get; set; }
+        public string WebCancellationPolicy2 { get; set; }
+        public bool GuestIdentification { get; set; }
+        public bool InformArrivalTime { get; set; }
+        public bool Renovation { get; set; }
+        public DateTime RenovationFrom { get; set; }
+        public DateTime RenovationTo { get; set; }
+        public bool PayBeforeStay { get; set; }
+        public bool SecurityDeposit { get; set; }
+        public decimal SecurityDepositAmount { get; set; }
+        public bool TattooRestriction { get; set; }
+        public string PetsPolicy { get; set; }
+        public string ChildPolicy2 { get; set; }
+        public bool HasRestaurant { get; set; }
+        public string AirportCode { get; set; }
+        public decimal TransportPrice { get; set; }
+        public decimal BreakfastPrice { get; set; }
+        public string JourneyTime { get; set; }
+        public bool TransportArranged { get; set; }
+        public string TransportType { get; set; }
+        public bool SaveCancelAsNoShow { get; set; }
+        public string GoogleMapsPin { get; set; }
+        public bool GoogleHotelActivated { get; set; }
+        public string GoogleHotelPropertyName { get; set; }
+        public bool GoogleHotelLinked { get; set; }
+        public ArrayList ExtWebsites { get; set; }
+        public bool SetIntCatTaxed { get; set; }
+        public bool SendGuestConfirmationSMS { get; set; }
+        public bool SendVenueConfirmationSMS { get; set; }
+        public string SMSConfNumbers { get; set; }
+        public Bitmap LogoImage { get; set; }
+        public bool EnforceTelNo { get; set; }
+        public bool EnforceMobileNo { get; set; }
+        public bool EnforceAddress { get; set; }
+        public bool EnforceNationality { get; set; }
+        public bool EnforceIDPassport { get; set; }
+        public bool ShowModeOfTravel { get; set; }
+        public bool ShowBusinessSource { get; set; }
+        public bool ShowTelNo { get; set; }
+        public bool ShowMobileNo { get; set; }
+        public bool ShowAddress { get; set; }
+        public bool ShowNationality { get; set; }
+        public bool ShowIDPassport { get; set; }
+        public bool ShowAvailability { get; set; }
+        public bool AllowPayLater { get; set; }
+        public bool DisplayUnitsLeft { get; set; }
+    }
+}

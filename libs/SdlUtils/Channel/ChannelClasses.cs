@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Drawing;
+using System.IO;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SBase;
+
+namespace SdlUtils
+{
+    /// <summary>The channels that the code treats apart, by their channel IDs on the hub.</summary>
+    public partial class Bookings_Manager
+    {
+        public const int BOOKING_COM_ID = 84;
+        public const int AIRBNB_ID = 545;
+    }
+
+    /// <summary>A fee policy of a channel property (SdFeePolicies): a charge Booking.com shows (city tax, cleaning, …).</summary>
+    public partial class SdlFeePolicies
+    {
+        public int FeePolicyID;
+        public int ChannelPropertyID;
+        public string Code = "";
+        public string Description = "";
+        public decimal Amount;
+        public string ChargeFrequency = "";
+        public string Condition = "";
+        public string Coverage = "";
+        public string PolicyType = "";
+        public string Reserve = "";
+        public string Type = "";
+
+        /// <summary>The fee policies of a channel property.</summary>
+        public static List<SdlFeePolicies> LoadAll(int pChannelPropertyID)
+        {
+            List<SdlFeePolicies> lPolicies = new List<SdlFeePolicies>();
+            try
+            {
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand("SELECT FeePolicyID, ChannelPropertyID, Code, Description, Amount, ChargeFrequency, Condition, Coverage, PolicyType, Reserve, Type " +
+                                      "FROM SdFeePolicies WITH (NOLOCK) WHERE ChannelPropertyID=" + pChannelPropertyID + " ORDER BY Code", null);
+                    using (DbDataReader lReader = lDb.ExecuteReader())
+                    {
+                        while (lReader.Read())
+                        {
+                            int i = 0;
+                            lPolicies.Add(new SdlFeePolicies()
+                            {
+                                FeePolicyID = lDb.SQLGetId(lReader, i++), ChannelPropertyID = lDb.SQLGetId(lReader, i++), Code = lDb.SQLGetString(lReader, i++),
+                                Description = lDb.SQLGetString(lReader, i++), Amount = lDb.SQLGetDecimal(lReader, i++), ChargeFrequency = lDb.SQLGetString(lReader, i++),
+                                Condition = lDb.SQLGetString(lReader, i++), Coverage = lDb.SQLGetString(lReader, i++), PolicyType = lDb.SQLGetString(lReader, i++),
+                                Reserve = lDb.SQLGetString(lReader, i++), Type = lDb.SQLGetString(lReader, i++)
+                            });
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
+                throw new Exception("Could not load fee policies", ex);
+            }
+            return lPolicies;
+        }
+    }
+
+    /// <summary>The venue's restaurant as the channels list it.</summary>
+    public partial class SdlRestaurant
+    {
+        public string Name = "";
+        public string CuisineType = "";
+        public string Description = "";
+        public bool ReservationsRequired;
+
+        public static SdlRestaurant Map(SPMS2CRS.SdlRestaurant pRestaurant)
+        {
+            return new SdlRestaurant() { Name = pRestaurant.Name, CuisineType = pRestaurant.CuisineType, Description = pRestaurant.Description, ReservationsRequired = pRestaurant.ReservationsRequired };
+        }
+
+        public static SPMS2CRS.SdlRestaurant Map(SdlRestaurant pRestaurant, int pVenueID)
+        {
+            return new SPMS2CRS.SdlRestaurant() { VenueID = pVenueID, Name = pRestaurant.Name, CuisineType = pRestaurant.CuisineType, Description = pRestaurant.Description, ReservationsRequired = pRestaurant.ReservationsRequired };
+        }
+    }
+
+    /// <summary>An attraction near the venue.</summary>
+    public partial class SdlAttractions
+    {
+        public int VenueID;
+        public string Name = "";
+        public string Distance = "";
+
+        public static SPMS2CRS.SdlAttractions Map(SdlAttractions pAttraction)
+        {
+            return new SPMS2CRS.SdlAttractions() { VenueID = pAttraction.VenueID, Name = pAttraction.Name, Distance = pAttraction.Distance };
+        }
+    }
+
+    /// <summary>The user texts of the program, by key.</summary>
+    public static partial class SdlResources
+    {
+        static readonly Dictionary<string, string> mChannelTexts = new Dictionary<string, string>()
+        {
+            { "strResult", "Result" },
+            { "strResUpdateSucc", "Reservations updated successfully." },
+            { "strNotRemVen", "Venue information was not removed from the internet." },
+            { "strVenInfoRem", "Venue information removed from the internet." },
+            { "strRestartServ", "Please restart the Lordalia service." }
+        };
+
+        public static string getValue(string pKey)
+        {
+            string lText;
+            return mChannelTexts.TryGetValue(pKey, out lText) ? lText : pKey;
+        }
+    }
+
+    public partial class SdhReservation
+    {
+        /// <summary>Clears the CRS (channel hub) IDs of the reservations (those a WHERE clause picks, all where it is empty).</summary>
+        public static void ResetCRSIDs(string pWhere)
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("UPDATE SdReservations SET CRSID=NULL " + pWhere, null);
+                lDb.ExecuteNonQuery();
+            }
+        }
+    }
+
+    /// <summary>Conversions the channel screens use for images and colours.</summary>
+    public static partial class ExtensionMethods
+    {
+        /// <summary>The picture as base-64 PNG text (null where there is none).</summary>
+        public static string ToBase64String(this Bitmap pImage)
+        {
+            return pImage == null ? null : Convert.ToBase64String(SdlImage.ToBytes(pImage));
+        }
+
+        /// <summary>The picture that base-64 text holds (null where the text is empty).</summary>
+        public static Bitmap Base64StringToBitmap(this string pText)
+        {
+            return String.IsNullOrEmpty(pText) ? null : SdlImage.ToBitmap(Convert.FromBase64String(pText));
+        }
+
+        public static string ToHtmlColor(Color pColor)
+        {
+            return ColorTranslator.ToHtml(pColor);
+        }
+    }
+}
