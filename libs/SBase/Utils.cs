@@ -5,7 +5,7 @@ using System.IO;
 
 namespace SBase
 {
-    public static class Utils
+    public static partial class Utils
     {
         #region Logging
 

@@ -6,7 +6,7 @@ using DatabaseHandlers.DatabaseInterface;
 namespace SdlUtils
 {
     /// <summary>The venue (property) that the database belongs to: one row of SdVenue.</summary>
-    public class SdlVenueInfo
+    public partial class SdlVenueInfo
     {
         public int VenueID;
         public string Name;
