@@ -88,8 +88,14 @@ namespace TorteBex
             mColumnHeaderRows[mSheet.Name] = lRows;
         }
 
+        /// <summary>The sheet written to.</summary>
+        protected IXLWorksheet ActiveSheet
+        {
+            get { return mSheet; }
+        }
+
         /// <summary>The workbook as the bytes of an .xlsx file.</summary>
-        public byte[] GetAsStreamBytes()
+        public virtual byte[] GetAsStreamBytes()
         {
             using (MemoryStream lStream = new MemoryStream())
             {

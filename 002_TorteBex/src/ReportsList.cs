@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarletorUtils;
-using GarletorUtils.Classes;
-using GarletorUtils.Structs;
-using GarletorUtils.Funcs;
-using GarletorUtils.Enums;
+using SdlUtils;
+//using SdlUtils.Classes;
+using SdlUtils.Structs;
+//using SdlUtils.Funcs;
+using SdlUtils.Enums;
 
 namespace TorteBex
 {
@@ -16,7 +16,7 @@ namespace TorteBex
         /// </summary>
         public static List<ReportInfo> GetReportsList(bool pInclude)
         {
-            GarletorVenueInfo VenueInfo = GarletorCache.ActiveVenueFromDB;
+            SdlVenueInfo VenueInfo = SdlCache.ActiveVenueFromDB;
 
             List<ReportInfo> l_Reports = new List<ReportInfo>();
             ReportInfo l_ReportInfo = new ReportInfo();
@@ -913,7 +913,7 @@ namespace TorteBex
             l_ReportInfo.mHeader = "Reservations";
             l_Reports.Add(l_ReportInfo);
 
-            if (VenueInfo.VenueID == 9098 || GarletorCache.IsSemperPC())
+            if (VenueInfo.VenueID == 9098 || SdlCache.IsSemperPC())
             {
                 l_ReportInfo.mReportID = 127;
                 l_ReportInfo.mName = "Reservations Trial";
@@ -1153,7 +1153,7 @@ namespace TorteBex
             l_ReportInfo.mHeader = "Transactions";
             l_Reports.Add(l_ReportInfo);
 
-            if (VenueInfo.VenueID == 6825 || VenueInfo.VenueID == 9045 || VenueInfo.VenueID == 7045 || VenueInfo.VenueID == 15547 || VenueInfo.VenueID == 15731 || VenueInfo.VenueID == 16072 || VenueInfo.VenueID == 16633 || GarletorCache.IsSemperPC())
+            if (VenueInfo.VenueID == 6825 || VenueInfo.VenueID == 9045 || VenueInfo.VenueID == 7045 || VenueInfo.VenueID == 15547 || VenueInfo.VenueID == 15731 || VenueInfo.VenueID == 16072 || VenueInfo.VenueID == 16633 || SdlCache.IsSemperPC())
             {
                 l_ReportInfo.mReportID = 117;
                 l_ReportInfo.mName = "Booking Status";

@@ -15,11 +15,11 @@ namespace SdlUtils
             get { return getText("CurrencySymbol"); }
         }
 
-        /// <summary>A text column of the venue's SdVenue row ("" where it is empty).</summary>
+        /// <summary>A text column of the venue's SdVenue row ("" where it is empty or the table lacks it).</summary>
         private string getText(string pColumn)
         {
             DataRow lRow = getVenueRow();
-            return lRow == null || lRow[pColumn] == DBNull.Value ? "" : Convert.ToString(lRow[pColumn]).TrimEnd();
+            return lRow == null || !lRow.Table.Columns.Contains(pColumn) || lRow[pColumn] == DBNull.Value ? "" : Convert.ToString(lRow[pColumn]).TrimEnd();
         }
 
         /// <summary>The venue's SdVenue row, read once.</summary>

@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 using TorteBex.ReportConverter;
-using GarletorUtils;
+using SdlUtils;
 using System;
 using System.Collections.Generic;
 using System.Data.OleDb;
@@ -137,7 +137,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 error = "";
                 List<string> segments = new List<string>();
                 List<JObject> objList = new List<JObject>();
-                GarletorAccountingExports.TaxInvoices(false, ref objList, !pSummarise, exportId, exportId, out error, -1);
+                SdlAccountingExports.TaxInvoices(false, ref objList, !pSummarise, exportId, exportId, out error, -1);
 
                 segments.AddRange(from obj in segments
                                   select obj.ToString());
@@ -237,7 +237,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 error = "";
                 segments = new List<string>();
                 objList = new List<JObject>();
-                GarletorAccountingExports.RetainedCredits(false, ref objList, exportId, exportId, out error, -1);
+                SdlAccountingExports.RetainedCredits(false, ref objList, exportId, exportId, out error, -1);
 
                 segments.AddRange(from obj in segments
                            select obj.ToString());
@@ -371,7 +371,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 error = "";
                 segments = new List<string>();
                 objList = new List<JObject>();
-                GarletorAccountingExports.Payments(false, ref objList, exportId, exportId, out error, -1);
+                SdlAccountingExports.Payments(false, ref objList, exportId, exportId, out error, -1);
                 segments.AddRange(from obj in segments
                            select obj.ToString());
 
@@ -417,7 +417,7 @@ namespace TorteBex.Accounting_Close_and_Post
                     {
                         expId = Convert.ToInt32(obj["ExpenseTypeID"]);
                         // if no payment type then its a refund
-                        if (Convert.ToInt32(obj["PaymentTypeID"]) <= 0 && GarletorCache.IsRefund(expId))
+                        if (Convert.ToInt32(obj["PaymentTypeID"]) <= 0 && SdlCache.IsRefund(expId))
                         {
                             mRow++;
                             mCol = 1;
@@ -610,7 +610,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 segments = new List<string>();
                 objList = new List<JObject>();
 
-                GarletorAccountingExports.ExpenseAllocations(false, ref objList, exportId, exportId, out error, -1);
+                SdlAccountingExports.ExpenseAllocations(false, ref objList, exportId, exportId, out error, -1);
 
                 segments.AddRange(from obj in segments
                            select obj.ToString());
@@ -673,7 +673,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 List<JObject> invObj = new List<JObject>();
                 List<string> invSeg = new List<string>();
                 objList = new List<JObject>();
-                GarletorAccountingExports.CreditNotes(false, ref objList, ref invObj, true, exportId, exportId, out error, -1);
+                SdlAccountingExports.CreditNotes(false, ref objList, ref invObj, true, exportId, exportId, out error, -1);
 
                 segments.AddRange(from obj in segments
                            select obj.ToString());
@@ -744,7 +744,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 segments = new List<string>();
                 objList = new List<JObject>();
 
-                GarletorAccountingExports.SupplierInvoices(false, ref objList, exportId, exportId, out error, -1);
+                SdlAccountingExports.SupplierInvoices(false, ref objList, exportId, exportId, out error, -1);
 
                 segments.AddRange(from obj in segments
                            select obj.ToString());

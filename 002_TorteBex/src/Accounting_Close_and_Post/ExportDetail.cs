@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using GarletorUtils;
-using GarletorUtils.Categories;
-using GarletorUtils.DynamicGridView;
-using GarletorUtils.DynamicGridView.FormsUtils;
-using GarletorUtils.Enums;
-using GarletorUtils.GenericUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+//using SdlUtils.Categories;
+//using SdlUtils.DynamicGridView;
+//using SdlUtils.DynamicGridView.FormsUtils;
+using SdlUtils.Enums;
+//using SdlUtils.GenericUtils;
+using SdlUtils.Structs;
 
 using DatabaseHandlers;
 
-using GarletorUtils.DayEndAnalysisClass;
+using static SdlUtils.DayEndAnalysisClass;
 
 namespace TorteBex.Accounting_Close_and_Post
 {
@@ -38,7 +38,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
                 //Report header
                 mExcelView.setRowFontBold(mRow);
-                mExcelView.setCellValue(mRow++, mCol, GarletorCache.ActiveVenue.Name);
+                mExcelView.setCellValue(mRow++, mCol, SdlCache.ActiveVenue.Name);
 
                 //movement space
                 mRow++;

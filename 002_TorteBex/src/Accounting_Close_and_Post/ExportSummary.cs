@@ -3,17 +3,17 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 
-using GarletorUtils;
-using GarletorUtils.Categories;
-using GarletorUtils.DynamicGridView;
-using GarletorUtils.DynamicGridView.FormsUtils;
-using GarletorUtils.Enums;
-using GarletorUtils.GenericUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+//using SdlUtils.Categories;
+//using SdlUtils.DynamicGridView;
+//using SdlUtils.DynamicGridView.FormsUtils;
+using SdlUtils.Enums;
+//using SdlUtils.GenericUtils;
+using SdlUtils.Structs;
 
 using DatabaseHandlers;
 
-using GarletorUtils.DayEndAnalysisClass;
+using static SdlUtils.DayEndAnalysisClass;
 
 namespace TorteBex.Accounting_Close_and_Post
 {

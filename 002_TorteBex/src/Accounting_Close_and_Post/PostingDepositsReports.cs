@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using GarletorUtils;
-using GarletorUtils.DayEndAnalysisClass;
+using SdlUtils;
+using static SdlUtils.DayEndAnalysisClass;
 
 namespace TorteBex.Accounting_Close_and_Post
 {

@@ -19,7 +19,7 @@ namespace TorteBex.Cashup
             computerCashAmount = 0;
             computerPayoutAmount = 0;
 
-            List<GarletorUtils.Structs.UserCashupPayments> userPayments = GarletorUtils.CashupPayments.LoadUserCashPayments(pCashUpID, pIsConsolidated);
+            List<SdlUtils.Structs.UserCashupPayments> userPayments = SdlUtils.CashupPayments.LoadUserCashPayments(pCashUpID, pIsConsolidated);
 
             if (userPayments != null) 
             {

@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
-using GarletorUtils;
+using SdlUtils;
 using System.Linq;
 using TorteBex.ReportConverter;
-using GarletorUtils.CashupManagement;
-using GarletorUtils.Structs;
+using SdlUtils.CashupManagement;
+using SdlUtils.Structs;
 using ClosedXML.Excel;
 using Newtonsoft.Json.Linq;
 using SBase;
-using ClosedXMLHelpers;
+//using ClosedXMLHelpers;
 
 namespace TorteBex.Cashup
 {
@@ -204,7 +204,7 @@ namespace TorteBex.Cashup
 
                            foreach (OtherPayments oth in othpay)
                            {
-                               foreach (GarletorPaymentType paytype in GarletorCache.PaymentTypes)
+                               foreach (SdlPaymentType paytype in SdlCache.PaymentTypes)
                                {
                                    if (oth.PaymentID == paytype.PaymentTypeID && !(oth.Amount).IsZero())
                                    {
@@ -336,7 +336,7 @@ namespace TorteBex.Cashup
                                     {
                                         if (cashupPayment.PaymentTypeID > 0)
                                         {
-                                            foreach (GarletorPaymentType paytype in GarletorCache.PaymentTypes)
+                                            foreach (SdlPaymentType paytype in SdlCache.PaymentTypes)
                                             {
                                                 if (cashupPayment.PaymentTypeID == paytype.PaymentTypeID)
                                                 {
@@ -476,7 +476,7 @@ namespace TorteBex.Cashup
                                 {
                                     if (cashupPayment.PaymentTypeID > 0)
                                     {
-                                        foreach (GarletorPaymentType paytype in GarletorCache.PaymentTypes)
+                                        foreach (SdlPaymentType paytype in SdlCache.PaymentTypes)
                                         {
                                             if (cashupPayment.PaymentTypeID == paytype.PaymentTypeID)
                                             {
@@ -865,7 +865,7 @@ namespace TorteBex.Cashup
                 cashuptemplist = String.Join(",", pCashupIds.ToArray());
             }
 
-            string strSql = "SELECT PaymentTypeID, SUM(Amount), (SELECT Name FROM GarletorPaymentTypes PT WHERE T.PaymentTypeID = PT.PaymentTypeID) FROM SdTransactions T WITH  (NOLOCK) ";
+            string strSql = "SELECT PaymentTypeID, SUM(Amount), (SELECT Name FROM SdlPaymentTypes PT WHERE T.PaymentTypeID = PT.PaymentTypeID) FROM SdTransactions T WITH  (NOLOCK) ";
             if (!pIsSummarizedCashup)
             {
                 strSql = strSql + "WHERE CashUpNumber = " + pCashupID.ToString();

@@ -6,8 +6,8 @@ using System.Windows.Forms;
 using DatabaseHandlers;
 using SBase;
 using TorteBex.ReportConverter;
-using GarletorUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Structs;
 
 namespace TorteBex.Contact_And_Accounts
 {
@@ -66,12 +66,12 @@ namespace TorteBex.Contact_And_Accounts
             var IsDatePeriodSelected = false;
             var DatesWhereStr = "";
             var WhereStr = "";
-            WhereStr = " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID != " + 1.ToString() + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".Lastname != 'Out of Service'";
+            WhereStr = " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactID != " + 1.ToString() + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".Lastname != 'Out of Service'";
             if (pParams.ArrivalRadioButton || pParams.DepartureRadioButton)
             {
                 IsDatePeriodSelected = true;
-                DatesWhereStr = " INNER JOIN SxReservationContacts ON SxReservationContacts.ContactID = " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID INNER JOIN SdReservations ON SdReservations.ReservationID = SxReservationContacts.ReservationID";
-                WhereStr = WhereStr + " AND SdReservations.IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.VenueID = " + GarletorCache.ActiveVenue.VenueID.ToString();
+                DatesWhereStr = " INNER JOIN SxReservationContacts ON SxReservationContacts.ContactID = " + SdlCache.GetSharedTableName("SdContacts") + ".ContactID INNER JOIN SdReservations ON SdReservations.ReservationID = SxReservationContacts.ReservationID";
+                WhereStr = WhereStr + " AND SdReservations.IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.VenueID = " + SdlCache.ActiveVenue.VenueID.ToString();
                 if (pParams.ArrivalRadioButton)
                 {
                     WhereStr += " AND SdReservations.DateArrival >= @StartDate AND SdReservations.DateArrival <= @EndDate";
@@ -83,22 +83,22 @@ namespace TorteBex.Contact_And_Accounts
             }
             if (pParams.ContactText1ID > 0)
             {
-                WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactText1ID = " + pParams.ContactText1ID.ToString();
+                WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactText1ID = " + pParams.ContactText1ID.ToString();
             }
             if (pParams.ContactText2ID > 0)
             {
-                WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactText2ID	 = " + pParams.ContactText2ID.ToString();
+                WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactText2ID	 = " + pParams.ContactText2ID.ToString();
             }
             if (pParams.InstanceID > 0)
             {
-                WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SxContactProfileInstance") + " (NOLOCK) WHERE ProfileInstanceID = " + pParams.InstanceID.ToString() + ")";
+                WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactID IN (SELECT ContactID FROM " + SdlCache.GetSharedTableName("SxContactProfileInstance") + " (NOLOCK) WHERE ProfileInstanceID = " + pParams.InstanceID.ToString() + ")";
             }
             if (pParams.CountryCheckBox)
             {
-                WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".AddressPostalCntryID IS NOT NULL";
+                WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".AddressPostalCntryID IS NOT NULL";
                 if (pParams.CountryID >= 0)
                 {
-                    WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".AddressPostalCntryID = " + pParams.CountryID.ToString();
+                    WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".AddressPostalCntryID = " + pParams.CountryID.ToString();
                 }
             }
             if (pParams.checkBoxBL)
@@ -109,35 +109,35 @@ namespace TorteBex.Contact_And_Accounts
             {
                 if (!pParams.CustomerCheckBox)
                 {
-                    WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 1.ToString();
+                    WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 1.ToString();
                 }
                 if (!pParams.EmployeeCheckBox)
                 {
-                    WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 2.ToString();
+                    WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 2.ToString();
                 }
                 if (!pParams.TravelAgentCheckBox)
                 {
-                    WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 3.ToString();
+                    WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 3.ToString();
                 }
                 if (!pParams.TourOperatorCheckBox)
                 {
-                    WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 4.ToString();
+                    WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 4.ToString();
                 }
                 if (!pParams.IntTourOperatorCheckBox)
                 {
-                    WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 10.ToString();
+                    WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 10.ToString();
                 }
                 if (!pParams.CompanyCheckBox)
                 {
-                    WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 5.ToString();
+                    WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 5.ToString();
                 }
                 if (!pParams.OtherCheckBox)
                 {
-                    WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 6.ToString();
+                    WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 6.ToString();
                 }
                 if (!pParams.PCOCheckBox)
                 {
-                    WhereStr = WhereStr + " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 8.ToString();
+                    WhereStr = WhereStr + " AND " + SdlCache.GetSharedTableName("SdContacts") + ".ContactTypeID <> " + 8.ToString();
                 }
             }
             if (IsDatePeriodSelected)
@@ -161,8 +161,8 @@ namespace TorteBex.Contact_And_Accounts
 
             try
             {
-                string sql = "SELECT MAX(" + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID),"
-                               + "MAX(" + GarletorCache.GetSharedTableName("GarletorTitles") + ".Name),"
+                string sql = "SELECT MAX(" + SdlCache.GetSharedTableName("SdContacts") + ".ContactID),"
+                               + "MAX(" + SdlCache.GetSharedTableName("SdlTitles") + ".Name),"
                                + "MAX(Firstname) AS Firstname,"
                                + "ISNULL(Lastname, '') AS Lastname,"
                                + "MAX(AnniversaryDate),"
@@ -170,25 +170,25 @@ namespace TorteBex.Contact_And_Accounts
                                + "ISNULL(EmailAddress, '') AS EmailAddress,"
                                + "MAX(TelNumberWork),"
                                + "MAX(FaxNumberWork),"
-                               + "MAX(" + GarletorCache.GetSharedTableName("SdContacts") + ".AddressWorkAddress),"
+                               + "MAX(" + SdlCache.GetSharedTableName("SdContacts") + ".AddressWorkAddress),"
                                + "ISNULL(TelNumberCell, '') AS TelNumberCell,"
                                + "MAX(Comment),"
-                               + "(SELECT TOP 1 Name FROM " + GarletorCache.GetSharedTableName("SdAccounts") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountID=MAX(" + GarletorCache.GetSharedTableName("SdContacts") + ".AccountID)),"
-                               + "(SELECT TOP 1 Name FROM " + GarletorCache.GetSharedTableName("GarletorContactTypes") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("GarletorContactTypes") + ".ContactTypeID=MAX(" + GarletorCache.GetSharedTableName("SdContacts") + ".ContactTypeID)),"
-                               + "(SELECT TOP 1 " + GarletorCache.GetSharedTableName("SlCountries") + ".Name FROM " + GarletorCache.GetSharedTableName("SlCountries") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SlCountries") + (pParams.CountryCheckBox && pParams.CountryID >= 0 ? ".CountryID=" + pParams.CountryID.ToString() + ")" : ".CountryID = SdContacts.CountryID)")
+                               + "(SELECT TOP 1 Name FROM " + SdlCache.GetSharedTableName("SdAccounts") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountID=MAX(" + SdlCache.GetSharedTableName("SdContacts") + ".AccountID)),"
+                               + "(SELECT TOP 1 Name FROM " + SdlCache.GetSharedTableName("SdlContactTypes") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdlContactTypes") + ".ContactTypeID=MAX(" + SdlCache.GetSharedTableName("SdContacts") + ".ContactTypeID)),"
+                               + "(SELECT TOP 1 " + SdlCache.GetSharedTableName("SlCountries") + ".Name FROM " + SdlCache.GetSharedTableName("SlCountries") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SlCountries") + (pParams.CountryCheckBox && pParams.CountryID >= 0 ? ".CountryID=" + pParams.CountryID.ToString() + ")" : ".CountryID = SdContacts.CountryID)")
 
-                               + ",MAX(" + GarletorCache.GetSharedTableName("SdContacts") + ".DateCreated),"
+                               + ",MAX(" + SdlCache.GetSharedTableName("SdContacts") + ".DateCreated),"
                                + "MAX(AddressHomeCity),"
                                + "MAX(AddressPostalCity),"
                                + "MAX(AddressPostalProv),"
-                               + "(SELECT COUNT(*) FROM SxReservationContacts (NOLOCK) WHERE SxReservationContacts.ContactID=MAX(" + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID) AND SxReservationContacts.ReservationID IN (SELECT ReservationID FROM SdReservations (NOLOCK) WHERE SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND NoShow=" + DatabaseHandler.SQLBoolean(false) + ")),"
+                               + "(SELECT COUNT(*) FROM SxReservationContacts (NOLOCK) WHERE SxReservationContacts.ContactID=MAX(" + SdlCache.GetSharedTableName("SdContacts") + ".ContactID) AND SxReservationContacts.ReservationID IN (SELECT ReservationID FROM SdReservations (NOLOCK) WHERE SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND NoShow=" + DatabaseHandler.SQLBoolean(false) + ")),"
                                + "MAX(IDNo),"
                                + "MAX(PassportNo),"
                                + "GuestConsent"
 
-                               + " FROM " + GarletorCache.GetSharedTableName("SdContacts") + " INNER JOIN " + GarletorCache.GetSharedTableName("GarletorTitles") + " (NOLOCK) ON " + GarletorCache.GetSharedTableName("GarletorTitles") + ".TitleID=" + GarletorCache.GetSharedTableName("SdContacts") + ".TitleID "
+                               + " FROM " + SdlCache.GetSharedTableName("SdContacts") + " INNER JOIN " + SdlCache.GetSharedTableName("SdlTitles") + " (NOLOCK) ON " + SdlCache.GetSharedTableName("SdlTitles") + ".TitleID=" + SdlCache.GetSharedTableName("SdContacts") + ".TitleID "
                                + pJoinStr
-                               + " WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".IsActive=" + DatabaseHandler.SQLBoolean(pIsActive)
+                               + " WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".IsActive=" + DatabaseHandler.SQLBoolean(pIsActive)
                                + pWhereStr
                                + " GROUP BY ISNULL(Firstname, ''), ISNULL(Lastname, ''), ISNULL(EmailAddress, ''), ISNULL(TelNumberCell, ''), SdContacts.CountryID, GuestConsent ORDER BY Firstname,Lastname ";
 

@@ -1,13 +1,13 @@
 using DatabaseHandlers;
-using TorteBex.ReportBuilder;
+//using TorteBex.ReportBuilder;
 using TorteBex.ReportConverter;
 using SdlUtils;
 using SdlUtils.Structs;
-using SHDClasses;
+//using SHDClasses;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using static SdlUtils.MultiCurrency;
+//using static SdlUtils.MultiCurrency;
 
 namespace TorteBex.Debtors
 {

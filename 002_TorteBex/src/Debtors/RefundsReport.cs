@@ -1,5 +1,5 @@
 using DatabaseHandlers;
-using TorteBex.ReportBuilder;
+//using TorteBex.ReportBuilder;
 using TorteBex.ReportConverter;
 using SdlUtils;
 using SdlUtils.Structs;
@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
-using static SdlUtils.MultiCurrency;
+//using static SdlUtils.MultiCurrency;
 
 namespace TorteBex.Debtors
 {

@@ -41,7 +41,7 @@ namespace TorteBex.Debtors
             DataSet lDataSet = HelperClass.GetDataSet1("SELECT TransactionID, "
                                                             + " RetainedCreditSource_TransactionID, "
                                                             + " DateEffective, Comments, "
-                                                            + " (SELECT Name FROM " + GarletorUtils.GarletorCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE " + GarletorUtils.GarletorCache.GetSharedTableName("SdAccounts") + ".AccountID=SdTransactions.AccountID), "
+                                                            + " (SELECT Name FROM " + SdlUtils.SdlCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE " + SdlUtils.SdlCache.GetSharedTableName("SdAccounts") + ".AccountID=SdTransactions.AccountID), "
                                                             + " Amount, AccountID "
                                                             + " FROM SdTransactions "
                                                             + " WHERE CreditNotePaid =" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false)
@@ -68,7 +68,7 @@ namespace TorteBex.Debtors
 
                 //check if coming from a guest or company
                 if (urc.RetainedCreditSrcTransID > 0
-                    && SBase.Utils.SQLObjectGetId(row[6]) == GarletorUtils.GarletorCache.ActiveVenue.AccountID)
+                    && SBase.Utils.SQLObjectGetId(row[6]) == SdlUtils.SdlCache.ActiveVenue.AccountID)
                 {
                     urc.IsGuest = true;
                 }
@@ -210,7 +210,7 @@ namespace TorteBex.Debtors
                 using (DbDataReader myReader = lDatabase.ExecuteReader())
                 {
                     if (myReader.Read())
-                        retStr = GarletorUtils.GarletorContact.GetNameSurname(myReader.GetInt32(0));
+                        retStr = SdlUtils.SdlContact.GetNameSurname(myReader.GetInt32(0));
                 }
             }
 

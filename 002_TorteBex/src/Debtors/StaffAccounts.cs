@@ -4,9 +4,9 @@ using A = SClasses.SStructures;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using GarletorUtils;
+using SdlUtils;
 using TorteBex.ReportConverter;
-using CCs = GarletorUtils.Structs;
+using CCs = SdlUtils.Structs;
 
 namespace TorteBex.Debtors
 {
@@ -102,14 +102,14 @@ namespace TorteBex.Debtors
                 found = false;
                 CCs.DebtorAgeing debtor = list[i];
 
-                if (!GarletorCache.IsZero(debtor.balance))
+                if (!SdlCache.IsZero(debtor.balance))
                 {
-                    if (GarletorCache.Accounts != null)
+                    if (SdlCache.Accounts != null)
                     {
-                        for (int j = 0; j < GarletorCache.Accounts.Count; j++)
-                            if (GarletorCache.Accounts[j].mAccountID == debtor.accountID)
+                        for (int j = 0; j < SdlCache.Accounts.Count; j++)
+                            if (SdlCache.Accounts[j].mAccountID == debtor.accountID)
                             {
-                                if (GarletorCache.Accounts[j].mAccountTypeID != (int)A.AccountT.Staff)
+                                if (SdlCache.Accounts[j].mAccountTypeID != (int)A.AccountT.Staff)
                                     break;
                                 found = true;
                                 break;

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
-using GarletorUtils;
+using SdlUtils;
 using TorteBex.ReportConverter;
-using CCs = GarletorUtils.Structs;
+using CCs = SdlUtils.Structs;
 
 namespace TorteBex.Debtors
 {
@@ -111,14 +111,14 @@ namespace TorteBex.Debtors
                 found = false;
                 CCs.DebtorAgeing debtor = list[i];
 
-                if (!GarletorCache.IsZero(debtor.balance))
+                if (!SdlCache.IsZero(debtor.balance))
                 {
-                    if (GarletorCache.Accounts != null)
+                    if (SdlCache.Accounts != null)
                     {
-                        for (int j = 0; j < GarletorCache.Accounts.Count; j++)
-                            if (GarletorCache.Accounts[j].mAccountID == debtor.accountID)
+                        for (int j = 0; j < SdlCache.Accounts.Count; j++)
+                            if (SdlCache.Accounts[j].mAccountID == debtor.accountID)
                             {
-                                if (GarletorCache.Accounts[j].mAccountTypeID != (int)StructUtils.eAccountType.Staff)
+                                if (SdlCache.Accounts[j].mAccountTypeID != (int)StructUtils.eAccountType.Staff)
                                     break;
                                 found = true;
                                 break;

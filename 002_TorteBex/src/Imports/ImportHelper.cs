@@ -2,7 +2,7 @@ using System.Data;
 using System.IO;
 using ClosedXML.Excel;
 using SdlUtils;
-using SdlUtils.SdlAttachment;
+using static SdlUtils.SdlAttachment;
 
 namespace TorteBex.Imports
 {

@@ -4,7 +4,7 @@ using ClosedXML.Excel;
 using SBase;
 using SdlUtils;
 using SdlUtils.Enums;
-using SdlUtils.SdlAttachment;
+using static SdlUtils.SdlAttachment;
 
 namespace TorteBex.Imports
 {

@@ -1,8 +1,8 @@
 using ClosedXML.Excel;
 using DatabaseHandlers;
 using SBase;
-using GarletorUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Structs;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -119,7 +119,7 @@ namespace TorteBex.Key_Statistics
                     result = null;
                     foliosIDS = "";
 
-                    mInclausJNStr = " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + countries[a].CountryID.ToString() + accWhereStr;
+                    mInclausJNStr = " AND " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID = " + countries[a].CountryID.ToString() + accWhereStr;
                     DateTime d = StartDate.AddMonths(b);
                     this.mStartDate = new DateTime(d.Year, d.Month, 1);
                     this.mEndDate = new DateTime(d.Year, d.Month, 1).AddMonths(1).AddDays(-1);
@@ -194,7 +194,7 @@ namespace TorteBex.Key_Statistics
 
             if (roomNights != null)
             {
-                foreach (GarletorReferal ss in GarletorCache.Referals)
+                foreach (SdlReferal ss in SdlCache.Referals)
                 {
                     if (roomNights.Contains(ss.ReferalID))
                     {
@@ -253,7 +253,7 @@ namespace TorteBex.Key_Statistics
             roomNights = getDistinctIDs(StartDate, EndDate, "SdReservations.ReservationTypeID", accWhereStr);
             this.mExcelView.setRowFontBold(this.mRow - 1);
             this.mExcelView.setCellValue(this.mRow - 1, 1, "Reservation Type");
-            foreach (GarletorReservationType rt in GarletorCache.ResTypes)
+            foreach (SdlReservationType rt in SdlCache.ResTypes)
             {
                 // *** RES TYPE ***
                 if (roomNights != null && roomNights.Contains(rt.ReservationTypeID))
@@ -428,13 +428,13 @@ namespace TorteBex.Key_Statistics
 
             roomNights = getDistinctIDs(StartDate, EndDate, "SdReservations.Other_AccountID", accWhereStr);
 
-            for (int a = 0; a < GarletorCache.Accounts.Count; a++)
+            for (int a = 0; a < SdlCache.Accounts.Count; a++)
             {
                 // *** details ***
-                if (GarletorCache.Accounts[a].mAccountID > 0 && roomNights.Contains(GarletorCache.Accounts[a].mAccountID))
+                if (SdlCache.Accounts[a].mAccountID > 0 && roomNights.Contains(SdlCache.Accounts[a].mAccountID))
                 {
                     this.mCol = 1;
-                    this.mExcelView.setCellValue(this.mRow, 1, GarletorCache.Accounts[a].mName);
+                    this.mExcelView.setCellValue(this.mRow, 1, SdlCache.Accounts[a].mName);
                     this.mCol++;
                     for (int b = 0; b < 12; b++)
                     {
@@ -442,7 +442,7 @@ namespace TorteBex.Key_Statistics
                         this.mStartDate = new DateTime(d.Year, d.Month, 1);
                         this.mEndDate = new DateTime(d.Year, d.Month, 1).AddMonths(1).AddDays(-1);
 
-                        success = printSource(pComplimentary, pShowGhostRooms, pProductTypes, true, GarletorCache.Accounts[a].mAccountID.ToString(), "Other_AccountID", GarletorCache.Accounts[a].mName, "", "", accWhereStr);
+                        success = printSource(pComplimentary, pShowGhostRooms, pProductTypes, true, SdlCache.Accounts[a].mAccountID.ToString(), "Other_AccountID", SdlCache.Accounts[a].mName, "", "", accWhereStr);
                         if (!success)
                         {
                             for (int c = 0; c < 3; c++)
@@ -516,13 +516,13 @@ namespace TorteBex.Key_Statistics
 
             roomNights = getDistinctIDs(StartDate, EndDate, "SdReservations.Agent_AccountID", accWhereStr);
 
-            for (int a = 0; a < GarletorCache.Accounts.Count; a++)
+            for (int a = 0; a < SdlCache.Accounts.Count; a++)
             {
                 // *** details ***
-                if (GarletorCache.Accounts[a].mAccountID > 0 && roomNights.Contains(GarletorCache.Accounts[a].mAccountID))
+                if (SdlCache.Accounts[a].mAccountID > 0 && roomNights.Contains(SdlCache.Accounts[a].mAccountID))
                 {
                     this.mCol = 1;
-                    this.mExcelView.setCellValue(this.mRow, 1, GarletorCache.Accounts[a].mName);
+                    this.mExcelView.setCellValue(this.mRow, 1, SdlCache.Accounts[a].mName);
                     this.mCol++;
                     for (int b = 0; b < 12; b++)
                     {
@@ -530,7 +530,7 @@ namespace TorteBex.Key_Statistics
                         this.mStartDate = new DateTime(d.Year, d.Month, 1);
                         this.mEndDate = new DateTime(d.Year, d.Month, 1).AddMonths(1).AddDays(-1);
 
-                        success = printSource(pComplimentary, pShowGhostRooms, pProductTypes, true, GarletorCache.Accounts[a].mAccountID.ToString(), "Agent_AccountID", GarletorCache.Accounts[a].mName, "", "", accWhereStr);
+                        success = printSource(pComplimentary, pShowGhostRooms, pProductTypes, true, SdlCache.Accounts[a].mAccountID.ToString(), "Agent_AccountID", SdlCache.Accounts[a].mName, "", "", accWhereStr);
                         if (!success)
                         {
                             for (int c = 0; c < 3; c++)
@@ -593,8 +593,8 @@ namespace TorteBex.Key_Statistics
         private CountryStruct[] selectDistinctCountries(DateTime pStartDate, DateTime pEndDate, string pWhere)
         {
             var countryStructList = new List<CountryStruct>();
-            string ContactsTBName = GarletorCache.GetSharedTableName("SdContacts");
-            string str1 = " FROM " + ContactsTBName + "  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON  " + ContactsTBName + ".ContactID = SdReservations.ContactID" + " INNER JOIN SlCountries WITH (NOLOCK) ON " + ContactsTBName + ".CountryID = SlCountries.CountryID" + " WHERE  DateDepart > @DateArrival AND DateArrival<= @DateDepart " + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " AND SdReservations.VenueID=" + GarletorCache.ActiveVenue.VenueID;
+            string ContactsTBName = SdlCache.GetSharedTableName("SdContacts");
+            string str1 = " FROM " + ContactsTBName + "  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON  " + ContactsTBName + ".ContactID = SdReservations.ContactID" + " INNER JOIN SlCountries WITH (NOLOCK) ON " + ContactsTBName + ".CountryID = SlCountries.CountryID" + " WHERE  DateDepart > @DateArrival AND DateArrival<= @DateDepart " + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID;
             str1 += pWhere;
             string str2 = "SELECT DISTINCT " + ContactsTBName + ".CountryID,SlCountries.Name " + str1;
 
@@ -628,10 +628,10 @@ namespace TorteBex.Key_Statistics
             }
             if (pProductTypes.Count > 0)
             {
-                foreach (SdhProduct item in GarletorCache.Products)
+                foreach (SdhProduct item in SdlCache.Products)
                 {
                     SdhProductType stProdType = getProductType(item.ProductTypeID);
-                    if (stProdType != null && item.IsActive && GarletorCache.IsTypeAccommodation(item.ProductTypeID) && stProdType.Is24Hours == true && stProdType.IsConferenceRoom == false && pProductTypes.Exists(PT => PT.TypeID == stProdType.ProductTypeID))
+                    if (stProdType != null && item.IsActive && SdlCache.IsTypeAccommodation(item.ProductTypeID) && stProdType.Is24Hours == true && stProdType.IsConferenceRoom == false && pProductTypes.Exists(PT => PT.TypeID == stProdType.ProductTypeID))
                     {
                         if (pShowGhostRooms)
                         {
@@ -669,7 +669,7 @@ namespace TorteBex.Key_Statistics
             pEndDate = pEndDate.AddSeconds(-1);
 
             List<int> result = new List<int>();
-            string str = "SELECT SdReservations.ReservationID FROM SdReservations  WITH (NOLOCK) INNER JOIN " + GarletorCache.GetSharedTableName("SdContacts") + " WITH (NOLOCK) ON  " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID";
+            string str = "SELECT SdReservations.ReservationID FROM SdReservations  WITH (NOLOCK) INNER JOIN " + SdlCache.GetSharedTableName("SdContacts") + " WITH (NOLOCK) ON  " + SdlCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID";
             if (pDateEffective)
             {
                 str += " INNER JOIN SdTransactions WITH (NOLOCK) ON SdTransactions.ReservationID=SdReservations.ReservationID";
@@ -683,7 +683,7 @@ namespace TorteBex.Key_Statistics
             {
                 str += " DateDepart > @DateArrival  AND DateArrival<= @DateDepart ";
             }
-            str += " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(pIsActive) + " AND IsConfRoom=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.VenueID=" + GarletorCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " " + pWhereStr;
+            str += " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(pIsActive) + " AND IsConfRoom=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " " + pWhereStr;
             if (pDateEffective)
             {
                 str += " GROUP BY SdReservations.ReservationID";
@@ -722,7 +722,7 @@ namespace TorteBex.Key_Statistics
 
 
             string whereStr = " SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.IsConfRoom=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" +
-                                                DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " AND SdReservations.VenueID=" + GarletorCache.ActiveVenue.VenueID;
+                                                DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID;
             if (pWhere.Length <= 0)
             {
                 whereStr = whereStr + " AND SdReservations." + pFieldDBName + " = " + pFieldID + (string.IsNullOrEmpty(pSelectedParametersString) ? getSelectedParametersString("SdReservations", pComplimentary, pShowGhostRooms, pProductTypes) : pSelectedParametersString);
@@ -903,7 +903,7 @@ namespace TorteBex.Key_Statistics
                                                 " WHERE   DATEADD(DAY,1,DateValue) <= @ToDate" +
                                             ") " +
                                         " SELECT (SELECT SUM( Adults + Child1 + Child2 + Child3 ) FROM SdReservations WITH (NOLOCK) WHERE " + pWhereStr + " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND DateDepart> DateValue AND DateArrival<= DateValue )," +
-                                    "(SELECT COUNT(*)  From SdReservations WITH (NOLOCK) WHERE  DateDepart> DateValue AND DateArrival<= DateValue AND  IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND VenueID=" + GarletorCache.ActiveVenue.VenueID + " AND " + pWhereStr + " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + ") " +
+                                    "(SELECT COUNT(*)  From SdReservations WITH (NOLOCK) WHERE  DateDepart> DateValue AND DateArrival<= DateValue AND  IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND VenueID=" + SdlCache.ActiveVenue.VenueID + " AND " + pWhereStr + " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + ") " +
                                 "FROM mycte;" +
                                      "SET @Date = (@ToDate + 1); " +
                                     "IF(@EndDate > DATEADD(DAY, 100, @Date)) " +
@@ -935,14 +935,14 @@ namespace TorteBex.Key_Statistics
             string tStr = " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate";
 
             return "SELECT SUM(Amount) FROM SdTransactions  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID " +
-                " INNER JOIN GarletorProducts WITH (NOLOCK)  ON SdTransactions.ProductID=GarletorProducts.ProductID" +
-                " INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID " +
-                " WHERE GarletorProductTypes.ProductTypeType <> " + ((int)ProductTypeTypes.Dummy).ToString() + " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1 AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + GarletorCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " " + pWhereStr + tStr;
+                " INNER JOIN SdlProducts WITH (NOLOCK)  ON SdTransactions.ProductID=SdlProducts.ProductID" +
+                " INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID " +
+                " WHERE SdlProductTypes.ProductTypeType <> " + ((int)ProductTypeTypes.Dummy).ToString() + " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1 AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " " + pWhereStr + tStr;
 
         }
         string getReturnBNSQLStr(string pWhere)
         {
-            string whereStr = " WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " AND R.VenueID=" + GarletorCache.ActiveVenue.VenueID + " AND R.DateDepart > @DateArrival AND R.DateArrival <= @DateDepart " + pWhere.Replace("SdReservations.", "R.");
+            string whereStr = " WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " AND R.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND R.DateDepart > @DateArrival AND R.DateArrival <= @DateDepart " + pWhere.Replace("SdReservations.", "R.");
             return "SELECT COUNT(*) FROM SxReservationContacts RC WITH (NOLOCK) INNER JOIN SdReservations R ON R.ReservationID = RC.ReservationID"
                 + whereStr + " AND ((SELECT COUNT(*) FROM SxReservationContacts WHERE SxReservationContacts.ContactID=RC.ContactID) > 1)";
 
@@ -963,7 +963,7 @@ namespace TorteBex.Key_Statistics
             {
                 return result;
             }
-            string sqlStr = "SELECT " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountNumber FROM " + GarletorCache.GetSharedTableName("SdAccounts") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountID=" + accountID.ToString();
+            string sqlStr = "SELECT " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountNumber FROM " + SdlCache.GetSharedTableName("SdAccounts") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountID=" + accountID.ToString();
 
             try
             {
@@ -1005,7 +1005,7 @@ namespace TorteBex.Key_Statistics
         {
             List<int> result = new List<int>();
             string sqlStr = "SELECT  DISTINCT " + pFieldName +
-                            " FROM SdReservations  WITH (NOLOCK) WHERE SdReservations.VenueID=" + GarletorCache.ActiveVenue.VenueID +
+                            " FROM SdReservations  WITH (NOLOCK) WHERE SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID +
                                 " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) +
                                 " AND SdReservations.DateDepart > @DateArrival" +
                                 " AND SdReservations.DateArrival <= @DateDepart AND SdReservations.ReservationStatusID <> " + (int)ReservationStatusTypes.Cancel +
@@ -1034,7 +1034,7 @@ namespace TorteBex.Key_Statistics
 
         List<SdhProductType> getProductTypes(List<TypeStruct> pProductTypes)
         {
-            return GarletorCache.ProductTypes.Where(a => pProductTypes.Any(b => b.TypeID == a.ProductTypeID)).ToList();
+            return SdlCache.ProductTypes.Where(a => pProductTypes.Any(b => b.TypeID == a.ProductTypeID)).ToList();
         }
         SdhProductType getProductType(int pProductTypeID)
         {

@@ -6,7 +6,7 @@ using System.Data;
 using TorteBex.ReportConverter;
 using SBase;
 using DatabaseHandlers;
-using SHDClasses;
+//using SHDClasses;
 using SdlUtils;
 using DBParam = SdlUtils.Structs.DBParam;
 

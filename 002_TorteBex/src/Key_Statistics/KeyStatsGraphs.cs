@@ -4,8 +4,8 @@ using System.Linq;
 using System.Data;
 using System.Windows.Forms;
 using DatabaseHandlers;
-using GarletorUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Structs;
 
 namespace TorteBex.Key_Statistics
 {
@@ -211,8 +211,8 @@ namespace TorteBex.Key_Statistics
       {
         mRow = 64;
         printEstHeaderInfo();
-        printReportName(GarletorCache.ActiveVenue.ReservationText1.Trim() + " for " + mStartDate.ToString("dd/MM/yyyy") + " to " + mEndDate.ToString("dd/MM/yyyy"));
-        printStatsDetailedHeader(GarletorCache.ActiveVenue.ReservationText1.Trim());
+        printReportName(SdlCache.ActiveVenue.ReservationText1.Trim() + " for " + mStartDate.ToString("dd/MM/yyyy") + " to " + mEndDate.ToString("dd/MM/yyyy"));
+        printStatsDetailedHeader(SdlCache.ActiveVenue.ReservationText1.Trim());
 
         startRow = mRow;
         printUserCats(pProductTypes);
@@ -220,7 +220,7 @@ namespace TorteBex.Key_Statistics
         printKeyStatTotals();
         endRow = mRow - 3;
 
-        printGraph(GarletorCache.ActiveVenue.ReservationText1.Trim(), startRow, endRow);
+        printGraph(SdlCache.ActiveVenue.ReservationText1.Trim(), startRow, endRow);
         mRow++;
         mCol = 1;
       }
@@ -234,7 +234,7 @@ namespace TorteBex.Key_Statistics
       mCol = 1;
       mExcelView.setRowFontBold(mRow);
       mExcelView.setRowFontSize(mRow, 10);
-      mExcelView.setCellValue(mRow, mCol, GarletorCache.ActiveVenue.Name);
+      mExcelView.setCellValue(mRow, mCol, SdlCache.ActiveVenue.Name);
       mRow++;
     }
 
@@ -275,16 +275,16 @@ namespace TorteBex.Key_Statistics
       mExcelView.setColWidth(mCol, 10);
       mExcelView.setColFormatText(mCol);
       mExcelView.setColAlignment(mCol, HorizontalAlignment.Left);
-      mExcelView.setCellValue(mRow, mCol++, GarletorCache.ActiveVenue.Child1Text);
+      mExcelView.setCellValue(mRow, mCol++, SdlCache.ActiveVenue.Child1Text);
       mExcelView.setCellFormatText(mRow, mCol);
-      mExcelView.setCellValue(mRow, mCol++, GarletorCache.ActiveVenue.Child2Text);
+      mExcelView.setCellValue(mRow, mCol++, SdlCache.ActiveVenue.Child2Text);
       mExcelView.setColWidth(mCol, 10);
       mExcelView.setColFormatText(mCol);
       mExcelView.setColAlignment(mCol, HorizontalAlignment.Left);
       mExcelView.setColWidth(mCol, 10);
       mExcelView.setColFormatText(mCol);
       mExcelView.setColAlignment(mCol, HorizontalAlignment.Left);
-      mExcelView.setCellValue(mRow, mCol++, GarletorCache.ActiveVenue.Child3Text);
+      mExcelView.setCellValue(mRow, mCol++, SdlCache.ActiveVenue.Child3Text);
       mExcelView.setColWidth(mCol, 10);
       mExcelView.setColFormat(mCol, "@");
       mExcelView.setColAlignment(mCol, HorizontalAlignment.Left);
@@ -312,7 +312,7 @@ namespace TorteBex.Key_Statistics
       {
         foliosList = null;
         inString = "";
-        whereString = " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + lCountryIDs[i] + getSelectedParametersString("SdReservations", pProductTypes);
+        whereString = " AND " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID = " + lCountryIDs[i] + getSelectedParametersString("SdReservations", pProductTypes);
         foliosList = getFoliosFromRes(mStartDate, mEndDate, true, whereString);
         if (foliosList != null)
         {
@@ -322,11 +322,11 @@ namespace TorteBex.Key_Statistics
           if (!String.IsNullOrEmpty(inString.Trim()))
           {
             inString = inString.Remove(inString.Length - 1, 1);
-            for (int j = 0; j < GarletorCache.Countries.Count; j++)
+            for (int j = 0; j < SdlCache.Countries.Count; j++)
             {
-              if (lCountryIDs[i] == GarletorCache.Countries[j].ID)
+              if (lCountryIDs[i] == SdlCache.Countries[j].ID)
               {
-                lNatName = GarletorCache.Countries[j].Name;
+                lNatName = SdlCache.Countries[j].Name;
                 break;
               }
             }
@@ -344,11 +344,11 @@ namespace TorteBex.Key_Statistics
       int[] lCountryIDs = {};
       string lQueryString = "";
 
-      string lFromToSQLStr = " FROM " + GarletorCache.GetSharedTableName("SdContacts") + "  INNER JOIN SdReservations ON  " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID WHERE  DateDepart > @DateArrival AND DateArrival<= @DateDepart " +
+      string lFromToSQLStr = " FROM " + SdlCache.GetSharedTableName("SdContacts") + "  INNER JOIN SdReservations ON  " + SdlCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID WHERE  DateDepart > @DateArrival AND DateArrival<= @DateDepart " +
                                         " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() +
-                                        " AND SdReservations.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString();
+                                        " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString();
 
-      lQueryString = "SELECT DISTINCT " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID " + lFromToSQLStr;
+      lQueryString = "SELECT DISTINCT " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID " + lFromToSQLStr;
 
       try
       {
@@ -383,12 +383,12 @@ namespace TorteBex.Key_Statistics
       // Product Type
       if(pProductTypes.Count > 0)
       {
-        foreach (SdhProduct lProduct in GarletorCache.Products.ToList())
+        foreach (SdhProduct lProduct in SdlCache.Products.ToList())
         {
           SdhProductType lProductType = getProductType(lProduct.ProductTypeID);
           if(lProductType != null && lProduct.IsActive)
           {
-            if (GarletorCache.IsAccommodation(lProduct.ProductID) || GarletorCache.IsConference(lProduct.ProductID))
+            if (SdlCache.IsAccommodation(lProduct.ProductID) || SdlCache.IsConference(lProduct.ProductID))
             {
               //Product type needs to be 24H and not confernece rm and also nteither spaces nor day bookings to avoid
               //incorrect stat calculation.
@@ -429,11 +429,11 @@ namespace TorteBex.Key_Statistics
 
       List<int> lFolios = new List<int>();
       string lWhereSQL = "SELECT ReservationID FROM SdReservations" +
-                         "  INNER JOIN " + GarletorCache.GetSharedTableName("SdContacts") + " ON  " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID" +
+                         "  INNER JOIN " + SdlCache.GetSharedTableName("SdContacts") + " ON  " + SdlCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID" +
                          " WHERE  DateDepart >= @DateArrival  AND DateArrival<= @DateDepart " +
                          " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(pIsActive) + " AND IsConfRoom=" + DatabaseHandler.SQLBoolean(false) +
                          " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) +
-                         " AND SdReservations.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString() +
+                         " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
                          " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() + " " + pWhereStr;
       try
       {
@@ -481,7 +481,7 @@ namespace TorteBex.Key_Statistics
 
       string lWhere = " SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) +
                       " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() +
-                      " AND SdReservations.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString();
+                      " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString();
 
       if (pWhere.Length <= 0)
         lWhere += " AND SdReservations." + pFieldDBName + " = " + pFieldID + getSelectedParametersString("SdReservations", pProductTypes);
@@ -597,7 +597,7 @@ namespace TorteBex.Key_Statistics
       whereSQL = "SELECT COUNT(*)  From " + pTableName + " (NOLOCK) WHERE " +
                  " DateDepart> @DateArrival AND DateArrival<= @DateDepart AND " +
                  " IsActive=" + DatabaseHandler.SQLBoolean(pIsActive) + " AND NoShow=" + DatabaseHandler.SQLBoolean(false) +
-                 " AND VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString() + pWhere;
+                 " AND VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() + pWhere;
       try
       {
         List<DBParam> sqlParamaters = new List<DBParam>();
@@ -624,7 +624,7 @@ namespace TorteBex.Key_Statistics
 
       string whereSQL = "";
       string subWhereSQL = "WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() +
-                      " AND R.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString() +
+                      " AND R.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
                       " AND R.DateDepart > @DateArrival" +
                       " AND R.DateArrival <= @DateDepart " + pWhere.Replace("SdReservations.", "R.");
 
@@ -657,11 +657,11 @@ namespace TorteBex.Key_Statistics
 
       whereStr = "SELECT SUM(Amount) FROM SdTransactions (NOLOCK) " +
                  " INNER JOIN SdReservations (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID " +
-                 " INNER JOIN GarletorProducts (NOLOCK) ON SdTransactions.ProductID=GarletorProducts.ProductID" +
-                 " INNER JOIN GarletorProductTypes (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID" +
-                 " WHERE GarletorProductTypes.ProductTypeType <> " + ((int)Enums.ProductTypeTypes.Room).ToString() +
+                 " INNER JOIN SdlProducts (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID" +
+                 " INNER JOIN SdlProductTypes (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID" +
+                 " WHERE SdlProductTypes.ProductTypeType <> " + ((int)Enums.ProductTypeTypes.Room).ToString() +
                  " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1" +
-                 " AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString() +
+                 " AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
                  " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() + " " + pWhereStr;
 
       whereStr += " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate";
@@ -692,11 +692,11 @@ namespace TorteBex.Key_Statistics
       string whereStr = "SELECT SUM" +
                           "(SdTransactions.Tax1) FROM SdTransactions (NOLOCK) " +
       " INNER JOIN SdReservations (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID "+
-      " INNER JOIN GarletorProducts (NOLOCK) ON SdTransactions.ProductID=GarletorProducts.ProductID"+
-      " INNER JOIN GarletorProductTypes (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID"+
-      " WHERE GarletorProductTypes.ProductTypeType <> " + ((int)Enums.ProductTypeTypes.Room).ToString() +
+      " INNER JOIN SdlProducts (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID"+
+      " INNER JOIN SdlProductTypes (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID"+
+      " WHERE SdlProductTypes.ProductTypeType <> " + ((int)Enums.ProductTypeTypes.Room).ToString() +
       " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1" +
-      " AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString() +
+      " AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
       " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() + " " + pWhereStr;
 
       whereStr += " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate";
@@ -739,7 +739,7 @@ namespace TorteBex.Key_Statistics
       mCol++;
       mExcelView.setCellValue(mRow, mCol, mTotalReturnBN);
       mCol++;
-      mExcelView.setCellValue(mRow, mCol, mTotalStatsAmount.ToString(GarletorCache.ActiveVenue.CurrencySymbol + " ##,###0.00"));
+      mExcelView.setCellValue(mRow, mCol, mTotalStatsAmount.ToString(SdlCache.ActiveVenue.CurrencySymbol + " ##,###0.00"));
       mCol++;
 
       mTotalChild3 =  mTotalChild2 = mTotalChild1 = mTotalAdults = mTotalRoomNights = mTotalBedNights = 0;
@@ -755,7 +755,7 @@ namespace TorteBex.Key_Statistics
 
     private void printReferal(List<TypeStruct> pProductTypes)
     {
-      foreach (GarletorReferal referal in GarletorCache.Referals)
+      foreach (SdlReferal referal in SdlCache.Referals)
       {
         printSource(false, referal.ReferalID.ToString(),
           "ReferalID",
@@ -765,7 +765,7 @@ namespace TorteBex.Key_Statistics
 
     private void printReservationType(List<TypeStruct> pProductTypes)
     {
-      foreach (GarletorReservationType resType in GarletorCache.ResTypes)
+      foreach (SdlReservationType resType in SdlCache.ResTypes)
       {
         printSource(false, resType.ReservationTypeID.ToString(),
                      "ReservationTypeID",
@@ -790,14 +790,14 @@ namespace TorteBex.Key_Statistics
     {
       printSource(false, " IS NULL ", "Other_AccountID",
                        "Guest", "AND SdReservations.Other_AccountID IS NULL", pProductTypes);
-      for (int i = 0; i < GarletorCache.Accounts.Count; i++)
+      for (int i = 0; i < SdlCache.Accounts.Count; i++)
       {
-        if (GarletorCache.Accounts[i].mAccountID > 0)
+        if (SdlCache.Accounts[i].mAccountID > 0)
         {
           bool lYearlyReport = false;
-          AccountsStruct lAccount = GarletorCache.Accounts[i];
+          AccountsStruct lAccount = SdlCache.Accounts[i];
           printSource(lYearlyReport, lAccount.mAccountID.ToString(),
-                       "Other_AccountID", GarletorCache.Accounts[i].mName, "", pProductTypes);
+                       "Other_AccountID", SdlCache.Accounts[i].mName, "", pProductTypes);
 
         }
       }
@@ -807,15 +807,15 @@ namespace TorteBex.Key_Statistics
     {
       printSource(false, " IS NULL ", "Agent_AccountID",
                        "Guest", "AND SdReservations.Agent_AccountID IS NULL", pProductTypes);
-      for (int i = 0; i < GarletorCache.Accounts.Count; i++)
+      for (int i = 0; i < SdlCache.Accounts.Count; i++)
       {
-        if (GarletorCache.Accounts[i].mAccountID > 0)
+        if (SdlCache.Accounts[i].mAccountID > 0)
         {
           bool lYearlyReport = false;
-          AccountsStruct lAccount = GarletorCache.Accounts[i];
+          AccountsStruct lAccount = SdlCache.Accounts[i];
           printSource(lYearlyReport, lAccount.mAccountID.ToString(),
                        "Agent_AccountID",
-                       GarletorCache.Accounts[i].mName, "", pProductTypes);
+                       SdlCache.Accounts[i].mName, "", pProductTypes);
 
         }
       }
@@ -823,9 +823,9 @@ namespace TorteBex.Key_Statistics
 
     private void printUserCats(List<TypeStruct> pProductTypes)
     {
-      if (GarletorCache.MarketCategories != null)
+      if (SdlCache.MarketCategories != null)
       {
-        foreach (GarletorMarketCategory marketCat in GarletorCache.MarketCategories)
+        foreach (SdlMarketCategory marketCat in SdlCache.MarketCategories)
         {
           printSource(false, marketCat.MarketCategoryID.ToString(),
             "MarketCategoryID",
@@ -857,7 +857,7 @@ namespace TorteBex.Key_Statistics
     #region Private Generic Functions
     private static List<SdhProductType> getProductTypes(List<TypeStruct> pProductTypes)
     {
-      return GarletorCache.ProductTypes.Where(a => pProductTypes.Any(b => b.TypeID == a.ProductTypeID)).ToList();
+      return SdlCache.ProductTypes.Where(a => pProductTypes.Any(b => b.TypeID == a.ProductTypeID)).ToList();
     }
 
     private static SdhProductType getProductType(int pProductTypeID)
@@ -873,7 +873,7 @@ namespace TorteBex.Key_Statistics
 
     private static void returnAmountExclVat(ref decimal pAmountInclVat)
     {
-      List<TaxInfo> accessTaxInfos = GarletorCache.GetExpenseTaxInfos(2);
+      List<TaxInfo> accessTaxInfos = SdlCache.GetExpenseTaxInfos(2);
       decimal _tax = 0m;
       if (accessTaxInfos != null)
       {
@@ -883,7 +883,7 @@ namespace TorteBex.Key_Statistics
           {
             if (idxInfos == 0)
             {
-              _tax = GarletorCache.CalculateTax(pAmountInclVat, accessTaxInfos[idxInfos].mTaxID);
+              _tax = SdlCache.CalculateTax(pAmountInclVat, accessTaxInfos[idxInfos].mTaxID);
               break;
             }
           }
@@ -918,7 +918,7 @@ namespace TorteBex.Key_Statistics
         {
           foliosList = null;
           inString = "";
-          whereString = " AND " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + lCountryIDs[i] + getSelectedParametersString("SdReservations", pProductTypes);
+          whereString = " AND " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID = " + lCountryIDs[i] + getSelectedParametersString("SdReservations", pProductTypes);
           foliosList = getFoliosFromRes(mStartDate, mEndDate, true, whereString);
           if (foliosList != null)
           {
@@ -928,11 +928,11 @@ namespace TorteBex.Key_Statistics
             if (!String.IsNullOrEmpty(inString.Trim()))
             {
               inString = inString.Remove(inString.Length - 1, 1);
-              for (int j = 0; j < GarletorCache.Countries.Count; j++)
+              for (int j = 0; j < SdlCache.Countries.Count; j++)
               {
-                if (lCountryIDs[i] == GarletorCache.Countries[j].ID)
+                if (lCountryIDs[i] == SdlCache.Countries[j].ID)
                 {
-                  lNatName = GarletorCache.Countries[j].Name;
+                  lNatName = SdlCache.Countries[j].Name;
                   break;
                 }
               }
@@ -944,7 +944,7 @@ namespace TorteBex.Key_Statistics
 
       if (pBusSource)
       {
-        foreach (GarletorReferal referal in GarletorCache.Referals)
+        foreach (SdlReferal referal in SdlCache.Referals)
         {
           printSource(false, referal.ReferalID.ToString(),
                        "ReferalID", referal.Name, "", pProductTypes);
@@ -953,7 +953,7 @@ namespace TorteBex.Key_Statistics
 
       if (pResType)
       {
-        foreach (GarletorReservationType resType in GarletorCache.ResTypes)
+        foreach (SdlReservationType resType in SdlCache.ResTypes)
         {
           printSource(false, resType.ReservationTypeID.ToString(),
                        "ReservationTypeID",
@@ -978,14 +978,14 @@ namespace TorteBex.Key_Statistics
       {
         printSource(false, " IS NULL ", "Other_AccountID",
                         "Guest", "AND SdReservations.Other_AccountID IS NULL", pProductTypes);
-        for (int i = 0; i < GarletorCache.Accounts.Count; i++)
+        for (int i = 0; i < SdlCache.Accounts.Count; i++)
         {
-          if (GarletorCache.Accounts[i].mAccountID > 0)
+          if (SdlCache.Accounts[i].mAccountID > 0)
           {
             bool lYearlyReport = false;
-            AccountsStruct lAccount = GarletorCache.Accounts[i];
+            AccountsStruct lAccount = SdlCache.Accounts[i];
             printSource(lYearlyReport, lAccount.mAccountID.ToString(),
-                         "Other_AccountID", GarletorCache.Accounts[i].mName, "", pProductTypes);
+                         "Other_AccountID", SdlCache.Accounts[i].mName, "", pProductTypes);
           }
         }
       }
@@ -994,24 +994,24 @@ namespace TorteBex.Key_Statistics
       {
         printSource(false, " IS NULL ", "Agent_AccountID",
                          "Guest", "AND SdReservations.Agent_AccountID IS NULL", pProductTypes);
-        for (int i = 0; i < GarletorCache.Accounts.Count; i++)
+        for (int i = 0; i < SdlCache.Accounts.Count; i++)
         {
-          if (GarletorCache.Accounts[i].mAccountID > 0)
+          if (SdlCache.Accounts[i].mAccountID > 0)
           {
             bool lYearlyReport = false;
-            AccountsStruct lAccount = GarletorCache.Accounts[i];
+            AccountsStruct lAccount = SdlCache.Accounts[i];
             printSource(lYearlyReport, lAccount.mAccountID.ToString(),
                          "Agent_AccountID",
-                         GarletorCache.Accounts[i].mName, "", pProductTypes);
+                         SdlCache.Accounts[i].mName, "", pProductTypes);
           }
         }
       }
 
       if (pResText1)
       {
-        if (GarletorCache.MarketCategories != null)
+        if (SdlCache.MarketCategories != null)
         {
-          foreach (GarletorMarketCategory marketCat in GarletorCache.MarketCategories)
+          foreach (SdlMarketCategory marketCat in SdlCache.MarketCategories)
           {
             printSource(false, marketCat.MarketCategoryID.ToString(),
               "MarketCategoryID",

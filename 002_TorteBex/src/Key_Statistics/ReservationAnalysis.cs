@@ -1,18 +1,18 @@
 using ClosedXML.Excel;
 using DatabaseHandlers;
-using SHDClasses;
+//using SHDClasses;
 using Newtonsoft.Json;
 using TorteBex.ReportConverter;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using SdlUtils.Enums;
-using SdlUtils.DBReports;
+//using SdlUtils.DBReports;
 using SdlUtils;
 using SdlUtils.Structs;
 using SBase;
 using System.Linq;
-using SdlUtils.Classes;
+//using SdlUtils.Classes;
 
 namespace TorteBex.Key_Statistics
 {

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using SdlUtils.Structs;
+using TorteBex.General;
+using Xunit;
+
+namespace Lordalia.Tests.Reports1
+{
+    [Collection("Program")]
+    public class GeneralTests
+    {
+        [Fact]
+        public void MarketingContactsListsTheContactsWithNaForBlanks()
+        {
+            List<MarketingContact> lContacts = new List<MarketingContact>()
+            {
+                new MarketingContact() { TitleName = "Ms", FirstName = "Ann", LastName = "Smith", EmailAddress = "ann@example.com", NumberOfVisits = 3 }
+            };
+            List<string[]> lSheet = Xl.Rows(new MarketingContacts(lContacts).GetBytes());
+            string[] lRow = Xl.Row(lSheet, "Ann");
+            Assert.Equal(new[] { "Ms", "Ann", "Smith", "ann@example.com", "n/a", "3", "n/a", "n/a", "n/a", "n/a" }, lRow);
+        }
+    }
+}
