@@ -110,7 +110,25 @@ namespace TSqlStandIn
 
         public override int ExecuteNonQuery() { translate(); return mInner.ExecuteNonQuery(); }
         public override object ExecuteScalar() { translate(); return mInner.ExecuteScalar(); }
-        protected override DbDataReader ExecuteDbDataReader(CommandBehavior pBehavior) { translate(); return mInner.ExecuteReader(pBehavior); }
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior pBehavior)
+        {
+            translate();
+            NpgsqlDataReader lReader = mInner.ExecuteReader(pBehavior);
+            if (CommandType != CommandType.StoredProcedure || lReader.FieldCount != 1 || lReader.GetName(0) != "tsql_results")
+            {
+                return lReader;
+            }
+            // a procedure made by CREATE PROCEDURE (TSqlTranslator.Procedures): its result sets are in tsql_result_<n>
+            int lResults = lReader.Read() ? lReader.GetInt32(0) : 0;
+            lReader.Close();
+            List<string> lSelects = new List<string>();
+            for (int i = 1; i <= lResults; i++)
+            {
+                lSelects.Add("SELECT * FROM tsql_result_" + i);
+            }
+            string lText = lResults == 0 ? "SELECT 0 AS tsql_results WHERE FALSE" : String.Join("; ", lSelects);
+            return new NpgsqlCommand(lText, mInner.Connection, mInner.Transaction).ExecuteReader(pBehavior);
+        }
 
         protected override void Dispose(bool pDisposing)
         {

@@ -10,7 +10,7 @@ using Npgsql;
 
 namespace TSqlStandIn
 {
-    public static class TSqlTranslator
+    public static partial class TSqlTranslator
     {
         enum Kind { Word, Number, Text, Quoted, Symbol, Space, Parameter }
 
@@ -43,7 +43,11 @@ namespace TSqlStandIn
         public static string Translate(string pSql, NpgsqlParameterCollection pParameters)
         {
             List<Token> lTokens = rewrite(tokenize(pSql));
-            lTokens = limitTops(lTokens);
+            lTokens = recursiveWith(limitTops(lTokens));
+            if (isCreateProcedure(lTokens))
+            {
+                return createProcedure(lTokens);
+            }
             if (Enumerable.Range(0, lTokens.Count).Any(i => isControlIf(lTokens, i)))
             {
                 int lIndex = 0;
@@ -376,7 +380,7 @@ namespace TSqlStandIn
                         else if (t.Is("CASE")) lCase++;
                         else if (t.Is("END") && lCase-- == 0) break;
                     }
-                    pOut.Append(String.Concat(pTokens.GetRange(lStart, pIndex - lStart)).Trim()).Append("; ");
+                    pOut.Append(procedureStatement(String.Concat(pTokens.GetRange(lStart, pIndex - lStart)).Trim())).Append("; ");
                 }
                 if (pSingle) return;
             }

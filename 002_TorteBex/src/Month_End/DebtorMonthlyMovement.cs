@@ -93,7 +93,7 @@ namespace TorteBex.Month_End
 			DateTime monthEndDate = DateTime.Now;
 			try
 			{
-				foreach (DataRow row in HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT MonthEndDate FROM GarletorMonthEnds (NOLOCK) WHERE MonthEndID=" + pMonthEndID, "")).Rows)
+				foreach (DataRow row in HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT MonthEndDate FROM SdlMonthEnds (NOLOCK) WHERE MonthEndID=" + pMonthEndID, "")).Rows)
 				{
 					monthEndDate = SBase.Utils.SQLObjectGetDateTime(row["MonthEndDate"]);
 				}
@@ -115,7 +115,7 @@ namespace TorteBex.Month_End
 					return openBalance;
 				}
 
-				DataTable dt = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT OpenBalance FROM GarletorMonthEnds (NOLOCK) WHERE MonthEndID=" + pMonthEndID, ""));
+				DataTable dt = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT OpenBalance FROM SdlMonthEnds (NOLOCK) WHERE MonthEndID=" + pMonthEndID, ""));
 				if(dt.Rows.Count > 0)
 				{
 					openBalance = SBase.Utils.SQLObjectGetDecimal(dt.Rows[0].ItemArray[0]);
@@ -147,11 +147,11 @@ namespace TorteBex.Month_End
 			decimal totalMonthlyPayments = 0;
 			decimal totalMonthlyTax = 0;
 			decimal totalMonthlyAmount = 0;
-            GarletorUtils.GarletorPastelExport expUtil = new GarletorUtils.GarletorPastelExport(pMonthEndID, pMonthEndDate, false);
+            SdlUtils.SdlPastelExport expUtil = new SdlUtils.SdlPastelExport(pMonthEndID, pMonthEndDate, false);
 			string sqlDebtorsMovement = @" SELECT t.ReservationID
 													,t.AccountID
-													,(SELECT TOP 1 g.Lastname FROM " + GarletorUtils.GarletorCache.GetSharedTableName("SdContacts") + @" g (NOLOCK) WHERE g.Contactid=(SELECT TOP 1 Contactid FROM SdReservations r (NOLOCK) WHERE r.ReservationID=t.ReservationID))
-													,(SELECT TOP 1 a.Name FROM " + GarletorUtils.GarletorCache.GetSharedTableName("SdAccounts") + @" a (NOLOCK) WHERE a.AccountID=t.AccountID)
+													,(SELECT TOP 1 g.Lastname FROM " + SdlUtils.SdlCache.GetSharedTableName("SdContacts") + @" g (NOLOCK) WHERE g.Contactid=(SELECT TOP 1 Contactid FROM SdReservations r (NOLOCK) WHERE r.ReservationID=t.ReservationID))
+													,(SELECT TOP 1 a.Name FROM " + SdlUtils.SdlCache.GetSharedTableName("SdAccounts") + @" a (NOLOCK) WHERE a.AccountID=t.AccountID)
 													,(SELECT TOP 1 Groupname FROM SdReservations r (NOLOCK) WHERE r.ReservationID=t.ReservationID)
 													,(SELECT TOP 1 DateArrival FROM SdReservations r (NOLOCK) WHERE r.ReservationID=t.ReservationID)
 													,(SELECT TOP 1 DateDepart FROM SdReservations r (NOLOCK) WHERE r.ReservationID=t.ReservationID)
@@ -201,8 +201,8 @@ WHERE pr.PaymentTypeID IS NOT NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQ
 
 			try
 			{
-                List<GarletorUtils.Structs.DBParam> param = new List<GarletorUtils.Structs.DBParam>();
-                param.Add(new GarletorUtils.Structs.DBParam() { Name = "@DateChanged", DBType = DbType.DateTime, Value = pMonthEndDate });
+                List<SdlUtils.Structs.DBParam> param = new List<SdlUtils.Structs.DBParam>();
+                param.Add(new SdlUtils.Structs.DBParam() { Name = "@DateChanged", DBType = DbType.DateTime, Value = pMonthEndDate });
 
 				foreach (DataRow row in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(sqlDebtorsMovement, param)).Rows)
 				{
@@ -239,8 +239,8 @@ WHERE pr.PaymentTypeID IS NOT NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQ
 					mExcelView.setCellValue(mRow, 4, groupName);
 					if (arrivalDate != SqlDateTime.MinValue.Value) { mExcelView.setCellValue(mRow, 5, arrivalDate.ToString("dd/MM/yyyy")); }
 					if (departureDate != SqlDateTime.MinValue.Value) { mExcelView.setCellValue(mRow, 6, departureDate.ToString("dd/MM/yyyy"));}
-					mExcelView.setCellValue(mRow, 7, GarletorUtils.SdhProducts.GetProductName(productID));
-					mExcelView.setCellValue(mRow, 8, GarletorUtils.SdhProducts.GetProductDescription(productID));					
+					mExcelView.setCellValue(mRow, 7, SdlUtils.SdhProducts.GetProductName(productID));
+					mExcelView.setCellValue(mRow, 8, SdlUtils.SdhProducts.GetProductDescription(productID));					
 					mExcelView.setCellValue(mRow, 9, charges);
 					mExcelView.setCellValue(mRow, 10, levies);
 					mExcelView.setCellValue(mRow, 11, expenses);
@@ -264,8 +264,8 @@ WHERE pr.PaymentTypeID IS NOT NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQ
 						mExcelView.setCellValue(mRow, 4, groupName);
 						if (arrivalDate != SqlDateTime.MinValue.Value) { mExcelView.setCellValue(mRow, 5, arrivalDate.ToString("dd/MM/yyyy")); }
 						if (departureDate != SqlDateTime.MinValue.Value) { mExcelView.setCellValue(mRow, 6, departureDate.ToString("dd/MM/yyyy")); }
-						mExcelView.setCellValue(mRow, 7, GarletorUtils.SdhProducts.GetProductName(productID));
-						mExcelView.setCellValue(mRow, 8, GarletorUtils.SdhProducts.GetProductDescription(productID));
+						mExcelView.setCellValue(mRow, 7, SdlUtils.SdhProducts.GetProductName(productID));
+						mExcelView.setCellValue(mRow, 8, SdlUtils.SdhProducts.GetProductDescription(productID));
 						mExcelView.setCellValue(mRow, 9, reversedCharges);
 						mExcelView.setCellValue(mRow, 10, reversedLevies);
 						mExcelView.setCellValue(mRow, 11, reversedExpenses);

@@ -1,8 +1,8 @@
 using System;
 using DatabaseHandlers;
 using SBase;
-using GarletorUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Structs;
 using System.Data;
 using Newtonsoft.Json;
 using System.Windows.Forms;
@@ -11,14 +11,14 @@ namespace TorteBex.Month_End
 {
     public class ExportToPastel
     {
-        private GarletorPastelExport mExport;
+        private SdlPastelExport mExport;
 
         //constructor
         public ExportToPastel(int pPastelExportID, bool pSummarise, bool pGroupAccounts, int pMonthEndFilter, bool pIsDayEnd)
         {
             DateTime lExportDate = pIsDayEnd?getDayEndDate(pPastelExportID):getMonthEndDate(pPastelExportID);
             
-            mExport = new GarletorPastelExport(pPastelExportID, lExportDate, pIsDayEnd);
+            mExport = new SdlPastelExport(pPastelExportID, lExportDate, pIsDayEnd);
             string lErrMsg = "";
             mExport.Export(pSummarise, pGroupAccounts, ref lErrMsg, true);
         }
@@ -29,7 +29,7 @@ namespace TorteBex.Month_End
 
             try
             {
-                DataTable lData = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT MonthEndDate FROM GarletorMonthEnds (NOLOCK) WHERE MonthEndID=" + pMonthEndID.ToString(), ""));
+                DataTable lData = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT MonthEndDate FROM SdlMonthEnds (NOLOCK) WHERE MonthEndID=" + pMonthEndID.ToString(), ""));
                 foreach (DataRow lRow in lData.Rows)
                 {
                     lMonthEndDate = Utils.SQLObjectGetDateTime(lRow[0]);

@@ -1,8 +1,8 @@
 using System;
 using DatabaseHandlers;
 using SBase;
-using GarletorUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Structs;
 using TorteBex.ReportConverter;
 using System.Data;
 using System.Collections.Generic;
@@ -60,7 +60,7 @@ namespace TorteBex.Month_End
                 lMonthEndDateCompare = lMonthEndDateCompare.AddMonths(1);
                 lMonthEndDateCompare = lMonthEndDateCompare.AddSeconds(-1);
 
-                string lSql = @"SELECT MonthEndID FROM GarletorMonthEnds WHERE MonthEndDate=@testDate";
+                string lSql = @"SELECT MonthEndID FROM SdlMonthEnds WHERE MonthEndDate=@testDate";
                 List<DBParam> lParams = new List<DBParam>();
                 DBParam lParam = new DBParam();
                 //dates
@@ -91,7 +91,7 @@ namespace TorteBex.Month_End
             {
                 if (pMonthEndID <= 0) return lBalance;
 
-                DataTable lData = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT OpenBalance FROM GarletorMonthEnds (NOLOCK) WHERE MonthEndID=" + pMonthEndID.ToString(), ""));
+                DataTable lData = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT OpenBalance FROM SdlMonthEnds (NOLOCK) WHERE MonthEndID=" + pMonthEndID.ToString(), ""));
                 if (lData.Rows.Count > 0)
                 {
                     lBalance = Utils.SQLObjectGetDecimal(lData.Rows[0].ItemArray[0]);
@@ -217,11 +217,11 @@ namespace TorteBex.Month_End
             try
             {
                 DataTable lData = HelperClass.GetDataSetTable(HelperClass.GetDataSet1(@" SELECT 
-                (SELECT TOP 1 SUM(tc.Amount) FROM SdTransactions tc (NOLOCK) " + GarletorPastelExport.GetChargesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "tc") + @" AND tc.AccountID IS NULL AND tc.ReservationID IS NULL),
-                (SELECT TOP 1 SUM(l.Amount) FROM SdTransactions l (NOLOCK) " + GarletorPastelExport.GetLeviesSQL(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "l") + @" AND l.AccountID IS NULL AND l.ReservationID IS NULL),
-                (SELECT TOP 1 SUM(e.Amount) FROM SdTransactions e (NOLOCK) " + GarletorPastelExport.GetExpensesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "e") + @" AND e.AccountID IS NULL AND e.ReservationID IS NULL),
-                (SELECT TOP 1 SUM(p.Amount) FROM SdTransactions p (NOLOCK) " + GarletorPastelExport.GetPaymentsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "p") + @" AND p.AccountID IS NULL AND p.ReservationID IS NULL),
-                (SELECT TOP 1 (SUM(r.Amount) * -1) FROM SdTransactions r (NOLOCK) " + GarletorPastelExport.GetReversalsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions.", "r.") + @" AND r.AccountID IS NULL AND r.ReservationID IS NULL),
+                (SELECT TOP 1 SUM(tc.Amount) FROM SdTransactions tc (NOLOCK) " + SdlPastelExport.GetChargesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "tc") + @" AND tc.AccountID IS NULL AND tc.ReservationID IS NULL),
+                (SELECT TOP 1 SUM(l.Amount) FROM SdTransactions l (NOLOCK) " + SdlPastelExport.GetLeviesSQL(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "l") + @" AND l.AccountID IS NULL AND l.ReservationID IS NULL),
+                (SELECT TOP 1 SUM(e.Amount) FROM SdTransactions e (NOLOCK) " + SdlPastelExport.GetExpensesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "e") + @" AND e.AccountID IS NULL AND e.ReservationID IS NULL),
+                (SELECT TOP 1 SUM(p.Amount) FROM SdTransactions p (NOLOCK) " + SdlPastelExport.GetPaymentsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "p") + @" AND p.AccountID IS NULL AND p.ReservationID IS NULL),
+                (SELECT TOP 1 (SUM(r.Amount) * -1) FROM SdTransactions r (NOLOCK) " + SdlPastelExport.GetReversalsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions.", "r.") + @" AND r.AccountID IS NULL AND r.ReservationID IS NULL),
                 SUM(t.Amount) FROM SdTransactions t (NOLOCK) 
                 WHERE  
                        t.AccountID IS NULL AND t.ReservationID IS NULL
@@ -259,15 +259,15 @@ namespace TorteBex.Month_End
                     lReversalAmountTotal += lReversalAmount;
                 }
 
-                lData = HelperClass.GetDataSetTable(HelperClass.GetDataSet1(@" SELECT t.ReservationID,(SELECT TOP 1 (g.Firstname + ' ' + g.Lastname) FROM " + GarletorCache.GetSharedTableName("SdContacts") + @" g (NOLOCK) WHERE g.Contactid=(SELECT TOP 1 Contactid FROM SdReservations r (NOLOCK) WHERE r.ReservationID=t.ReservationID)), 
+                lData = HelperClass.GetDataSetTable(HelperClass.GetDataSet1(@" SELECT t.ReservationID,(SELECT TOP 1 (g.Firstname + ' ' + g.Lastname) FROM " + SdlCache.GetSharedTableName("SdContacts") + @" g (NOLOCK) WHERE g.Contactid=(SELECT TOP 1 Contactid FROM SdReservations r (NOLOCK) WHERE r.ReservationID=t.ReservationID)), 
                 (SELECT TOP 1 Groupname FROM SdReservations r (NOLOCK) WHERE r.ReservationID=t.ReservationID),
                 (SELECT TOP 1 DateArrival FROM SdReservations r (NOLOCK) WHERE r.ReservationID=t.ReservationID),
                 (SELECT TOP 1 DateDepart FROM SdReservations r (NOLOCK) WHERE r.ReservationID=t.ReservationID),
-                (SELECT TOP 1 SUM(tc.Amount) FROM SdTransactions tc (NOLOCK) " + GarletorPastelExport.GetChargesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "tc") + @" AND tc.AccountID IS NULL AND tc.ReservationID=t.ReservationID),
-                (SELECT TOP 1 SUM(l.Amount) FROM SdTransactions l (NOLOCK) " + GarletorPastelExport.GetLeviesSQL(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "l") + @" AND l.AccountID IS NULL AND l.ReservationID=t.ReservationID),
-                (SELECT TOP 1 SUM(e.Amount) FROM SdTransactions e (NOLOCK) " + GarletorPastelExport.GetExpensesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "e") + @" AND e.AccountID IS NULL AND e.ReservationID=t.ReservationID),
-                (SELECT TOP 1 SUM(p.Amount) FROM SdTransactions p (NOLOCK) " + GarletorPastelExport.GetPaymentsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "p") + @" AND p.AccountID IS NULL AND p.ReservationID=t.ReservationID),
-                (SELECT TOP 1 (SUM(r.Amount) * -1) FROM SdTransactions r (NOLOCK) " + GarletorPastelExport.GetReversalsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions.", "r.") + @" AND r.AccountID IS NULL AND r.ReservationID=t.ReservationID),
+                (SELECT TOP 1 SUM(tc.Amount) FROM SdTransactions tc (NOLOCK) " + SdlPastelExport.GetChargesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "tc") + @" AND tc.AccountID IS NULL AND tc.ReservationID=t.ReservationID),
+                (SELECT TOP 1 SUM(l.Amount) FROM SdTransactions l (NOLOCK) " + SdlPastelExport.GetLeviesSQL(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "l") + @" AND l.AccountID IS NULL AND l.ReservationID=t.ReservationID),
+                (SELECT TOP 1 SUM(e.Amount) FROM SdTransactions e (NOLOCK) " + SdlPastelExport.GetExpensesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "e") + @" AND e.AccountID IS NULL AND e.ReservationID=t.ReservationID),
+                (SELECT TOP 1 SUM(p.Amount) FROM SdTransactions p (NOLOCK) " + SdlPastelExport.GetPaymentsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "p") + @" AND p.AccountID IS NULL AND p.ReservationID=t.ReservationID),
+                (SELECT TOP 1 (SUM(r.Amount) * -1) FROM SdTransactions r (NOLOCK) " + SdlPastelExport.GetReversalsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions.", "r.") + @" AND r.AccountID IS NULL AND r.ReservationID=t.ReservationID),
                 SUM(t.Amount) FROM SdTransactions t (NOLOCK) 
                 WHERE  
                        t.AccountID IS NULL AND t.ReservationID IS NOT NULL
@@ -318,12 +318,12 @@ namespace TorteBex.Month_End
                     lReversalAmountTotal += lReversalAmount;
                 }
 
-                lData = HelperClass.GetDataSetTable(HelperClass.GetDataSet1(@" SELECT t.AccountID,(SELECT TOP 1 a.Name FROM " + GarletorCache.GetSharedTableName("SdAccounts") + @" a (NOLOCK) WHERE a.AccountID=t.AccountID), 
-                (SELECT TOP 1 SUM(tc.Amount) FROM SdTransactions tc (NOLOCK) " + GarletorPastelExport.GetChargesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "tc") + @" AND tc.AccountID=t.AccountID),
-                (SELECT TOP 1 SUM(l.Amount) FROM SdTransactions l (NOLOCK) " + GarletorPastelExport.GetLeviesSQL(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "l") + @" AND l.AccountID=t.AccountID),
-                (SELECT TOP 1 SUM(e.Amount) FROM SdTransactions e (NOLOCK) " + GarletorPastelExport.GetExpensesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "e") + @" AND e.AccountID=t.AccountID),
-                (SELECT TOP 1 SUM(p.Amount) FROM SdTransactions p (NOLOCK) " + GarletorPastelExport.GetPaymentsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "p") + @" AND p.AccountID=t.AccountID),
-                (SELECT TOP 1 (SUM(r.Amount) * -1) FROM SdTransactions r (NOLOCK) " + GarletorPastelExport.GetReversalsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions.", "r.") + @" AND r.AccountID=t.AccountID),
+                lData = HelperClass.GetDataSetTable(HelperClass.GetDataSet1(@" SELECT t.AccountID,(SELECT TOP 1 a.Name FROM " + SdlCache.GetSharedTableName("SdAccounts") + @" a (NOLOCK) WHERE a.AccountID=t.AccountID), 
+                (SELECT TOP 1 SUM(tc.Amount) FROM SdTransactions tc (NOLOCK) " + SdlPastelExport.GetChargesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "tc") + @" AND tc.AccountID=t.AccountID),
+                (SELECT TOP 1 SUM(l.Amount) FROM SdTransactions l (NOLOCK) " + SdlPastelExport.GetLeviesSQL(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "l") + @" AND l.AccountID=t.AccountID),
+                (SELECT TOP 1 SUM(e.Amount) FROM SdTransactions e (NOLOCK) " + SdlPastelExport.GetExpensesSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "e") + @" AND e.AccountID=t.AccountID),
+                (SELECT TOP 1 SUM(p.Amount) FROM SdTransactions p (NOLOCK) " + SdlPastelExport.GetPaymentsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions", "p") + @" AND p.AccountID=t.AccountID),
+                (SELECT TOP 1 (SUM(r.Amount) * -1) FROM SdTransactions r (NOLOCK) " + SdlPastelExport.GetReversalsSQLWhere(pMonthEndID, pMonthEndToID).Replace("SdTransactions.", "r.") + @" AND r.AccountID=t.AccountID),
                 SUM(t.Amount) FROM SdTransactions t (NOLOCK) 
                 WHERE  
                        t.AccountID IS NOT NULL

@@ -1,7 +1,7 @@
 using System;
 using DatabaseHandlers;
 using SBase;
-using GarletorUtils.Structs;
+using SdlUtils.Structs;
 using System.Data;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -43,7 +43,7 @@ namespace TorteBex.Month_End
             (SELECT SUM(Amount) FROM SdTransactions (NOLOCK) WHERE MonthEndID= " + pMonthEndID.ToString() + @" AND PaymentTypeID IS NOT NULL),
             (SELECT SUM(Amount) FROM SdTransactions (NOLOCK) WHERE MonthEndID= " + pMonthEndID.ToString() + @" AND DateEffective>@MonthEndDate AND ReservationID IS NOT NULL AND PaymentTypeID IS NOT NULL),
             (SELECT SUM(Amount) FROM SdTransactions (NOLOCK) WHERE MonthEndID= " + pMonthEndID.ToString() + @" AND ExpenseTypeID IS NOT NULL AND ExpenseTypeID IN 
-                  (SELECT GarletorExpenseTypes.ExpenseTypeID FROM GarletorExpenseTypes (NOLOCK) WHERE GarletorExpenseTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + @" AND GarletorExpenseTypes.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + @")
+                  (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes (NOLOCK) WHERE SdlExpenseTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + @" AND SdlExpenseTypes.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + @")
             )";
 
             try
@@ -102,7 +102,7 @@ namespace TorteBex.Month_End
 
             try
             {
-                DataTable lData = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT MonthEndDate FROM GarletorMonthEnds (NOLOCK) WHERE MonthEndID=" + pMonthEndID.ToString(), ""));
+                DataTable lData = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT MonthEndDate FROM SdlMonthEnds (NOLOCK) WHERE MonthEndID=" + pMonthEndID.ToString(), ""));
                 foreach (DataRow lRow in lData.Rows)
                 {
                     lMonthEndDate = Utils.SQLObjectGetDateTime(lRow[0]);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TorteBex.ReportConverter;
-using GarletorUtils;
+using SdlUtils;
 using System.Windows.Forms;
 using System.Data;
 using DatabaseHandlers;
@@ -67,14 +67,14 @@ namespace TorteBex.POS_And_Stock
             printCoversHeader();
             try
             {
-                string SQL = "SELECT P.Name,(P.Open_POSTerminalID) AS Terminal,P.DateCreated,P.Covers,(SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.PosTabID=P.PosTabId AND SdTransactions.ProductID IS NOT NULL AND Cancel_TransactionID IS NULL) AS Amount,(SELECT SUM(Amount - Tax1) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.PosTabID=P.PosTabId AND SdTransactions.ProductID IS NOT NULL AND Cancel_TransactionID IS NULL) AS AmountExcl,(SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.PosTabID=P.PosTabId AND SdTransactions.ExpenseTypeID IS NOT NULL AND Cancel_TransactionID IS NULL) AS Expenses,(SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.PosTabID=P.PosTabId AND SdTransactions.PaymentTypeID IS NOT NULL AND Cancel_TransactionID IS NULL) AS Payments,(SELECT ISNULL(FirstName,'') + ' ' + ISNULL(LastName,'') FROM " + GarletorCache.GetSharedTableName("SdUsers") + " U (NOLOCK) WHERE U.UserID=P.UserID) AS UserName,(SELECT PR.Name FROM GarletorPOSRevenueCentres PR (NOLOCK) WHERE PR.POSRevenueId =  (SELECT RevGroup FROM SdPOSTerminals PTS WHERE PTS.TerminalNo = P.Open_POSTerminalID)) AS RevenueCentre FROM SdPosTabs P WITH (NOLOCK) LEFT OUTER JOIN SdTransactions T WITH (NOLOCK) ON P.PosTabID = T.PosTabID WHERE (P.DateCreated >= @StartDate AND P.DateCreated <= @EndDate) AND T.Cancel_TransactionID IS NULL AND P.IsDeleted = " + DatabaseHandler.SQLBoolean(false) + " AND (((T.POSTerminalIDs IS NOT NULL) AND (T.POSTerminalIDs IN (SELECT TerminalNo FROM SdPOSTerminals))) OR ((T.POSTerminalIDs IS NULL) AND (T.TerminalID IS NOT NULL) AND (T.TerminalID IN(SELECT TerminalNo FROM SdPOSTerminals))) OR ((T.POSTerminalIDs IS NULL) AND (T.TerminalID IS NULL) AND (P.Open_POSTerminalID IN(SELECT TerminalNo FROM SdPOSTerminals)))) GROUP BY P.PosTabID, P.Name, P.Open_POSTerminalID, P.UserID, P.DateCreated, P.Covers ORDER BY RevenueCentre, Terminal, UserName";
-                List<GarletorUtils.Structs.DBParam> Param = new System.Collections.Generic.List<GarletorUtils.Structs.DBParam>();
-                GarletorUtils.Structs.DBParam tmpParam = new GarletorUtils.Structs.DBParam();
+                string SQL = "SELECT P.Name,(P.Open_POSTerminalID) AS Terminal,P.DateCreated,P.Covers,(SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.PosTabID=P.PosTabId AND SdTransactions.ProductID IS NOT NULL AND Cancel_TransactionID IS NULL) AS Amount,(SELECT SUM(Amount - Tax1) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.PosTabID=P.PosTabId AND SdTransactions.ProductID IS NOT NULL AND Cancel_TransactionID IS NULL) AS AmountExcl,(SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.PosTabID=P.PosTabId AND SdTransactions.ExpenseTypeID IS NOT NULL AND Cancel_TransactionID IS NULL) AS Expenses,(SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.PosTabID=P.PosTabId AND SdTransactions.PaymentTypeID IS NOT NULL AND Cancel_TransactionID IS NULL) AS Payments,(SELECT ISNULL(FirstName,'') + ' ' + ISNULL(LastName,'') FROM " + SdlCache.GetSharedTableName("SdUsers") + " U (NOLOCK) WHERE U.UserID=P.UserID) AS UserName,(SELECT PR.Name FROM SdlPOSRevenueCentres PR (NOLOCK) WHERE PR.POSRevenueId =  (SELECT RevGroup FROM SdPOSTerminals PTS WHERE PTS.TerminalNo = P.Open_POSTerminalID)) AS RevenueCentre FROM SdPosTabs P WITH (NOLOCK) LEFT OUTER JOIN SdTransactions T WITH (NOLOCK) ON P.PosTabID = T.PosTabID WHERE (P.DateCreated >= @StartDate AND P.DateCreated <= @EndDate) AND T.Cancel_TransactionID IS NULL AND P.IsDeleted = " + DatabaseHandler.SQLBoolean(false) + " AND (((T.POSTerminalIDs IS NOT NULL) AND (T.POSTerminalIDs IN (SELECT TerminalNo FROM SdPOSTerminals))) OR ((T.POSTerminalIDs IS NULL) AND (T.TerminalID IS NOT NULL) AND (T.TerminalID IN(SELECT TerminalNo FROM SdPOSTerminals))) OR ((T.POSTerminalIDs IS NULL) AND (T.TerminalID IS NULL) AND (P.Open_POSTerminalID IN(SELECT TerminalNo FROM SdPOSTerminals)))) GROUP BY P.PosTabID, P.Name, P.Open_POSTerminalID, P.UserID, P.DateCreated, P.Covers ORDER BY RevenueCentre, Terminal, UserName";
+                List<SdlUtils.Structs.DBParam> Param = new System.Collections.Generic.List<SdlUtils.Structs.DBParam>();
+                SdlUtils.Structs.DBParam tmpParam = new SdlUtils.Structs.DBParam();
                 tmpParam.Name = "@StartDate";
                 tmpParam.DBType = System.Data.DbType.DateTime;
                 tmpParam.Value = mStartDate;
                 Param.Add(tmpParam);
-                tmpParam = new GarletorUtils.Structs.DBParam();
+                tmpParam = new SdlUtils.Structs.DBParam();
                 tmpParam.Name = "@EndDate";
                 tmpParam.DBType = System.Data.DbType.DateTime;
                 tmpParam.Value = mEndDate;

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using ClosedXML.Excel;
-using GarletorUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Structs;
 using DatabaseHandlers;
 using System.Drawing;
 using TorteBex.ReportConverter;
@@ -36,12 +36,12 @@ namespace TorteBex.POS_And_Stock
             row = 1;
             col = 1;
 
-            string TABLE_NAME_ACCOUNTS = GarletorCache.GetSharedTableName("SdAccounts");
+            string TABLE_NAME_ACCOUNTS = SdlCache.GetSharedTableName("SdAccounts");
 
             DBParam DBParam;
             List<DBParam> DBParams = new List<DBParam>();
             strSQL = "SELECT grd.DateReturned,grd.OrderNumber,grh.InvoiceNumber,grh.DiscountAmount,grh.DeliveryCost,grh.SupplierID,grh.StorageAreaID,grh.ReceivingUserID,grh.InvoiceAmount,SUM(grd.NumUnitsReturned) AS UnitsReturned,grh.DiscountIncTax,grh.DeliveryCostInclTax,grh.CurrencyNumber,grh.ForeignRate " +
-                    "FROM GarletorGoodsReturnedDetail AS grd LEFT JOIN GarletorGoodsReceivedHeader AS grh ON grh.OrderNumber = grd.OrderNumber  " +
+                    "FROM SdlGoodsReturnedDetail AS grd LEFT JOIN SdlGoodsReceivedHeader AS grh ON grh.OrderNumber = grd.OrderNumber  " +
                     "INNER JOIN " + TABLE_NAME_ACCOUNTS + " ON grh.SupplierID=" + TABLE_NAME_ACCOUNTS + ".AccountID " +
                     "WHERE grd.DateReturned >=@StartDate AND grd.DateReturned<=@EndDate ";
             if (pEmployee > 0)
@@ -70,7 +70,7 @@ namespace TorteBex.POS_And_Stock
             DataTable tblTown = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(strSQL, DBParams));
 
             strSQL = "SELECT grd.OrderNumber,grd.ProductID,grd.NumUnitsReturned,grd.UnitPrice,grd.TaxPerc ,grd.DateReturned ,grd.StorageAreaID " +
-                        " FROM GarletorGoodsReturnedDetail grd" +
+                        " FROM SdlGoodsReturnedDetail grd" +
                         "  WHERE grd.DateReturned >=@StartDate AND grd.DateReturned<=@EndDate GROUP BY grd.DateReturned,grd.OrderNumber,grd.UnitPrice, grd.ProductID,grd.NumUnitsReturned,grd.TaxPerc, grd.StorageAreaID ORDER BY grd.DateReturned";
             DataTable tblProducts = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(strSQL, DBParams));
             #region loop through DataTable
@@ -159,7 +159,7 @@ namespace TorteBex.POS_And_Stock
                             excelView.setCellValue(row, col, "Invoice Total (Incl.)");
                             col++;
                             int CurrencyID = dr[12] == DBNull.Value ? -1 : Convert.ToInt32(dr[12]);
-                            string TorteBexCurrencySymbol = GarletorCache.ActiveVenue.CurrencySymbol;
+                            string TorteBexCurrencySymbol = SdlCache.ActiveVenue.CurrencySymbol;
                             if (CurrencyID > 0)
                             {
                                 TorteBexCurrencySymbol = getCurrencySymbol(ref TorteBexCurrencies, ref TorteBexCurrencyCodes, CurrencyID);
@@ -186,9 +186,9 @@ namespace TorteBex.POS_And_Stock
                             excelView.setColFormat(6, excelView.getCurrencyFormat());
                             excelView.setCellValue(row, 6, Utils.SQLObjectGetDecimal(dr[4]));
                             excelView.setCellValue(row, 7, (Utils.SQLGetObjectBoolean(dr[11]) ? "Inclusive" : "Exclusive"));
-                            excelView.setCellValue(row, 8, GarletorAccount.GetName(Utils.SQLObjectGetId(dr[5])));
-                            excelView.setCellValue(row, 9, GarletorCache.GetStorageAreaName(Utils.SQLObjectGetId(dr[6])));
-                            excelView.setCellValue(row, 10, GarletorCache.UserDisplayName(Utils.SQLObjectGetId(dr[7])));
+                            excelView.setCellValue(row, 8, SdlAccount.GetName(Utils.SQLObjectGetId(dr[5])));
+                            excelView.setCellValue(row, 9, SdlCache.GetStorageAreaName(Utils.SQLObjectGetId(dr[6])));
+                            excelView.setCellValue(row, 10, SdlCache.UserDisplayName(Utils.SQLObjectGetId(dr[7])));
                             excelView.setColFormat(11, excelView.getCurrencyFormat());
                             excelView.setCellValue(row, 11, Utils.SQLObjectGetDecimal(dr[8]));
                             if (CurrencyID > 0)
@@ -239,7 +239,7 @@ namespace TorteBex.POS_And_Stock
                             {
                                 if ((dr[1].ToString() == drNextProduct[0].ToString()) && (dr[0].ToString() == drNextProduct[5].ToString()))
                                 {
-                                    SdhProduct product = GarletorCache.GetProduct(Utils.SQLObjectGetId(drNextProduct[1]));
+                                    SdhProduct product = SdlCache.GetProduct(Utils.SQLObjectGetId(drNextProduct[1]));
                                     decimal TotalCost = Utils.SQLObjectGetDecimal(drNextProduct[3]) * Convert.ToDecimal(drNextProduct[2]);
                                     excelView.setCellAlignment(row, 4, HorizontalAlignment.Right);
                                     excelView.setCellAlignment(row, 5, HorizontalAlignment.Right);
@@ -249,10 +249,10 @@ namespace TorteBex.POS_And_Stock
                                     measurementFractionalAmount = 0;
                                     SdhProduct productFraction = null;
                                     decimal UnitsReturned = Convert.ToDecimal(drNextProduct[2]);
-                                    GarletorCache.doStockProductFractionUnits(product, ref UnitsReturned, ref measurementFractionalAmount, ref productFraction);
+                                    SdlCache.doStockProductFractionUnits(product, ref UnitsReturned, ref measurementFractionalAmount, ref productFraction);
                                     excelView.setCellValue(row, 1, product.Name);
-                                    excelView.setCellValue(row, 2, UnitsReturned.ToString() + " x " + GarletorCache.GetProductMeasurementString(product));
-                                    excelView.setCellValue(row, 3, (measurementFractionalAmount > 0 ? measurementFractionalAmount.ToString() + (productFraction != null ? " x " + GarletorCache.GetProductMeasurementString(productFraction) : "") : ""));
+                                    excelView.setCellValue(row, 2, UnitsReturned.ToString() + " x " + SdlCache.GetProductMeasurementString(product));
+                                    excelView.setCellValue(row, 3, (measurementFractionalAmount > 0 ? measurementFractionalAmount.ToString() + (productFraction != null ? " x " + SdlCache.GetProductMeasurementString(productFraction) : "") : ""));
                                     excelView.setColFormat(4, excelView.getCurrencyFormat());
                                     excelView.setCellValue(row, 4, Utils.SQLObjectGetDecimal(drNextProduct[3]));
                                     decimal TaxPerc = Utils.SQLObjectGetDecimal(drNextProduct[4]);
@@ -262,7 +262,7 @@ namespace TorteBex.POS_And_Stock
                                     excelView.setColFormat(7, excelView.getCurrencyFormat());
                                     excelView.setCellValue(row, 7, TotalCost);
                                     excelView.setCellFormatText(row, 8);
-                                    excelView.setCellValue(row, 8, GarletorCache.GetStorageAreaName(Utils.SQLObjectGetId(drNextProduct[6])));
+                                    excelView.setCellValue(row, 8, SdlCache.GetStorageAreaName(Utils.SQLObjectGetId(drNextProduct[6])));
                                     row++;
                                 }
                             }
@@ -282,9 +282,9 @@ namespace TorteBex.POS_And_Stock
         {
             if (pCurrencies == null)
             {
-                pCurrencies = GarletorCache.Currencies;
+                pCurrencies = SdlCache.Currencies;
             }
-            if (!GarletorCache.ListIsNullOrEmpty(pCurrencies))
+            if (!SdlCache.ListIsNullOrEmpty(pCurrencies))
             {
                 for (int i = 0; i < pCurrencies.Count; i++)
                 {
@@ -294,7 +294,7 @@ namespace TorteBex.POS_And_Stock
                     }
                 }
             }
-            pCodes = GarletorCache.CurrencyCodes.CurrCodes;
+            pCodes = SdlCache.CurrencyCodes.CurrCodes;
             for (int i = 0; i < pCodes.Count; i++)
             {
                 if (pCodes[i].Number == pCurrencyNumber)

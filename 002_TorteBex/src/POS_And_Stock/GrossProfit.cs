@@ -4,8 +4,8 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using ClosedXML.Excel;
-using GarletorUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Structs;
 using DatabaseHandlers;
 using System.Drawing;
 using TorteBex.ReportConverter;
@@ -104,17 +104,17 @@ namespace TorteBex.POS_And_Stock
                         "ISNULL(SUM(trans.Quantity),0) ," +
                         "ISNULL(AVG(trans.UnitPrice),0) ," +
                         "ISNULL( (SELECT " +
-                                        "AVG(GarletorGoodsReceivedDetail.UnitPrice) " +
+                                        "AVG(SdlGoodsReceivedDetail.UnitPrice) " +
                                         "FROM " +
-                                        "GarletorGoodsReceivedDetail " +
-                                        "WHERE GarletorGoodsReceivedDetail.ProductID=trans.ProductID)" +
+                                        "SdlGoodsReceivedDetail " +
+                                        "WHERE SdlGoodsReceivedDetail.ProductID=trans.ProductID)" +
                         ",0) ," +
                         "ISNULL(SUM(trans.Amount),0) ," +
                         "ISNULL(SUM(trans.CostPrice * trans.Quantity),0) ," +
                         "ISNULL(SUM(ISNULL(trans.Tax1,0)) + SUM(ISNULL(trans.Tax2,0)) + SUM(ISNULL(trans.Tax3,0)) + SUM(ISNULL(trans.Tax4,0)) + SUM(ISNULL(trans.Tax5,0)),0) " +
                         "FROM SdTransactions AS trans WHERE " +
                         "trans.ProductID IN " +
-                        "(SELECT ProductID FROM GarletorProducts WHERE (StockItem=" + DatabaseHandler.SQLBoolean(true) + " OR IsRecipe=" + DatabaseHandler.SQLBoolean(true)
+                        "(SELECT ProductID FROM SdlProducts WHERE (StockItem=" + DatabaseHandler.SQLBoolean(true) + " OR IsRecipe=" + DatabaseHandler.SQLBoolean(true)
                                        + " OR IsSmallProduct=" + DatabaseHandler.SQLBoolean(true) + ") AND IsBulkProduct=" + DatabaseHandler.SQLBoolean(false) + ") ";
             if (pByCreated)
             {
@@ -185,9 +185,9 @@ namespace TorteBex.POS_And_Stock
                 mExcelView.setCellAlignment(row, 7, HorizontalAlignment.Right);
                 mExcelView.setCellAlignment(row, 8, HorizontalAlignment.Right);
                 mExcelView.setCellAlignment(row, 9, HorizontalAlignment.Right);
-                SdhProduct product = GarletorCache.GetProduct(ProductID);
+                SdhProduct product = SdlCache.GetProduct(ProductID);
                 mExcelView.setCellValue(row, 1, SdhProducts.GetProductName(ProductID));
-                mExcelView.setCellValue(row, 2, QtySold.ToString() + " x " + GarletorCache.GetProductMeasurementString(product));
+                mExcelView.setCellValue(row, 2, QtySold.ToString() + " x " + SdlCache.GetProductMeasurementString(product));
                 mExcelView.setCellValue(row, 3, AverageCost);
                 mExcelView.setCellValue(row, 4, CostPriceTotal);
                 mExcelView.setCellValue(row, 5, TotalSalesExcl);

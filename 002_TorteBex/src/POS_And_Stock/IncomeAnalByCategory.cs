@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
-using GarletorUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Structs;
 using System.Linq;
 
 namespace TorteBex.POS_And_Stock
@@ -142,32 +142,32 @@ namespace TorteBex.POS_And_Stock
             string sql =
 @"SELECT SdTransactions.ProductID,
 SUM(Quantity), 
-(SELECT AVG(UnitPrice) FROM GarletorGoodsReceivedDetail INNER JOIN GarletorGoodsReceivedheader ON GarletorGoodsReceivedDetail.OrderNumber = GarletorGoodsReceivedheader.Ordernumber WHERE GarletorGoodsReceivedDetail.ProductID = SdTransactions.ProductID),
-(SELECT ISNULL(SUM(NumUnitsReceived),0) FROM GarletorGoodsReceivedDetail INNER JOIN GarletorGoodsReceivedheader ON GarletorGoodsReceivedDetail.OrderNumber = GarletorGoodsReceivedheader.Ordernumber WHERE GarletorGoodsReceivedDetail.ProductID=SdTransactions.ProductID AND GarletorGoodsReceivedheader.DateTimeReceived >=@StartDate AND GarletorGoodsReceivedheader.DateTimeReceived <=@EndDate),
-(SELECT ISNULL(SUM(NumUnitsReceived*UnitPrice),0) FROM GarletorGoodsReceivedDetail inner join GarletorGoodsReceivedheader on GarletorGoodsReceivedDetail.OrderNumber=GarletorGoodsReceivedheader.Ordernumber WHERE GarletorGoodsReceivedDetail.ProductID=SdTransactions.ProductID and GarletorGoodsReceivedheader.DateTimeReceived >=@StartDate AND GarletorGoodsReceivedheader.DateTimeReceived <=@EndDate),
+(SELECT AVG(UnitPrice) FROM SdlGoodsReceivedDetail INNER JOIN SdlGoodsReceivedheader ON SdlGoodsReceivedDetail.OrderNumber = SdlGoodsReceivedheader.Ordernumber WHERE SdlGoodsReceivedDetail.ProductID = SdTransactions.ProductID),
+(SELECT ISNULL(SUM(NumUnitsReceived),0) FROM SdlGoodsReceivedDetail INNER JOIN SdlGoodsReceivedheader ON SdlGoodsReceivedDetail.OrderNumber = SdlGoodsReceivedheader.Ordernumber WHERE SdlGoodsReceivedDetail.ProductID=SdTransactions.ProductID AND SdlGoodsReceivedheader.DateTimeReceived >=@StartDate AND SdlGoodsReceivedheader.DateTimeReceived <=@EndDate),
+(SELECT ISNULL(SUM(NumUnitsReceived*UnitPrice),0) FROM SdlGoodsReceivedDetail inner join SdlGoodsReceivedheader on SdlGoodsReceivedDetail.OrderNumber=SdlGoodsReceivedheader.Ordernumber WHERE SdlGoodsReceivedDetail.ProductID=SdTransactions.ProductID and SdlGoodsReceivedheader.DateTimeReceived >=@StartDate AND SdlGoodsReceivedheader.DateTimeReceived <=@EndDate),
 (SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE trans1.TransactionID = SdTransactions.TransactionID AND Cancel_TransactionID IS NULL),
 (SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE ExpenseTypeID=" + voidedExpenseTypeID + @" AND DateEffective >= @StartDate AND DateEffective <= @EndDate AND PosTabID IS NOT NULL),
-(SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE TransactionID IN (SELECT TransactionID FROM GarletorStockLoss WHERE DateCreated>=@StartDate AND DateCreated<=@EndDate)) ,
+(SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE TransactionID IN (SELECT TransactionID FROM SdlStockLoss WHERE DateCreated>=@StartDate AND DateCreated<=@EndDate)) ,
 StockUpdated,
 SdTransactions.CostPrice,
-(SELECT SUM(TotUnitsReceived) FROM GarletorGoodsReceivedDetail INNER JOIN GarletorGoodsReceivedHeader ON GarletorGoodsReceivedDetail.OrderNumber=GarletorGoodsReceivedHeader.OrderNumber WHERE GarletorGoodsReceivedDetail.ProductID=GarletorProducts.MasterProductID AND GarletorGoodsReceivedheader.DateTimeReceived>=@StartDate AND GarletorGoodsReceivedheader.DateTimeReceived<=@EndDate),
-(SELECT SUM(Amount)/SUM(Quantity) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL AND GarletorProducts.ProductTypeID = T.CategoryID),
-(SELECT (SUM(Amount) - SUM(Tax1))/SUM(Quantity) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL AND GarletorProducts.ProductTypeID = T.CategoryID),
-GarletorProducts.Name,
-isnull((select name from sdlproducttypes where sdlproducttypes.producttypeid=SdTransactions.CategoryID), GarletorProductTypes.Name),
-(SELECT ISNULL(SUM(Quantity),0) FROM GarletorIssuedStock WHERE ProductID=(SELECT ISNULL(MasterProductID,ProductID) from GarletorProducts where ProductID = SdTransactions.ProductID) AND DateIssued>=@StartDate AND DateIssued <= @EndDate),
-(SELECT Percentage FROM GarletorTaxes sdt INNER JOIN SxProductTypeTax sxt ON sdt.TaxID = sxt.TaxID WHERE sxt.ProductTypeID = (SELECT GarletorProducts.ProductTypeID FROM GarletorProducts WHERE GarletorProducts.ProductID = SdTransactions.ProductID)),
-(SELECT GarletorProducts.IsTaxable FROM GarletorProducts where GarletorProducts.ProductID = SdTransactions.ProductID),
-(SELECT GarletorProducts.IsSmallProduct FROM GarletorProducts where GarletorProducts.ProductID = SdTransactions.ProductID),
-(SELECT GarletorProducts.MasterProductID FROM GarletorProducts where GarletorProducts.ProductID = SdTransactions.ProductID)
-FROM SdTransactions LEFT OUTER JOIN GarletorProducts ON SdTransactions.ProductID=GarletorProducts.ProductID
-LEFT OUTER JOIN GarletorProductTypes ON GarletorProductTypes.ProductTypeID=GarletorProducts.ProductTypeID
-WHERE (" + dealerProductTypeID + @" = -1 OR (((SdTransactions.CategoryID IS NULL) AND (GarletorProducts.ProductTypeID = " + dealerProductTypeID + @")) OR
+(SELECT SUM(TotUnitsReceived) FROM SdlGoodsReceivedDetail INNER JOIN SdlGoodsReceivedHeader ON SdlGoodsReceivedDetail.OrderNumber=SdlGoodsReceivedHeader.OrderNumber WHERE SdlGoodsReceivedDetail.ProductID=SdlProducts.MasterProductID AND SdlGoodsReceivedheader.DateTimeReceived>=@StartDate AND SdlGoodsReceivedheader.DateTimeReceived<=@EndDate),
+(SELECT SUM(Amount)/SUM(Quantity) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL AND SdlProducts.ProductTypeID = T.CategoryID),
+(SELECT (SUM(Amount) - SUM(Tax1))/SUM(Quantity) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL AND SdlProducts.ProductTypeID = T.CategoryID),
+SdlProducts.Name,
+isnull((select name from sdlproducttypes where sdlproducttypes.producttypeid=SdTransactions.CategoryID), SdlProductTypes.Name),
+(SELECT ISNULL(SUM(Quantity),0) FROM SdlIssuedStock WHERE ProductID=(SELECT ISNULL(MasterProductID,ProductID) from SdlProducts where ProductID = SdTransactions.ProductID) AND DateIssued>=@StartDate AND DateIssued <= @EndDate),
+(SELECT Percentage FROM SdlTaxes sdt INNER JOIN SxProductTypeTax sxt ON sdt.TaxID = sxt.TaxID WHERE sxt.ProductTypeID = (SELECT SdlProducts.ProductTypeID FROM SdlProducts WHERE SdlProducts.ProductID = SdTransactions.ProductID)),
+(SELECT SdlProducts.IsTaxable FROM SdlProducts where SdlProducts.ProductID = SdTransactions.ProductID),
+(SELECT SdlProducts.IsSmallProduct FROM SdlProducts where SdlProducts.ProductID = SdTransactions.ProductID),
+(SELECT SdlProducts.MasterProductID FROM SdlProducts where SdlProducts.ProductID = SdTransactions.ProductID)
+FROM SdTransactions LEFT OUTER JOIN SdlProducts ON SdTransactions.ProductID=SdlProducts.ProductID
+LEFT OUTER JOIN SdlProductTypes ON SdlProductTypes.ProductTypeID=SdlProducts.ProductTypeID
+WHERE (" + dealerProductTypeID + @" = -1 OR (((SdTransactions.CategoryID IS NULL) AND (SdlProducts.ProductTypeID = " + dealerProductTypeID + @")) OR
 ((SdTransactions.CategoryID IS NOT NULL) AND (SdTransactions.CategoryID = " + dealerProductTypeID + "))))" + @"
-AND (" + categoryID + @" = -1 OR (GarletorProducts.SubCategoryID =  " + categoryID + " OR GarletorProducts.SubCategoryID2 =  " + categoryID + " OR GarletorProducts.SubCategoryID3 =  " + categoryID + " OR GarletorProducts.SubCategoryID4 =  " + categoryID + " OR GarletorProducts.SubCategoryID5 =  " + categoryID + @"))
-AND SdTransactions.DateEffective>=@StartDate AND SdTransactions.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL AND GarletorProductTypes.ProductTypeType = " + (int)ProductType.ProductsServicesRawMaterials + @"
-GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,GarletorProducts.Name,GarletorProducts.Description,SdTransactions.StockUpdated,SdTransactions.TransactionID,SdTransactions.CostPrice,GarletorProducts.MasterProductID,SdTransactions.CategoryID,GarletorProductTypes.Name,SdTransactions.ExpenseTypeID, GarletorProducts.ProductTypeID " +
-" ORDER BY isnull((select name from GarletorProductTypes where sdlproducttypes.producttypeid=SdTransactions.CategoryID), GarletorProductTypes.Name),GarletorProducts.Name";
+AND (" + categoryID + @" = -1 OR (SdlProducts.SubCategoryID =  " + categoryID + " OR SdlProducts.SubCategoryID2 =  " + categoryID + " OR SdlProducts.SubCategoryID3 =  " + categoryID + " OR SdlProducts.SubCategoryID4 =  " + categoryID + " OR SdlProducts.SubCategoryID5 =  " + categoryID + @"))
+AND SdTransactions.DateEffective>=@StartDate AND SdTransactions.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL AND SdlProductTypes.ProductTypeType = " + (int)ProductType.ProductsServicesRawMaterials + @"
+GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlProducts.Description,SdTransactions.StockUpdated,SdTransactions.TransactionID,SdTransactions.CostPrice,SdlProducts.MasterProductID,SdTransactions.CategoryID,SdlProductTypes.Name,SdTransactions.ExpenseTypeID, SdlProducts.ProductTypeID " +
+" ORDER BY isnull((select name from SdlProductTypes where sdlproducttypes.producttypeid=SdTransactions.CategoryID), SdlProductTypes.Name),SdlProducts.Name";
             DBParam param = new DBParam { Name = "@StartDate", DBType = DbType.DateTime, Value = mStartDate };
             qparameters.Add(param);
             param = new DBParam { Name = "@EndDate", DBType = DbType.DateTime, Value = mEndDate };
@@ -219,7 +219,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,GarletorProducts.Name
             {
                 // reset price
                 price = 0;
-                GarletorUtils.SdhProduct sdhProduct = GarletorUtils.GarletorCache.GetProduct(SBase.Utils.SQLObjectGetId(product[0]));
+                SdlUtils.SdhProduct sdhProduct = SdlUtils.SdlCache.GetProduct(SBase.Utils.SQLObjectGetId(product[0]));
                 gpTotalVoided = Convert.ToDecimal(product[6]);
                 if (sdhProduct != null)
                 {
@@ -279,12 +279,12 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,GarletorProducts.Name
                     decimal stockItemAvgCostPrice = 0;
                     if (!sdhProduct.IsSmallProduct)
                     {
-                        var balanceInAllStorageAreas = GarletorUtils.SdhProducts.GetCurrentBalanceInAllStorageAreas(sdhProduct.ProductID);
+                        var balanceInAllStorageAreas = SdlUtils.SdhProducts.GetCurrentBalanceInAllStorageAreas(sdhProduct.ProductID);
                         stockItemAvgCostPrice = balanceInAllStorageAreas / (sdhProduct.SalesQuantity > 0 ? sdhProduct.SalesQuantity : 1);
                     }
                     else if (sdhProduct.IsSmallProduct && sdhProduct.MasterProductID > 0)
                     {
-                        var balanceInAllStorageAreas = GarletorUtils.SdhProducts.GetCurrentBalanceInAllStorageAreas(sdhProduct.MasterProductID);
+                        var balanceInAllStorageAreas = SdlUtils.SdhProducts.GetCurrentBalanceInAllStorageAreas(sdhProduct.MasterProductID);
                         stockItemAvgCostPrice = balanceInAllStorageAreas / (sdhProduct.SalesQuantity > 0 ? sdhProduct.SalesQuantity : 1);
                     }
 
@@ -307,7 +307,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,GarletorProducts.Name
                     }
                     else if (sdhProduct.IsSmallProduct && sdhProduct.MasterProductID > 0 && 
                              sdhProduct.SalesQuantity > 0 && 
-                             GarletorUtils.GarletorCache.GetProduct(sdhProduct.MasterProductID).IsBulkProduct) // if its from a masterproduct that is weighed like grams / tons 
+                             SdlUtils.SdlCache.GetProduct(sdhProduct.MasterProductID).IsBulkProduct) // if its from a masterproduct that is weighed like grams / tons 
                     {
                         avgCostPrice = avgCostPrice / sdhProduct.SalesQuantity;
                     }
@@ -325,8 +325,8 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,GarletorProducts.Name
 
                     decimal ffv;
                     ffv = 0;
-                    GarletorUtils.SdhProduct pm = null;
-                    GarletorUtils.GarletorCache.doStockProductFractionUnits(sdhProduct, ref temp3, ref ffv, ref pm);
+                    SdlUtils.SdhProduct pm = null;
+                    SdlUtils.SdlCache.doStockProductFractionUnits(sdhProduct, ref temp3, ref ffv, ref pm);
                     excelView.setCellValue(row, 1,
                         sdhProduct.IsRecipe ? sdhProduct.Name + "(R)" : 
                         sdhProduct.IsSmallProduct ? "---" + sdhProduct.Name : 
@@ -334,13 +334,13 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,GarletorProducts.Name
                     // add the product cost price now since if small packets the final would be sold on a full bulkproduct write off.
                     amtSalesTotal = amtSalesTotal + Convert.ToDecimal(product[5]);
 
-                    GarletorUtils.GarletorCache.doStockProductFractionUnits(sdhProduct, ref qtyTotal, ref ffv, ref pm);
-                    excelView.setCellValue(row, 2, qtyTotal.ToString() + " x " + GarletorUtils.GarletorCache.GetProductMeasurementString(sdhProduct) );
-                    excelView.setCellValue(row, 3, ffv > 0 ? ffv.ToString() + (pm != null ? " x " + GarletorUtils.GarletorCache.GetProductMeasurementString(pm) : "") : "");
+                    SdlUtils.SdlCache.doStockProductFractionUnits(sdhProduct, ref qtyTotal, ref ffv, ref pm);
+                    excelView.setCellValue(row, 2, qtyTotal.ToString() + " x " + SdlUtils.SdlCache.GetProductMeasurementString(sdhProduct) );
+                    excelView.setCellValue(row, 3, ffv > 0 ? ffv.ToString() + (pm != null ? " x " + SdlUtils.SdlCache.GetProductMeasurementString(pm) : "") : "");
                     
                     price = qtyTotal2 / qtyTotal;
                     var cSalesPrice = price;
-                    GarletorUtils.GarletorCache.doStockProductFractionUnits(sdhProduct, ref stockItemAvgCostPrice, ref ffv, ref pm); // use ff var as dummy
+                    SdlUtils.SdlCache.doStockProductFractionUnits(sdhProduct, ref stockItemAvgCostPrice, ref ffv, ref pm); // use ff var as dummy
                     excelView.setCellValue(row, 4, price); // price
                     cSalesPrice = addTax(price, taxPercent);
                     excelView.setCellFormat(row, 5, excelView.getCurrencyFormat());
@@ -352,7 +352,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,GarletorProducts.Name
                     excelView.setCellValue(row, 8, SBase.Utils.SQLObjectGetDecimal(product[12])); // sales price excl.
                     excelView.setCellValue(row, 9, SBase.Utils.SQLObjectGetDecimal(product[11])); // sales price incl.
                     // set gross profit
-                    var prof = GarletorUtils.GarletorCache.CalculateAmountsFromPriceIncl(SBase.Utils.SQLObjectGetDecimal(product[12]), price, 0, false);
+                    var prof = SdlUtils.SdlCache.CalculateAmountsFromPriceIncl(SBase.Utils.SQLObjectGetDecimal(product[12]), price, 0, false);
                     gppv = prof.mGpAmount;
                     if (sdhProduct.ProductID == alh || alh == -2)
                         gpvvValue2 += gppv;
@@ -472,7 +472,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,GarletorProducts.Name
             var taxParameters = new List<DBParam>();
             taxParameters.Add(new DBParam { Name = "@ProductTypeID", DBType = DbType.Int32, Value = productTypeID });
             DataTable mtbl = HelperClass.GetDataSetTable(
-                HelperClass.GetDataSet2("SELECT Percentage FROM GarletorTaxes sdt INNER JOIN SxProductTypeTax sxt " +
+                HelperClass.GetDataSet2("SELECT Percentage FROM SdlTaxes sdt INNER JOIN SxProductTypeTax sxt " +
                 "ON sdt.TaxID = sxt.TaxID WHERE sxt.ProductTypeID = @ProductTypeID", taxParameters));
             foreach (DataRow rw in mtbl.Rows)
             {

@@ -6,7 +6,7 @@ namespace TorteBex.POS_And_Stock {
     using System.Windows.Forms;
     using SBase;
     using TorteBex.ReportConverter;
-    using GarletorUtils.Structs;
+    using SdlUtils.Structs;
     using CurrencyCodes;
     public class IncomeAnalysis {
         private ClosedXML excelView;
@@ -136,38 +136,38 @@ namespace TorteBex.POS_And_Stock {
             string SubCategoryList = "";
             string SubCategoryLabel = "";
             sql = "SELECT SdTransactions.ProductID,SUM(Quantity),"; //(2)
-            sql = sql + "(SELECT AVG(UnitPrice) FROM GarletorGoodsReceivedDetail INNER JOIN GarletorGoodsReceivedheader ON GarletorGoodsReceivedDetail.OrderNumber = GarletorGoodsReceivedheader.Ordernumber WHERE GarletorGoodsReceivedDetail.ProductID = SdTransactions.ProductID),"; //(3)
-            sql = sql + "(SELECT ISNULL(SUM(NumUnitsReceived),0) FROM GarletorGoodsReceivedDetail INNER JOIN GarletorGoodsReceivedheader ON GarletorGoodsReceivedDetail.OrderNumber = GarletorGoodsReceivedheader.Ordernumber WHERE GarletorGoodsReceivedDetail.ProductID=SdTransactions.ProductID AND GarletorGoodsReceivedheader.DateTimeReceived >=@StartDate AND GarletorGoodsReceivedheader.DateTimeReceived <=@EndDate),"; //(3)
-            sql = sql + "(SELECT ISNULL(SUM(NumUnitsReceived*UnitPrice),0) FROM GarletorGoodsReceivedDetail inner join GarletorGoodsReceivedheader on GarletorGoodsReceivedDetail.OrderNumber=GarletorGoodsReceivedheader.Ordernumber WHERE GarletorGoodsReceivedDetail.ProductID=SdTransactions.ProductID and GarletorGoodsReceivedheader.DateTimeReceived >=@StartDate AND GarletorGoodsReceivedheader.DateTimeReceived <=@EndDate),"; //(3)
+            sql = sql + "(SELECT AVG(UnitPrice) FROM SdlGoodsReceivedDetail INNER JOIN SdlGoodsReceivedheader ON SdlGoodsReceivedDetail.OrderNumber = SdlGoodsReceivedheader.Ordernumber WHERE SdlGoodsReceivedDetail.ProductID = SdTransactions.ProductID),"; //(3)
+            sql = sql + "(SELECT ISNULL(SUM(NumUnitsReceived),0) FROM SdlGoodsReceivedDetail INNER JOIN SdlGoodsReceivedheader ON SdlGoodsReceivedDetail.OrderNumber = SdlGoodsReceivedheader.Ordernumber WHERE SdlGoodsReceivedDetail.ProductID=SdTransactions.ProductID AND SdlGoodsReceivedheader.DateTimeReceived >=@StartDate AND SdlGoodsReceivedheader.DateTimeReceived <=@EndDate),"; //(3)
+            sql = sql + "(SELECT ISNULL(SUM(NumUnitsReceived*UnitPrice),0) FROM SdlGoodsReceivedDetail inner join SdlGoodsReceivedheader on SdlGoodsReceivedDetail.OrderNumber=SdlGoodsReceivedheader.Ordernumber WHERE SdlGoodsReceivedDetail.ProductID=SdTransactions.ProductID and SdlGoodsReceivedheader.DateTimeReceived >=@StartDate AND SdlGoodsReceivedheader.DateTimeReceived <=@EndDate),"; //(3)
             sql = sql + "(SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE trans1.TransactionID = SdTransactions.TransactionID AND Cancel_TransactionID IS NULL)," +
                         "(SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE ExpenseTypeID=" + 5 + " AND DateEffective >= @StartDate AND DateEffective <= @EndDate AND PosTabID IS NOT NULL)," +
-                        "(SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE TransactionID IN (SELECT TransactionID FROM GarletorStockLoss WHERE DateCreated>=@StartDate AND DateCreated<=@EndDate)) ," +
+                        "(SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE TransactionID IN (SELECT TransactionID FROM SdlStockLoss WHERE DateCreated>=@StartDate AND DateCreated<=@EndDate)) ," +
                         "StockUpdated,SdTransactions.CostPrice," +
                             "(SELECT SUM(TotUnitsReceived) " +
-                            "FROM GarletorGoodsReceivedDetail INNER JOIN GarletorGoodsReceivedHeader ON GarletorGoodsReceivedDetail.OrderNumber=GarletorGoodsReceivedHeader.OrderNumber " +
-                            "WHERE GarletorGoodsReceivedDetail.ProductID=GarletorProducts.MasterProductID AND GarletorGoodsReceivedheader.DateTimeReceived>=@StartDate AND GarletorGoodsReceivedheader.DateTimeReceived<=@EndDate)," +//(1) NumUnitsReceived -- OLD (3)
+                            "FROM SdlGoodsReceivedDetail INNER JOIN SdlGoodsReceivedHeader ON SdlGoodsReceivedDetail.OrderNumber=SdlGoodsReceivedHeader.OrderNumber " +
+                            "WHERE SdlGoodsReceivedDetail.ProductID=SdlProducts.MasterProductID AND SdlGoodsReceivedheader.DateTimeReceived>=@StartDate AND SdlGoodsReceivedheader.DateTimeReceived<=@EndDate)," +//(1) NumUnitsReceived -- OLD (3)
                             "(SELECT SUM(Amount)/SUM(Quantity) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL"
                         + ((pCategoryID> 0) ? " AND CategoryID = " + pCategoryID : "") +") ," +//(1) AvgSalesPrice -- OLD (5)
                             "(SELECT (SUM(Amount) - SUM(Tax1))/SUM(Quantity) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL"
                         + ((pCategoryID> 0) ? " AND CategoryID = " + pCategoryID : "") +") ," +//(1) NonInclAvgSalesPrice -- OLD (5)
-                        "(SELECT ISNULL(SUM(Quantity),0) FROM GarletorIssuedStock WHERE ProductID=(SELECT ISNULL(MasterProductID,ProductID) from GarletorProducts where ProductID = SdTransactions.ProductID) AND DateIssued>=@StartDate AND DateIssued <= @EndDate)," +//(6) NumUnitsIssued
-                        "(SELECT Percentage FROM GarletorTaxes sdt INNER JOIN SxProductTypeTax sxt ON sdt.TaxID = sxt.TaxID WHERE sxt.ProductTypeID = (SELECT GarletorProducts.ProductTypeID FROM GarletorProducts WHERE GarletorProducts.ProductID = SdTransactions.ProductID))," +
-                        "(SELECT GarletorProducts.IsTaxable FROM GarletorProducts where GarletorProducts.ProductID = SdTransactions.ProductID)," +
-                        "(SELECT GarletorProducts.IsSmallProduct FROM GarletorProducts where GarletorProducts.ProductID = SdTransactions.ProductID)," +
-                        "(SELECT GarletorProducts.MasterProductID FROM GarletorProducts where GarletorProducts.ProductID = SdTransactions.ProductID)," +
-                        "GarletorProducts.Name," +
+                        "(SELECT ISNULL(SUM(Quantity),0) FROM SdlIssuedStock WHERE ProductID=(SELECT ISNULL(MasterProductID,ProductID) from SdlProducts where ProductID = SdTransactions.ProductID) AND DateIssued>=@StartDate AND DateIssued <= @EndDate)," +//(6) NumUnitsIssued
+                        "(SELECT Percentage FROM SdlTaxes sdt INNER JOIN SxProductTypeTax sxt ON sdt.TaxID = sxt.TaxID WHERE sxt.ProductTypeID = (SELECT SdlProducts.ProductTypeID FROM SdlProducts WHERE SdlProducts.ProductID = SdTransactions.ProductID))," +
+                        "(SELECT SdlProducts.IsTaxable FROM SdlProducts where SdlProducts.ProductID = SdTransactions.ProductID)," +
+                        "(SELECT SdlProducts.IsSmallProduct FROM SdlProducts where SdlProducts.ProductID = SdTransactions.ProductID)," +
+                        "(SELECT SdlProducts.MasterProductID FROM SdlProducts where SdlProducts.ProductID = SdTransactions.ProductID)," +
+                        "SdlProducts.Name," +
                         "(select name from sdlproducttypes where sdlproducttypes.producttypeid=SdTransactions.CategoryID) AS Categories,"+
-                        "(SELECT Name FROM GarletorSubCategories SC (NOLOCK) WHERE SC.SubCategoryID = SdTransactions.SubCategoryID) AS SubCat " +
+                        "(SELECT Name FROM SdlSubCategories SC (NOLOCK) WHERE SC.SubCategoryID = SdTransactions.SubCategoryID) AS SubCat " +
                         "FROM SdTransactions" +
-                    " LEFT OUTER JOIN GarletorProducts ON SdTransactions.ProductID=GarletorProducts.ProductID" +
-                    " WHERE (" + CategoryID + " = -1 OR (((SdTransactions.CategoryID IS NULL) AND (GarletorProducts.ProductTypeID = " + CategoryID + ")) OR ((SdTransactions.CategoryID IS NOT NULL) AND (SdTransactions.CategoryID = " + CategoryID + ")))) AND (" + SubCategoryID + " = -1 OR (GarletorProducts.SubCategoryID =  " + SubCategoryID + " OR GarletorProducts.SubCategoryID2 =  " + SubCategoryID + " OR GarletorProducts.SubCategoryID3 =  " + SubCategoryID + " OR GarletorProducts.SubCategoryID4 =  " + SubCategoryID + " OR GarletorProducts.SubCategoryID5 =  " + SubCategoryID + ")) AND SdTransactions.DateEffective>=@StartDate AND SdTransactions.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL" +
-                    " GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,GarletorProducts.Name,GarletorProducts.Description,SdTransactions.StockUpdated,SdTransactions.TransactionID,SdTransactions.CostPrice,GarletorProducts.MasterProductID,SdTransactions.CategoryID,SdTransactions.SubCategoryID ";
+                    " LEFT OUTER JOIN SdlProducts ON SdTransactions.ProductID=SdlProducts.ProductID" +
+                    " WHERE (" + CategoryID + " = -1 OR (((SdTransactions.CategoryID IS NULL) AND (SdlProducts.ProductTypeID = " + CategoryID + ")) OR ((SdTransactions.CategoryID IS NOT NULL) AND (SdTransactions.CategoryID = " + CategoryID + ")))) AND (" + SubCategoryID + " = -1 OR (SdlProducts.SubCategoryID =  " + SubCategoryID + " OR SdlProducts.SubCategoryID2 =  " + SubCategoryID + " OR SdlProducts.SubCategoryID3 =  " + SubCategoryID + " OR SdlProducts.SubCategoryID4 =  " + SubCategoryID + " OR SdlProducts.SubCategoryID5 =  " + SubCategoryID + ")) AND SdTransactions.DateEffective>=@StartDate AND SdTransactions.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL" +
+                    " GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlProducts.Description,SdTransactions.StockUpdated,SdTransactions.TransactionID,SdTransactions.CostPrice,SdlProducts.MasterProductID,SdTransactions.CategoryID,SdTransactions.SubCategoryID ";
             sql = sql + " ORDER BY ";
             if (pGroupBy == 1) {
-                sql = sql + "GarletorProducts.Name,GarletorProducts.Description,SdTransactions.ProductID";
+                sql = sql + "SdlProducts.Name,SdlProducts.Description,SdTransactions.ProductID";
             } else {
                 sql = sql + " case when (select name from sdlproducttypes where sdlproducttypes.producttypeid=SdTransactions.CategoryID) is null then 1 else 0 end, Categories";
-                sql = sql + ",case when (SELECT Name FROM GarletorSubCategories SC (NOLOCK) WHERE SC.SubCategoryID = SdTransactions.SubCategoryID) is null then 1 else 0 end, SubCat";
+                sql = sql + ",case when (SELECT Name FROM SdlSubCategories SC (NOLOCK) WHERE SC.SubCategoryID = SdTransactions.SubCategoryID) is null then 1 else 0 end, SubCat";
             }
             prm = new DBParam{ Name = "@StartDate", DBType = DbType.DateTime, Value = mStartDate};
             prms.Add(prm);
@@ -218,7 +218,7 @@ namespace TorteBex.POS_And_Stock {
             
             foreach (DataRow dr in dt1.Rows) {
                 AverageCost = 0m;
-                GarletorUtils.SdhProduct product = GarletorUtils.SdhProducts.GetProduct(Utils.SQLObjectGetId(dr[0]));
+                SdlUtils.SdhProduct product = SdlUtils.SdhProducts.GetProduct(Utils.SQLObjectGetId(dr[0]));
                 DiscountsIncl = Convert.ToDecimal(dr[6]);
                 if (product != null) {
                     TaxPercent = getTaxPercent(product.ProductTypeID);
@@ -239,10 +239,10 @@ namespace TorteBex.POS_And_Stock {
                     }
                     decimal NumUnitsInStock = 0;
                     if (!product.IsSmallProduct) {
-                        NumUnitsInStock = GarletorUtils.SdhProducts.GetCurrentBalanceInAllStorageAreas(product.ProductID)/ (product.SalesQuantity >0 ? product.SalesQuantity : 1);
+                        NumUnitsInStock = SdlUtils.SdhProducts.GetCurrentBalanceInAllStorageAreas(product.ProductID)/ (product.SalesQuantity >0 ? product.SalesQuantity : 1);
                     }
                     else if(product.IsSmallProduct && product.MasterProductID > 0){
-                        NumUnitsInStock = GarletorUtils.SdhProducts.GetCurrentBalanceInAllStorageAreas(product.MasterProductID)/ (product.SalesQuantity >0 ? product.SalesQuantity : 1);
+                        NumUnitsInStock = SdlUtils.SdhProducts.GetCurrentBalanceInAllStorageAreas(product.MasterProductID)/ (product.SalesQuantity >0 ? product.SalesQuantity : 1);
                     }
 
 
@@ -258,7 +258,7 @@ namespace TorteBex.POS_And_Stock {
                         }
                     }
                     else if (product.IsSmallProduct && product.MasterProductID>0 && product.SalesQuantity > 0){
-                        if(GarletorUtils.SdhProducts.GetProduct(product.MasterProductID).IsBulkProduct){
+                        if(SdlUtils.SdhProducts.GetProduct(product.MasterProductID).IsBulkProduct){
                             costPrice = costPrice/product.SalesQuantity;
                         }
                     }
@@ -272,22 +272,22 @@ namespace TorteBex.POS_And_Stock {
                     decimal numUnitsIssued = 0;
                     bool recipeOrNotStock = ((product.IsRecipe) || !product.IsStockItem && !product.IsSmallProduct);
 
-                    GarletorUtils.SdhProduct masterSdhProduct = null;
-                    GarletorUtils.GarletorCache.doStockProductFractionUnits(product, ref NumUnitsReceived, ref numUnitsIssued, ref masterSdhProduct);
+                    SdlUtils.SdhProduct masterSdhProduct = null;
+                    SdlUtils.SdlCache.doStockProductFractionUnits(product, ref NumUnitsReceived, ref numUnitsIssued, ref masterSdhProduct);
 
                     this.excelView.setCellValue(this.row, 1, (product.IsRecipe ? product.Name + "(R)" : (product.IsSmallProduct ? "---" + product.Name : product.Name)));
                     this.excelView.setCellValue(this.row, 2, Family);
                     this.excelView.setCellValue(this.row, 3, FamilyKey);
                     TotalAmount += Convert.ToDecimal(dr[5]);
 
-                    GarletorUtils.GarletorCache.doStockProductFractionUnits(product, ref Counter, ref numUnitsIssued, ref masterSdhProduct);
-                    this.excelView.setCellValue(this.row, 4, Counter.ToString() + " x " + GarletorUtils.GarletorCache.GetProductMeasurementString(product));
-                    this.excelView.setCellValue(this.row, 5, (numUnitsIssued > 0 ? numUnitsIssued.ToString() + (masterSdhProduct != null ? " x " + GarletorUtils.GarletorCache.GetProductMeasurementString(masterSdhProduct) : "") : ""));
+                    SdlUtils.SdlCache.doStockProductFractionUnits(product, ref Counter, ref numUnitsIssued, ref masterSdhProduct);
+                    this.excelView.setCellValue(this.row, 4, Counter.ToString() + " x " + SdlUtils.SdlCache.GetProductMeasurementString(product));
+                    this.excelView.setCellValue(this.row, 5, (numUnitsIssued > 0 ? numUnitsIssued.ToString() + (masterSdhProduct != null ? " x " + SdlUtils.SdlCache.GetProductMeasurementString(masterSdhProduct) : "") : ""));
 
                     AverageCost = RefundIncl / Counter;
                     AverageCostIncl = AverageCost;
 
-                    GarletorUtils.GarletorCache.doStockProductFractionUnits(product, ref NumUnitsInStock, ref numUnitsIssued, ref masterSdhProduct);
+                    SdlUtils.SdlCache.doStockProductFractionUnits(product, ref NumUnitsInStock, ref numUnitsIssued, ref masterSdhProduct);
                     this.excelView.setCellValue(this.row, 6, AverageCost);
                     AverageCostIncl = AddTax(AverageCost, TaxPercent);
                     this.excelView.setCellFormat(this.row, 7, this.excelView.getCurrencyFormat());
@@ -318,7 +318,7 @@ namespace TorteBex.POS_And_Stock {
                     TotalCostExcl += 0;
                     this.excelView.setCellValue(this.row, 10, Utils.SQLObjectGetDecimal(dr[12]));
                     this.excelView.setCellValue(this.row, 11, Utils.SQLObjectGetDecimal(dr[11]));
-                    GarletorUtils.GarletorCache.CalculationType amnts = GarletorUtils.GarletorCache.CalculateAmountsFromPriceIncl(Utils.SQLObjectGetDecimal(dr[12]), AverageCost, 0.00M, false);
+                    SdlUtils.SdlCache.CalculationType amnts = SdlUtils.SdlCache.CalculateAmountsFromPriceIncl(Utils.SQLObjectGetDecimal(dr[12]), AverageCost, 0.00M, false);
                     GrossProfit = amnts.mGpAmount;
                     if (product.ProductID == LastProductID || LastProductID == -2) {
                         RefundTaxIncl += GrossProfit;
@@ -438,7 +438,7 @@ namespace TorteBex.POS_And_Stock {
 
         private decimal getTaxPercent(int productTypeID) {
             decimal taxPercent = 0M;
-            foreach (DataRow dr in HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT Percentage FROM GarletorTaxes sdt INNER JOIN SxProductTypeTax sxt ON sdt.TaxID = sxt.TaxID WHERE sxt.ProductTypeID = " + productTypeID, "")).Rows) {
+            foreach (DataRow dr in HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT Percentage FROM SdlTaxes sdt INNER JOIN SxProductTypeTax sxt ON sdt.TaxID = sxt.TaxID WHERE sxt.ProductTypeID = " + productTypeID, "")).Rows) {
                 taxPercent = dr[0].ToString().Length > 0 ? decimal.Parse(dr[0].ToString()) : 0m;
             }
             return taxPercent;

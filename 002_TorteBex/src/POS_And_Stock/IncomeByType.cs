@@ -1,6 +1,6 @@
-using GarletorUtils;
-using GarletorUtils.Helpers;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Helpers;
+using SdlUtils.Structs;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -95,11 +95,11 @@ namespace TorteBex.POS_And_Stock
             pTotals.SalesIncl = pTotals.SalesExcl = pTotals.Payments = pTotals.Expenses = 0;
             pTotals.Covers = 0;
 
-            printIncomeByTypeData(mParams, tSQLSTR, GarletorUtils.Enums.PosTableType.SitDown, ref pTotals);
-            printIncomeByTypeData(mParams, tSQLSTR, GarletorUtils.Enums.PosTableType.Sale, ref pTotals);
-            printIncomeByTypeData(mParams, tSQLSTR, GarletorUtils.Enums.PosTableType.TakeOut, ref pTotals);
-            printIncomeByTypeData(mParams, tSQLSTR, GarletorUtils.Enums.PosTableType.Delivery, ref pTotals);
-            printIncomeByTypeData(mParams, tSQLSTR, GarletorUtils.Enums.PosTableType.POSCashier, ref pTotals);
+            printIncomeByTypeData(mParams, tSQLSTR, SdlUtils.Enums.PosTableType.SitDown, ref pTotals);
+            printIncomeByTypeData(mParams, tSQLSTR, SdlUtils.Enums.PosTableType.Sale, ref pTotals);
+            printIncomeByTypeData(mParams, tSQLSTR, SdlUtils.Enums.PosTableType.TakeOut, ref pTotals);
+            printIncomeByTypeData(mParams, tSQLSTR, SdlUtils.Enums.PosTableType.Delivery, ref pTotals);
+            printIncomeByTypeData(mParams, tSQLSTR, SdlUtils.Enums.PosTableType.POSCashier, ref pTotals);
 
             mCol = 3;
             mRow++;
@@ -120,7 +120,7 @@ namespace TorteBex.POS_And_Stock
         }
 
 
-        private void printIncomeByTypeData(List<DBParam> pParms, string pSQLstr, GarletorUtils.Enums.PosTableType pTableTypeID, ref IncomeByTypeTotals pTotals)
+        private void printIncomeByTypeData(List<DBParam> pParms, string pSQLstr, SdlUtils.Enums.PosTableType pTableTypeID, ref IncomeByTypeTotals pTotals)
         {
             DBParam[] mTarray = new DBParam[pParms.Count + 1];
             pParms.CopyTo(mTarray, 0);
@@ -132,7 +132,7 @@ namespace TorteBex.POS_And_Stock
 
             if (dt != null && dt.Rows != null && dt.Rows.Count > 0)
             {
-                if (pTableTypeID != GarletorUtils.Enums.PosTableType.SitDown) { mRow++; }
+                if (pTableTypeID != SdlUtils.Enums.PosTableType.SitDown) { mRow++; }
                 mRow++;
                 excelView.setRowFontBold(mRow);
                 excelView.setCellValue(mRow, mCol, pTableTypeID.ToString());

@@ -1,6 +1,6 @@
-using GarletorUtils;
-using GarletorUtils.Helpers;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Helpers;
+using SdlUtils.Structs;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -26,7 +26,7 @@ namespace TorteBex.POS_And_Stock
 
             excelView = new DatabaseHandlers.ClosedXML("Issued Stock");
             row = 1; col = 1;
-            string tName = GarletorCache.GetSharedTableName("SdAccounts");
+            string tName = SdlCache.GetSharedTableName("SdAccounts");
             List<DBParam> mParams = new List<DBParam>();
 
             //Header--Start Set Column Widths
@@ -91,7 +91,7 @@ namespace TorteBex.POS_And_Stock
             //Header--End
 
             //SQL Query
-            tSQLSTR = @"SELECT stock.ReceivingUserID,stock.ProductID,stock.Quantity,stock.StorageAreaID,stock.DateIssued,stock.ProductName,stock.Measurement,stock.CostPrice,stock.Reason,stock.RecipeID FROM GarletorIssuedStock as stock WHERE stock.DateIssued>=@StartDate AND stock.DateIssued<=@EndDate";
+            tSQLSTR = @"SELECT stock.ReceivingUserID,stock.ProductID,stock.Quantity,stock.StorageAreaID,stock.DateIssued,stock.ProductName,stock.Measurement,stock.CostPrice,stock.Reason,stock.RecipeID FROM SdlIssuedStock as stock WHERE stock.DateIssued>=@StartDate AND stock.DateIssued<=@EndDate";
             if (pEmployee > 0)
             {
                 tSQLSTR += " AND ReceivingUserID=" + SBase.Utils.SQLSetIdStr(pEmployee);
@@ -107,8 +107,8 @@ namespace TorteBex.POS_And_Stock
             decimal grandTotal = 0m, subTotal = 0m;
             foreach (DataRow dbr in dbt.Rows)
             {
-                string displayname = GarletorCache.UserDisplayName(SBase.Utils.SQLObjectGetId(dbr[0]));
-                SdhProduct sP = GarletorCache.GetProduct(SBase.Utils.SQLObjectGetId(dbr[1]));
+                string displayname = SdlCache.UserDisplayName(SBase.Utils.SQLObjectGetId(dbr[0]));
+                SdhProduct sP = SdlCache.GetProduct(SBase.Utils.SQLObjectGetId(dbr[1]));
                 decimal quantity = System.Convert.ToDecimal(dbr[2]);
                 int tStoreID = SBase.Utils.SQLObjectGetId(dbr[3]);
                 string productName = SBase.Utils.SQLObjectGetString(dbr[5]);
@@ -118,7 +118,7 @@ namespace TorteBex.POS_And_Stock
                 SdhProduct recipe = null;
                 if (recipeID > 0)
                 {
-                    recipe = GarletorCache.GetProduct(recipeID);
+                    recipe = SdlCache.GetProduct(recipeID);
                 }
                 decimal blank = 0; SdhProduct nSp = null;
                 excelView.setCellValue(row, 1, displayname);
@@ -132,13 +132,13 @@ namespace TorteBex.POS_And_Stock
                     else if (sP.MeasurementTypeID == 2)
                         quantity = quantity / 1000000m;
                 }
-                GarletorCache.doStockProductFractionUnits(sP, ref quantity, ref blank, ref nSp);
+                SdlCache.doStockProductFractionUnits(sP, ref quantity, ref blank, ref nSp);
                 if (nSp == null)
                 {
-                    nSp = GarletorCache.GetProduct(sP.SmallUnitsProductID);
+                    nSp = SdlCache.GetProduct(sP.SmallUnitsProductID);
                 }
-                excelView.setCellValue(row, 4, (sP.MeasurementTypeID == 0 ? Math.Truncate(quantity) : quantity) + " x " + GarletorCache.GetProductMeasurementString(sP));
-                excelView.setCellValue(row, 6, GarletorCache.GetStorageAreaName(tStoreID));
+                excelView.setCellValue(row, 4, (sP.MeasurementTypeID == 0 ? Math.Truncate(quantity) : quantity) + " x " + SdlCache.GetProductMeasurementString(sP));
+                excelView.setCellValue(row, 6, SdlCache.GetStorageAreaName(tStoreID));
                 excelView.setCellValue(row, 7, SBase.Utils.SQLObjectGetDateTime(dbr[4]).ToString("dd/MM/yyyy  HH:mm"));
                 decimal priceTotal = costPrice > 0 ? costPrice * quantity : sP.CostPrice * quantity, costSmallUnitsChild;
                 if (sP.IsBulkProduct && nSp != null)
@@ -163,9 +163,9 @@ namespace TorteBex.POS_And_Stock
                     measurementfactor = measurementfactor / 1000m;
                 else if (sP.MeasurementTypeID == 2)
                     measurementfactor = measurementfactor / 1000000m;
-                GarletorCache.doStockProductFractionUnits(sP, ref measurementfactor, ref blank, ref nSp);
+                SdlCache.doStockProductFractionUnits(sP, ref measurementfactor, ref blank, ref nSp);
 
-                excelView.setCellValue(row, 5, blank > 0 ? blank.ToString("0.####") + (nSp != null ? " x " + GarletorCache.GetProductMeasurementString(nSp) : "") : "");
+                excelView.setCellValue(row, 5, blank > 0 ? blank.ToString("0.####") + (nSp != null ? " x " + SdlCache.GetProductMeasurementString(nSp) : "") : "");
 
                 row++;
             }

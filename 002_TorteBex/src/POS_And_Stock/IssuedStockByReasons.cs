@@ -1,6 +1,6 @@
-using GarletorUtils;
-using GarletorUtils.Helpers;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Helpers;
+using SdlUtils.Structs;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -99,7 +99,7 @@ namespace TorteBex.POS_And_Stock
                 pReason = pReason.Trim().Replace("'", "’");
             }
             else { pReason = "%"; }
-            tSQLSTR = @"SELECT (SELECT ISNULL(FirstName, '') + ' ' + ISNULL(LastName, '')FROM SdUsers WHERE SdUsers.UserID = stock.ReceivingUserID) AS ReceivingUser,stock.ProductID,stock.Quantity,stock.StorageAreaID,stock.DateIssued,stock.ProductName,stock.Measurement,stock.CostPrice,stock.Reason,stock.RecipeID FROM GarletorIssuedStock as stock WHERE stock.DateIssued>=@StartDate AND stock.DateIssued<=@EndDate AND stock.Reason Like @Reason ORDER BY stock.Reason, stock.ProductName";
+            tSQLSTR = @"SELECT (SELECT ISNULL(FirstName, '') + ' ' + ISNULL(LastName, '')FROM SdUsers WHERE SdUsers.UserID = stock.ReceivingUserID) AS ReceivingUser,stock.ProductID,stock.Quantity,stock.StorageAreaID,stock.DateIssued,stock.ProductName,stock.Measurement,stock.CostPrice,stock.Reason,stock.RecipeID FROM SdlIssuedStock as stock WHERE stock.DateIssued>=@StartDate AND stock.DateIssued<=@EndDate AND stock.Reason Like @Reason ORDER BY stock.Reason, stock.ProductName";
             tParms = new DBParam() { Name = "@StartDate", DBType = System.Data.DbType.DateTime, Value = pStartDate };
             mParams.Add(tParms);
             tParms = new DBParam() { Name = "@EndDate", DBType = System.Data.DbType.DateTime, Value = pEndDate };
@@ -115,7 +115,7 @@ namespace TorteBex.POS_And_Stock
             foreach (DataRow dbr in dbt.Rows)
             {
                 string displayname = SBase.Utils.SQLObjectGetString(dbr[0]);
-                SdhProduct sP = GarletorCache.GetProduct(SBase.Utils.SQLObjectGetId(dbr[1]));
+                SdhProduct sP = SdlCache.GetProduct(SBase.Utils.SQLObjectGetId(dbr[1]));
                 decimal quantity = Convert.ToDecimal(dbr[2]);
                 int tStoreID = SBase.Utils.SQLObjectGetId(dbr[3]);
                 string productName = SBase.Utils.SQLObjectGetString(dbr[5]);
@@ -125,7 +125,7 @@ namespace TorteBex.POS_And_Stock
                 SdhProduct recipe = null;
                 if (recipeID > 0)
                 {
-                    recipe = GarletorCache.GetProduct(recipeID);
+                    recipe = SdlCache.GetProduct(recipeID);
                 }
 
                 if (reason != currentReason && !string.IsNullOrEmpty(currentReason))
@@ -149,14 +149,14 @@ namespace TorteBex.POS_And_Stock
                     else if (sP.MeasurementTypeID == 2)
                         quantity = quantity / 1000000m;
                 }
-                GarletorCache.doStockProductFractionUnits(sP, ref quantity, ref blank, ref nSp);
+                SdlCache.doStockProductFractionUnits(sP, ref quantity, ref blank, ref nSp);
                 if (nSp == null)
                 {
-                    nSp = GarletorCache.GetProduct(sP.SmallUnitsProductID);
+                    nSp = SdlCache.GetProduct(sP.SmallUnitsProductID);
                 }
-                excelView.setCellValue(row, 4, (sP.MeasurementTypeID == 0 ? Math.Truncate(quantity) : quantity) + " x " + GarletorCache.GetProductMeasurementString(sP));
-                excelView.setCellValue(row, 5, blank > 0 ? blank.ToString("0.####") + (nSp != null ? " x " + GarletorCache.GetProductMeasurementString(nSp) : "") : "");
-                excelView.setCellValue(row, 6, GarletorCache.GetStorageAreaName(tStoreID));
+                excelView.setCellValue(row, 4, (sP.MeasurementTypeID == 0 ? Math.Truncate(quantity) : quantity) + " x " + SdlCache.GetProductMeasurementString(sP));
+                excelView.setCellValue(row, 5, blank > 0 ? blank.ToString("0.####") + (nSp != null ? " x " + SdlCache.GetProductMeasurementString(nSp) : "") : "");
+                excelView.setCellValue(row, 6, SdlCache.GetStorageAreaName(tStoreID));
                 excelView.setCellValue(row, 7, SBase.Utils.SQLObjectGetDateTime(dbr[4]).ToString("dd/MM/yyyy  HH:mm"));
                 decimal priceTotal = costPrice > 0 ? costPrice * quantity : sP.CostPrice * quantity, costSmallUnitsChild;
                 if (sP.IsBulkProduct && nSp != null)
@@ -175,7 +175,7 @@ namespace TorteBex.POS_And_Stock
                 excelView.setCellValue(row, 8, priceTotal);
                 excelView.setCellValue(row, 9, reason);
 
-                decimal measurementfactor = GarletorUtils.SdhProducts.GetCurrentBalanceInStorageArea(sP.ProductID, tStoreID);
+                decimal measurementfactor = SdlUtils.SdhProducts.GetCurrentBalanceInStorageArea(sP.ProductID, tStoreID);
 
                 if (!sP.IsBulkProduct)
                     measurementfactor = measurementfactor / (sP.SalesQuantity > 0 ? sP.SalesQuantity : 1);
@@ -184,7 +184,7 @@ namespace TorteBex.POS_And_Stock
                 else if (sP.MeasurementTypeID == 2)
                     measurementfactor = measurementfactor / 1000000m;
                 
-                GarletorCache.doStockProductFractionUnits(sP, ref measurementfactor, ref blank, ref nSp);
+                SdlCache.doStockProductFractionUnits(sP, ref measurementfactor, ref blank, ref nSp);
 
                 row++;
             }

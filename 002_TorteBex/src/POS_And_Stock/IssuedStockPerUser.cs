@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using GarletorUtils;
+using SdlUtils;
 using SBase;
 using System.Data;
 using TorteBex.ReportConverter;
@@ -89,18 +89,18 @@ namespace TorteBex.POS_And_Stock
             excelView.setCellValue(row, col, "Issue Reason");
             row++;
 
-            string strSQL = "SELECT stock.ReceivingUserID,stock.ProductID,stock.Quantity,stock.StorageAreaID,stock.DateIssued,stock.ProductName,stock.Measurement,stock.CostPrice,stock.Reason,stock.RecipeID FROM GarletorIssuedStock as stock WHERE stock.DateIssued>=@StartDate AND stock.DateIssued<=@EndDate" +
+            string strSQL = "SELECT stock.ReceivingUserID,stock.ProductID,stock.Quantity,stock.StorageAreaID,stock.DateIssued,stock.ProductName,stock.Measurement,stock.CostPrice,stock.Reason,stock.RecipeID FROM SdlIssuedStock as stock WHERE stock.DateIssued>=@StartDate AND stock.DateIssued<=@EndDate" +
                             " ORDER BY (SELECT FirstName FROM SdUsers WHERE UserID = stock.ReceivingUserID)";
 
-            var sqlParams = new List<GarletorUtils.Structs.DBParam>();
-            var param = new GarletorUtils.Structs.DBParam
+            var sqlParams = new List<SdlUtils.Structs.DBParam>();
+            var param = new SdlUtils.Structs.DBParam
             {
                 Name = "@StartDate",
                 DBType = DbType.DateTime,
                 Value = pStartDate.Date
             };
             sqlParams.Add(param);
-            param = new GarletorUtils.Structs.DBParam
+            param = new SdlUtils.Structs.DBParam
             {
                 Name = "@EndDate",
                 DBType = DbType.DateTime,
@@ -116,8 +116,8 @@ namespace TorteBex.POS_And_Stock
             decimal totalCost = 0;
             foreach (DataRow dr in dt.Rows)
             {
-                string receivingUserName = GarletorCache.UserDisplayName(SBase.Utils.SQLObjectGetId(dr[0]));
-                SdhProduct sdhProduct = GarletorCache.GetProduct(Utils.SQLObjectGetId(dr[1]));
+                string receivingUserName = SdlCache.UserDisplayName(SBase.Utils.SQLObjectGetId(dr[0]));
+                SdhProduct sdhProduct = SdlCache.GetProduct(Utils.SQLObjectGetId(dr[1]));
                 decimal qty = Convert.ToDecimal(dr[2]);
                 int storageAreaID = Utils.SQLObjectGetId(dr[3]);
                 string productName = Utils.SQLObjectGetString(dr[5]);
@@ -127,7 +127,7 @@ namespace TorteBex.POS_And_Stock
                 SdhProduct recipeSdhProduct = null;
                 if (recipeid > 0)
                 {
-                    recipeSdhProduct = GarletorCache.GetProduct(recipeid);
+                    recipeSdhProduct = SdlCache.GetProduct(recipeid);
                 }
 
                 if (receivingUserName != lastUserName && !string.IsNullOrEmpty(lastUserName))
@@ -165,15 +165,15 @@ namespace TorteBex.POS_And_Stock
                     }
                 }
 
-                GarletorCache.doStockProductFractionUnits(sdhProduct, ref qty, ref qty_SmallUnits, ref fractionProduct);
+                SdlCache.doStockProductFractionUnits(sdhProduct, ref qty, ref qty_SmallUnits, ref fractionProduct);
                 if (fractionProduct == null)
                 {
-                    fractionProduct = GarletorCache.GetProduct(sdhProduct.SmallUnitsProductID);
+                    fractionProduct = SdlCache.GetProduct(sdhProduct.SmallUnitsProductID);
                 }
                 
-                excelView.setCellValue(row, 4, ((sdhProduct.MeasurementTypeID == 0 ? Math.Truncate(qty) : qty).ToString() + " x " + GarletorCache.GetProductMeasurementString(sdhProduct)));
-                excelView.setCellValue(row, 5, (qty_SmallUnits > 0 ? qty_SmallUnits.ToString("0.####") + (fractionProduct != null ? " x " + GarletorCache.GetProductMeasurementString(fractionProduct) : "") : ""));
-                excelView.setCellValue(row, 6, GarletorCache.GetStorageAreaName(storageAreaID));
+                excelView.setCellValue(row, 4, ((sdhProduct.MeasurementTypeID == 0 ? Math.Truncate(qty) : qty).ToString() + " x " + SdlCache.GetProductMeasurementString(sdhProduct)));
+                excelView.setCellValue(row, 5, (qty_SmallUnits > 0 ? qty_SmallUnits.ToString("0.####") + (fractionProduct != null ? " x " + SdlCache.GetProductMeasurementString(fractionProduct) : "") : ""));
+                excelView.setCellValue(row, 6, SdlCache.GetStorageAreaName(storageAreaID));
                 excelView.setCellValue(row, 7, Utils.SQLObjectGetDateTime(dr[4]).ToString("dd/MM/yyyy  HH:mm"));
 
                 totalQty_SmallUnits = costPrice > 0 ? (costPrice * qty) : (sdhProduct.CostPrice * qty);
@@ -225,7 +225,7 @@ namespace TorteBex.POS_And_Stock
                     }
                 }
 
-                GarletorCache.doStockProductFractionUnits(sdhProduct, ref balance, ref qty_SmallUnits, ref fractionProduct);
+                SdlCache.doStockProductFractionUnits(sdhProduct, ref balance, ref qty_SmallUnits, ref fractionProduct);
                 lastUserName = receivingUserName;
                 row++;
             }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using GarletorUtils;
+using SdlUtils;
 using SBase;
 using System.Data;
 using TorteBex.ReportConverter;
@@ -90,20 +90,20 @@ namespace TorteBex.POS_And_Stock
             excelView.setCellValue(row, col, "Issue Reason");
             row++;
 
-            string strSQL = "SELECT stock.ReceivingUserID,stock.ProductID,stock.Quantity,stock.StorageAreaID,stock.DateIssued,stock.ProductName,stock.Measurement,stock.CostPrice,stock.Reason,stock.RecipeID FROM GarletorIssuedStock as stock WHERE stock.DateIssued>=@StartDate AND stock.DateIssued<=@EndDate";
+            string strSQL = "SELECT stock.ReceivingUserID,stock.ProductID,stock.Quantity,stock.StorageAreaID,stock.DateIssued,stock.ProductName,stock.Measurement,stock.CostPrice,stock.Reason,stock.RecipeID FROM SdlIssuedStock as stock WHERE stock.DateIssued>=@StartDate AND stock.DateIssued<=@EndDate";
 	        if (pStorageAreaID>-1)
                 strSQL += " AND stock.StorageAreaID="+Utils.SQLSetIdStr(pStorageAreaID);
             strSQL += " ORDER BY stock.StorageAreaID";
             
-            var sqlParams = new List<GarletorUtils.Structs.DBParam>();
-            var param = new GarletorUtils.Structs.DBParam
+            var sqlParams = new List<SdlUtils.Structs.DBParam>();
+            var param = new SdlUtils.Structs.DBParam
             {
                 Name = "@StartDate",
                 DBType = DbType.DateTime,
                 Value = pStartDate.Date
             };
             sqlParams.Add(param);
-            param = new GarletorUtils.Structs.DBParam
+            param = new SdlUtils.Structs.DBParam
             {
                 Name = "@EndDate",
                 DBType = DbType.DateTime,
@@ -119,8 +119,8 @@ namespace TorteBex.POS_And_Stock
             int lastStorageArea = -1;
             foreach (DataRow dr in dt.Rows)
             {
-                string receivingUserName = GarletorCache.UserDisplayName(Utils.SQLObjectGetId(dr[0]));
-                SdhProduct sdhProduct = GarletorCache.GetProduct(Utils.SQLObjectGetId(dr[1]));
+                string receivingUserName = SdlCache.UserDisplayName(Utils.SQLObjectGetId(dr[0]));
+                SdhProduct sdhProduct = SdlCache.GetProduct(Utils.SQLObjectGetId(dr[1]));
                 decimal qty = Convert.ToDecimal(dr[2]);
                 int storageAreaID = Utils.SQLObjectGetId(dr[3]);
                 string productName = Utils.SQLObjectGetString(dr[5]);
@@ -130,7 +130,7 @@ namespace TorteBex.POS_And_Stock
                 SdhProduct recipeSdhProduct = null;
                 if (recipeid>0)
                 {
-                    recipeSdhProduct = GarletorCache.GetProduct(recipeid);
+                    recipeSdhProduct = SdlCache.GetProduct(recipeid);
                 }
             
                 if (storageAreaID != lastStorageArea && lastStorageArea >= 0)
@@ -138,7 +138,7 @@ namespace TorteBex.POS_And_Stock
                     // Output the storage area total:
                     excelView.setRowFontBold(row);
                     excelView.setCellAlignment(row, 8, HorizontalAlignment.Right);
-                    excelView.setCellValue(row, 7, GarletorCache.GetStorageAreaName(lastStorageArea) + " Total :");
+                    excelView.setCellValue(row, 7, SdlCache.GetStorageAreaName(lastStorageArea) + " Total :");
                     excelView.setCellValue(row, 8, storageAreaTotal);
                     storageAreaTotal = 0;
                     row += 2;
@@ -168,14 +168,14 @@ namespace TorteBex.POS_And_Stock
                     }
                 }
 
-                GarletorCache.doStockProductFractionUnits(sdhProduct, ref qty, ref qty_SmallUnits, ref fractionProduct);
+                SdlCache.doStockProductFractionUnits(sdhProduct, ref qty, ref qty_SmallUnits, ref fractionProduct);
                 if (fractionProduct == null)
                 {
-                    fractionProduct = GarletorCache.GetProduct(sdhProduct.SmallUnitsProductID);
+                    fractionProduct = SdlCache.GetProduct(sdhProduct.SmallUnitsProductID);
                 }
-                excelView.setCellValue(row, 4, ((sdhProduct.MeasurementTypeID == 0 ? Math.Truncate(qty) : qty).ToString() + " x " + GarletorCache.GetProductMeasurementString(sdhProduct)));
-                excelView.setCellValue(row, 5, (qty_SmallUnits > 0 ? qty_SmallUnits.ToString("0.####") + (fractionProduct != null ? " x " + GarletorCache.GetProductMeasurementString(fractionProduct) : "") : ""));
-                excelView.setCellValue(row, 6, GarletorCache.GetStorageAreaName(storageAreaID));
+                excelView.setCellValue(row, 4, ((sdhProduct.MeasurementTypeID == 0 ? Math.Truncate(qty) : qty).ToString() + " x " + SdlCache.GetProductMeasurementString(sdhProduct)));
+                excelView.setCellValue(row, 5, (qty_SmallUnits > 0 ? qty_SmallUnits.ToString("0.####") + (fractionProduct != null ? " x " + SdlCache.GetProductMeasurementString(fractionProduct) : "") : ""));
+                excelView.setCellValue(row, 6, SdlCache.GetStorageAreaName(storageAreaID));
                 excelView.setCellValue(row, 7, Utils.SQLObjectGetDateTime(dr[4]));
                 excelView.setCellFormat(row, 7, "dd/MM/yyyy HH:mm");
 
@@ -229,7 +229,7 @@ namespace TorteBex.POS_And_Stock
                     }
                 }
 
-                GarletorCache.doStockProductFractionUnits(sdhProduct, ref balance, ref qty_SmallUnits, ref fractionProduct);
+                SdlCache.doStockProductFractionUnits(sdhProduct, ref balance, ref qty_SmallUnits, ref fractionProduct);
 
                 row++;
             }
@@ -238,7 +238,7 @@ namespace TorteBex.POS_And_Stock
                 // Last storage area total:
                 excelView.setRowFontBold(row);
                 excelView.setCellAlignment(row, 8, HorizontalAlignment.Right);
-                excelView.setCellValue(row, 7, GarletorCache.GetStorageAreaName(lastStorageArea) + " Total :");
+                excelView.setCellValue(row, 7, SdlCache.GetStorageAreaName(lastStorageArea) + " Total :");
                 excelView.setCellValue(row, 8, storageAreaTotal);
             }
 

@@ -5,9 +5,9 @@ using DatabaseHandlers.DatabaseInterface;
 using DatabaseHandlers;
 using System.Data.Common;
 using System.Data;
-using GarletorUtils;
+using SdlUtils;
 using System.Windows.Forms;
-using GarletorUtils.Structs;
+using SdlUtils.Structs;
 
 namespace TorteBex.POS_And_Stock
 {
@@ -177,7 +177,7 @@ namespace TorteBex.POS_And_Stock
                                 tReturnedItem.TableName = SdhPosTab.GetName(tPosTabId);
 
                                 int tUserId = tDb.SQLGetId(tReader, 4);
-                                tReturnedItem.ReturnedUser = GarletorUsers.getUserFirstLastName(tUserId);
+                                tReturnedItem.ReturnedUser = SdlUsers.getUserFirstLastName(tUserId);
                                 
                                 tReturnedItem.ReturnedReason = tDb.SQLGetString(tReader, 6);
 

@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using TorteBex.ReportConverter;
-using GarletorUtils;
+using SdlUtils;
 
 namespace TorteBex.POS_And_Stock
 {
@@ -111,9 +111,9 @@ namespace TorteBex.POS_And_Stock
 
             var item = SdhProducts.LoadProductsListStruct(pCategoryID, pSubCategoryID, false, "").OrderBy(o => o.Name);
 
-            foreach (GarletorUtils.Structs.ProductsList i in item)
+            foreach (SdlUtils.Structs.ProductsList i in item)
             {
-                if ((GarletorUtils.SdhProducts.GetProductTypesType(GarletorCache.GetProductTypeID(i.ProductID)) == Enums.ProductTypeTypes.Inventoried))
+                if ((SdlUtils.SdhProducts.GetProductTypesType(SdlCache.GetProductTypeID(i.ProductID)) == Enums.ProductTypeTypes.Inventoried))
                 {
                     mExcelView.setCellValue(mRow, 1, i.Name);
                     mExcelView.setCellValue(mRow, 2, i.Description);
@@ -122,8 +122,8 @@ namespace TorteBex.POS_And_Stock
                     int productID = i.ProductID;
                     int masterProductID = i.MasterProductID;
                     var masterItem = SdhProducts.GetProduct(masterProductID);
-                    mExcelView.setCellValue(mRow, 5, GarletorCache.GetProductMeasurementType(productID).ToString());
-                    mExcelView.setCellValue(mRow, 6, GarletorCache.GetProductMeasurementString(productID));
+                    mExcelView.setCellValue(mRow, 5, SdlCache.GetProductMeasurementType(productID).ToString());
+                    mExcelView.setCellValue(mRow, 6, SdlCache.GetProductMeasurementString(productID));
                     mExcelView.setCellValue(mRow, 7, (i.Sell == false ? "X" : ""));
                     mExcelView.setCellValue(mRow, 8, (i.Purchase == true ? "X" : ""));
                     mExcelView.setCellValue(mRow, 9, (i.Issue == false ? "X" : ""));

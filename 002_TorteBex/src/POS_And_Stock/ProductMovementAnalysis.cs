@@ -1,5 +1,5 @@
 using TorteBex.ReportConverter;
-using GarletorUtils;
+using SdlUtils;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
@@ -187,7 +187,7 @@ namespace TorteBex.POS_And_Stock
             mExcelView.setColWidth(mCol, 75);
             mExcelView.setColFontSize(mCol, 10);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Left);
-            SdhProduct product = GarletorCache.GetProduct(mProductID);
+            SdhProduct product = SdlCache.GetProduct(mProductID);
             mExcelView.setCellValue(mRow, mCol, "Product Name - " + product.Name);
             mCol++;
 
@@ -260,7 +260,7 @@ namespace TorteBex.POS_And_Stock
             List<int> StorageAreaIDs = new List<int>();
             if (mStorageAreaID <= 0)
             {
-                StorageAreaIDs = GarletorCache.StorageAreas.Where(sa => sa.IsActive).Select(sa => sa.AreaID).ToList();
+                StorageAreaIDs = SdlCache.StorageAreas.Where(sa => sa.IsActive).Select(sa => sa.AreaID).ToList();
             }
             else
             {
@@ -346,7 +346,7 @@ namespace TorteBex.POS_And_Stock
             foreach (KeyValuePair<int, StockMovement> movement in reportData)
             {
                 var total = getMovementTotal(movement.Value, true);
-                packReportFooter(total.TotalStockIn, total.TotalStockOut, getOpeningBalanceUnits(movement.Key, mProductID), getProdClosingStock(movement.Key, GarletorCache.GetProduct(mProductID)), movement.Key);
+                packReportFooter(total.TotalStockIn, total.TotalStockOut, getOpeningBalanceUnits(movement.Key, mProductID), getProdClosingStock(movement.Key, SdlCache.GetProduct(mProductID)), movement.Key);
             }
         }
 
@@ -999,7 +999,7 @@ namespace TorteBex.POS_And_Stock
             }
             else if (mStorageAreaID <= 0)
             {
-                StorageAreaIDs = GarletorCache.StorageAreas.Where(sa => sa.IsActive).Select(sa => sa.AreaID).ToList();
+                StorageAreaIDs = SdlCache.StorageAreas.Where(sa => sa.IsActive).Select(sa => sa.AreaID).ToList();
             }
             else
             {
@@ -1131,10 +1131,10 @@ namespace TorteBex.POS_And_Stock
                 Products = new List<ProductMovement>()
             };
 
-            foreach (SdhProduct product in GarletorCache.Products)
+            foreach (SdhProduct product in SdlCache.Products)
             {
                 if (product.IsActive && product.IsStockItem && !product.IsSmallProduct && !product.IsRecipe
-                    && !GarletorCache.IsAccommodation(product.ProductID) && !GarletorCache.IsConference(product.ProductID))
+                    && !SdlCache.IsAccommodation(product.ProductID) && !SdlCache.IsConference(product.ProductID))
                 {
                     //Stock Take - sometimes a stock take isn't include these products
                     if (mStockScheduleID > 0 && !mStockTakeProductIDs.Contains(product.ProductID))
@@ -1151,7 +1151,7 @@ namespace TorteBex.POS_And_Stock
                             StockMovement = movement,
                             ProductID = product.ProductID,
                             ProductName = product.Name,
-                            MeasurementTypeName = GarletorCache.GetProductMeasurementTypeString(product),
+                            MeasurementTypeName = SdlCache.GetProductMeasurementTypeString(product),
                             OpeningStock = getOpeningBalanceUnits(pStorageAreaID, product.ProductID),
                             Purchases = movement.GoodsRecieved == null ? 0 : movement.GoodsRecieved.Sum(i => Math.Abs(i.Quantitiy)),
                             Sales = movement.Sales == null ? 0 : movement.Sales.Sum(i => Math.Abs(i.Units)),
@@ -1181,7 +1181,7 @@ namespace TorteBex.POS_And_Stock
                         decimal noOfSalesExclSmallerUnit = 0;
                         foreach (StockMovement.SalesStruct sales in movement.Sales)
                         {
-                            if (GarletorCache.GetProduct(sales.ProductID).IsSmallProduct)
+                            if (SdlCache.GetProduct(sales.ProductID).IsSmallProduct)
                             {
                                 continue;
                             }
@@ -1204,7 +1204,7 @@ namespace TorteBex.POS_And_Stock
                         decimal noOfSalesSmallerUnit = 0;
                         foreach (StockMovement.SalesStruct sales in movement.Sales)
                         {
-                            if (GarletorCache.GetProduct(sales.ProductID).IsSmallProduct)
+                            if (SdlCache.GetProduct(sales.ProductID).IsSmallProduct)
                             {
                                 decimal units = Math.Abs(sales.Units);
                                 prodMovement.AverageCostPriceSmallerExcl += (Math.Abs(sales.CostPrice) * units);
@@ -1249,7 +1249,7 @@ namespace TorteBex.POS_And_Stock
                 }
 
                 //NOTE: PARENT PROD
-                SdhProduct prod = GarletorCache.GetProduct(product.ProductID);
+                SdhProduct prod = SdlCache.GetProduct(product.ProductID);
                 decimal openingBalance = product.OpeningStock;
 
                 //NOTE: CHILD PROD
@@ -1259,10 +1259,10 @@ namespace TorteBex.POS_And_Stock
                 //--- we only report on where the parent is a stock type and not small medium or large
                 if (prod.SmallUnitsProductID > 0)
                 {
-                    smallUnitProduct = GarletorCache.GetProduct(prod.SmallUnitsProductID);
+                    smallUnitProduct = SdlCache.GetProduct(prod.SmallUnitsProductID);
                 }
 
-                string measurement = GarletorUtils.GarletorCache.GetProductMeasurementString(product.ProductID);
+                string measurement = SdlUtils.SdlCache.GetProductMeasurementString(product.ProductID);
                 if (measurement != "Units")
                 {
                     measurement = " x " + measurement;
@@ -1277,43 +1277,43 @@ namespace TorteBex.POS_And_Stock
 
                 //NOTE: Opening Stock - parent
                 iorbQty = openingBalance;
-                GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", iorbQty, measurement));
 
                 //NOTE: Purchases - parent
                 iorbQty = product.Purchases;
-                GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", iorbQty, measurement));//parent qty
                 iorbQty = product.Sales;
-                GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", iorbQty, measurement));
                 iorbQty = product.Returns;
-                GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", iorbQty, measurement));
                 iorbQty = product.Issued;
-                GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", iorbQty, measurement));
                 iorbQty = product.TransferedTo;
-                GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", iorbQty, measurement));
                 mExcelView.setCellValue(mRow, mCol++, product.TransferedToAreaNames);
                 iorbQty = product.TransferRecieved;
-                GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", iorbQty, measurement));
                 mExcelView.setCellValue(mRow, mCol++, product.TransferRecievedAreaNames);
                 iorbQty = product.StockLoss;
-                GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", iorbQty, measurement));
                 iorbQty = product.ClosingStock;
-                GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", iorbQty, measurement));
                 iorbQty = product.VarianceRecorded;
-                GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", iorbQty, measurement));
                 mExcelView.setCellValue(mRow, mCol++, product.VarianceReason);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.00}", product.VarianceCostPerUnit));
                 iorbQty = product.ActualClosingStock;
-                GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", iorbQty, measurement));
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.00}", product.AverageCostPriceExcl));
                 mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.00}", product.AverageSellingPriceExcl));
@@ -1325,7 +1325,7 @@ namespace TorteBex.POS_And_Stock
                 {
                     mRow++;
                     mCol = 1;
-                    string measurementSmaller = GarletorUtils.GarletorCache.GetProductMeasurementString(smallUnitProduct);
+                    string measurementSmaller = SdlUtils.SdlCache.GetProductMeasurementString(smallUnitProduct);
                     if (measurementSmaller != "Units")
                     {
                         measurementSmaller = " x " + measurementSmaller;
@@ -1335,45 +1335,45 @@ namespace TorteBex.POS_And_Stock
                         measurementSmaller = " ";
                     }
                     mExcelView.setCellValue(mRow, mCol++, "--- " + smallUnitProduct.Name);
-                    mExcelView.setCellValue(mRow, mCol++, GarletorUtils.GarletorCache.GetProductMeasurementTypeString(smallUnitProduct));
+                    mExcelView.setCellValue(mRow, mCol++, SdlUtils.SdlCache.GetProductMeasurementTypeString(smallUnitProduct));
                     //NOTE: Opening Stock - smaller prod
                     iorbQty = openingBalance;
-                    GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                    SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", sorbQty, measurementSmaller));
                     //NOTE: Purchases - smaller prod
                     iorbQty = product.Purchases;
-                    GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                    SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", sorbQty, measurementSmaller));
                     iorbQty = product.Sales;
-                    GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                    SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", sorbQty, measurementSmaller));
                     iorbQty = product.Returns;
-                    GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                    SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", sorbQty, measurementSmaller));
                     iorbQty = product.Issued;
-                    GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                    SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", sorbQty, measurementSmaller));
                     iorbQty = product.TransferedTo;
-                    GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                    SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", sorbQty, measurementSmaller));
                     mCol++;
                     iorbQty = product.TransferRecieved;
-                    GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                    SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", sorbQty, measurementSmaller));
                     mCol++;
                     iorbQty = product.StockLoss;
-                    GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                    SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", sorbQty, measurementSmaller));
                     iorbQty = product.ClosingStock;
-                    GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                    SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", sorbQty, measurementSmaller));
                     iorbQty = product.VarianceRecorded;
-                    GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                    SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", sorbQty, measurementSmaller));
                     mCol++;
                     mCol++;
                     iorbQty = product.ActualClosingStock;
-                    GarletorCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
+                    SdlCache.doStockProductFractionUnits(prod, ref iorbQty, ref sorbQty, ref smallUnitProduct);
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.####}{1}", sorbQty, measurementSmaller));
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.00}", product.AverageCostPriceSmallerExcl));
                     mExcelView.setCellValue(mRow, mCol++, string.Format("{0:0.00}", product.AverageSellingPriceSmallerExcl));
@@ -1408,7 +1408,7 @@ namespace TorteBex.POS_And_Stock
 
         private bool productCategoryIsInStorageArea(SdhProduct pProduct, int pStorageAreaID)
         {
-            if (GarletorCache.IsCategoryAndStorageLinkedToTerminal(new List<int>() { pProduct.ProductTypeID, pProduct.CategoryID2, pProduct.CategoryID3, pProduct.CategoryID4, pProduct.CategoryID5 }, pStorageAreaID))
+            if (SdlCache.IsCategoryAndStorageLinkedToTerminal(new List<int>() { pProduct.ProductTypeID, pProduct.CategoryID2, pProduct.CategoryID3, pProduct.CategoryID4, pProduct.CategoryID5 }, pStorageAreaID))
             {
                 return true;
             }
@@ -1470,12 +1470,12 @@ namespace TorteBex.POS_And_Stock
 
         private string getStorageAreaName(int pStorageAreaID)
         {
-            return GarletorCache.GetStorageAreaName(pStorageAreaID);
+            return SdlCache.GetStorageAreaName(pStorageAreaID);
         }
 
         private string getSupplierName(int pAccountID)
         {
-            return GarletorCache.GetAccountName(pAccountID);
+            return SdlCache.GetAccountName(pAccountID);
         }
 
         #endregion Utils

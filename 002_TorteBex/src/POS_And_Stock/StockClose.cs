@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using DatabaseHandlers.DatabaseInterface;
 using DatabaseHandlers;
-using GarletorUtils;
+using SdlUtils;
 using TorteBex.ReportConverter;
 using System.Windows.Forms;
 using System.Data.SqlTypes;
@@ -137,12 +137,12 @@ namespace TorteBex.POS_And_Stock
             foreach (StockCloseOnHandDetails.StockCloseProduct iItem in items)
             {
                 mCol = 1;
-                SdhProduct iProduct = GarletorCache.GetProduct(iItem.ProductID);
+                SdhProduct iProduct = SdlCache.GetProduct(iItem.ProductID);
                 SdhProduct iSmallerProduct = null;
 
                 if (iProduct.SmallUnitsProductID > 0)
                 {
-                    iSmallerProduct = GarletorCache.GetProduct(iProduct.SmallUnitsProductID);
+                    iSmallerProduct = SdlCache.GetProduct(iProduct.SmallUnitsProductID);
                 }
 
                 if (!bulkTitleDone && iProduct.IsBulkProduct)
@@ -157,10 +157,10 @@ namespace TorteBex.POS_And_Stock
 
                 mExcelView.setCellValue(mRow, mCol++, iProduct.Name);
                 mExcelView.setCellValue(mRow, mCol++, iProduct.Description);
-                mExcelView.setCellValue(mRow, mCol++, GarletorCache.GetStorageAreaName(iItem.StorageAreaID));
+                mExcelView.setCellValue(mRow, mCol++, SdlCache.GetStorageAreaName(iItem.StorageAreaID));
 
-                mExcelView.setCellValue(mRow, mCol++, $"{iItem.MasterUnits.ToString("0.####")} x {GarletorCache.GetProductMeasurementString(iProduct)}");
-                mExcelView.setCellValue(mRow, mCol++, $"{iItem.SmallerUnits.ToString("0.####")}{(iSmallerProduct != null ? " x " + GarletorCache.GetProductMeasurementString(iSmallerProduct) : "")}");
+                mExcelView.setCellValue(mRow, mCol++, $"{iItem.MasterUnits.ToString("0.####")} x {SdlCache.GetProductMeasurementString(iProduct)}");
+                mExcelView.setCellValue(mRow, mCol++, $"{iItem.SmallerUnits.ToString("0.####")}{(iSmallerProduct != null ? " x " + SdlCache.GetProductMeasurementString(iSmallerProduct) : "")}");
 
                 //display whether measurement is littre, ml, kg, g or mg
                 String iMeasureType = "";
@@ -190,7 +190,7 @@ namespace TorteBex.POS_And_Stock
                 }
                 else
                 {
-                    iMeasureType = (iSmallerProduct != null ? " x " + iSmallerProduct.Name : " " + GarletorCache.GetProductMeasurementTypeString(iProduct.ProductID));
+                    iMeasureType = (iSmallerProduct != null ? " x " + iSmallerProduct.Name : " " + SdlCache.GetProductMeasurementTypeString(iProduct.ProductID));
                 }
 
                 mExcelView.setCellValue(mRow, mCol++, $"{iItem.TotalMasterAndSmallerUnits.ToString("0.####")}{iMeasureType}");

@@ -10,12 +10,12 @@ using SBase.Classes.Delegates;
 using DatabaseHandlers;
 using ClosedXML;
 
-using GarletorUtils;
-using GarletorUtils.Enums;
-using GarletorUtils.Classes;
-using GarletorUtils.Constants;
-using GarletorUtils.Structs;
-using GarletorUtils.Procedures;
+using SdlUtils;
+using SdlUtils.Enums;
+using SdlUtils.Classes;
+using SdlUtils.Constants;
+using SdlUtils.Structs;
+using SdlUtils.Procedures;
 
 using TorteBex; 
 using TorteBex.ReportConverter; 
@@ -49,11 +49,11 @@ namespace TorteBex.POS_And_Stock
             col = 1;
             row = 1;
 
-            if (pCategoryID > -1) txtsql = txtsql + " AND GarletorProducts.ProductTypeID=" + Utils.SQLSetIdStr(pCategoryID);
-            if (pSubCategoryID > -1) txtsql = txtsql + " AND GarletorProducts.SubCategoryID=" + Utils.SQLSetIdStr(pSubCategoryID);
-            if (pStorageAreaID > -1) txtsql = txtsql + " AND GarletorGoodsOnHand.StorageAreaID=" + Utils.SQLSetIdStr(pStorageAreaID);
+            if (pCategoryID > -1) txtsql = txtsql + " AND SdlProducts.ProductTypeID=" + Utils.SQLSetIdStr(pCategoryID);
+            if (pSubCategoryID > -1) txtsql = txtsql + " AND SdlProducts.SubCategoryID=" + Utils.SQLSetIdStr(pSubCategoryID);
+            if (pStorageAreaID > -1) txtsql = txtsql + " AND SdlGoodsOnHand.StorageAreaID=" + Utils.SQLSetIdStr(pStorageAreaID);
 
-            txtsql = txtsql + " AND GarletorProducts.IsBulkProduct=" + DatabaseHandler.SQLBoolean(pShowBulkProducts);
+            txtsql = txtsql + " AND SdlProducts.IsBulkProduct=" + DatabaseHandler.SQLBoolean(pShowBulkProducts);
 
             bool titleSet = true;
 
@@ -185,18 +185,18 @@ namespace TorteBex.POS_And_Stock
 
             #endregion "Title Headings"
 
-            GarletorCache.CalculationType gross = new GarletorCache.CalculationType();
-            GarletorCache.CalculationType gross_small = new GarletorCache.CalculationType();
-            BrameviaMonthRates mo = new BrameviaMonthRates();
+            SdlCache.CalculationType gross = new SdlCache.CalculationType();
+            SdlCache.CalculationType gross_small = new SdlCache.CalculationType();
+            SdhMonthRates mo = new SdhMonthRates();
 
 
-            DataTable productsResult = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT DISTINCT GarletorGoodsOnHand.ProductID ,StorageAreaID ,GarletorProducts.Name ,GarletorProducts.IsBulkProduct FROM GarletorGoodsOnHand INNER JOIN GarletorProducts ON " +
-                                                                                            "GarletorGoodsOnHand.ProductID = GarletorProducts.ProductID WHERE BalanceAvail <> 0 " + txtsql + 
-                                                                                            "ORDER BY GarletorProducts.IsBulkProduct,GarletorProducts.Name", ""));
+            DataTable productsResult = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT DISTINCT SdlGoodsOnHand.ProductID ,StorageAreaID ,SdlProducts.Name ,SdlProducts.IsBulkProduct FROM SdlGoodsOnHand INNER JOIN SdlProducts ON " +
+                                                                                            "SdlGoodsOnHand.ProductID = SdlProducts.ProductID WHERE BalanceAvail <> 0 " + txtsql + 
+                                                                                            "ORDER BY SdlProducts.IsBulkProduct,SdlProducts.Name", ""));
 
             if (productsResult.Rows.Count > 0)
             {
-                int pRateNameId = GarletorCache.ActiveVenue.DefaultRateNameID;
+                int pRateNameId = SdlCache.ActiveVenue.DefaultRateNameID;
                 // Set the values
                 int pMonth = DateTime.Now.Month;
                 loadMonthRates(ref mo, pRateNameId, pMonth, DateTime.Now.Year);
@@ -207,7 +207,7 @@ namespace TorteBex.POS_And_Stock
                 col = 1;
                 #region "Get Latest Goods Received"
 
-                DataTable latestDateReceivedResult = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT TOP 1 goods.DateTimeReceived FROM GarletorProducts AS prod INNER JOIN GarletorGoodsOnHand AS goods ON " +
+                DataTable latestDateReceivedResult = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT TOP 1 goods.DateTimeReceived FROM SdlProducts AS prod INNER JOIN SdlGoodsOnHand AS goods ON " +
                                                                                                             "prod.ProductID=goods.ProductID WHERE goods.ProductID=" + Utils.SQLObjectGetId(row1[0]) +
                                                                                                             " AND StorageAreaID=" + Utils.SQLObjectGetId(row1[1]) + " AND prod.IsActive=" +
                                                                                                             DatabaseHandler.SQLBoolean(true), ""));
@@ -219,11 +219,11 @@ namespace TorteBex.POS_And_Stock
                 {
                     #region "Get Products"
 
-                    BrameviaProduct smallProduct = null;
+                    SdhProduct smallProduct = null;
 
-                    BrameviaProduct prod = GarletorCache.GetProduct(Utils.SQLObjectGetId(row1[0]));
-                    decimal fullBalance = BrameviaProducts.GetCurrentBalanceInStorageArea(prod.ProductID, Utils.SQLObjectGetId(row1[1]));
-                    decimal largeBalance = BrameviaProducts.GetCurrentBalanceInAllStorageAreas(prod.ProductID);
+                    SdhProduct prod = SdlCache.GetProduct(Utils.SQLObjectGetId(row1[0]));
+                    decimal fullBalance = SdhProducts.GetCurrentBalanceInStorageArea(prod.ProductID, Utils.SQLObjectGetId(row1[1]));
+                    decimal largeBalance = SdhProducts.GetCurrentBalanceInAllStorageAreas(prod.ProductID);
                     decimal newFullBalance = 0;
 
 
@@ -258,7 +258,7 @@ namespace TorteBex.POS_And_Stock
 
                         if (prod.SmallUnitsProductID > 0)
                         {
-                            smallProduct = GarletorCache.GetProduct(prod.SmallUnitsProductID);
+                            smallProduct = SdlCache.GetProduct(prod.SmallUnitsProductID);
 
                             if (prod.SalesQuantity > 0)
                             {
@@ -284,7 +284,7 @@ namespace TorteBex.POS_And_Stock
                             fullBalance = fullBalance / 1000000;
                         }
 
-                        String stn = GarletorCache.GetStorageAreaName(Utils.SQLObjectGetId(row1[1]));
+                        String stn = SdlCache.GetStorageAreaName(Utils.SQLObjectGetId(row1[1]));
                         excelView.setCellValue(row, col++, prod.Name);
                         excelView.setCellValue(row, col++, prod.Description);
                         excelView.setCellValue(row, col++, stn);
@@ -293,14 +293,14 @@ namespace TorteBex.POS_And_Stock
 
                         #region "Extract Fractions"
 
-                        GarletorCache.doStockProductFractionUnits(prod, ref fullBalance, ref itemQuan, ref smallProduct);
+                        SdlCache.doStockProductFractionUnits(prod, ref fullBalance, ref itemQuan, ref smallProduct);
 
                         #endregion "Extract Fractions"
 
                         amount = "";
                         featyr = fullBalance.ToString("0.####");
 
-                        if (GarletorCache.GetProductMeasurementString(prod).Trim().ToUpper() == "UNITS")
+                        if (SdlCache.GetProductMeasurementString(prod).Trim().ToUpper() == "UNITS")
                         {
                             if (featyr.Contains("."))
                             {
@@ -318,13 +318,13 @@ namespace TorteBex.POS_And_Stock
 
 
                         excelView.setCellValue(row, col++, amount);
-                        excelView.setCellValue(row, col++, GarletorCache.GetProductMeasurementString(prod));
+                        excelView.setCellValue(row, col++, SdlCache.GetProductMeasurementString(prod));
                         excelView.setCellValue(row, col++, ((smallProduct != null) ? (itemQuan).ToString("0.####") : ""));
-                        excelView.setCellValue(row, col++, ((smallProduct != null) ? GarletorCache.GetProductMeasurementString(smallProduct) : ""));
+                        excelView.setCellValue(row, col++, ((smallProduct != null) ? SdlCache.GetProductMeasurementString(smallProduct) : ""));
 
 
                         string ms = (smallProduct == null ? " " : smallProduct.SalesQuantity.ToString("0.####")) +
-                                            GarletorCache.GetProductMeasurementTypeString(prod.ProductID);
+                                            SdlCache.GetProductMeasurementTypeString(prod.ProductID);
 
                         if (prod.MeasurementTypeID == 1 && prod.SmallUnitsProductID < 0)
                         {
@@ -398,7 +398,7 @@ namespace TorteBex.POS_And_Stock
                                     amount = "";
                                     featyr = newFullBalance.ToString("0.####");
 
-                                    if (GarletorCache.GetProductMeasurementString(prod).Trim().ToUpper() == "UNITS")
+                                    if (SdlCache.GetProductMeasurementString(prod).Trim().ToUpper() == "UNITS")
                                     {
                                         if (featyr.Contains("."))
                                         {
@@ -430,7 +430,7 @@ namespace TorteBex.POS_And_Stock
                         }
 
                         
-                        decimal prodLastPrice = BrameviaProduct.GetProductLastPrice(prod.ProductID);
+                        decimal prodLastPrice = SdhProduct.GetProductLastPrice(prod.ProductID);
                         decimal prodTaxPercent = getTaxPercent(prod.ProductTypeID);
 
                         #region "Product Sales Price"
@@ -478,7 +478,7 @@ namespace TorteBex.POS_And_Stock
 
                         #endregion "Product Sales Price"
 
-                        ProductCostPrices costSummary = GarletorUtils.GoodsOnHand.GetCostPricesForProducts(new List<int>() { prod.ProductID }, Utils.SQLObjectGetId(row1[1]))[prod.ProductID];
+                        ProductCostPrices costSummary = SdlUtils.GoodsOnHand.GetCostPricesForProducts(new List<int>() { prod.ProductID }, Utils.SQLObjectGetId(row1[1]))[prod.ProductID];
                         excelView.setCellValue(row, col++, costSummary.TotalCostPrice.ToString("0.00"));
                         excelView.setCellValue(row, col++, costSummary.AverageCostPrice.ToString("0.00"));
                         excelView.setCellValue(row, col++, prodLastPrice.ToString("0.00"));
@@ -500,7 +500,7 @@ namespace TorteBex.POS_And_Stock
 
                         if (smallUnitSales > 0)
                         {
-                            gross_small = GarletorCache.CalculateAmountsFromPriceIncl(smallUnitSales, smallUnitCost, 0, false);
+                            gross_small = SdlCache.CalculateAmountsFromPriceIncl(smallUnitSales, smallUnitCost, 0, false);
                         }
                         else
                         {
@@ -514,7 +514,7 @@ namespace TorteBex.POS_And_Stock
 
                         if (prodSalesPrice > 0)
                         {
-                            gross = GarletorCache.CalculateAmountsFromPriceIncl(prodSalesPrice, prodLastPrice, 0, false);
+                            gross = SdlCache.CalculateAmountsFromPriceIncl(prodSalesPrice, prodLastPrice, 0, false);
                         }
                         else
                         {
@@ -561,7 +561,7 @@ namespace TorteBex.POS_And_Stock
         }
 
 
-        private bool loadMonthRates(ref BrameviaMonthRates pMonthRates, int pRateNameID, int pMonth, int pYear)
+        private bool loadMonthRates(ref SdhMonthRates pMonthRates, int pRateNameID, int pMonth, int pYear)
         {
             return pMonthRates.Load(pRateNameID, pMonth, pYear);
         }
@@ -569,7 +569,7 @@ namespace TorteBex.POS_And_Stock
         private decimal getTaxPercent(int productTypeID)
         {
             decimal retTax = 0;
-            DataSet prodMinusVAT = HelperClass.GetDataSet1("SELECT Percentage FROM GarletorTaxes sdt INNER JOIN SxProductTypeTax sxt ON sdt.TaxID = sxt.TaxID WHERE sxt.ProductTypeID = " + productTypeID.ToString(), "");
+            DataSet prodMinusVAT = HelperClass.GetDataSet1("SELECT Percentage FROM SdlTaxes sdt INNER JOIN SxProductTypeTax sxt ON sdt.TaxID = sxt.TaxID WHERE sxt.ProductTypeID = " + productTypeID.ToString(), "");
             DataTable dtprodMinusVAT = HelperClass.GetDataSetTable(prodMinusVAT);
 
             foreach (DataRow prodV in dtprodMinusVAT.Rows)
@@ -587,34 +587,34 @@ namespace TorteBex.POS_And_Stock
 
 
 
-        public decimal getValue(BrameviaProduct pProduct, decimal pTotalBalance, int pStorageAreaID)
+        public decimal getValue(SdhProduct pProduct, decimal pTotalBalance, int pStorageAreaID)
         {
             decimal qtyOnHand = 0;
 
-            MeasurementTypes mtType = GarletorCache.GetProductMeasurementType(pProduct.ProductID);
+            MeasurementTypes mtType = SdlCache.GetProductMeasurementType(pProduct.ProductID);
             switch (mtType)
             {
                 case MeasurementTypes.INDIVIDUAL: // Unit Based
                 case MeasurementTypes.LINEAR: // Linear
                 default:
-                    qtyOnHand = BrameviaProducts.GetCurrentBalanceInStorageArea(pProduct.ProductID, pStorageAreaID);
+                    qtyOnHand = SdhProducts.GetCurrentBalanceInStorageArea(pProduct.ProductID, pStorageAreaID);
                     break;
                 case MeasurementTypes.VOLUMETRIC: // Volumetric
                 case MeasurementTypes.MASS: // Mass Based
-                    if (!GarletorCache.GetProduct(pProduct.ProductID).IsBulkProduct)
+                    if (!SdlCache.GetProduct(pProduct.ProductID).IsBulkProduct)
                     {
-                        qtyOnHand = BrameviaProducts.GetCurrentBalanceInStorageArea(pProduct.ProductID, pStorageAreaID) /
-                                                GarletorCache.GetProduct(pProduct.ProductID).SalesQuantity;
+                        qtyOnHand = SdhProducts.GetCurrentBalanceInStorageArea(pProduct.ProductID, pStorageAreaID) /
+                                                SdlCache.GetProduct(pProduct.ProductID).SalesQuantity;
                     }
                     else
                     {
-                        qtyOnHand = BrameviaProducts.GetCurrentBalanceInStorageArea(pProduct.ProductID, pStorageAreaID) /
-                                    (GarletorCache.GetProduct(pProduct.ProductID).MeasurementTypeID == (int)MeasurementTypes.VOLUMETRIC ? 1000 : 1000000);
+                        qtyOnHand = SdhProducts.GetCurrentBalanceInStorageArea(pProduct.ProductID, pStorageAreaID) /
+                                    (SdlCache.GetProduct(pProduct.ProductID).MeasurementTypeID == (int)MeasurementTypes.VOLUMETRIC ? 1000 : 1000000);
                     }
                     break;
             }
 
-            return GarletorUtils.GoodsOnHand.GetCostPricesForProducts(new List<int>() { pProduct.ProductID }, pStorageAreaID)[pProduct.ProductID].AverageCostPrice * qtyOnHand;
+            return SdlUtils.GoodsOnHand.GetCostPricesForProducts(new List<int>() { pProduct.ProductID }, pStorageAreaID)[pProduct.ProductID].AverageCostPrice * qtyOnHand;
         }
 
     }

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Data;
-using GarletorUtils;
+using SdlUtils;
 using System;
-using GarletorUtils.Enums;
+using SdlUtils.Enums;
 using SBase;
 using TorteBex.ReportConverter;
 
@@ -136,15 +136,15 @@ namespace TorteBex.POS_And_Stock
 
         private DataTable getProducts()
         {
-            string pCategoryOrder = "(SELECT Name FROM GarletorProductTypes WITH (NOLOCK) WHERE GarletorProductTypes.ProductTypeId=GarletorStockTake.ProductTypeId),";
-            string pSubCategoryOrder = "(SELECT Name FROM GarletorSubCategories SC WITH (NOLOCK) WHERE SC.SubCategoryId=GarletorStockTake.SubCategoryId),";
+            string pCategoryOrder = "(SELECT Name FROM SdlProductTypes WITH (NOLOCK) WHERE SdlProductTypes.ProductTypeId=SdlStockTake.ProductTypeId),";
+            string pSubCategoryOrder = "(SELECT Name FROM SdlSubCategories SC WITH (NOLOCK) WHERE SC.SubCategoryId=SdlStockTake.SubCategoryId),";
 
             return HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT ProductID " +
-                                                                       "FROM GarletorStockTake WHERE ScheduleID=" + Utils.SQLSetIdStr(mScheduleID) +
+                                                                       "FROM SdlStockTake WHERE ScheduleID=" + Utils.SQLSetIdStr(mScheduleID) +
                                                                        " ORDER BY " +
                                                                        (mOrderBy == OrderByType.Category ? pCategoryOrder :
                                                                        (mOrderBy == OrderByType.CategorySubCategory ? pCategoryOrder + pSubCategoryOrder : "")) +
-                                                                       "(SELECT Name FROM GarletorProducts WITH (NOLOCK) WHERE GarletorProducts.ProductID=GarletorStockTake.ProductID)", ""));
+                                                                       "(SELECT Name FROM SdlProducts WITH (NOLOCK) WHERE SdlProducts.ProductID=SdlStockTake.ProductID)", ""));
 
         }
 
@@ -152,7 +152,7 @@ namespace TorteBex.POS_And_Stock
         {
             mCol = 1;
             mExcelView.setRowFontBold(mRow);
-            mExcelView.setCellValue(mRow, mCol++, GarletorCache.ActiveVenue.Name);
+            mExcelView.setCellValue(mRow, mCol++, SdlCache.ActiveVenue.Name);
             mExcelView.setCellValue(mRow, mCol++, "Generated on " + DateTime.Now.ToString("dd/MM/yyyy  HH:mm:ss"));
             mCol++;
             mRow++;
@@ -167,11 +167,11 @@ namespace TorteBex.POS_And_Stock
 
             foreach (DataRow pdr in pdtProducts.Rows)
             {
-                BrameviaProduct pdhProduct = BrameviaProducts.GetProduct(Utils.SQLObjectGetId(pdr[0]));
+                SdhProduct pdhProduct = SdhProducts.GetProduct(Utils.SQLObjectGetId(pdr[0]));
 
                 if (mOrderBy != OrderByType.Product)
                 {
-                    pProductTypeName = BrameviaProductTypes.getName(pdhProduct.ProductTypeID);
+                    pProductTypeName = SdhProductTypes.getName(pdhProduct.ProductTypeID);
                     if (pLastProductTypeName != pProductTypeName)
                     {
                         mRow++;
@@ -184,7 +184,7 @@ namespace TorteBex.POS_And_Stock
                 mExcelView.setCellValue(mRow, 1, pdhProduct.Name);
                 mExcelView.setCellValue(mRow, 2, pdhProduct.Description);
 
-                switch (GarletorCache.GetProductMeasurementType(pdhProduct.ProductID))
+                switch (SdlCache.GetProductMeasurementType(pdhProduct.ProductID))
                 {
                     case MeasurementTypes.Volume:
                         if (pdhProduct.IsBulkProduct)
@@ -193,7 +193,7 @@ namespace TorteBex.POS_And_Stock
                         }
                         else
                         {
-                            foreach (ProductVolume pdv in GarletorCache.ProductVolumes)
+                            foreach (ProductVolume pdv in SdlCache.ProductVolumes)
                             {
                                 if (pdhProduct.SalesQuantity == (decimal)pdv.AmountInML)
                                 {
@@ -208,7 +208,7 @@ namespace TorteBex.POS_And_Stock
                         {
                             mExcelView.setCellValue(mRow, 3, "Bulk Weight (kg)");
                         } else {
-                            foreach (ProductWeight pw in GarletorCache.ProductWeights)
+                            foreach (ProductWeight pw in SdlCache.ProductWeights)
                             {
                                 if (pdhProduct.SalesQuantity == (decimal)pw.AmountInMG)
                                 {
@@ -226,7 +226,7 @@ namespace TorteBex.POS_And_Stock
 
                 if (pdhProduct.SmallUnitsProductID > 0)
                 {
-                    BrameviaProduct pdRefProduct = GarletorCache.GetProduct(pdhProduct.SmallUnitsProductID);
+                    SdhProduct pdRefProduct = SdlCache.GetProduct(pdhProduct.SmallUnitsProductID);
 
                     if (pdRefProduct != null)
                     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Data;
-using GarletorUtils;
+using SdlUtils;
 using System;
 using SBase;
 using TorteBex.ReportConverter;
@@ -53,7 +53,7 @@ namespace TorteBex.POS_And_Stock
 
             mHeader = "Stock Item List";
             if (pStorageAreaID > 0)
-                mHeader = "Stock Item List_" + GarletorCache.GetStorageAreaName(pStorageAreaID);
+                mHeader = "Stock Item List_" + SdlCache.GetStorageAreaName(pStorageAreaID);
 
             mDescription.Add("This report lists all stock variances from the selected stock take date for each product.");
 
@@ -68,7 +68,7 @@ namespace TorteBex.POS_And_Stock
             DataTable db = HelperClass.GetDataSetTable(
                 HelperClass.GetDataSet1("SELECT StockListCreatedDateTime " +
                                                 ",StockTakenDateTime,DateStockUpdated " +
-                                                  "FROM GarletorStockSchedule WHERE ScheduleID = " + mScheduleID.ToString(), ""));
+                                                  "FROM SdlStockSchedule WHERE ScheduleID = " + mScheduleID.ToString(), ""));
 
             foreach (System.Data.DataRow dr in db.Rows)
             {
@@ -217,7 +217,7 @@ namespace TorteBex.POS_And_Stock
                                                                                     "CostPrice," +
                                                                                     "(CASE WHEN VarianceCost IS NULL THEN CostPrice ELSE VarianceCost END)," +
                                                                                     "IsTransCreated,StorageAreaID " +
-                                                                                    "FROM GarletorStockTake " +
+                                                                                    "FROM SdlStockTake " +
                                                                                    "WHERE ScheduleID=" + Utils.SQLSetIdStr(mScheduleID), ""));
         }
 
@@ -225,7 +225,7 @@ namespace TorteBex.POS_And_Stock
         {
             mCol = 1;
             mExcelView.setRowFontBold(mRow);
-            mExcelView.setCellValue(mRow, mCol++, GarletorCache.ActiveVenue.Name);
+            mExcelView.setCellValue(mRow, mCol++, SdlCache.ActiveVenue.Name);
             mExcelView.setCellValue(mRow, mCol++, "Generated on " + DateTime.Now.ToString("dd/MM/yyyy  HH:mm:ss"));
             mCol++;
             mRow++;
@@ -235,7 +235,7 @@ namespace TorteBex.POS_And_Stock
         private void packReportBody()
         {
             DataTable pdtProducts = getProducts();
-            BrameviaProduct pdhProduct;
+            SdhProduct pdhProduct;
             decimal pUnitsRecorded, pUnitsAvailable, pBalanceUnits;
             bool mBLoadedCost = false;
 
@@ -243,7 +243,7 @@ namespace TorteBex.POS_And_Stock
             {
                 mCol = 1;
 
-                pdhProduct = GarletorCache.GetProduct(Convert.ToInt32(pdr.ItemArray[0]));
+                pdhProduct = SdlCache.GetProduct(Convert.ToInt32(pdr.ItemArray[0]));
 
                 pUnitsAvailable = pdr[2] == DBNull.Value ? 0 : Convert.ToDecimal(pdr[2]) / (pdhProduct.SalesQuantity > 0 ? pdhProduct.SalesQuantity : 1);
                 pUnitsRecorded = pdr[3] == DBNull.Value ? 0 : Convert.ToDecimal(pdr[3]) / (pdhProduct.SalesQuantity > 0 ? pdhProduct.SalesQuantity : 1);
@@ -269,19 +269,19 @@ namespace TorteBex.POS_And_Stock
                 pBalanceUnits = pUnitsRecorded - pUnitsAvailable;
                 decimal pDmlUnits = 0;
 
-                BrameviaProduct pdUnit = null;
-                GarletorCache.doStockProductFractionUnits(pdhProduct, ref pUnitsAvailable, ref pDmlUnits, ref pdUnit);
+                SdhProduct pdUnit = null;
+                SdlCache.doStockProductFractionUnits(pdhProduct, ref pUnitsAvailable, ref pDmlUnits, ref pdUnit);
 
                 mExcelView.setCellValue(mRow, mCol++, pUnitsAvailable);
-                mExcelView.setCellValue(mRow, mCol++, GarletorCache.GetProductMeasurementString(pdhProduct));
-                mExcelView.setCellValue(mRow, mCol++, pDmlUnits != 0 ? pDmlUnits.ToString("0.####") + (pdUnit != null ? " x " + GarletorCache.GetProductMeasurementString(pdUnit) : "") : "");
+                mExcelView.setCellValue(mRow, mCol++, SdlCache.GetProductMeasurementString(pdhProduct));
+                mExcelView.setCellValue(mRow, mCol++, pDmlUnits != 0 ? pDmlUnits.ToString("0.####") + (pdUnit != null ? " x " + SdlCache.GetProductMeasurementString(pdUnit) : "") : "");
 
-                GarletorCache.doStockProductFractionUnits(pdhProduct, ref pUnitsRecorded, ref pDmlUnits, ref pdUnit);
+                SdlCache.doStockProductFractionUnits(pdhProduct, ref pUnitsRecorded, ref pDmlUnits, ref pdUnit);
                 mExcelView.setCellValue(mRow, mCol++, pUnitsRecorded.ToString("0.####"));
-                mExcelView.setCellValue(mRow, mCol++, GarletorCache.GetProductMeasurementString(pdhProduct));
-                mExcelView.setCellValue(mRow, mCol++, pDmlUnits != 0 ? pDmlUnits.ToString("0.####") + (pdUnit != null ? " x " + GarletorCache.GetProductMeasurementString(pdUnit) : "") : "");
+                mExcelView.setCellValue(mRow, mCol++, SdlCache.GetProductMeasurementString(pdhProduct));
+                mExcelView.setCellValue(mRow, mCol++, pDmlUnits != 0 ? pDmlUnits.ToString("0.####") + (pdUnit != null ? " x " + SdlCache.GetProductMeasurementString(pdUnit) : "") : "");
 
-                GarletorCache.doStockProductFractionUnits(pdhProduct, ref pBalanceUnits, ref pDmlUnits, ref pdUnit);
+                SdlCache.doStockProductFractionUnits(pdhProduct, ref pBalanceUnits, ref pDmlUnits, ref pdUnit);
 
                 if (!mInclZeroVariances && pBalanceUnits == 0 && pDmlUnits == 0)
                 {
@@ -290,18 +290,18 @@ namespace TorteBex.POS_And_Stock
                 }
 
                 mExcelView.setCellValue(mRow, mCol++, pBalanceUnits.ToString("0.####"));
-                mExcelView.setCellValue(mRow, mCol++, GarletorCache.GetProductMeasurementString(pdhProduct));
-                mExcelView.setCellValue(mRow, mCol++, pDmlUnits != 0 ? pDmlUnits.ToString("0.####") + (pdUnit != null ? " x " + GarletorCache.GetProductMeasurementString(pdUnit) : "") : "");
+                mExcelView.setCellValue(mRow, mCol++, SdlCache.GetProductMeasurementString(pdhProduct));
+                mExcelView.setCellValue(mRow, mCol++, pDmlUnits != 0 ? pDmlUnits.ToString("0.####") + (pdUnit != null ? " x " + SdlCache.GetProductMeasurementString(pdUnit) : "") : "");
 
                 mExcelView.setCellValue(mRow, mCol++, pdr.ItemArray[4].ToString());
 
                 decimal pdProductSellPrice, pdProductLastPrice, pdProductTotalVarianceCost;
                 pdProductSellPrice = pdProductLastPrice = pdProductTotalVarianceCost = 0;
 
-                pdProductSellPrice = BrameviaMonthRates.GetProductPriceForDate(GarletorCache.ActiveVenue.DefaultRateNameID, pdhProduct.ProductID, DateTime.Now);
+                pdProductSellPrice = SdhMonthRates.GetProductPriceForDate(SdlCache.ActiveVenue.DefaultRateNameID, pdhProduct.ProductID, DateTime.Now);
                 mExcelView.setCellValue(mRow, mCol++, pdProductSellPrice);
 
-                pdProductLastPrice = BrameviaProduct.GetProductLastPrice(pdhProduct.ProductID);
+                pdProductLastPrice = SdhProduct.GetProductLastPrice(pdhProduct.ProductID);
                 mExcelView.setColFormat(mCol, mExcelView.getCurrencyFormat());
                 mExcelView.setCellValue(mRow, mCol++, pdProductLastPrice);
 
@@ -323,7 +323,7 @@ namespace TorteBex.POS_And_Stock
                     {
                         pUnitCost = Utils.SQLObjectGetDecimal(pdr[5]);
                         if (pUnitCost <= 0)
-                            pUnitCost = BrameviaProduct.GetProductCurrentCostPrice(pdhProduct, (decimal) 1.0, -1);
+                            pUnitCost = SdhProduct.GetProductCurrentCostPrice(pdhProduct, (decimal) 1.0, -1);
                     }
                 }
 
@@ -340,12 +340,12 @@ namespace TorteBex.POS_And_Stock
                 if (mCostAsString != "")
                 if (pdr[6] == DBNull.Value)
                 {
-                    pdProductTotalVarianceCost = GarletorUtils.StockTakeVariance.GetTotalVarianceCost(pBalanceUnits, pDmlUnits, pdhProduct, Utils.SQLObjectGetId(pdr[8]));
+                    pdProductTotalVarianceCost = SdlUtils.StockTakeVariance.GetTotalVarianceCost(pBalanceUnits, pDmlUnits, pdhProduct, Utils.SQLObjectGetId(pdr[8]));
                 }
                 else
                 {
                     pdProductTotalVarianceCost =
-                        GarletorUtils.StockTakeVariance.GetTotalVarianceCost(pBalanceUnits, pDmlUnits, pdhProduct, -1, Utils.SQLObjectGetDecimal(pdr[6]));
+                        SdlUtils.StockTakeVariance.GetTotalVarianceCost(pBalanceUnits, pDmlUnits, pdhProduct, -1, Utils.SQLObjectGetDecimal(pdr[6]));
                 }
 
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DatabaseHandlers.DatabaseInterface;
 using DatabaseHandlers;
 using System.Data;
-using GarletorUtils;
+using SdlUtils;
 using TorteBex.ReportConverter;
 using System.Windows.Forms;
 using System.Data.SqlTypes;
@@ -151,9 +151,9 @@ namespace TorteBex.POS_And_Stock
         private void generateReport()
         {
 
-            string lSqlStatement = "SELECT T.ReservationID,T.AccountID,P.Name,P.Description,ISNULL((SELECT GarletorProductTypes.Name FROM GarletorProductTypes WHERE GarletorProductTypes.ProductTypeID=T.CategoryID), 'Reservations/Conference') AS Category,AVG(T.UnitPrice) AS AvgUnitAmount,SUM(T.Quantity) AS Quantity,SUM(T.Amount) FROM SdTransactions T LEFT JOIN GarletorProducts P ON T.ProductID = P.ProductID WHERE T.StockUpdated=" +
-            DatabaseHandler.SQLBoolean(false) + " AND T.ProductID IS NOT NULL AND (SELECT GarletorProductTypes.IsMiniBar FROM GarletorProductTypes WHERE GarletorProductTypes.ProductTypeID=T.CategoryID)=" + DatabaseHandler.SQLBoolean(false) +
-            " AND T.DateCreated > @StartDate AND T.DateCreated <= @EndDate AND T.Cancel_TransactionID IS NULL AND P.ProductTypeID IN (SELECT GarletorProductTypes.ProductTypeID FROM GarletorProductTypes WHERE GarletorProductTypes.ProductTypeType=" + (int)StockControlDB.ProductTypeTypesEnum.NormalProduct + ") " +
+            string lSqlStatement = "SELECT T.ReservationID,T.AccountID,P.Name,P.Description,ISNULL((SELECT SdlProductTypes.Name FROM SdlProductTypes WHERE SdlProductTypes.ProductTypeID=T.CategoryID), 'Reservations/Conference') AS Category,AVG(T.UnitPrice) AS AvgUnitAmount,SUM(T.Quantity) AS Quantity,SUM(T.Amount) FROM SdTransactions T LEFT JOIN SdlProducts P ON T.ProductID = P.ProductID WHERE T.StockUpdated=" +
+            DatabaseHandler.SQLBoolean(false) + " AND T.ProductID IS NOT NULL AND (SELECT SdlProductTypes.IsMiniBar FROM SdlProductTypes WHERE SdlProductTypes.ProductTypeID=T.CategoryID)=" + DatabaseHandler.SQLBoolean(false) +
+            " AND T.DateCreated > @StartDate AND T.DateCreated <= @EndDate AND T.Cancel_TransactionID IS NULL AND P.ProductTypeID IN (SELECT SdlProductTypes.ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.ProductTypeType=" + (int)StockControlDB.ProductTypeTypesEnum.NormalProduct + ") " +
             "AND CAST((CASE WHEN P.IsSmallProduct=" + DatabaseHandler.SQLBoolean(true) +
             " THEN " + DatabaseHandler.SQLBoolean(true) +
             " ELSE CASE WHEN P.IsRecipe=" + DatabaseHandler.SQLBoolean(true) +
@@ -183,7 +183,7 @@ namespace TorteBex.POS_And_Stock
                         mExcelView.setCellValue(mRow, mCol++, lFolioNumber > 0 ? lFolioNumber.ToString() : "");
 
                         int lAccountID = lReader[1].SQLObjectGetId();
-                        mExcelView.setCellValue(mRow, mCol++, lAccountID > 0 ? GarletorCache.GetAccountName(lAccountID) : "");
+                        mExcelView.setCellValue(mRow, mCol++, lAccountID > 0 ? SdlCache.GetAccountName(lAccountID) : "");
 
                         mExcelView.setCellValue(mRow, mCol++, lReader[2].SQLObjectGetString());
                         mExcelView.setCellValue(mRow, mCol++, lReader[3].SQLObjectGetString());

@@ -6,8 +6,8 @@ using ClosedXML.Excel;
 using SBase;
 using System.Data;
 using System.Data.Common;
-using GarletorUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Structs;
 using System.Windows.Forms;
 using System.Drawing;
 using DatabaseHandlers.DatabaseInterface;
@@ -31,7 +31,7 @@ namespace TorteBex.Reservations
             string lRoomTypeSelected = "<All>";
             if (pRoomType > 0)
             {
-                lRoomTypeSelected = GarletorCache.GetProductType(pRoomType).Name;
+                lRoomTypeSelected = SdlCache.GetProductType(pRoomType).Name;
             }
             List<string> lSubTitleData = new List<string>();
             lSubTitleData.Add("Room Type - " + lRoomTypeSelected);

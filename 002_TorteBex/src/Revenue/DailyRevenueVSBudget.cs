@@ -6,12 +6,12 @@ using System.Linq;
 using SBase;
 using System.Windows.Forms.VisualStyles;
 using System.Windows.Forms;
-using GarletorUtils;
+using SdlUtils;
 using TorteBex.ReportConverter;
 using System.Globalization;
 using DatabaseHandlers;
 using System.Text;
-using GarletorUtils.Structs;
+using SdlUtils.Structs;
 
 namespace TorteBex.Revenue
 {
@@ -149,7 +149,7 @@ namespace TorteBex.Revenue
             else if (PreviousDayEnd.CloseDate == DateTime.MinValue)
                 return null;
 
-            Int32 lYearEnd = GarletorCache.ActiveVenue.YearEnd + 1;
+            Int32 lYearEnd = SdlCache.ActiveVenue.YearEnd + 1;
 
             Int32 lYear = SelectedDayEnd.CloseDate.Year;
             if (lYearEnd > SelectedDayEnd.CloseDate.Month)
@@ -169,8 +169,8 @@ namespace TorteBex.Revenue
                 Boolean lVatIncl = pDailyRevenueDetails.VatIncl;
 
                 Boolean lHasConference = false;
-                if (GarletorCache.ProductTypes != null)
-                    lHasConference = GarletorCache.ProductTypes.Count(PT => PT.IsConference || PT.IsConferenceRoom) > 0;
+                if (SdlCache.ProductTypes != null)
+                    lHasConference = SdlCache.ProductTypes.Count(PT => PT.IsConference || PT.IsConferenceRoom) > 0;
 
                 this.mExcelView.addRowToColumnHeadersRange(1);
                 this.mExcelView.setColAlignment(2, HorizontalAlignment.Left);
@@ -328,7 +328,7 @@ namespace TorteBex.Revenue
                     mRow++;
                     this.mExcelView.setCellFontBold(mRow, mCol);
                     this.mExcelView.mergeAndAlign(mRow, mCol, mRow, 4, HorizontalAlignment.Center, VerticalAlignment.Center);
-                    this.mExcelView.setCellValue(mRow, mCol, GarletorCache.LuLookupPOSRevenueIDs.list.FirstOrDefault(R => R.ID == (int)POSRevType.Accommodation).name);
+                    this.mExcelView.setCellValue(mRow, mCol, SdlCache.LuLookupPOSRevenueIDs.list.FirstOrDefault(R => R.ID == (int)POSRevType.Accommodation).name);
                     this.mExcelView.setCellColor(mRow, mCol, System.Drawing.Color.FromArgb(201, 223, 236));
                     mRow++;
                     this.mExcelView.setCellValue(mRow, mCol, "Accom Revenue");
@@ -343,17 +343,17 @@ namespace TorteBex.Revenue
                     decimal lLastLevy = 0M;
 
                     string lSQLOtherAccom = " SELECT (SELECT SUM(CASE WHEN (@IncludeTax = 0) THEN (T.Amount - T.Tax1) ELSE T.Amount END) AS Revenue " +
-                                        "from SdTransactions T (NOLOCK) INNER JOIN GarletorProducts (NOLOCK) ON T.ProductID=GarletorProducts.ProductID INNER JOIN GarletorProductTypes (NOLOCK) " +
-                                        "ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID " +
-                                        "WHERE T.TerminalID ='Acc' AND T.ProductID IN (SELECT G.ProductID FROM GarletorGLCodes G WHERE G.GLAccount = @GlCode AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
+                                        "from SdTransactions T (NOLOCK) INNER JOIN SdlProducts (NOLOCK) ON T.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes (NOLOCK) " +
+                                        "ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID " +
+                                        "WHERE T.TerminalID ='Acc' AND T.ProductID IN (SELECT G.ProductID FROM SdlGLCodes G WHERE G.GLAccount = @GlCode AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
                                         "AND T.SalesReconID >= @PreviousDayEndID AND T.SalesReconID <= @SelectedDayEndID AND T.SalesReconID > 0 AND T.ProductID IS NOT NULL " +
-                                        "AND GarletorProductTypes.ProductTypeType=" + 1 + ")";
+                                        "AND SdlProductTypes.ProductTypeType=" + 1 + ")";
                     string lSQLOtherAccomReversed = " ,(SELECT (SELECT (SUM(CASE WHEN (@IncludeTax = 0) THEN (T.Amount - T.Tax1) ELSE T.Amount END) * -1) AS Revenue " +
-                                                      "from SdTransactions T (NOLOCK) INNER JOIN GarletorProducts (NOLOCK) ON T.ProductID=GarletorProducts.ProductID INNER JOIN GarletorProductTypes (NOLOCK) " +
-                                                      "ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID " +
-                                                      "WHERE T.TerminalID ='Acc' AND T.ProductID IN (SELECT G.ProductID FROM GarletorGLCodes G WHERE G.GLAccount = @GlCode AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
+                                                      "from SdTransactions T (NOLOCK) INNER JOIN SdlProducts (NOLOCK) ON T.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes (NOLOCK) " +
+                                                      "ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID " +
+                                                      "WHERE T.TerminalID ='Acc' AND T.ProductID IN (SELECT G.ProductID FROM SdlGLCodes G WHERE G.GLAccount = @GlCode AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
                                                       "AND T.Reversed_SalesReconID >= @PreviousDayEndID AND T.Reversed_SalesReconID <= @SelectedDayEndID AND T.Reversed_SalesReconID > 0 AND T.ProductID IS NOT NULL " +
-                                                      "AND GarletorProductTypes.ProductTypeType=" + 1 + "))";
+                                                      "AND SdlProductTypes.ProductTypeType=" + 1 + "))";
                     lSQLOtherAccom = lSQLOtherAccom + lSQLOtherAccomReversed;
                     List<GlCodes> lGlCodes = getAllGLCodes(pDailyRevenueDetails.ReconID);
 
@@ -483,17 +483,17 @@ namespace TorteBex.Revenue
                     lLastLevy = 0M;
 
                     string lSQLOtherAcc = " SELECT (SELECT SUM(CASE WHEN (@IncludeTax = 0) THEN (T.Amount - T.Tax1) ELSE T.Amount END) AS Revenue " +
-                                        "from SdTransactions T (NOLOCK) INNER JOIN GarletorProducts (NOLOCK) ON T.ProductID=GarletorProducts.ProductID INNER JOIN GarletorProductTypes (NOLOCK) " +
-                                        "ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID " +
-                                        "WHERE T.TerminalID = 'Acc' AND T.ProductID NOT IN (SELECT G.ProductID FROM GarletorGLCodes G WHERE G.GLAccount IS NOT NULL AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
+                                        "from SdTransactions T (NOLOCK) INNER JOIN SdlProducts (NOLOCK) ON T.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes (NOLOCK) " +
+                                        "ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID " +
+                                        "WHERE T.TerminalID = 'Acc' AND T.ProductID NOT IN (SELECT G.ProductID FROM SdlGLCodes G WHERE G.GLAccount IS NOT NULL AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
                                         "AND T.SalesReconID >= @PreviousDayEndID AND T.SalesReconID <= @SelectedDayEndID AND T.SalesReconID > 0 AND T.ProductID IS NOT NULL " +
-                                        "AND GarletorProductTypes.ProductTypeType=" + 1 + ")";
+                                        "AND SdlProductTypes.ProductTypeType=" + 1 + ")";
                     string lSQLOtherAccReversed = " ,(SELECT (SELECT (SUM(CASE WHEN (@IncludeTax = 0) THEN (T.Amount - T.Tax1) ELSE T.Amount END) * -1) AS Revenue " +
-                                                      "from SdTransactions T (NOLOCK) INNER JOIN GarletorProducts (NOLOCK) ON T.ProductID=GarletorProducts.ProductID INNER JOIN GarletorProductTypes (NOLOCK) " +
-                                                      "ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID " +
-                                                      "WHERE T.TerminalID = 'Acc' AND T.ProductID NOT IN (SELECT G.ProductID FROM GarletorGLCodes G WHERE G.GLAccount IS NOT NULL AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
+                                                      "from SdTransactions T (NOLOCK) INNER JOIN SdlProducts (NOLOCK) ON T.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes (NOLOCK) " +
+                                                      "ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID " +
+                                                      "WHERE T.TerminalID = 'Acc' AND T.ProductID NOT IN (SELECT G.ProductID FROM SdlGLCodes G WHERE G.GLAccount IS NOT NULL AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
                                                       "AND T.Reversed_SalesReconID >= @PreviousDayEndID AND T.Reversed_SalesReconID <= @SelectedDayEndID AND T.Reversed_SalesReconID > 0 AND T.ProductID IS NOT NULL " +
-                                                      "AND GarletorProductTypes.ProductTypeType=" + 1 + "))";
+                                                      "AND SdlProductTypes.ProductTypeType=" + 1 + "))";
                     lSQLOtherAcc = lSQLOtherAcc + lSQLOtherAccReversed;
 
                     for (int c = 0; c < 3; c++)
@@ -1334,19 +1334,19 @@ namespace TorteBex.Revenue
                         mRow++;
                         mRow++;
 
-                        if (GarletorCache.Levies != null)
+                        if (SdlCache.Levies != null)
                         {
                             Int32 lID;
                             decimal lDayLevy = 0M;
                             decimal lMonthLevy = 0M;
                             decimal lYearLevy = 0M;
                             Boolean lShut = false;
-                            for (Int32 i = 0; i < GarletorCache.Levies.Count; i++)
+                            for (Int32 i = 0; i < SdlCache.Levies.Count; i++)
                             {
                                 lDayLevy = 0M;
                                 lMonthLevy = 0M;
                                 lYearLevy = 0M;
-                                lID = GarletorCache.Levies[i].mLevyID;
+                                lID = SdlCache.Levies[i].mLevyID;
                                 foreach (DataRow lRow in lDataSets[0].Tables[1].Rows)
                                 {
                                     if (lID == Utils.SQLObjectGetId(lRow[0]))
@@ -1386,7 +1386,7 @@ namespace TorteBex.Revenue
                                         this.mExcelView.setCellColor(mRow, 1, System.Drawing.Color.FromArgb(201, 223, 236));
                                         mRow++;
                                     }
-                                    this.mExcelView.setCellValue(mRow, 1, GarletorCache.Levies[i].mName);
+                                    this.mExcelView.setCellValue(mRow, 1, SdlCache.Levies[i].mName);
                                     this.mExcelView.setCellFormat(mRow, 2, this.mExcelView.getCurrencyFormat());
                                     this.mExcelView.setCellValue(mRow, 2, lDayLevy);
                                     this.mExcelView.setCellFormat(mRow, 3, this.mExcelView.getCurrencyFormat());
@@ -1734,7 +1734,7 @@ namespace TorteBex.Revenue
 
         private DayEndDetails getSelectedDayEnd(int pActiveDayEndID)
         {
-            if(GarletorCache.ListIsNullOrEmpty(this.mDayEnds))
+            if(SdlCache.ListIsNullOrEmpty(this.mDayEnds))
                 return default(DayEndDetails);
 
             return this.mDayEnds.First(D => D.ReconID == pActiveDayEndID);
@@ -1742,7 +1742,7 @@ namespace TorteBex.Revenue
 
         private DayEndDetails getPreviousDayEnd(Int32 pActiveDayEndID, TimeFrameEnum pTimeFrame)
         {
-            if (GarletorCache.ListIsNullOrEmpty(this.mDayEnds))
+            if (SdlCache.ListIsNullOrEmpty(this.mDayEnds))
                 return default(DayEndDetails);
 
             DayEndDetails lPreviousDayEnd = new DayEndDetails();
@@ -1822,12 +1822,12 @@ namespace TorteBex.Revenue
             try
             {
                 string lSql22WHERE = " AND T.ProductID IN " +
-                                    " (SELECT G.ProductID FROM GarletorGLCodes WITH (NOLOCK) WHERE G.GLAccount IS NOT NULL ) ";
+                                    " (SELECT G.ProductID FROM SdlGLCodes WITH (NOLOCK) WHERE G.GLAccount IS NOT NULL ) ";
                 string lSql22 = "SELECT G.GLAccount, G.GLAccountDescription FROM SdTransactions AS T  " +
-                                "LEFT JOIN GarletorGLCodes AS G ON G.ProductID=T.ProductID " +
-                                "WHERE T.ProductID IS NOT NULL AND T.ProductID IN (SELECT ProductID FROM GarleTorProducts (NOLOCK) WHERE ProductTypeID IN " +
-                                "(SELECT PT.ProductTypeID FROM GarletorProductTypes PT WHERE PT.ProductTypeType=" + 1.ToString() + ")) " +
-                                "AND DateEffective >= @PreviousDayEndDate AND DateEffective <= @SelectedDayEndDate AND G.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString()
+                                "LEFT JOIN SdlGLCodes AS G ON G.ProductID=T.ProductID " +
+                                "WHERE T.ProductID IS NOT NULL AND T.ProductID IN (SELECT ProductID FROM SdlProducts (NOLOCK) WHERE ProductTypeID IN " +
+                                "(SELECT PT.ProductTypeID FROM SdlProductTypes PT WHERE PT.ProductTypeType=" + 1.ToString() + ")) " +
+                                "AND DateEffective >= @PreviousDayEndDate AND DateEffective <= @SelectedDayEndDate AND G.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString()
                                 + lSql22WHERE
                                  + " GROUP BY G.GLAccount, G.GLAccountDescription  ORDER BY G.GLAccount ASC";
 

@@ -57,23 +57,23 @@ namespace TorteBex.Revenue
 			if(!pGhostHouse)
 			{
 				lSQL+=
-				" and (SdTransactions.ProductID IN (SELECT ProductID FROM GarletorProducts WHERE ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes WHERE GarletorProductTypes.IsGhostRoom = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+")))";
+				" and (SdTransactions.ProductID IN (SELECT ProductID FROM SdlProducts WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.IsGhostRoom = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+")))";
 			}
 			if(!pHourly)
 			{
 				if (pGhostHouse)
 				{
 					lSQL+=
-					" and (SdTransactions.ProductID IN (SELECT ProductID FROM GarletorProducts WHERE ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes WHERE (GarletorProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" OR (GarletorProductTypes.IsGhostRoom = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" AND GarletorProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+")) AND ProductTypeType = "+0+")))";
+					" and (SdTransactions.ProductID IN (SELECT ProductID FROM SdlProducts WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes WHERE (SdlProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" OR (SdlProductTypes.IsGhostRoom = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" AND SdlProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+")) AND ProductTypeType = "+0+")))";
 				}
 				else
 				{
 					lSQL+=
-					" and (SdTransactions.ProductID IN (SELECT ProductID FROM GarletorProducts WHERE ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes WHERE GarletorProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" AND ProductTypeType = "+0+")))";
+					" and (SdTransactions.ProductID IN (SELECT ProductID FROM SdlProducts WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" AND ProductTypeType = "+0+")))";
 				}
 			}
 			lSQL+=
-			"	select Room_ProductID,(select name + ' - ' + description from GarletorProducts (NOLOCK) where ProductID=Room_ProductID) as Room,(select case when (name + ' - ' + description = (select name + ' - ' + description from GarletorProducts (NOLOCK) where ProductID=Room_ProductID)) then 'Accommodation' else Name end from GarletorProducts (NOLOCK) where ProductID=#FirstTable.ProductID) as Product,(select name from GarletorLevies (NOLOCK) where LevyID=#FirstTable.LevyID) as Levy,(select Name from GarletorExpenseTypes (NOLOCK) where ExpenseTypeID=#FirstTable.ExpenseTypeID) as Expense,(select name from GarletorPaymentTypes (NOLOCK) where PaymentTypeID=#FirstTable.PaymentTypeID) as Payment,(select ISNULL(Firstname, '') + ' ' + ISNULL(Lastname, '') from "+GarletorUtils.GarletorCache.GetSharedTableName("SdContacts")+" (NOLOCK) where ContactID=#FirstTable.ContactID) as Contact,(select name from "+GarletorUtils.GarletorCache.GetSharedTableName("SdAccounts")+" (NOLOCK) where AccountID=#FirstTable.AccountID) as Account";
+			"	select Room_ProductID,(select name + ' - ' + description from SdlProducts (NOLOCK) where ProductID=Room_ProductID) as Room,(select case when (name + ' - ' + description = (select name + ' - ' + description from SdlProducts (NOLOCK) where ProductID=Room_ProductID)) then 'Accommodation' else Name end from SdlProducts (NOLOCK) where ProductID=#FirstTable.ProductID) as Product,(select name from SdlLevies (NOLOCK) where LevyID=#FirstTable.LevyID) as Levy,(select Name from SdlExpenseTypes (NOLOCK) where ExpenseTypeID=#FirstTable.ExpenseTypeID) as Expense,(select name from SdlPaymentTypes (NOLOCK) where PaymentTypeID=#FirstTable.PaymentTypeID) as Payment,(select ISNULL(Firstname, '') + ' ' + ISNULL(Lastname, '') from "+SdlUtils.SdlCache.GetSharedTableName("SdContacts")+" (NOLOCK) where ContactID=#FirstTable.ContactID) as Contact,(select name from "+SdlUtils.SdlCache.GetSharedTableName("SdAccounts")+" (NOLOCK) where AccountID=#FirstTable.AccountID) as Account";
 			if(pTaxInclusive)
 				lSQL+=",sum(Amount) as Amount";
 			else
@@ -88,10 +88,10 @@ namespace TorteBex.Revenue
 
 			try
 			{
-				List<GarletorUtils.Structs.DBParam> lParms = new List<GarletorUtils.Structs.DBParam>();
-				lParms.Add(new GarletorUtils.Structs.DBParam() { Name = "@Date", Value = mStartDate.Date, DBType = DbType.DateTime });
-				lParms.Add(new GarletorUtils.Structs.DBParam() { Name = "@Date2", Value = mStartDate.Date.AddMonths(1).AddSeconds(-1).Date, DBType = DbType.DateTime });
-				lParms.Add(new GarletorUtils.Structs.DBParam() { Name = "@Date3", Value = mStartDate.Date.AddMonths(1).AddSeconds(-1).Date.AddDays(1).Date, DBType = DbType.DateTime });
+				List<SdlUtils.Structs.DBParam> lParms = new List<SdlUtils.Structs.DBParam>();
+				lParms.Add(new SdlUtils.Structs.DBParam() { Name = "@Date", Value = mStartDate.Date, DBType = DbType.DateTime });
+				lParms.Add(new SdlUtils.Structs.DBParam() { Name = "@Date2", Value = mStartDate.Date.AddMonths(1).AddSeconds(-1).Date, DBType = DbType.DateTime });
+				lParms.Add(new SdlUtils.Structs.DBParam() { Name = "@Date3", Value = mStartDate.Date.AddMonths(1).AddSeconds(-1).Date.AddDays(1).Date, DBType = DbType.DateTime });
 				
 				foreach(DataRow pRow in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(lSQL,lParms)).Rows)
 				{
@@ -109,7 +109,7 @@ namespace TorteBex.Revenue
 						bool lIs24Hours = Utils.SQLGetObjectBoolean(pRow[11]);
 						if(pHourly && !lIs24Hours)
 						{
-							int lAvailBeds = GarletorUtils.GarletorCache.GetMaxPax(GarletorUtils.GarletorCache.GetProductTypeID(lProductID)) * DateTime.DaysInMonth(mStartDate.Year, mStartDate.Month);
+							int lAvailBeds = SdlUtils.SdlCache.GetMaxPax(SdlUtils.SdlCache.GetProductTypeID(lProductID)) * DateTime.DaysInMonth(mStartDate.Year, mStartDate.Month);
 							int lNights = Utils.SQLObjectGetId(pRow[10]) == -1 ? 0 : Convert.ToInt32(pRow[10]);
 							decimal hoursNon24HoursReservations = this.countNon24HoursReservations(lParms, lProductID);
 							mExcelView.setCellValue(mRow++, 1, (lAvailBeds - lNights).ToString() + " Rooms Available to Sell");
@@ -117,7 +117,7 @@ namespace TorteBex.Revenue
 						}
 						else
 						{
-							int lAvailBeds = GarletorUtils.GarletorCache.GetMaxPax(GarletorUtils.GarletorCache.GetProductTypeID(lProductID)) * DateTime.DaysInMonth(mStartDate.Year, mStartDate.Month);
+							int lAvailBeds = SdlUtils.SdlCache.GetMaxPax(SdlUtils.SdlCache.GetProductTypeID(lProductID)) * DateTime.DaysInMonth(mStartDate.Year, mStartDate.Month);
 							int lNights = Utils.SQLObjectGetId(pRow[9]) == -1 ? 0 : Convert.ToInt32(pRow[9]);
 							int lBeds = Utils.SQLObjectGetId(pRow[10]) == -1 ? 0 : Convert.ToInt32(pRow[10]);
 							decimal lPercentage = Math.Truncate(((decimal)lBeds / (lAvailBeds <= 0 ? 1 : lAvailBeds)) * 10000) / 100;
@@ -154,13 +154,13 @@ namespace TorteBex.Revenue
 			}
 		}
 
-		private decimal countNon24HoursReservations(List<GarletorUtils.Structs.DBParam> parms, int productID)
+		private decimal countNon24HoursReservations(List<SdlUtils.Structs.DBParam> parms, int productID)
 		{
 			decimal cummulativeHours = 0;
 			foreach(DataRow pRow in HelperClass.GetDataSetTable(HelperClass.GetDataSet2
 				(
 
-					"select datediff(minute, StartTime, EndTime) FROM SdReservations WHERE Is24Hours = "+ DatabaseHandlers.DatabaseHandler.SQLBoolean(false) +" AND ProductID = " + productID.ToString() + " AND DateArrival>= @Date AND DateDepart <= @Date3 AND IsActive = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" AND IsConference = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+" AND IsConfRoom = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+" AND(ProductID IN(SELECT ProductID FROM GarletorProducts WHERE ProductTypeID IN(SELECT ProductTypeID FROM GarletorProductTypes WHERE IsConferenceRoom = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+")))",parms)).Rows)
+					"select datediff(minute, StartTime, EndTime) FROM SdReservations WHERE Is24Hours = "+ DatabaseHandlers.DatabaseHandler.SQLBoolean(false) +" AND ProductID = " + productID.ToString() + " AND DateArrival>= @Date AND DateDepart <= @Date3 AND IsActive = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" AND IsConference = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+" AND IsConfRoom = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+" AND(ProductID IN(SELECT ProductID FROM SdlProducts WHERE ProductTypeID IN(SELECT ProductTypeID FROM SdlProductTypes WHERE IsConferenceRoom = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+")))",parms)).Rows)
 			{
 				cummulativeHours+= Utils.SQLObjectGetId(pRow[0]);
 			}

@@ -7,8 +7,8 @@ using CurrencyCodesCS;
 using DatabaseHandlers;
 using SBase;
 using TorteBex.ReportConverter;
-using GarletorUtils;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Structs;
 using System.Windows.Forms;
 
 namespace TorteBex.Revenue
@@ -56,11 +56,11 @@ namespace TorteBex.Revenue
             incomeComparisonByProduct();
             return Converter.ConvertFromExcel(mExcelView, lHeading, lSubHeadings, mStartDate, mEndDate);
         }
-        public static List<BrameviaProductType> GetAllRoomProductTypes()
+        public static List<SdhProductType> GetAllRoomProductTypes()
         {
             return (
-                from PT in BrameviaProductTypes.LoadAll()
-                where PT.IsActive && (PT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.ProductType_Normal || PT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.ProductType_Conference)
+                from PT in SdhProductTypes.LoadAll()
+                where PT.IsActive && (PT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.ProductType_Normal || PT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.ProductType_Conference)
                 select PT).ToList();
         }
 
@@ -76,9 +76,9 @@ namespace TorteBex.Revenue
 
         private bool mIncludeConf;
 
-        private List<BrameviaProductType> mProductTypes;
+        private List<SdhProductType> mProductTypes;
 
-        private List<BrameviaProductType> mSelectedProductTypes;
+        private List<SdhProductType> mSelectedProductTypes;
 
         #endregion
 
@@ -99,7 +99,7 @@ namespace TorteBex.Revenue
             int lTotalSummIncome = 0;
             decimal lTotalLastMonth = 0;
             decimal lTotalLastYear = 0;
-            bool hasConfProdsOrTypes = Devices.MayExecuteApp(128) && mProductTypes.Any(PT => PT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.ProductType_Conference || PT.IsConference || PT.IsConferenceRoom);
+            bool hasConfProdsOrTypes = Devices.MayExecuteApp(128) && mProductTypes.Any(PT => PT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.ProductType_Conference || PT.IsConference || PT.IsConferenceRoom);
             //Set col widths and Alignment
             mExcelView.setColFormat(colFirst, "@");
             mExcelView.setColAlignment(colFirst, HorizontalAlignment.Left);
@@ -309,13 +309,13 @@ namespace TorteBex.Revenue
             return pNumerator / (pDenominator <= 0 ? 1 : pDenominator);
         }
 
-        private List<BrameviaProductType> getSelectedProductTypes(List<BrameviaProductType> pAllProductTypes)
+        private List<SdhProductType> getSelectedProductTypes(List<SdhProductType> pAllProductTypes)
         {
-            List<BrameviaProductType> result = new List<BrameviaProductType>();
+            List<SdhProductType> result = new List<SdhProductType>();
 
             if (mReportParams.ProductTypes == null || pAllProductTypes == null)
             {
-                return new List<BrameviaProductType>();
+                return new List<SdhProductType>();
             }
 
             for (int I = 0; I < pAllProductTypes.Count; I++)
@@ -628,20 +628,20 @@ namespace TorteBex.Revenue
             outTotalRooms = 0;
             outTotalBeds = 0;
 
-            List<BrameviaProductType> lSelProdTypes = mSelectedProductTypes.ToList();
-            if (lSelProdTypes == null || GarletorCache.Products == null)
+            List<SdhProductType> lSelProdTypes = mSelectedProductTypes.ToList();
+            if (lSelProdTypes == null || SdlCache.Products == null)
             {
                 return;
             }
 
-            foreach (BrameviaProductType lPT in lSelProdTypes)
+            foreach (SdhProductType lPT in lSelProdTypes)
             {
-                if (!lPT.IsActive || !lPT.Is24Hours || lPT.IsConferenceRoom || lPT.IsConference || lPT.ProductTypeType != GarletorUtils.Enums.ProductTypeTypes.ProductType_Normal)
+                if (!lPT.IsActive || !lPT.Is24Hours || lPT.IsConferenceRoom || lPT.IsConference || lPT.ProductTypeType != SdlUtils.Enums.ProductTypeTypes.ProductType_Normal)
                 {
                     continue;
                 }
 
-                foreach (BrameviaProduct P in GarletorCache.Products)
+                foreach (SdhProduct P in SdlCache.Products)
                 {
                     if (P.IsActive && lPT.ProductTypeID == P.ProductTypeID)
                     {
@@ -662,13 +662,13 @@ namespace TorteBex.Revenue
             outTotalRooms = 0;
             outTotalBeds = 0;
 
-            List<BrameviaProductType> lSelProdTypes = mSelectedProductTypes.ToList();
-            if (lSelProdTypes == null || GarletorCache.Products == null)
+            List<SdhProductType> lSelProdTypes = mSelectedProductTypes.ToList();
+            if (lSelProdTypes == null || SdlCache.Products == null)
             {
                 return;
             }
 
-            foreach (BrameviaProductType lPT in lSelProdTypes)
+            foreach (SdhProductType lPT in lSelProdTypes)
             {
                 if (!lPT.IsActive || lPT.IsConferenceRoom || lPT.IsConference)
                 {
@@ -680,12 +680,12 @@ namespace TorteBex.Revenue
                     continue;
                 }
 
-                if (lPT.ProductTypeType != GarletorUtils.Enums.ProductTypeTypes.ProductType_Normal)
+                if (lPT.ProductTypeType != SdlUtils.Enums.ProductTypeTypes.ProductType_Normal)
                 {
                     continue;
                 }
 
-                foreach (BrameviaProduct P in GarletorCache.Products)
+                foreach (SdhProduct P in SdlCache.Products)
                 {
                     if (P.IsActive && lPT.ProductTypeID == P.ProductTypeID)
                     {
@@ -706,20 +706,20 @@ namespace TorteBex.Revenue
             outTotalHourlyRooms = 0;
             outTotalHourlyBeds = 0;
 
-            List<BrameviaProductType> lSelProdTypes = mSelectedProductTypes.ToList();
-            if (lSelProdTypes == null || GarletorCache.Products == null)
+            List<SdhProductType> lSelProdTypes = mSelectedProductTypes.ToList();
+            if (lSelProdTypes == null || SdlCache.Products == null)
             {
                 return;
             }
 
-            foreach (BrameviaProductType lPT in lSelProdTypes)
+            foreach (SdhProductType lPT in lSelProdTypes)
             {
-                if (!lPT.IsActive || lPT.IsConferenceRoom || lPT.IsConference || lPT.IsGhostRoom || lPT.Is24Hours || lPT.ProductTypeType != GarletorUtils.Enums.ProductTypeTypes.ProductType_Normal)
+                if (!lPT.IsActive || lPT.IsConferenceRoom || lPT.IsConference || lPT.IsGhostRoom || lPT.Is24Hours || lPT.ProductTypeType != SdlUtils.Enums.ProductTypeTypes.ProductType_Normal)
                 {
                     continue;
                 }
 
-                foreach (BrameviaProduct P in GarletorCache.Products)
+                foreach (SdhProduct P in SdlCache.Products)
                 {
                     if (P.IsActive && lPT.ProductTypeID == P.ProductTypeID)
                     {
@@ -745,8 +745,8 @@ namespace TorteBex.Revenue
                             + " AND IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND NoShow="
                             + DatabaseHandler.SQLBoolean(false) + " AND TempStorage="
                             + DatabaseHandler.SQLBoolean(false) + " AND DateArrival<=@DateArrival AND " +
-                            "DateDepart>@DateDepart AND ReservationStatusID=" + ((int)GarletorUtils.Enums.ReservationStatusTypes.Block).ToString()
-                            + " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" +lProductTypeIDs+"))";
+                            "DateDepart>@DateDepart AND ReservationStatusID=" + ((int)SdlUtils.Enums.ReservationStatusTypes.Block).ToString()
+                            + " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" +lProductTypeIDs+"))";
             int lDays = getDaysInPeriod(pPeriodEnum);
             for (int i = 0; (i < lDays); i++)
             {
@@ -761,10 +761,10 @@ namespace TorteBex.Revenue
 
                     //check if this room is still there, its possible that the product type of a room was changed and then the room is 
                     //not a part of mSelectedProductTypes
-                    int lProdTypeId = GarletorCache.GetProductTypeID(lProdId);
+                    int lProdTypeId = SdlCache.GetProductTypeID(lProdId);
 
-                    BrameviaProductType BrameviaPt = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == lProdTypeId);
-                    if (BrameviaPt == null || BrameviaPt.IsConferenceRoom || BrameviaPt.IsConference || BrameviaPt.ProductTypeType != GarletorUtils.Enums.ProductTypeTypes.ProductType_Normal
+                    SdhProductType BrameviaPt = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == lProdTypeId);
+                    if (BrameviaPt == null || BrameviaPt.IsConferenceRoom || BrameviaPt.IsConference || BrameviaPt.ProductTypeType != SdlUtils.Enums.ProductTypeTypes.ProductType_Normal
                         || BrameviaPt.IsGhostRoom || !BrameviaPt.Is24Hours || mSelectedProductTypes.All(pt => pt.ProductTypeID != lProdTypeId))
                     {
                         continue;
@@ -789,9 +789,9 @@ namespace TorteBex.Revenue
                             + " AND IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND NoShow="
                             + DatabaseHandler.SQLBoolean(false) + " AND TempStorage="
                             + DatabaseHandler.SQLBoolean(false) + " AND DateArrival<=@DateArrival AND " +
-                            "DateDepart>@DateDepart AND ReservationStatusID <> " + ((int)GarletorUtils.Enums.ReservationStatusTypes.Block).ToString()
-                            + " AND ReservationTypeID <> " + ((int)GarletorUtils.Enums.ReservationTypes.Complimentary).ToString()
-                            + " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + lProductTypeIDs + "))";
+                            "DateDepart>@DateDepart AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusTypes.Block).ToString()
+                            + " AND ReservationTypeID <> " + ((int)SdlUtils.Enums.ReservationTypes.Complimentary).ToString()
+                            + " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + lProductTypeIDs + "))";
             int lDays = getDaysInPeriod(pPeriodEnum);
             for (int i = 0; (i < lDays); i++)
             {
@@ -807,10 +807,10 @@ namespace TorteBex.Revenue
 
                     //check if this room is still there, its possible that the product type of a room was changed and then the room is 
                     //not a part of mSelectedProductTypes
-                    int lProdTypeId = GarletorCache.GetProductTypeID(lProdId);
+                    int lProdTypeId = SdlCache.GetProductTypeID(lProdId);
 
-                    BrameviaProductType BrameviaPt = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == lProdTypeId);
-                    if (BrameviaPt == null || BrameviaPt.IsConferenceRoom || BrameviaPt.IsConference || BrameviaPt.ProductTypeType != GarletorUtils.Enums.ProductTypeTypes.ProductType_Normal
+                    SdhProductType BrameviaPt = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == lProdTypeId);
+                    if (BrameviaPt == null || BrameviaPt.IsConferenceRoom || BrameviaPt.IsConference || BrameviaPt.ProductTypeType != SdlUtils.Enums.ProductTypeTypes.ProductType_Normal
                         || BrameviaPt.IsGhostRoom || !BrameviaPt.Is24Hours || mSelectedProductTypes.All(pt => pt.ProductTypeID != lProdTypeId))
                     {
                         continue;
@@ -835,9 +835,9 @@ namespace TorteBex.Revenue
                             + " AND IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND NoShow="
                             + DatabaseHandler.SQLBoolean(false) + " AND TempStorage="
                             + DatabaseHandler.SQLBoolean(false) + " AND DateArrival<=@DateArrival AND " +
-                            "DateDepart>@DateDepart AND ReservationTypeID = " + ((int)GarletorUtils.Enums.ReservationTypes.Complimentary).ToString()
-                            + " AND ReservationStatusID <> " + ((int)GarletorUtils.Enums.ReservationStatusTypes.Block).ToString()
-                            + " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + lProductTypeIDs + "))";
+                            "DateDepart>@DateDepart AND ReservationTypeID = " + ((int)SdlUtils.Enums.ReservationTypes.Complimentary).ToString()
+                            + " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusTypes.Block).ToString()
+                            + " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + lProductTypeIDs + "))";
             int lDays = getDaysInPeriod(pPeriodEnum);
             for (int i = 0; (i < lDays); i++)
             {
@@ -853,10 +853,10 @@ namespace TorteBex.Revenue
 
                     //check if this room is still there, its possible that the product type of a room was changed and then the room is 
                     //not a part of mSelectedProductTypes
-                    int lProdTypeId = GarletorCache.GetProductTypeID(lProdId);
+                    int lProdTypeId = SdlCache.GetProductTypeID(lProdId);
 
-                    BrameviaProductType BrameviaPt = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == lProdTypeId);
-                    if (BrameviaPt == null || BrameviaPt.IsConferenceRoom || BrameviaPt.IsConference || BrameviaPt.ProductTypeType != GarletorUtils.Enums.ProductTypeTypes.ProductType_Normal
+                    SdhProductType BrameviaPt = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == lProdTypeId);
+                    if (BrameviaPt == null || BrameviaPt.IsConferenceRoom || BrameviaPt.IsConference || BrameviaPt.ProductTypeType != SdlUtils.Enums.ProductTypeTypes.ProductType_Normal
                         || BrameviaPt.IsGhostRoom || !BrameviaPt.Is24Hours || mSelectedProductTypes.All(pt => pt.ProductTypeID != lProdTypeId))
                     {
                         continue;
@@ -880,8 +880,8 @@ namespace TorteBex.Revenue
                             + " AND IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND NoShow="
                             + DatabaseHandler.SQLBoolean(false) + " AND TempStorage="
                             + DatabaseHandler.SQLBoolean(false) + " AND DateArrival<=@DateArrival AND " +
-                            "DateDepart>@DateDepart AND ReservationStatusID <> " + ((int)GarletorUtils.Enums.ReservationStatusTypes.Block).ToString()
-                            + " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + lProductTypeIDs + "))";
+                            "DateDepart>@DateDepart AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusTypes.Block).ToString()
+                            + " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + lProductTypeIDs + "))";
             int lDays = getDaysInPeriod(pPeriodEnum);
             for (int i = 0; (i < lDays); i++)
             {
@@ -897,10 +897,10 @@ namespace TorteBex.Revenue
 
                     //check if this room is still there, its possible that the product type of a room was changed and then the room is 
                     //not a part of mSelectedProductTypes
-                    int lProdTypeId = GarletorCache.GetProductTypeID(lProdId);
+                    int lProdTypeId = SdlCache.GetProductTypeID(lProdId);
 
-                    BrameviaProductType BrameviaPt = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == lProdTypeId);
-                    if (BrameviaPt == null || BrameviaPt.IsConferenceRoom || BrameviaPt.IsConference || BrameviaPt.ProductTypeType != GarletorUtils.Enums.ProductTypeTypes.ProductType_Normal
+                    SdhProductType BrameviaPt = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == lProdTypeId);
+                    if (BrameviaPt == null || BrameviaPt.IsConferenceRoom || BrameviaPt.IsConference || BrameviaPt.ProductTypeType != SdlUtils.Enums.ProductTypeTypes.ProductType_Normal
                         || mSelectedProductTypes.All(pt => pt.ProductTypeID != lProdTypeId))
                     {
                         continue;
@@ -928,8 +928,8 @@ namespace TorteBex.Revenue
                             + DatabaseHandler.SQLBoolean(false) + " AND TempStorage="
                             + DatabaseHandler.SQLBoolean(false) + " AND ((DateArrival<=@DateArrival AND " +
                             "DateDepart>@DateDepart) OR (DateArrival=@DateArrival AND DateDepart=@DateDepart)) AND ReservationStatusID <> " 
-                            + ((int)GarletorUtils.Enums.ReservationStatusTypes.Block).ToString()
-                            + " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + lProductTypeIDs + "))";
+                            + ((int)SdlUtils.Enums.ReservationStatusTypes.Block).ToString()
+                            + " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + lProductTypeIDs + "))";
             int lDays = getDaysInPeriod(pPeriodEnum);
             for (int i = 0; (i < lDays); i++)
             {
@@ -945,10 +945,10 @@ namespace TorteBex.Revenue
 
                     //check if this room is still there, its possible that the product type of a room was changed and then the room is 
                     //not a part of mSelectedProductTypes
-                    int lProdTypeId = GarletorCache.GetProductTypeID(lProdId);
+                    int lProdTypeId = SdlCache.GetProductTypeID(lProdId);
 
-                    BrameviaProductType BrameviaPt = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == lProdTypeId);
-                    if (BrameviaPt == null || BrameviaPt.IsConferenceRoom || BrameviaPt.IsConference || BrameviaPt.ProductTypeType != GarletorUtils.Enums.ProductTypeTypes.ProductType_Normal
+                    SdhProductType BrameviaPt = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == lProdTypeId);
+                    if (BrameviaPt == null || BrameviaPt.IsConferenceRoom || BrameviaPt.IsConference || BrameviaPt.ProductTypeType != SdlUtils.Enums.ProductTypeTypes.ProductType_Normal
                         || BrameviaPt.IsGhostRoom || mSelectedProductTypes.All(pt => pt.ProductTypeID != lProdTypeId))
                     {
                         continue;
@@ -991,7 +991,7 @@ namespace TorteBex.Revenue
                 {
                     amountSql += " FROM SdTransactions AS sumTrans WITH (NOLOCK)" +
                                     " WHERE sumTrans.Cancel_TransactionID IS NULL" +
-                                    " AND (SELECT ProdSum.ProductTypeID FROM GarletorProducts AS ProdSum WITH (NOLOCK) WHERE sumTrans.ProductID = ProdSum.ProductID) = GarletorProducts.ProductTypeID";
+                                    " AND (SELECT ProdSum.ProductTypeID FROM SdlProducts AS ProdSum WITH (NOLOCK) WHERE sumTrans.ProductID = ProdSum.ProductID) = SdlProducts.ProductTypeID";
                 }
                 else
                 {
@@ -1002,7 +1002,7 @@ namespace TorteBex.Revenue
 
                 if (IDFieldName.ToLower() == "productid" && !pIsByProduct)
                 {
-                    sql = "SELECT GarletorProducts.ProductTypeID,";
+                    sql = "SELECT SdlProducts.ProductTypeID,";
                 }
                 else
                 {
@@ -1019,8 +1019,8 @@ namespace TorteBex.Revenue
 
                 if (IDFieldName.ToLower() == "productid")
                 {
-                    sql += " INNER JOIN GarletorProducts WITH (NOLOCK) ON SdTransactions_1.ProductID=GarletorProducts.ProductID " +
-                            "INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID";
+                    sql += " INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions_1.ProductID=SdlProducts.ProductID " +
+                            "INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID";
                 }
                 sql += " WHERE SdTransactions_1.Cancel_TransactionID IS NULL" +
                             " AND SdTransactions_1." + IDFieldName + " IS NOT NULL";
@@ -1041,7 +1041,7 @@ namespace TorteBex.Revenue
                 {
                     if (onlyAccom)
                     {
-                        sql += " AND (GarletorProductTypes.ProductTypeType = " + ((int)GarletorUtils.Enums.ProductTypeTypes.ProductType_Normal).ToString() + ")";
+                        sql += " AND (SdlProductTypes.ProductTypeType = " + ((int)SdlUtils.Enums.ProductTypeTypes.ProductType_Normal).ToString() + ")";
                         if (!string.IsNullOrEmpty(lProductsCond.Trim()))
                         {
                             sql += " AND" + lProductsCond;
@@ -1049,11 +1049,11 @@ namespace TorteBex.Revenue
                     }
                     else if (onlyExstra)
                     {
-                        sql += " AND (GarletorProductTypes.ProductTypeType = " + ((int)GarletorUtils.Enums.ProductTypeTypes.ProductType_Extra).ToString() +")";
+                        sql += " AND (SdlProductTypes.ProductTypeType = " + ((int)SdlUtils.Enums.ProductTypeTypes.ProductType_Extra).ToString() +")";
                     }
                     else if (!pExcludeConferences)
                     {
-                        sql += " AND (GarletorProductTypes.ProductTypeType = " + ((int)GarletorUtils.Enums.ProductTypeTypes.ProductType_Conference).ToString() + ")";
+                        sql += " AND (SdlProductTypes.ProductTypeType = " + ((int)SdlUtils.Enums.ProductTypeTypes.ProductType_Conference).ToString() + ")";
                         if (!string.IsNullOrEmpty(lProductsCond.Trim()))
                         {
                             sql += " AND" + lProductsCond;
@@ -1066,27 +1066,27 @@ namespace TorteBex.Revenue
                     if (pIsRefunds == true)
                     {
                         sql += " AND ((SdTransactions_1.ExpenseTypeID = " +
-                            ((int)GarletorUtils.Enums.ExpenseTypeTypes.Refund_Levy).ToString() + ") OR (SdTransactions_1.ExpenseTypeID = " +
-                            ((int)GarletorUtils.Enums.ExpenseTypeTypes.Refund_Payment).ToString() + ") OR (SdTransactions_1.ExpenseTypeID = " +
-                            ((int)GarletorUtils.Enums.ExpenseTypeTypes.Payment_Refund).ToString() + ") OR (SdTransactions_1.ExpenseTypeID = " +
-                            ((int)GarletorUtils.Enums.ExpenseTypeTypes.Levy_Refund).ToString() +
-                            ") OR (SdTransactions_1.ExpenseTypeID IN (SELECT GarletorExpenseTypes.ExpenseTypeID FROM GarletorExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" +
+                            ((int)SdlUtils.Enums.ExpenseTypeTypes.Refund_Levy).ToString() + ") OR (SdTransactions_1.ExpenseTypeID = " +
+                            ((int)SdlUtils.Enums.ExpenseTypeTypes.Refund_Payment).ToString() + ") OR (SdTransactions_1.ExpenseTypeID = " +
+                            ((int)SdlUtils.Enums.ExpenseTypeTypes.Payment_Refund).ToString() + ") OR (SdTransactions_1.ExpenseTypeID = " +
+                            ((int)SdlUtils.Enums.ExpenseTypeTypes.Levy_Refund).ToString() +
+                            ") OR (SdTransactions_1.ExpenseTypeID IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" +
                             DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                     else
                     {
-                        sql += " AND ((SdTransactions_1.ExpenseTypeID <> " + ((int)GarletorUtils.Enums.ExpenseTypeTypes.Refund_Levy).ToString() +
-                            ") AND (SdTransactions_1.ExpenseTypeID <> " + ((int)GarletorUtils.Enums.ExpenseTypeTypes.Refund_Payment).ToString() +
-                            ") AND (SdTransactions_1.ExpenseTypeID <> " + ((int)GarletorUtils.Enums.ExpenseTypeTypes.Payment_Refund).ToString() +
-                            ") AND (SdTransactions_1.ExpenseTypeID <> " + ((int)GarletorUtils.Enums.ExpenseTypeTypes.Levy_Refund).ToString() +
-                            ") AND (SdTransactions_1.ExpenseTypeID NOT IN (SELECT GarletorExpenseTypes.ExpenseTypeID FROM GarletorExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" +
+                        sql += " AND ((SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Refund_Levy).ToString() +
+                            ") AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Refund_Payment).ToString() +
+                            ") AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Payment_Refund).ToString() +
+                            ") AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Levy_Refund).ToString() +
+                            ") AND (SdTransactions_1.ExpenseTypeID NOT IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" +
                             DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                 }
 
                 if (IDFieldName.ToLower() == "productid" && !pIsByProduct)
                 {
-                    sql += " GROUP BY GarletorProducts.ProductTypeID ORDER BY GarletorProducts.ProductTypeID";
+                    sql += " GROUP BY SdlProducts.ProductTypeID ORDER BY SdlProducts.ProductTypeID";
                 }
                 else
                 {
@@ -1147,7 +1147,7 @@ namespace TorteBex.Revenue
                         if (!mayNotShow(period, lastMonth, lastYear) || onlyAccom)
                         {
                             mRow += 1;
-                            mExcelView.setCellValue(mRow, 1, BrameviaProducts.GetProductName(lTempKey) + " - " + BrameviaProducts.GetProductDescription(lTempKey));
+                            mExcelView.setCellValue(mRow, 1, SdhProducts.GetProductName(lTempKey) + " - " + SdhProducts.GetProductDescription(lTempKey));
                             mExcelView.setCellValue(mRow, 2, period);
                             mExcelView.setCellValue(mRow, 3, lastMonth);
                             mExcelView.setCellValue(mRow, 4, lastYear);
@@ -1171,19 +1171,19 @@ namespace TorteBex.Revenue
                             mRow += 1;
                             if (IDFieldName == "LevyID")
                             {
-                                mExcelView.setCellValue(mRow, 1, GarletorCache.GetLevyName(lTempKey) + " - " + BrameviaLevies.GetLevyDescription(lTempKey));
+                                mExcelView.setCellValue(mRow, 1, SdlCache.GetLevyName(lTempKey) + " - " + SdhLevies.GetLevyDescription(lTempKey));
                             }
                             else
                             {
                                 if (IDFieldName == "ExpenseTypeID")
                                 {
-                                    mExcelView.setCellValue(mRow, 1, GarletorCache.GetExpenseTypeName(lTempKey) + " - " + GarletorCache.GetExpenseTypeDescription(lTempKey));
+                                    mExcelView.setCellValue(mRow, 1, SdlCache.GetExpenseTypeName(lTempKey) + " - " + SdlCache.GetExpenseTypeDescription(lTempKey));
                                 }
                                 else
                                 {
                                     if (IDFieldName == "PaymentTypeID")
                                     {
-                                        mExcelView.setCellValue(mRow, 1, GarletorPaymentTypes.GetPaymentTypeName(lTempKey) + " - " + GarletorPaymentTypes.GetPaymentTypeDescription(lTempKey));
+                                        mExcelView.setCellValue(mRow, 1, SdlPaymentTypes.GetPaymentTypeName(lTempKey) + " - " + SdlPaymentTypes.GetPaymentTypeDescription(lTempKey));
                                     }
                                     else
                                     {
@@ -1211,7 +1211,7 @@ namespace TorteBex.Revenue
 
         private string getSelectedParametersString(string pTableAlias)
         {
-            List<BrameviaProductType> lProds = mSelectedProductTypes;
+            List<SdhProductType> lProds = mSelectedProductTypes;
             bool lChkcbCompRooms = mReportParams.InclComplimentaryTypes;
 
             string result = "";
@@ -1225,10 +1225,10 @@ namespace TorteBex.Revenue
 
             if (lProds.Count > 0)
             {
-                BrameviaProductType lBrameviaPT = null;
+                SdhProductType lBrameviaPT = null;
 
                 //select all the selected products
-                foreach (BrameviaProduct P in GarletorCache.Products)
+                foreach (SdhProduct P in SdlCache.Products)
                 {
                     if (!P.IsActive)
                     {
@@ -1238,7 +1238,7 @@ namespace TorteBex.Revenue
                     lBrameviaPT = mProductTypes.FirstOrDefault(PT => PT.ProductTypeID == P.ProductTypeID);
 
                     //normal product types and conference product types that match restrictions
-                    if (lBrameviaPT != null && (lBrameviaPT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.ProductType_Normal || lBrameviaPT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.ProductType_Conference)
+                    if (lBrameviaPT != null && (lBrameviaPT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.ProductType_Normal || lBrameviaPT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.ProductType_Conference)
                         && (mIncludeConf || !lBrameviaPT.IsConferenceRoom)
                         && lProds.Any(pt => pt.ProductTypeID == P.ProductTypeID))
                     {
@@ -1259,7 +1259,7 @@ namespace TorteBex.Revenue
 
             if (!lChkcbCompRooms && !pTableAlias.Contains("SdTransactions"))
             {
-                result = result + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)GarletorUtils.Enums.ReservationTypes.Complimentary).ToString();
+                result = result + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)SdlUtils.Enums.ReservationTypes.Complimentary).ToString();
             }
 
             return result;

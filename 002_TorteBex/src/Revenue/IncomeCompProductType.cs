@@ -4,9 +4,9 @@ using System.Linq;
 using System.Windows.Forms;
 using DatabaseHandlers;
 using SBase;
-using GarletorUtils;
-using GarletorUtils.Enums;
-using GarletorUtils.Structs;
+using SdlUtils;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace TorteBex.Revenue
 {
@@ -69,7 +69,7 @@ namespace TorteBex.Revenue
             decimal totalLastMonth = 0;
             decimal totalLastYear = 0;
 
-            bool IncludeConfs = Devices.MayExecuteApp(128) ? mProductTypes.Any((BrameviaProductType PT) => PT.ProductTypeType == ProductTypeTypes.Conference || PT.IsConference || PT.IsConferenceRoom) : false;
+            bool IncludeConfs = Devices.MayExecuteApp(128) ? mProductTypes.Any((SdhProductType PT) => PT.ProductTypeType == ProductTypeTypes.Conference || PT.IsConference || PT.IsConferenceRoom) : false;
 
             mExcelView.setColFormat(1, "@");
             mExcelView.setColAlignment(1, HorizontalAlignment.Left);
@@ -309,13 +309,13 @@ namespace TorteBex.Revenue
             return pNumerator / ((pDenominator <= 0) ? 1 : pDenominator);
         }
 
-        private List<BrameviaProductType> getSelectedProductTypes(List<BrameviaProductType> pAllProductTypes)
+        private List<SdhProductType> getSelectedProductTypes(List<SdhProductType> pAllProductTypes)
         {
-            var selected = new List<BrameviaProductType>();
+            var selected = new List<SdhProductType>();
 
             if (mReportParams.ProductTypes == null || pAllProductTypes == null)
             {
-                return new List<BrameviaProductType>();
+                return new List<SdhProductType>();
             }
 
             for (var productIdx = 0; productIdx < pAllProductTypes.Count; productIdx++)
@@ -570,7 +570,7 @@ namespace TorteBex.Revenue
             mRow = getNextRow(pPeriodEnum);
             mRow = getNextRow(pPeriodEnum);
 
-            if (mReportParams.InclHourlyRooms && mProductTypes.Any((BrameviaProductType PT) => PT.Is24Hours == false) == true)
+            if (mReportParams.InclHourlyRooms && mProductTypes.Any((SdhProductType PT) => PT.Is24Hours == false) == true)
             {
                 mExcelView.setCellValue(mRow, 1, "No. of Hourly Rooms");
                 mExcelView.setCellValue(mRow, colIdx, noOfHourlyRooms);
@@ -595,7 +595,7 @@ namespace TorteBex.Revenue
 
             var productTypes = mSelectedProductTypes.ToList();
 
-            if ((productTypes == null || GarletorCache.Products == null))
+            if ((productTypes == null || SdlCache.Products == null))
             {
                 return;
             }
@@ -618,7 +618,7 @@ namespace TorteBex.Revenue
                     continue;
                 }
 
-                foreach (var product in GarletorCache.Products)
+                foreach (var product in SdlCache.Products)
                 {
                     if (product.IsActive && pt.ProductTypeID == product.ProductTypeID)
                     {
@@ -640,7 +640,7 @@ namespace TorteBex.Revenue
 
             var productTypes = mSelectedProductTypes.ToList();
 
-            if ((productTypes == null || GarletorCache.Products == null))
+            if ((productTypes == null || SdlCache.Products == null))
             {
                 return;
             }
@@ -668,7 +668,7 @@ namespace TorteBex.Revenue
                     continue;
                 }
 
-                foreach (var product in GarletorCache.Products)
+                foreach (var product in SdlCache.Products)
                 {
                     if (product.IsActive && pt.ProductTypeID == product.ProductTypeID)
                     {
@@ -690,7 +690,7 @@ namespace TorteBex.Revenue
 
             var productTypes = mSelectedProductTypes.ToList();
 
-            if ((productTypes == null || GarletorCache.Products == null))
+            if ((productTypes == null || SdlCache.Products == null))
             {
                 return;
             }
@@ -717,7 +717,7 @@ namespace TorteBex.Revenue
                     continue;
                 }
 
-                foreach (var product in GarletorCache.Products)
+                foreach (var product in SdlCache.Products)
                 {
                     if (product.IsActive && pt.ProductTypeID == product.ProductTypeID)
                     {
@@ -748,7 +748,7 @@ namespace TorteBex.Revenue
                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                 " AND DateArrival<=@DateArrival AND DateDepart>@DateDepart " +
                 " AND ReservationStatusID=" + (int)ResStatusProtection.OUT_OF_SERVICE + //Only OOS Profile status to get out of service rooms
-                " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
+                " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
 
             List<DBParam> Params; DateTime currentDate; int totalDaysInPeriod;
 
@@ -766,7 +766,7 @@ namespace TorteBex.Revenue
                 foreach (System.Data.DataRow rowToGet in global::HelperClass.GetDataSetTable(global::HelperClass.GetDataSet2(strSQL, Params)).Rows)
                 {
                     int productID = Utils.SQLObjectGetId(rowToGet[0]);
-                    int productTypeID = GarletorCache.GetProductTypeID(productID);
+                    int productTypeID = SdlCache.GetProductTypeID(productID);
 
                     var pt = mProductTypes.FirstOrDefault(pt2 => pt2.ProductTypeID == productTypeID);
 
@@ -824,7 +824,7 @@ namespace TorteBex.Revenue
                 " AND DateArrival<=@DateArrival AND DateDepart>@DateDepart " +
                 " AND ReservationStatusID <> " + (int)ResStatusProtection.OUT_OF_SERVICE +
                 " AND ReservationTypeID <> " + (int)ResTypeCodes.COMPLIMENTARY +
-                " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
+                " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
 
             List<DBParam> Params; DateTime currentDate;
 
@@ -843,7 +843,7 @@ namespace TorteBex.Revenue
                 {
                     int productID = Utils.SQLObjectGetId(rowToGet[0]);
                     int soldBeds = (Utils.SQLObjectGetId(rowToGet[1]) != -1 ? Convert.ToInt16(rowToGet[1]) : 0);
-                    int productTypeID = GarletorCache.GetProductTypeID(productID);
+                    int productTypeID = SdlCache.GetProductTypeID(productID);
 
                     var pt = mProductTypes.FirstOrDefault(pt2 => pt2.ProductTypeID == productTypeID);
 
@@ -901,7 +901,7 @@ namespace TorteBex.Revenue
                 " AND DateArrival<=@DateArrival AND DateDepart>@DateDepart " +
                 " AND ReservationTypeID = " + (int)ResTypeCodes.COMPLIMENTARY +
                 " AND ReservationStatusID <> " + (int)ResStatusProtection.OUT_OF_SERVICE +
-                " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
+                " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
 
             List<DBParam> Params; DateTime currentDate;
 
@@ -920,7 +920,7 @@ namespace TorteBex.Revenue
                 {
                     int productID = Utils.SQLObjectGetId(rowToGet[0]);
                     int soldBeds = (Utils.SQLObjectGetId(rowToGet[1]) != -1 ? Convert.ToInt16(rowToGet[1]) : 0); 
-                    int productTypeID = GarletorCache.GetProductTypeID(productID);
+                    int productTypeID = SdlCache.GetProductTypeID(productID);
 
                     var pt = mProductTypes.FirstOrDefault(pt2 => pt2.ProductTypeID == productTypeID);
                     if (pt == null)
@@ -975,7 +975,7 @@ namespace TorteBex.Revenue
                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                 " AND DateArrival<=@DateArrival AND DateDepart>@DateDepart " +
                 " AND ReservationStatusID <> " + (int)ResStatusProtection.OUT_OF_SERVICE +
-                " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
+                " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
 
             List<DBParam> Params; DateTime currentDate;
 
@@ -994,7 +994,7 @@ namespace TorteBex.Revenue
                 {
                     int productID = Utils.SQLObjectGetId(rowToGet[0]);
                     int soldBeds = (Utils.SQLObjectGetId(rowToGet[1]) != -1 ? Convert.ToInt16(rowToGet[1]) : 0);
-                    int productTypeID = GarletorCache.GetProductTypeID(productID);
+                    int productTypeID = SdlCache.GetProductTypeID(productID);
 
                     var pt = mProductTypes.FirstOrDefault(pt2 => pt2.ProductTypeID == productTypeID);
 
@@ -1047,7 +1047,7 @@ namespace TorteBex.Revenue
                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                 " AND ((DateArrival<=@DateArrival AND DateDepart>@DateDepart) OR (DateArrival=@DateArrival AND DateDepart=@DateDepart)) " +
                 " AND ReservationStatusID <> " + (int)ResStatusProtection.OUT_OF_SERVICE +
-                " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
+                " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
 
             List<DBParam> Params; DateTime currentDate;
 
@@ -1066,7 +1066,7 @@ namespace TorteBex.Revenue
                 {
                     int productID = Utils.SQLObjectGetId(rowToGet[0]);
                     int soldBeds = (Utils.SQLObjectGetId(rowToGet[1]) != -1 ? Convert.ToInt16(rowToGet[1]) : 0);
-                    int productTypeID = GarletorCache.GetProductTypeID(productID);
+                    int productTypeID = SdlCache.GetProductTypeID(productID);
 
                     var pt = mProductTypes.FirstOrDefault(pt2 => pt2.ProductTypeID == productTypeID);
 
@@ -1134,7 +1134,7 @@ namespace TorteBex.Revenue
                 {
                     strSQLSum = strSQLSum +
                         " FROM SdTransactions AS sumTrans WITH (NOLOCK) WHERE sumTrans.Cancel_TransactionID IS NULL AND" +
-                        " (SELECT ProdSum.ProductTypeID FROM GarletorProducts AS ProdSum WITH (NOLOCK) WHERE sumTrans.ProductID = ProdSum.ProductID) = GarletorProducts.ProductTypeID";
+                        " (SELECT ProdSum.ProductTypeID FROM SdlProducts AS ProdSum WITH (NOLOCK) WHERE sumTrans.ProductID = ProdSum.ProductID) = SdlProducts.ProductTypeID";
                 }
                 else
                 {
@@ -1145,7 +1145,7 @@ namespace TorteBex.Revenue
 
                 if (IDFieldName.ToLower() == "productid" && pIsByProduct == false)
                 {
-                    strSQL = "SELECT GarletorProducts.ProductTypeID,"; //Needs aggregation()
+                    strSQL = "SELECT SdlProducts.ProductTypeID,"; //Needs aggregation()
                 }
                 else
                 {
@@ -1165,8 +1165,8 @@ namespace TorteBex.Revenue
                 {
                     //Get Real productTypeIDs
                     strSQL = strSQL +
-                        " INNER JOIN GarletorProducts WITH (NOLOCK) ON SdTransactions_1.ProductID=GarletorProducts.ProductID" +
-                        " INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID";
+                        " INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions_1.ProductID=SdlProducts.ProductID" +
+                        " INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID";
                 }
 
                 strSQL = strSQL +
@@ -1189,7 +1189,7 @@ namespace TorteBex.Revenue
                 {
                     if (onlyAccom)
                     {
-                        strSQL = strSQL + " AND (GarletorProductTypes.ProductTypeType = " + ((int)ProductTypeTypes.Accomodation).ToString() + ")";
+                        strSQL = strSQL + " AND (SdlProductTypes.ProductTypeType = " + ((int)ProductTypeTypes.Accomodation).ToString() + ")";
                         if (!string.IsNullOrEmpty(strParamsByPt.Trim()))
                         {
                             strSQL = strSQL + " AND" + strParamsByPt;
@@ -1197,13 +1197,13 @@ namespace TorteBex.Revenue
                     }
                     else if (onlyExstra)
                     {
-                        strSQL = strSQL + " AND (GarletorProductTypes.ProductTypeType = " + ((int)ProductTypeTypes.Extras).ToString() + ")";
+                        strSQL = strSQL + " AND (SdlProductTypes.ProductTypeType = " + ((int)ProductTypeTypes.Extras).ToString() + ")";
                     }
                     else
                     {
                         if (!pExcludeConferences)
                         {
-                            strSQL = strSQL + " AND (GarletorProductTypes.ProductTypeType = " + ((int)ProductTypeTypes.Conference).ToString() + ")";
+                            strSQL = strSQL + " AND (SdlProductTypes.ProductTypeType = " + ((int)ProductTypeTypes.Conference).ToString() + ")";
                             if (!string.IsNullOrEmpty(strParamsByPt.Trim()))
                             {
                                 strSQL = strSQL + " AND" + strParamsByPt;
@@ -1220,7 +1220,7 @@ namespace TorteBex.Revenue
                                     " OR (SdTransactions_1.ExpenseTypeID = " + ((int)BasicExpenseCodes.Cashup_CASH).ToString() + ")" +
                                     " OR (SdTransactions_1.ExpenseTypeID = " + ((int)BasicExpenseCodes.Cashup_CHEQUE).ToString() + ")" +
                                     " OR (SdTransactions_1.ExpenseTypeID = " + ((int)BasicExpenseCodes.Cashup_CREDIT_CARD).ToString() + ")" +
-                                    " OR (SdTransactions_1.ExpenseTypeID IN (SELECT GarletorExpenseTypes.ExpenseTypeID FROM GarletorExpenseTypes WITH (NOLOCK)" +
+                                    " OR (SdTransactions_1.ExpenseTypeID IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK)" +
                                                                         " WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                     else
@@ -1229,14 +1229,14 @@ namespace TorteBex.Revenue
                                     " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)BasicExpenseCodes.Cashup_CASH).ToString() + ")" +
                                     " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)BasicExpenseCodes.Cashup_CHEQUE).ToString() + ")" +
                                     " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)BasicExpenseCodes.Cashup_CREDIT_CARD).ToString() + ")" +
-                                    " AND (SdTransactions_1.ExpenseTypeID NOT IN (SELECT GarletorExpenseTypes.ExpenseTypeID FROM GarletorExpenseTypes WITH (NOLOCK)" +
+                                    " AND (SdTransactions_1.ExpenseTypeID NOT IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK)" +
                                                                         " WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                 }
 
                 if (IDFieldName.ToLower() == "productid" && pIsByProduct == false)
                 {
-                    strSQL = strSQL + " GROUP BY GarletorProducts.ProductTypeID ORDER BY GarletorProducts.ProductTypeID";
+                    strSQL = strSQL + " GROUP BY SdlProducts.ProductTypeID ORDER BY SdlProducts.ProductTypeID";
                 }
                 else
                 {
@@ -1266,7 +1266,7 @@ namespace TorteBex.Revenue
                             if (!mayNotShow(period, lastMon, lastYr) || onlyAccom)
                             {
                                 mRow++;
-                                mExcelView.setCellValue(mRow, 1, GarletorCache.Products.Find(P => P.ProductID == fieldID).Name + " - " + GarletorCache.Products.Find(P => P.ProductID == fieldID).Description);
+                                mExcelView.setCellValue(mRow, 1, SdlCache.Products.Find(P => P.ProductID == fieldID).Name + " - " + SdlCache.Products.Find(P => P.ProductID == fieldID).Description);
                                 mExcelView.setCellValue(mRow, 2, period);
                                 mExcelView.setCellValue(mRow, 3, lastMon);
                                 mExcelView.setCellValue(mRow, 4, lastYr);
@@ -1284,7 +1284,7 @@ namespace TorteBex.Revenue
                             if (onlyAccom || !mayNotShow(period, lastMon, lastYr))
                             {
                                 mRow++;
-                                mExcelView.setCellValue(mRow, 1, GarletorCache.ProductTypes.Find(PT => PT.ProductTypeID == prodTypeID).Name + " - " + GarletorCache.ProductTypes.Find(PT => PT.ProductTypeID == prodTypeID).Description);
+                                mExcelView.setCellValue(mRow, 1, SdlCache.ProductTypes.Find(PT => PT.ProductTypeID == prodTypeID).Name + " - " + SdlCache.ProductTypes.Find(PT => PT.ProductTypeID == prodTypeID).Description);
                                 mExcelView.setCellValue(mRow, 2, period);
                                 mExcelView.setCellValue(mRow, 3, lastMon);
                                 mExcelView.setCellValue(mRow, 4, lastYr);
@@ -1306,15 +1306,15 @@ namespace TorteBex.Revenue
 
                             if (IDFieldName == "LevyID")
                             {
-                                mExcelView.setCellValue(mRow, 1, GarletorCache.Levies.Find(L => L.mLevyID == fieldID).mName + " - " + GarletorCache.Levies.Find(L => L.mLevyID == fieldID).mDescription);
+                                mExcelView.setCellValue(mRow, 1, SdlCache.Levies.Find(L => L.mLevyID == fieldID).mName + " - " + SdlCache.Levies.Find(L => L.mLevyID == fieldID).mDescription);
                             }
                             else if (IDFieldName == "ExpenseTypeID")
                             {
-                                mExcelView.setCellValue(mRow, 1, GarletorCache.ExpenseTypes.Find(E => E.ExpenseTypeID == fieldID).Name + " - " + GarletorCache.ExpenseTypes.Find(E => E.ExpenseTypeID == fieldID).Description);
+                                mExcelView.setCellValue(mRow, 1, SdlCache.ExpenseTypes.Find(E => E.ExpenseTypeID == fieldID).Name + " - " + SdlCache.ExpenseTypes.Find(E => E.ExpenseTypeID == fieldID).Description);
                             }
                             else if (IDFieldName == "PaymentTypeID")
                             {
-                                mExcelView.setCellValue(mRow, 1, GarletorCache.PaymentTypes.Find(PT => PT.PaymentTypeID == fieldID).Name + " - " + GarletorCache.PaymentTypes.Find(PT => PT.PaymentTypeID == fieldID).Description);
+                                mExcelView.setCellValue(mRow, 1, SdlCache.PaymentTypes.Find(PT => PT.PaymentTypeID == fieldID).Name + " - " + SdlCache.PaymentTypes.Find(PT => PT.PaymentTypeID == fieldID).Description);
                             }
                             else
                             {
@@ -1350,9 +1350,9 @@ namespace TorteBex.Revenue
 
             if (productTypes.Count > 0)
             {
-                BrameviaProductType PType = null;
+                SdhProductType PType = null;
 
-                foreach (var P in GarletorCache.Products)
+                foreach (var P in SdlCache.Products)
                 {
                     if (P.IsActive)
                     {
@@ -1413,8 +1413,8 @@ namespace TorteBex.Revenue
         private DateTime mStartDate;
         private DateTime mEndDate;
 
-        private List<BrameviaProductType> mProductTypes;
-        private List<BrameviaProductType> mSelectedProductTypes;
+        private List<SdhProductType> mProductTypes;
+        private List<SdhProductType> mSelectedProductTypes;
 
         private bool mIncludeConf = true;
 

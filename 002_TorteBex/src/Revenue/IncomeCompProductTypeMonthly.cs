@@ -6,9 +6,9 @@ using System.Windows.Forms;
 using ClosedXML.Excel;
 using DatabaseHandlers;
 using SBase;
-using GarletorUtils;
-using GarletorUtils.Structs;
-using GarletorUtils.Classes;
+using SdlUtils;
+using SdlUtils.Structs;
+using SdlUtils.Classes;
 
 namespace TorteBex.Revenue
 {
@@ -43,8 +43,8 @@ namespace TorteBex.Revenue
         private DateTime mSelectedEndMonth;
         private bool mIsLastCol;
 
-        private List<BrameviaProductType> mProductTypes;
-        private List<BrameviaProductType> mSelectedProductTypes;
+        private List<SdhProductType> mProductTypes;
+        private List<SdhProductType> mSelectedProductTypes;
 
         #endregion
 
@@ -140,10 +140,10 @@ namespace TorteBex.Revenue
             }
         }
 
-        private List<BrameviaProductType> getSelectedProductTypes(List<BrameviaProductType> pAllProductTypes)
+        private List<SdhProductType> getSelectedProductTypes(List<SdhProductType> pAllProductTypes)
         {
-            List<BrameviaProductType> selectedTypes = new List<BrameviaProductType>();
-            if (this.mReportParams.ProductTypes == null || pAllProductTypes == null) return new List<BrameviaProductType>();
+            List<SdhProductType> selectedTypes = new List<SdhProductType>();
+            if (this.mReportParams.ProductTypes == null || pAllProductTypes == null) return new List<SdhProductType>();
 
             for (int i = 0; i < pAllProductTypes.Count; i++)
             {
@@ -192,8 +192,8 @@ namespace TorteBex.Revenue
             decimal sales = 0; ;
             decimal expenses = 0;
 
-            bool hasConf = GarletorUtils.Devices.MayExecuteApp(128)
-                && this.mProductTypes.Any(PT => PT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.PTConference || PT.IsConference || PT.IsConferenceRoom);
+            bool hasConf = SdlUtils.Devices.MayExecuteApp(128)
+                && this.mProductTypes.Any(PT => PT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.PTConference || PT.IsConference || PT.IsConferenceRoom);
 
             //formaters and widths
             mExcelView.setColFormat(1, "@");
@@ -917,13 +917,13 @@ namespace TorteBex.Revenue
             outTotalBeds = 0;
 
             var pSelList = mSelectedProductTypes.ToList();
-            if (pSelList == null || GarletorCache.Products == null) return;
+            if (pSelList == null || SdlCache.Products == null) return;
 
-            foreach (BrameviaProductType SelPT in pSelList)
+            foreach (SdhProductType SelPT in pSelList)
             {
-                if (SelPT.IsActive && SelPT.Is24Hours && !SelPT.IsConferenceRoom && !SelPT.IsConference && SelPT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.PTNormal)
+                if (SelPT.IsActive && SelPT.Is24Hours && !SelPT.IsConferenceRoom && !SelPT.IsConference && SelPT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.PTNormal)
                 {
-                    foreach (BrameviaProduct P in GarletorCache.Products)
+                    foreach (SdhProduct P in SdlCache.Products)
                     {
                         if (P.IsActive && SelPT.ProductTypeID == P.ProductTypeID)
                         {
@@ -946,9 +946,9 @@ namespace TorteBex.Revenue
             outTotalBeds = 0;
 
             var pSelList = mSelectedProductTypes.ToList();
-            if (pSelList == null || GarletorCache.Products == null) return;
+            if (pSelList == null || SdlCache.Products == null) return;
 
-            foreach (BrameviaProductType SelPT in pSelList)
+            foreach (SdhProductType SelPT in pSelList)
             {
                 if (SelPT.IsActive)
                 {
@@ -956,9 +956,9 @@ namespace TorteBex.Revenue
                     {
                         if (SelPT.IsGhostRoom || (SelPT.IsGhostRoom && !SelPT.Is24Hours))
                         {
-                            if (SelPT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.PTNormal)
+                            if (SelPT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.PTNormal)
                             {
-                                foreach (BrameviaProduct P in GarletorCache.Products)
+                                foreach (SdhProduct P in SdlCache.Products)
                                 {
                                     if (P.IsActive && SelPT.ProductTypeID == P.ProductTypeID)
                                     {
@@ -984,17 +984,17 @@ namespace TorteBex.Revenue
             outTotalHourlyBeds = 0;
 
             var pSelList = mSelectedProductTypes.ToList();
-            if (pSelList == null || GarletorCache.Products == null) return;
+            if (pSelList == null || SdlCache.Products == null) return;
 
-            foreach (BrameviaProductType SelPT in pSelList)
+            foreach (SdhProductType SelPT in pSelList)
             {
                 if (SelPT.IsActive)
                 {
                     if (!SelPT.IsConferenceRoom && !SelPT.IsConference && !SelPT.IsGhostRoom && !SelPT.Is24Hours)
                     {
-                        if (SelPT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.PTNormal)
+                        if (SelPT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.PTNormal)
                         {
-                            foreach (BrameviaProduct P in GarletorCache.Products)
+                            foreach (SdhProduct P in SdlCache.Products)
                             {
                                 if (P.IsActive && SelPT.ProductTypeID == P.ProductTypeID)
                                 {
@@ -1026,8 +1026,8 @@ namespace TorteBex.Revenue
                                                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND DateArrival<=@DateArrival" +
                                                 " AND DateDepart>@DateDepart" +
-                                                " AND ReservationStatusID=" + ((int)GarletorUtils.Enums.ReservationStatusType.Blocked).ToString() +
-                                                " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
+                                                " AND ReservationStatusID=" + ((int)SdlUtils.Enums.ReservationStatusType.Blocked).ToString() +
+                                                " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
 
             for (int i = 0; i < pDaysInMonth; i++)
             {
@@ -1046,10 +1046,10 @@ namespace TorteBex.Revenue
                 foreach (System.Data.DataRow pRow in dt2.Rows)
                 {
                     int prodID = SBase.Utils.SQLObjectGetId(pRow[0]);
-                    int prodTypeID = GarletorCache.GetProductTypeID(prodID);
-                    BrameviaProductType PT = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == prodTypeID);
+                    int prodTypeID = SdlCache.GetProductTypeID(prodID);
+                    SdhProductType PT = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == prodTypeID);
 
-                    if (PT != null && !PT.IsConferenceRoom && !PT.IsConference && PT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.PTNormal && !PT.IsGhostRoom && PT.Is24Hours)
+                    if (PT != null && !PT.IsConferenceRoom && !PT.IsConference && PT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.PTNormal && !PT.IsGhostRoom && PT.Is24Hours)
                     {
                         if(mSelectedProductTypes.Any(pt => pt.ProductTypeID == prodTypeID))
                         {
@@ -1076,9 +1076,9 @@ namespace TorteBex.Revenue
                                                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND DateArrival<=@DateArrival" +
                                                 " AND DateDepart>@DateDepart" +
-                                                " AND ReservationStatusID <> " + ((int)GarletorUtils.Enums.ReservationStatusType.Blocked).ToString() +
-                                                " AND ReservationTypeID <> " + ((int)GarletorUtils.Enums.ReservationTypeType.Complementery).ToString() +
-                                                " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
+                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusType.Blocked).ToString() +
+                                                " AND ReservationTypeID <> " + ((int)SdlUtils.Enums.ReservationTypeType.Complementery).ToString() +
+                                                " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
 
             for (int i = 0; i < pDaysInMonth; i++)
             {
@@ -1096,10 +1096,10 @@ namespace TorteBex.Revenue
                 {
                     int prodID = SBase.Utils.SQLObjectGetId(pRow[0]);
                     int noPax = SBase.Utils.SQLObjectGetId(pRow[1]) != -1 ? Convert.ToInt16(pRow[1]) : 0;
-                    int prodTypeID = GarletorCache.GetProductTypeID(prodID);
-                    BrameviaProductType PT = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == prodTypeID);
+                    int prodTypeID = SdlCache.GetProductTypeID(prodID);
+                    SdhProductType PT = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == prodTypeID);
 
-                    if (PT != null && !PT.IsConferenceRoom && !PT.IsConference && PT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.PTNormal && !PT.IsGhostRoom && PT.Is24Hours)
+                    if (PT != null && !PT.IsConferenceRoom && !PT.IsConference && PT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.PTNormal && !PT.IsGhostRoom && PT.Is24Hours)
                     {
                         if (mSelectedProductTypes.Any(pt => pt.ProductTypeID == prodTypeID))
                         {
@@ -1126,9 +1126,9 @@ namespace TorteBex.Revenue
                                                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND DateArrival<=@DateArrival" +
                                                 " AND DateDepart>@DateDepart" +
-                                                " AND ReservationTypeID = " + ((int)GarletorUtils.Enums.ReservationTypeType.Complementery).ToString() +
-                                                " AND ReservationStatusID <> " + ((int)GarletorUtils.Enums.ReservationStatusType.Blocked).ToString() +
-                                                " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
+                                                " AND ReservationTypeID = " + ((int)SdlUtils.Enums.ReservationTypeType.Complementery).ToString() +
+                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusType.Blocked).ToString() +
+                                                " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
 
             for (int i = 0; i < pDaysInMonth; i++)
             {
@@ -1147,10 +1147,10 @@ namespace TorteBex.Revenue
                 {
                     int prodID = SBase.Utils.SQLObjectGetId(pRow[0]);
                     int noPax = SBase.Utils.SQLObjectGetId(pRow[1]) != -1 ? Convert.ToInt16(pRow[1]) : 0;
-                    int prodTypeID = GarletorCache.GetProductTypeID(prodID);
-                    BrameviaProductType PT = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == prodTypeID);
+                    int prodTypeID = SdlCache.GetProductTypeID(prodID);
+                    SdhProductType PT = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == prodTypeID);
 
-                    if (PT != null && !PT.IsConferenceRoom && !PT.IsConference && PT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.PTNormal && !PT.IsGhostRoom && PT.Is24Hours)
+                    if (PT != null && !PT.IsConferenceRoom && !PT.IsConference && PT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.PTNormal && !PT.IsGhostRoom && PT.Is24Hours)
                     {
                     if (mSelectedProductTypes.Any(pt => pt.ProductTypeID == prodTypeID))
                         {
@@ -1176,8 +1176,8 @@ namespace TorteBex.Revenue
                                                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND DateArrival<=@DateArrival" +
                                                 " AND DateDepart>@DateDepart" +
-                                                " AND ReservationStatusID <> " + ((int)GarletorUtils.Enums.ReservationStatusType.Blocked).ToString() +
-                                                " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
+                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusType.Blocked).ToString() +
+                                                " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
 
             for (int i = 0; i < pDaysInMonth; i++)
             {
@@ -1196,10 +1196,10 @@ namespace TorteBex.Revenue
                 {
                     int prodID = SBase.Utils.SQLObjectGetId(pRow[0]);
                     int noPax = SBase.Utils.SQLObjectGetId(pRow[1]) != -1 ? Convert.ToInt16(pRow[1]) : 0;
-                    int prodTypeID = GarletorCache.GetProductTypeID(prodID);
-                    BrameviaProductType PT = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == prodTypeID);
+                    int prodTypeID = SdlCache.GetProductTypeID(prodID);
+                    SdhProductType PT = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == prodTypeID);
 
-                    if (PT != null && !PT.IsConferenceRoom && !PT.IsConference && PT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.PTNormal )
+                    if (PT != null && !PT.IsConferenceRoom && !PT.IsConference && PT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.PTNormal )
                     {
                         if (mSelectedProductTypes.Any(pt => pt.ProductTypeID == prodTypeID))
                         {
@@ -1228,8 +1228,8 @@ namespace TorteBex.Revenue
                                                 " AND NoShow=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND ((DateArrival<=@DateArrival AND DateDepart>@DateDepart) OR (DateArrival=@DateArrival AND DateDepart=@DateDepart))" +
-                                                " AND ReservationStatusID <> " + ((int)GarletorUtils.Enums.ReservationStatusType.Blocked).ToString() +
-                                                " AND ProductID IN (SELECT P.ProductID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
+                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusType.Blocked).ToString() +
+                                                " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
 
             for (int i = 0; i < pDaysInMonth; i++)
             {
@@ -1248,10 +1248,10 @@ namespace TorteBex.Revenue
                 {
                     int prodID = SBase.Utils.SQLObjectGetId(pRow[0]);
                     int noPax = SBase.Utils.SQLObjectGetId(pRow[1]) != -1 ? Convert.ToInt16(pRow[1]) : 0;
-                    int prodTypeID = GarletorCache.GetProductTypeID(prodID);
-                    BrameviaProductType PT = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == prodTypeID);
+                    int prodTypeID = SdlCache.GetProductTypeID(prodID);
+                    SdhProductType PT = mProductTypes.FirstOrDefault(pt => pt.ProductTypeID == prodTypeID);
 
-                    if (PT != null && !PT.IsConferenceRoom && !PT.IsConference && PT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.PTNormal && !PT.IsGhostRoom &&
+                    if (PT != null && !PT.IsConferenceRoom && !PT.IsConference && PT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.PTNormal && !PT.IsGhostRoom &&
                         mSelectedProductTypes.Any(pt => pt.ProductTypeID == prodTypeID) && !PT.Is24Hours)
                     {
                             outTotalSoldHourlyRooms += 1;
@@ -1289,8 +1289,8 @@ namespace TorteBex.Revenue
                 if (IDFieldName.ToLower() == "productid" && !pIsByProduct)
                 {
                     StatisticsQuery += " FROM SdTransactions AS sumTrans WITH (NOLOCK)" +
-                                       " WHERE sumTrans.Cancel_TransactionID IS NULL AND (SELECT ProdSum.ProductTypeID FROM GarletorProducts AS ProdSum WITH (NOLOCK)" +
-                                       " WHERE sumTrans.ProductID = ProdSum.ProductID) = GarletorProducts.ProductTypeID";
+                                       " WHERE sumTrans.Cancel_TransactionID IS NULL AND (SELECT ProdSum.ProductTypeID FROM SdlProducts AS ProdSum WITH (NOLOCK)" +
+                                       " WHERE sumTrans.ProductID = ProdSum.ProductID) = SdlProducts.ProductTypeID";
                 }
                 else
                 {
@@ -1300,7 +1300,7 @@ namespace TorteBex.Revenue
 
                 if (IDFieldName.ToLower() == "productid" && !pIsByProduct)
                 {
-                    Query = "SELECT GarletorProducts.ProductTypeID,";
+                    Query = "SELECT SdlProducts.ProductTypeID,";
                 }
                 else
                 {
@@ -1312,8 +1312,8 @@ namespace TorteBex.Revenue
 
                 if (IDFieldName.ToLower() == "productid")
                 {
-                    Query += " INNER JOIN GarletorProducts WITH (NOLOCK) ON SdTransactions_1.ProductID=GarletorProducts.ProductID" +
-                            " INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID";
+                    Query += " INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions_1.ProductID=SdlProducts.ProductID" +
+                            " INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID";
                 }
                 Query = Query + " WHERE SdTransactions_1.Cancel_TransactionID IS NULL AND SdTransactions_1." + IDFieldName + " IS NOT NULL";
 
@@ -1332,7 +1332,7 @@ namespace TorteBex.Revenue
                 {
                     if (onlyAccom)
                     {
-                        Query += " AND (GarletorProductTypes.ProductTypeType = " + ((int)GarletorUtils.Enums.ProductTypeTypes.PTNormal).ToString() + ")";
+                        Query += " AND (SdlProductTypes.ProductTypeType = " + ((int)SdlUtils.Enums.ProductTypeTypes.PTNormal).ToString() + ")";
                         if (!string.IsNullOrEmpty(selParams.Trim()))
                         {
                             Query += " AND" + selParams;
@@ -1340,11 +1340,11 @@ namespace TorteBex.Revenue
                     }
                     else if (onlyExstra)
                     {
-                        Query += " AND (GarletorProductTypes.ProductTypeType = " + ((int)GarletorUtils.Enums.ProductTypeTypes.PTExtra).ToString() + ")";
+                        Query += " AND (SdlProductTypes.ProductTypeType = " + ((int)SdlUtils.Enums.ProductTypeTypes.PTExtra).ToString() + ")";
                     }
                     else if (!pExcludeConferences)
                     {
-                        Query += " AND (GarletorProductTypes.ProductTypeType = " + ((int)GarletorUtils.Enums.ProductTypeTypes.PTConference).ToString() + ")";
+                        Query += " AND (SdlProductTypes.ProductTypeType = " + ((int)SdlUtils.Enums.ProductTypeTypes.PTConference).ToString() + ")";
 
                         if (!string.IsNullOrEmpty(selParams.Trim()))
                         {
@@ -1357,26 +1357,26 @@ namespace TorteBex.Revenue
                 {
                     if (pIsRefunds)
                     {
-                        Query += " AND ((SdTransactions_1.ExpenseTypeID = " + ((int)GarletorUtils.Enums.BillableProductExpenseTypes.EXTRefund).ToString() +
-                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)GarletorUtils.Enums.CashCountTypes.Refund).ToString() +
-                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)GarletorUtils.Enums.AwardPointTypes.DeductPoints).ToString() +
-                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)GarletorUtils.Enums.LoyaltyPointTypes.DeductPoints).ToString() +
-                             ") OR (SdTransactions_1.ExpenseTypeID IN (SELECT GarletorExpenseTypes.ExpenseTypeID FROM GarletorExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
+                        Query += " AND ((SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.BillableProductExpenseTypes.EXTRefund).ToString() +
+                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.CashCountTypes.Refund).ToString() +
+                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.AwardPointTypes.DeductPoints).ToString() +
+                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.LoyaltyPointTypes.DeductPoints).ToString() +
+                             ") OR (SdTransactions_1.ExpenseTypeID IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                     else
                     {
-                        Query += " AND ((SdTransactions_1.ExpenseTypeID <> " + ((int)GarletorUtils.Enums.BillableProductExpenseTypes.EXTRefund).ToString() + ")" +
-                            " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)GarletorUtils.Enums.CashCountTypes.Refund).ToString() + ")" +
-                             " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)GarletorUtils.Enums.AwardPointTypes.DeductPoints).ToString() + ")" +
-                             " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)GarletorUtils.Enums.LoyaltyPointTypes.DeductPoints).ToString() + ")" +
-                             " AND (SdTransactions_1.ExpenseTypeID NOT IN (SELECT GarletorExpenseTypes.ExpenseTypeID FROM GarletorExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
+                        Query += " AND ((SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.BillableProductExpenseTypes.EXTRefund).ToString() + ")" +
+                            " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.CashCountTypes.Refund).ToString() + ")" +
+                             " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.AwardPointTypes.DeductPoints).ToString() + ")" +
+                             " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.LoyaltyPointTypes.DeductPoints).ToString() + ")" +
+                             " AND (SdTransactions_1.ExpenseTypeID NOT IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                 }
 
 
                 if (IDFieldName.ToLower() == "productid" && !pIsByProduct)
                 {
-                    Query += " GROUP BY GarletorProducts.ProductTypeID ORDER BY GarletorProducts.ProductTypeID";
+                    Query += " GROUP BY SdlProducts.ProductTypeID ORDER BY SdlProducts.ProductTypeID";
                 }
                 else
                 {
@@ -1462,7 +1462,7 @@ namespace TorteBex.Revenue
                             {
                                 if (PIA.Amount > 0)
                                 {
-                                    mExcelView.setCellValue(mRow, 1, BrameviaProducts.GetProductName(PIA.ProdID) + " - " + BrameviaProducts.GetProductDescription(PIA.ProdID));
+                                    mExcelView.setCellValue(mRow, 1, SdhProducts.GetProductName(PIA.ProdID) + " - " + SdhProducts.GetProductDescription(PIA.ProdID));
                                     mExcelView.setCellValue(mRow, mCol, PIA.Amount);
                                     mExcelView.setCellSumFormula1(mRow, totalMonthsColumns, ("=SUM(" + mExcelView.getCellName(mRow, 2) + ":" + mExcelView.getCellName(mRow, totalMonthsColumns - 1) + ")").ToString());
                                     mExcelView.setRowFormat(mRow, mExcelView.getCurrencyFormat());
@@ -1470,7 +1470,7 @@ namespace TorteBex.Revenue
                                 }
                                 else
                                 {
-                                    mExcelView.setCellValue(mRow, 1, BrameviaProducts.GetProductName(PIA.ProdID) + " - " + BrameviaProducts.GetProductDescription(PIA.ProdID));
+                                    mExcelView.setCellValue(mRow, 1, SdhProducts.GetProductName(PIA.ProdID) + " - " + SdhProducts.GetProductDescription(PIA.ProdID));
                                     mExcelView.setRowFormat(mRow, mExcelView.getCurrencyFormat());
                                     mExcelView.setCellValue(mRow, mCol, "0.00");
                                     mExcelView.setCellSumFormula1(mRow, totalMonthsColumns, ("=SUM(" + mExcelView.getCellName(mRow, 2) + ":" + mExcelView.getCellName(mRow, totalMonthsColumns - 1) + ")").ToString());
@@ -1512,14 +1512,14 @@ namespace TorteBex.Revenue
                             {
                                 if (onlyAccom || !mayNotShowMonthly(PTIA.Amount))
                                 {
-                                    mExcelView.setCellValue(mRow, 1, BrameviaProductTypes.getName(PTIA.ProdTypeID) + " - " + BrameviaProductTypes.getDescription(PTIA.ProdTypeID));
+                                    mExcelView.setCellValue(mRow, 1, SdhProductTypes.getName(PTIA.ProdTypeID) + " - " + SdhProductTypes.getDescription(PTIA.ProdTypeID));
                                     mExcelView.setCellValue(mRow, mCol, PTIA.Amount);
                                     mExcelView.setRowFormat(mRow,mExcelView.getCurrencyFormat());
                                     mExcelView.setCellSumFormula1(mRow, totalMonthsColumns, "=SUM(" + mExcelView.getCellName(mRow, 2) + ":" + mExcelView.getCellName(mRow, totalMonthsColumns - 1) + ")");
                                 }
                                 else
                                 {
-                                    mExcelView.setCellValue(mRow, 1, BrameviaProductTypes.getName(PTIA.ProdTypeID) + " - " + BrameviaProductTypes.getDescription(PTIA.ProdTypeID));
+                                    mExcelView.setCellValue(mRow, 1, SdhProductTypes.getName(PTIA.ProdTypeID) + " - " + SdhProductTypes.getDescription(PTIA.ProdTypeID));
                                     mExcelView.setRowFormat(mRow, mExcelView.getCurrencyFormat());
                                     mExcelView.setCellValue(mRow, mCol, "0.00");
 
@@ -1545,7 +1545,7 @@ namespace TorteBex.Revenue
                         {
                             if (IDFieldName == "LevyID")
                             {
-                                LevyInfo foundLevy = GarletorCache.Levies.Where(L => L.mLevyID == TIA.TypesID).FirstOrDefault();
+                                LevyInfo foundLevy = SdlCache.Levies.Where(L => L.mLevyID == TIA.TypesID).FirstOrDefault();
                                 mExcelView.setCellValue(mRow, 1, (foundLevy.mName != null ? foundLevy.mName : "") + " - " + (foundLevy.mDescription != null ? foundLevy.mDescription : ""));
                                 mExcelView.setCellValue(mRow, mCol, TIA.Amount);
                                 mExcelView.setRowFormat(mRow, mExcelView.getCurrencyFormat());
@@ -1553,7 +1553,7 @@ namespace TorteBex.Revenue
                             }
                             else if (IDFieldName == "ExpenseTypeID")
                             {
-                                GarletorExpenseType foundType = GarletorCache.ExpenseTypes.Where(ET => ET.ExpenseTypeID == TIA.TypesID).FirstOrDefault();
+                                SdlExpenseType foundType = SdlCache.ExpenseTypes.Where(ET => ET.ExpenseTypeID == TIA.TypesID).FirstOrDefault();
                                 mExcelView.setCellValue(mRow, 1, (foundType != null ? foundType.Name : "") + " - " + (foundType != null ? foundType.Description : ""));
                                 mExcelView.setCellValue(mRow, mCol, TIA.Amount);
                                 mExcelView.setRowFormat(mRow, mExcelView.getCurrencyFormat());
@@ -1561,7 +1561,7 @@ namespace TorteBex.Revenue
                             }
                             else if (IDFieldName == "PaymentTypeID")
                             {
-                                GarletorPaymentType foundType = GarletorCache.PaymentTypes.Where(PT => PT.PaymentTypeID == TIA.TypesID).FirstOrDefault();
+                                SdlPaymentType foundType = SdlCache.PaymentTypes.Where(PT => PT.PaymentTypeID == TIA.TypesID).FirstOrDefault();
                                 mExcelView.setCellValue(mRow, 1, (foundType != null ? foundType.Name : "") + " - " + (foundType != null ? foundType.Description : ""));
                                 mExcelView.setCellValue(mRow, mCol, TIA.Amount);
                                 mExcelView.setRowFormat(mRow, mExcelView.getCurrencyFormat());
@@ -1591,7 +1591,7 @@ namespace TorteBex.Revenue
         private string getSelectedParametersString(string pTableAlias)
         {
             string Query = "";
-            List<BrameviaProductType> pSelList = this.mSelectedProductTypes;
+            List<SdhProductType> pSelList = this.mSelectedProductTypes;
             bool pInclComplimentaryTypes = this.mReportParams.InclComplimentaryTypes;
 
             if (!string.IsNullOrEmpty(pTableAlias.Trim()))
@@ -1600,15 +1600,15 @@ namespace TorteBex.Revenue
             }
             if (pSelList.Count > 0)
             {
-                BrameviaProductType PT = null;
-                foreach (BrameviaProduct P in GarletorCache.Products)
+                SdhProductType PT = null;
+                foreach (SdhProduct P in SdlCache.Products)
                 {
                     if (P.IsActive)
                     {
                         PT = mProductTypes.FirstOrDefault(PT2 => PT2.ProductTypeID == P.ProductTypeID);
                         if (PT != null)
                         {
-                            if (PT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.PTNormal || PT.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.PTConference)
+                            if (PT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.PTNormal || PT.ProductTypeType == SdlUtils.Enums.ProductTypeTypes.PTConference)
                             {
                                 if (mIncludeConf || !PT.IsConferenceRoom)
                                 {
@@ -1633,7 +1633,7 @@ namespace TorteBex.Revenue
             }
             if (!pInclComplimentaryTypes && !pTableAlias.Contains("SdTransactions"))
             {
-                Query = Query + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)GarletorUtils.Enums.ReservationTypeType.Complementery).ToString();
+                Query = Query + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)SdlUtils.Enums.ReservationTypeType.Complementery).ToString();
             }
             return Query;
         }

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 using SBase;
 using SHDClasses;
-using GarletorUtils;
+using SdlUtils;
 using DatabaseHandlers;
 using TorteBex.ReportConverter;
 
@@ -79,8 +79,8 @@ namespace TorteBex.Revenue
                 string lastRevenueName = "";
                 string currentRevenueName = "";
 
-                List<GarletorUtils.Structs.DBParam> Params = new List<GarletorUtils.Structs.DBParam>();
-                GarletorUtils.Structs.DBParam Param = new GarletorUtils.Structs.DBParam();
+                List<SdlUtils.Structs.DBParam> Params = new List<SdlUtils.Structs.DBParam>();
+                SdlUtils.Structs.DBParam Param = new SdlUtils.Structs.DBParam();
                 decimal repToTDispActual = 0;
                 decimal repToTDispBudget = 0;
                 decimal repTDispActual = 0;
@@ -117,7 +117,7 @@ namespace TorteBex.Revenue
                 Param.Name = "@RevID";
                 Param.DBType = DbType.Int32; Param.Value = pRevID;
                 Params.Add(Param);
-                Param = new GarletorUtils.Structs.DBParam();
+                Param = new SdlUtils.Structs.DBParam();
                 Param.Name = "@ReportEnd"; Param.DBType = DbType.DateTime; Param.Value = pStartDate.Date;
                 Params.Add(Param);
 

@@ -1,0 +1,188 @@
+// Stand-in for SQL Server stored procedures: CREATE PROCEDURE becomes a PL/pgSQL function. Each result set that the
+// procedure SELECTs is kept in a temporary table tsql_result_<n> of the session, and the function's one OUT value
+// tsql_results counts them; TSqlCommand reads those tables back as the procedure's result sets.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace TSqlStandIn
+{
+    public static partial class TSqlTranslator
+    {
+        /// <summary>The procedure being translated: its declared variables and the result sets written so far.</summary>
+        sealed class ProcedureContext
+        {
+            public readonly List<string> Declarations = new List<string>();
+            public int Results;
+        }
+
+        [ThreadStatic]
+        static ProcedureContext mProcedure;
+
+        /// <summary>CREATE PROCEDURE / CREATE PROC / ALTER PROCEDURE.</summary>
+        static bool isCreateProcedure(List<Token> pTokens)
+        {
+            int lFirst = next(pTokens, 0);
+            if (lFirst >= pTokens.Count || !(pTokens[lFirst].Is("CREATE") || pTokens[lFirst].Is("ALTER"))) return false;
+            int lSecond = next(pTokens, lFirst + 1);
+            return lSecond < pTokens.Count && (pTokens[lSecond].Is("PROCEDURE") || pTokens[lSecond].Is("PROC"));
+        }
+
+        /// <summary>CREATE PROCEDURE name @p type, … AS [BEGIN] statements [END] as a PL/pgSQL function of the same name.</summary>
+        static string createProcedure(List<Token> pTokens)
+        {
+            int lIndex = next(pTokens, next(pTokens, next(pTokens, 0) + 1) + 1);
+            string lName = pTokens[lIndex].Value;
+            lIndex = next(pTokens, lIndex + 1);
+            if (lIndex < pTokens.Count && pTokens[lIndex].IsSymbol("(")) lIndex++;
+
+            // the parameters, up to AS
+            List<string> lParameters = new List<string>();
+            Dictionary<string, string> lPositions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            List<Token> lCurrent = new List<Token>();
+            int lDepth = 0;
+            for (; lIndex < pTokens.Count; lIndex++)
+            {
+                Token t = pTokens[lIndex];
+                if (lDepth == 0 && (t.Is("AS") || (t.IsSymbol(",")) || (t.IsSymbol(")") && pTokens[next(pTokens, lIndex + 1)].Is("AS"))))
+                {
+                    if (lCurrent.Any(c => c.Kind == Kind.Parameter))
+                    {
+                        Token lParameter = lCurrent.First(c => c.Kind == Kind.Parameter);
+                        string lText = String.Concat(lCurrent.SkipWhile(c => c != lParameter).Skip(1)).Trim();
+                        int lDefault = lText.IndexOf('=');
+                        if (lDefault >= 0) lText = lText.Substring(0, lDefault).Trim() + " DEFAULT " + lText.Substring(lDefault + 1).Trim();
+                        lParameters.Add(lParameter.Value.TrimStart('@') + " " + lText);
+                        lPositions[lParameter.Value] = "$" + lParameters.Count;
+                    }
+                    lCurrent.Clear();
+                    if (t.Is("AS")) break;
+                    continue;
+                }
+                if (t.IsSymbol("(")) lDepth++;
+                else if (t.IsSymbol(")")) lDepth--;
+                lCurrent.Add(t);
+            }
+
+            // the body: parameters by position, variables as quoted names, without the outer BEGIN … END
+            List<Token> lBody = new List<Token>();
+            foreach (Token t in pTokens.Skip(lIndex + 1))
+            {
+                string lPosition;
+                if (t.Kind == Kind.Parameter)
+                {
+                    lBody.Add(new Token(Kind.Word, lPositions.TryGetValue(t.Value, out lPosition) ? lPosition : "\"" + t.Value.ToLowerInvariant() + "\""));
+                }
+                else
+                {
+                    lBody.Add(t);
+                }
+            }
+            int lBegin = next(lBody, 0);
+            if (lBegin < lBody.Count && lBody[lBegin].Is("BEGIN"))
+            {
+                int lEnd = previous(lBody, lBody.Count);
+                while (lEnd > lBegin && lBody[lEnd].IsSymbol(";")) lEnd = previous(lBody, lEnd);
+                lBody = lBody.GetRange(lBegin + 1, lEnd - lBegin - 1);
+            }
+
+            mProcedure = new ProcedureContext();
+            try
+            {
+                int lStatement = 0;
+                StringBuilder lStatements = new StringBuilder();
+                writeStatements(lBody, ref lStatement, lStatements, false);
+                lParameters.Add("OUT tsql_results integer");
+                return "CREATE OR REPLACE FUNCTION " + lName + "(" + String.Join(", ", lParameters) + ") LANGUAGE plpgsql AS $tsql$ "
+                    + "#variable_conflict use_column\n"
+                    + (mProcedure.Declarations.Count == 0 ? "" : "DECLARE " + String.Join(" ", mProcedure.Declarations) + " ")
+                    + "BEGIN tsql_results := 0; " + lStatements + "END $tsql$";
+            }
+            finally
+            {
+                mProcedure = null;
+            }
+        }
+
+        /// <summary>
+        /// One statement of a procedure's body: DECLARE goes to the function's declarations, SET @v = … becomes an
+        /// assignment, and a SELECT is kept as the next result set. Outside a procedure the statement is unchanged.
+        /// </summary>
+        static string procedureStatement(string pStatement)
+        {
+            if (mProcedure == null) return pStatement;
+            if (pStatement.StartsWith("DECLARE ", StringComparison.OrdinalIgnoreCase))
+            {
+                foreach (string lVariable in splitTopLevel(pStatement.Substring(8)))
+                {
+                    int lValue = lVariable.IndexOf('=');
+                    mProcedure.Declarations.Add((lValue < 0 ? lVariable.Trim() : lVariable.Substring(0, lValue).Trim() + " := " + lVariable.Substring(lValue + 1).Trim()) + ";");
+                }
+                return "NULL";
+            }
+            if (pStatement.StartsWith("SET \"@", StringComparison.OrdinalIgnoreCase))
+            {
+                int lValue = pStatement.IndexOf('=');
+                return pStatement.Substring(4, lValue - 4).Trim() + " := " + pStatement.Substring(lValue + 1).Trim();
+            }
+            if (pStatement.StartsWith("SELECT ", StringComparison.OrdinalIgnoreCase) || pStatement.StartsWith("WITH ", StringComparison.OrdinalIgnoreCase))
+            {
+                int lResult = ++mProcedure.Results;
+                return "DROP TABLE IF EXISTS tsql_result_" + lResult + "; CREATE TEMP TABLE tsql_result_" + lResult + " AS " + pStatement
+                    + "; tsql_results := " + lResult;
+            }
+            return pStatement;
+        }
+
+        /// <summary>WITH name AS (… name …): a common table expression that reads itself is WITH RECURSIVE in PostgreSQL.</summary>
+        static List<Token> recursiveWith(List<Token> pTokens)
+        {
+            for (int i = 0; i < pTokens.Count; i++)
+            {
+                if (!pTokens[i].Is("WITH")) continue;
+                int lName = next(pTokens, i + 1);
+                if (lName >= pTokens.Count || pTokens[lName].Kind != Kind.Word || pTokens[lName].Is("RECURSIVE")) continue;
+                bool lRecursive = false;
+                int lIndex = lName;
+                while (lIndex < pTokens.Count && pTokens[lIndex].Kind == Kind.Word)
+                {
+                    string lCte = pTokens[lIndex].Value;
+                    int lAs = next(pTokens, lIndex + 1);
+                    if (lAs < pTokens.Count && pTokens[lAs].IsSymbol("(")) lAs = next(pTokens, closeParen(pTokens, lAs));
+                    int lOpen = next(pTokens, lAs + 1);
+                    if (lAs >= pTokens.Count || !pTokens[lAs].Is("AS") || lOpen >= pTokens.Count || !pTokens[lOpen].IsSymbol("(")) break;
+                    int lClose = closeParen(pTokens, lOpen);
+                    lRecursive |= pTokens.GetRange(lOpen, lClose - lOpen).Any(t => t.Is(lCte));
+                    int lComma = next(pTokens, lClose);
+                    if (lComma >= pTokens.Count || !pTokens[lComma].IsSymbol(",")) break;
+                    lIndex = next(pTokens, lComma + 1);
+                }
+                if (lRecursive)
+                {
+                    pTokens.Insert(i + 1, new Token(Kind.Word, " RECURSIVE"));
+                }
+            }
+            return pTokens;
+        }
+
+        /// <summary>The parts of a list separated by commas outside parentheses.</summary>
+        static List<string> splitTopLevel(string pList)
+        {
+            List<string> lParts = new List<string>();
+            int lDepth = 0, lStart = 0;
+            for (int i = 0; i < pList.Length; i++)
+            {
+                if (pList[i] == '(') lDepth++;
+                else if (pList[i] == ')') lDepth--;
+                else if (pList[i] == ',' && lDepth == 0)
+                {
+                    lParts.Add(pList.Substring(lStart, i - lStart));
+                    lStart = i + 1;
+                }
+            }
+            lParts.Add(pList.Substring(lStart));
+            return lParts;
+        }
+    }
+}
