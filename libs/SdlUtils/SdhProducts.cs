@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
+
+namespace SdlUtils
+{
+    /// <summary>Product lookups and stock balances over the cache's products and SdlGoodsOnHand.</summary>
+    public static partial class SdhProducts
+    {
+        public static SdhProduct GetProduct(int pProductID)
+        {
+            return SdlCache.GetProduct(pProductID);
+        }
+
+        /// <summary>The product's name; "" for an unknown product.</summary>
+        public static string GetProductName(int pProductID)
+        {
+            SdhProduct lProduct = SdlCache.GetProduct(pProductID);
+            return lProduct == null ? "" : lProduct.Name;
+        }
+
+        /// <summary>The product's description; "" for an unknown product.</summary>
+        public static string GetProductDescription(int pProductID)
+        {
+            SdhProduct lProduct = SdlCache.GetProduct(pProductID);
+            return lProduct == null ? "" : lProduct.Description;
+        }
+
+        /// <summary>What kind of product type (room, extra, conference, inventoried, …) a product type is.</summary>
+        public static ProductTypeTypes GetProductTypesType(int pProductTypeID)
+        {
+            SdhProductType lType = SdlCache.GetProductType(pProductTypeID);
+            return lType == null ? ProductTypeTypes.Dummy : (ProductTypeTypes)lType.ProductTypeType;
+        }
+
+        /// <summary>
+        /// The stock of a product on hand in a storage area, in the product's measure (units, ml or mg: master units
+        /// times SalesQuantity), from the goods on hand (SdlGoodsOnHand.BalanceAvail).
+        /// </summary>
+        public static decimal GetCurrentBalanceInStorageArea(int pProductID, int pStorageAreaID)
+        {
+            return getBalance("ProductID = " + pProductID + " AND StorageAreaID = " + pStorageAreaID);
+        }
+
+        /// <summary>The stock of a product on hand in all storage areas, in the product's measure.</summary>
+        public static decimal GetCurrentBalanceInAllStorageAreas(int pProductID)
+        {
+            return getBalance("ProductID = " + pProductID);
+        }
+
+        static decimal getBalance(string pWhere)
+        {
+            DataTable lTable = SdlData.GetTable("SELECT SUM(BalanceAvail) FROM SdlGoodsOnHand WITH (NOLOCK) WHERE " + pWhere);
+            return lTable.Rows.Count == 0 || lTable.Rows[0][0] == DBNull.Value ? 0 : Convert.ToDecimal(lTable.Rows[0][0]);
+        }
+
+        /// <summary>
+        /// The products of a category and sub-category (-1 or 0 for all) with their category names and flags, the
+        /// inactive ones too where pIncludeInactive; pSearch (where given) filters names and descriptions.
+        /// </summary>
+        public static List<ProductsList> LoadProductsListStruct(int pCategoryID, int pSubCategoryID, bool pIncludeInactive, string pSearch)
+        {
+            DataTable lSubCategories = SdlData.GetTable("SELECT SubCategoryID, Name FROM SdlSubCategories WITH (NOLOCK)");
+            DataTable lRows = SdlData.GetTable("SELECT * FROM SdlProducts WITH (NOLOCK) ORDER BY Name");
+            List<ProductsList> lList = new List<ProductsList>();
+            foreach (DataRow lRow in lRows.Rows)
+            {
+                SdhProduct lProduct = SdhProduct.FromRow(lRow);
+                if ((pCategoryID > 0 && lProduct.ProductTypeID != pCategoryID) || (pSubCategoryID > 0 && lProduct.SubCategoryID != pSubCategoryID)
+                    || (!pIncludeInactive && !lProduct.IsActive)
+                    || (!String.IsNullOrEmpty(pSearch) && (lProduct.Name + " " + lProduct.Description).IndexOf(pSearch, StringComparison.OrdinalIgnoreCase) < 0))
+                {
+                    continue;
+                }
+                SdhProductType lType = SdlCache.GetProductType(lProduct.ProductTypeID);
+                DataRow lSub = lSubCategories.Rows.Cast<DataRow>().FirstOrDefault(R => SdlData.GetInt(R, "SubCategoryID") == lProduct.SubCategoryID);
+                lList.Add(new ProductsList()
+                {
+                    ProductID = lProduct.ProductID,
+                    MasterProductID = lProduct.MasterProductID,
+                    Name = lProduct.Name,
+                    Description = lProduct.Description,
+                    CategoryName = lType == null ? "" : lType.Name,
+                    SubCategoryName = lSub == null ? "" : SdlData.GetString(lSub, "Name"),
+                    Sell = SdlData.GetBool(lRow, "Sell"),
+                    Purchase = SdlData.GetBool(lRow, "Purchase"),
+                    Issue = SdlData.GetBool(lRow, "Issue"),
+                    Stock = lProduct.IsStockItem,
+                    Bulk = lProduct.IsBulkProduct,
+                    Recipe = lProduct.IsRecipe,
+                    IsSmallProduct = lProduct.IsSmallProduct,
+                    IsActive = lProduct.IsActive
+                });
+            }
+            return lList;
+        }
+    }
+}

@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SdlUtils.Enums;
+
+namespace SdlUtils
+{
+    /// <summary>The cache's products, stock measures, storage areas and users (reports II).</summary>
+    public partial class SdlCache
+    {
+        #region Products
+
+        /// <summary>Every product (SdlProducts), by name.</summary>
+        public static List<SdhProduct> Products
+        {
+            get { return getItem("Products", SdhProduct.LoadAll); }
+        }
+
+        /// <summary>The product of an ID; null where there is none.</summary>
+        public static SdhProduct GetProduct(int pProductID)
+        {
+            return Products.Find(P => P.ProductID == pProductID);
+        }
+
+        /// <summary>The product type of a product; 0 where the product is unknown.</summary>
+        public static int GetProductTypeID(int pProductID)
+        {
+            SdhProduct lProduct = GetProduct(pProductID);
+            return lProduct == null ? 0 : lProduct.ProductTypeID;
+        }
+
+        /// <summary>Every product type (SdlProductTypes), by name.</summary>
+        public static List<SdhProductType> ProductTypes
+        {
+            get { return getItem("ProductTypes", SdhProductType.LoadAll); }
+        }
+
+        /// <summary>The product type of an ID; null where there is none.</summary>
+        public static SdhProductType GetProductType(int pProductTypeID)
+        {
+            return ProductTypes.Find(PT => PT.ProductTypeID == pProductTypeID);
+        }
+
+        /// <summary>The most guests that a room of the type sleeps; 0 for an unknown type.</summary>
+        public static int GetMaxPax(int pProductTypeID)
+        {
+            SdhProductType lType = GetProductType(pProductTypeID);
+            return lType == null ? 0 : lType.MaxPax;
+        }
+
+        #endregion
+
+        #region Stock measures
+
+        /// <summary>How the product is measured.</summary>
+        public static MeasurementTypes GetProductMeasurementType(int pProductID)
+        {
+            SdhProduct lProduct = GetProduct(pProductID);
+            return lProduct == null ? MeasurementTypes.Unit : (MeasurementTypes)lProduct.MeasurementTypeID;
+        }
+
+        /// <summary>The name of the product's kind of measure: Units, Volume, Mass or Length.</summary>
+        public static string GetProductMeasurementTypeString(SdhProduct pProduct)
+        {
+            switch (pProduct == null ? 0 : pProduct.MeasurementTypeID)
+            {
+                case (int)MeasurementTypes.Volume:
+                    return "Volume";
+                case (int)MeasurementTypes.Weight:
+                    return "Mass";
+                case (int)MeasurementTypes.LINEAR:
+                    return "Length";
+                default:
+                    return "Units";
+            }
+        }
+
+        public static string GetProductMeasurementString(int pProductID)
+        {
+            return GetProductMeasurementString(GetProduct(pProductID));
+        }
+
+        /// <summary>
+        /// What one master unit of the product holds: "Units" for a counted product, else its content (750ml, 1L,
+        /// 500g, …; a litre or kilogram for a bulk product), named as the volume or weight lists name it where they do.
+        /// </summary>
+        public static string GetProductMeasurementString(SdhProduct pProduct)
+        {
+            if (pProduct == null || pProduct.MeasurementTypeID == (int)MeasurementTypes.Unit || pProduct.MeasurementTypeID > (int)MeasurementTypes.LINEAR)
+            {
+                return "Units";
+            }
+            if (pProduct.MeasurementTypeID == (int)MeasurementTypes.LINEAR)
+            {
+                return pProduct.SalesQuantity.ToString("0.##") + "mm";
+            }
+            bool lVolume = pProduct.MeasurementTypeID == (int)MeasurementTypes.Volume;
+            decimal lContent = pProduct.IsBulkProduct ? (lVolume ? 1000m : 1000000m) : pProduct.SalesQuantity;
+            if (lVolume)
+            {
+                ProductVolume lNamed = ProductVolumes.FirstOrDefault(V => V.AmountInML == (double)lContent);
+                return lNamed != null ? lNamed.Name : lContent >= 1000 ? (lContent / 1000m).ToString("0.###") + "L" : lContent.ToString("0.##") + "ml";
+            }
+            ProductWeight lWeight = ProductWeights.FirstOrDefault(W => W.AmountInMG == (double)lContent);
+            return lWeight != null ? lWeight.Name : lContent >= 1000000 ? (lContent / 1000000m).ToString("0.###") + "kg"
+                : lContent >= 1000 ? (lContent / 1000m).ToString("0.##") + "g" : lContent.ToString("0.##") + "mg";
+        }
+
+        /// <summary>The named volumes (SdlProductVolumes), smallest first.</summary>
+        public static List<ProductVolume> ProductVolumes
+        {
+            get
+            {
+                return getItem("ProductVolumes", () => SdlData.GetTable("SELECT * FROM SdlProductVolumes WITH (NOLOCK) ORDER BY AmountInML").Rows.Cast<DataRow>()
+                    .Select(R => new ProductVolume() { ID = SdlData.GetInt(R, "ProductVolumeID"), Name = SdlData.GetString(R, "Name"), AmountInML = (double)SdlData.GetDecimal(R, "AmountInML") }).ToList());
+            }
+        }
+
+        /// <summary>The named weights (SdlProductWeights), lightest first.</summary>
+        public static List<ProductWeight> ProductWeights
+        {
+            get
+            {
+                return getItem("ProductWeights", () => SdlData.GetTable("SELECT * FROM SdlProductWeights WITH (NOLOCK) ORDER BY AmountInMG").Rows.Cast<DataRow>()
+                    .Select(R => new ProductWeight() { ID = SdlData.GetInt(R, "ProductWeightID"), Name = SdlData.GetString(R, "Name"), AmountInMG = (double)SdlData.GetDecimal(R, "AmountInMG") }).ToList());
+            }
+        }
+
+        /// <summary>
+        /// Splits a quantity of a stock product into whole master units (pUnits) and the rest counted in the product's
+        /// smaller units (pSmallerUnits, of pSmallerProduct). A product without smaller units keeps its quantity and
+        /// gets no smaller units. For a bulk product the quantity is in litres or kilograms.
+        /// </summary>
+        public static void doStockProductFractionUnits(SdhProduct pProduct, ref decimal pUnits, ref decimal pSmallerUnits, ref SdhProduct pSmallerProduct)
+        {
+            pSmallerUnits = 0;
+            if (pProduct == null || pProduct.SmallUnitsProductID <= 0)
+            {
+                return;
+            }
+            SdhProduct lSmaller = GetProduct(pProduct.SmallUnitsProductID);
+            if (lSmaller == null || lSmaller.SalesQuantity <= 0)
+            {
+                return;
+            }
+            pSmallerProduct = lSmaller;
+            decimal lContent = pProduct.IsBulkProduct ? (pProduct.MeasurementTypeID == (int)MeasurementTypes.Weight ? 1000000m : 1000m) : pProduct.SalesQuantity;
+            if (lContent <= 0)
+            {
+                return;
+            }
+            decimal lWhole = Math.Truncate(pUnits);
+            pSmallerUnits = Math.Round((pUnits - lWhole) * lContent / lSmaller.SalesQuantity, 2);
+            pUnits = lWhole;
+        }
+
+        #endregion
+
+        #region Storage areas and users
+
+        /// <summary>The stock's storage areas (SdlStorageAreas), by name.</summary>
+        public static List<StorageArea> StorageAreas
+        {
+            get
+            {
+                return getItem("StorageAreas", () => SdlData.GetTable("SELECT * FROM SdlStorageAreas WITH (NOLOCK) ORDER BY Name").Rows.Cast<DataRow>()
+                    .Select(R => new StorageArea() { AreaID = SdlData.GetInt(R, "AreaID"), Name = SdlData.GetString(R, "Name"), IsActive = SdlData.GetBool(R, "IsActive") }).ToList());
+            }
+        }
+
+        /// <summary>The name of a storage area; "" for an unknown area.</summary>
+        public static string GetStorageAreaName(int pAreaID)
+        {
+            StorageArea lArea = StorageAreas.Find(A => A.AreaID == pAreaID);
+            return lArea == null ? "" : lArea.Name;
+        }
+
+        /// <summary>The name a user is shown by: first name and surname, else the user name; "" for an unknown user.</summary>
+        public static string UserDisplayName(int pUserID)
+        {
+            DataRow lUser = getItem("Users", () => SdlData.GetTable("SELECT * FROM " + GetSharedTableName("SdUsers") + " WITH (NOLOCK)")).Rows.Cast<DataRow>()
+                .FirstOrDefault(R => SdlData.GetInt(R, "UserID") == pUserID);
+            if (lUser == null)
+            {
+                return "";
+            }
+            string lName = (SdlData.GetString(lUser, "Firstname") + " " + SdlData.GetString(lUser, "Lastname")).Trim();
+            return lName != "" ? lName : SdlData.GetString(lUser, "Username");
+        }
+
+        #endregion
+
+        #region Accounts and shared tables
+
+        /// <summary>
+        /// The name to query a table of contacts, accounts or users by. A venue keeps these in its own database, so the
+        /// table is named as it is.
+        /// </summary>
+        public static string GetSharedTableName(string pTableName)
+        {
+            return pTableName;
+        }
+
+        /// <summary>The name of an account (company, supplier, patron); "" for an unknown account.</summary>
+        public static string GetAccountName(int pAccountID)
+        {
+            DataTable lAccounts = getItem("AccountNames", () => SdlData.GetTable("SELECT AccountID, Name FROM " + GetSharedTableName("SdAccounts") + " WITH (NOLOCK)"));
+            DataRow lAccount = lAccounts.Rows.Cast<DataRow>().FirstOrDefault(R => SdlData.GetInt(R, "AccountID") == pAccountID);
+            return lAccount == null ? "" : SdlData.GetString(lAccount, "Name");
+        }
+
+        /// <summary>True where the list is missing or has no items.</summary>
+        public static bool ListIsNullOrEmpty<T>(List<T> pList)
+        {
+            return pList == null || pList.Count == 0;
+        }
+
+        #endregion
+
+        #region Queries
+
+        /// <summary>The rows of a query, as a data set of one table.</summary>
+        public static DataSet GetDataSet(string pSQL)
+        {
+            DataSet lSet = new DataSet();
+            lSet.Tables.Add(SdlData.GetTable(pSQL));
+            return lSet;
+        }
+
+        /// <summary>The first table of a data set; an empty table where it has none.</summary>
+        public static DataTable GetDataTable(DataSet pDataSet)
+        {
+            return pDataSet != null && pDataSet.Tables.Count > 0 ? pDataSet.Tables[0] : new DataTable();
+        }
+
+        #endregion
+    }
+
+    /// <summary>A named volume (SdlProductVolumes).</summary>
+    public class ProductVolume
+    {
+        public int ID;
+        public string Name;
+        public double AmountInML;
+    }
+
+    /// <summary>A named weight (SdlProductWeights).</summary>
+    public class ProductWeight
+    {
+        public int ID;
+        public string Name;
+        public double AmountInMG;
+    }
+
+    /// <summary>A storage area of the stock (SdlStorageAreas).</summary>
+    public class StorageArea
+    {
+        public int AreaID;
+        public string Name;
+        public bool IsActive;
+    }
+}
