@@ -1,82 +1,42 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 
 namespace SdlUtils
 {
     /// <summary>
-    /// A product (row of SdlProducts). A stock product is counted in master units (a bottle, a case, or for a bulk
-    /// product a litre or kilogram); SalesQuantity is the master unit's content in its measure (units, ml or mg), and
-    /// SmallUnitsProductID names the smaller product (a tot, a slice) that it is sold in.
+    /// The stock side of a product (reports II). A stock product is counted in master units (a bottle, a case, or for a
+    /// bulk product a litre or kilogram); SalesQuantity is the master unit's content in its measure (units, ml or mg),
+    /// and SmallUnitsProductID names the smaller product (a tot, a slice) that it is sold in.
     /// </summary>
     public partial class SdhProduct
     {
-        public int ProductID { get; set; }
-        public string Name { get; set; }
-        public string Description { get; set; }
-        public int ProductTypeID { get; set; }
-        public int SubCategoryID { get; set; }
-        public int CategoryID2 { get; set; }
-        public int CategoryID3 { get; set; }
-        public int CategoryID4 { get; set; }
-        public int CategoryID5 { get; set; }
-        public int MasterProductID { get; set; }
-        public int SmallUnitsProductID { get; set; }
-        public int MeasurementTypeID { get; set; }
-        public decimal SalesQuantity { get; set; }
-        public decimal CostPrice { get; set; }
-        public decimal ReOrderLevel { get; set; }
-        public string BarCode { get; set; }
-        public bool IsStockItem { get; set; }
-        public bool IsRecipe { get; set; }
-        public bool IsSmallProduct { get; set; }
-        public bool IsBulkProduct { get; set; }
-        public bool IsTaxable { get; set; }
-        public bool IsActive { get; set; }
+        DataRow mStockRow;
 
-        /// <summary>The product of one SdlProducts row.</summary>
-        public static SdhProduct FromRow(DataRow pRow)
+        /// <summary>The cost price captured on the product (SdlProducts.CostPrice).</summary>
+        public decimal CostPrice
         {
-            return new SdhProduct()
-            {
-                ProductID = SdlData.GetInt(pRow, "ProductID"),
-                Name = SdlData.GetString(pRow, "Name"),
-                Description = SdlData.GetString(pRow, "Description"),
-                ProductTypeID = SdlData.GetInt(pRow, "ProductTypeID"),
-                SubCategoryID = SdlData.GetInt(pRow, "SubCategoryID"),
-                CategoryID2 = SdlData.GetInt(pRow, "SubCategoryID2"),
-                CategoryID3 = SdlData.GetInt(pRow, "SubCategoryID3"),
-                CategoryID4 = SdlData.GetInt(pRow, "SubCategoryID4"),
-                CategoryID5 = SdlData.GetInt(pRow, "SubCategoryID5"),
-                MasterProductID = SdlData.GetInt(pRow, "MasterProductID"),
-                SmallUnitsProductID = SdlData.GetInt(pRow, "SmallUnitsProductID"),
-                MeasurementTypeID = SdlData.GetInt(pRow, "MeasurementTypeID"),
-                SalesQuantity = SdlData.GetDecimal(pRow, "SalesQuantity"),
-                CostPrice = SdlData.GetDecimal(pRow, "CostPrice"),
-                ReOrderLevel = SdlData.GetDecimal(pRow, "ReOrderLevel"),
-                BarCode = SdlData.GetString(pRow, "BarCode"),
-                IsStockItem = SdlData.GetBool(pRow, "StockItem"),
-                IsRecipe = SdlData.GetBool(pRow, "IsRecipe"),
-                IsSmallProduct = SdlData.GetBool(pRow, "IsSmallProduct"),
-                IsBulkProduct = SdlData.GetBool(pRow, "IsBulkProduct"),
-                IsTaxable = SdlData.GetBool(pRow, "IsTaxable"),
-                IsActive = SdlData.GetBool(pRow, "IsActive")
-            };
+            get { return SdlData.GetDecimal(stockRow(), "CostPrice"); }
         }
 
-        /// <summary>Every product, by name.</summary>
-        public static List<SdhProduct> LoadAll()
+        /// <summary>The stock level at which the product is re-ordered (SdlProducts.ReOrderLevel).</summary>
+        public decimal ReOrderLevel
         {
-            List<SdhProduct> lProducts = new List<SdhProduct>();
-            foreach (DataRow lRow in SdlData.GetTable("SELECT * FROM SdlProducts WITH (NOLOCK) ORDER BY Name").Rows)
+            get { return SdlData.GetDecimal(stockRow(), "ReOrderLevel"); }
+        }
+
+        /// <summary>The product's SdlProducts row, read on first use.</summary>
+        DataRow stockRow()
+        {
+            if (mStockRow == null)
             {
-                lProducts.Add(FromRow(lRow));
+                DataTable lTable = SdlData.GetTable("SELECT * FROM SdlProducts WITH (NOLOCK) WHERE ProductID = " + ProductID);
+                mStockRow = lTable.Rows.Count > 0 ? lTable.Rows[0] : lTable.NewRow();
             }
-            return lProducts;
+            return mStockRow;
         }
 
         /// <summary>The unit price (excl. tax) of the product's latest goods received; 0 where it was never received.</summary>
-        public static decimal GetProductLastPrice(int pProductID)
+        public static decimal GetProductLastGRVPrice(int pProductID)
         {
             DataTable lTable = SdlData.GetTable("SELECT TOP 1 D.UnitPrice FROM SdlGoodsReceivedDetail D WITH (NOLOCK) " +
                 "INNER JOIN SdlGoodsReceivedHeader H WITH (NOLOCK) ON H.OrderNumber = D.OrderNumber " +

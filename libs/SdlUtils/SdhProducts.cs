@@ -8,13 +8,8 @@ using SdlUtils.Structs;
 namespace SdlUtils
 {
     /// <summary>Product lookups and stock balances over the cache's products and SdlGoodsOnHand.</summary>
-    public static partial class SdhProducts
+    public partial class SdhProducts
     {
-        public static SdhProduct GetProduct(int pProductID)
-        {
-            return SdlCache.GetProduct(pProductID);
-        }
-
         /// <summary>The product's name; "" for an unknown product.</summary>
         public static string GetProductName(int pProductID)
         {
@@ -36,24 +31,10 @@ namespace SdlUtils
             return lType == null ? ProductTypeTypes.Dummy : (ProductTypeTypes)lType.ProductTypeType;
         }
 
-        /// <summary>
-        /// The stock of a product on hand in a storage area, in the product's measure (units, ml or mg: master units
-        /// times SalesQuantity), from the goods on hand (SdlGoodsOnHand.BalanceAvail).
-        /// </summary>
-        public static decimal GetCurrentBalanceInStorageArea(int pProductID, int pStorageAreaID)
-        {
-            return getBalance("ProductID = " + pProductID + " AND StorageAreaID = " + pStorageAreaID);
-        }
-
-        /// <summary>The stock of a product on hand in all storage areas, in the product's measure.</summary>
+        /// <summary>The stock of a product on hand in all storage areas (SdStockOnHand, as GetCurrentBalanceInStorageArea reads it).</summary>
         public static decimal GetCurrentBalanceInAllStorageAreas(int pProductID)
         {
-            return getBalance("ProductID = " + pProductID);
-        }
-
-        static decimal getBalance(string pWhere)
-        {
-            DataTable lTable = SdlData.GetTable("SELECT SUM(BalanceAvail) FROM SdlGoodsOnHand WITH (NOLOCK) WHERE " + pWhere);
+            DataTable lTable = SdlData.GetTable("SELECT SUM(Quantity) FROM SdStockOnHand WITH (NOLOCK) WHERE ProductID = " + pProductID);
             return lTable.Rows.Count == 0 || lTable.Rows[0][0] == DBNull.Value ? 0 : Convert.ToDecimal(lTable.Rows[0][0]);
         }
 
@@ -68,7 +49,11 @@ namespace SdlUtils
             List<ProductsList> lList = new List<ProductsList>();
             foreach (DataRow lRow in lRows.Rows)
             {
-                SdhProduct lProduct = SdhProduct.FromRow(lRow);
+                SdhProduct lProduct = SdlCache.GetProduct(SdlData.GetInt(lRow, "ProductID"));
+                if (lProduct == null)
+                {
+                    continue;
+                }
                 if ((pCategoryID > 0 && lProduct.ProductTypeID != pCategoryID) || (pSubCategoryID > 0 && lProduct.SubCategoryID != pSubCategoryID)
                     || (!pIncludeInactive && !lProduct.IsActive)
                     || (!String.IsNullOrEmpty(pSearch) && (lProduct.Name + " " + lProduct.Description).IndexOf(pSearch, StringComparison.OrdinalIgnoreCase) < 0))

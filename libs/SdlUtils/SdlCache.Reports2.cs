@@ -13,37 +13,6 @@ namespace SdlUtils
     {
         #region Products
 
-        /// <summary>Every product (SdlProducts), by name.</summary>
-        public static List<SdhProduct> Products
-        {
-            get { return getItem("Products", SdhProduct.LoadAll); }
-        }
-
-        /// <summary>The product of an ID; null where there is none.</summary>
-        public static SdhProduct GetProduct(int pProductID)
-        {
-            return Products.Find(P => P.ProductID == pProductID);
-        }
-
-        /// <summary>The product type of a product; 0 where the product is unknown.</summary>
-        public static int GetProductTypeID(int pProductID)
-        {
-            SdhProduct lProduct = GetProduct(pProductID);
-            return lProduct == null ? 0 : lProduct.ProductTypeID;
-        }
-
-        /// <summary>Every product type (SdlProductTypes), by name.</summary>
-        public static List<SdhProductType> ProductTypes
-        {
-            get { return getItem("ProductTypes", SdhProductType.LoadAll); }
-        }
-
-        /// <summary>The product type of an ID; null where there is none.</summary>
-        public static SdhProductType GetProductType(int pProductTypeID)
-        {
-            return ProductTypes.Find(PT => PT.ProductTypeID == pProductTypeID);
-        }
-
         /// <summary>The most guests that a room of the type sleeps; 0 for an unknown type.</summary>
         public static int GetMaxPax(int pProductTypeID)
         {
@@ -178,31 +147,9 @@ namespace SdlUtils
             return lArea == null ? "" : lArea.Name;
         }
 
-        /// <summary>The name a user is shown by: first name and surname, else the user name; "" for an unknown user.</summary>
-        public static string UserDisplayName(int pUserID)
-        {
-            DataRow lUser = getItem("Users", () => SdlData.GetTable("SELECT * FROM " + GetSharedTableName("SdUsers") + " WITH (NOLOCK)")).Rows.Cast<DataRow>()
-                .FirstOrDefault(R => SdlData.GetInt(R, "UserID") == pUserID);
-            if (lUser == null)
-            {
-                return "";
-            }
-            string lName = (SdlData.GetString(lUser, "Firstname") + " " + SdlData.GetString(lUser, "Lastname")).Trim();
-            return lName != "" ? lName : SdlData.GetString(lUser, "Username");
-        }
-
         #endregion
 
         #region Accounts and shared tables
-
-        /// <summary>
-        /// The name to query a table of contacts, accounts or users by. A venue keeps these in its own database, so the
-        /// table is named as it is.
-        /// </summary>
-        public static string GetSharedTableName(string pTableName)
-        {
-            return pTableName;
-        }
 
         /// <summary>The name of an account (company, supplier, patron); "" for an unknown account.</summary>
         public static string GetAccountName(int pAccountID)
@@ -212,23 +159,9 @@ namespace SdlUtils
             return lAccount == null ? "" : SdlData.GetString(lAccount, "Name");
         }
 
-        /// <summary>True where the list is missing or has no items.</summary>
-        public static bool ListIsNullOrEmpty<T>(List<T> pList)
-        {
-            return pList == null || pList.Count == 0;
-        }
-
         #endregion
 
         #region Queries
-
-        /// <summary>The rows of a query, as a data set of one table.</summary>
-        public static DataSet GetDataSet(string pSQL)
-        {
-            DataSet lSet = new DataSet();
-            lSet.Tables.Add(SdlData.GetTable(pSQL));
-            return lSet;
-        }
 
         /// <summary>The first table of a data set; an empty table where it has none.</summary>
         public static DataTable GetDataTable(DataSet pDataSet)

@@ -10,22 +10,10 @@ namespace SdlUtils
         {
             get
             {
-                int lMonth = getNumber("YearEnd");
+                DataTable lTable = SdlData.GetTable("SELECT * FROM SdVenue WITH (NOLOCK) WHERE VenueID = " + VenueID);
+                int lMonth = lTable.Rows.Count == 0 ? 0 : SdlData.GetInt(lTable.Rows[0], "YearEnd");
                 return lMonth >= 1 && lMonth <= 12 ? lMonth : 12;
             }
-        }
-
-        /// <summary>The rate name that the venue prices by default (SdVenue.DefaultRateNameID).</summary>
-        public int DefaultRateNameID
-        {
-            get { return getNumber("DefaultRateNameID"); }
-        }
-
-        /// <summary>A number column of the venue's SdVenue row (0 where it is empty or the table lacks it).</summary>
-        private int getNumber(string pColumn)
-        {
-            DataRow lRow = getVenueRow();
-            return lRow == null || !lRow.Table.Columns.Contains(pColumn) || lRow[pColumn] == DBNull.Value ? 0 : Convert.ToInt32(lRow[pColumn]);
         }
     }
 }
