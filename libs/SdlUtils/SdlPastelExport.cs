@@ -132,9 +132,9 @@ namespace SdlUtils
         }
 
         /// <summary>
-        /// Makes the Pastel general-journal import of the period. Sales and levies are credited to their GL accounts
-        /// (excluding tax, the tax beside them), expenses and payments debited, reversals the other way; the debtors take
-        /// the opposite total, per debtor account where pGroupAccounts, else on the debtors control account. With
+        /// Makes the Pastel general-journal import of the period. Each transaction goes to its item's GL account with
+        /// the sign turned (sales and levies, positive on the folio, are credited excluding tax with the tax beside them;
+        /// payments, negative on the folio, are debited), reversals the other way; the debtors take the folio amounts, per debtor account where pGroupAccounts, else on the debtors control account. With
         /// pSummarise each GL account gets one line. Transactions without a GL code are named in pErrMsg and left out;
         /// the file is kept for GetExportAsZipFileBytes where pKeepFile.
         /// </summary>
@@ -146,12 +146,12 @@ namespace SdlUtils
                 List<string> lMissing = new List<string>();
                 addLines(lLines, lMissing, GetChargesSQLWhere(), "ProductID", "SdlProducts", -1);
                 addLines(lLines, lMissing, GetLeviesSQLWhere(), "LevyID", "SdlLevies", -1);
-                addLines(lLines, lMissing, GetExpensesSQLWhere(), "ExpenseTypeID", "SdlExpenseTypes", 1);
-                addLines(lLines, lMissing, GetPaymentsSQLWhere(), "PaymentTypeID", "SdlPaymentTypes", 1);
+                addLines(lLines, lMissing, GetExpensesSQLWhere(), "ExpenseTypeID", "SdlExpenseTypes", -1);
+                addLines(lLines, lMissing, GetPaymentsSQLWhere(), "PaymentTypeID", "SdlPaymentTypes", -1);
                 foreach (string lItem in new[] { "ProductID", "LevyID", "ExpenseTypeID", "PaymentTypeID" })
                 {
                     string lTable = lItem == "ProductID" ? "SdlProducts" : lItem == "LevyID" ? "SdlLevies" : lItem == "ExpenseTypeID" ? "SdlExpenseTypes" : "SdlPaymentTypes";
-                    addLines(lLines, lMissing, GetReversalsSQLWhere() + " AND SdTransactions." + lItem + " IS NOT NULL", lItem, lTable, lItem == "ProductID" || lItem == "LevyID" ? 1 : -1);
+                    addLines(lLines, lMissing, GetReversalsSQLWhere() + " AND SdTransactions." + lItem + " IS NOT NULL", lItem, lTable, 1);
                 }
 
                 List<PastelLine> lGL = lLines.Where(L => L.mType == "G").ToList();
@@ -212,7 +212,8 @@ namespace SdlUtils
 
         /// <summary>
         /// The GL postings of the period's transactions of one kind (pItem names the item's column and pItemTable its
-        /// table), and the debtor line (account or folio) that each is charged to. pSign is -1 for credits.
+        /// table), and the debtor line (account or folio) that each is charged to: pSign -1 turns the folio amount into
+        /// the GL posting, +1 (a reversal) keeps it.
         /// </summary>
         void addLines(List<PastelLine> pLines, List<string> pMissing, string pWhere, string pItem, string pItemTable, int pSign)
         {

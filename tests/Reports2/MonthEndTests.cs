@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using SdlUtils;
 using TorteBex;
 using TorteBex.Month_End;
@@ -25,6 +28,53 @@ namespace Lordalia.Tests.Reports2
             Assert.Equal(200m, Sheet.Number(lSheet, "Future dated deposits received", 1));
             Assert.Equal(-50m, Sheet.Number(lSheet, "Refunds paid", 1));
             Assert.Equal(650m, Sheet.Number(lSheet, "Total as reflected in the bank", 1));
+        }
+
+        [Fact]
+        public void MonthEndBalanceAddsTheFoliosToTheOpeningBalance()
+        {
+            Db.Execute("INSERT INTO SdlMonthEnds (MonthEndID, MonthEndDate, OpenBalance) VALUES (9103, '2032-03-31 23:59:59', 1000)");
+            Db.Execute("INSERT INTO SdContacts (ContactID, Firstname, Lastname) VALUES (9103, 'Ann', 'Smith')");
+            Db.Execute("INSERT INTO SdReservations (ReservationID, ContactID, DateArrival, DateDepart, IsActive) VALUES (9103, 9103, '2032-03-01', '2032-03-03', 1)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, MonthEndID, ReservationID, ProductID, Amount) VALUES (910301, 9103, 9103, 1, 300)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, MonthEndID, ReservationID, PaymentTypeID, Amount) VALUES (910302, 9103, 9103, 1, -100)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, MonthEndID, ProductID, Amount) VALUES (910303, 9103, 1, 50)");
+
+            List<string[]> lSheet = Sheet.Rows(new MonthEndBalances().GetMonthEndBalanceReport(new DateTime(2032, 3, 1), new DateTime(2032, 3, 31)));
+
+            Assert.Equal(200m, Sheet.Number(lSheet, "9103", 11));
+            Assert.Equal(50m, Sheet.Number(lSheet, "Casual Sales", 11));
+            Assert.Equal(1250m, Sheet.Number(lSheet, "Closing Balance", 1));
+            Assert.Equal(250m, Sheet.Number(lSheet, "Debtors Position", 1));
+        }
+
+        [Fact]
+        public void PastelExportZipHoldsTheGLPostingsOfTheMonthEnd()
+        {
+            Db.Execute("INSERT INTO SdlMonthEnds (MonthEndID, MonthEndDate, OpenBalance) VALUES (9104, '2032-06-30 23:59:59', 0)");
+            Db.Execute("INSERT INTO SdlGLCodes (GLAccount, ProductID) VALUES ('1000/000', 9104)");
+            Db.Execute("INSERT INTO SdlGLCodes (GLAccount, PaymentTypeID) VALUES ('8400/000', 9104)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, MonthEndID, ReservationID, ProductID, Amount, Tax1) VALUES (910401, 9104, 9104, 9104, 115, 15)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, MonthEndID, ReservationID, PaymentTypeID, Amount) VALUES (910402, 9104, 9104, 9104, -115)");
+
+            byte[] lZip = new ExportToPastel(9104, false, false, 0, false).DownloadZipFile();
+
+            using (ZipArchive lArchive = new ZipArchive(new MemoryStream(lZip)))
+            {
+                ZipArchiveEntry lEntry = lArchive.Entries.Single();
+                Assert.Equal("MonthEnd_9104_20320630.txt", lEntry.Name);
+                string[] lLines = new StreamReader(lEntry.Open()).ReadToEnd().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.Contains("6,30/06/2032,G,\"1000/000\",\"ME9104/910401\",\"\",-100.00,1,-15.00", lLines);
+                Assert.Contains(lLines, L => L.StartsWith("6,30/06/2032,G,\"8400/000\",") && L.Contains(",115.00,0,0.00"));
+                Assert.Contains(lLines, L => L.Contains("\"Debtors control\",0.00"));
+            }
+        }
+
+        [Fact]
+        public void MonthEndBalanceOfMonthsWithoutMonthEndsIsEmpty()
+        {
+            List<string[]> lSheet = Sheet.Rows(new MonthEndBalances().GetMonthEndBalanceReport(new DateTime(2040, 1, 1), new DateTime(2040, 2, 1)));
+            Assert.Equal(0m, Sheet.Number(lSheet, "Total", 11));
         }
     }
 }
