@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using SdlUtils;
+using TorteBex;
+using TorteBex.Other;
+using TorteBex.POS_And_Stock;
+using Xunit;
+
+namespace Lordalia.Tests.Reports2
+{
+    [Collection("Program")]
+    public class PosAndStockTests
+    {
+        /// <summary>A stock product (counted in units unless pSalesQuantity says ml), known to the cache from now on.</summary>
+        static void product(int pID, string pName, decimal pSalesQuantity = 1, int pMeasurementTypeID = 0, int pSmallUnitsProductID = 0)
+        {
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsStockItem, IsRecipe, IsSmallProduct, IsBulkProduct, " +
+                       "MeasurementTypeID, SalesQuantity, SmallUnitsProductID) VALUES (" + pID + ", '" + pName + "', '" + pName + " desc', 9300, 1, 1, 1, 0, 0, 0, " +
+                       pMeasurementTypeID + ", " + pSalesQuantity + ", " + pSmallUnitsProductID + ")");
+            SdlCache.ResetAll();
+        }
+
+        [Fact]
+        public void GrossProfitTakesTheCostOfTheSalesOffTheSales()
+        {
+            product(9301, "Lager");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ProductID, Quantity, UnitPrice, Amount, Tax1, CostPrice, DateEffective, StorageAreaID) " +
+                       "VALUES (930101, 9301, 2, 115, 230, 30, 40, '2033-02-10', 1)");
+
+            List<string[]> lSheet = Sheet.Rows(new GrossProfit().GrossProfitReport(new DateTime(2033, 2, 1), new DateTime(2033, 2, 28), false));
+
+            Assert.Equal(80m, Sheet.Number(lSheet, "Lager", 3));
+            Assert.Equal(200m, Sheet.Number(lSheet, "Lager", 4));
+            Assert.Equal(120m, Sheet.Number(lSheet, "Lager", 7));
+            Assert.Equal(230m, Sheet.Number(lSheet, "Totals :", 6));
+        }
+
+        [Fact]
+        public void CoversShowsTheTableSalesPaymentsAndIncomePerHead()
+        {
+            Db.Execute("INSERT INTO SdlPOSRevenueCentres (POSRevenueID, Name) VALUES (9302, 'Terrace')");
+            Db.Execute("INSERT INTO SdPosTerminals (PosTerminalID, TerminalNo, RevGroup) VALUES (9302, 'T9302', 9302)");
+            Db.Execute("INSERT INTO SdPosTabs (PosTabID, Name, Covers, UserID, DateCreated, Open_POSTerminalID, OpenTerminalID, IsDeleted) VALUES (9302, 'Table 9302', 4, 0, '2033-03-05 19:00', 'T9302', 'T9302', 0)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, ProductID, Amount, Tax1, TerminalID, DateEffective) VALUES (930201, 9302, 1, 200, 26, 'T9302', '2033-03-05')");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, PaymentTypeID, Amount, TerminalID, DateEffective) VALUES (930202, 9302, 1, -200, 'T9302', '2033-03-05')");
+
+            List<string[]> lSheet = Sheet.Rows(new Covers().CoversReport(new DateTime(2033, 3, 5), new DateTime(2033, 3, 5, 23, 59, 59)));
+
+            string[] lRow = Sheet.Row(lSheet, "Table 9302");
+            Assert.Equal("Terrace", lRow[2]);
+            Assert.Equal(4m, Sheet.Number(lSheet, "Table 9302", 5));
+            Assert.Equal(200m, Sheet.Number(lSheet, "Table 9302", 6));
+            Assert.Equal(174m, Sheet.Number(lSheet, "Table 9302", 7));
+            Assert.Equal(-200m, Sheet.Number(lSheet, "Table 9302", 9));
+            Assert.Equal(50m, Sheet.Number(lSheet, "Table 9302", 10));
+        }
+
+        [Fact]
+        public void IssuedStockPerUserAndPerStorageAreaTotalTheCostIssued()
+        {
+            product(9304, "Vodka 750ml", 750, 1, 9305);
+            product(9305, "Vodka tot", 25, 1);
+            Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname) VALUES (9304, 'cook', 'Carl', 'Cook')");
+            Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) VALUES (9304, 'Kitchen 9304', 1)");
+            Db.Execute("INSERT INTO SdlIssuedStock (ReceivingUserID, ProductID, Quantity, StorageAreaID, DateIssued, CostPrice, Reason) VALUES (9304, 9304, 2.5, 9304, '2033-04-02 10:00', 120, 'Cocktails')");
+            SdlCache.ResetAll();
+
+            List<string[]> lPerUser = Sheet.Rows(new IssuedStockPerUser().IssuedStockPerUserReport(new DateTime(2033, 4, 1), new DateTime(2033, 4, 30)));
+            List<string[]> lPerArea = Sheet.Rows(new IssuedStockStorageArea().IssuedStockStorageAreaReport(new DateTime(2033, 4, 1), new DateTime(2033, 4, 30), 9304));
+
+            string[] lRow = Sheet.Row(lPerUser, "Vodka 750ml");
+            Assert.Equal("Carl Cook", lRow[0]);
+            Assert.Equal("2 x 750ml", lRow[3]);
+            Assert.Equal("15 x 25ml", lRow[4]);
+            Assert.Equal(300m, Sheet.Number(lPerUser, "Vodka 750ml", 7));
+            Assert.Equal(300m, Sheet.Number(lPerArea, "Vodka 750ml", 7));
+        }
+
+        [Fact]
+        public void PosReturnsListsTheReturnedItems()
+        {
+            product(9306, "Burger");
+            Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname) VALUES (9306, 'wait', 'Wendy', 'Waiter')");
+            Db.Execute("INSERT INTO SdPosTabs (PosTabID, Name, Covers, UserID, DateCreated) VALUES (9306, 'Table 9306', 1, 9306, '2033-05-03 12:00')");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, ProductID, UserID, Amount, ReturnedDate, ReturnedReason, StockUpdated) " +
+                       "VALUES (930601, 9306, 9306, 9306, 95, '2033-05-03 12:30', 'Cold', 1)");
+
+            List<string[]> lSheet = Sheet.Rows(new POSReturns(new DateTime(2033, 5, 3), new DateTime(2033, 5, 3)).GetBytes());
+
+            Assert.Equal(new[] { "Burger", "95", "Table 9306", "Wendy Waiter", "Yes", "Cold" }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Skip(Sheet.Row(lSheet, "Burger"), 1)));
+        }
+
+        [Fact]
+        public void StockPlannerListsTheProductsToOrder()
+        {
+            List<ExportStockPlanner.StockPlannerProductList> lList = new List<ExportStockPlanner.StockPlannerProductList>()
+            {
+                new ExportStockPlanner.StockPlannerProductList() { ProductID = 1, ProductTypeName = "Bar", SubCategory = "Beer", ProductName = "Lager", ProductDescription = "Lager 330ml",
+                    StorageAreas = "Bar", StockOnHand = "3", ReOrderLevel = 10, OrderQty = 7, Visible = true, ReOrderedStock = true }
+            };
+            List<string[]> lSheet = Sheet.Rows(new ExportStockPlanner().GenerateStockPlanner(0, lList));
+            Assert.Equal(7m, Sheet.Number(lSheet, "Lager", 7));
+        }
+    }
+}
