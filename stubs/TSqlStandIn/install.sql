@@ -78,3 +78,11 @@ END $$;
 -- OBJECT_ID: the object's id, NULL where there is none (schema prefix and brackets dropped).
 CREATE OR REPLACE FUNCTION object_id(p_name text, p_type text DEFAULT NULL) RETURNS oid LANGUAGE sql STABLE AS $$
   SELECT to_regclass(lower(replace(replace(regexp_replace(p_name, '^.*\.', ''), '[', ''), ']', '')))::oid $$;
+
+-- Reports I: a number given as a date counts days from 1900-01-01, as SQL Server reads it (DATEADD(dd, DATEDIFF(dd, 0, x), 0)).
+CREATE OR REPLACE FUNCTION datediff(p_unit text, p_start integer, p_end timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+  SELECT datediff(p_unit, timestamp '1900-01-01' + p_start * interval '1 day', p_end) $$;
+CREATE OR REPLACE FUNCTION datediff(p_unit text, p_start timestamp, p_end integer) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+  SELECT datediff(p_unit, p_start, timestamp '1900-01-01' + p_end * interval '1 day') $$;
+CREATE OR REPLACE FUNCTION dateadd(p_unit text, p_n numeric, p_date integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$
+  SELECT dateadd(p_unit, p_n, timestamp '1900-01-01' + p_date * interval '1 day') $$;

@@ -7,6 +7,7 @@ using TorteBex.ReportConverter;
 using DatabaseHandlers;
 using System.Data;
 using System.Data.SqlTypes;
+using Structs = SdlUtils.Structs;
 
 namespace TorteBex.Debtors
 {

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Windows;
 using SdlUtils;
 using TorteBex.ReportConverter;
+using Structs = SdlUtils.Structs;
 
 namespace TorteBex.Debtors
 {

@@ -6,6 +6,7 @@ using DatabaseHandlers;
 using SdlUtils;
 using TorteBex.ReportConverter;
 using System.Data;
+using Structs = SdlUtils.Structs;
 
 
 namespace TorteBex.Debtors

@@ -7,6 +7,7 @@ using SdlUtils;
 using System.Collections.Generic;
 using System;
 using System.Windows.Forms;
+using Structs = SdlUtils.Structs;
 
 namespace TorteBex.Debtors
 {

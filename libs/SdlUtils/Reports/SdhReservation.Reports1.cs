@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SBase;
+
+namespace SdlUtils
+{
+    /// <summary>A reservation (SdReservations) with its guests (SxReservationContacts).</summary>
+    public partial class SdhReservation
+    {
+        #region Fields
+
+        public int ReservationID = -1;
+        /// <summary>The main guest: the first contact added.</summary>
+        public int ContactID = -1;
+        public int ProductID = -1;
+        public int ReservationStatusID = -1;
+        public DateTime DateArrival;
+        public DateTime DateDeparture;
+        public short Adults;
+        public short Child1;
+        public short Child2;
+        public short Child3;
+        public string Remarks = "";
+        /// <summary>The guest was asked whether an agent made the booking.</summary>
+        public bool AgentAsked;
+        /// <summary>Held aside (the product is taken for the stay).</summary>
+        public bool IsTempStorage;
+        private List<int> mContactIDs = new List<int>();
+
+        #endregion
+
+        #region Constructors
+
+        public SdhReservation()
+        {
+        }
+
+        /// <summary>The reservation of the ID as stored (an unsaved one where there is none).</summary>
+        public SdhReservation(int pReservationID)
+        {
+            DataTable lTable = SdlData.GetTable("SELECT * FROM SdReservations WITH (NOLOCK) WHERE ReservationID = " + pReservationID);
+            if (lTable.Rows.Count == 0)
+            {
+                return;
+            }
+            DataRow lRow = lTable.Rows[0];
+            ReservationID = pReservationID;
+            ContactID = idOrNone(lRow, "ContactID");
+            ProductID = idOrNone(lRow, "ProductID");
+            ReservationStatusID = idOrNone(lRow, "ReservationStatusID");
+            DateArrival = SdlData.GetDate(lRow, "DateArrival");
+            DateDeparture = SdlData.GetDate(lRow, "DateDepart");
+            Adults = (short)SdlData.GetInt(lRow, "Adults");
+            Child1 = (short)SdlData.GetInt(lRow, "Child1");
+            Child2 = (short)SdlData.GetInt(lRow, "Child2");
+            Child3 = (short)SdlData.GetInt(lRow, "Child3");
+            Remarks = SdlData.GetString(lRow, "Remarks");
+            AgentAsked = SdlData.GetBool(lRow, "AgentAsked");
+            IsTempStorage = SdlData.GetBool(lRow, "TempStorage");
+            foreach (DataRow lContact in SdlData.GetTable("SELECT ContactID FROM SxReservationContacts WITH (NOLOCK) WHERE ReservationID = " + pReservationID).Rows)
+            {
+                mContactIDs.Add(SdlData.GetInt(lContact, "ContactID"));
+            }
+        }
+
+        #endregion
+
+        #region Public
+
+        /// <summary>Adds a guest to the reservation; the first becomes the main guest.</summary>
+        public void AddContact(int pContactID)
+        {
+            if (!mContactIDs.Contains(pContactID))
+            {
+                mContactIDs.Add(pContactID);
+            }
+            if (ContactID <= 0)
+            {
+                ContactID = pContactID;
+            }
+        }
+
+        /// <summary>Stores the reservation (a new one gets its ID) and its guests.</summary>
+        public bool Save(int pUserID)
+        {
+            try
+            {
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    string lValues = "VenueID = " + SdlCache.ActiveVenue.VenueID + ", ProductID = " + SdlBase.SdlDB.SQLSetIdStr(ProductID) + ", ContactID = " + SdlBase.SdlDB.SQLSetIdStr(ContactID) +
+                                     ", ReservationStatusID = " + SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", DateArrival = @DateArrival, DateDepart = @DateDepart" +
+                                     ", Adults = " + Adults + ", Child1 = " + Child1 + ", Child2 = " + Child2 + ", Child3 = " + Child3 +
+                                     ", Remarks = @Remarks, AgentAsked = " + DatabaseHandler.SQLBoolean(AgentAsked) + ", TempStorage = " + DatabaseHandler.SQLBoolean(IsTempStorage);
+                    if (ReservationID > 0)
+                    {
+                        lDb.CreateCommand("UPDATE SdReservations SET " + lValues + " WHERE ReservationID = " + ReservationID, null);
+                        addParameters(lDb);
+                        lDb.ExecuteNonQuery();
+                    }
+                    else
+                    {
+                        lDb.CreateCommand("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, IsActive, DateCreated) " +
+                                          "VALUES (" + SdlCache.ActiveVenue.VenueID + ", " + SdlBase.SdlDB.SQLSetIdStr(ProductID) + ", " + SdlBase.SdlDB.SQLSetIdStr(ContactID) + ", " +
+                                          SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", @DateArrival, @DateDepart, " + Adults + ", " + Child1 + ", " + Child2 + ", " + Child3 +
+                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", 1, GETDATE()); SELECT CAST(SCOPE_IDENTITY() AS int)", null);
+                        addParameters(lDb);
+                        using (System.Data.Common.DbDataReader lReader = lDb.ExecuteReader())
+                        {
+                            while (!lReader.Read() && lReader.NextResult())
+                            {
+                            }
+                            ReservationID = lDb.SQLGetId(lReader, 0);
+                        }
+                    }
+                    foreach (int lContactID in mContactIDs)
+                    {
+                        lDb.CreateCommand("IF NOT EXISTS (SELECT * FROM SxReservationContacts WHERE ReservationID = " + ReservationID + " AND ContactID = " + lContactID + ") " +
+                                          "INSERT INTO SxReservationContacts (ReservationID, ContactID) VALUES (" + ReservationID + ", " + lContactID + ")", null);
+                        lDb.ExecuteNonQuery();
+                    }
+                }
+                return ReservationID > 0;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                return false;
+            }
+        }
+
+        #endregion
+
+        #region Private
+
+        private void addParameters(IDatabase pDb)
+        {
+            pDb.AddParameter("@DateArrival", DbType.DateTime, DateArrival, ParameterDirection.Input);
+            pDb.AddParameter("@DateDepart", DbType.DateTime, DateDeparture, ParameterDirection.Input);
+            pDb.AddParameter("@Remarks", DbType.String, Remarks ?? "", ParameterDirection.Input);
+        }
+
+        private static int idOrNone(DataRow pRow, string pColumn)
+        {
+            return SdlData.Column(pRow, pColumn) == DBNull.Value ? -1 : SdlData.GetInt(pRow, pColumn);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Data;
+using System.Data.Common;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SBase;
+
+namespace SdlUtils
+{
+    public partial class SdlContact
+    {
+        #region Saving (reports I: the contact import)
+
+        public int TitleID = -1;
+        public string TelNumberCell = "";
+        public string TelNumberHome = "";
+        public string TelNumberWork = "";
+        public string EmailAddress = "";
+        public string Comment = "";
+        public string AddressPostalAddress = "";
+        public string AddressHomeAddress = "";
+
+        public SdlContact()
+        {
+        }
+
+        /// <summary>The contact of the ID as stored; -1 for a new contact.</summary>
+        public SdlContact(int pContactID)
+        {
+            ContactID = pContactID;
+            if (pContactID <= 0)
+            {
+                return;
+            }
+            DataTable lTable = SdlData.GetTable("SELECT * FROM " + SdlCache.GetSharedTableName("SdContacts") + " WITH (NOLOCK) WHERE ContactID = " + pContactID);
+            if (lTable.Rows.Count == 0)
+            {
+                ContactID = -1;
+                return;
+            }
+            DataRow lRow = lTable.Rows[0];
+            TitleID = SdlData.GetInt(lRow, "TitleID");
+            Firstname = SdlData.GetString(lRow, "Firstname");
+            Lastname = SdlData.GetString(lRow, "Lastname");
+            TelNumberCell = SdlData.GetString(lRow, "TelNumberCell");
+            TelNumberHome = SdlData.GetString(lRow, "TelNumberHome");
+            TelNumberWork = SdlData.GetString(lRow, "TelNumberWork");
+            EmailAddress = SdlData.GetString(lRow, "EmailAddress");
+            Comment = SdlData.GetString(lRow, "Comment");
+            AddressPostalAddress = SdlData.GetString(lRow, "AddressPostalAddress");
+            AddressHomeAddress = SdlData.GetString(lRow, "AddressHomeAddress");
+        }
+
+        /// <summary>The ID of the title of that name; the venue's default title where there is none.</summary>
+        public static int GetTitleID(string pTitle)
+        {
+            DataTable lTable = SdlData.GetTable("SELECT TitleID FROM " + SdlCache.GetSharedTableName("SdlTitles") + " WITH (NOLOCK) WHERE Name = " + Utils.SQLString(pTitle ?? "", false));
+            return lTable.Rows.Count == 0 ? SdlCache.ActiveVenue.DefaultTitleID : SdlData.GetInt(lTable.Rows[0], "TitleID");
+        }
+
+        /// <summary>Stores the contact (a new one gets its ID).</summary>
+        public bool Save(int pUserID)
+        {
+            try
+            {
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    string lTable = SdlCache.GetSharedTableName("SdContacts");
+                    if (ContactID > 0)
+                    {
+                        lDb.CreateCommand("UPDATE " + lTable + " SET TitleID = " + SdlBase.SdlDB.SQLSetIdStr(TitleID) + ", Firstname = @Firstname, Lastname = @Lastname, TelNumberCell = @TelNumberCell, " +
+                                          "TelNumberHome = @TelNumberHome, TelNumberWork = @TelNumberWork, EmailAddress = @EmailAddress, Comment = @Comment, " +
+                                          "AddressPostalAddress = @AddressPostalAddress, AddressHomeAddress = @AddressHomeAddress WHERE ContactID = " + ContactID, null);
+                        addParameters(lDb);
+                        return lDb.ExecuteNonQuery() == 1;
+                    }
+                    lDb.CreateCommand("INSERT INTO " + lTable + " (TitleID, Firstname, Lastname, TelNumberCell, TelNumberHome, TelNumberWork, EmailAddress, Comment, AddressPostalAddress, AddressHomeAddress, IsActive, DateCreated) " +
+                                      "VALUES (" + SdlBase.SdlDB.SQLSetIdStr(TitleID) + ", @Firstname, @Lastname, @TelNumberCell, @TelNumberHome, @TelNumberWork, @EmailAddress, @Comment, @AddressPostalAddress, @AddressHomeAddress, 1, GETDATE()); " +
+                                      "SELECT CAST(SCOPE_IDENTITY() AS int)", null);
+                    addParameters(lDb);
+                    using (DbDataReader lReader = lDb.ExecuteReader())
+                    {
+                        while (!lReader.Read() && lReader.NextResult())
+                        {
+                        }
+                        ContactID = lDb.SQLGetId(lReader, 0);
+                    }
+                    return ContactID > 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                return false;
+            }
+        }
+
+        private void addParameters(IDatabase pDb)
+        {
+            pDb.AddParameter("@Firstname", DbType.String, Firstname ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@Lastname", DbType.String, Lastname ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@TelNumberCell", DbType.String, TelNumberCell ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@TelNumberHome", DbType.String, TelNumberHome ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@TelNumberWork", DbType.String, TelNumberWork ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@EmailAddress", DbType.String, EmailAddress ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@Comment", DbType.String, Comment ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@AddressPostalAddress", DbType.String, AddressPostalAddress ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@AddressHomeAddress", DbType.String, AddressHomeAddress ?? "", ParameterDirection.Input);
+        }
+
+        #endregion
+
+        #region Names (reports I)
+
+        /// <summary>"Title Surname" of a contact, e.g. "Mr Smith".</summary>
+        public static string GetTitleSurname(int pContactID)
+        {
+            string[] lName = getTitleNameSurname(pContactID);
+            return join(lName[0], lName[2]);
+        }
+
+        /// <summary>"Title Name Surname" of a contact, e.g. "Mr John Smith".</summary>
+        public static string GetTitleNameSurname(int pContactID)
+        {
+            string[] lName = getTitleNameSurname(pContactID);
+            return join(lName[0], join(lName[1], lName[2]));
+        }
+
+        /// <summary>"Name Surname" of a contact, e.g. "John Smith".</summary>
+        public static string GetNameSurname(int pContactID)
+        {
+            string[] lName = getTitleNameSurname(pContactID);
+            return join(lName[1], lName[2]);
+        }
+
+        /// <summary>The title, first name and surname of a contact ("" each where there is none).</summary>
+        private static string[] getTitleNameSurname(int pContactID)
+        {
+            string[] lName = new string[] { "", "", "" };
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("SELECT T.Name, C.Firstname, C.Lastname FROM " + SdlCache.GetSharedTableName("SdContacts") + " C WITH (NOLOCK) LEFT OUTER JOIN " +
+                                  SdlCache.GetSharedTableName("SdlTitles") + " T WITH (NOLOCK) ON T.TitleID = C.TitleID WHERE C.ContactID = " + pContactID.ToString(), null);
+                using (DbDataReader lReader = lDb.ExecuteReader())
+                {
+                    if (lReader.Read())
+                    {
+                        lName[0] = lDb.SQLGetString(lReader, 0).Trim();
+                        lName[1] = lDb.SQLGetString(lReader, 1).Trim();
+                        lName[2] = lDb.SQLGetString(lReader, 2).Trim();
+                    }
+                }
+            }
+            return lName;
+        }
+
+        private static string join(string pFirst, string pSecond)
+        {
+            return (pFirst + " " + pSecond).Trim();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using SdlUtils.Structs;
+
+namespace SdlUtils
+{
+    public partial class SdlVenueInfo
+    {
+        #region Reports I
+
+        /// <summary>The venue's own account, which holds the credits retained from guests (SdVenue.AccountID).</summary>
+        public int AccountID
+        {
+            get { return SdlData.GetInt(venueRow(), "AccountID"); }
+        }
+
+        /// <summary>The caption of the venue's first free reservation text (SdVenue.ReservationText1).</summary>
+        public string ReservationText1
+        {
+            get { return SdlData.GetString(venueRow(), "ReservationText1"); }
+        }
+
+        /// <summary>The title given to contacts without one (SdVenue.DefaultTitleID).</summary>
+        public int DefaultTitleID
+        {
+            get { return SdlData.GetInt(venueRow(), "DefaultTitleID"); }
+        }
+
+        /// <summary>The database that holds the venue's contacts: the shared database where the venue names one, else its own ("").</summary>
+        public string ContactDatabaseName
+        {
+            get { return SharedDatabase; }
+        }
+
+        /// <summary>
+        /// The active reservations (other than pReservationID) on a product that overlap the stay pArrival – pDeparture,
+        /// optionally from pStartTime to pEndTime ("HH:mm") on those days for hourly products.
+        /// </summary>
+        public int CountReservationsOnProduct(DateTime pArrival, DateTime pDeparture, string pStartTime, string pEndTime, int pProductID, int pReservationID)
+        {
+            DateTime lFrom = pArrival.Date;
+            DateTime lTo = pDeparture.Date;
+            TimeSpan lTime;
+            if (!String.IsNullOrEmpty(pStartTime) && TimeSpan.TryParse(pStartTime, out lTime))
+            {
+                lFrom = lFrom.Add(lTime);
+            }
+            if (!String.IsNullOrEmpty(pEndTime) && TimeSpan.TryParse(pEndTime, out lTime))
+            {
+                lTo = lTo.Add(lTime);
+            }
+            DataTable lTable = SdlData.GetTable("SELECT COUNT(*) AS Reservations FROM SdReservations WITH (NOLOCK) WHERE IsActive = 1 AND ProductID = " + pProductID +
+                                                " AND ReservationID <> " + pReservationID + " AND DateArrival < '" + lTo.ToString("yyyy-MM-dd HH:mm:ss") +
+                                                "' AND DateDepart > '" + lFrom.ToString("yyyy-MM-dd HH:mm:ss") + "'");
+            return SdlData.GetInt(lTable.Rows[0], "Reservations");
+        }
+
+        /// <summary>The venue's SdVenue row.</summary>
+        private DataRow venueRow()
+        {
+            DataTable lTable = SdlData.GetTable("SELECT * FROM SdVenue WITH (NOLOCK) WHERE VenueID = " + VenueID);
+            return lTable.Rows.Count == 0 ? lTable.NewRow() : lTable.Rows[0];
+        }
+
+        #endregion
+    }
+}
