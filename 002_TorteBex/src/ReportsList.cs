@@ -6,6 +6,7 @@ using SdlUtils;
 using SdlUtils.Structs;
 //using SdlUtils.Funcs;
 using SdlUtils.Enums;
+using SdlBase.LordaliaWCF.Enums;
 
 namespace TorteBex
 {
@@ -913,7 +914,7 @@ namespace TorteBex
             l_ReportInfo.mHeader = "Reservations";
             l_Reports.Add(l_ReportInfo);
 
-            if (VenueInfo.VenueID == 9098 || SdlCache.IsSemperPC())
+            if (VenueInfo.VenueID == 9098 || SdlCache.IsLordaliaDevelopmentPC())
             {
                 l_ReportInfo.mReportID = 127;
                 l_ReportInfo.mName = "Reservations Trial";
@@ -1153,7 +1154,7 @@ namespace TorteBex
             l_ReportInfo.mHeader = "Transactions";
             l_Reports.Add(l_ReportInfo);
 
-            if (VenueInfo.VenueID == 6825 || VenueInfo.VenueID == 9045 || VenueInfo.VenueID == 7045 || VenueInfo.VenueID == 15547 || VenueInfo.VenueID == 15731 || VenueInfo.VenueID == 16072 || VenueInfo.VenueID == 16633 || SdlCache.IsSemperPC())
+            if (VenueInfo.VenueID == 6825 || VenueInfo.VenueID == 9045 || VenueInfo.VenueID == 7045 || VenueInfo.VenueID == 15547 || VenueInfo.VenueID == 15731 || VenueInfo.VenueID == 16072 || VenueInfo.VenueID == 16633 || SdlCache.IsLordaliaDevelopmentPC())
             {
                 l_ReportInfo.mReportID = 117;
                 l_ReportInfo.mName = "Booking Status";

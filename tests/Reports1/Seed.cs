@@ -37,13 +37,22 @@ namespace Lordalia.Tests.Reports1
 
         public static int Reservation(int pContactID, DateTime pArrival, DateTime pDeparture, int pProductID = -1, short pAdults = 2)
         {
-            SdhReservation lReservation = new SdhReservation() { DateArrival = pArrival, DateDeparture = pDeparture, ProductID = pProductID, Adults = pAdults };
+            SdhReservation lReservation = new SdhReservation() { DateArrival = pArrival, DateDeparture = pDeparture, ProductID = pProductID, Adults = pAdults, ReservationStatusID = 2 };
             lReservation.AddContact(pContactID);
             if (!lReservation.Save(1))
             {
                 throw new Exception("reservation not saved");
             }
             return lReservation.ReservationID;
+        }
+
+        /// <summary>A room (product) of a room type of its own (accommodation, let by the night and by the hour), in the cache.</summary>
+        public static int Room(int pID, string pName)
+        {
+            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, IsActive, IsAccommodation, ProductTypeType, Is24Hours, MaxPax) VALUES (" + pID + ", '" + pName + " type', 1, 1, 0, 1, 2)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive) VALUES (" + pID + ", '" + pName + "', '" + pName + "', " + pID + ", 1)");
+            SdlCache.ResetAll();
+            return pID;
         }
 
         public static int Account(string pName, int pAccountTypeID)

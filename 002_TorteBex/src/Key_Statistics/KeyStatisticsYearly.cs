@@ -2,6 +2,7 @@ using ClosedXML.Excel;
 using DatabaseHandlers;
 using SBase;
 using SdlUtils;
+using SdlUtils.Enums;
 using SdlUtils.Structs;
 using System;
 using System.Collections.Generic;
@@ -594,7 +595,7 @@ namespace TorteBex.Key_Statistics
         {
             var countryStructList = new List<CountryStruct>();
             string ContactsTBName = SdlCache.GetSharedTableName("SdContacts");
-            string str1 = " FROM " + ContactsTBName + "  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON  " + ContactsTBName + ".ContactID = SdReservations.ContactID" + " INNER JOIN SlCountries WITH (NOLOCK) ON " + ContactsTBName + ".CountryID = SlCountries.CountryID" + " WHERE  DateDepart > @DateArrival AND DateArrival<= @DateDepart " + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID;
+            string str1 = " FROM " + ContactsTBName + "  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON  " + ContactsTBName + ".ContactID = SdReservations.ContactID" + " INNER JOIN SlCountries WITH (NOLOCK) ON " + ContactsTBName + ".CountryID = SlCountries.CountryID" + " WHERE  DateDepart > @DateArrival AND DateArrival<= @DateDepart " + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID;
             str1 += pWhere;
             string str2 = "SELECT DISTINCT " + ContactsTBName + ".CountryID,SlCountries.Name " + str1;
 
@@ -683,7 +684,7 @@ namespace TorteBex.Key_Statistics
             {
                 str += " DateDepart > @DateArrival  AND DateArrival<= @DateDepart ";
             }
-            str += " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(pIsActive) + " AND IsConfRoom=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " " + pWhereStr;
+            str += " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(pIsActive) + " AND IsConfRoom=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " " + pWhereStr;
             if (pDateEffective)
             {
                 str += " GROUP BY SdReservations.ReservationID";
@@ -722,7 +723,7 @@ namespace TorteBex.Key_Statistics
 
 
             string whereStr = " SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.IsConfRoom=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" +
-                                                DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID;
+                                                DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID;
             if (pWhere.Length <= 0)
             {
                 whereStr = whereStr + " AND SdReservations." + pFieldDBName + " = " + pFieldID + (string.IsNullOrEmpty(pSelectedParametersString) ? getSelectedParametersString("SdReservations", pComplimentary, pShowGhostRooms, pProductTypes) : pSelectedParametersString);
@@ -903,7 +904,7 @@ namespace TorteBex.Key_Statistics
                                                 " WHERE   DATEADD(DAY,1,DateValue) <= @ToDate" +
                                             ") " +
                                         " SELECT (SELECT SUM( Adults + Child1 + Child2 + Child3 ) FROM SdReservations WITH (NOLOCK) WHERE " + pWhereStr + " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND DateDepart> DateValue AND DateArrival<= DateValue )," +
-                                    "(SELECT COUNT(*)  From SdReservations WITH (NOLOCK) WHERE  DateDepart> DateValue AND DateArrival<= DateValue AND  IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND VenueID=" + SdlCache.ActiveVenue.VenueID + " AND " + pWhereStr + " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + ") " +
+                                    "(SELECT COUNT(*)  From SdReservations WITH (NOLOCK) WHERE  DateDepart> DateValue AND DateArrival<= DateValue AND  IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND VenueID=" + SdlCache.ActiveVenue.VenueID + " AND " + pWhereStr + " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + ") " +
                                 "FROM mycte;" +
                                      "SET @Date = (@ToDate + 1); " +
                                     "IF(@EndDate > DATEADD(DAY, 100, @Date)) " +
@@ -937,12 +938,12 @@ namespace TorteBex.Key_Statistics
             return "SELECT SUM(Amount) FROM SdTransactions  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID " +
                 " INNER JOIN SdlProducts WITH (NOLOCK)  ON SdTransactions.ProductID=SdlProducts.ProductID" +
                 " INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID " +
-                " WHERE SdlProductTypes.ProductTypeType <> " + ((int)ProductTypeTypes.Dummy).ToString() + " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1 AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " " + pWhereStr + tStr;
+                " WHERE SdlProductTypes.ProductTypeType <> " + ((int)ProductTypeTypes.Dummy).ToString() + " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1 AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " " + pWhereStr + tStr;
 
         }
         string getReturnBNSQLStr(string pWhere)
         {
-            string whereStr = " WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R.ReservationStatusID <> " + ((int)ReservationStatusTypes.Cancel).ToString() + " AND R.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND R.DateDepart > @DateArrival AND R.DateArrival <= @DateDepart " + pWhere.Replace("SdReservations.", "R.");
+            string whereStr = " WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " AND R.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND R.DateDepart > @DateArrival AND R.DateArrival <= @DateDepart " + pWhere.Replace("SdReservations.", "R.");
             return "SELECT COUNT(*) FROM SxReservationContacts RC WITH (NOLOCK) INNER JOIN SdReservations R ON R.ReservationID = RC.ReservationID"
                 + whereStr + " AND ((SELECT COUNT(*) FROM SxReservationContacts WHERE SxReservationContacts.ContactID=RC.ContactID) > 1)";
 
@@ -1008,7 +1009,7 @@ namespace TorteBex.Key_Statistics
                             " FROM SdReservations  WITH (NOLOCK) WHERE SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID +
                                 " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) +
                                 " AND SdReservations.DateDepart > @DateArrival" +
-                                " AND SdReservations.DateArrival <= @DateDepart AND SdReservations.ReservationStatusID <> " + (int)ReservationStatusTypes.Cancel +
+                                " AND SdReservations.DateArrival <= @DateDepart AND SdReservations.ReservationStatusID <> " + (int)ResStatus.Cancelled +
                                 " AND " + pFieldName + " IS NOT NULL ";
             sqlStr = sqlStr + pWhere;
             try

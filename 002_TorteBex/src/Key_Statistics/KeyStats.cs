@@ -8,6 +8,7 @@ using SBase;
 using DatabaseHandlers;
 //using SHDClasses;
 using SdlUtils;
+using SdlUtils.Enums;
 using DBParam = SdlUtils.Structs.DBParam;
 
 namespace TorteBex.Key_Statistics
@@ -153,7 +154,7 @@ namespace TorteBex.Key_Statistics
             try
             {
                 string accomAmountWhereStr = " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) +
-                    " AND SdReservations.ReservationStatusID <> " + ((int)Res_Status.Cancelled).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
+                    " AND SdReservations.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
                     (string.IsNullOrEmpty(pWhereStr) ? "" : pWhereStr);
                 string sqlStr = getAccomAmountSumSQLStr(mStartDate, mEndDate, accomAmountWhereStr, false);
                 List<DBParam> paramList = new List<DBParam>();
@@ -225,7 +226,7 @@ namespace TorteBex.Key_Statistics
             }
             if (!pIncludeCompTypes && !pTableAlias.Contains("SdTransactions"))
             {
-                extraWhereStr = extraWhereStr + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)SdlUtils.Res_Type.Complimentary).ToString();
+                extraWhereStr = extraWhereStr + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)SdlUtils.Enums.ReservationTypes.Complimentary).ToString();
             }
                 return extraWhereStr;
         }
@@ -354,7 +355,7 @@ namespace TorteBex.Key_Statistics
             tempSQL = " FROM " + tableName +"  WITH (NOLOCK) INNER JOIN " +
                        "SdReservations WITH (NOLOCK) ON  " + tableName + ".ContactID = SdReservations.ContactID INNER JOIN SlCountries WITH (NOLOCK) ON " + tableName + ".CountryID = SlCountries.CountryID WHERE  " +
                        " DateDepart > @DateArrival AND DateArrival<= @DateDepart  AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) +
-                       " AND SdReservations.ReservationStatusID <> " + ((int)Res_Status.Cancelled).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString();
+                       " AND SdReservations.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString();
             string sqlStr = "SELECT DISTINCT " + tableName + ".CountryID,SlCountries.Name " + tempSQL ;
 
             try
@@ -409,7 +410,7 @@ namespace TorteBex.Key_Statistics
             }
             sqlStr += " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(pIsActive) + " AND IsConfRoom=" + DatabaseHandler.SQLBoolean(false) +
                 " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) +" AND SdReservations.VenueID=" +
-                SdlCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.ReservationStatusID <> " + ((int)Res_Status.Cancelled).ToString() + " " + pWhereStr;
+                SdlCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " " + pWhereStr;
 
             if (pDateEffective) sqlStr += " GROUP BY SdReservations.ReservationID";
             try
@@ -451,7 +452,7 @@ namespace TorteBex.Key_Statistics
             decimal revenuePerc = 0;
             getDates(mStartDate, mEndDate);
             string sqlWhereStr = " SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) +
-                " AND SdReservations.ReservationStatusID <> " + ((int)Res_Status.Cancelled).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString();
+                " AND SdReservations.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString();
             if (pWhere.Length <= 0)
             {
                 sqlWhereStr += " AND SdReservations." + pFieldDBName + " = " + pFieldID + (string.IsNullOrEmpty(pSelectedParametersString) ? getSelectedParametersString("SdReservations", pIncludeCompTypes, pShowGhostRooms, pProductTypes) : pSelectedParametersString);
@@ -601,7 +602,7 @@ namespace TorteBex.Key_Statistics
                 "(SELECT SUM( Adults + Child1 + Child2 + Child3 ) FROM SdReservations WITH (NOLOCK) WHERE " + pWhereStr +
                 " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND DateDepart> DateValue AND DateArrival<= DateValue),(SELECT COUNT(*)  From SdReservations WITH (NOLOCK) WHERE  DateDepart> DateValue AND DateArrival<= DateValue AND  " +
                 "IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
-                " AND " + pWhereStr + " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + ((int)Res_Status.Cancelled).ToString() + ") FROM mycte; " +
+                " AND " + pWhereStr + " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + ") FROM mycte; " +
                 "SET @Date = (@ToDate + 1); IF(@EndDate > DATEADD(DAY, 100, @Date)) set @ToDate = DATEADD(DAY, 100, @Date); ELSE set @ToDate = @EndDate; END;";
                 DataSet ds = HelperClass.GetDataSet2(sqlStr, paramList);
                 if (ds != null && ds.Tables != null && ds.Tables.Count > 0)
@@ -664,7 +665,7 @@ namespace TorteBex.Key_Statistics
                     "END END END END AS singleBN FROM SdReservations AS rnR (NOLOCK)" +
                     " INNER JOIN (SELECT P.ProductID, (SELECT PT.MaxPax FROM SdlProductTypes AS PT (NOLOCK) WHERE PT.ProductTypeID=P.ProductTypeID) AS maxPax FROM SdlProducts P (NOLOCK)) P ON rnR.ProductID = P.ProductID" +
                     " GROUP BY rnR.DateArrival, rnR.DateDepart, rnR.ReservationID) rnR ON rnR.ReservationID=R.ReservationID " +
-                    "WHERE R.DateArrival <= @EndDate AND R.DateDepart >=@StartDate AND R.ReservationStatusID = " + ((int)Res_Status.Cancelled).ToString() + " AND R.IsConfRoom = " + DatabaseHandler.SQLBoolean(false) +
+                    "WHERE R.DateArrival <= @EndDate AND R.DateDepart >=@StartDate AND R.ReservationStatusID = " + ((int)ResStatus.Cancelled).ToString() + " AND R.IsConfRoom = " + DatabaseHandler.SQLBoolean(false) +
                     " AND R.IsConference = " + DatabaseHandler.SQLBoolean(false) + " AND R.IsActive = " + DatabaseHandler.SQLBoolean(true) + getSelectedParametersString("R", pIncludeCompTypes, pShowGhostRooms, pProductTypes);
                 List<DBParam> paramList = new List<DBParam>();
                 DBParam param = new DBParam();
@@ -762,7 +763,7 @@ namespace TorteBex.Key_Statistics
                 "SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID " +
                 "WHERE SdlProductTypes.ProductTypeType <> " + ((int)Kitchen_Types.PreparationArea).ToString() + " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL" +
                 " AND SdTransactions.ProductID>1 AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
-                  " AND SdReservations.ReservationStatusID <> " + ((int)Res_Status.Cancelled).ToString() + " " + pWhereStr;
+                  " AND SdReservations.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " " + pWhereStr;
             sqlStr += " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate";
 
             return sqlStr;
@@ -771,7 +772,7 @@ namespace TorteBex.Key_Statistics
         private string getReturnBNSQLStr(string pWhere)
         {
             string temp = " WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) +
-                   " AND R.ReservationStatusID <> " + ((int)Res_Status.Cancelled).ToString() + " AND R.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
+                   " AND R.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " AND R.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
                    " AND R.DateDepart > @DateArrival AND R.DateArrival <= @DateDepart " + pWhere.Replace("SdReservations.", "R.");
 
             string ReturnBNSQL = "SELECT COUNT(*) FROM SxReservationContacts RC WITH (NOLOCK) INNER JOIN SdReservations R ON R.ReservationID = RC.ReservationID" + temp +

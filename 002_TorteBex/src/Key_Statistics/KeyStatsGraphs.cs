@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using DatabaseHandlers;
 using SdlUtils;
 using SdlUtils.Structs;
+using Enums = SdlUtils.Enums;
 
 namespace TorteBex.Key_Statistics
 {
@@ -345,7 +346,7 @@ namespace TorteBex.Key_Statistics
       string lQueryString = "";
 
       string lFromToSQLStr = " FROM " + SdlCache.GetSharedTableName("SdContacts") + "  INNER JOIN SdReservations ON  " + SdlCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID WHERE  DateDepart > @DateArrival AND DateArrival<= @DateDepart " +
-                                        " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() +
+                                        " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ResStatus.Cancelled).ToString() +
                                         " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString();
 
       lQueryString = "SELECT DISTINCT " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID " + lFromToSQLStr;
@@ -434,7 +435,7 @@ namespace TorteBex.Key_Statistics
                          " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(pIsActive) + " AND IsConfRoom=" + DatabaseHandler.SQLBoolean(false) +
                          " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                          " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
-                         " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() + " " + pWhereStr;
+                         " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ResStatus.Cancelled).ToString() + " " + pWhereStr;
       try
       {
         List<DBParam> sqlParamaters = new List<DBParam>();
@@ -480,7 +481,7 @@ namespace TorteBex.Key_Statistics
       getDates(mStartDate, mEndDate);
 
       string lWhere = " SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) +
-                      " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() +
+                      " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ResStatus.Cancelled).ToString() +
                       " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString();
 
       if (pWhere.Length <= 0)
@@ -496,7 +497,7 @@ namespace TorteBex.Key_Statistics
         lBedNights += getPax("Adults + Child1 + Child2 + Child3", lDate, lDate, " WHERE " + lWhere + " AND SdReservations.IsConference=0" +
                                                                                                                  " AND DateDepart> @DateArrival AND DateArrival<= @DateDepart");
         lRoomNights += getRoomNight("SdReservations", lDate, lDate, true, " AND " + lWhere + " AND SdReservations.IsConference=0" +
-                                                                                           " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString());
+                                                                                           " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ResStatus.Cancelled).ToString());
       }
       if (lRoomNights > 0)
       {
@@ -623,7 +624,7 @@ namespace TorteBex.Key_Statistics
       int lReturnBNs = 0;
 
       string whereSQL = "";
-      string subWhereSQL = "WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() +
+      string subWhereSQL = "WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R.ReservationStatusID <> " + ((int)Enums.ResStatus.Cancelled).ToString() +
                       " AND R.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
                       " AND R.DateDepart > @DateArrival" +
                       " AND R.DateArrival <= @DateDepart " + pWhere.Replace("SdReservations.", "R.");
@@ -662,7 +663,7 @@ namespace TorteBex.Key_Statistics
                  " WHERE SdlProductTypes.ProductTypeType <> " + ((int)Enums.ProductTypeTypes.Room).ToString() +
                  " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1" +
                  " AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
-                 " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() + " " + pWhereStr;
+                 " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ResStatus.Cancelled).ToString() + " " + pWhereStr;
 
       whereStr += " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate";
 
@@ -697,7 +698,7 @@ namespace TorteBex.Key_Statistics
       " WHERE SdlProductTypes.ProductTypeType <> " + ((int)Enums.ProductTypeTypes.Room).ToString() +
       " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1" +
       " AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
-      " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ReservationStatuses.Cancelled).ToString() + " " + pWhereStr;
+      " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ResStatus.Cancelled).ToString() + " " + pWhereStr;
 
       whereStr += " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate";
 

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using DatabaseHandlers;
 using SBase;
 using SdlUtils;
+using SdlUtils.Enums;
 using SdlUtils.Structs;
 
 namespace TorteBex.Key_Statistics
@@ -156,17 +157,17 @@ namespace TorteBex.Key_Statistics
                     {
                         lSqlString = lSqlString + ",(SELECT COUNT(*)" +
                                     " FROM SdReservations AS subR (NOLOCK)" +
-                                    " WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + (int)ReservationStatu.Cancelled + "" + pResWhereStr.Replace("SdReservations.", "subR.") + " AND subR.ReservationTypeID IN (SELECT SdlReservationTypes.ReservationTypeID FROM SdlReservationTypes (NOLOCK) WHERE SdlReservationTypes.IsComplimentary=" + DatabaseHandler.SQLBoolean(true) + " AND SdlReservationTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + ")" +
+                                    " WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + (int)ResStatus.Cancelled + "" + pResWhereStr.Replace("SdReservations.", "subR.") + " AND subR.ReservationTypeID IN (SELECT SdlReservationTypes.ReservationTypeID FROM SdlReservationTypes (NOLOCK) WHERE SdlReservationTypes.IsComplimentary=" + DatabaseHandler.SQLBoolean(true) + " AND SdlReservationTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + ")" +
                                     "),(SELECT SUM(maxBN) FROM (SELECT (SELECT MaxPax FROM SdlProductTypes (NOLOCK) WHERE ProductTypeID = (SELECT p.ProductTypeID FROM SdlProducts AS p (NOLOCK) WHERE p.ProductID = subR.ProductID)) AS maxBN" +
                                     "  FROM SdReservations AS subR (NOLOCK)" +
-                                    " WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID+ " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + (int)ReservationStatu.Cancelled + "" + pResWhereStr.Replace("SdReservations.", "subR.") +
+                                    " WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID+ " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + (int)ResStatus.Cancelled + "" + pResWhereStr.Replace("SdReservations.", "subR.") +
                                     " AND subR.ReservationTypeID IN (SELECT SdlReservationTypes.ReservationTypeID FROM SdlReservationTypes (NOLOCK) WHERE SdlReservationTypes.IsComplimentary=" + DatabaseHandler.SQLBoolean(true) + " AND SdlReservationTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + ")) AS bedsData)";
                     }
 
                     lSqlString = lSqlString +
                                 " FROM SdReservations (NOLOCK)" +
                                 " WHERE ((SdReservations.DateDepart>@Date AND SdReservations.DateArrival<=@Date) OR (SdReservations.DateDepart=@Date AND SdReservations.DateArrival=@Date)) AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID +
-                                " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID<>" + (int)ReservationStatu.Cancelled + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) +
+                                " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID<>" + (int)ResStatus.Cancelled + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) +
                                 " AND (SdReservations.ProductID IN (SELECT ProductID FROM SdlProducts WHERE ProductTypeID in (SELECT ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.IsConferenceRoom =" + DatabaseHandler.SQLBoolean(false) + "))) AND SdReservations.Is24Hours=" + DatabaseHandler.SQLBoolean(true) + pResWhereStr;
 
                     if (!pOccGraphStruct.Complimentary)
@@ -511,17 +512,17 @@ namespace TorteBex.Key_Statistics
                     {
                         lSqlString = lSqlString + ",(SELECT COUNT(*)" +
                                     " FROM SdReservations AS subR (NOLOCK)" +
-                                    " WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + (int)ReservationStatu.Cancelled + "" + getOccFilterStr.Replace("SdReservations.", "subR.") + " AND subR.ReservationTypeID IN (SELECT SdlReservationTypes.ReservationTypeID FROM SdlReservationTypes (NOLOCK) WHERE SdlReservationTypes.IsComplimentary=" + DatabaseHandler.SQLBoolean(true) + " AND SdlReservationTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + ")" +
+                                    " WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + (int)ResStatus.Cancelled + "" + getOccFilterStr.Replace("SdReservations.", "subR.") + " AND subR.ReservationTypeID IN (SELECT SdlReservationTypes.ReservationTypeID FROM SdlReservationTypes (NOLOCK) WHERE SdlReservationTypes.IsComplimentary=" + DatabaseHandler.SQLBoolean(true) + " AND SdlReservationTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + ")" +
                                     "),(SELECT SUM(maxBN) FROM (SELECT (SELECT MaxPax FROM SdlProductTypes (NOLOCK) WHERE ProductTypeID = (SELECT p.ProductTypeID FROM SdlProducts AS p (NOLOCK) WHERE p.ProductID = subR.ProductID)) AS maxBN" +
                                     "  FROM SdReservations AS subR (NOLOCK)" +
-                                    " WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + (int)ReservationStatu.Cancelled + "" + getOccFilterStr.Replace("SdReservations.", "subR.") +
+                                    " WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + (int)ResStatus.Cancelled + "" + getOccFilterStr.Replace("SdReservations.", "subR.") +
                                     " AND subR.ReservationTypeID IN (SELECT SdlReservationTypes.ReservationTypeID FROM SdlReservationTypes (NOLOCK) WHERE SdlReservationTypes.IsComplimentary=" + DatabaseHandler.SQLBoolean(true) + " AND SdlReservationTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + ")) AS bedsData)";
                     }
 
                     lSqlString = lSqlString +
                                 " FROM SdReservations (NOLOCK)" +
                                 " WHERE ((SdReservations.DateDepart>@Date AND SdReservations.DateArrival<=@Date) OR (SdReservations.DateDepart=@Date AND SdReservations.DateArrival=@Date)) AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID +
-                                " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID<>" + (int)ReservationStatu.Cancelled + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) +
+                                " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID<>" + (int)ResStatus.Cancelled + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) +
                                 " AND (SdReservations.ProductID IN (SELECT ProductID FROM SdlProducts WHERE ProductTypeID in (SELECT ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.IsConferenceRoom =" + DatabaseHandler.SQLBoolean(false) + "))) AND SdReservations.Is24Hours=" + DatabaseHandler.SQLBoolean(true) + getOccFilterStr;
                     if (!pOccGraphStruct.Complimentary)
                     {

@@ -11,3 +11,29 @@ namespace SdlUtils.Enums
         EXPORT = ClosePost
     }
 }
+
+namespace SdlUtils.Enums
+{
+    /// <summary>The sheets of the reservation analysis.</summary>
+    public enum SuReservationAnalysisReportType
+    {
+        ReservationAnalysisBookedBy,
+        ReservationAnalysisBusinessSource,
+        ReservationAnalysisNationality
+    }
+}
+
+namespace SdlUtils.Enums
+{
+    /// <summary>Kinds of reservation the reports single out (SdlReservationTypes.ReservationTypeID).</summary>
+    public enum ReservationTypes
+    {
+        Complimentary = 1
+    }
+
+    /// <summary>Product types of the kitchen: a preparation area is kept as a product type of kind Dummy.</summary>
+    public enum Kitchen_Types
+    {
+        PreparationArea = ProductTypeTypes.Dummy
+    }
+}
