@@ -19,5 +19,16 @@ namespace Lordalia.Tests.Reports1
             string[] lRow = Xl.Row(lSheet, "Ann");
             Assert.Equal(new[] { "Ms", "Ann", "Smith", "ann@example.com", "n/a", "3", "n/a", "n/a", "n/a", "n/a" }, lRow);
         }
+
+        [Fact]
+        public void ReportsListIsTheCatalogueAndTheResortAppGetsItsPart()
+        {
+            List<ReportInfo> lReports = TorteBex.ReportsList.GetReportsList(true);
+            Assert.Contains(lReports, R => R.mReportID == 260 && R.mName == "Product List");
+            Assert.DoesNotContain(TorteBex.ReportsList.GetReportsList(false), R => R.mReportID == 260);
+            List<ReportInfo> lResort = TorteBex.ReportsList.FilterOutReports(SdlBase.LordaliaWCF.Enums.ShAppTypes.picaResortZa, lReports);
+            Assert.True(lResort.Count > 0 && lResort.Count < lReports.Count);
+            Assert.DoesNotContain(lResort, R => R.mHeader == "Reservations");
+        }
     }
 }

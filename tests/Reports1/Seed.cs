@@ -58,6 +58,7 @@ namespace Lordalia.Tests.Reports1
         public static int Account(string pName, int pAccountTypeID)
         {
             Db.Execute("INSERT INTO SdAccounts (Name, AccountTypeID, IsActive) VALUES ('" + pName + "', " + pAccountTypeID + ", 1)");
+            SdlCache.ResetAll();
             return Convert.ToInt32(Db.Rows("SELECT MAX(AccountID) FROM SdAccounts")[0][0]);
         }
 

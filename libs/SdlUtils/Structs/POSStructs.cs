@@ -163,7 +163,7 @@ namespace SdlUtils.Structs
     }
 
     /// <summary>A debtor's balance owed.</summary>
-    public struct DebtorAgeing
+    public partial struct DebtorAgeing
     {
         public int accountID;
         public decimal balance;

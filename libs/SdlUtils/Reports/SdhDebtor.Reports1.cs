@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using SBase;
+using SdlUtils.Structs;
+
+namespace SdlUtils
+{
+    public partial class SdhDebtor
+    {
+        #region Ageing (reports I)
+
+        /// <summary>
+        /// What each debtor owes on pDate, aged by the transactions' effective dates: current (under 30 days, of which
+        /// days7 is 7 days or less), 30, 60, 90 and 120 days or more. Debtors are the accounts (pAccounts) and the guests
+        /// of reservations without an account (pGuests); pCreditsOnly keeps those in credit, pExcludeZero drops nil
+        /// balances, pGroupByDateCreated ages by capture date instead of effective date.
+        /// </summary>
+        public static List<DebtorAgeing> GetDebtorAgeingAnalysis(bool pAccounts, DateTime pDate, bool pGuests, bool pCreditsOnly, bool pExcludeZero, bool pGroupByDateCreated)
+        {
+            try
+            {
+                string lDateColumn = pGroupByDateCreated ? "DateCreated" : "DateEffective";
+                string lAsAt = "'" + pDate.Date.AddDays(1).AddSeconds(-1).ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                List<DebtorAgeing> lDebtors = new List<DebtorAgeing>();
+                if (pAccounts)
+                {
+                    DataTable lTable = SdlData.GetTable("SELECT T.AccountID, T.Amount, T." + lDateColumn + " AS AgeDate FROM SdTransactions T WITH (NOLOCK) " +
+                        "WHERE T.AccountID IS NOT NULL AND T.Cancel_TransactionID IS NULL AND T." + lDateColumn + " <= " + lAsAt);
+                    foreach (IGrouping<int, DataRow> lAccount in lTable.Rows.Cast<DataRow>().GroupBy(R => SdlData.GetInt(R, "AccountID")))
+                    {
+                        DataTable lName = SdlData.GetTable("SELECT * FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE AccountID = " + lAccount.Key);
+                        DebtorAgeing lDebtor = age(lAccount, pDate);
+                        lDebtor.accountID = lAccount.Key;
+                        lDebtor.debtorName = lName.Rows.Count == 0 ? "" : SdlData.GetString(lName.Rows[0], "Name");
+                        lDebtor.comments = lName.Rows.Count == 0 ? "" : SdlData.GetString(lName.Rows[0], "Comments");
+                        lDebtors.Add(lDebtor);
+                    }
+                }
+                if (pGuests)
+                {
+                    DataTable lTable = SdlData.GetTable("SELECT T.ReservationID, T.Amount, T." + lDateColumn + " AS AgeDate FROM SdTransactions T WITH (NOLOCK) " +
+                        "WHERE T.AccountID IS NULL AND T.ReservationID IS NOT NULL AND T.Cancel_TransactionID IS NULL AND T." + lDateColumn + " <= " + lAsAt);
+                    foreach (IGrouping<int, DataRow> lReservation in lTable.Rows.Cast<DataRow>().GroupBy(R => SdlData.GetInt(R, "ReservationID")))
+                    {
+                        DebtorAgeing lDebtor = age(lReservation, pDate);
+                        lDebtor.accountID = -1;
+                        lDebtor.reservationID = lReservation.Key;
+                        lDebtor.debtorName = SdhReservation.GetGuestName(lReservation.Key);
+                        lDebtor.comments = "";
+                        lDebtors.Add(lDebtor);
+                    }
+                }
+                return lDebtors.Where(D => (!pExcludeZero || !SdlCache.IsZero(D.balance)) && (!pCreditsOnly || D.balance < 0)).ToList();
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                throw;
+            }
+        }
+
+        /// <summary>A debtor's transactions summed into the age brackets.</summary>
+        private static DebtorAgeing age(IEnumerable<DataRow> pRows, DateTime pDate)
+        {
+            DebtorAgeing lDebtor = new DebtorAgeing();
+            foreach (DataRow lRow in pRows)
+            {
+                decimal lAmount = SdlData.GetDecimal(lRow, "Amount");
+                int lDays = (pDate.Date - SdlData.GetDate(lRow, "AgeDate").Date).Days;
+                lDebtor.balance += lAmount;
+                if (lDays >= 120) lDebtor.days120 += lAmount;
+                else if (lDays >= 90) lDebtor.days90 += lAmount;
+                else if (lDays >= 60) lDebtor.days60 += lAmount;
+                else if (lDays >= 30) lDebtor.days30 += lAmount;
+                else
+                {
+                    lDebtor.current += lAmount;
+                    if (lDays <= 7) lDebtor.days7 += lAmount;
+                }
+            }
+            return lDebtor;
+        }
+
+        #endregion
+    }
+}
