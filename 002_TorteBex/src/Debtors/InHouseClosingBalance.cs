@@ -44,7 +44,7 @@ namespace TorteBex.Debtors
             mExcelView.setPageOrientation(true);
             mRow++;
 
-            Structs.AccountingReconStruct report = SdhDebtors.InHouseClosingBalance.GetReportData(pReconID);
+            Structs.AccountingReconStruct report = SdlUtils.SdhDebtors.InHouseClosingBalance.GetReportData(pReconID);
             decimal total = 0;
             decimal val;
             for (int i = 0; i < report.Accounts.Count; i++)
