@@ -479,9 +479,10 @@ namespace TorteBex
             shiftHeaderRows(mSheet, pRow + 1, pCount);
         }
 
-        /// <summary>Groups rows into an outline level.</summary>
+        /// <summary>Groups rows into an outline level (a start before the first row starts at the first row).</summary>
         public void group(int pFromRow, int pToRow)
         {
+            pFromRow = Math.Max(pFromRow, 1);
             if (pToRow >= pFromRow)
             {
                 mSheet.Rows(pFromRow, pToRow).Group();

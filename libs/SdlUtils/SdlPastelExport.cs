@@ -47,7 +47,7 @@ namespace SdlUtils
 
         string periodWhere(string pItemColumn)
         {
-            return "WHERE SdTransactions." + pItemColumn + " IS NOT NULL AND SdTransactions.ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false)
+            return " WHERE SdTransactions." + pItemColumn + " IS NOT NULL AND SdTransactions.ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false)
                 + " AND " + periodColumn(false) + " = " + mReconID;
         }
 
@@ -78,7 +78,7 @@ namespace SdlUtils
         /// <summary>The transactions of this or an earlier period that were reversed (cancelled) in the period.</summary>
         public string GetReversalsSQLWhere()
         {
-            return "WHERE SdTransactions.ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) + " AND " + periodColumn(true) + " = " + mReconID;
+            return " WHERE SdTransactions.ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) + " AND " + periodColumn(true) + " = " + mReconID;
         }
 
         static string rangeWhere(string pItemColumn, int pFromMonthEndID, int pToMonthEndID)

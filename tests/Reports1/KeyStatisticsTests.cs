@@ -21,7 +21,7 @@ namespace Lordalia.Tests.Reports1
             {
                 if (mRoom == 0)
                 {
-                    mRoom = Seed.Room(9201, "Suite 2032");
+                    mRoom = Seed.Room(92617, "Suite 2032");
                     int lGuest = Seed.Contact("Kay", "Stats");
                     int lRes = Seed.Reservation(lGuest, new DateTime(2032, 1, 10), new DateTime(2032, 1, 12), mRoom, 2);
                     Seed.Transaction(300m, new DateTime(2032, 1, 10), "Suite night", "ReservationID=" + lRes, "TransferedFrom_ReservationID=" + lRes, "ProductID=" + mRoom);

@@ -37,3 +37,15 @@ namespace SdlUtils.Enums
         PreparationArea = ProductTypeTypes.Dummy
     }
 }
+
+namespace SdlUtils.Enums
+{
+    /// <summary>Which reversed transactions a day-end lists: all, or those of charges, levies or expenses.</summary>
+    public enum ReversalTypes
+    {
+        None,
+        ProductsCharges,
+        Levies,
+        Expenses
+    }
+}

@@ -30,6 +30,25 @@ namespace SdlUtils
                    ?? new SdlReservationStatus() { ReservationStatusID = pReservationStatusID };
         }
 
+        /// <summary>The name of a payment type ("" where there is none).</summary>
+        public static string GetPaymentTypeName(int pPaymentTypeID)
+        {
+            SdlPaymentType lType = PaymentTypes.FirstOrDefault(P => P.PaymentTypeID == pPaymentTypeID);
+            return lType == null ? "" : lType.Name;
+        }
+
+        /// <summary>The name of an expense type (its description where it has no name; "" where there is none).</summary>
+        public static string GetExpenseTypeName(int pExpenseTypeID)
+        {
+            System.Data.DataTable lTable = SdlData.GetTable("SELECT Name, Description FROM SdlExpenseTypes WITH (NOLOCK) WHERE ExpenseTypeID = " + pExpenseTypeID);
+            if (lTable.Rows.Count == 0)
+            {
+                return "";
+            }
+            string lName = SdlData.GetString(lTable.Rows[0], "Name");
+            return lName.Length > 0 ? lName : SdlData.GetString(lTable.Rows[0], "Description");
+        }
+
         #endregion
     }
 }
