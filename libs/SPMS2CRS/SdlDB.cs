@@ -11,6 +11,13 @@ namespace SPMS2CRS
         [Serializable]
         public enum RateRuleType
         {
+            CloseRoom = 0,
+            MinLengthOfStay = 1,
+            MaxLengthOfStay = 2,
+            ClosedOnArrival = 3,
+            ClosedOnDeparture = 4,
+            MinAdvance = 5,
+            MaxAdvance = 6
         }
 
         /// <summary>A channel property with what belongs to it: room-rate setups, room types, restaurant and fee policies.</summary>

@@ -65,6 +65,9 @@ namespace SPMS2CRS
         public string ProductTypeName { get; set; }
         public string ProductTypeDescription { get; set; }
         public int DisplaySequence { get; set; }
+        public string DisplayTime { get; set; }
+        public bool AlwaysVisible { get; set; }
+        public string VideoLink { get; set; }
         public int ChannelPropertyID { get; set; }
         public string ChannelName { get; set; }
         public bool IsDorm { get; set; }

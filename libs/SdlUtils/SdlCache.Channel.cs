@@ -44,6 +44,11 @@ namespace SdlUtils
             get { return getItem("ReservationStatuses", SdlReservationStatus.LoadAll); }
         }
 
+        public static List<SdlMealCategory> MealCategories
+        {
+            get { return getItem("MealCategories", SdlMealCategory.LoadAll); }
+        }
+
         #endregion
 
         #region Lookups
@@ -82,6 +87,28 @@ namespace SdlUtils
         {
             SdhProductType lType = GetProductType(pProductTypeID);
             return lType == null ? "" : lType.Name;
+        }
+
+        public static string GetProductTypeNameFromProductID(int pProductID)
+        {
+            return GetProductTypeNameFromProductTypeID(GetProductTypeID(pProductID));
+        }
+
+        public static bool GetRateIsPackage(int pRateNameID)
+        {
+            SdhRateName lRate = RateNames.Find(R => R.RateNameID == pRateNameID);
+            return lRate != null && lRate.IsPackage;
+        }
+
+        /// <summary>True where the channel is one of the venue's channels on the hub that sells online for others (not its own website).</summary>
+        public static bool IsOnlineChannel(int pChannelID)
+        {
+            byte[] lData;
+            if (!PMS2WEB.DownloadVenueChannels(ActiveVenue.VenueID, out lData))
+            {
+                return false;
+            }
+            return ((SPMS2CRS.VenueChannelInfo[])ChannelHub.HubStore.Deserialize(lData)).Any(C => C.mChannel.ChannelID == pChannelID && !C.mChannel.OwnWebsiteChannel);
         }
 
         #endregion

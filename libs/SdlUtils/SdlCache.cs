@@ -44,6 +44,7 @@ namespace SdlUtils
         public static SdlVenueInfo ActiveVenue
         {
             get { return getItem("ActiveVenue", SdlVenueInfo.LoadActiveVenue); }
+            set { setItem("ActiveVenue", value); }
         }
 
         /// <summary>The cached item under pKey, loaded by pLoader when it is not held.</summary>

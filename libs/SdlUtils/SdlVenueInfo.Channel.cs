@@ -110,6 +110,23 @@ namespace SdlUtils
         public List<string> FacilitiesProvided { get { return splitList(getChannelValue<string>("FacilitiesProvided")); } set { setChannelValue("FacilitiesProvided", String.Join("|", value ?? new List<string>())); } }
         public List<string> ExtWebsites { get { return splitList(getChannelValue<string>("ExtWebsites")); } set { setChannelValue("ExtWebsites", String.Join("|", value ?? new List<string>())); } }
 
+        public bool EnforceOnlineBusinessSource { get { return Convert.ToBoolean(getChannelValue<object>("EnforceOnlineBusinessSource") ?? false); } set { setChannelValue("EnforceOnlineBusinessSource", value); } }
+        public bool EnforceOnlineTelNo { get { return Convert.ToBoolean(getChannelValue<object>("EnforceOnlineTelNo") ?? false); } set { setChannelValue("EnforceOnlineTelNo", value); } }
+        public bool EnforceOnlineMobileNo { get { return Convert.ToBoolean(getChannelValue<object>("EnforceOnlineMobileNo") ?? false); } set { setChannelValue("EnforceOnlineMobileNo", value); } }
+        public bool EnforceOnlineAddress { get { return Convert.ToBoolean(getChannelValue<object>("EnforceOnlineAddress") ?? false); } set { setChannelValue("EnforceOnlineAddress", value); } }
+        public bool EnforceOnlineNationality { get { return Convert.ToBoolean(getChannelValue<object>("EnforceOnlineNationality") ?? false); } set { setChannelValue("EnforceOnlineNationality", value); } }
+        public bool EnforceOnlineIDPassport { get { return Convert.ToBoolean(getChannelValue<object>("EnforceOnlineIDPassport") ?? false); } set { setChannelValue("EnforceOnlineIDPassport", value); } }
+        public bool ShowOnlineModeOfTravel { get { return Convert.ToBoolean(getChannelValue<object>("ShowOnlineModeOfTravel") ?? false); } set { setChannelValue("ShowOnlineModeOfTravel", value); } }
+        public bool ShowOnlineBusinessSource { get { return Convert.ToBoolean(getChannelValue<object>("ShowOnlineBusinessSource") ?? false); } set { setChannelValue("ShowOnlineBusinessSource", value); } }
+        public bool ShowOnlineTelNo { get { return Convert.ToBoolean(getChannelValue<object>("ShowOnlineTelNo") ?? false); } set { setChannelValue("ShowOnlineTelNo", value); } }
+        public bool ShowOnlineMobileNo { get { return Convert.ToBoolean(getChannelValue<object>("ShowOnlineMobileNo") ?? false); } set { setChannelValue("ShowOnlineMobileNo", value); } }
+        public bool ShowOnlineAddress { get { return Convert.ToBoolean(getChannelValue<object>("ShowOnlineAddress") ?? false); } set { setChannelValue("ShowOnlineAddress", value); } }
+        public bool ShowOnlineNationality { get { return Convert.ToBoolean(getChannelValue<object>("ShowOnlineNationality") ?? false); } set { setChannelValue("ShowOnlineNationality", value); } }
+        public bool ShowOnlineIDPassport { get { return Convert.ToBoolean(getChannelValue<object>("ShowOnlineIDPassport") ?? false); } set { setChannelValue("ShowOnlineIDPassport", value); } }
+        public bool ShowAvailability { get { return Convert.ToBoolean(getChannelValue<object>("ShowAvailability") ?? false); } set { setChannelValue("ShowAvailability", value); } }
+        public bool AllowPayLater { get { return Convert.ToBoolean(getChannelValue<object>("AllowPayLater") ?? false); } set { setChannelValue("AllowPayLater", value); } }
+        public bool DisplayUnitsLeft { get { return Convert.ToBoolean(getChannelValue<object>("DisplayUnitsLeft") ?? false); } set { setChannelValue("DisplayUnitsLeft", value); } }
+
         #endregion
         /// <summary>Writes the profile values that were set to the venue's SdVenue row.</summary>
         public bool Save()

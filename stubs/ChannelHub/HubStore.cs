@@ -74,11 +74,11 @@ namespace ChannelHub
             return Rows<T>(pKind, pVenueID, pChannelID, pPropertyID, pKeyID).ConvertAll(R => R.Value);
         }
 
-        /// <summary>Keeps a record: it replaces the record of the same kind, venue and key.</summary>
-        public static void Save(string pKind, int pVenueID, int pChannelID, int pPropertyID, int pKeyID, object pValue)
+        /// <summary>Keeps a record: it replaces the record of the same kind, venue and key (and channel and property where pSameOwner).</summary>
+        public static void Save(string pKind, int pVenueID, int pChannelID, int pPropertyID, int pKeyID, object pValue, bool pSameOwner = false)
         {
             ensureTable();
-            Delete(pKind, pVenueID, -1, -1, pKeyID);
+            Delete(pKind, pVenueID, pSameOwner ? pChannelID : -1, pSameOwner ? pPropertyID : -1, pKeyID);
             execute("INSERT INTO HubRecords (Kind, VenueID, ChannelID, PropertyID, KeyID, Data) VALUES (@Kind, " + pVenueID + ", " + pChannelID + ", " + pPropertyID + ", " + pKeyID + ", @Data)",
                     pKind, Serialize(pValue));
         }

@@ -9,6 +9,7 @@ using SdlUtils;
 using SdlUtils.Structs;
 using SPMS2CRS;
 using SdlChannelVenueSpecial = SPMS2CRS.SdlChannelVenueSpecial;
+using SdlImage = SdlUtils.SdlImage;
 
 namespace ChannelManagement.Channels
 {

@@ -66,6 +66,15 @@ namespace SdlUtils
         }
     }
 
+    /// <summary>A travel agent (an account of the venue) that books on the own website at its rate.</summary>
+    [Serializable]
+    public partial class SdlAgent
+    {
+        public int AccountID;
+        public string Name = "";
+        public int RateNameID;
+    }
+
     /// <summary>The venue's restaurant as the channels list it.</summary>
     public partial class SdlRestaurant
     {

@@ -121,10 +121,24 @@ namespace SdlUtils
             return true;
         }
 
-        /// <summary>The picture itself.</summary>
-        public Bitmap GetBitmap()
+        /// <summary>The picture of an image (null where there is none).</summary>
+        public static Bitmap GetBitmap(int pImageID)
         {
-            return Image;
+            return pImageID <= 0 ? null : new SdlImage(pImageID).Image;
+        }
+
+        /// <summary>The picture made small (at most 150 pixels each way) for lists.</summary>
+        public Bitmap ImageThumb
+        {
+            get
+            {
+                if (Image == null)
+                {
+                    return null;
+                }
+                double lScale = Math.Min(1.0, 150.0 / Math.Max(Image.Width, Image.Height));
+                return new Bitmap(Image, Math.Max(1, (int)(Image.Width * lScale)), Math.Max(1, (int)(Image.Height * lScale)));
+            }
         }
 
         /// <summary>The venue's gallery images.</summary>

@@ -54,16 +54,16 @@ namespace SdlUtils
     public partial class SdhMonthRates
     {
         /// <summary>The prices of one product (or room category) for each day of the month.</summary>
-        public class kRateVals
+        public partial class kRateVals
         {
             public int mProductID;
             public int mProductTypeID;
             public int mRateType;
-            public decimal[] mUnit = new decimal[31];
-            public decimal[] mAdultpp = new decimal[31];
-            public decimal[] mChild1pp = new decimal[31];
-            public decimal[] mChild2pp = new decimal[31];
-            public decimal[] mChild3pp = new decimal[31];
+            public List<decimal> mUnit = new List<decimal>(new decimal[31]);
+            public List<decimal> mAdultpp = new List<decimal>(new decimal[31]);
+            public List<decimal> mChild1pp = new List<decimal>(new decimal[31]);
+            public List<decimal> mChild2pp = new List<decimal>(new decimal[31]);
+            public List<decimal> mChild3pp = new List<decimal>(new decimal[31]);
         }
 
         public int RateNameID;
