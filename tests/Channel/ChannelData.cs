@@ -8,6 +8,7 @@ namespace Lordalia.Tests.Channel
     /// <summary>The rows no program screen here makes (venue, users, room category and rooms, a payment type), and the venue's channels on the hub.</summary>
     public static class ChannelData
     {
+        public const int kMeals = 2511, kBreakfast = 2603;
         public const int kUser = 2501, kUserNoSurname = 2502, kRoomType = 2510, kRoom1 = 2601, kRoom2 = 2602, kPaymentType = 2520, kRate = 2530;
         public const int kBookingCom = 84, kAirbnb = 545, kWebsite = 3;
         static bool mReady;
@@ -36,6 +37,18 @@ namespace Lordalia.Tests.Channel
             SdlCache.ResetAll();
             string lMessage;
             Assert(VenueChannels.UploadVenueChannels(new[] { channel(kBookingCom, "Booking.com", false), channel(kAirbnb, "Airbnb", false), channel(kWebsite, "Own website", true) }, out lMessage), lMessage);
+        }
+
+        /// <summary>An extra the website sells: breakfast (a meal, not a room).</summary>
+        public static void Extras()
+        {
+            Basics();
+            if (Db.Rows("SELECT ProductID FROM SdlProducts WHERE ProductID=" + kBreakfast).Count == 0)
+            {
+                Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, IsActive, IsAccommodation, ProductTypeType) VALUES (" + kMeals + ", 'Meals', 'Meals', 1, 0, 1)");
+                Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, Price, OwnWebsiteProduct) VALUES (" + kBreakfast + ", 'Breakfast', 'Full breakfast', " + kMeals + ", 1, 120, 1)");
+                SdlCache.ResetAll();
+            }
         }
 
         /// <summary>A Booking.com property of the venue saved on the hub; returns its ID.</summary>

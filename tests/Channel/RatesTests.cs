@@ -12,14 +12,14 @@ namespace Lordalia.Tests.Channel
     [Collection("Program")]
     public class RatesTests
     {
-        const int kPackage = 2531, kMeals = 2511, kBreakfast = 2603;
+        const int kPackage = 2531;
         static bool mPrices;
         static readonly DateTime mNextMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1);
 
         /// <summary>Prices of the room rate next month, and a package (room plus breakfast) this month.</summary>
         static void prices()
         {
-            Basics();
+            Extras();
             if (mPrices)
             {
                 return;
@@ -27,8 +27,6 @@ namespace Lordalia.Tests.Channel
             mPrices = true;
             Db.Execute("INSERT INTO SdRateValues (RateNameID, ProductTypeID, RateType, RateDate, Unit, Adult1, Adult2, Quantity) VALUES (" + kRate + ", " + kRoomType + ", 0, '" + mNextMonth.AddDays(4).ToString("yyyy-MM-dd") + "', 900, 800, 1000, 2)");
             Db.Execute("INSERT INTO SdlRateNames (RateNameID, Name, Description, IsActive, IsPackage) VALUES (" + kPackage + ", 'Bed and breakfast', 'Room with breakfast', 1, 1)");
-            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, IsActive, IsAccommodation) VALUES (" + kMeals + ", 'Meals', 'Meals', 1, 0)");
-            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, Price) VALUES (" + kBreakfast + ", 'Breakfast', 'Full breakfast', " + kMeals + ", 1, 120)");
             Db.Execute("INSERT INTO SdRateValues (RateNameID, ProductID, ProductTypeID, RateType, RateDate, Adultpp) VALUES (" + kPackage + ", " + kBreakfast + ", " + kMeals + ", 1, '" + DateTime.Today.ToString("yyyy-MM-dd") + "', 120)");
             SdlCache.ResetAll();
         }
