@@ -76,18 +76,6 @@ namespace SdlUtils
 
     public partial class SdhProducts
     {
-        public static string GetProductName(int pProductID)
-        {
-            SdhProduct lProduct = SdlCache.GetProduct(pProductID);
-            return lProduct == null ? "" : lProduct.Name;
-        }
-
-        public static string GetProductDescription(int pProductID)
-        {
-            SdhProduct lProduct = SdlCache.GetProduct(pProductID);
-            return lProduct == null ? "" : lProduct.Description;
-        }
-
         public static string GetProductTypeName(int pProductID)
         {
             return SdlCache.GetProductTypeNameFromProductID(pProductID);
