@@ -582,7 +582,7 @@ namespace ChannelManagement
         {
             var resp = new ResponseStruct
             {
-                Result = true,
+                Result = false,
                 CaptionText = SdlResources.getValue("strResult"),
                 MessageText = SdlResources.getValue("strNotRemVen")
             };

@@ -102,7 +102,26 @@ namespace Lordalia.Tests.Channel
             List<ChannelManagementStructs.ImageStruct> lImages = BookingsCom.GetGalleryImages(VenueID, lID);
             Assert.Equal(16, lImages.Count);
             Assert.Equal(5, lImages[0].BDCTagID);
+            Assert.Equal(ChannelManagement.ChannelProperty.LoadGalleryImages(VenueID, lID).Single().ImageID, lImages[0].ImageID);
             Assert.Equal(-1, lImages[1].BDCTagID);
+        }
+
+        [Fact]
+        public void ChannelRoomTypeMatchedAndItsImagesUploaded()
+        {
+            int lID = Property("Match Lodge", "BDC-1100");
+            string lMessage;
+            Assert.True(ChannelManagement.ChannelProperty.UploadRoomTypeInfo(new WebRoomType() { VenueID = VenueID, ProductTypeID = kRoomType, ProductTypeName = "Double Room", BookingComRoomCode = "RC1" }, kBookingCom, lID, out lMessage), lMessage);
+            BookingsCom.BookingComRoomTypeMapping lMapping = BookingsCom.GetRoomTypeMatch(new List<WebRoomType>() { new WebRoomType() { BookingComRoomCode = "RC1" }, new WebRoomType() { BookingComRoomCode = "RC2" } }, VenueID, kBookingCom, lID);
+            Assert.Equal(kRoomType, lMapping.ChannelRoomTypes[0].ProductTypeID);
+            Assert.Equal(0, lMapping.ChannelRoomTypes[1].ProductTypeID);
+
+            string lPicture = new Bitmap(5, 5).ToBase64String();
+            Assert.True(BookingsCom.UploadRoomTypeImages(new List<ChannelManagementStructs.ImageStruct>() { new ChannelManagementStructs.ImageStruct() { Base64Image = lPicture, BDCTagID = 3 }, new ChannelManagementStructs.ImageStruct() }, VenueID, kRoomType, kBookingCom).Result);
+            List<ChannelManagementStructs.ImageStruct> lImages = Assert.Single(BookingsCom.GetRoomTypeImages(VenueID, kBookingCom, lID, new List<int>() { kRoomType })).Images;
+            Assert.Equal(lPicture, lImages[0].Base64Image);
+            Assert.Equal(3, lImages[0].BDCTagID);
+            Assert.Null(lImages[1].Base64Image);
         }
 
         [Fact]

@@ -28,6 +28,8 @@ namespace Lordalia.Tests.Channel
         {
             int lID = Property("River Inn", "BDC-200");
             Assert.True(ChannelManagement.ChannelProperty.SaveVenueRestaurant(new SdlRestaurant() { Name = "The Deck", CuisineType = "Grill" }, VenueID));
+            Assert.False(ChannelManagement.ChannelProperty.SaveVenueAttractions(new List<SdlAttractions>()));
+            Assert.True(ChannelManagement.ChannelProperty.SaveVenueAttractions(new List<SdlAttractions>() { new SdlAttractions() { VenueID = VenueID, Name = "Knysna Heads", Distance = "5 km" } }));
             string lMessage;
             Assert.True(ChannelManagement.ChannelProperty.UploadRoomTypeInfo(new WebRoomType() { VenueID = VenueID, ProductTypeID = kRoomType, ProductTypeName = "Double Room", MaxPax = 2 }, kBookingCom, lID, out lMessage), lMessage);
 

@@ -64,7 +64,9 @@ namespace Lordalia.Tests.Channel
             Assert.StartsWith("Venue information removed", lResult.MessageText);
             Assert.Null(hubVenue());
             Assert.False(SdlCache.ActiveVenueFromDB.CRSActive);
-            Assert.Equal("Venue information was not removed from the internet.", new Venue(VenueID, -1).DeleteVenueInfoFromInternet(kUser).MessageText);
+            lResult = new Venue(VenueID, -1).DeleteVenueInfoFromInternet(kUser);
+            Assert.False(lResult.Result);
+            Assert.Equal("Venue information was not removed from the internet.", lResult.MessageText);
         }
 
         [Fact]
@@ -77,6 +79,8 @@ namespace Lordalia.Tests.Channel
             Assert.Equal("$", lSaved.CurrencySymbol);
             Assert.Equal("0821234567", lSaved.MobileNo);
             Assert.Equal(840, VenueChannels.GetVenueChannelCurrencyNumber(kAirbnb, VenueID));
+            Assert.True(VenueChannels.UploadVenueChannels(new[] { VenueChannels.GetVenueChannel(VenueID, kAirbnb) }, out string lMessage), lMessage);
+            Assert.Equal("desk@venue.test", VenueChannels.GetVenueChannel(VenueID, kAirbnb).mVenueChannel.Emails);
         }
 
         [Fact]

@@ -935,7 +935,7 @@ namespace ChannelManagement.Channels
                 {
                     pImages.Add(new ImageStruct
                     {
-                        ImageID = tGalleryImage.BDCTagID,
+                        ImageID = tGalleryImage.ImageID,
                         BDCTagID = tGalleryImage.BDCTagID,
                         Base64Image = tGalleryImage.Image.ToBase64String(),
                         Amenity = tGalleryImage.Amenity,

@@ -135,7 +135,13 @@ namespace ChannelManagement.Classes
                 SpecialsApply2 = pVenueChannel.SpecialsApply2,
                 SpecialsApply3 = pVenueChannel.SpecialsApply3,
                 SpecialsApply4 = pVenueChannel.SpecialsApply4,
-                VenueID = pVenueChannel.VenueID
+                VenueID = pVenueChannel.VenueID,
+                SMSGuest = pVenueChannel.SMSGuest,
+                SMSVenue = pVenueChannel.SMSVenue,
+                EmailGuest = pVenueChannel.EmailGuest,
+                EmailVenue = pVenueChannel.EmailVenue,
+                MobileNo = pVenueChannel.MobileNo,
+                Emails = pVenueChannel.Emails
             };
             oResult.Rates = new List<VenueChannelRatesStruct>();
             if (!SdlUtils.SdlCache.ListIsNullOrEmpty(pVenueChannel.Rates))
