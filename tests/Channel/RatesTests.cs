@@ -105,6 +105,12 @@ namespace Lordalia.Tests.Channel
             Assert.Equal("2", lRule.Value);
             Assert.Equal(new[] { "Saturday", "Sunday" }, lRule.WeekDays.OrderBy(D => D));
             Assert.Equal(lFrom.AddDays(5), lRule.FromDate);
+
+            List<SPMS2CRS.RateRule.Rule> lHeld = ChannelHub.HubStore.Values<SPMS2CRS.RateRule.Rule>("RateRule", VenueID, kAirbnb);
+            Assert.True(Rates.DeActivateRateRules(lHeld.Select(R => R.RateRuleID).ToList(), kRate, VenueID, kAirbnb, kUser));
+            List<SPMS2CRS.RateRule.Rule> lActive = ChannelHub.HubStore.Values<SPMS2CRS.RateRule.Rule>("RateRule", VenueID, kAirbnb).Where(R => R.IsActive).ToList();
+            Assert.Equal(lHeld.Count, lActive.Count);
+            Assert.All(lActive, R => Assert.Equal(0, R.RuleValue));
         }
     }
 }
