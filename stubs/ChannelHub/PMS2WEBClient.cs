@@ -779,12 +779,6 @@ namespace ChannelHub
             HubStore.Save(PUSH, pProperty.VenueID, pProperty.ChannelID, pProperty.ChannelPropertyID, HubStore.NextKey(PUSH), pWhat + ": " + pContent);
         }
 
-        /// <summary>What the hub relayed to the channel for a property (oldest first).</summary>
-        public List<string> GetChannelPushes(int pVenueID, int pChannelID, int pChannelPropertyID)
-        {
-            return HubStore.Values<string>(PUSH, pVenueID, pChannelID, pChannelPropertyID);
-        }
-
         #endregion
 
         #region Reservations
