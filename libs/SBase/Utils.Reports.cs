@@ -25,10 +25,10 @@ namespace SBase
             return isNull(pValue) ? 0 : Convert.ToDecimal(pValue, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>A date read from a query's field: DateTime.MinValue where it is NULL.</summary>
+        /// <summary>A date read from a query's field: SQL Server's least date (SqlDateTime.MinValue, which the reports test for) where it is NULL.</summary>
         public static DateTime SQLObjectGetDateTime(this object pValue)
         {
-            return isNull(pValue) ? DateTime.MinValue : Convert.ToDateTime(pValue, CultureInfo.InvariantCulture);
+            return isNull(pValue) ? System.Data.SqlTypes.SqlDateTime.MinValue.Value : Convert.ToDateTime(pValue, CultureInfo.InvariantCulture);
         }
 
         /// <summary>A flag read from a query's field (bit, number or text): false where it is NULL.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for SQL Server stored procedures: CREATE PROCEDURE becomes a PL/pgSQL function. Each result set that the
+// Stand-in for SQL Server: CASE results of mixed bit and literal, WITH RECURSIVE, and stored procedures. CREATE PROCEDURE becomes a PL/pgSQL function. Each result set that the
 // procedure SELECTs is kept in a temporary table tsql_result_<n> of the session, and the function's one OUT value
 // tsql_results counts them; TSqlCommand reads those tables back as the procedure's result sets.
 using System;
@@ -161,6 +161,47 @@ namespace TSqlStandIn
                 if (lRecursive)
                 {
                     pTokens.Insert(i + 1, new Token(Kind.Word, " RECURSIVE"));
+                }
+            }
+            return pTokens;
+        }
+
+        /// <summary>
+        /// CASE … THEN 1 … ELSE bitColumn END: SQL Server takes the literal 0 or 1 as the other branches' type (bit),
+        /// PostgreSQL wants one type; a bare 0 or 1 result beside a result that is not a literal is written untyped ('1').
+        /// </summary>
+        static List<Token> caseLiterals(List<Token> pTokens)
+        {
+            for (int i = 0; i < pTokens.Count; i++)
+            {
+                if (!pTokens[i].Is("CASE")) continue;
+                List<List<int>> lResults = new List<List<int>>();
+                List<int> lCurrent = null;
+                int lDepth = 0, lCase = 0;
+                for (int j = i + 1; j < pTokens.Count; j++)
+                {
+                    Token t = pTokens[j];
+                    if (t.IsSymbol("(")) lDepth++;
+                    else if (t.IsSymbol(")")) lDepth--;
+                    else if (t.Is("CASE")) lCase++;
+                    else if (t.Is("END") && lCase > 0) { lCase--; if (lCurrent != null) lCurrent.Add(j); continue; }
+                    if (lDepth == 0 && lCase == 0 && (t.Is("WHEN") || t.Is("THEN") || t.Is("ELSE") || t.Is("END")))
+                    {
+                        lCurrent = t.Is("THEN") || t.Is("ELSE") ? new List<int>() : null;
+                        if (lCurrent != null) lResults.Add(lCurrent);
+                        if (t.Is("END")) break;
+                        continue;
+                    }
+                    if (lCurrent != null && t.Kind != Kind.Space) lCurrent.Add(j);
+                }
+                Func<List<int>, bool> lBit = R => R.Count == 1 && pTokens[R[0]].Kind == Kind.Number && (pTokens[R[0]].Value == "0" || pTokens[R[0]].Value == "1");
+                Func<List<int>, bool> lNull = R => R.Count == 1 && pTokens[R[0]].Is("NULL");
+                if (lResults.Any(lBit) && lResults.Any(R => !lBit(R) && !lNull(R)))
+                {
+                    foreach (List<int> lResult in lResults.Where(lBit))
+                    {
+                        pTokens[lResult[0]] = new Token(Kind.Text, "'" + pTokens[lResult[0]].Value + "'");
+                    }
                 }
             }
             return pTokens;

@@ -101,5 +101,55 @@ namespace Lordalia.Tests.Reports2
             List<string[]> lSheet = Sheet.Rows(new ExportStockPlanner().GenerateStockPlanner(0, lList));
             Assert.Equal(7m, Sheet.Number(lSheet, "Lager", 7));
         }
+
+        [Fact]
+        public void UnprocessedSalesListTheStockSoldBetweenTwoStockCloses()
+        {
+            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, ProductTypeType, IsMiniBar) VALUES (9300, 'Bar 9300', 3, 0)");
+            product(9307, "Cider");
+            Db.Execute("INSERT INTO SdClosingStockList (ClosingStockListID, CloseDate) VALUES (9307, '2033-06-01'), (9308, '2033-06-30')");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, ProductID, CategoryID, Quantity, UnitPrice, Amount, StockUpdated, DateCreated) " +
+                       "VALUES (930701, 9307, 9307, 9300, 3, 20, 60, 0, '2033-06-10')");
+
+            UnProcessedSales.CloseDetails lCloses = new UnProcessedSales.CloseDetails() { FirstStockCloseID = 9307, LastStockCloseID = 9308 };
+            List<string[]> lSheet = Sheet.Rows(new UnProcessedSales(lCloses).GetBytes());
+
+            Assert.Equal(new[] { "9307", "", "Cider", "Cider desc", "Bar 9300", "20", "3", "60" }, Sheet.Row(lSheet, "Cider"));
+        }
+
+        [Fact]
+        public void GrvComparisonShowsThePriceChangeSinceTheLastGrv()
+        {
+            product(9309, "Flour");
+            Db.Execute("INSERT INTO SdAccounts (AccountID, Name, AccountTypeID) VALUES (9309, 'Mill Co', 3)");
+            Db.Execute("INSERT INTO SdlGoodsReceivedHeader (OrderNumber, DateTimeReceived, SupplierID) VALUES ('GRV9309A', '2033-07-01', 9309), ('GRV9309B', '2033-07-15', 9309)");
+            Db.Execute("INSERT INTO SdlGoodsReceivedDetail (OrderNumber, ProductID, UnitPrice, NumUnitsReceived, NumUnitsReturned) VALUES ('GRV9309A', 9309, 40, 10, 0), ('GRV9309B', 9309, 50, 10, 0)");
+            SdlCache.ResetAll();
+
+            List<string[]> lSheet = Sheet.Rows(new TorteBex.SystemReports.GRVComparison().GRVCompareReport("GRV9309B", new DateTime(2033, 7, 15), "Mill Co", true));
+
+            string[] lRow = Sheet.Row(lSheet, "Flour");
+            Assert.Contains("50", lRow);
+            Assert.Contains("40", lRow);
+            Assert.Contains("10", lRow);
+            Assert.Contains("GRV9309A", lRow);
+        }
+
+        [Fact]
+        public void DailyPrepSheetShowsTheStockSoldPerStorageArea()
+        {
+            product(9310, "Chips");
+            Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) VALUES (9310, 'Kitchen 9310', 1)");
+            Db.Execute("INSERT INTO SdStockOnHand (ProductID, StorageAreaID, Quantity) VALUES (9310, 9310, 12)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, ProductID, StorageAreaID, Quantity, Amount, StockUpdated, DateEffective) VALUES (931001, 1, 9310, 9310, 5, 75, 0, '2033-08-02 12:00')");
+            SdlCache.ResetAll();
+
+            List<string[]> lSheet = Sheet.Rows(new DailyPrepSheet().DailyPrepSheetReport(new DateTime(2033, 8, 2), new DateTime(2033, 8, 2, 23, 59, 59)));
+
+            Assert.NotNull(Sheet.Row(lSheet, "Kitchen 9310"));
+            string[] lRow = Sheet.Row(lSheet, "Chips");
+            Assert.Contains("5", lRow);
+            Assert.Contains("12", lRow);
+        }
     }
 }
