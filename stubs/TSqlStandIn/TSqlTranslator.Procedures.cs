@@ -1,4 +1,5 @@
-// Stand-in for SQL Server: CASE results of mixed bit and literal, WITH RECURSIVE, and stored procedures. CREATE PROCEDURE becomes a PL/pgSQL function. Each result set that the
+// Stand-in for SQL Server: CASE results of mixed bit and literal, WITH RECURSIVE, #temp tables, statements run
+// together without semicolons, and stored procedures. CREATE PROCEDURE becomes a PL/pgSQL function. Each result set that the
 // procedure SELECTs is kept in a temporary table tsql_result_<n> of the session, and the function's one OUT value
 // tsql_results counts them; TSqlCommand reads those tables back as the procedure's result sets.
 using System;
@@ -203,6 +204,56 @@ namespace TSqlStandIn
                         pTokens[lResult[0]] = new Token(Kind.Text, "'" + pTokens[lResult[0]].Value + "'");
                     }
                 }
+            }
+            return pTokens;
+        }
+
+        /// <summary>
+        /// T-SQL runs SELECT … FROM … SELECT … DROP … as separate statements without semicolons: within a batch that
+        /// SELECTs, each further top-level SELECT, DROP, INSERT, UPDATE or DELETE (not after UNION, ALL, EXCEPT,
+        /// INTERSECT) begins a new statement.
+        /// </summary>
+        static List<Token> splitSelects(List<Token> pTokens)
+        {
+            int lDepth = 0;
+            bool lSelecting = false;
+            for (int i = 0; i < pTokens.Count; i++)
+            {
+                Token t = pTokens[i];
+                if (t.IsSymbol("(")) { lDepth++; continue; }
+                if (t.IsSymbol(")")) { lDepth--; continue; }
+                if (lDepth != 0) continue;
+                if (t.IsSymbol(";")) { lSelecting = false; continue; }
+                if (t.Kind != Kind.Word) continue;
+                int p = previous(pTokens, i);
+                bool lFirst = p < 0 || pTokens[p].IsSymbol(";");
+                if (lFirst)
+                {
+                    lSelecting = t.Is("SELECT");
+                    continue;
+                }
+                if (lSelecting && (t.Is("SELECT") || t.Is("DROP") || t.Is("INSERT") || t.Is("UPDATE") || t.Is("DELETE"))
+                    && !(pTokens[p].Is("UNION") || pTokens[p].Is("ALL") || pTokens[p].Is("EXCEPT") || pTokens[p].Is("INTERSECT")))
+                {
+                    pTokens.Insert(i, new Token(Kind.Symbol, ";"));
+                    i++;
+                    lSelecting = t.Is("SELECT");
+                }
+            }
+            return pTokens;
+        }
+
+        /// <summary>#name, a temporary table of the session: SELECT … INTO #name makes it (TEMP), the rest name it.</summary>
+        static List<Token> tempTables(List<Token> pTokens)
+        {
+            for (int i = 0; i < pTokens.Count; i++)
+            {
+                Token t = pTokens[i];
+                if (t.Kind != Kind.Word || !t.Value.StartsWith("#") || t.Value.StartsWith("##") || t.Value.Length < 2) continue;
+                string lName = "tsql_temp_" + t.Value.Substring(1);
+                int p = previous(pTokens, i);
+                bool lCreated = p >= 0 && pTokens[p].Is("INTO") && !(previous(pTokens, p) >= 0 && pTokens[previous(pTokens, p)].Is("INSERT"));
+                pTokens[i] = new Token(Kind.Word, (lCreated ? "TEMP " : "") + lName);
             }
             return pTokens;
         }

@@ -43,7 +43,7 @@ namespace TSqlStandIn
         public static string Translate(string pSql, NpgsqlParameterCollection pParameters)
         {
             List<Token> lTokens = rewrite(tokenize(pSql));
-            lTokens = caseLiterals(recursiveWith(limitTops(lTokens)));
+            lTokens = tempTables(splitSelects(caseLiterals(recursiveWith(limitTops(lTokens)))));
             if (isCreateProcedure(lTokens))
             {
                 return createProcedure(lTokens);

@@ -25,5 +25,29 @@ namespace Lordalia.Tests.Reports2
             Assert.Contains("Patron Pat", lRow);
             Assert.Equal(230m, Sheet.Number(lSheet, "Totals", 10));
         }
+
+        [Fact]
+        public void HistoryAndForecastCountsTheRoomsSoldAndTheirRevenue()
+        {
+            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, ProductTypeType, IsGhostRoom, MaxPax, Is24Hours) VALUES (9501, 'Suite 9501', 0, 0, 2, 1)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive) VALUES (9501, 'S1', 'Suite one', 9501, 1), (9502, 'S2', 'Suite two', 9501, 1)");
+            Db.Execute("INSERT INTO SdReservations (ReservationID, ProductID, ContactID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, ReservationStatusID, ReservationTypeID, IsActive, IsConference, IsConfRoom, NoShow) " +
+                       "VALUES (9501, 9501, 9103, '2034-02-01', '2034-02-03', 2, 1, 0, 0, 1, 0, 1, 0, 0, 0)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, TransferedFrom_ReservationID, ContactID, ProductID, Amount, Tax1, DateEffective) " +
+                       "VALUES (950101, 9501, 9501, 9103, 9501, 115, 15, '2034-02-01'), (950102, 9501, 9501, 9103, 9501, 115, 15, '2034-02-02')");
+            SdlCache.ResetAll();
+
+            List<string[]> lSheet = Sheet.Rows(new RoomTypeHistoryForecast().RoomTypeHistoryForecastReport(new DateTime(2034, 2, 1), new DateTime(2034, 2, 3), 9501, false, false));
+
+            string[] lNight = Sheet.Row(lSheet, "2034-02-01 00:00");
+            Assert.Equal(new[] { "1", "0", "2", "1" }, new[] { lNight[1], lNight[2], lNight[3], lNight[4] });
+            Assert.Equal(115m, Sheet.Number(lSheet, "2034-02-01 00:00", 11));
+            Assert.Equal(100m, Sheet.Number(lSheet, "2034-02-01 00:00", 12));
+            Assert.Equal(3m, Sheet.Number(lSheet, "2034-02-02 00:00", 17));
+
+            List<string[]> lByRoom = Sheet.Rows(new IncomeAnalByRoom().IncomeAnalByRoomReport(new DateTime(2034, 2, 1), true, true, false, false));
+            Assert.Equal(200m, Sheet.Number(lByRoom, "Accommodation", 2));
+            Assert.NotNull(Sheet.Row(lByRoom, "6 Beds Booked"));
+        }
     }
 }
