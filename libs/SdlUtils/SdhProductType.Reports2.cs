@@ -8,10 +8,6 @@ namespace SdlUtils
     {
         DataRow mReportRow;
 
-        /// <summary>What kind of type it is (SdlUtils.Enums.ProductTypeTypes).</summary>
-        public int ProductTypeType { get { return SdlData.GetInt(reportRow(), "ProductTypeType"); } }
-        public int MaxPax { get { return SdlData.GetInt(reportRow(), "MaxPax"); } }
-        public bool Is24Hours { get { return SdlData.GetBool(reportRow(), "Is24Hours"); } }
         public bool IsGhostRoom { get { return SdlData.GetBool(reportRow(), "IsGhostRoom"); } }
         public bool IsConference { get { return SdlData.GetBool(reportRow(), "IsConference"); } }
         public bool IsConferenceRoom { get { return SdlData.GetBool(reportRow(), "IsConferenceRoom"); } }

@@ -11,17 +11,6 @@ namespace SdlUtils
     /// <summary>The cache's products, stock measures, storage areas and users (reports II).</summary>
     public partial class SdlCache
     {
-        #region Products
-
-        /// <summary>The most guests that a room of the type sleeps; 0 for an unknown type.</summary>
-        public static int GetMaxPax(int pProductTypeID)
-        {
-            SdhProductType lType = GetProductType(pProductTypeID);
-            return lType == null ? 0 : lType.MaxPax;
-        }
-
-        #endregion
-
         #region Stock measures
 
         /// <summary>How the product is measured.</summary>
