@@ -1,4 +1,5 @@
-// Stand-in for SQL Server stored procedures: CREATE PROCEDURE becomes a PL/pgSQL function. Each result set that the
+// Stand-in for SQL Server: CASE results of mixed bit and literal, WITH RECURSIVE, #temp tables, statements run
+// together without semicolons, and stored procedures. CREATE PROCEDURE becomes a PL/pgSQL function. Each result set that the
 // procedure SELECTs is kept in a temporary table tsql_result_<n> of the session, and the function's one OUT value
 // tsql_results counts them; TSqlCommand reads those tables back as the procedure's result sets.
 using System;
@@ -162,6 +163,97 @@ namespace TSqlStandIn
                 {
                     pTokens.Insert(i + 1, new Token(Kind.Word, " RECURSIVE"));
                 }
+            }
+            return pTokens;
+        }
+
+        /// <summary>
+        /// CASE … THEN 1 … ELSE bitColumn END: SQL Server takes the literal 0 or 1 as the other branches' type (bit),
+        /// PostgreSQL wants one type; a bare 0 or 1 result beside a result that is not a literal is written untyped ('1').
+        /// </summary>
+        static List<Token> caseLiterals(List<Token> pTokens)
+        {
+            for (int i = 0; i < pTokens.Count; i++)
+            {
+                if (!pTokens[i].Is("CASE")) continue;
+                List<List<int>> lResults = new List<List<int>>();
+                List<int> lCurrent = null;
+                int lDepth = 0, lCase = 0;
+                for (int j = i + 1; j < pTokens.Count; j++)
+                {
+                    Token t = pTokens[j];
+                    if (t.IsSymbol("(")) lDepth++;
+                    else if (t.IsSymbol(")")) lDepth--;
+                    else if (t.Is("CASE")) lCase++;
+                    else if (t.Is("END") && lCase > 0) { lCase--; if (lCurrent != null) lCurrent.Add(j); continue; }
+                    if (lDepth == 0 && lCase == 0 && (t.Is("WHEN") || t.Is("THEN") || t.Is("ELSE") || t.Is("END")))
+                    {
+                        lCurrent = t.Is("THEN") || t.Is("ELSE") ? new List<int>() : null;
+                        if (lCurrent != null) lResults.Add(lCurrent);
+                        if (t.Is("END")) break;
+                        continue;
+                    }
+                    if (lCurrent != null && t.Kind != Kind.Space) lCurrent.Add(j);
+                }
+                Func<List<int>, bool> lBit = R => R.Count == 1 && pTokens[R[0]].Kind == Kind.Number && (pTokens[R[0]].Value == "0" || pTokens[R[0]].Value == "1");
+                Func<List<int>, bool> lNull = R => R.Count == 1 && pTokens[R[0]].Is("NULL");
+                if (lResults.Any(lBit) && lResults.Any(R => !lBit(R) && !lNull(R)))
+                {
+                    foreach (List<int> lResult in lResults.Where(lBit))
+                    {
+                        pTokens[lResult[0]] = new Token(Kind.Text, "'" + pTokens[lResult[0]].Value + "'");
+                    }
+                }
+            }
+            return pTokens;
+        }
+
+        /// <summary>
+        /// T-SQL runs SELECT … FROM … SELECT … DROP … as separate statements without semicolons: within a batch that
+        /// SELECTs, each further top-level SELECT, DROP, INSERT, UPDATE or DELETE (not after UNION, ALL, EXCEPT,
+        /// INTERSECT) begins a new statement.
+        /// </summary>
+        static List<Token> splitSelects(List<Token> pTokens)
+        {
+            int lDepth = 0;
+            bool lSelecting = false;
+            for (int i = 0; i < pTokens.Count; i++)
+            {
+                Token t = pTokens[i];
+                if (t.IsSymbol("(")) { lDepth++; continue; }
+                if (t.IsSymbol(")")) { lDepth--; continue; }
+                if (lDepth != 0) continue;
+                if (t.IsSymbol(";")) { lSelecting = false; continue; }
+                if (t.Kind != Kind.Word) continue;
+                int p = previous(pTokens, i);
+                bool lFirst = p < 0 || pTokens[p].IsSymbol(";");
+                if (lFirst)
+                {
+                    lSelecting = t.Is("SELECT");
+                    continue;
+                }
+                if (lSelecting && (t.Is("SELECT") || t.Is("DROP") || t.Is("INSERT") || t.Is("UPDATE") || t.Is("DELETE"))
+                    && !(pTokens[p].Is("UNION") || pTokens[p].Is("ALL") || pTokens[p].Is("EXCEPT") || pTokens[p].Is("INTERSECT")))
+                {
+                    pTokens.Insert(i, new Token(Kind.Symbol, ";"));
+                    i++;
+                    lSelecting = t.Is("SELECT");
+                }
+            }
+            return pTokens;
+        }
+
+        /// <summary>#name, a temporary table of the session: SELECT … INTO #name makes it (TEMP), the rest name it.</summary>
+        static List<Token> tempTables(List<Token> pTokens)
+        {
+            for (int i = 0; i < pTokens.Count; i++)
+            {
+                Token t = pTokens[i];
+                if (t.Kind != Kind.Word || !t.Value.StartsWith("#") || t.Value.StartsWith("##") || t.Value.Length < 2) continue;
+                string lName = "tsql_temp_" + t.Value.Substring(1);
+                int p = previous(pTokens, i);
+                bool lCreated = p >= 0 && pTokens[p].Is("INTO") && !(previous(pTokens, p) >= 0 && pTokens[previous(pTokens, p)].Is("INSERT"));
+                pTokens[i] = new Token(Kind.Word, (lCreated ? "TEMP " : "") + lName);
             }
             return pTokens;
         }
