@@ -50,16 +50,21 @@ namespace SdlUtils
         /// <summary>The cached item under pKey, loaded by pLoader when it is not held.</summary>
         static T getItem<T>(string pKey, Func<T> pLoader)
         {
+            object lItem;
             lock (mItems)
             {
-                object lItem;
-                if (!mItems.TryGetValue(pKey, out lItem))
+                if (mItems.TryGetValue(pKey, out lItem))
                 {
-                    lItem = pLoader();
-                    mItems[pKey] = lItem;
+                    return (T)lItem;
                 }
-                return (T)lItem;
             }
+            // loaded outside the lock: a loader that waits on the database must not hold up the other requests
+            lItem = pLoader();
+            lock (mItems)
+            {
+                mItems[pKey] = lItem;
+            }
+            return (T)lItem;
         }
     }
 }
