@@ -10,7 +10,7 @@ using SBase;
 namespace TorteBex.ReportConverter
 {
     /// <summary>Turns a report's Excel sheet into a Report, and a Report into the bytes of an Excel file.</summary>
-    public static class Converter
+    public static partial class Converter
     {
         public static Report ConvertFromExcel(ClosedXML pExcel, string pTitle, List<string> pDescription, DateTime pStartDate, DateTime pEndDate)
         {

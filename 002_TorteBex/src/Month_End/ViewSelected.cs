@@ -285,22 +285,22 @@ namespace TorteBex.Month_End
                         this.getReversals();
                     }
                 }
-                else if (pMonthEndFilter == (int)Enums.ReportingFilter.SalesCharges)
+                else if (pMonthEndFilter == (int)SdlUtils.Enums.ReportingFilter.SalesCharges)
                 {
                     this.mRow++;
                     this.getCharges(lInclReversals);
                 }
-                else if (pMonthEndFilter == (int)Enums.ReportingFilter.Levies)
+                else if (pMonthEndFilter == (int)SdlUtils.Enums.ReportingFilter.Levies)
                 {
                     this.mRow++;
                     this.getLevies(lInclReversals);
                 }
-                else if (pMonthEndFilter == (int)Enums.ReportingFilter.Expenses)
+                else if (pMonthEndFilter == (int)SdlUtils.Enums.ReportingFilter.Expenses)
                 {
                     this.mRow++;
                     this.getExpenses(lInclReversals);
                 }
-                else if (pMonthEndFilter == (int)Enums.ReportingFilter.Payments)
+                else if (pMonthEndFilter == (int)SdlUtils.Enums.ReportingFilter.Payments)
                 {
                     this.mRow++;
                     this.getPayments(false, lInclReversals);
@@ -308,7 +308,7 @@ namespace TorteBex.Month_End
                     this.mRow++;
                     this.getPayments(true, lInclReversals);
                 }
-                else if (pMonthEndFilter == (int)Enums.ReportingFilter.Corrections)
+                else if (pMonthEndFilter == (int)SdlUtils.Enums.ReportingFilter.Corrections)
                 {
                     this.mRow++;
                     this.getReversals();
@@ -992,7 +992,7 @@ namespace TorteBex.Month_End
                     {
                         lSQL.Append(this.mExport.GetExpensesSQLWhere());
                     }
-                    lSQL.Append(" AND ((SdTransactions.ExpenseTypeID = " + ((int)Enums.ExpenseTypes.EventDeposit).ToString() + ") OR (SdTransactions.ExpenseTypeID = " + ((int)Enums.ExpenseTypes.EventCharge).ToString() + ") OR (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + ")))");
+                    lSQL.Append(" AND ((SdTransactions.ExpenseTypeID = " + ((int)SdlUtils.Enums.ExpenseTypes.EventDeposit).ToString() + ") OR (SdTransactions.ExpenseTypeID = " + ((int)SdlUtils.Enums.ExpenseTypes.EventCharge).ToString() + ") OR (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + ")))");
                     lSQL.Append(" GROUP BY SdlGLCodes.GLAccount,SdlGLCodes.GLAccountDescription");
                     lSQL.Append(",Tax1Perc,Tax2Perc,Tax3Perc,Tax4Perc,Tax5Perc");
                     lSQL.Append(", SdTransactions.Reversed_MonthEndID");			
@@ -1019,7 +1019,7 @@ namespace TorteBex.Month_End
                     {
                         lSQL.Append(this.mExport.GetExpensesSQLWhere());
                     }
-                    lSQL.Append(" AND ((SdTransactions.ExpenseTypeID = " + ((int)Enums.ExpenseTypes.EventDeposit).ToString() + ") OR (SdTransactions.ExpenseTypeID = " + ((int)Enums.ExpenseTypes.EventCharge).ToString() + ") OR (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + ")))");
+                    lSQL.Append(" AND ((SdTransactions.ExpenseTypeID = " + ((int)SdlUtils.Enums.ExpenseTypes.EventDeposit).ToString() + ") OR (SdTransactions.ExpenseTypeID = " + ((int)SdlUtils.Enums.ExpenseTypes.EventCharge).ToString() + ") OR (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + ")))");
                     lSQL.Append(" ORDER BY SdTransactions.ExpenseTypeID");
                 }
 
@@ -1208,13 +1208,13 @@ namespace TorteBex.Month_End
                     string lInvoiceSQL = "";
                     if (pIsSupplierPayment)
                     {
-                        lExpensesSQL = " AND  ((SdTransactions.PaymentTypeID = " + ((int)Enums.PaymentTypes.Supplier).ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NULL))";
+                        lExpensesSQL = " AND  ((SdTransactions.PaymentTypeID = " + ((int)SdlUtils.Enums.PaymentTypes.Supplier).ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NULL))";
                     }
                     else
                     {
-                        lExpensesSQL = " AND  ((SdTransactions.PaymentTypeID <> " + ((int)Enums.PaymentTypes.Supplier).ToString() + ") OR ((SdTransactions.PaymentTypeID = " + ((int)Enums.PaymentTypes.Supplier).ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NOT NULL)))";
+                        lExpensesSQL = " AND  ((SdTransactions.PaymentTypeID <> " + ((int)SdlUtils.Enums.PaymentTypes.Supplier).ToString() + ") OR ((SdTransactions.PaymentTypeID = " + ((int)SdlUtils.Enums.PaymentTypes.Supplier).ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NOT NULL)))";
 
-                        lInvoiceSQL = " AND (SdTransactions.ExpenseTypeID <> " + ((int)Enums.ExpenseTypes.EventDeposit).ToString() + ") AND (SdTransactions.ExpenseTypeID <> " + ((int)Enums.ExpenseTypes.EventCharge).ToString() + ") AND (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + "))";
+                        lInvoiceSQL = " AND (SdTransactions.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypes.EventDeposit).ToString() + ") AND (SdTransactions.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypes.EventCharge).ToString() + ") AND (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + "))";
 
                         lAdditionalSQL = " OR ((" + this.mExport.GetExpensesSQLWhere().Replace("WHERE", string.Empty) + ")" + lInvoiceSQL + ")";
                     }
@@ -1251,13 +1251,13 @@ namespace TorteBex.Month_End
 
                     if (pIsSupplierPayment)
                     {
-                        lExpensesSQL = " AND  ((SdTransactions.PaymentTypeID = " + ((int)Enums.PaymentTypes.Supplier).ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NULL))";
+                        lExpensesSQL = " AND  ((SdTransactions.PaymentTypeID = " + ((int)SdlUtils.Enums.PaymentTypes.Supplier).ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NULL))";
                     }
                     else
                     {
-                        lAdditionalSQL = " OR ((" + this.mExport.GetExpensesSQLWhere().Replace("WHERE", string.Empty) + ") AND (SdTransactions.ExpenseTypeID <> " + ((int)Enums.ExpenseTypes.EventDeposit).ToString() + ") AND (SdTransactions.ExpenseTypeID <> " + ((int)Enums.ExpenseTypes.EventCharge).ToString() + ") AND (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ")))";
+                        lAdditionalSQL = " OR ((" + this.mExport.GetExpensesSQLWhere().Replace("WHERE", string.Empty) + ") AND (SdTransactions.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypes.EventDeposit).ToString() + ") AND (SdTransactions.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypes.EventCharge).ToString() + ") AND (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ")))";
 
-                        lExpensesSQL = " AND  ((SdTransactions.PaymentTypeID <> " + ((int)Enums.PaymentTypes.Supplier).ToString() + ") OR ((SdTransactions.PaymentTypeID = " + ((int)Enums.PaymentTypes.Supplier).ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NOT NULL)))";
+                        lExpensesSQL = " AND  ((SdTransactions.PaymentTypeID <> " + ((int)SdlUtils.Enums.PaymentTypes.Supplier).ToString() + ") OR ((SdTransactions.PaymentTypeID = " + ((int)SdlUtils.Enums.PaymentTypes.Supplier).ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NOT NULL)))";
                     }
                     if (pInclReversals)
                     {

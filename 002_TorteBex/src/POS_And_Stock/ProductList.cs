@@ -113,7 +113,7 @@ namespace TorteBex.POS_And_Stock
 
             foreach (SdlUtils.Structs.ProductsList i in item)
             {
-                if ((SdlUtils.SdhProducts.GetProductTypesType(SdlCache.GetProductTypeID(i.ProductID)) == Enums.ProductTypeTypes.Inventoried))
+                if ((SdlUtils.SdhProducts.GetProductTypesType(SdlCache.GetProductTypeID(i.ProductID)) == SdlUtils.Enums.ProductTypeTypes.Inventoried))
                 {
                     mExcelView.setCellValue(mRow, 1, i.Name);
                     mExcelView.setCellValue(mRow, 2, i.Description);

@@ -31,6 +31,7 @@ namespace SdlUtils.Enums
     {
         Cash = 1,
         CreditCard = 2,
+        Supplier = 8,
         Payout = 9
     }
 

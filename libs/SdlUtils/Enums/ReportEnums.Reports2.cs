@@ -1,0 +1,29 @@
+namespace SdlUtils.Enums
+{
+    /// <summary>What a month-end report shows (0: everything).</summary>
+    public enum ReportingFilter
+    {
+        All = 0,
+        SalesCharges = 1,
+        Levies = 2,
+        Expenses = 3,
+        Payments = 4,
+        Corrections = 5
+    }
+
+    /// <summary>The expense types that the program keeps for events (SdlExpenseTypes.ExpenseTypeID).</summary>
+    public enum ExpenseTypes
+    {
+        EventDeposit = 11,
+        EventCharge = 12
+    }
+}
+
+namespace SdlUtils
+{
+    /// <summary>The product types whose products are stocked and sold: products, services and raw materials.</summary>
+    public enum ProductType
+    {
+        ProductsServicesRawMaterials = (int)Enums.ProductTypeTypes.Inventoried
+    }
+}
