@@ -76,5 +76,25 @@ namespace Lordalia.Tests.Reports2
             List<string[]> lSheet = Sheet.Rows(new MonthEndBalances().GetMonthEndBalanceReport(new DateTime(2040, 1, 1), new DateTime(2040, 2, 1)));
             Assert.Equal(0m, Sheet.Number(lSheet, "Total", 11));
         }
+
+        [Fact]
+        public void DebtorsMovementAndViewSelectedShowTheFolioOfTheMonthEnd()
+        {
+            Db.Execute("INSERT INTO SdlMonthEnds (MonthEndID, MonthEndDate, OpenBalance) VALUES (9105, '2032-09-30 23:59:59', 500)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, IsActive) VALUES (9105, 'Dinner', 'Set menu', 1)");
+            Db.Execute("INSERT INTO SdlGLCodes (GLAccount, GLAccountDescription, ProductID) VALUES ('1100/000', 'Food sales', 9105)");
+            Db.Execute("INSERT INTO SdReservations (ReservationID, ContactID, ProductID, DateArrival, DateDepart, IsActive) VALUES (9105, 9105, 9105, '2032-09-10', '2032-09-12', 1)");
+            Db.Execute("INSERT INTO SdContacts (ContactID, Firstname, Lastname) VALUES (9105, 'Bea', 'Brown')");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, MonthEndID, ReservationID, ProductID, Amount, Tax1, Tax1Perc, DateEffective, DateCreated) VALUES (910501, 9105, 9105, 9105, 230, 30, 15, '2032-09-10', '2032-09-10')");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, MonthEndID, ReservationID, PaymentTypeID, Amount, DateEffective, DateCreated) VALUES (910502, 9105, 9105, 1, -200, '2032-09-11', '2032-09-11')");
+            SdlCache.ResetAll();
+
+            List<string[]> lMovement = Sheet.Rows(new DebtorMonthlyMovement().GetMonthEndMovementReport(9105));
+            List<string[]> lPosted = Sheet.Rows(new ViewSelected().ViewSelectedReport(9105, true, false, 0, false));
+
+            Assert.Equal(30m, Sheet.Number(lMovement, "Brown", 13));
+            Assert.Equal(230m, Sheet.Number(lPosted, "1100/000", 6));
+            Assert.Equal(230m, Sheet.Number(lPosted, "Total Sales (Charges)", 6));
+        }
     }
 }

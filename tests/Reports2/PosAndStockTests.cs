@@ -151,5 +151,58 @@ namespace Lordalia.Tests.Reports2
             Assert.Contains("5", lRow);
             Assert.Contains("12", lRow);
         }
+
+        [Fact]
+        public void ProductListAndStockTakeListShowTheInventoriedProducts()
+        {
+            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, ProductTypeType) VALUES (9311, 'Cellar 9311', 3)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsStockItem, Purchase, MeasurementTypeID, SalesQuantity, BarCode) " +
+                       "VALUES (9311, 'Merlot', 'Merlot 750ml', 9311, 1, 1, 1, 1, 1, 750, '600123')");
+            Db.Execute("INSERT INTO SdlStockSchedule (ScheduleID, StockListCreatedDateTime, StorageAreaID) VALUES (9311, '2033-09-01', 1)");
+            Db.Execute("INSERT INTO SdlStockTake (ScheduleID, ProductID, ProductTypeID, StorageAreaID) VALUES (9311, 9311, 9311, 1)");
+            SdlCache.ResetAll();
+
+            List<string[]> lList = Sheet.Rows(new ProductList().ProductListReport(false, false, 9311, -1));
+            StockTakeList lTakeList = new StockTakeList();
+            lTakeList.GenerateExcel(9311, 1, StockTakeList.OrderByType.Product);
+            List<string[]> lCountSheet = Sheet.Rows(lTakeList.GetBytes());
+
+            string[] lRow = Sheet.Row(lList, "Merlot");
+            Assert.Equal(new[] { "Merlot 750ml", "Cellar 9311" }, new[] { lRow[1], lRow[2] });
+            Assert.Contains("750ml", lRow);
+            Assert.Contains("\"600123\"", Sheet.Row(lCountSheet, "Merlot"));
+        }
+
+        [Fact]
+        public void GoodsReceivedShowsTheGrvAndItsLines()
+        {
+            product(9312, "Sugar");
+            Db.Execute("INSERT INTO SdAccounts (AccountID, Name, AccountTypeID) VALUES (9312, 'Sweet Co', 3)");
+            Db.Execute("INSERT INTO SdlGoodsReceivedHeader (OrderNumber, DateTimeReceived, InvoiceNumber, InvoiceAmount, DiscountAmount, DeliveryCost, SupplierID, StorageAreaID, ReceivingUserID) " +
+                       "VALUES ('GRV9312', '2033-10-02 09:00', 'INV9312', 230, 0, 0, 9312, 1, 0)");
+            Db.Execute("INSERT INTO SdlGoodsReceivedDetail (OrderNumber, ProductID, UnitPrice, NumUnitsReceived, TotUnitsReceived, NumUnitsReturned, TaxPerc) VALUES ('GRV9312', 9312, 20, 10, 10, 0, 15)");
+
+            List<string[]> lSheet = Sheet.Rows(new GoodsReceived().GoodsReceivedReport(new DateTime(2033, 10, 1), new DateTime(2033, 10, 31), true, false, 0));
+
+            Assert.NotNull(Sheet.Row(lSheet, "GRV9312"));
+            string[] lLine = Sheet.Row(lSheet, "Sugar");
+            Assert.Equal("10.0000 x Units", lLine[1]);
+            Assert.Contains("200", lLine);
+        }
+
+        [Fact]
+        public void IncomeAnalysisByCategoryShowsTheProductSales()
+        {
+            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, ProductTypeType) VALUES (9313, 'Kitchen 9313', 3)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsStockItem, IsTaxable) VALUES (9313, 'Pasta', 'Pasta dish', 9313, 1, 1, 1, 1)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ProductID, CategoryID, Quantity, UnitPrice, Amount, Tax1, CostPrice, DateEffective, StorageAreaID, StockUpdated) " +
+                       "VALUES (931301, 9313, 9313, 2, 115, 230, 30, 40, '2033-11-05', 1, 1)");
+            SdlCache.ResetAll();
+
+            List<string[]> lSheet = Sheet.Rows(new IncomeAnalByCategory().IncomeAnalByCategoryReport(new DateTime(2033, 11, 1), new DateTime(2033, 11, 30)));
+
+            string[] lRow = Sheet.Row(lSheet, "Pasta");
+            Assert.Contains("230", lRow);
+        }
     }
 }
