@@ -13,12 +13,12 @@ namespace TorteBex.Other
             mBuilder = new ReportBuilder();
         }
 
-        public ReportConverter.Report GetEmployeeReport(int pUserID, List<int> pSecurities)
+        public Report GetEmployeeReport(int pUserID, List<int> pSecurities)
         {
             List<string> mHeaders = new List<string>();
             mHeaders.Add("Security settings for employee : " + SdlCache.UserDisplayName(pUserID));
 
-            ReportConverter.Report mReport = new ReportConverter.Report("Employee Security", new List<string>(), mHeaders, DateTime.Now, DateTime.Now, false);
+            Report mReport = new Report("Employee Security", new List<string>(), mHeaders, DateTime.Now, DateTime.Now, false);
 
             Report.Section mSection = mBuilder.NewSection();
             mSection.Columns.Add(mBuilder.NewColumn("Allow", true, false, "", "", 0, 0, 0, 0, ReportBuilder.HorizontalAlignment.left));

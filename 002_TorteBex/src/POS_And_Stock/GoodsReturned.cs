@@ -80,7 +80,7 @@ namespace TorteBex.POS_And_Stock
                 int counter = 0;
                 lastRecord = tblTown.Rows[0];
                 List<SdhCurrency> TorteBexCurrencies = null;
-                List<CurrencyCodes.CurrencyCode> TorteBexCurrencyCodes = null;
+                List<SdlCurrencyCodes.CurrencyCode> TorteBexCurrencyCodes = null;
                 foreach (DataRow dr in tblTown.Rows)
                 {
                     if (Convert.ToInt32(dr[9]) > 0)
@@ -278,7 +278,7 @@ namespace TorteBex.POS_And_Stock
             #endregion
             return Converter.ConvertFromExcel(excelView, headertitle, Notes, pStartDate, pEndDate); 
         }
-        private string getCurrencySymbol(ref List<SdhCurrency> pCurrencies, ref List<CurrencyCodes.CurrencyCode> pCodes, int pCurrencyNumber)
+        private string getCurrencySymbol(ref List<SdhCurrency> pCurrencies, ref List<SdlCurrencyCodes.CurrencyCode> pCodes, int pCurrencyNumber)
         {
             if (pCurrencies == null)
             {
@@ -297,9 +297,9 @@ namespace TorteBex.POS_And_Stock
             pCodes = SdlCache.CurrencyCodes.CurrCodes;
             for (int i = 0; i < pCodes.Count; i++)
             {
-                if (pCodes[i].Number == pCurrencyNumber)
+                if (pCodes[i].mNumber == pCurrencyNumber)
                 {
-                    return pCodes[i].Symbol;
+                    return pCodes[i].mSymbol;
                 }
             }
             return string.Empty;

@@ -7,7 +7,7 @@ namespace TorteBex.POS_And_Stock {
     using SBase;
     using TorteBex.ReportConverter;
     using SdlUtils.Structs;
-    using CurrencyCodes;
+    //using CurrencyCodes;
     public class IncomeAnalysis {
         private ClosedXML excelView;
         private int col;

@@ -1,5 +1,5 @@
 using SdlUtils;
-using SdlUtils.Helpers;
+//using SdlUtils.Helpers;
 using SdlUtils.Structs;
 using System;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ namespace TorteBex.POS_And_Stock
             public decimal Expenses;
         }
 
-        private DatabaseHandlers.ClosedXML excelView;
+        private ClosedXML excelView;
         private int mRow;
         private int mCol;
 
@@ -36,7 +36,7 @@ namespace TorteBex.POS_And_Stock
             pDescription.Add("It also displays the sales, expenses and payments on the tables by creation date of the transactions which fall within the user selected period.");
             pDescription.Add("This report excludes deleted tables.");
 
-            excelView = new DatabaseHandlers.ClosedXML("Income by Type");
+            excelView = new ClosedXML("Income by Type");
             mRow = 1;
             mCol = 1;
             excelView.setRowFontBold(mRow);

@@ -1,5 +1,5 @@
 using SdlUtils;
-using SdlUtils.Helpers;
+//using SdlUtils.Helpers;
 using SdlUtils.Structs;
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace TorteBex.POS_And_Stock
 {
     public class IssuedStock
     {
-        private DatabaseHandlers.ClosedXML excelView;
+        private ClosedXML excelView;
         private int row;
         private int col;
 
@@ -24,7 +24,7 @@ namespace TorteBex.POS_And_Stock
             description.Add("This report displays a list of all stock issued within the user specified time period.");
             description.Add("Option exists to display stock issued only by a certain employee or all employees.");
 
-            excelView = new DatabaseHandlers.ClosedXML("Issued Stock");
+            excelView = new ClosedXML("Issued Stock");
             row = 1; col = 1;
             string tName = SdlCache.GetSharedTableName("SdAccounts");
             List<DBParam> mParams = new List<DBParam>();

@@ -1,5 +1,5 @@
 using SdlUtils;
-using SdlUtils.Helpers;
+//using SdlUtils.Helpers;
 using SdlUtils.Structs;
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace TorteBex.POS_And_Stock
 {
     public class IssuedStockByReasons
     {
-        private DatabaseHandlers.ClosedXML excelView;
+        private ClosedXML excelView;
         private int row;
         private int col;
 
@@ -24,7 +24,7 @@ namespace TorteBex.POS_And_Stock
             description.Add("Included in the report are the products issued, the quantity of each issued, from what storage it was issued as well as the reasons for issuing out the stock.");
             description.Add("Option exists to select one or all reasons, grouped accordingly.");
 
-            excelView = new DatabaseHandlers.ClosedXML("Issued Stock By Reason");
+            excelView = new ClosedXML("Issued Stock By Reason");
             row = 1; col = 1;
 
             //Header--Start Set Column Widths

@@ -5,17 +5,17 @@ using System.Data;
 using System.Windows.Forms;
 
 using SBase;
-using SBase.Classes;
-using SBase.Classes.Delegates;
+//using SBase.Classes;
+//using SBase.Classes.Delegates;
 using DatabaseHandlers;
 using ClosedXML;
 
 using SdlUtils;
 using SdlUtils.Enums;
-using SdlUtils.Classes;
-using SdlUtils.Constants;
+//using SdlUtils.Classes;
+//using SdlUtils.Constants;
 using SdlUtils.Structs;
-using SdlUtils.Procedures;
+//using SdlUtils.Procedures;
 
 using TorteBex; 
 using TorteBex.ReportConverter; 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using CurrencyCodesCS;
+//using CurrencyCodesCS;
 using DatabaseHandlers;
 using SBase;
 using TorteBex.ReportConverter;

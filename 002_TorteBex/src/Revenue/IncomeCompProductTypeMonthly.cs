@@ -8,7 +8,7 @@ using DatabaseHandlers;
 using SBase;
 using SdlUtils;
 using SdlUtils.Structs;
-using SdlUtils.Classes;
+//using SdlUtils.Classes;
 
 namespace TorteBex.Revenue
 {

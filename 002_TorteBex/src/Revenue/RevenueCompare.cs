@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using SBase;
-using SHDClasses;
+//using SHDClasses;
 using SdlUtils;
 using DatabaseHandlers;
 using TorteBex.ReportConverter;

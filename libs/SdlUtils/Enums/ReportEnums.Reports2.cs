@@ -27,3 +27,16 @@ namespace SdlUtils
         ProductsServicesRawMaterials = (int)Enums.ProductTypeTypes.Inventoried
     }
 }
+
+namespace SdlUtils.Enums
+{
+    /// <summary>The kinds of POS table (SdPosTabs.TableTypeID).</summary>
+    public enum PosTableType
+    {
+        SitDown = 1,
+        Sale = 2,
+        TakeOut = 3,
+        Delivery = 4,
+        POSCashier = 5
+    }
+}
