@@ -204,5 +204,51 @@ namespace Lordalia.Tests.Reports2
             string[] lRow = Sheet.Row(lSheet, "Pasta");
             Assert.Contains("230", lRow);
         }
+
+        [Fact]
+        public void IssuedStockAndIssuedByReasonTotalTheCost()
+        {
+            product(9314, "Eggs");
+            Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname) VALUES (9314, 'chef', 'Cara', 'Chef')");
+            Db.Execute("INSERT INTO SdlIssuedStock (ReceivingUserID, ProductID, Quantity, StorageAreaID, DateIssued, CostPrice, Reason) VALUES (9314, 9314, 30, 1, '2033-12-03 08:00', 2, 'Breakfast')");
+
+            List<string[]> lIssued = Sheet.Rows(new IssuedStock().IssuedStockReport(new DateTime(2033, 12, 1), new DateTime(2033, 12, 31), 9314));
+            List<string[]> lByReason = Sheet.Rows(new IssuedStockByReasons().IssuedStockByReasonsReport(new DateTime(2033, 12, 1), new DateTime(2033, 12, 31), "Break%"));
+
+            Assert.Equal(60m, Sheet.Number(lIssued, "Eggs", 7));
+            Assert.Equal(60m, Sheet.Number(lByReason, "Eggs", 7));
+        }
+
+        [Fact]
+        public void IncomeByTypeTotalsTheSitDownTables()
+        {
+            Db.Execute("INSERT INTO SdPosTabs (PosTabID, Name, Covers, UserID, DateCreated, TableTypeID, IsDeleted) VALUES (9315, 'Table 9315', 3, 0, '2034-03-04 19:00', 1, 0)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, ProductID, Amount, Tax1, POSTerminalIDs, DateCreated) VALUES (931501, 9315, 1, 300, 39, 'T1', '2034-03-04 19:30')");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, PaymentTypeID, Amount, POSTerminalIDs, DateCreated) VALUES (931502, 9315, 1, -300, 'T1', '2034-03-04 20:30')");
+
+            List<string[]> lSheet = Sheet.Rows(new IncomeByType().IncomeByTypeReport(new DateTime(2034, 3, 4), new DateTime(2034, 3, 4)));
+
+            Assert.Equal(300m, Sheet.Number(lSheet, "Table 9315", 4));
+            Assert.Equal(300m, Sheet.Number(lSheet, "Grand Totals:", 4));
+        }
+
+        [Fact]
+        public void IncomeAnalysisAndGoodsReturnedShowTheirRows()
+        {
+            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, ProductTypeType) VALUES (9316, 'Deli 9316', 3)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsStockItem, IsTaxable) VALUES (9316, 'Cheese', 'Brie', 9316, 1, 1, 1, 1)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ProductID, CategoryID, Quantity, UnitPrice, Amount, Tax1, CostPrice, DateEffective, StorageAreaID, StockUpdated) " +
+                       "VALUES (931601, 9316, 9316, 4, 46, 184, 24, 20, '2034-04-05', 1, 1)");
+            Db.Execute("INSERT INTO SdAccounts (AccountID, Name, AccountTypeID) VALUES (9316, 'Dairy Co', 3)");
+            Db.Execute("INSERT INTO SdlGoodsReceivedHeader (OrderNumber, DateTimeReceived, InvoiceNumber, SupplierID, StorageAreaID, ReceivingUserID) VALUES ('GRV9316', '2034-04-01', 'INV9316', 9316, 1, 0)");
+            Db.Execute("INSERT INTO SdlGoodsReturnedDetail (OrderNumber, ProductID, DateReturned, NumUnitsReturned, UnitPrice, TaxPerc, StorageAreaID) VALUES ('GRV9316', 9316, '2034-04-06', 2, 20, 15, 1)");
+            SdlCache.ResetAll();
+
+            List<string[]> lIncome = Sheet.Rows(new IncomeAnalysis().IncomeAnalysisReport(new DateTime(2034, 4, 1), new DateTime(2034, 4, 30), -1, -1, 0));
+            List<string[]> lReturned = Sheet.Rows(new GoodsReturned().GoodsReturnedReport(new DateTime(2034, 4, 1), new DateTime(2034, 4, 30), true, 0));
+
+            Assert.Contains("184", Sheet.Row(lIncome, "Cheese"));
+            Assert.Contains("40", Sheet.Row(lReturned, "Cheese"));
+        }
     }
 }
