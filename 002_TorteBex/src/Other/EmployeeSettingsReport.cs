@@ -38,7 +38,7 @@ namespace TorteBex.Other
 
             string mAllow = "";
 
-            foreach (Structs.AppSecurityInfo Info in SdlCache.AppSecurities)
+            foreach (SdlUtils.Structs.AppSecurityInfo Info in SdlCache.AppSecurities)
             {
                 Report.Row mRow = mBuilder.NewRow(-1, Report.EntityTypeEnum.None, false, false, "", "", 0, 30);
 

@@ -5,6 +5,7 @@ using SBase;
 using TorteBex.ReportConverter;
 using SdlUtils;
 using SdlUtils.Structs;
+using SdlUtils.Enums;
 
 namespace TorteBex.SystemReports
 {

@@ -10,6 +10,20 @@ namespace SdlUtils.Enums
         Reservations = 3,
         Update = 4,
         POS = 5,
-        Transactions = 6
+        Transactions = 6,
+        Reservation = Reservations,
+        Transaction = Transactions,
+        System = 7,
+        Contact = 8,
+        Conference = 9,
+        Stock = 10,
+        Invoice = 11,
+        Rates = 12,
+        Accounts = 13,
+        Reviews = 14,
+        Housekeeping = 15,
+        AutoMail = 16,
+        Document = 17,
+        Product = 18
     }
 }
