@@ -18,7 +18,7 @@ namespace Lordalia.Tests.Reports1
             }
             SdlCache.ResetAll();
             Db.Execute("INSERT INTO SdlTitles (Name, IsActive) VALUES ('Ms', 1)");
-            mTitleID = Convert.ToInt32(Db.Rows("SELECT MAX(TitleID) FROM SdlTitles")[0][0]);
+            mTitleID = Convert.ToInt32(Db.Rows("SELECT MAX(TitleID) FROM SdlTitles WHERE Name='Ms'")[0][0]);
             if (Db.Rows("SELECT ContactID FROM SdContacts WHERE ContactID = 1").Count == 0)
             {
                 Contact("", "Out of Service");
@@ -59,7 +59,7 @@ namespace Lordalia.Tests.Reports1
         {
             Db.Execute("INSERT INTO SdAccounts (Name, AccountTypeID, IsActive) VALUES ('" + pName + "', " + pAccountTypeID + ", 1)");
             SdlCache.ResetAll();
-            return Convert.ToInt32(Db.Rows("SELECT MAX(AccountID) FROM SdAccounts")[0][0]);
+            return Convert.ToInt32(Db.Rows("SELECT MAX(AccountID) FROM SdAccounts WHERE Name='" + pName + "'")[0][0]);
         }
 
         /// <summary>A transaction of the venue; pColumns adds "Column=value" pairs (values as SQL).</summary>
