@@ -24,6 +24,7 @@ namespace SdlUtils.Enums
         Housekeeping = 15,
         AutoMail = 16,
         Document = 17,
-        Product = 18
+        Product = 18,
+        StockTakes = 19
     }
 }
