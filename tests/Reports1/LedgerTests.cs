@@ -38,6 +38,21 @@ namespace Lordalia.Tests.Reports1
             Assert.Equal(400m, Xl.Number(lByTransactions, "Ledger Co 2034", 6));
         }
 
+        [Fact]
+        public void RefundsReportListsClosedStaysStillInCredit()
+        {
+            int lRes = Seed.Reservation(Seed.Contact("Rhea", "Fund"), new DateTime(2034, 7, 1), new DateTime(2034, 7, 3));
+            Seed.Transaction(-500m, new DateTime(2034, 6, 1), "Deposit 2034", "ReservationID=" + lRes, "PaymentTypeID=1");
+            Seed.Transaction(300m, new DateTime(2034, 7, 1), "Room 2034", "ReservationID=" + lRes, "ProductID=1");
+            Db.Execute("UPDATE SdReservations SET IsActive = 0 WHERE ReservationID = " + lRes);
+
+            List<string[]> lSheet = Xl.Rows(new RefundsReport().GetRefundsReport(DateTime.Today, DateTime.Today, false, true, false, false, false, true, -1, -1));
+            int lHeader = lSheet.FindIndex(r => r[0] == "Ms Rhea Fund-" + lRes);
+            Assert.True(lHeader >= 0);
+            Assert.Equal(-500m, Xl.Number(lSheet, "Deposit 2034", 1));
+            Assert.Equal(new[] { "Total", "-200" }, lSheet[lHeader + 4].Take(2).ToArray());
+        }
+
         /// <summary>The sum of the balances listed above the total line.</summary>
         static decimal sum(List<string[]> pRows, string pTotal)
         {
