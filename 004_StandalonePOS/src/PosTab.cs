@@ -565,13 +565,13 @@ namespace StandalonePOS
 												"AND SalesReconID IS NULL " +
 												"AND InDayEnd IS NULL " +
 												"AND Pastel_ExportID IS NULL " +
-												"AND (DateCreated >= @StartDate AND DateCreated <= @EndDate)";
+												"AND (DateCreated >= @StartDate AND DateCreated < @EndDate)";
 
 				using (IDatabase db = DatabaseHandler.GetDatabaseHandler())
 				{
 					db.CreateCommand(cmdText, null);
 					db.AddParameter("@StartDate", DbType.DateTime, pStartDate.Date, ParameterDirection.Input);
-					db.AddParameter("@EndDate", DbType.DateTime, pEndDate.Date, ParameterDirection.Input);
+					db.AddParameter("@EndDate", DbType.DateTime, pEndDate.Date.AddDays(1), ParameterDirection.Input);
 					db.SetCommandTimeout(0);
 					using (DbDataReader reader = db.ExecuteReader())
 					{

@@ -629,7 +629,7 @@ namespace StandalonePOS.Slips
             List<SdhTransaction> allTrans = new SdhTransaction(TransactionTypes.Sale).LoadTransactions((" WHERE SdTransactions.TransactionID IN (" + string.Join(",", pItem.AllTransactions.Select(x => x.ToString()).ToArray()) + ")"));
             foreach (int P_TransactionID in pItem.TransactionsToPlate) {
                 SdhTransaction tr = allTrans.FirstOrDefault(T => T.TransactionID == P_TransactionID);
-                if (tr.TransactionID > 0 && tr.IsPOSPrinted && PlateControl.IsCategoryPlateControlled(tr.CategoryID) && !tr.HasBeenPlated) {
+                if (tr != null && tr.TransactionID > 0 && tr.IsPOSPrinted && PlateControl.IsCategoryPlateControlled(tr.CategoryID) && !tr.HasBeenPlated) {
                     transToPlate.Add(tr);
                 }
             }

@@ -91,6 +91,14 @@ namespace TSqlStandIn
         /// <summary>The PostgreSQL text for the command's T-SQL (a stored procedure is called as a function).</summary>
         void translate()
         {
+            // point of sale: SqlClient takes an enum parameter value as its number; Npgsql wants the number itself
+            foreach (NpgsqlParameter lParameter in mInner.Parameters)
+            {
+                if (lParameter.Value is Enum)
+                {
+                    lParameter.Value = Convert.ChangeType(lParameter.Value, Enum.GetUnderlyingType(lParameter.Value.GetType()));
+                }
+            }
             if (CommandType == CommandType.StoredProcedure)
             {
                 List<string> lArguments = new List<string>();

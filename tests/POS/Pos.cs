@@ -13,7 +13,7 @@ namespace Lordalia.Tests.POS
     /// <summary>Calls the program's POS actions over HTTP, and makes the rows that no program screen here makes.</summary>
     public static class Pos
     {
-        static readonly HttpClient mClient = new HttpClient() { Timeout = TimeSpan.FromSeconds(60) };
+        static readonly HttpClient mClient = new HttpClient() { Timeout = TimeSpan.FromSeconds(180) };
         static bool mBasics;
         public const int kUser = 501, kDrinks = 510, kFood = 511, kCola = 1501, kBurger = 1502, kTerminal = 520;
 
@@ -24,7 +24,7 @@ namespace Lordalia.Tests.POS
 
         public static JToken Post(string pAction, string pQuery, object pBody)
         {
-            return answer(mClient.PostAsync(url(pAction, pQuery), new StringContent(JsonConvert.SerializeObject(pBody), Encoding.UTF8, "application/json")).Result);
+            return answer(mClient.PostAsync(url(pAction, pQuery), new StringContent(pBody is JToken ? ((JToken)pBody).ToString(Formatting.None) : JsonConvert.SerializeObject(pBody), Encoding.UTF8, "application/json")).Result);
         }
 
         static string url(string pAction, string pQuery)
@@ -48,6 +48,12 @@ namespace Lordalia.Tests.POS
             if (mBasics)
             {
                 return;
+            }
+            if (SdlBase.SdlDB.DBServer != null)
+            {
+                // a client channel to the program's WCF service left open in this process keeps the service from answering the program's own calls
+                ((System.ServiceModel.ICommunicationObject)SdlBase.SdlDB.DBServer).Close();
+                SdlBase.SdlDB.DBServer = null;
             }
             if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
             {
@@ -86,7 +92,7 @@ namespace Lordalia.Tests.POS
             Transactions.POSChargeResponse lCharged = Transactions.ChargePOSTransactionProduct(new Transactions.POSProductChargeStruct()
             {
                 PosTabID = pPosTabID, ProductID = pProductID, CategoryID = lProduct.ProductTypeID, Product = lProduct, Qty = pQty, Price = pPrice,
-                ModifierList = new List<Transactions.ModifierDetailsStruct>(), ActiveUserID = kUser, StorageAreaID = 1,
+                ModifierList = new List<Transactions.ModifierDetailsStruct>(), ActiveUserID = kUser, StorageAreaID = 1, TranComment = "",
                 Terminal = new Terminal.POSTerminal() { RateNameID = -1, TerminalNo = "T1" }
             });
             if (!lCharged.Saved)

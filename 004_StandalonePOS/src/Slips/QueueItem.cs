@@ -73,6 +73,8 @@ namespace StandalonePOS.Slips
 			OrderItems = new List<PosTransactionListViewDetails>();
 			IsVoid = false;
 			IsCashDrawer = false;
+			TransactionsToPlate = new List<int>();
+			AllTransactions = new List<int>();
 		}
 
 		/// <summary>
@@ -89,14 +91,14 @@ namespace StandalonePOS.Slips
 				if(QueueID <= 0)
 				{
 					QueueID = SdlUtils.SdlSequence.GetNextValue("SlipQueue");
-					SQL = " INSERT INTO SlipQueue ( QueueID,PosTabID,UserID,POSTerminalID,SlipType,DateQueued,TransactionIDs,CashupID,ReservationID,AccountName,RoomName,PrintRaw,UserFirstName,UserLastName,SupervisorID,ShowDeletedTables,InvoiceID,FailureReason,ProductsPerPrinterList,OrderItems,IsVoid,IsCashDrawer ) VALUES "
-						+ " (  @QueueID,@PosTabID,@UserID,@POSTerminalID,@SlipType,@DateQueued,@TransactionIDs,@CashupID,@ReservationID,@AccountName,@RoomName,@PrintRaw,@UserFirstName,@UserLastName,@SupervisorID,@ShowDeletedTables,@InvoiceID,@FailureReason,@ProductsPerPrinterList,@OrderItems,@IsVoid,@IsCashDrawer )";
+					SQL = " INSERT INTO SlipQueue ( QueueID,PosTabID,UserID,POSTerminalID,SlipType,DateQueued,TransactionIDs,CashupID,ReservationID,AccountName,RoomName,PrintRaw,UserFirstName,UserLastName,SupervisorID,ShowDeletedTables,InvoiceID,FailureReason,ProductsPerPrinterList,OrderItems,IsVoid,IsCashDrawer,TransactionsToPlate,AllTransactions ) VALUES "
+						+ " (  @QueueID,@PosTabID,@UserID,@POSTerminalID,@SlipType,@DateQueued,@TransactionIDs,@CashupID,@ReservationID,@AccountName,@RoomName,@PrintRaw,@UserFirstName,@UserLastName,@SupervisorID,@ShowDeletedTables,@InvoiceID,@FailureReason,@ProductsPerPrinterList,@OrderItems,@IsVoid,@IsCashDrawer,@TransactionsToPlate,@AllTransactions )";
 				}
 				else
 				{
 					SQL = " UPDATE SlipQueue SET "
 						  + " PosTabID=@PosTabID,UserID=@UserID,POSTerminalID=@POSTerminalID,SlipType=@SlipType,DateQueued=@DateQueued,TransactionIDs=@TransactionIDs,CashupID=@CashupID,ReservationID=@ReservationID,AccountName=@AccountName,RoomName=@RoomName,PrintRaw=@PrintRaw,"
-						  + "UserFirstName=@UserFirstName,UserLastName=@UserLastName,SupervisorID=@SupervisorID,ShowDeletedTables=@ShowDeletedTables,InvoiceID=@InvoiceID,FailureReason=@FailureReason,ProductsPerPrinterList=@ProductsPerPrinterList,OrderItems=@OrderItems,IsVoid=@IsVoid,IsCashDrawer=@IsCashDrawer "
+						  + "UserFirstName=@UserFirstName,UserLastName=@UserLastName,SupervisorID=@SupervisorID,ShowDeletedTables=@ShowDeletedTables,InvoiceID=@InvoiceID,FailureReason=@FailureReason,ProductsPerPrinterList=@ProductsPerPrinterList,OrderItems=@OrderItems,IsVoid=@IsVoid,IsCashDrawer=@IsCashDrawer,TransactionsToPlate=@TransactionsToPlate,AllTransactions=@AllTransactions "
 						  + " WHERE QueueID=@QueueID";
 				}
 
@@ -126,6 +128,8 @@ namespace StandalonePOS.Slips
 					_database.AddParameter("@OrderItems", DbType.String, ConvertJsonToString(OrderItems), ParameterDirection.Input);
 					_database.AddParameter("@IsVoid", DbType.Boolean, IsVoid, ParameterDirection.Input);
 					_database.AddParameter("@IsCashDrawer", DbType.Boolean, IsCashDrawer, ParameterDirection.Input);
+					_database.AddParameter("@TransactionsToPlate", DbType.String, String.Join(",", TransactionsToPlate.Select(n => n.ToString()).ToArray()), ParameterDirection.Input);
+					_database.AddParameter("@AllTransactions", DbType.String, String.Join(",", AllTransactions.Select(n => n.ToString()).ToArray()), ParameterDirection.Input);
 					blRes = _database.ExecuteNonQuery() == 1;
 				}
 			}
@@ -148,7 +152,7 @@ namespace StandalonePOS.Slips
 
 			try
 			{
-				string SQL = " SELECT QueueID,PosTabID,UserID,POSTerminalID,SlipType,DateQueued,TransactionIDs,CashupID,ReservationID,AccountName,RoomName,PrintRaw,UserFirstName,UserLastName,SupervisorID,ShowDeletedTables,InvoiceID,FailureReason,ProductsPerPrinterList,OrderItems,IsVoid,IsCashDrawer "
+				string SQL = " SELECT QueueID,PosTabID,UserID,POSTerminalID,SlipType,DateQueued,TransactionIDs,CashupID,ReservationID,AccountName,RoomName,PrintRaw,UserFirstName,UserLastName,SupervisorID,ShowDeletedTables,InvoiceID,FailureReason,ProductsPerPrinterList,OrderItems,IsVoid,IsCashDrawer,TransactionsToPlate,AllTransactions "
 					+ "FROM SlipQueue WHERE QueueID=@QueueID";
 
 				using(IDatabase _database = DatabaseHandler.GetDatabaseHandler(String.Empty))
@@ -183,6 +187,9 @@ namespace StandalonePOS.Slips
 							OrderItems = GetObjectFromJson<List<PosTransactionListViewDetails>>(_database.SQLGetString(dr, 19));
 							IsVoid = _database.SQLGetBoolean(dr, 20);
 							IsCashDrawer = _database.SQLGetBoolean(dr, 21);
+							TransactionsToPlate = _database.SQLGetString(dr, 22).Length > 0 ? _database.SQLGetString(dr, 22).Split(',').Select(int.Parse).ToList() : new List<int>();
+							AllTransactions = _database.SQLGetString(dr, 23).Length > 0 ? _database.SQLGetString(dr, 23).Split(',').Select(int.Parse).ToList() : new List<int>();
+							blRes = true;
 						}
 					}
 				}

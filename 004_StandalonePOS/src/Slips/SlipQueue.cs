@@ -25,7 +25,7 @@ namespace StandalonePOS.Slips
 			List<QueueItem> _slips = new List<QueueItem>();
 			try
 			{
-				string SQL = " SELECT QueueID,PosTabID,UserID,POSTerminalID,SlipType,DateQueued,TransactionIDs,CashupID,ReservationID,AccountName,RoomName,PrintRaw,UserFirstName,UserLastName,SupervisorID,ShowDeletedTables,InvoiceID,FailureReason,ProductsPerPrinterList,OrderItems,IsVoid,IsCashDrawer "
+				string SQL = " SELECT QueueID,PosTabID,UserID,POSTerminalID,SlipType,DateQueued,TransactionIDs,CashupID,ReservationID,AccountName,RoomName,PrintRaw,UserFirstName,UserLastName,SupervisorID,ShowDeletedTables,InvoiceID,FailureReason,ProductsPerPrinterList,OrderItems,IsVoid,IsCashDrawer,TransactionsToPlate,AllTransactions "
 					         + "FROM SlipQueue ORDER BY DateQueued ASC";
 
 				using(IDatabase _database = DatabaseHandler.GetDatabaseHandler(String.Empty))
@@ -61,7 +61,9 @@ namespace StandalonePOS.Slips
 									ProductsPerPrinterList = QueueItem.GetObjectFromJson<List<POSProductsPerPrinter>>(_database.SQLGetString(dr, 18)),
 									OrderItems = QueueItem.GetObjectFromJson<List<PosTransactionListViewDetails>>(_database.SQLGetString(dr, 19)),
 									IsVoid = _database.SQLGetBoolean(dr, 20),
-									IsCashDrawer = _database.SQLGetBoolean(dr, 21)
+									IsCashDrawer = _database.SQLGetBoolean(dr, 21),
+									TransactionsToPlate = _database.SQLGetString(dr, 22).Length > 0 ? _database.SQLGetString(dr, 22).Split(',').Select(int.Parse).ToList() : new List<int>(),
+									AllTransactions = _database.SQLGetString(dr, 23).Length > 0 ? _database.SQLGetString(dr, 23).Split(',').Select(int.Parse).ToList() : new List<int>()
 								}
 							);
 						}

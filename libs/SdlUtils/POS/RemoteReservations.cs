@@ -90,11 +90,9 @@ namespace SdlUtils
             POSRemoteRes lRemote = SdlCache.ActiveVenue.POSRemoteRes;
             using (TcpClient lClient = new TcpClient())
             {
-                if (!lClient.ConnectAsync(lRemote.IPAddressString, lRemote.IPPort).Wait(kTimeout))
-                {
-                    throw new IOException("The remote system did not answer at " + lRemote.IPAddressString + ":" + lRemote.IPPort);
-                }
+                lClient.SendTimeout = kTimeout;
                 lClient.ReceiveTimeout = kTimeout;
+                lClient.Connect(lRemote.IPAddressString, lRemote.IPPort);
                 NetworkStream lStream = lClient.GetStream();
                 StreamWriter lWriter = new StreamWriter(lStream, new UTF8Encoding(false));
                 lWriter.WriteLine(pRequest.ToString(Formatting.None));
