@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ChannelManagement.Classes;
-using ChannelManagementStructs;
+using static ChannelManagement.ChannelManagementStructs;
 using SBase;
 using SdlUtils;
 using SdlUtils.Structs;
 using SPMS2CRS;
 using SdlChannelVenueSpecial = SPMS2CRS.SdlChannelVenueSpecial;
+using SdlImage = SdlUtils.SdlImage;
 
 namespace ChannelManagement.Channels
 {
@@ -16,7 +17,7 @@ namespace ChannelManagement.Channels
     {
         #region Data Members
 
-        VenueChannelInfo mVenueChannelInfo;
+        SPMS2CRS.VenueChannelInfo mVenueChannelInfo;
         int mVenueID;
         int mChannelID;
 
@@ -132,7 +133,7 @@ namespace ChannelManagement.Channels
 
         #region Upload
 
-        public static ResponseStruct UploadSpecials(List<SemperActiveSpecial> pSpecials, int pVenueID, int pChannelID, int pActiveUserID)
+        public static ResponseStruct UploadSpecials(List<LordaliaActiveSpecial> pSpecials, int pVenueID, int pChannelID, int pActiveUserID)
         {
             ResponseStruct O = new ResponseStruct { Result = true, MessageText = "Specials uploaded successfully !" };
 
@@ -144,7 +145,7 @@ namespace ChannelManagement.Channels
                 Products products = new Products(pVenueID, pChannelID, -1);
                 SdlProduct[] SPMSProducts = Products.LoadProductsFromWeb(pVenueID);
 
-                foreach (SemperActiveSpecial S in pSpecials)
+                foreach (LordaliaActiveSpecial S in pSpecials)
                 {
                     SdlChannelVenueSpecial special = new SdlChannelVenueSpecial
                     {
@@ -1153,9 +1154,9 @@ namespace ChannelManagement.Channels
             return Rval;
         }
 
-        public static List<SemperActiveSpecial> GetActiveSpecials(int pVenueID)
+        public static List<LordaliaActiveSpecial> GetActiveSpecials(int pVenueID)
         {
-            List<SemperActiveSpecial> O = new List<SemperActiveSpecial>();
+            List<LordaliaActiveSpecial> O = new List<LordaliaActiveSpecial>();
 
             try
             {
@@ -1165,7 +1166,7 @@ namespace ChannelManagement.Channels
                 {
                     foreach (SdlChannelVenueSpecial S in Specials)
                     {
-                        SemperActiveSpecial special = new SemperActiveSpecial
+                        LordaliaActiveSpecial special = new LordaliaActiveSpecial
                         {
                             SpecialID = S.SpecialID,
                             Description = S.Description,

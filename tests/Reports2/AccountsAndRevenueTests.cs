@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using SdlUtils;
+using TorteBex;
+using TorteBex.Patron_and_Employee_Accounts;
+using TorteBex.Reservations;
+using TorteBex.Revenue;
+using Xunit;
+
+namespace Lordalia.Tests.Reports2
+{
+    [Collection("Program")]
+    public class AccountsAndRevenueTests
+    {
+        [Fact]
+        public void UninvoicedTransactionsListThePatronAccountsCharges()
+        {
+            Db.Execute("INSERT INTO SdAccounts (AccountID, Name, AccountTypeID) VALUES (9401, 'Patron Pat', 2)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, IsActive) VALUES (9401, 'Wine', 'Red', 1)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, AccountID, ProductID, Amount, Tax1, DateEffective, DateCreated, VenueID) SELECT 940101, 9401, 9401, 230, 30, '2034-01-05', '2034-01-05', ISNULL((SELECT MIN(VenueID) FROM SdVenue), 0)");
+
+            List<string[]> lSheet = Sheet.Rows(new UninvoicedTransactionsAccounts().UninvoicedTransactionsAccountsReport(new DateTime(2034, 1, 1), new DateTime(2034, 1, 31), true, false, false));
+
+            string[] lRow = Sheet.Row(lSheet, "Wine - Red");
+            Assert.Contains("Patron Pat", lRow);
+            Assert.Equal(230m, Sheet.Number(lSheet, "Totals", 10));
+        }
+
+        [Fact]
+        public void HistoryAndForecastCountsTheRoomsSoldAndTheirRevenue()
+        {
+            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, ProductTypeType, IsGhostRoom, MaxPax, Is24Hours) VALUES (9501, 'Suite 9501', 0, 0, 2, 1)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive) VALUES (9501, 'S1', 'Suite one', 9501, 1), (9502, 'S2', 'Suite two', 9501, 1)");
+            Db.Execute("INSERT INTO SdReservations (ReservationID, ProductID, ContactID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, ReservationStatusID, ReservationTypeID, IsActive, IsConference, IsConfRoom, NoShow) " +
+                       "VALUES (9501, 9501, 9103, '2034-02-01', '2034-02-03', 2, 1, 0, 0, 1, 0, 1, 0, 0, 0)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, TransferedFrom_ReservationID, ContactID, ProductID, Amount, Tax1, DateEffective) " +
+                       "VALUES (950101, 9501, 9501, 9103, 9501, 115, 15, '2034-02-01'), (950102, 9501, 9501, 9103, 9501, 115, 15, '2034-02-02')");
+            SdlCache.ResetAll();
+
+            List<string[]> lSheet = Sheet.Rows(new RoomTypeHistoryForecast().RoomTypeHistoryForecastReport(new DateTime(2034, 2, 1), new DateTime(2034, 2, 3), 9501, false, false));
+
+            string[] lNight = Sheet.Row(lSheet, "2034-02-01 00:00");
+            Assert.Equal(new[] { "1", "0", "2", "1" }, new[] { lNight[1], lNight[2], lNight[3], lNight[4] });
+            Assert.Equal(115m, Sheet.Number(lSheet, "2034-02-01 00:00", 11));
+            Assert.Equal(100m, Sheet.Number(lSheet, "2034-02-01 00:00", 12));
+            Assert.Equal(3m, Sheet.Number(lSheet, "2034-02-02 00:00", 17));
+
+            List<string[]> lByRoom = Sheet.Rows(new IncomeAnalByRoom().IncomeAnalByRoomReport(new DateTime(2034, 2, 1), true, true, false, false));
+            Assert.Equal(200m, Sheet.Number(lByRoom, "Accommodation", 2));
+            Assert.NotNull(Sheet.Row(lByRoom, "6 Beds Booked"));
+        }
+
+        [Fact]
+        public void RevenueCentreIncomeIsComparedWithTheBudget()
+        {
+            Db.Execute("INSERT INTO SdlPOSRevenueCentres (POSRevenueID, Name) VALUES (9502, 'Spa 9502')");
+            Db.Execute("INSERT INTO SdBudgets (POSRevenueID, BudgetYear, BudgetMonth, Amount) VALUES (9502, 2034, 5, 1000)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ProductID, POSRevenueID, TerminalID, Amount, DateEffective) VALUES (950201, 1, 9502, 'SPA', 150, '2034-05-10'), (950202, 1, 9502, 'SPA', 50, '2034-05-02')");
+
+            List<string[]> lSheet = Sheet.Rows(new RevenueCompare().GetRevenueCompareReport(9502, new DateTime(2034, 5, 10)));
+
+            string[] lRow = Sheet.Row(lSheet, "Spa 9502");
+            Assert.Equal(new[] { "150", "200", "200" }, new[] { lRow[4], lRow[5], lRow[6] });
+            Assert.Equal(1000m, Sheet.Number(lSheet, "Month to Date Budget", 6));
+        }
+    }
+}
