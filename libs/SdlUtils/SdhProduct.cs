@@ -35,29 +35,49 @@ namespace SdlUtils
             return mStockRow;
         }
 
-        /// <summary>The unit price (excl. tax) of the product's latest goods received; 0 where it was never received.</summary>
-        public static decimal GetProductLastGRVPrice(int pProductID)
-        {
-            DataTable lTable = SdlData.GetTable("SELECT TOP 1 D.UnitPrice FROM SdlGoodsReceivedDetail D WITH (NOLOCK) " +
-                "INNER JOIN SdlGoodsReceivedHeader H WITH (NOLOCK) ON H.OrderNumber = D.OrderNumber " +
-                "WHERE D.ProductID = " + pProductID + " ORDER BY H.DateTimeReceived DESC");
-            return lTable.Rows.Count == 0 || lTable.Rows[0][0] == DBNull.Value ? 0 : Convert.ToDecimal(lTable.Rows[0][0]);
-        }
-
         /// <summary>
-        /// The product's cost per master unit now: the received prices averaged over the units received, else the cost
-        /// price captured on the product.
+        /// What pUnits master units of the product cost now: the received prices (of the storage area, -1 for all)
+        /// averaged over the units received, else the cost price captured on the product.
         /// </summary>
-        public static decimal GetProductCurrentCostPrice(int pProductID)
+        public static decimal GetProductCurrentCostPrice(SdhProduct pProduct, decimal pUnits, int pStorageAreaID)
         {
+            if (pProduct == null)
+            {
+                return 0;
+            }
             DataTable lTable = SdlData.GetTable("SELECT SUM(D.UnitPrice * D.NumUnitsReceived), SUM(D.NumUnitsReceived) " +
-                "FROM SdlGoodsReceivedDetail D WITH (NOLOCK) WHERE D.ProductID = " + pProductID + " AND D.NumUnitsReceived > 0");
+                "FROM SdlGoodsReceivedDetail D WITH (NOLOCK) INNER JOIN SdlGoodsReceivedHeader H WITH (NOLOCK) ON H.OrderNumber = D.OrderNumber " +
+                "WHERE D.ProductID = " + pProduct.ProductID + " AND D.NumUnitsReceived > 0" + (pStorageAreaID > 0 ? " AND H.StorageAreaID = " + pStorageAreaID : ""));
             if (lTable.Rows.Count > 0 && lTable.Rows[0][1] != DBNull.Value && Convert.ToDecimal(lTable.Rows[0][1]) > 0)
             {
-                return Math.Round(Convert.ToDecimal(lTable.Rows[0][0]) / Convert.ToDecimal(lTable.Rows[0][1]), 4);
+                return Math.Round(Convert.ToDecimal(lTable.Rows[0][0]) / Convert.ToDecimal(lTable.Rows[0][1]) * pUnits, 4);
             }
-            SdhProduct lProduct = SdlCache.GetProduct(pProductID);
-            return lProduct == null ? 0 : lProduct.CostPrice;
+            return pProduct.CostPrice * pUnits;
+        }
+    }
+
+    /// <summary>The cost of a stock take's variances.</summary>
+    public partial class StockTakeVariance
+    {
+        /// <summary>
+        /// The cost of a variance of pUnits master units and pSmallerUnits of the product's smaller units: at pCostPrice
+        /// a master unit where it is given, else at the product's current cost in the storage area.
+        /// </summary>
+        public static decimal GetTotalVarianceCost(decimal pUnits, decimal pSmallerUnits, SdhProduct pProduct, int pStorageAreaID, decimal pCostPrice = -1)
+        {
+            if (pProduct == null)
+            {
+                return 0;
+            }
+            decimal lUnits = pUnits;
+            SdhProduct lSmaller = pProduct.SmallUnitsProductID > 0 ? SdlCache.GetProduct(pProduct.SmallUnitsProductID) : null;
+            decimal lContent = pProduct.IsBulkProduct ? (pProduct.MeasurementTypeID == (int)Enums.MeasurementTypes.Weight ? 1000000m : 1000m) : pProduct.SalesQuantity;
+            if (pSmallerUnits != 0 && lSmaller != null && lContent > 0)
+            {
+                lUnits += pSmallerUnits * lSmaller.SalesQuantity / lContent;
+            }
+            decimal lCost = pCostPrice >= 0 ? pCostPrice : SdhProduct.GetProductCurrentCostPrice(pProduct, 1, pStorageAreaID);
+            return Math.Round(lUnits * lCost, 4);
         }
     }
 }

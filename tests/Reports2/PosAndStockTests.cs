@@ -250,5 +250,37 @@ namespace Lordalia.Tests.Reports2
             Assert.Contains("184", Sheet.Row(lIncome, "Cheese"));
             Assert.Contains("40", Sheet.Row(lReturned, "Cheese"));
         }
+
+        [Fact]
+        public void StockCloseValuesTheStockOnHandAtTheClose()
+        {
+            product(9317, "Gin 750ml", 750, 1, 9318);
+            product(9318, "Gin tot", 25, 1);
+            Db.Execute("INSERT INTO SdClosingStockList (ClosingStockListID, CloseDate) VALUES (9317, '2034-06-30')");
+            Db.Execute("INSERT INTO SdClosingStockOnHand (ClosingStockListID, ProductID, StorageAreaID, Quantity, CostPrice, LastCostPrice, SellingPrice) VALUES (9317, 9317, 1, 2.5, 100, 110, 200)");
+
+            List<string[]> lSheet = Sheet.Rows(new StockClose(9317).GetBytes());
+
+            string[] lRow = Sheet.Row(lSheet, "Gin 750ml");
+            Assert.Equal(new[] { "2 x 750ml", "15 x 25ml", "2.5 x Gin tot", "250", "100", "110", "200", "500" }, new[] { lRow[3], lRow[4], lRow[5], lRow[6], lRow[7], lRow[8], lRow[9], lRow[10] });
+            Assert.Equal("50.00%", lRow[14]);
+        }
+
+        [Fact]
+        public void StockTakeVarianceCostsTheUnitsMissing()
+        {
+            product(9319, "Tonic");
+            Db.Execute("INSERT INTO SdlStockSchedule (ScheduleID, StockListCreatedDateTime, StockTakenDateTime, DateStockUpdated, StorageAreaID) VALUES (9319, '2034-07-01', '2034-07-01 18:00', '2034-07-02', 1)");
+            Db.Execute("INSERT INTO SdlStockTake (ScheduleID, ProductID, StorageAreaID, StockTakeDateTime, BalanceAvailable, UnitsRecorded, Reason, CostPrice) VALUES (9319, 9319, 1, '2034-07-01 18:00', 10, 8, 'Breakage', 5)");
+
+            TorteBex.POS_And_Stock.StockTakeVariance lReport = new TorteBex.POS_And_Stock.StockTakeVariance();
+            lReport.GenerateExcel(9319, 1);
+            List<string[]> lSheet = Sheet.Rows(lReport.GetBytes());
+
+            string[] lRow = Sheet.Row(lSheet, "Tonic");
+            Assert.Equal("-2", lRow[9]);
+            Assert.Equal("Breakage", lRow[12]);
+            Assert.Equal(-10m, Sheet.Number(lSheet, "Tonic", lRow.Length - 1));
+        }
     }
 }
