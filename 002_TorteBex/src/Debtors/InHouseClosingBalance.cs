@@ -7,6 +7,7 @@ using SdlUtils;
 using System.Collections.Generic;
 using System;
 using System.Windows.Forms;
+using Structs = SdlUtils.Structs;
 
 namespace TorteBex.Debtors
 {
@@ -43,7 +44,7 @@ namespace TorteBex.Debtors
             mExcelView.setPageOrientation(true);
             mRow++;
 
-            Structs.AccountingReconStruct report = SdhDebtors.InHouseClosingBalance.GetReportData(pReconID);
+            Structs.AccountingReconStruct report = SdlUtils.SdhDebtors.InHouseClosingBalance.GetReportData(pReconID);
             decimal total = 0;
             decimal val;
             for (int i = 0; i < report.Accounts.Count; i++)
