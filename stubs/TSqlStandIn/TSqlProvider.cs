@@ -116,7 +116,42 @@ namespace TSqlStandIn
             mInner.CommandType = CommandType.Text;
         }
 
-        public override int ExecuteNonQuery() { translate(); return mInner.ExecuteNonQuery(); }
+        public override int ExecuteNonQuery() { translate(); int lRows = mInner.ExecuteNonQuery(); advanceIdentity(); return lRows; }
+
+        // point of sale: SQL Server moves a table's identity past a key inserted explicitly; PostgreSQL's identity sequence is
+        // moved here the same way, so that later inserts that take the identity do not meet the explicit keys.
+        static readonly System.Text.RegularExpressions.Regex mInsert = new System.Text.RegularExpressions.Regex(
+            @"^\s*INSERT\s+INTO\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?\s*\(([^)]*)\)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+        void advanceIdentity()
+        {
+            System.Text.RegularExpressions.Match lMatch = mInsert.Match(CommandText ?? "");
+            if (!lMatch.Success)
+            {
+                return;
+            }
+            string lTable = lMatch.Groups[1].Value.ToLowerInvariant();
+            List<string> lColumns = new List<string>();
+            foreach (string lColumn in lMatch.Groups[2].Value.Split(','))
+            {
+                lColumns.Add(lColumn.Trim().Trim('[', ']').ToLowerInvariant());
+            }
+            using (NpgsqlCommand lFind = new NpgsqlCommand("SELECT column_name FROM information_schema.columns WHERE table_schema=current_schema() AND table_name=@t AND is_identity='YES'", mInner.Connection, mInner.Transaction))
+            {
+                lFind.Parameters.AddWithValue("t", lTable);
+                string lIdentity = lFind.ExecuteScalar() as string;
+                if (lIdentity == null || !lColumns.Contains(lIdentity))
+                {
+                    return;
+                }
+                using (NpgsqlCommand lAdvance = new NpgsqlCommand("SELECT setval(pg_get_serial_sequence(@t, @c), GREATEST((SELECT MAX(\"" + lIdentity + "\") FROM \"" + lTable + "\"), 1))", mInner.Connection, mInner.Transaction))
+                {
+                    lAdvance.Parameters.AddWithValue("t", lTable);
+                    lAdvance.Parameters.AddWithValue("c", lIdentity);
+                    lAdvance.ExecuteScalar();
+                }
+            }
+        }
         public override object ExecuteScalar() { translate(); return mInner.ExecuteScalar(); }
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior pBehavior)
         {

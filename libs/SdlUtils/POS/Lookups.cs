@@ -31,6 +31,28 @@ namespace SdlUtils
             return lList;
         }
 
+        /// <summary>Runs an INSERT into a table whose key is an identity column, with its parameters added by pAddParameters; returns the new key.</summary>
+        public static int InsertIdentity(string pSQL, Action<IDatabase> pAddParameters)
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand(pSQL + "; SELECT SCOPE_IDENTITY()", null);
+                pAddParameters(lDb);
+                using (DbDataReader lReader = lDb.ExecuteReader())
+                {
+                    do
+                    {
+                        if (lReader.FieldCount > 0 && lReader.Read())
+                        {
+                            return lDb.SQLGetId(lReader, 0);
+                        }
+                    }
+                    while (lReader.NextResult());
+                }
+            }
+            return -1;
+        }
+
         public static int Execute(string pSQL)
         {
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())

@@ -93,27 +93,24 @@ namespace SdlUtils
             }
             try
             {
-                InvoiceID = SdlSequence.GetNextValue("SdInvoices");
                 Amount = Transactions.Sum(T => T.Amount);
                 DateCreated = DateTime.Now;
-                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
-                {
-                    lDb.CreateCommand("INSERT INTO SdInvoices (InvoiceID, AccountID, Comments, Amount, IsCancelled, DateCreated, UserID, BuyerAddress, BuyerLPONumber, BuyerRegName, BuyerTaxAccName, BuyerTPIN) " +
-                                      "VALUES (@InvoiceID, @AccountID, @Comments, @Amount, @IsCancelled, @DateCreated, @UserID, @BuyerAddress, @BuyerLPONumber, @BuyerRegName, @BuyerTaxAccName, @BuyerTPIN)", null);
-                    lDb.AddParameter("@InvoiceID", DbType.Int32, InvoiceID, ParameterDirection.Input);
-                    lDb.AddParameter("@AccountID", DbType.Int32, AccountID > 0 ? (object)AccountID : null, ParameterDirection.Input);
-                    lDb.AddParameter("@Comments", DbType.String, Comments ?? "", ParameterDirection.Input);
-                    lDb.AddParameter("@Amount", DbType.Decimal, Amount, ParameterDirection.Input);
-                    lDb.AddParameter("@IsCancelled", DbType.Boolean, false, ParameterDirection.Input);
-                    lDb.AddParameter("@DateCreated", DbType.DateTime, DateCreated, ParameterDirection.Input);
-                    lDb.AddParameter("@UserID", DbType.Int32, pActiveUserID, ParameterDirection.Input);
-                    lDb.AddParameter("@BuyerAddress", DbType.String, BuyerAddress ?? "", ParameterDirection.Input);
-                    lDb.AddParameter("@BuyerLPONumber", DbType.String, BuyerLPONumber ?? "", ParameterDirection.Input);
-                    lDb.AddParameter("@BuyerRegName", DbType.String, BuyerRegName ?? "", ParameterDirection.Input);
-                    lDb.AddParameter("@BuyerTaxAccName", DbType.String, BuyerTaxAccName ?? "", ParameterDirection.Input);
-                    lDb.AddParameter("@BuyerTPIN", DbType.String, BuyerTPIN ?? "", ParameterDirection.Input);
-                    lDb.ExecuteNonQuery();
-                }
+                InvoiceID = PosDb.InsertIdentity("INSERT INTO SdInvoices (AccountID, Comments, Amount, IsCancelled, DateCreated, UserID, BuyerAddress, BuyerLPONumber, BuyerRegName, BuyerTaxAccName, BuyerTPIN) " +
+                                                 "VALUES (@AccountID, @Comments, @Amount, @IsCancelled, @DateCreated, @UserID, @BuyerAddress, @BuyerLPONumber, @BuyerRegName, @BuyerTaxAccName, @BuyerTPIN)",
+                    lDb =>
+                    {
+                        lDb.AddParameter("@AccountID", DbType.Int32, AccountID > 0 ? (object)AccountID : null, ParameterDirection.Input);
+                        lDb.AddParameter("@Comments", DbType.String, Comments ?? "", ParameterDirection.Input);
+                        lDb.AddParameter("@Amount", DbType.Decimal, Amount, ParameterDirection.Input);
+                        lDb.AddParameter("@IsCancelled", DbType.Boolean, false, ParameterDirection.Input);
+                        lDb.AddParameter("@DateCreated", DbType.DateTime, DateCreated, ParameterDirection.Input);
+                        lDb.AddParameter("@UserID", DbType.Int32, pActiveUserID, ParameterDirection.Input);
+                        lDb.AddParameter("@BuyerAddress", DbType.String, BuyerAddress ?? "", ParameterDirection.Input);
+                        lDb.AddParameter("@BuyerLPONumber", DbType.String, BuyerLPONumber ?? "", ParameterDirection.Input);
+                        lDb.AddParameter("@BuyerRegName", DbType.String, BuyerRegName ?? "", ParameterDirection.Input);
+                        lDb.AddParameter("@BuyerTaxAccName", DbType.String, BuyerTaxAccName ?? "", ParameterDirection.Input);
+                        lDb.AddParameter("@BuyerTPIN", DbType.String, BuyerTPIN ?? "", ParameterDirection.Input);
+                    });
                 foreach (SdhTransaction lTran in Transactions)
                 {
                     PosDb.Execute("INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, IsCancelled) VALUES (" + InvoiceID + ", " + lTran.TransactionID + ", " + DatabaseHandler.SQLBoolean(false) + ")");

@@ -194,40 +194,21 @@ namespace SdlUtils
             bool lNew = PosTabID <= 0;
             if (lNew)
             {
-                PosTabID = SdlSequence.GetNextValue("SdPosTabs");
                 DateCreated = DateTime.Now;
             }
-            string[] lColumns = kColumns.Split(',');
-            string lSQL = lNew ? "INSERT INTO SdPosTabs (" + kColumns + ") VALUES (" + String.Join(",", lColumns.Select(C => "@" + C).ToArray()) + ")"
-                               : "UPDATE SdPosTabs SET " + String.Join(",", lColumns.Skip(1).Select(C => C + "=@" + C).ToArray()) + " WHERE PosTabID=@PosTabID";
+            string[] lColumns = kColumns.Split(',').Skip(1).ToArray();
             try
             {
+                if (lNew)
+                {
+                    PosTabID = PosDb.InsertIdentity("INSERT INTO SdPosTabs (" + String.Join(",", lColumns) + ") VALUES (" + String.Join(",", lColumns.Select(C => "@" + C).ToArray()) + ")", addParameters);
+                    return new List<object>() { PosTabID > 0, PosTabID };
+                }
                 using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
                 {
-                    lDb.CreateCommand(lSQL, null);
+                    lDb.CreateCommand("UPDATE SdPosTabs SET " + String.Join(",", lColumns.Select(C => C + "=@" + C).ToArray()) + " WHERE PosTabID=@PosTabID", null);
                     lDb.AddParameter("@PosTabID", DbType.Int32, PosTabID, ParameterDirection.Input);
-                    lDb.AddParameter("@Name", DbType.String, Name ?? "", ParameterDirection.Input);
-                    lDb.AddParameter("@Covers", DbType.Int32, Covers, ParameterDirection.Input);
-                    lDb.AddParameter("@UserID", DbType.Int32, idValue(UserID), ParameterDirection.Input);
-                    lDb.AddParameter("@Closed", DbType.Boolean, Closed, ParameterDirection.Input);
-                    lDb.AddParameter("@Closed_Date", DbType.DateTime, Closed_Date <= SqlDateTime.MinValue.Value ? null : (object)Closed_Date, ParameterDirection.Input);
-                    lDb.AddParameter("@Closed_UserID", DbType.Int32, idValue(Closed_UserID), ParameterDirection.Input);
-                    lDb.AddParameter("@DateCreated", DbType.DateTime, DateCreated, ParameterDirection.Input);
-                    lDb.AddParameter("@SeparatorIndexes", DbType.String, toCSV(SeparatorIndexes), ParameterDirection.Input);
-                    lDb.AddParameter("@ExternalReservationID", DbType.Int32, idValue(ExternalReservationID), ParameterDirection.Input);
-                    lDb.AddParameter("@ExternalAccountID", DbType.Int32, idValue(ExternalAccountID), ParameterDirection.Input);
-                    lDb.AddParameter("@ExternalResContactID", DbType.Int32, idValue(ExternalResContactID), ParameterDirection.Input);
-                    lDb.AddParameter("@ExternalResAccountID", DbType.Int32, idValue(ExternalResAccountID), ParameterDirection.Input);
-                    lDb.AddParameter("@AccountID", DbType.Int32, idValue(AccountID), ParameterDirection.Input);
-                    lDb.AddParameter("@ContactID", DbType.Int32, idValue(ContactID), ParameterDirection.Input);
-                    lDb.AddParameter("@Rooms", DbType.String, toCSV(Rooms), ParameterDirection.Input);
-                    lDb.AddParameter("@HeldByUserID", DbType.Int32, idValue(HeldByUserID), ParameterDirection.Input);
-                    lDb.AddParameter("@OpenTerminalID", DbType.String, OpenTerminalID ?? "", ParameterDirection.Input);
-                    lDb.AddParameter("@BuyerAddress", DbType.String, BuyerAddress ?? "", ParameterDirection.Input);
-                    lDb.AddParameter("@BuyerLPONumber", DbType.String, BuyerLPONumber ?? "", ParameterDirection.Input);
-                    lDb.AddParameter("@BuyerRegName", DbType.String, BuyerRegName ?? "", ParameterDirection.Input);
-                    lDb.AddParameter("@BuyerTaxAccName", DbType.String, BuyerTaxAccName ?? "", ParameterDirection.Input);
-                    lDb.AddParameter("@BuyerTPIN", DbType.String, BuyerTPIN ?? "", ParameterDirection.Input);
+                    addParameters(lDb);
                     bool lSaved = lDb.ExecuteNonQuery() == 1;
                     return new List<object>() { lSaved, PosTabID };
                 }
@@ -237,6 +218,32 @@ namespace SdlUtils
                 Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
                 throw new Exception("Could not save the POS table", ex);
             }
+        }
+
+        void addParameters(IDatabase pDb)
+        {
+            pDb.AddParameter("@Name", DbType.String, Name ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@Covers", DbType.Int32, Covers, ParameterDirection.Input);
+            pDb.AddParameter("@UserID", DbType.Int32, idValue(UserID), ParameterDirection.Input);
+            pDb.AddParameter("@Closed", DbType.Boolean, Closed, ParameterDirection.Input);
+            pDb.AddParameter("@Closed_Date", DbType.DateTime, Closed_Date <= SqlDateTime.MinValue.Value ? null : (object)Closed_Date, ParameterDirection.Input);
+            pDb.AddParameter("@Closed_UserID", DbType.Int32, idValue(Closed_UserID), ParameterDirection.Input);
+            pDb.AddParameter("@DateCreated", DbType.DateTime, DateCreated, ParameterDirection.Input);
+            pDb.AddParameter("@SeparatorIndexes", DbType.String, toCSV(SeparatorIndexes), ParameterDirection.Input);
+            pDb.AddParameter("@ExternalReservationID", DbType.Int32, idValue(ExternalReservationID), ParameterDirection.Input);
+            pDb.AddParameter("@ExternalAccountID", DbType.Int32, idValue(ExternalAccountID), ParameterDirection.Input);
+            pDb.AddParameter("@ExternalResContactID", DbType.Int32, idValue(ExternalResContactID), ParameterDirection.Input);
+            pDb.AddParameter("@ExternalResAccountID", DbType.Int32, idValue(ExternalResAccountID), ParameterDirection.Input);
+            pDb.AddParameter("@AccountID", DbType.Int32, idValue(AccountID), ParameterDirection.Input);
+            pDb.AddParameter("@ContactID", DbType.Int32, idValue(ContactID), ParameterDirection.Input);
+            pDb.AddParameter("@Rooms", DbType.String, toCSV(Rooms), ParameterDirection.Input);
+            pDb.AddParameter("@HeldByUserID", DbType.Int32, idValue(HeldByUserID), ParameterDirection.Input);
+            pDb.AddParameter("@OpenTerminalID", DbType.String, OpenTerminalID ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@BuyerAddress", DbType.String, BuyerAddress ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@BuyerLPONumber", DbType.String, BuyerLPONumber ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@BuyerRegName", DbType.String, BuyerRegName ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@BuyerTaxAccName", DbType.String, BuyerTaxAccName ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@BuyerTPIN", DbType.String, BuyerTPIN ?? "", ParameterDirection.Input);
         }
 
         static object idValue(int pID)

@@ -286,16 +286,12 @@ namespace SdlUtils
                 UnitPrice = Amount / Quantity;
             }
             DateCreated = DateTime.Now;
-            TransactionID = SdlSequence.GetNextValue("SdTransactions");
             try
             {
-                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
-                {
-                    lDb.CreateCommand("INSERT INTO SdTransactions (" + String.Join(",", mColumns.Select(F => columnName(F)).ToArray()) + ") VALUES (" +
-                                      String.Join(",", mColumns.Select(F => "@" + F.Name).ToArray()) + ")", null);
-                    addParameters(lDb);
-                    return lDb.ExecuteNonQuery() == 1;
-                }
+                FieldInfo[] lColumns = mColumns.Where(F => F.Name != "TransactionID").ToArray();
+                TransactionID = PosDb.InsertIdentity("INSERT INTO SdTransactions (" + String.Join(",", lColumns.Select(F => columnName(F)).ToArray()) + ") VALUES (" +
+                                                     String.Join(",", lColumns.Select(F => "@" + F.Name).ToArray()) + ")", addParameters);
+                return TransactionID > 0;
             }
             catch (Exception ex)
             {
@@ -374,6 +370,10 @@ namespace SdlUtils
             foreach (FieldInfo lField in mColumns)
             {
                 object lValue = lField.GetValue(this);
+                if (lField.Name == "TransactionID" && TransactionID <= 0)
+                {
+                    continue;
+                }
                 DbType lType = DbType.String;
                 if (lField.FieldType == typeof(int))
                 {
@@ -399,7 +399,7 @@ namespace SdlUtils
                 else if (lField.FieldType == typeof(DateTime))
                 {
                     lType = DbType.DateTime;
-                    lValue = (DateTime)lValue <= SqlDateTime.MinValue.Value ? null : lValue;
+                    lValue = (DateTime)lValue <= SqlDateTime.MinValue.Value ? SqlDateTime.MinValue.Value : lValue;
                 }
                 else if (lField.FieldType == typeof(ReturnedTypes))
                 {
