@@ -793,7 +793,7 @@ namespace TorteBex.POS_And_Stock
             }
             else if (mStockCloseID > 0)
             {
-                DateTime stockCloseDate = StockClose.GetStockCloseDate(mStockCloseID);
+                DateTime stockCloseDate = SdlUtils.StockClose.GetStockCloseDate(mStockCloseID);
                 if (stockCloseDate > DateTime.MinValue)
                 {
                     fromDate = stockCloseDate;
@@ -806,7 +806,7 @@ namespace TorteBex.POS_And_Stock
                     {
                         endID = endID + 1;
                     }
-                    stockCloseDate = StockClose.GetStockCloseDate(endID);
+                    stockCloseDate = SdlUtils.StockClose.GetStockCloseDate(endID);
                     if (stockCloseDate > DateTime.MinValue && (DateTime)stockCloseDate > SqlDateTime.MinValue.Value)
                     {
                         toDate = stockCloseDate;
@@ -1425,7 +1425,7 @@ namespace TorteBex.POS_And_Stock
             }
             else if (mStockCloseID > 0)
             {
-                openingBalanceUnits = StockClose.GetStockRecordedForProduct(mStockCloseID, pStorageAreaID, pProductID);
+                openingBalanceUnits = SdlUtils.StockClose.GetStockRecordedForProduct(mStockCloseID, pStorageAreaID, pProductID);
             }
 
             return openingBalanceUnits;
@@ -1502,7 +1502,7 @@ namespace TorteBex.POS_And_Stock
             }
             else if (mStockCloseID > 0)
             {
-                DateTime stockCloseDate = StockClose.GetStockCloseDate(mStockCloseID);
+                DateTime stockCloseDate = SdlUtils.StockClose.GetStockCloseDate(mStockCloseID);
                 if (stockCloseDate > DateTime.MinValue)
                 {
                     reportGeneratedToDate = stockCloseDate;

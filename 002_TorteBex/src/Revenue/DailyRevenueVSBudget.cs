@@ -149,7 +149,7 @@ namespace TorteBex.Revenue
             else if (PreviousDayEnd.CloseDate == DateTime.MinValue)
                 return null;
 
-            Int32 lYearEnd = SdlCache.ActiveVenue.YearEnd + 1;
+            Int32 lYearEnd = SdlCache.ActiveVenue.YearEnd % 12 + 1;
 
             Int32 lYear = SelectedDayEnd.CloseDate.Year;
             if (lYearEnd > SelectedDayEnd.CloseDate.Month)
