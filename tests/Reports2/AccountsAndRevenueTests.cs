@@ -63,5 +63,29 @@ namespace Lordalia.Tests.Reports2
             Assert.Equal(new[] { "150", "200", "200" }, new[] { lRow[4], lRow[5], lRow[6] });
             Assert.Equal(1000m, Sheet.Number(lSheet, "Month to Date Budget", 6));
         }
+
+        [Fact]
+        public void IncomeByProductShowsTheRoomIncomeAndTheStatistics()
+        {
+            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, ProductTypeType, IsActive, IsGhostRoom, Is24Hours, MaxPax) VALUES (9701, 'Lodge 9701', 'Lodges', 0, 1, 0, 1, 2)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive) VALUES (9701, 'L1', 'Lodge one', 9701, 1)");
+            Db.Execute("INSERT INTO SdReservations (ReservationID, ProductID, ContactID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, ReservationStatusID, ReservationTypeID, IsActive, IsConference, IsConfRoom, NoShow) " +
+                       "VALUES (9701, 9701, 9103, '2034-08-10', '2034-08-12', 2, 0, 0, 0, 2, 0, 1, 0, 0, 0)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, ProductID, CategoryID, Amount, Tax1, DateEffective, DateCreated) " +
+                       "VALUES (970101, 9701, 9701, 9701, 230, 30, '2034-08-10', '2034-08-10'), (970102, 9701, 9701, 9701, 230, 30, '2034-08-11', '2034-08-11')");
+            SdlCache.ResetAll();
+
+            IncomeCompProduct.ReportParams lParams = new IncomeCompProduct.ReportParams()
+            {
+                StartDate = new DateTime(2034, 8, 1), EndDate = new DateTime(2034, 8, 31), InclHourlyRooms = true, ShowAmountsVatIncl = true,
+                ProductTypes = new List<SdlUtils.Structs.TypeStruct>() { new SdlUtils.Structs.TypeStruct() { TypeID = 9701 } }
+            };
+            List<string[]> lSheet = Sheet.Rows(new IncomeCompProduct().IncomeCompProductReport(lParams));
+
+            Assert.Equal(460m, Sheet.Number(lSheet, "L1 - Lodge one", 1));
+            Assert.Equal(460m, Sheet.Number(lSheet, "Total Room income", 1));
+            Assert.Equal(2m, Sheet.Number(lSheet, "No. of Accom Rooms Sold", 1));
+            Assert.Equal(230m, Sheet.Number(lSheet, "Average Room Rate", 1));
+        }
     }
 }

@@ -40,3 +40,22 @@ namespace SdlUtils.Enums
         POSCashier = 5
     }
 }
+
+namespace SdlUtils.Enums
+{
+    /// <summary>The expense types that refund a levy or a payment (SdlExpenseTypes.ExpenseTypeID).</summary>
+    public enum ExpenseTypeTypes
+    {
+        Refund_Levy = 21,
+        Refund_Payment = 22,
+        Payment_Refund = 23,
+        Levy_Refund = 24
+    }
+
+    /// <summary>Reservation statuses the income reports single out: a block (out of service) holds a room unsold.</summary>
+    public enum ReservationStatusTypes
+    {
+        Block = 6,
+        OutOfService = Block
+    }
+}
