@@ -696,9 +696,10 @@ namespace StandalonePOS
                 {
                     iDb.CreateCommand(sqlBookingInvRes, null);
                     iDb.SetCommandTimeout(0);
-                    using (iDb.CreateAdapter())
+                    using (var lAdapter = iDb.CreateAdapter())
                     {
                         {
+                            lAdapter.Fill(ds);
                             if (ds.Tables.Count > 0)
                             {
                                 dt = ds.Tables[0];

@@ -29,6 +29,18 @@ namespace Lordalia.Tests.POS
         }
 
         [Fact]
+        public void InvoicedTabWithReservationLinesIsNotReinstated()
+        {
+            int lTab = Tab("Invoiced to room");
+            int lLine = Charge(lTab, kCola, 1, 30);
+            Db.Execute("UPDATE SdTransactions SET ReservationID=811 WHERE TransactionID=" + lLine);
+            int lInvoice = Invoice.CreateInvoice(lTab, kUser);
+            POSResponseStruct lAnswer = StandalonePOS.Tables.ReinstateClosedTable(lTab, kUser + 1);
+            Assert.False(lAnswer.Result);
+            Assert.Equal("This table has been invoiced on invoice #" + lInvoice + ".Please cancel the invoice first !", lAnswer.ResponseMessage);
+        }
+
+        [Fact]
         public void CardPaymentRunsOnThePayBayDevice()
         {
             using (PayBayStandIn.PayBayDevice lDevice = new PayBayStandIn.PayBayDevice())
