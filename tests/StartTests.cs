@@ -30,6 +30,9 @@ namespace Lordalia.Tests
         {
             new SdlDB(ShAppTypes.LordaliaWCF);
             SdlDB.DBServer.ResetCache();
+            // a client channel left open in this process keeps the service from answering the program's own calls
+            ((System.ServiceModel.ICommunicationObject)SdlDB.DBServer).Close();
+            SdlDB.DBServer = null;
             Assert.Contains("localhost:" + ProgramFixture.WcfPort + "/LordaliaServer", System.IO.File.ReadAllText(System.IO.Path.Combine(ProgramFixture.Folder, "WEBHOST.exe.config")));
         }
     }

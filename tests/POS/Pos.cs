@@ -49,12 +49,6 @@ namespace Lordalia.Tests.POS
             {
                 return;
             }
-            if (SdlBase.SdlDB.DBServer != null)
-            {
-                // a client channel to the program's WCF service left open in this process keeps the service from answering the program's own calls
-                ((System.ServiceModel.ICommunicationObject)SdlBase.SdlDB.DBServer).Close();
-                SdlBase.SdlDB.DBServer = null;
-            }
             if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
             {
                 Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
