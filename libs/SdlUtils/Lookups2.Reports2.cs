@@ -29,6 +29,27 @@ namespace SdlUtils
         }
     }
 
+    /// <summary>An expense type's name (SdlExpenseTypes.Name), read on first use.</summary>
+    public partial class SdlExpenseType
+    {
+        ChannelRow mRow;
+
+        public string Name
+        {
+            get { return (mRow ?? (mRow = new ChannelRow("SdlExpenseTypes", "ExpenseTypeID", ExpenseTypeID))).Get<string>("Name"); }
+        }
+    }
+
+    public partial class SdhProductTypes
+    {
+        /// <summary>The category's description ("" where there is none).</summary>
+        public static string getDescription(int pProductTypeID)
+        {
+            SdhProductType lType = SdlCache.ProductTypes.FirstOrDefault(PT => PT.ProductTypeID == pProductTypeID);
+            return lType == null ? "" : lType.Description;
+        }
+    }
+
     public partial class SdlCache
     {
         /// <summary>The name of a levy; "" for an unknown levy.</summary>

@@ -87,5 +87,74 @@ namespace Lordalia.Tests.Reports2
             Assert.Equal(2m, Sheet.Number(lSheet, "No. of Accom Rooms Sold", 1));
             Assert.Equal(230m, Sheet.Number(lSheet, "Average Room Rate", 1));
         }
+    
+
+        [Fact]
+        public void IncomeByCategoryShowsTheCategorysRoomIncome()
+        {
+            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, ProductTypeType, IsActive, IsGhostRoom, Is24Hours, MaxPax) VALUES (9711, 'Chalet 9711', 'Chalets', 0, 1, 0, 1, 2)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive) VALUES (9711, 'C1', 'Chalet one', 9711, 1)");
+            Db.Execute("INSERT INTO SdReservations (ReservationID, ProductID, ContactID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, ReservationStatusID, ReservationTypeID, IsActive, IsConference, IsConfRoom, NoShow) " +
+                       "VALUES (9711, 9711, 9103, '2034-09-10', '2034-09-12', 2, 0, 0, 0, 2, 0, 1, 0, 0, 0)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, ProductID, CategoryID, Amount, Tax1, DateEffective, DateCreated) " +
+                       "VALUES (971101, 9711, 9711, 9711, 230, 30, '2034-09-10', '2034-09-10'), (971102, 9711, 9711, 9711, 115, 15, '2034-09-11', '2034-09-11')");
+            SdlCache.ResetAll();
+
+            IncomeCompProductType.ReportParams lParams = new IncomeCompProductType.ReportParams()
+            {
+                StartDate = new DateTime(2034, 9, 1), EndDate = new DateTime(2034, 9, 30), InclHourlyRooms = true, ShowAmountsVatIncl = true,
+                ProductTypes = new List<SdlUtils.Structs.TypeStruct>() { new SdlUtils.Structs.TypeStruct() { TypeID = 9711 } }
+            };
+            List<string[]> lSheet = Sheet.Rows(new IncomeCompProductType().IncomeCompProductTypeReport(lParams));
+
+            Assert.Equal(345m, Sheet.Number(lSheet, "Chalet 9711 - Chalets", 1));
+            Assert.Equal(345m, Sheet.Number(lSheet, "Total Room income", 1));
+            Assert.Equal(2m, Sheet.Number(lSheet, "No. of Accom Rooms Sold", 1));
+        }
+    
+
+        [Fact]
+        public void IncomeByProductMonthlyShowsTheMonthsRoomIncome()
+        {
+            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, ProductTypeType, IsActive, IsGhostRoom, Is24Hours, MaxPax) VALUES (9721, 'Cabin 9721', 'Cabins', 0, 1, 0, 1, 2)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive) VALUES (9721, 'K9721', 'Cabin one', 9721, 1)");
+            Db.Execute("INSERT INTO SdReservations (ReservationID, ProductID, ContactID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, ReservationStatusID, ReservationTypeID, IsActive, IsConference, IsConfRoom, NoShow) " +
+                       "VALUES (9721, 9721, 9103, '2034-10-10', '2034-10-12', 2, 0, 0, 0, 2, 0, 1, 0, 0, 0)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, ProductID, CategoryID, Amount, Tax1, DateEffective, DateCreated) " +
+                       "VALUES (972101, 9721, 9721, 9721, 230, 30, '2034-10-10', '2034-10-10'), (972102, 9721, 9721, 9721, 115, 15, '2034-10-11', '2034-10-11')");
+            SdlCache.ResetAll();
+
+            IncomeCompProductMonthly.ReportParams lParams = new IncomeCompProductMonthly.ReportParams()
+            {
+                StartDate = new DateTime(2034, 10, 1), EndDate = new DateTime(2034, 10, 28), InclHourlyRooms = true, ShowAmountsVatIncl = true,
+                ProductTypes = new List<SdlUtils.Structs.TypeStruct>() { new SdlUtils.Structs.TypeStruct() { TypeID = 9721 } }
+            };
+            List<string[]> lSheet = Sheet.Rows(new IncomeCompProductMonthly().IncomeCompProductMonthlyReport(lParams));
+
+            Assert.Equal(345m, Sheet.Number(lSheet, "K9721 - Cabin one", 1));
+            Assert.Equal(345m, Sheet.Number(lSheet, "Total Room income", 1));
+        }
+
+        [Fact]
+        public void IncomeByCategoryMonthlyShowsTheMonthsCategoryIncome()
+        {
+            Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, ProductTypeType, IsActive, IsGhostRoom, Is24Hours, MaxPax) VALUES (9731, 'Cabin 9731', 'Cabins', 0, 1, 0, 1, 2)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive) VALUES (9731, 'K9731', 'Cabin one', 9731, 1)");
+            Db.Execute("INSERT INTO SdReservations (ReservationID, ProductID, ContactID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, ReservationStatusID, ReservationTypeID, IsActive, IsConference, IsConfRoom, NoShow) " +
+                       "VALUES (9731, 9731, 9103, '2034-11-10', '2034-11-12', 2, 0, 0, 0, 2, 0, 1, 0, 0, 0)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, ProductID, CategoryID, Amount, Tax1, DateEffective, DateCreated) " +
+                       "VALUES (973101, 9731, 9731, 9731, 230, 30, '2034-11-10', '2034-11-10'), (973102, 9731, 9731, 9731, 115, 15, '2034-11-11', '2034-11-11')");
+            SdlCache.ResetAll();
+
+            IncomeCompProductTypeMonthly.ReportParams lParams = new IncomeCompProductTypeMonthly.ReportParams()
+            {
+                StartDate = new DateTime(2034, 11, 1), EndDate = new DateTime(2034, 11, 28), InclHourlyRooms = true, ShowAmountsVatIncl = true,
+                ProductTypes = new List<SdlUtils.Structs.TypeStruct>() { new SdlUtils.Structs.TypeStruct() { TypeID = 9731 } }
+            };
+            List<string[]> lSheet = Sheet.Rows(new IncomeCompProductTypeMonthly().IncomeCompProductTypeMonthlyReport(lParams));
+
+            Assert.Equal(345m, Sheet.Number(lSheet, "Cabin 9731 - Cabins", 1));
+            Assert.Equal(345m, Sheet.Number(lSheet, "Total Room income", 1));
+        }
     }
 }

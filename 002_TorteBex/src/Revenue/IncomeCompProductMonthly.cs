@@ -1001,7 +1001,7 @@ namespace TorteBex.Revenue
             " AND TempStorage=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) +
             " AND DateArrival<=@DateArrival AND DateDepart>@DateDepart" +
             " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusTypes.OutOfService).ToString() +
-                          " AND ReservationTypeID <> " + ((int)SdlUtils.Enums.ReservationType.Complimentary).ToString() +
+                          " AND ReservationTypeID <> " + ((int)SdlUtils.Enums.ReservationTypes.Complimentary).ToString() +
                           " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + ProductType + "))";
             List<DBParam> rParameters;
             for (int i = 0; i < pDaysInMonth; i++)
@@ -1062,7 +1062,7 @@ namespace TorteBex.Revenue
                           " AND NoShow=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) +
                           " AND TempStorage=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) +
                           " AND DateArrival<=@DateArrival AND DateDepart>@DateDepart" +
-                          " AND ReservationTypeID = " + ((int)SdlUtils.Enums.ReservationType.Complimentary).ToString() +
+                          " AND ReservationTypeID = " + ((int)SdlUtils.Enums.ReservationTypes.Complimentary).ToString() +
                           " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusTypes.OutOfService).ToString() +
                           " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + ProductType + "))";
             List<DBParam> rParameters;
@@ -1342,19 +1342,19 @@ namespace TorteBex.Revenue
                     if (pIsRefunds)
                     {
                         rSQL += " AND " +
-                                "((SdTransactions_1.ExpenseTypeID = " + SdlUtils.Enums.ExpenseType.ReservationRefund.ToString("d") + ") OR " +
-                                "(SdTransactions_1.ExpenseTypeID = " + SdlUtils.Enums.ExpenseType.RejoseRefund.ToString("d") + ") OR " +
-                                "(SdTransactions_1.ExpenseTypeID = " + SdlUtils.Enums.ExpenseType.GiftvoucherRefund.ToString("d") + ") OR " +
-                                "(SdTransactions_1.ExpenseTypeID = " + SdlUtils.Enums.ExpenseType.CardFeeRefund.ToString("d") + ") OR " +
+                                "((SdTransactions_1.ExpenseTypeID = " + SdlUtils.Enums.ExpenseTypeTypes.Refund_Levy.ToString("d") + ") OR " +
+                                "(SdTransactions_1.ExpenseTypeID = " + SdlUtils.Enums.ExpenseTypeTypes.Refund_Payment.ToString("d") + ") OR " +
+                                "(SdTransactions_1.ExpenseTypeID = " + SdlUtils.Enums.ExpenseTypeTypes.Payment_Refund.ToString("d") + ") OR " +
+                                "(SdTransactions_1.ExpenseTypeID = " + SdlUtils.Enums.ExpenseTypeTypes.Levy_Refund.ToString("d") + ") OR " +
                                 "(SdTransactions_1.ExpenseTypeID IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                     else
                     {
                         rSQL += " AND " +
-                                    "((SdTransactions_1.ExpenseTypeID <> " + SdlUtils.Enums.ExpenseType.ReservationRefund.ToString("d") + ")" +
-                                    " AND (SdTransactions_1.ExpenseTypeID <> " + SdlUtils.Enums.ExpenseType.RejoseRefund.ToString("d") + ")" +
-                                    " AND (SdTransactions_1.ExpenseTypeID <> " + SdlUtils.Enums.ExpenseType.GiftvoucherRefund.ToString("d") + ")" +
-                                    " AND (SdTransactions_1.ExpenseTypeID <> " + SdlUtils.Enums.ExpenseType.CardFeeRefund.ToString("d") + ")" +
+                                    "((SdTransactions_1.ExpenseTypeID <> " + SdlUtils.Enums.ExpenseTypeTypes.Refund_Levy.ToString("d") + ")" +
+                                    " AND (SdTransactions_1.ExpenseTypeID <> " + SdlUtils.Enums.ExpenseTypeTypes.Refund_Payment.ToString("d") + ")" +
+                                    " AND (SdTransactions_1.ExpenseTypeID <> " + SdlUtils.Enums.ExpenseTypeTypes.Payment_Refund.ToString("d") + ")" +
+                                    " AND (SdTransactions_1.ExpenseTypeID <> " + SdlUtils.Enums.ExpenseTypeTypes.Levy_Refund.ToString("d") + ")" +
                                     " AND (SdTransactions_1.ExpenseTypeID NOT IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                 }
@@ -1644,7 +1644,7 @@ namespace TorteBex.Revenue
             }
             if (!pInclComplTypes && !pTableAlias.Contains("SdTransactions"))
             {
-                rSQL += " AND " + pTableAlias + "ReservationTypeID <>" + ((int)SdlUtils.Enums.ReservationType.Complimentary).ToString() + "";
+                rSQL += " AND " + pTableAlias + "ReservationTypeID <>" + ((int)SdlUtils.Enums.ReservationTypes.Complimentary).ToString() + "";
             }
             return rSQL;
         }

@@ -747,7 +747,7 @@ namespace TorteBex.Revenue
                 " AND NoShow=" + DatabaseHandler.SQLBoolean(false) +
                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                 " AND DateArrival<=@DateArrival AND DateDepart>@DateDepart " +
-                " AND ReservationStatusID=" + (int)ResStatusProtection.OUT_OF_SERVICE + //Only OOS Profile status to get out of service rooms
+                " AND ReservationStatusID=" + (int)ReservationStatusTypes.OutOfService + //Only OOS Profile status to get out of service rooms
                 " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
 
             List<DBParam> Params; DateTime currentDate; int totalDaysInPeriod;
@@ -763,7 +763,7 @@ namespace TorteBex.Revenue
                 Params.Add(new DBParam() { Name = "@DateArrival", DBType = System.Data.DbType.DateTime, Value = currentDate });
                 Params.Add(new DBParam() { Name = "@DateDepart", DBType = System.Data.DbType.DateTime, Value = currentDate });
 
-                foreach (System.Data.DataRow rowToGet in global::HelperClass.GetDataSetTable(global::HelperClass.GetDataSet2(strSQL, Params)).Rows)
+                foreach (System.Data.DataRow rowToGet in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(strSQL, Params)).Rows)
                 {
                     int productID = Utils.SQLObjectGetId(rowToGet[0]);
                     int productTypeID = SdlCache.GetProductTypeID(productID);
@@ -822,8 +822,8 @@ namespace TorteBex.Revenue
                 " AND NoShow=" + DatabaseHandler.SQLBoolean(false) +
                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                 " AND DateArrival<=@DateArrival AND DateDepart>@DateDepart " +
-                " AND ReservationStatusID <> " + (int)ResStatusProtection.OUT_OF_SERVICE +
-                " AND ReservationTypeID <> " + (int)ResTypeCodes.COMPLIMENTARY +
+                " AND ReservationStatusID <> " + (int)ReservationStatusTypes.OutOfService +
+                " AND ReservationTypeID <> " + (int)ReservationTypes.Complimentary +
                 " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
 
             List<DBParam> Params; DateTime currentDate;
@@ -839,7 +839,7 @@ namespace TorteBex.Revenue
                 Params.Add(new DBParam() { Name = "@DateArrival", DBType = System.Data.DbType.DateTime, Value = currentDate });
                 Params.Add(new DBParam() { Name = "@DateDepart", DBType = System.Data.DbType.DateTime, Value = currentDate });
 
-                foreach (System.Data.DataRow rowToGet in global::HelperClass.GetDataSetTable(global::HelperClass.GetDataSet2(strSQL, Params)).Rows)
+                foreach (System.Data.DataRow rowToGet in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(strSQL, Params)).Rows)
                 {
                     int productID = Utils.SQLObjectGetId(rowToGet[0]);
                     int soldBeds = (Utils.SQLObjectGetId(rowToGet[1]) != -1 ? Convert.ToInt16(rowToGet[1]) : 0);
@@ -899,8 +899,8 @@ namespace TorteBex.Revenue
                 " AND NoShow=" + DatabaseHandler.SQLBoolean(false) +
                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                 " AND DateArrival<=@DateArrival AND DateDepart>@DateDepart " +
-                " AND ReservationTypeID = " + (int)ResTypeCodes.COMPLIMENTARY +
-                " AND ReservationStatusID <> " + (int)ResStatusProtection.OUT_OF_SERVICE +
+                " AND ReservationTypeID = " + (int)ReservationTypes.Complimentary +
+                " AND ReservationStatusID <> " + (int)ReservationStatusTypes.OutOfService +
                 " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
 
             List<DBParam> Params; DateTime currentDate;
@@ -916,7 +916,7 @@ namespace TorteBex.Revenue
                 Params.Add(new DBParam() { Name = "@DateArrival", DBType = System.Data.DbType.DateTime, Value = currentDate });
                 Params.Add(new DBParam() { Name = "@DateDepart", DBType = System.Data.DbType.DateTime, Value = currentDate });
 
-                foreach (System.Data.DataRow rowToGet in global::HelperClass.GetDataSetTable(global::HelperClass.GetDataSet2(strSQL, Params)).Rows)
+                foreach (System.Data.DataRow rowToGet in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(strSQL, Params)).Rows)
                 {
                     int productID = Utils.SQLObjectGetId(rowToGet[0]);
                     int soldBeds = (Utils.SQLObjectGetId(rowToGet[1]) != -1 ? Convert.ToInt16(rowToGet[1]) : 0); 
@@ -974,7 +974,7 @@ namespace TorteBex.Revenue
                 " AND NoShow=" + DatabaseHandler.SQLBoolean(false) +
                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                 " AND DateArrival<=@DateArrival AND DateDepart>@DateDepart " +
-                " AND ReservationStatusID <> " + (int)ResStatusProtection.OUT_OF_SERVICE +
+                " AND ReservationStatusID <> " + (int)ReservationStatusTypes.OutOfService +
                 " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
 
             List<DBParam> Params; DateTime currentDate;
@@ -990,7 +990,7 @@ namespace TorteBex.Revenue
                 Params.Add(new DBParam() { Name = "@DateArrival", DBType = System.Data.DbType.DateTime, Value = currentDate });
                 Params.Add(new DBParam() { Name = "@DateDepart", DBType = System.Data.DbType.DateTime, Value = currentDate });
 
-                foreach (System.Data.DataRow rowToGet in global::HelperClass.GetDataSetTable(global::HelperClass.GetDataSet2(strSQL, Params)).Rows)
+                foreach (System.Data.DataRow rowToGet in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(strSQL, Params)).Rows)
                 {
                     int productID = Utils.SQLObjectGetId(rowToGet[0]);
                     int soldBeds = (Utils.SQLObjectGetId(rowToGet[1]) != -1 ? Convert.ToInt16(rowToGet[1]) : 0);
@@ -1046,7 +1046,7 @@ namespace TorteBex.Revenue
                 " AND NoShow=" + DatabaseHandler.SQLBoolean(false) +
                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                 " AND ((DateArrival<=@DateArrival AND DateDepart>@DateDepart) OR (DateArrival=@DateArrival AND DateDepart=@DateDepart)) " +
-                " AND ReservationStatusID <> " + (int)ResStatusProtection.OUT_OF_SERVICE +
+                " AND ReservationStatusID <> " + (int)ReservationStatusTypes.OutOfService +
                 " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedProductTypesIDsStr + "))";
 
             List<DBParam> Params; DateTime currentDate;
@@ -1062,7 +1062,7 @@ namespace TorteBex.Revenue
                 Params.Add(new DBParam() { Name = "@DateArrival", DBType = System.Data.DbType.DateTime, Value = currentDate });
                 Params.Add(new DBParam() { Name = "@DateDepart", DBType = System.Data.DbType.DateTime, Value = currentDate });
 
-                foreach (System.Data.DataRow rowToGet in global::HelperClass.GetDataSetTable(global::HelperClass.GetDataSet2(strSQL, Params)).Rows)
+                foreach (System.Data.DataRow rowToGet in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(strSQL, Params)).Rows)
                 {
                     int productID = Utils.SQLObjectGetId(rowToGet[0]);
                     int soldBeds = (Utils.SQLObjectGetId(rowToGet[1]) != -1 ? Convert.ToInt16(rowToGet[1]) : 0);
@@ -1216,19 +1216,19 @@ namespace TorteBex.Revenue
                 {
                     if (pIsRefunds)
                     {
-                        strSQL = strSQL + " AND ((SdTransactions_1.ExpenseTypeID = " + ((int)BasicExpenseCodes.REFUND).ToString() + ")" +
-                                    " OR (SdTransactions_1.ExpenseTypeID = " + ((int)BasicExpenseCodes.Cashup_CASH).ToString() + ")" +
-                                    " OR (SdTransactions_1.ExpenseTypeID = " + ((int)BasicExpenseCodes.Cashup_CHEQUE).ToString() + ")" +
-                                    " OR (SdTransactions_1.ExpenseTypeID = " + ((int)BasicExpenseCodes.Cashup_CREDIT_CARD).ToString() + ")" +
+                        strSQL = strSQL + " AND ((SdTransactions_1.ExpenseTypeID = " + ((int)ExpenseTypeTypes.Refund_Levy).ToString() + ")" +
+                                    " OR (SdTransactions_1.ExpenseTypeID = " + ((int)ExpenseTypeTypes.Refund_Payment).ToString() + ")" +
+                                    " OR (SdTransactions_1.ExpenseTypeID = " + ((int)ExpenseTypeTypes.Payment_Refund).ToString() + ")" +
+                                    " OR (SdTransactions_1.ExpenseTypeID = " + ((int)ExpenseTypeTypes.Levy_Refund).ToString() + ")" +
                                     " OR (SdTransactions_1.ExpenseTypeID IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK)" +
                                                                         " WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                     else
                     {
-                        strSQL = strSQL + " AND ((SdTransactions_1.ExpenseTypeID <> " + ((int)BasicExpenseCodes.REFUND).ToString() + ")" +
-                                    " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)BasicExpenseCodes.Cashup_CASH).ToString() + ")" +
-                                    " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)BasicExpenseCodes.Cashup_CHEQUE).ToString() + ")" +
-                                    " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)BasicExpenseCodes.Cashup_CREDIT_CARD).ToString() + ")" +
+                        strSQL = strSQL + " AND ((SdTransactions_1.ExpenseTypeID <> " + ((int)ExpenseTypeTypes.Refund_Levy).ToString() + ")" +
+                                    " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)ExpenseTypeTypes.Refund_Payment).ToString() + ")" +
+                                    " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)ExpenseTypeTypes.Payment_Refund).ToString() + ")" +
+                                    " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)ExpenseTypeTypes.Levy_Refund).ToString() + ")" +
                                     " AND (SdTransactions_1.ExpenseTypeID NOT IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK)" +
                                                                         " WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
                     }
@@ -1252,7 +1252,7 @@ namespace TorteBex.Revenue
                 DBP.Name = "@LastYearStart"; DBP.DBType = System.Data.DbType.DateTime; DBP.Value = mStartDate.AddYears(-1); Params.Add(DBP);
                 DBP.Name = "@LastYearEnd"; DBP.DBType = System.Data.DbType.DateTime; DBP.Value = mEndDate.AddYears(-1); Params.Add(DBP);
 
-                foreach (System.Data.DataRow rowToGet in global::HelperClass.GetDataSetTable(global::HelperClass.GetDataSet2(strSQL, Params)).Rows)
+                foreach (System.Data.DataRow rowToGet in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(strSQL, Params)).Rows)
                 {
                     if (IDFieldName == "ProductID")
                     {
@@ -1391,7 +1391,7 @@ namespace TorteBex.Revenue
             }
             else
             {
-                tempStrFor = tempStrFor + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)ResTypeCodes.COMPLIMENTARY).ToString();
+                tempStrFor = tempStrFor + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)ReservationTypes.Complimentary).ToString();
             }
 
             return tempStrFor;

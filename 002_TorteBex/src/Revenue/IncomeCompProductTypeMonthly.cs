@@ -1026,7 +1026,7 @@ namespace TorteBex.Revenue
                                                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND DateArrival<=@DateArrival" +
                                                 " AND DateDepart>@DateDepart" +
-                                                " AND ReservationStatusID=" + ((int)SdlUtils.Enums.ReservationStatusType.Blocked).ToString() +
+                                                " AND ReservationStatusID=" + ((int)SdlUtils.Enums.ReservationStatusTypes.Block).ToString() +
                                                 " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
 
             for (int i = 0; i < pDaysInMonth; i++)
@@ -1076,8 +1076,8 @@ namespace TorteBex.Revenue
                                                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND DateArrival<=@DateArrival" +
                                                 " AND DateDepart>@DateDepart" +
-                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusType.Blocked).ToString() +
-                                                " AND ReservationTypeID <> " + ((int)SdlUtils.Enums.ReservationTypeType.Complementery).ToString() +
+                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusTypes.Block).ToString() +
+                                                " AND ReservationTypeID <> " + ((int)SdlUtils.Enums.ReservationTypes.Complimentary).ToString() +
                                                 " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
 
             for (int i = 0; i < pDaysInMonth; i++)
@@ -1126,8 +1126,8 @@ namespace TorteBex.Revenue
                                                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND DateArrival<=@DateArrival" +
                                                 " AND DateDepart>@DateDepart" +
-                                                " AND ReservationTypeID = " + ((int)SdlUtils.Enums.ReservationTypeType.Complementery).ToString() +
-                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusType.Blocked).ToString() +
+                                                " AND ReservationTypeID = " + ((int)SdlUtils.Enums.ReservationTypes.Complimentary).ToString() +
+                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusTypes.Block).ToString() +
                                                 " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
 
             for (int i = 0; i < pDaysInMonth; i++)
@@ -1176,7 +1176,7 @@ namespace TorteBex.Revenue
                                                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND DateArrival<=@DateArrival" +
                                                 " AND DateDepart>@DateDepart" +
-                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusType.Blocked).ToString() +
+                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusTypes.Block).ToString() +
                                                 " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
 
             for (int i = 0; i < pDaysInMonth; i++)
@@ -1228,7 +1228,7 @@ namespace TorteBex.Revenue
                                                 " AND NoShow=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                                                 " AND ((DateArrival<=@DateArrival AND DateDepart>@DateDepart) OR (DateArrival=@DateArrival AND DateDepart=@DateDepart))" +
-                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusType.Blocked).ToString() +
+                                                " AND ReservationStatusID <> " + ((int)SdlUtils.Enums.ReservationStatusTypes.Block).ToString() +
                                                 " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductTypeID IN (" + selectedIDs + "))";
 
             for (int i = 0; i < pDaysInMonth; i++)
@@ -1357,18 +1357,18 @@ namespace TorteBex.Revenue
                 {
                     if (pIsRefunds)
                     {
-                        Query += " AND ((SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.BillableProductExpenseTypes.EXTRefund).ToString() +
-                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.CashCountTypes.Refund).ToString() +
-                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.AwardPointTypes.DeductPoints).ToString() +
-                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.LoyaltyPointTypes.DeductPoints).ToString() +
+                        Query += " AND ((SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Refund_Levy).ToString() +
+                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Refund_Payment).ToString() +
+                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Payment_Refund).ToString() +
+                             ") OR (SdTransactions_1.ExpenseTypeID = " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Levy_Refund).ToString() +
                              ") OR (SdTransactions_1.ExpenseTypeID IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                     else
                     {
-                        Query += " AND ((SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.BillableProductExpenseTypes.EXTRefund).ToString() + ")" +
-                            " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.CashCountTypes.Refund).ToString() + ")" +
-                             " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.AwardPointTypes.DeductPoints).ToString() + ")" +
-                             " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.LoyaltyPointTypes.DeductPoints).ToString() + ")" +
+                        Query += " AND ((SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Refund_Levy).ToString() + ")" +
+                            " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Refund_Payment).ToString() + ")" +
+                             " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Payment_Refund).ToString() + ")" +
+                             " AND (SdTransactions_1.ExpenseTypeID <> " + ((int)SdlUtils.Enums.ExpenseTypeTypes.Levy_Refund).ToString() + ")" +
                              " AND (SdTransactions_1.ExpenseTypeID NOT IN (SELECT SdlExpenseTypes.ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                 }
@@ -1633,7 +1633,7 @@ namespace TorteBex.Revenue
             }
             if (!pInclComplimentaryTypes && !pTableAlias.Contains("SdTransactions"))
             {
-                Query = Query + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)SdlUtils.Enums.ReservationTypeType.Complementery).ToString();
+                Query = Query + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)SdlUtils.Enums.ReservationTypes.Complimentary).ToString();
             }
             return Query;
         }

@@ -283,8 +283,8 @@ namespace SdlUtils
     {
         public static List<LevyInfo> LoadAll()
         {
-            return PosDb.Rows("SELECT LevyID, Name, Percentage, IsActive, AccomOnly FROM SdlLevies WITH (NOLOCK)",
-                (D, R) => new LevyInfo() { mLevyID = D.SQLGetId(R, 0), mName = D.SQLGetString(R, 1), mPercentage = D.SQLGetDecimal(R, 2), mIsActive = D.SQLGetBoolean(R, 3), mAccomOnly = D.SQLGetBoolean(R, 4) });
+            return PosDb.Rows("SELECT LevyID, Name, Percentage, IsActive, AccomOnly, Description FROM SdlLevies WITH (NOLOCK)",
+                (D, R) => new LevyInfo() { mLevyID = D.SQLGetId(R, 0), mName = D.SQLGetString(R, 1), mPercentage = D.SQLGetDecimal(R, 2), mIsActive = D.SQLGetBoolean(R, 3), mAccomOnly = D.SQLGetBoolean(R, 4), mDescription = D.SQLGetString(R, 5) });
         }
     }
 

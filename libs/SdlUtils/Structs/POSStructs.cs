@@ -194,6 +194,7 @@ namespace SdlUtils.Structs
         public decimal mPercentage;
         public bool mIsActive;
         public bool mAccomOnly;
+        public string mDescription;
     }
 
     /// <summary>A debtor or house account (SdAccounts).</summary>
