@@ -157,11 +157,11 @@ namespace TSqlStandIn
         {
             translate();
             NpgsqlDataReader lReader = mInner.ExecuteReader(pBehavior);
-            if (CommandType != CommandType.StoredProcedure || lReader.FieldCount != 1 || lReader.GetName(0) != "tsql_results")
+            if (lReader.FieldCount != 1 || lReader.GetName(0) != "tsql_results")
             {
                 return lReader;
             }
-            // a procedure made by CREATE PROCEDURE (TSqlTranslator.Procedures): its result sets are in tsql_result_<n>
+            // a procedure made by CREATE PROCEDURE, or a batch with variables (TSqlTranslator.Procedures): its result sets are in tsql_result_<n>
             int lResults = lReader.Read() ? lReader.GetInt32(0) : 0;
             lReader.Close();
             List<string> lSelects = new List<string>();

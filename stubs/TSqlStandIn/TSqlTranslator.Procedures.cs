@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Npgsql;
 
 namespace TSqlStandIn
 {
@@ -118,7 +119,9 @@ namespace TSqlStandIn
                 foreach (string lVariable in splitTopLevel(pStatement.Substring(8)))
                 {
                     int lValue = lVariable.IndexOf('=');
-                    mProcedure.Declarations.Add((lValue < 0 ? lVariable.Trim() : lVariable.Substring(0, lValue).Trim() + " := " + lVariable.Substring(lValue + 1).Trim()) + ";");
+                    string lDeclaration = System.Text.RegularExpressions.Regex.Replace(lVariable.Trim(), @"^(\S+)\s+AS\s+", "$1 ", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    lValue = lDeclaration.IndexOf('=');
+                    mProcedure.Declarations.Add((lValue < 0 ? lDeclaration : lDeclaration.Substring(0, lValue).Trim() + " := " + lDeclaration.Substring(lValue + 1).Trim()) + ";");
                 }
                 return "NULL";
             }
@@ -135,6 +138,46 @@ namespace TSqlStandIn
             }
             return pStatement;
         }
+
+        #region Batches with variables (Reports I)
+
+        /// <summary>A batch that DECLAREs variables (and may loop with WHILE).</summary>
+        static bool isDeclareBatch(List<Token> pTokens)
+        {
+            int lFirst = next(pTokens, 0);
+            return lFirst < pTokens.Count && pTokens[lFirst].Is("DECLARE");
+        }
+
+        /// <summary>
+        /// A batch with variables runs as a procedure of the session (pg_temp.tsql_batch, the command's parameters
+        /// written in) that is called at once; TSqlCommand reads its result sets back as for a procedure. A SELECT
+        /// that a loop repeats keeps the last pass's rows.
+        /// </summary>
+        static string declareBatch(List<Token> pTokens, NpgsqlParameterCollection pParameters)
+        {
+            string lBody = inlineParameters(pTokens, pParameters);
+            string lFunction = createProcedure(tokenize("CREATE PROCEDURE tsql_batch AS BEGIN " + lBody + " END"));
+            return lFunction.Replace("CREATE OR REPLACE FUNCTION tsql_batch(", "CREATE OR REPLACE FUNCTION pg_temp.tsql_batch(") + "; SELECT * FROM pg_temp.tsql_batch()";
+        }
+
+        /// <summary>WHILE condition statement-or-block as a PL/pgSQL loop.</summary>
+        static void writeWhile(List<Token> pTokens, ref int pIndex, StringBuilder pOut)
+        {
+            int lStart = ++pIndex;
+            int lDepth = 0;
+            for (; pIndex < pTokens.Count; pIndex++)
+            {
+                Token t = pTokens[pIndex];
+                if (t.IsSymbol("(")) lDepth++;
+                else if (t.IsSymbol(")")) lDepth--;
+                else if (lDepth == 0 && t.Kind == Kind.Word && (t.Is("BEGIN") || (mStatementStarts.Contains(t.Value.ToUpperInvariant()) && !t.Is("SELECT")))) break;
+            }
+            pOut.Append("WHILE ").Append(String.Concat(pTokens.GetRange(lStart, pIndex - lStart)).Trim()).Append(" LOOP ");
+            writeBranch(pTokens, ref pIndex, pOut);
+            pOut.Append(" END LOOP; ");
+        }
+
+        #endregion
 
         /// <summary>WITH name AS (… name …): a common table expression that reads itself is WITH RECURSIVE in PostgreSQL.</summary>
         static List<Token> recursiveWith(List<Token> pTokens)

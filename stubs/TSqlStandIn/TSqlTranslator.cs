@@ -48,6 +48,10 @@ namespace TSqlStandIn
             {
                 return createProcedure(lTokens);
             }
+            if (isDeclareBatch(lTokens))
+            {
+                return declareBatch(lTokens, pParameters);
+            }
             if (Enumerable.Range(0, lTokens.Count).Any(i => isControlIf(lTokens, i)))
             {
                 int lIndex = 0;
@@ -360,6 +364,10 @@ namespace TSqlStandIn
                 {
                     writeIf(pTokens, ref pIndex, pOut);
                 }
+                else if (pTokens[pIndex].Is("WHILE"))
+                {
+                    writeWhile(pTokens, ref pIndex, pOut);
+                }
                 else if (pTokens[pIndex].Is("BEGIN"))
                 {
                     pIndex++;
@@ -401,6 +409,7 @@ namespace TSqlStandIn
             pOut.Append("IF ").Append(String.Concat(pTokens.GetRange(lStart, pIndex - lStart)).Trim()).Append(" THEN ");
             writeBranch(pTokens, ref pIndex, pOut);
             int lElse = next(pTokens, pIndex);
+            while (lElse < pTokens.Count && pTokens[lElse].IsSymbol(";")) lElse = next(pTokens, lElse + 1);
             if (lElse < pTokens.Count && pTokens[lElse].Is("ELSE"))
             {
                 pIndex = lElse + 1;

@@ -86,3 +86,7 @@ CREATE OR REPLACE FUNCTION datediff(p_unit text, p_start timestamp, p_end intege
   SELECT datediff(p_unit, p_start, timestamp '1900-01-01' + p_end * interval '1 day') $$;
 CREATE OR REPLACE FUNCTION dateadd(p_unit text, p_n numeric, p_date integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$
   SELECT dateadd(p_unit, p_n, timestamp '1900-01-01' + p_date * interval '1 day') $$;
+-- Reports I: DATETIME as a type name (CAST, DECLARE), and datetime + n days.
+DO $$ BEGIN CREATE DOMAIN datetime AS timestamp; EXCEPTION WHEN duplicate_object THEN NULL; END $$;
+CREATE OR REPLACE FUNCTION tsql_adddays(p_date timestamp, p_days integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$ SELECT p_date + p_days * interval '1 day' $$;
+DO $$ BEGIN CREATE OPERATOR + (LEFTARG = timestamp, RIGHTARG = integer, FUNCTION = tsql_adddays); EXCEPTION WHEN duplicate_function THEN NULL; END $$;

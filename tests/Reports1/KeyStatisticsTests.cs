@@ -31,6 +31,15 @@ namespace Lordalia.Tests.Reports1
         }
 
         [Fact]
+        public void KeyStatsCountsRoomAndBedNightsPerPax()
+        {
+            List<TypeStruct> lTypes = room();
+            Report lReport = new KeyStats().KeyStatsReport(new DateTime(2032, 1, 1), new DateTime(2032, 1, 31), true, true, false, false, true, false, false, false, false, true, lTypes);
+            string[] lRow = Xl.Row(Xl.Rows(lReport), "Pax per Room = 2");
+            Assert.Equal(new[] { "2", "4", "300" }, new[] { lRow[2], lRow[4], lRow[10] });
+        }
+
+        [Fact]
         public void ReservationAnalysisListsTheStayOnEachSheet()
         {
             List<TypeStruct> lTypes = room();
