@@ -31,10 +31,10 @@ namespace SdlUtils
             return lType == null ? ProductTypeTypes.Dummy : (ProductTypeTypes)lType.ProductTypeType;
         }
 
-        /// <summary>The stock of a product on hand in all storage areas (SdStockOnHand, as GetCurrentBalanceInStorageArea reads it).</summary>
+        /// <summary>The stock of a product on hand in all storage areas (SdlGoodsOnHand, as GetCurrentBalanceInStorageArea reads it).</summary>
         public static decimal GetCurrentBalanceInAllStorageAreas(int pProductID)
         {
-            DataTable lTable = SdlData.GetTable("SELECT SUM(Quantity) FROM SdStockOnHand WITH (NOLOCK) WHERE ProductID = " + pProductID);
+            DataTable lTable = SdlData.GetTable("SELECT SUM(BalanceAvail) FROM SdlGoodsOnHand WITH (NOLOCK) WHERE ProductID = " + pProductID);
             return lTable.Rows.Count == 0 || lTable.Rows[0][0] == DBNull.Value ? 0 : Convert.ToDecimal(lTable.Rows[0][0]);
         }
 

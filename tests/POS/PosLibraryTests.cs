@@ -69,7 +69,7 @@ namespace Lordalia.Tests.POS
             POSVoidResponseStruct lVoided = Transactions.VoidPOSTransactions(new List<SdhTransaction>() { lTran }, "", "Spilt", true, lTab, kUser, kTerminal, kUser, -1);
             Assert.Contains("Cola 330ml", lVoided.VoidLog);
             Assert.False(StandalonePOS.Tables.HasTransactions(lTab));
-            Assert.Equal(3m, Convert.ToDecimal(Scalar("SELECT Quantity FROM SdStockOnHand WHERE ProductID=" + kCola + " AND StorageAreaID=1")));
+            Assert.Equal(3m, Convert.ToDecimal(Scalar("SELECT SUM(BalanceAvail) FROM SdlGoodsOnHand WHERE ProductID=" + kCola + " AND StorageAreaID=1")));
         }
 
         [Fact]

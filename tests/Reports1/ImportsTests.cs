@@ -14,7 +14,7 @@ namespace Lordalia.Tests.Reports1
         {
             Db.Execute("INSERT INTO SdlStockSchedule (StockListCreatedDateTime) VALUES (GETDATE())");
             int lSchedule = Convert.ToInt32(Db.Rows("SELECT MAX(ScheduleID) FROM SdlStockSchedule")[0][0]);
-            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, IsStockItem, MeasurementTypeID) VALUES (94711, 'Tonic 94711', 'Tonic', 1, 1, 1, 0)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, MeasurementTypeID) VALUES (94711, 'Tonic 94711', 'Tonic', 1, 1, 1, 0)");
             SdlCache.ResetAll();
 
             List<object[]> lRows = new List<object[]>();

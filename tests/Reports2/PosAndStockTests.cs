@@ -14,8 +14,8 @@ namespace Lordalia.Tests.Reports2
         /// <summary>A stock product (counted in units unless pSalesQuantity says ml), known to the cache from now on.</summary>
         static void product(int pID, string pName, decimal pSalesQuantity = 1, int pMeasurementTypeID = 0, int pSmallUnitsProductID = 0)
         {
-            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsStockItem, IsRecipe, IsSmallProduct, IsBulkProduct, " +
-                       "MeasurementTypeID, SalesQuantity, SmallUnitsProductID) VALUES (" + pID + ", '" + pName + "', '" + pName + " desc', 9300, 1, 1, 1, 0, 0, 0, " +
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsRecipe, IsSmallProduct, IsBulkProduct, " +
+                       "MeasurementTypeID, SalesQuantity, SmallUnitsProductID) VALUES (" + pID + ", '" + pName + "', '" + pName + " desc', 9300, 1, 1, 0, 0, 0, " +
                        pMeasurementTypeID + ", " + pSalesQuantity + ", " + pSmallUnitsProductID + ")");
             SdlCache.ResetAll();
         }
@@ -40,7 +40,7 @@ namespace Lordalia.Tests.Reports2
         {
             Db.Execute("INSERT INTO SdlPOSRevenueCentres (POSRevenueID, Name) VALUES (9302, 'Terrace')");
             Db.Execute("INSERT INTO SdPosTerminals (PosTerminalID, TerminalNo, RevGroup) VALUES (9302, 'T9302', 9302)");
-            Db.Execute("INSERT INTO SdPosTabs (PosTabID, Name, Covers, UserID, DateCreated, Open_POSTerminalID, OpenTerminalID, IsDeleted) VALUES (9302, 'Table 9302', 4, 0, '2033-03-05 19:00', 'T9302', 'T9302', 0)");
+            Db.Execute("INSERT INTO SdPosTabs (PosTabID, Name, Covers, UserID, DateCreated, Open_POSTerminalID, IsDeleted) VALUES (9302, 'Table 9302', 4, 0, '2033-03-05 19:00', 'T9302', 0)");
             Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, ProductID, Amount, Tax1, TerminalID, DateEffective) VALUES (930201, 9302, 1, 200, 26, 'T9302', '2033-03-05')");
             Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, PaymentTypeID, Amount, TerminalID, DateEffective) VALUES (930202, 9302, 1, -200, 'T9302', '2033-03-05')");
 
@@ -140,7 +140,7 @@ namespace Lordalia.Tests.Reports2
         {
             product(9310, "Chips");
             Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) VALUES (9310, 'Kitchen 9310', 1)");
-            Db.Execute("INSERT INTO SdStockOnHand (ProductID, StorageAreaID, Quantity) VALUES (9310, 9310, 12)");
+            Db.Execute("INSERT INTO SdlGoodsOnHand (ProductID, StorageAreaID, BalanceAvail) VALUES (9310, 9310, 12)");
             Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, ProductID, StorageAreaID, Quantity, Amount, StockUpdated, DateEffective) VALUES (931001, 1, 9310, 9310, 5, 75, 0, '2033-08-02 12:00')");
             SdlCache.ResetAll();
 
@@ -156,8 +156,8 @@ namespace Lordalia.Tests.Reports2
         public void ProductListAndStockTakeListShowTheInventoriedProducts()
         {
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, ProductTypeType) VALUES (9311, 'Cellar 9311', 3)");
-            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsStockItem, Purchase, MeasurementTypeID, SalesQuantity, BarCode) " +
-                       "VALUES (9311, 'Merlot', 'Merlot 750ml', 9311, 1, 1, 1, 1, 1, 750, '600123')");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, Purchase, MeasurementTypeID, SalesQuantity, BarCode) " +
+                       "VALUES (9311, 'Merlot', 'Merlot 750ml', 9311, 1, 1, 1, 1, 750, '600123')");
             Db.Execute("INSERT INTO SdlStockSchedule (ScheduleID, StockListCreatedDateTime, StorageAreaID) VALUES (9311, '2033-09-01', 1)");
             Db.Execute("INSERT INTO SdlStockTake (ScheduleID, ProductID, ProductTypeID, StorageAreaID) VALUES (9311, 9311, 9311, 1)");
             SdlCache.ResetAll();
@@ -194,7 +194,7 @@ namespace Lordalia.Tests.Reports2
         public void IncomeAnalysisByCategoryShowsTheProductSales()
         {
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, ProductTypeType) VALUES (9313, 'Kitchen 9313', 3)");
-            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsStockItem, IsTaxable) VALUES (9313, 'Pasta', 'Pasta dish', 9313, 1, 1, 1, 1)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsTaxable) VALUES (9313, 'Pasta', 'Pasta dish', 9313, 1, 1, 1)");
             Db.Execute("INSERT INTO SdTransactions (TransactionID, ProductID, CategoryID, Quantity, UnitPrice, Amount, Tax1, CostPrice, DateEffective, StorageAreaID, StockUpdated) " +
                        "VALUES (931301, 9313, 9313, 2, 115, 230, 30, 40, '2033-11-05', 1, 1)");
             SdlCache.ResetAll();
@@ -236,7 +236,7 @@ namespace Lordalia.Tests.Reports2
         public void IncomeAnalysisAndGoodsReturnedShowTheirRows()
         {
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, ProductTypeType) VALUES (9316, 'Deli 9316', 3)");
-            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsStockItem, IsTaxable) VALUES (9316, 'Cheese', 'Brie', 9316, 1, 1, 1, 1)");
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsTaxable) VALUES (9316, 'Cheese', 'Brie', 9316, 1, 1, 1)");
             Db.Execute("INSERT INTO SdTransactions (TransactionID, ProductID, CategoryID, Quantity, UnitPrice, Amount, Tax1, CostPrice, DateEffective, StorageAreaID, StockUpdated) " +
                        "VALUES (931601, 9316, 9316, 4, 46, 184, 24, 20, '2034-04-05', 1, 1)");
             Db.Execute("INSERT INTO SdAccounts (AccountID, Name, AccountTypeID) VALUES (9316, 'Dairy Co', 3)");

@@ -55,9 +55,14 @@ namespace SdlUtils
             {
                 string lWhere = " WHERE ProductID=" + pProductID.ToString() + " AND StorageAreaID=" + pStorageAreaID.ToString();
                 string lQty = pQuantity.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                if (PosDb.Execute("UPDATE SdStockOnHand SET Quantity=" + (pIsStockTake ? lQty : "Quantity+" + lQty) + lWhere) <= 0)
+                if (pIsStockTake)
                 {
-                    PosDb.Execute("INSERT INTO SdStockOnHand (ProductID, StorageAreaID, Quantity) VALUES (" + pProductID + ", " + pStorageAreaID + ", " + lQty + ")");
+                    PosDb.Execute("UPDATE SdlGoodsOnHand SET BalanceAvail=0" + lWhere);
+                }
+                // the change goes on the latest received row of the product in the area (SdlGoodsOnHand holds a row per receipt)
+                if (PosDb.Execute("UPDATE SdlGoodsOnHand SET BalanceAvail=BalanceAvail+" + lQty + lWhere + " AND GoodsOnHandID=(SELECT MAX(GoodsOnHandID) FROM SdlGoodsOnHand" + lWhere + ")") <= 0)
+                {
+                    PosDb.Execute("INSERT INTO SdlGoodsOnHand (ProductID, StorageAreaID, BalanceAvail, DateTimeReceived) VALUES (" + pProductID + ", " + pStorageAreaID + ", " + lQty + ", GETDATE())");
                 }
                 SdlActivityLog.AddActivity("Stock of product " + pProductID + " in storage area " + pStorageAreaID + (pIsStockTake ? " set to " : " changed by ") + lQty +
                                            (pTransactionID > 0 ? " (transaction " + pTransactionID + ")" : "") + (String.IsNullOrEmpty(pComment) ? "" : " " + pComment),
@@ -84,7 +89,7 @@ namespace SdlUtils
         public static List<SdhProduct> LoadAll()
         {
             return PosDb.Rows("SELECT ProductID, Name, Description, ProductTypeID, CategoryID2, CategoryID3, CategoryID4, CategoryID5, SubCategoryID, SubCategoryID2, SubCategoryID3, SubCategoryID4, SubCategoryID5, " +
-                              "IsActive, NeverSold, IsSmallProduct, OnlySoldSmallerUnits, IsRecipe, IsStockItem, IsPortioned, PortionedProductID, SoldViaScale, SmallUnitsProductID, IsBulkProduct, " +
+                              "IsActive, NeverSold, IsSmallProduct, OnlySoldSmallerUnits, IsRecipe, StockItem, IsPortioned, PortionedProductID, SoldViaScale, SmallUnitsProductID, IsBulkProduct, " +
                               "MeasurementTypeID, SalesQuantity, ScaleProductID, RRP, StaffPrice, SellingOptions, CanBeSoldAsDouble, BarCode, MasterProductID FROM SdlProducts WITH (NOLOCK)",
                 (D, R) =>
                 {
@@ -112,7 +117,7 @@ namespace SdlUtils
         /// <summary>The stock on hand of a product in a storage area.</summary>
         public static decimal GetCurrentBalanceInStorageArea(int pProductID, int pStorageAreaID)
         {
-            return PosDb.Rows("SELECT Quantity FROM SdStockOnHand WITH (NOLOCK) WHERE ProductID=" + pProductID.ToString() + " AND StorageAreaID=" + pStorageAreaID.ToString(),
+            return PosDb.Rows("SELECT SUM(BalanceAvail) FROM SdlGoodsOnHand WITH (NOLOCK) WHERE ProductID=" + pProductID.ToString() + " AND StorageAreaID=" + pStorageAreaID.ToString(),
                               (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
         }
 
@@ -247,14 +252,14 @@ namespace SdlUtils
         }
     }
 
-    /// <summary>Stock written off (SdStockLosses): sold lines whose stock does not come back.</summary>
+    /// <summary>Stock written off (SdlStockLoss): sold lines whose stock does not come back.</summary>
     public partial class StockLoss
     {
         public static bool Save(int pTransactionID, int pProductID, int pStorageAreaID, int pSalesDepartmentID, int pPosTabID, decimal pQuantity, string pReason)
         {
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
             {
-                lDb.CreateCommand("INSERT INTO SdStockLosses (TransactionID, ProductID, StorageAreaID, SalesDepartmentID, PosTabID, Quantity, Reason, DateCreated) " +
+                lDb.CreateCommand("INSERT INTO SdlStockLoss (TransactionID, ProductID, StorageAreaID, SalesDepartmentID, PosTabID, Quantity, Reason, DateCreated) " +
                                   "VALUES (@TransactionID, @ProductID, @StorageAreaID, @SalesDepartmentID, @PosTabID, @Quantity, @Reason, GETDATE())", null);
                 lDb.AddParameter("@TransactionID", DbType.Int32, pTransactionID, ParameterDirection.Input);
                 lDb.AddParameter("@ProductID", DbType.Int32, pProductID, ParameterDirection.Input);

@@ -45,7 +45,7 @@ namespace SdlUtils
         #endregion
 
         const string kColumns = "PosTabID,Name,Covers,UserID,Closed,Closed_Date,Closed_UserID,DateCreated,SeparatorIndexes,ExternalReservationID,ExternalAccountID," +
-                                "ExternalResContactID,ExternalResAccountID,AccountID,ContactID,Rooms,HeldByUserID,OpenTerminalID,BuyerAddress,BuyerLPONumber,BuyerRegName,BuyerTaxAccName,BuyerTPIN";
+                                "ExternalResContactID,ExternalResAccountID,AccountID,ContactID,Rooms,HeldByUserID,Open_POSTerminalID,BuyerAddress,BuyerLPONumber,BuyerRegName,BuyerTaxAccName,BuyerTPIN";
 
         public SdhPosTab()
         {
@@ -238,7 +238,7 @@ namespace SdlUtils
             pDb.AddParameter("@ContactID", DbType.Int32, idValue(ContactID), ParameterDirection.Input);
             pDb.AddParameter("@Rooms", DbType.String, toCSV(Rooms), ParameterDirection.Input);
             pDb.AddParameter("@HeldByUserID", DbType.Int32, idValue(HeldByUserID), ParameterDirection.Input);
-            pDb.AddParameter("@OpenTerminalID", DbType.String, OpenTerminalID ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@Open_POSTerminalID", DbType.String, OpenTerminalID ?? "", ParameterDirection.Input);
             pDb.AddParameter("@BuyerAddress", DbType.String, BuyerAddress ?? "", ParameterDirection.Input);
             pDb.AddParameter("@BuyerLPONumber", DbType.String, BuyerLPONumber ?? "", ParameterDirection.Input);
             pDb.AddParameter("@BuyerRegName", DbType.String, BuyerRegName ?? "", ParameterDirection.Input);

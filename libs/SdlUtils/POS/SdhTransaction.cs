@@ -113,7 +113,7 @@ namespace SdlUtils
 
         static string columnName(FieldInfo pField)
         {
-            return pField.Name == "ConfResID" ? "Conf_ReservationID" : pField.Name;
+            return pField.Name == "ConfResID" ? "Conf_ReservationID" : pField.Name == "POSTerminalID" ? "POSTerminalIDs" : pField.Name;
         }
 
         static readonly string mSelect = "SELECT " + String.Join(",", mColumns.Select(F => "SdTransactions." + columnName(F)).ToArray()) + " FROM SdTransactions ";
