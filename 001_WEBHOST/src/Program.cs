@@ -85,6 +85,10 @@ namespace WEBHOST
                 var config = new HttpSelfHostConfiguration(hostAddress);
                 config.Formatters.XmlFormatter.SupportedMediaTypes.Clear();
                 config.MaxReceivedMessageSize = 2147483647;
+                // under Mono each waiting receive holds a pool thread: few wait (not 100 per CPU), and the pool keeps that many more
+                config.MaxConcurrentRequests = 16;
+                System.Threading.ThreadPool.GetMinThreads(out int lWorkers, out int lPorts);
+                System.Threading.ThreadPool.SetMinThreads(lWorkers + config.MaxConcurrentRequests, lPorts);
 
                 config.Routes.MapHttpRoute("DefaultApiRoute", "LordaliaServer/{controller}/{action}/{id}", new { controller = "WEB", id = RouteParameter.Optional });
                 

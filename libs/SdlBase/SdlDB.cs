@@ -26,8 +26,6 @@ namespace SdlBase
                 {
                     string lAddress = lService.Host.BaseAddresses[0].BaseAddress;
                     DBServer = new ChannelFactory<ILordaliaServer>(new BasicHttpBinding(), new EndpointAddress(lAddress)).CreateChannel();
-                    // a call that gets no answer gives up in seconds (Mono's self-hosted service now and then never answers one)
-                    ((IContextChannel)DBServer).OperationTimeout = TimeSpan.FromSeconds(5);
                     return;
                 }
             }
