@@ -1432,7 +1432,7 @@ namespace TorteBex.Revenue
 
                         reportInfo lCol3 = new reportInfo();
                         lCol3.Col = 3;
-                        lCol3.TotalsStart = mRow;
+                        lCol3.TotalsStart = lCol2.TotalsStart;
                         lCol3.GrandBudgetStart = lTotalsStart;
                         lCol3.HasConference = lHasConference;
                         lCol3.AfterOtherAccomRow = lAfterOtherAccomRow;
@@ -1448,7 +1448,7 @@ namespace TorteBex.Revenue
 
                         reportInfo lCol4 = new reportInfo();
                         lCol4.Col = 4;
-                        lCol4.TotalsStart = mRow;
+                        lCol4.TotalsStart = lCol2.TotalsStart;
                         lCol4.GrandBudgetStart = lTotalsStart;
                         lCol4.HasConference = lHasConference;
                         lCol4.AfterOtherAccomRow = lAfterOtherAccomRow;
