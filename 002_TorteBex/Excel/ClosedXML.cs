@@ -14,7 +14,7 @@ namespace TorteBex
     /// The reports' Excel sheet: a workbook of the ClosedXML package, written cell by cell (rows and columns from 1),
     /// with the rows marked as column headers and the named row ranges that the reports keep.
     /// </summary>
-    public class ClosedXML
+    public partial class ClosedXML
     {
         #region Enums
 

@@ -137,6 +137,8 @@ namespace TSqlStandIn
                 {
                     while (i < pSql.Length && (Char.IsDigit(pSql[i]) || pSql[i] == '.')) i++;
                     lTokens.Add(new Token(Kind.Number, pSql.Substring(lStart, i - lStart)));
+                    // SQL Server ends a number at a letter ("=0ORDER BY"); PostgreSQL needs the space (not for an exponent, 1e5)
+                    if (i < pSql.Length && Char.IsLetter(pSql[i]) && !((pSql[i] == 'e' || pSql[i] == 'E') && i + 1 < pSql.Length && Char.IsDigit(pSql[i + 1]))) lTokens.Add(new Token(Kind.Space, " "));
                 }
                 else
                 {

@@ -259,7 +259,7 @@ namespace Lordalia.Tests.Reports2
             Db.Execute("INSERT INTO SdClosingStockList (ClosingStockListID, CloseDate) VALUES (9317, '2034-06-30')");
             Db.Execute("INSERT INTO SdClosingStockOnHand (ClosingStockListID, ProductID, StorageAreaID, Quantity, CostPrice, LastCostPrice, SellingPrice) VALUES (9317, 9317, 1, 2.5, 100, 110, 200)");
 
-            List<string[]> lSheet = Sheet.Rows(new StockClose(9317).GetBytes());
+            List<string[]> lSheet = Sheet.Rows(new TorteBex.POS_And_Stock.StockClose(9317).GetBytes());
 
             string[] lRow = Sheet.Row(lSheet, "Gin 750ml");
             Assert.Equal(new[] { "2 x 750ml", "15 x 25ml", "2.5 x Gin tot", "250", "100", "110", "200", "500" }, new[] { lRow[3], lRow[4], lRow[5], lRow[6], lRow[7], lRow[8], lRow[9], lRow[10] });

@@ -76,10 +76,11 @@ namespace SdlUtils
             }
         }
 
-        /// <summary>The unit price the product was last sold at (0 where never).</summary>
+        /// <summary>The product's last cost price: the unit price excl. tax of its latest goods received (0 where never received).</summary>
         public static decimal GetProductLastPrice(int pProductID)
         {
-            return PosDb.Rows("SELECT TOP 1 UnitPrice FROM SdTransactions WITH (NOLOCK) WHERE ProductID=" + pProductID.ToString() + " AND Cancel_TransactionID IS NULL AND UnitPrice>0 ORDER BY DateCreated DESC",
+            return PosDb.Rows("SELECT TOP 1 d.UnitPrice FROM SdlGoodsReceivedDetail d WITH (NOLOCK) INNER JOIN SdlGoodsReceivedHeader h WITH (NOLOCK) ON h.OrderNumber=d.OrderNumber " +
+                              "WHERE d.ProductID=" + pProductID.ToString() + " ORDER BY h.DateTimeReceived DESC, d.GoodsReceivedDetailID DESC",
                               (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
         }
     }

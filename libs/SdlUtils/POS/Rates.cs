@@ -69,8 +69,8 @@ namespace SdlUtils
         public int RateNameID;
         public List<kRateVals> mRateVals = new List<kRateVals>();
 
-        /// <summary>Loads the rate name's prices for a month.</summary>
-        public void Load(int pRateNameID, int pMonth, int pYear)
+        /// <summary>Loads the rate name's prices for a month; true where the month has any.</summary>
+        public bool Load(int pRateNameID, int pMonth, int pYear)
         {
             RateNameID = pRateNameID;
             mRateVals = new List<kRateVals>();
@@ -92,6 +92,7 @@ namespace SdlUtils
                 lVals.mChild2pp[lDay] = (decimal)lRow[7];
                 lVals.mChild3pp[lDay] = (decimal)lRow[8];
             }
+            return mRateVals.Count > 0;
         }
 
         /// <summary>The product's price on a date under a rate name (per unit, or per adult where charged per person).</summary>

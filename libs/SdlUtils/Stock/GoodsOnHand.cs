@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using SBase;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
+
+namespace SdlUtils.Structs
+{
+    /// <summary>What the stock of a product on hand cost, excl. tax: in all, and a master unit on average.</summary>
+    public partial class ProductCostPrices
+    {
+        public int ProductID;
+        public decimal TotalCostPrice;
+        public decimal AverageCostPrice;
+    }
+}
+
+namespace SdlUtils
+{
+    /// <summary>
+    /// The stock on hand (SdlGoodsOnHand: product, storage area, balance). The balance is kept in the product's
+    /// smallest measure: units for a counted product, ml or mg for one sold by volume or mass.
+    /// </summary>
+    public partial class GoodsOnHand
+    {
+        #region Balances
+
+        /// <summary>The balance of a product in a storage area, as SdlGoodsOnHand keeps it.</summary>
+        public static decimal getGoodsOnHandForProduct(int pProductID, int pStorageAreaID)
+        {
+            return SdhProducts.GetCurrentBalanceInStorageArea(pProductID, pStorageAreaID);
+        }
+
+        /// <summary>
+        /// A balance as SdlGoodsOnHand keeps it in the product's master units: a product sold by volume or mass holds
+        /// SalesQuantity ml or mg a unit (a bulk product a litre or a kilogram); a counted product is kept in units.
+        /// </summary>
+        public static decimal GetDbBalanceAsUnits(SdhProduct pProduct, decimal pDbBalance)
+        {
+            if (pProduct == null)
+            {
+                return pDbBalance;
+            }
+            switch ((MeasurementTypes)pProduct.MeasurementTypeID)
+            {
+                case MeasurementTypes.VOLUMETRIC:
+                case MeasurementTypes.MASS:
+                    if (pProduct.IsBulkProduct)
+                    {
+                        return pDbBalance / (pProduct.MeasurementTypeID == (int)MeasurementTypes.VOLUMETRIC ? 1000m : 1000000m);
+                    }
+                    return pProduct.SalesQuantity > 0 ? pDbBalance / pProduct.SalesQuantity : pDbBalance;
+                default:
+                    return pDbBalance;
+            }
+        }
+
+        #endregion
+
+        #region Cost prices
+
+        /// <summary>
+        /// The cost of the stock on hand of each product in a storage area (all areas for -1). A master unit costs the
+        /// average excl. tax price of the goods received of it (net of those returned), into the area where any were
+        /// received there, else into any area; the total is that times the master units on hand.
+        /// </summary>
+        public static Dictionary<int, ProductCostPrices> GetCostPricesForProducts(List<int> pProductIDs, int pStorageAreaID)
+        {
+            try
+            {
+                Dictionary<int, ProductCostPrices> lPrices = new Dictionary<int, ProductCostPrices>();
+                foreach (int lProductID in pProductIDs.Distinct())
+                {
+                    DataTable lReceived = SdlData.GetTable("SELECT h.StorageAreaID, SUM(d.NumUnitsReceived - ISNULL(d.NumUnitsReturned, 0)) AS Units, " +
+                        "SUM((d.NumUnitsReceived - ISNULL(d.NumUnitsReturned, 0)) * d.UnitPrice) AS Cost FROM SdlGoodsReceivedDetail d WITH (NOLOCK) " +
+                        "INNER JOIN SdlGoodsReceivedHeader h WITH (NOLOCK) ON h.OrderNumber = d.OrderNumber WHERE d.ProductID = " + lProductID + " GROUP BY h.StorageAreaID");
+                    List<DataRow> lRows = lReceived.Rows.Cast<DataRow>().Where(R => SdlData.GetDecimal(R, "Units") > 0).ToList();
+                    List<DataRow> lInArea = lRows.Where(R => SdlData.GetInt(R, "StorageAreaID") == pStorageAreaID).ToList();
+                    if (pStorageAreaID > 0 && lInArea.Count > 0)
+                    {
+                        lRows = lInArea;
+                    }
+                    decimal lUnits = lRows.Sum(R => SdlData.GetDecimal(R, "Units"));
+                    decimal lAverage = lUnits > 0 ? Math.Round(lRows.Sum(R => SdlData.GetDecimal(R, "Cost")) / lUnits, 4) : 0;
+                    decimal lDbBalance = pStorageAreaID > 0 ? getGoodsOnHandForProduct(lProductID, pStorageAreaID) : SdhProducts.GetCurrentBalanceInAllStorageAreas(lProductID);
+                    decimal lOnHand = GetDbBalanceAsUnits(SdlCache.GetProduct(lProductID), lDbBalance);
+                    lPrices[lProductID] = new ProductCostPrices() { ProductID = lProductID, AverageCostPrice = lAverage, TotalCostPrice = Math.Round(lAverage * lOnHand, 2) };
+                }
+                return lPrices;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                throw new Exception("Could not load the cost prices of the stock on hand", ex);
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using Lordalia.Tests.POS;
+using SdlUtils;
+using TorteBex.POS_And_Stock;
+using Xunit;
+
+namespace Lordalia.Tests.Reports2
+{
+    [Collection("Program")]
+    public class StockReportsTests
+    {
+        /// <summary>A counted stock product of the POS's drinks, known to the cache from now on.</summary>
+        static void product(int pID, string pName)
+        {
+            Pos.Basics();
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, IsRecipe, IsSmallProduct, IsBulkProduct, MeasurementTypeID, SalesQuantity) " +
+                       "VALUES (" + pID + ", '" + pName + "', '" + pName + " desc', " + Pos.kDrinks + ", 1, 1, 0, 0, 0, 0, 1)");
+            SdlCache.ResetAll();
+        }
+
+        static void grv(string pOrderNumber, DateTime pReceived, int pStorageAreaID, int pProductID, decimal pUnits, decimal pUnitPrice)
+        {
+            Db.Execute("INSERT INTO SdlGoodsReceivedHeader (OrderNumber, DateTimeReceived, StorageAreaID) VALUES ('" + pOrderNumber + "', '" + pReceived.ToString("yyyy-MM-dd HH:mm:ss") + "', " + pStorageAreaID + ")");
+            Db.Execute("INSERT INTO SdlGoodsReceivedDetail (OrderNumber, ProductID, UnitPrice, NumUnitsReceived, TotUnitsReceived, NumUnitsReturned) VALUES ('" + pOrderNumber + "', " + pProductID + ", " + pUnitPrice + ", " + pUnits + ", " + pUnits + ", 0)");
+        }
+
+        [Fact]
+        public void StockOnHandValuesTheStockAtTheAverageCostOfItsGoodsReceived()
+        {
+            product(9360, "Pale Ale");
+            Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) VALUES (9360, 'Cellar 9360', 1)");
+            grv("GRV9360A", new DateTime(2035, 1, 5), 9360, 9360, 10, 10);
+            grv("GRV9360B", new DateTime(2035, 1, 20), 9360, 9360, 10, 12);
+            SdhProduct.UpdateStockOnHand(9360, 9360, 24, 24, false, Pos.kUser);
+            SdlCache.ResetAll();
+
+            List<string[]> lSheet = Sheet.Rows(new StockOnHand().StockOnHandReport(9360, -1, -1, false));
+
+            Assert.Equal("24", Sheet.Row(lSheet, "Pale Ale")[3]);
+            Assert.Equal(new[] { 264m, 11m, 12m }, new[] { Sheet.Number(lSheet, "Pale Ale", 9), Sheet.Number(lSheet, "Pale Ale", 10), Sheet.Number(lSheet, "Pale Ale", 11) });
+            Assert.Equal(264m, Sheet.Number(lSheet, "Total Cost Value :", 6));
+        }
+
+        [Fact]
+        public void ProductMovementAnalysisTakesTheMovementsSinceTheStockCloseFromItsBalance()
+        {
+            product(9370, "Stout");
+            Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) SELECT 1, 'Main Store', 1 WHERE NOT EXISTS (SELECT 1 FROM SdlStorageAreas WHERE AreaID = 1)");
+            Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) VALUES (9371, 'Bar 9371', 1)");
+            DateTime lClosed = DateTime.Now.AddDays(-10);
+            Db.Execute("INSERT INTO SdClosingStockList (ClosingStockListID, CloseDate) VALUES (9370, '" + lClosed.ToString("yyyy-MM-dd HH:mm:ss") + "')");
+            Db.Execute("INSERT INTO SdClosingStockOnHand (ClosingStockListID, ProductID, StorageAreaID, Quantity, CostPrice) VALUES (9370, 9370, 1, 20, 10)");
+            grv("GRV9370", lClosed.AddDays(5), 1, 9370, 12, 10);
+            Db.Execute("INSERT INTO SdlIssuedStock (ReceivingUserID, ProductID, Quantity, StorageAreaID, DateIssued, CostPrice, Reason) VALUES (" + Pos.kUser + ", 9370, 2, 1, '" + lClosed.AddDays(6).ToString("yyyy-MM-dd HH:mm:ss") + "', 10, 'Staff')");
+            Db.Execute("INSERT INTO SdlStockTransfers (ProductID, FromStorageAreaID, ToStorageAreaID, Quantity, CostPrice, TransferDate) VALUES (9370, 1, 9371, 3, 10, '" + lClosed.AddDays(7).ToString("yyyy-MM-dd HH:mm:ss") + "')");
+            StockLoss.Save(-1, 9370, 1, -1, -1, 1, "Broken");
+            Pos.Charge(Pos.Tab("Table 9370"), 9370, 5, 50);
+
+            ProductMovementAnalysis lReport = new ProductMovementAnalysis();
+            lReport.GenerateExcel(9370, 0, 0, 9370, 1, false);
+            List<string[]> lSheet = Sheet.Rows(lReport.ToReport());
+
+            Assert.Equal(new[] { 11m, 12m }, new[] { Sheet.Number(lSheet, "Movement Total (Main Store)", 3), Sheet.Number(lSheet, "Movement Total (Main Store)", 4) });
+            Assert.Equal(21m, Sheet.Number(lSheet, "Stock Position (Main Store)", 8));
+        }
+    }
+}
