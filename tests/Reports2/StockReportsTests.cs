@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Lordalia.Tests.POS;
 using SdlUtils;
 using TorteBex.POS_And_Stock;
@@ -63,6 +64,11 @@ namespace Lordalia.Tests.Reports2
 
             Assert.Equal(new[] { 11m, 12m }, new[] { Sheet.Number(lSheet, "Movement Total (Main Store)", 3), Sheet.Number(lSheet, "Movement Total (Main Store)", 4) });
             Assert.Equal(21m, Sheet.Number(lSheet, "Stock Position (Main Store)", 8));
+
+            ProductMovementAnalysis lAll = new ProductMovementAnalysis();
+            lAll.GenerateExcel(9370, 0, 0, 0, 1, false);
+            string[] lRow = Sheet.Row(Sheet.Rows(lAll.ToReport()), "Stout");
+            Assert.Equal(new[] { "20", "12", "5", "2", "3", "Bar 9371", "1", "21" }, new[] { lRow[2], lRow[3], lRow[4], lRow[6], lRow[7], lRow[8], lRow[11], lRow[12] }.Select(c => c.Trim()));
         }
     }
 }
