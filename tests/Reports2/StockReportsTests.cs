@@ -30,7 +30,10 @@ namespace Lordalia.Tests.Reports2
         public void StockOnHandValuesTheStockAtTheAverageCostOfItsGoodsReceived()
         {
             product(9360, "Pale Ale");
+            Db.Execute("UPDATE SdlProducts SET ProductTypeID = 9360 WHERE ProductID = 9360");
             Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) VALUES (9360, 'Cellar 9360', 1)");
+            Db.Execute("UPDATE SdVenue SET DefaultRateNameID = 9360");
+            Db.Execute("INSERT INTO SdRateValues (RateNameID, ProductID, ProductTypeID, RateType, RateDate, Unit) VALUES (9360, 9360, 9360, 0, '" + DateTime.Today.ToString("yyyy-MM-dd") + "', 20)");
             grv("GRV9360A", new DateTime(2035, 1, 5), 9360, 9360, 10, 10);
             grv("GRV9360B", new DateTime(2035, 1, 20), 9360, 9360, 10, 12);
             SdhProduct.UpdateStockOnHand(9360, 9360, 24, 24, false, Pos.kUser);
@@ -40,7 +43,8 @@ namespace Lordalia.Tests.Reports2
 
             Assert.Equal("24", Sheet.Row(lSheet, "Pale Ale")[3]);
             Assert.Equal(new[] { 264m, 11m, 12m }, new[] { Sheet.Number(lSheet, "Pale Ale", 9), Sheet.Number(lSheet, "Pale Ale", 10), Sheet.Number(lSheet, "Pale Ale", 11) });
-            Assert.Equal(264m, Sheet.Number(lSheet, "Total Cost Value :", 6));
+            Assert.Equal(new[] { 20m, 480m, 8m }, new[] { Sheet.Number(lSheet, "Pale Ale", 12), Sheet.Number(lSheet, "Pale Ale", 13), Sheet.Number(lSheet, "Pale Ale", 15) });
+            Assert.Equal(new[] { 264m, 480m, 192m }, new[] { Sheet.Number(lSheet, "Total Cost Value :", 6), Sheet.Number(lSheet, "Total Cost Value :", 10), Sheet.Number(lSheet, "Total Cost Value :", 12) });
         }
 
         [Fact]

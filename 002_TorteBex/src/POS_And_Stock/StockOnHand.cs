@@ -508,7 +508,7 @@ namespace TorteBex.POS_And_Stock
                             gross_small.mGpPercentage = 0;
                         }
 
-                        gpTotal += gross_small.mGpAmount;
+                        gpTotal += gross_small.mGpAmount * newFullBalance;
                         excelView.setCellValue(row, col++, gross_small.mGpAmount);
 
 
@@ -528,7 +528,7 @@ namespace TorteBex.POS_And_Stock
 
                         ttlCst = ttlCst + costSummary.TotalCostPrice + smallsTotalCost;
                         ttlSale = ttlSale + (fullBalance * prodSalesPrice) + (newFullBalance * smallUnitSales);
-                        gpTotal += gross.mGpAmount;
+                        gpTotal += gross.mGpAmount * fullBalance;
                         #endregion "Gross Profit Calcs"
 
                         row = row + 1;
