@@ -74,5 +74,24 @@ namespace Lordalia.Tests.Reports2
             string[] lRow = Sheet.Row(Sheet.Rows(lAll.ToReport()), "Stout");
             Assert.Equal(new[] { "20", "12", "5", "2", "3", "Bar 9371", "1", "21" }, new[] { lRow[2], lRow[3], lRow[4], lRow[6], lRow[7], lRow[8], lRow[11], lRow[12] }.Select(c => c.Trim()));
         }
+
+        [Fact]
+        public void ProductMovementAnalysisBetweenStockTakesOpensWithTheFirstCountAndMovesByTheLaterVariance()
+        {
+            product(9380, "Porter");
+            Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) VALUES (9380, 'Cellar 9380', 1)");
+            string lTaken = DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss"), lRetaken = DateTime.Now.AddDays(-2).ToString("yyyy-MM-dd HH:mm:ss");
+            Db.Execute("INSERT INTO SdlStockSchedule (ScheduleID, StorageAreaID, StockTakenDateTime, DateStockUpdated) VALUES (9380, 9380, '" + lTaken + "', '" + lTaken + "'), (9381, 9380, '" + lRetaken + "', '" + lRetaken + "')");
+            Db.Execute("INSERT INTO SdlStockTake (ScheduleID, ProductID, StorageAreaID, BalanceAvailable, UnitsRecorded, Reason, CostPrice) VALUES (9380, 9380, 9380, 8, 7, 'Spilt', 5), (9381, 9380, 9380, 10, 9, 'Broken', 5)");
+            grv("GRV9380", DateTime.Now.AddDays(-5), 9380, 9380, 3, 5);
+
+            ProductMovementAnalysis lReport = new ProductMovementAnalysis();
+            lReport.GenerateExcel(0, 9380, 9381, 9380, 0, false);
+            List<string[]> lSheet = Sheet.Rows(lReport.ToReport());
+
+            Assert.Equal(7m, Sheet.Number(lSheet, "From Date - On Hand Position", 8));
+            Assert.Equal(-1m, Sheet.Number(lSheet, "Total Stock Variance:", 3));
+            Assert.Equal(9m, Sheet.Number(lSheet, "Stock Position (Cellar 9380)", 8));
+        }
     }
 }
