@@ -268,6 +268,12 @@ namespace TSqlStandIn
                     lOut.Add(new Token(Kind.Word, "COALESCE"));
                     continue;
                 }
+                // key statistics: COUNT and SUM of whole numbers give int, as in SQL Server (install.sql)
+                if ((lWord == "COUNT" || lWord == "SUM") && lNext != null && lNext.IsSymbol("("))
+                {
+                    lOut.Add(new Token(Kind.Word, "tsql_" + lWord.ToLowerInvariant()));
+                    continue;
+                }
                 if (lWord == "LIKE")
                 {
                     lOut.Add(new Token(Kind.Word, "ILIKE"));

@@ -90,3 +90,16 @@ CREATE OR REPLACE FUNCTION dateadd(p_unit text, p_n numeric, p_date integer) RET
 DO $$ BEGIN CREATE DOMAIN datetime AS timestamp; EXCEPTION WHEN duplicate_object THEN NULL; END $$;
 CREATE OR REPLACE FUNCTION tsql_adddays(p_date timestamp, p_days integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$ SELECT p_date + p_days * interval '1 day' $$;
 DO $$ BEGIN CREATE OPERATOR + (LEFTARG = timestamp, RIGHTARG = integer, FUNCTION = tsql_adddays); EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+-- Key statistics (Reports I): COUNT gives int, and SUM of whole numbers gives int (of bigint, bigint), as in SQL Server;
+-- PostgreSQL's count and sum give bigint. The translator calls these for COUNT( and SUM(.
+CREATE OR REPLACE FUNCTION tsql_count_value(p_count integer, p_value anyelement) RETURNS integer LANGUAGE sql IMMUTABLE STRICT AS $$ SELECT p_count + 1 $$;
+CREATE OR REPLACE FUNCTION tsql_sum_smallint(p_sum integer, p_value smallint) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE WHEN p_value IS NULL THEN p_sum ELSE COALESCE(p_sum, 0) + p_value END $$;
+CREATE OR REPLACE AGGREGATE tsql_count(*) (SFUNC = int4inc, STYPE = integer, INITCOND = '0');
+CREATE OR REPLACE AGGREGATE tsql_count(anyelement) (SFUNC = tsql_count_value, STYPE = integer, INITCOND = '0');
+CREATE OR REPLACE AGGREGATE tsql_sum(smallint) (SFUNC = tsql_sum_smallint, STYPE = integer);
+CREATE OR REPLACE AGGREGATE tsql_sum(integer) (SFUNC = int4pl, STYPE = integer);
+CREATE OR REPLACE AGGREGATE tsql_sum(bigint) (SFUNC = int8pl, STYPE = bigint);
+CREATE OR REPLACE AGGREGATE tsql_sum(numeric) (SFUNC = numeric_add, STYPE = numeric);
+CREATE OR REPLACE AGGREGATE tsql_sum(real) (SFUNC = float4pl, STYPE = real);
+CREATE OR REPLACE AGGREGATE tsql_sum(double precision) (SFUNC = float8pl, STYPE = double precision);

@@ -660,7 +660,7 @@ namespace TorteBex.Key_Statistics
                  " INNER JOIN SdReservations (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID " +
                  " INNER JOIN SdlProducts (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID" +
                  " INNER JOIN SdlProductTypes (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID" +
-                 " WHERE SdlProductTypes.ProductTypeType <> " + ((int)Enums.ProductTypeTypes.Room).ToString() +
+                 " WHERE SdlProductTypes.ProductTypeType <> " + ((int)Enums.ProductTypeTypes.Dummy).ToString() +
                  " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1" +
                  " AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
                  " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ResStatus.Cancelled).ToString() + " " + pWhereStr;
@@ -695,7 +695,7 @@ namespace TorteBex.Key_Statistics
       " INNER JOIN SdReservations (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID "+
       " INNER JOIN SdlProducts (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID"+
       " INNER JOIN SdlProductTypes (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID"+
-      " WHERE SdlProductTypes.ProductTypeType <> " + ((int)Enums.ProductTypeTypes.Room).ToString() +
+      " WHERE SdlProductTypes.ProductTypeType <> " + ((int)Enums.ProductTypeTypes.Dummy).ToString() +
       " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1" +
       " AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
       " AND SdReservations.ReservationStatusID <> " + ((int)Enums.ResStatus.Cancelled).ToString() + " " + pWhereStr;

@@ -93,7 +93,8 @@ namespace SdlUtils
                     string lValues = "VenueID = " + SdlCache.ActiveVenue.VenueID + ", ProductID = " + SdlBase.SdlDB.SQLSetIdStr(ProductID) + ", ContactID = " + SdlBase.SdlDB.SQLSetIdStr(ContactID) +
                                      ", ReservationStatusID = " + SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", DateArrival = @DateArrival, DateDepart = @DateDepart" +
                                      ", Adults = " + Adults + ", Child1 = " + Child1 + ", Child2 = " + Child2 + ", Child3 = " + Child3 +
-                                     ", Remarks = @Remarks, AgentAsked = " + DatabaseHandler.SQLBoolean(AgentAsked) + ", TempStorage = " + DatabaseHandler.SQLBoolean(IsTempStorage);
+                                     ", Remarks = @Remarks, AgentAsked = " + DatabaseHandler.SQLBoolean(AgentAsked) + ", TempStorage = " + DatabaseHandler.SQLBoolean(IsTempStorage) +
+                                     ", Is24Hours = " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID));
                     if (ReservationID > 0)
                     {
                         lDb.CreateCommand("UPDATE SdReservations SET " + lValues + " WHERE ReservationID = " + ReservationID, null);
@@ -102,10 +103,10 @@ namespace SdlUtils
                     }
                     else
                     {
-                        lDb.CreateCommand("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, IsActive, DateCreated) " +
+                        lDb.CreateCommand("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, IsActive, DateCreated) " +
                                           "VALUES (" + SdlCache.ActiveVenue.VenueID + ", " + SdlBase.SdlDB.SQLSetIdStr(ProductID) + ", " + SdlBase.SdlDB.SQLSetIdStr(ContactID) + ", " +
                                           SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", @DateArrival, @DateDepart, " + Adults + ", " + Child1 + ", " + Child2 + ", " + Child3 +
-                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", 1, GETDATE()); SELECT CAST(SCOPE_IDENTITY() AS int)", null);
+                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", 1, GETDATE()); SELECT CAST(SCOPE_IDENTITY() AS int)", null);
                         addParameters(lDb);
                         using (System.Data.Common.DbDataReader lReader = lDb.ExecuteReader())
                         {
