@@ -17,7 +17,8 @@ namespace Lordalia.Tests.Reports1
         /// <summary>The tenth of the month two months back: inside the yearly report's last twelve months.</summary>
         static readonly DateTime mArrival = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 10).AddMonths(-2);
 
-        /// <summary>A room of its own type with one two-night stay of two adults (R 450 of accommodation) from mArrival.</summary>
+        /// <summary>A room of its own type with one two-night stay of two adults from mArrival: R 450 of accommodation, and R 50
+        /// on a dummy product, which the accommodation amounts leave out.</summary>
         static List<TypeStruct> room()
         {
             lock (mLock)
@@ -28,6 +29,10 @@ namespace Lordalia.Tests.Reports1
                     int lGuest = Seed.Contact("Yara", "Early");
                     int lRes = Seed.Reservation(lGuest, mArrival, mArrival.AddDays(2), mRoom, 2);
                     Seed.Transaction(450m, mArrival, "Loft night", "ReservationID=" + lRes, "TransferedFrom_ReservationID=" + lRes, "ProductID=" + mRoom);
+                    int lDummy = Seed.Room(92619, "Dummy Stats");
+                    Db.Execute("UPDATE SdlProductTypes SET ProductTypeType = 4, IsAccommodation = 0 WHERE ProductTypeID = " + lDummy);
+                    SdlUtils.SdlCache.ResetAll();
+                    Seed.Transaction(50m, mArrival, "Dummy line", "ReservationID=" + lRes, "TransferedFrom_ReservationID=" + lRes, "ProductID=" + lDummy);
                 }
                 return new List<TypeStruct>() { new TypeStruct() { TypeID = mRoom } };
             }
