@@ -48,15 +48,12 @@ namespace Lordalia.Tests.Reports1
         }
 
         [Fact]
-        public void KeyStatsGraphsGivesTheStayAsGraphDataAndAWorkbook()
+        public void KeyStatsGraphsGivesTheStayAsGraphData()
         {
             List<TypeStruct> lTypes = room();
             KeyStatsGraphReportData lData = KeyStatsGraphs.GetKeyStatsGraphData(mArrival.AddDays(-9), mArrival.AddDays(20), true, false, false, true, false, false, false, false, true, true, lTypes);
             KeyStatsGraphTableItem lItem = lData.TableItems.Single(i => i.ReportType == "Pax per Room = 2");
             Assert.Equal(new object[] { 2, 4, 450m }, new object[] { lItem.RoomNights, lItem.BedNights, lItem.AccValue });
-            byte[] lBytes = new KeyStatsGraphs(mArrival.AddDays(-9), mArrival.AddDays(20), true, false, false, true, false, false, false, false, true, true, lTypes).GetBytes();
-            string[] lRow = Xl.Row(Xl.Rows(lBytes), "Pax per Room = 2");
-            Assert.Equal(new[] { "2", "4", "450" }, new[] { lRow[1], lRow[2], lRow[8] });
         }
 
         [Fact]

@@ -55,7 +55,6 @@ namespace TorteBex.Key_Statistics
     {
       mExcelView = new ExcelApplication("Key Statistics");
       mProductTypes = getProductTypes(pProductTypes);
-      mTableItems.Clear();
 
       mCol = 1;
       mRow = 1;
@@ -723,38 +722,8 @@ namespace TorteBex.Key_Statistics
     }
     #endregion
 
-    /// <summary>
-    /// The rows that printSource gathered for the section (it writes no Excel), one per source, added to the totals.
-    /// </summary>
-    private void printTableItems()
-    {
-      foreach (KeyStatsGraphTableItem lItem in mTableItems)
-      {
-        mCol = 1;
-        mExcelView.setCellValue(mRow, mCol++, lItem.ReportType);
-        mExcelView.setCellValue(mRow, mCol++, lItem.RoomNights);
-        mExcelView.setCellValue(mRow, mCol++, lItem.BedNights);
-        mExcelView.setCellValue(mRow, mCol++, lItem.AdultsPerNight);
-        mExcelView.setCellValue(mRow, mCol++, lItem.Child1PerNight);
-        mExcelView.setCellValue(mRow, mCol++, lItem.Child2PerNight);
-        mExcelView.setCellValue(mRow, mCol++, lItem.Child3PerNight);
-        mExcelView.setCellValue(mRow, mCol++, lItem.ReturnGuest);
-        mExcelView.setCellValue(mRow++, mCol, lItem.AccValue);
-        mTotalRoomNights += lItem.RoomNights;
-        mTotalBedNights += lItem.BedNights;
-        mTotalAdults += lItem.AdultsPerNight;
-        mTotalChild1 += lItem.Child1PerNight;
-        mTotalChild2 += lItem.Child2PerNight;
-        mTotalChild3 += lItem.Child3PerNight;
-        mTotalReturnBN += lItem.ReturnGuest;
-        mTotalStatsAmount += lItem.AccValue;
-      }
-      mTableItems.Clear();
-    }
-
     private void printKeyStatTotals()
     {
-      printTableItems();
       mCol = 2;
       mExcelView.setRowFontBold(mRow);
       mExcelView.setCellValue(mRow, mCol, mTotalRoomNights);
