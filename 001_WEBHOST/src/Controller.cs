@@ -558,7 +558,7 @@ namespace WEBHOST
                     lINterm = new SdhTerminal();
                 }
 
-                return Cashup.Process(pData.CashupID, pData.UserID, lINterm);
+                return StandalonePOS.Slips.Cashup.Process(pData.CashupID, pData.UserID, lINterm);
             }
             catch (Exception ex)
             {

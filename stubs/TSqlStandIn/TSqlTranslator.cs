@@ -137,6 +137,8 @@ namespace TSqlStandIn
                 {
                     while (i < pSql.Length && (Char.IsDigit(pSql[i]) || pSql[i] == '.')) i++;
                     lTokens.Add(new Token(Kind.Number, pSql.Substring(lStart, i - lStart)));
+                    // Reports I (cash-up): T-SQL reads "=2AND" as "=2 AND"; PostgreSQL needs the space
+                    if (i < pSql.Length && Char.IsLetter(pSql[i])) lTokens.Add(new Token(Kind.Space, " "));
                 }
                 else
                 {

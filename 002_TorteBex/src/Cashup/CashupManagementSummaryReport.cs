@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using SdlUtils;
 using System.Linq;
 using TorteBex.ReportConverter;
-using SdlUtils.CashupManagement;
+using static SdlUtils.CashupManagement;
 using SdlUtils.Structs;
 using ClosedXML.Excel;
 using Newtonsoft.Json.Linq;
