@@ -15,11 +15,14 @@ namespace Lordalia.Tests.Reports1
     [Collection("Program")]
     public class CashupTests
     {
-        /// <summary>Cashier pUserID (float 200) sells two colas (50) on a tab, takes 30 cash and 20 by card, and cashes up counting 28.</summary>
+        /// <summary>Cashier pUserID (float 200, added where new) sells two colas (50) on a tab, takes 30 cash and 20 by card, and cashes up counting 28.</summary>
         static int cashUp(int pUserID)
         {
             Pos.Basics();
-            Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname, IsActive, AuthApps, FloatControl, FloatAmount) VALUES (" + pUserID + ", 'c" + pUserID + "', 'Cara', 'Cashier" + pUserID + "', 1, 2, 1, 200)");
+            if (Db.Rows("SELECT UserID FROM SdUsers WHERE UserID=" + pUserID).Count == 0)
+            {
+                Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname, IsActive, AuthApps, FloatControl, FloatAmount) VALUES (" + pUserID + ", 'c" + pUserID + "', 'Cara', 'Cashier" + pUserID + "', 1, 2, 1, 200)");
+            }
             SdlCache.ResetAll();
             int lTab = StandalonePOS.Tables.CreateTable(new SdhPosTab() { Name = "Till " + pUserID, UserID = pUserID, Covers = 1, OpenTerminalID = "T1" }, false, pUserID).Table.PosTabID;
             SdhProduct lCola = SdlCache.GetProduct(Pos.kCola);
@@ -67,6 +70,19 @@ namespace Lordalia.Tests.Reports1
             Assert.Equal(new[] { "-228", "-230" }, Xl.Row(lRows, "Total").Skip(1).ToArray());
             Assert.Equal(2m, Xl.Number(lRows, "Difference", 1));
             Assert.Empty(CashupManagement.LoadPerUserCashUp(532, "", DateTime.Today.AddDays(-400), null));
+        }
+
+        [Fact]
+        public void SummarizedCashupsAddUpTheUsersCashUpsOfThePeriod()
+        {
+            cashUp(533);
+            cashUp(533);
+            List<CashupManagement.ManagementUsersData> lCashups = CashupManagement.LoadSummarizedUserCashUps(-1, "", DateTime.Today, DateTime.Today, new List<int>() { 533 });
+            Assert.Equal(new[] { false, true, true }, lCashups.Select(C => C.SubRow).ToArray());
+            List<string[]> lRows = Xl.Rows(new CashupManagementSummaryReport().GetCashupManagementSummaryReport(lCashups, DateTime.Today, true, DateTime.Today, DateTime.Today));
+            Assert.Equal(100m, Xl.Number(lRows, "Sales", 1));
+            Assert.Equal(new[] { "-456", "-460" }, Xl.Row(lRows, "Total").Skip(1).ToArray());
+            Assert.Equal(4m, Xl.Number(lRows, "Short:", 1));
         }
     }
 }
