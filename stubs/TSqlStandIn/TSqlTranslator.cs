@@ -138,7 +138,8 @@ namespace TSqlStandIn
                     while (i < pSql.Length && (Char.IsDigit(pSql[i]) || pSql[i] == '.')) i++;
                     lTokens.Add(new Token(Kind.Number, pSql.Substring(lStart, i - lStart)));
                     // Reports I (cash-up): T-SQL reads "=2AND" as "=2 AND"; PostgreSQL needs the space
-                    if (i < pSql.Length && Char.IsLetter(pSql[i])) lTokens.Add(new Token(Kind.Space, " "));
+                    bool lExponent = i + 1 < pSql.Length && (pSql[i] == 'e' || pSql[i] == 'E') && (Char.IsDigit(pSql[i + 1]) || pSql[i + 1] == '-' || pSql[i + 1] == '+');
+                    if (i < pSql.Length && Char.IsLetter(pSql[i]) && !lExponent) lTokens.Add(new Token(Kind.Space, " "));
                 }
                 else
                 {
