@@ -21,8 +21,6 @@ namespace SdlUtils
         public const int kTransferID = 4;
         public const int kPayoutID = 20;
 
-        static readonly object mLock = new object();
-
         #endregion
 
         #region Models
@@ -50,48 +48,7 @@ namespace SdlUtils
 
         #endregion
 
-        #region Cashing up
-
-        /// <summary>
-        /// Cashes up a user: the user's transactions not yet cashed up take a new cash-up number, and the cash the user counted
-        /// (pTotalCashOnHand) is kept with the float the user received. False (and pCashUpID -1) where there is nothing to cash up.
-        /// </summary>
-        public static bool DoCashUp(int pUserID, decimal pTotalCashOnHand, out int pCashUpID)
-        {
-            pCashUpID = -1;
-            try
-            {
-                lock (mLock)
-                {
-                    string lOpen = " WHERE UserID=" + pUserID + " AND CashUpNumber IS NULL";
-                    if (SdlData.GetTable("SELECT COUNT(*) AS Lines FROM SdTransactions WITH (NOLOCK)" + lOpen).Rows[0][0].SQLObjectGetId() <= 0)
-                    {
-                        return false;
-                    }
-                    DataTable lLast = SdlData.GetTable("SELECT (SELECT MAX(CashUpNumber) FROM SdTransactions WITH (NOLOCK)), (SELECT MAX(CashUpNumber) FROM SXCashUps WITH (NOLOCK)), " +
-                                                       "(SELECT MAX(ConsCashUpNumber) FROM SxConsCashup WITH (NOLOCK))");
-                    int lCashUpID = lLast.Rows[0].ItemArray.Select(V => V.SQLObjectGetId()).Max() + 1;
-                    if (lCashUpID < 1)
-                    {
-                        lCashUpID = 1;
-                    }
-                    DataTable lUser = SdlData.GetTable("SELECT FloatControl, FloatAmount FROM SdUsers WITH (NOLOCK) WHERE UserID=" + pUserID);
-                    decimal lFloat = lUser.Rows.Count > 0 && SdlData.GetBool(lUser.Rows[0], "FloatControl") ? SdlData.GetDecimal(lUser.Rows[0], "FloatAmount") : 0;
-                    string lNow = "'" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
-
-                    PosDb.Execute("UPDATE SdTransactions SET CashUpNumber=" + lCashUpID + ", DateCashedUp=" + lNow + lOpen);
-                    PosDb.Execute("INSERT INTO SXCashUps (CashUpNumber, UserID, Total, FloatReceived, DateCashedUp) VALUES (" + lCashUpID + ", " + pUserID + ", " +
-                                  pTotalCashOnHand.ToString(CultureInfo.InvariantCulture) + ", " + lFloat.ToString(CultureInfo.InvariantCulture) + ", " + lNow + ")");
-                    pCashUpID = lCashUpID;
-                    return true;
-                }
-            }
-            catch (Exception ex)
-            {
-                Utils.WriteLog(ex, Utils.LogType.Error);
-                throw new Exception("Could not cash up", ex);
-            }
-        }
+        #region Consolidated cash-ups
 
         /// <summary>The cash-ups joined under a consolidated cash-up number.</summary>
         public static List<int> GetConsolidatedCashUpIDs(int pConsCashUpID)

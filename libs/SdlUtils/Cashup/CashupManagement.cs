@@ -70,61 +70,6 @@ namespace SdlUtils
             }
         }
 
-        /// <summary>
-        /// The cash-ups made from pFromDate to pToDate (whole days) as LoadPerUserCashUp chooses them: per user a row adding
-        /// them up, followed by the user's cash-ups as sub-rows.
-        /// </summary>
-        public static List<ManagementUsersData> LoadSummarizedUserCashUps(int pUserID, string pUserDesc, DateTime pFromDate, DateTime pToDate, List<int> pUsers)
-        {
-            try
-            {
-                List<ManagementUsersData> lList = new List<ManagementUsersData>();
-                foreach (IGrouping<int, ManagementUsersData> lUser in loadCashUps(pUserID, pUserDesc, pFromDate.Date, pToDate.Date.AddDays(1), pUsers).GroupBy(C => C.UserID))
-                {
-                    ManagementUsersData lSum = new ManagementUsersData()
-                    {
-                        UserID = lUser.Key,
-                        User = lUser.First().User,
-                        CashupNumberIDs = String.Join(",", lUser.Select(C => C.CashupNumberID)),
-                        CashupDate = lUser.Max(C => C.CashupDate)
-                    };
-                    foreach (ManagementUsersData lCashup in lUser)
-                    {
-                        lSum.Sales += lCashup.Sales;
-                        lSum.Expenses += lCashup.Expenses;
-                        lSum.Returns += lCashup.Returns;
-                        lSum.Revenue += lCashup.Revenue;
-                        lSum.Posting += lCashup.Posting;
-                        lSum.PostedExpenses += lCashup.PostedExpenses;
-                        lSum.Cash += lCashup.Cash;
-                        lSum.Payout += lCashup.Payout;
-                        lSum.CashOnHand += lCashup.CashOnHand;
-                        lSum.CreditCard += lCashup.CreditCard;
-                        lSum.Transfer += lCashup.Transfer;
-                        lSum.OtherTotalPayment += lCashup.OtherTotalPayment;
-                        lSum.TotalPayments += lCashup.TotalPayments;
-                        lSum.PostedPayments += lCashup.PostedPayments;
-                        lSum.Grautities += lCashup.Grautities;
-                        lSum.GratuitiesPosted += lCashup.GratuitiesPosted;
-                        lSum.Balance += lCashup.Balance;
-                        lSum.EmployeeCommissions += lCashup.EmployeeCommissions;
-                        lSum.floatReceived += lCashup.floatReceived;
-                        lSum.cashupTotal += lCashup.cashupTotal;
-                        lSum.Over += lCashup.Over;
-                        lCashup.SubRow = true;
-                    }
-                    lList.Add(lSum);
-                    lList.AddRange(lUser);
-                }
-                return lList;
-            }
-            catch (Exception ex)
-            {
-                Utils.WriteLog(ex, Utils.LogType.Error);
-                throw new Exception("Could not load the cash-ups", ex);
-            }
-        }
-
         private static List<ManagementUsersData> loadCashUps(int pUserID, string pUserDesc, DateTime pFrom, DateTime pTo, List<int> pUsers)
         {
             string lPosted = "(T.AccountID IS NOT NULL OR T.ReservationID IS NOT NULL OR T.POSTabID IN (SELECT P.POSTabID FROM SdPosTabs P WITH (NOLOCK) " +
