@@ -22,7 +22,7 @@ namespace SdlUtils
 
         public bool IsHidden { get { return channelRow.Get<bool>("IsHidden"); } }
         public int DisplaySequence { get { return channelRow.Get<int>("DisplaySequence"); } }
-        public decimal Price { get { return channelRow.Get<decimal>("Price"); } }
+        public decimal Price { get { return channelRow.Get<decimal>("Price"); } set { channelRow.Set("Price", value); } }
         public int MealCategoryID { get { return channelRow.Get<int>("MealCategoryID"); } }
         public bool OwnWebsiteProduct { get { return channelRow.Get<bool>("OwnWebsiteProduct"); } set { channelRow.Set("OwnWebsiteProduct", value); } }
         public int Image1ID { get { return channelRow.Get<int>("Image1ID"); } set { channelRow.Set("Image1ID", value); } }
@@ -30,9 +30,13 @@ namespace SdlUtils
         public int Image3ID { get { return channelRow.Get<int>("Image3ID"); } set { channelRow.Set("Image3ID", value); } }
         public int Image4ID { get { return channelRow.Get<int>("Image4ID"); } set { channelRow.Set("Image4ID", value); } }
 
-        /// <summary>Writes the settings that were set to the product's row.</summary>
+        /// <summary>Writes the settings that were set to the product's row (a new product is stored whole).</summary>
         public bool Save()
         {
+            if (ProductID <= 0)
+            {
+                return insertProduct();
+            }
             channelRow.Save();
             return true;
         }
@@ -57,9 +61,13 @@ namespace SdlUtils
         public string ChildPolicy { get { return channelRow.Get<string>("ChildPolicy"); } set { channelRow.Set("ChildPolicy", value); } }
         public string VideoLink { get { return channelRow.Get<string>("VideoLink"); } set { channelRow.Set("VideoLink", value); } }
 
-        /// <summary>Writes the settings that were set to the category's row.</summary>
+        /// <summary>Writes the settings that were set to the category's row (a new category is stored whole).</summary>
         public bool Save()
         {
+            if (ProductTypeID <= 0)
+            {
+                return insertProductType();
+            }
             channelRow.Save();
             return true;
         }

@@ -16,12 +16,14 @@ namespace SdlUtils
         public decimal CostPrice
         {
             get { return SdlData.GetDecimal(stockRow(), "CostPrice"); }
+            set { stockRow()["CostPrice"] = value; }
         }
 
         /// <summary>The stock level at which the product is re-ordered (SdlProducts.ReOrderLevel).</summary>
         public decimal ReOrderLevel
         {
             get { return SdlData.GetDecimal(stockRow(), "ReOrderLevel"); }
+            set { stockRow()["ReOrderLevel"] = value; }
         }
 
         /// <summary>The product's SdlProducts row, read on first use.</summary>

@@ -45,16 +45,19 @@ namespace SdlUtils
         public static List<SdhProduct> Products
         {
             get { return getItem("Products", SdhProducts.LoadAll); }
+            set { setItem("Products", value); }
         }
 
         public static List<SdhProductType> ProductTypes
         {
             get { return getItem("ProductTypes", SdhProductTypes.LoadAll); }
+            set { setItem("ProductTypes", value); }
         }
 
         public static List<SubCategory> SubCategories
         {
             get { return getItem("SubCategories", SubCategory.LoadAll); }
+            set { setItem("SubCategories", value); }
         }
 
         public static List<LevyInfo> Levies

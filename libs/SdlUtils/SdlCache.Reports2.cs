@@ -73,7 +73,7 @@ namespace SdlUtils
             get
             {
                 return getItem("ProductVolumes", () => SdlData.GetTable("SELECT * FROM SdlProductVolumes WITH (NOLOCK) ORDER BY AmountInML").Rows.Cast<DataRow>()
-                    .Select(R => new ProductVolume() { ID = SdlData.GetInt(R, "ProductVolumeID"), Name = SdlData.GetString(R, "Name"), AmountInML = (double)SdlData.GetDecimal(R, "AmountInML") }).ToList());
+                    .Select(R => new ProductVolume() { VolumeID = SdlData.GetInt(R, "ProductVolumeID"), Name = SdlData.GetString(R, "Name"), AmountInML = (int)SdlData.GetDecimal(R, "AmountInML") }).ToList());
             }
         }
 
@@ -83,7 +83,7 @@ namespace SdlUtils
             get
             {
                 return getItem("ProductWeights", () => SdlData.GetTable("SELECT * FROM SdlProductWeights WITH (NOLOCK) ORDER BY AmountInMG").Rows.Cast<DataRow>()
-                    .Select(R => new ProductWeight() { ID = SdlData.GetInt(R, "ProductWeightID"), Name = SdlData.GetString(R, "Name"), AmountInMG = (double)SdlData.GetDecimal(R, "AmountInMG") }).ToList());
+                    .Select(R => new ProductWeight() { WeightID = SdlData.GetInt(R, "ProductWeightID"), Name = SdlData.GetString(R, "Name"), AmountInMG = (int)SdlData.GetDecimal(R, "AmountInMG") }).ToList());
             }
         }
 
@@ -164,17 +164,17 @@ namespace SdlUtils
     /// <summary>A named volume (SdlProductVolumes).</summary>
     public class ProductVolume
     {
-        public int ID;
+        public int VolumeID;
         public string Name;
-        public double AmountInML;
+        public int AmountInML;
     }
 
     /// <summary>A named weight (SdlProductWeights).</summary>
     public class ProductWeight
     {
-        public int ID;
+        public int WeightID;
         public string Name;
-        public double AmountInMG;
+        public int AmountInMG;
     }
 
     /// <summary>A storage area of the stock (SdlStorageAreas).</summary>

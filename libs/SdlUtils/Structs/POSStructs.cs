@@ -195,6 +195,7 @@ namespace SdlUtils.Structs
         public bool mIsActive;
         public bool mAccomOnly;
         public string mDescription;
+        public bool mTransExist;
     }
 
     /// <summary>A debtor or house account (SdAccounts).</summary>

@@ -1,0 +1,89 @@
+using System;
+using System.Linq;
+using SdlUtils;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
+using TorteBex.Database_Imports;
+using Xunit;
+
+namespace Lordalia.Tests.Reports1
+{
+    [Collection("Program")]
+    public class DisplayAsPostedAndImportTests
+    {
+        static SdlAttachment.PostedFile file(params object[][] pRows)
+        {
+            return new SdlAttachment.PostedFile() { FileName = "import.xlsx", Data = Xl.Workbook(pRows) };
+        }
+
+        /// <summary>A salable stock product of a new type and sub-category, through the product import.</summary>
+        static ImportedProductsStruct importProduct(string pName)
+        {
+            if (Db.Rows("SELECT RateNameID FROM SdlRateNames WHERE RateNameID = 94800").Count == 0)
+            {
+                Db.Execute("INSERT INTO SdlRateNames (RateNameID, Name, Description, IsActive, IsPackage) VALUES (94800, 'Rack 94800', 'Rack', 1, 0)");
+            }
+            SdlCache.ResetAll();
+            return ImportDatabaseActivities.ImportProducts(file(new object[] { "Snacks " + pName, "Crisps " + pName, pName, "", "25.50", "10", "x", "x", "", "x", "", "", "", "", "600" + pName.Length }),
+                                                           ImportedDocTypes.Contacts, 1);
+        }
+
+        [Fact]
+        public void PostImportedFileStoresTheContactsWithTheirReservationAndTheCompanies()
+        {
+            int lRoom = Seed.Room(94801, "Room 94801");
+            // the titles counter in step with the titles the seed inserted
+            Db.Execute("DELETE FROM SdSequences WHERE Name = 'SdlTitles'");
+            Db.Execute("INSERT INTO SdSequences (Name, Value) SELECT 'SdlTitles', MAX(TitleID) FROM SdlTitles");
+            Assert.True(ImportDatabaseActivities.PostImportedFile(file(
+                new object[] { "Prof", "Ann", "Imported 94801", "0821234567", "", "", "ann@example.com", "Late arrival", "1 Main Rd", "Suburb", "", "", "", "", "", "", "", "",
+                               "01/03/2027", "04/03/2027", "Room 94801", "3" },
+                new object[] { "", "Nobody", "" }), ImportedDocTypes.Contacts, 1));
+
+            object[] lContact = Db.Rows("SELECT C.ContactID, T.Name, C.AddressPostalAddress FROM SdContacts C INNER JOIN SdlTitles T ON T.TitleID = C.TitleID WHERE C.Lastname = 'Imported 94801'").Single();
+            Assert.Equal("Prof", lContact[1]);
+            Assert.Equal("1 Main Rd\r\nSuburb", lContact[2]);
+            object[] lReservation = Db.Rows("SELECT R.ProductID, R.DateArrival, R.Adults FROM SdReservations R INNER JOIN SxReservationContacts X ON X.ReservationID = R.ReservationID WHERE X.ContactID = " + lContact[0]).Single();
+            Assert.Equal(lRoom, Convert.ToInt32(lReservation[0]));
+            Assert.Equal(new DateTime(2027, 3, 1), Convert.ToDateTime(lReservation[1]).Date);
+            Assert.Equal(3, Convert.ToInt32(lReservation[2]));
+
+            Assert.True(ImportDatabaseActivities.PostImportedFile(file(new object[] { "Acme 94801", "", "ACME01", "VAT 4001", "011 555 0101", "", "acme@example.com" }), ImportedDocTypes.Accounts, 1));
+            object[] lAccount = Db.Rows("SELECT AccountTypeID, AccountNumber, Taxed, EmailAddress FROM SdAccounts WHERE Name = 'Acme 94801'").Single();
+            Assert.Equal(new object[] { 3, "ACME01", true, "acme@example.com" }, lAccount.Select(V => V is int || V is bool ? V : V.ToString()).ToArray());
+        }
+
+        [Fact]
+        public void ImportProductsAddsANewProductWithItsTypeSubCategoryAndPriceAndFindsItTheSecondTime()
+        {
+            ImportedProductsStruct lFirst = importProduct("Chips 94802");
+            SdhProduct lProduct = Assert.Single(lFirst.AddedProducts);
+            object[] lRow = Db.Rows("SELECT P.CostPrice, P.StockItem, P.CanBePurchased, S.Name, T.Name FROM SdlProducts P INNER JOIN SdlSubCategories S ON S.SubCategoryID = P.SubCategoryID " +
+                                    "INNER JOIN SdlProductTypes T ON T.ProductTypeID = P.ProductTypeID WHERE P.ProductID = " + lProduct.ProductID).Single();
+            Assert.Equal(new object[] { 10m, true, true, "Crisps Chips 94802", "Snacks Chips 94802" }, lRow);
+            Assert.Equal(25.50m, SdhMonthRates.GetProductPriceForDate(SdlCache.ActiveVenue.DefaultRateNameID, lProduct.ProductID, DateTime.Today.AddMonths(6)));
+
+            ImportedProductsStruct lSecond = importProduct("Chips 94802");
+            Assert.Empty(lSecond.AddedProducts);
+            Assert.Equal("Chips 94802", Assert.Single(lSecond.ExistingProducts).Name);
+        }
+
+        [Fact]
+        public void ImportGLCodesMapsTheNamedProductAndKeepsTheStoredMappings()
+        {
+            int lProductID = Assert.Single(importProduct("Nuts 94803").AddedProducts).ProductID;
+            Db.Execute("INSERT INTO SdlPaymentTypes (Name, Description, IsActive) VALUES ('Card 94803', 'Card', 1)");
+            int lCard = Convert.ToInt32(Db.Rows("SELECT MAX(PaymentTypeID) FROM SdlPaymentTypes WHERE Name = 'Card 94803'")[0][0]);
+            Db.Execute("INSERT INTO SdlGLCodes (PaymentTypeID, GLAccount, GLAccountDescription) VALUES (" + lCard + ", '8400', 'Bank')");
+            SdlCache.ResetAll();
+
+            SdlGLCodesWeb lCodes = ImportDatabaseActivities.ImportGLCodes(file(new object[] { "Lordalia Code", "GL Account", "GL Description", "GL Account Type", "GL Type" },
+                                                                              new object[] { "Nuts 94803", "4000", "Sales snacks", "Revenue", 1 },
+                                                                              new object[] { "No such product 94803", "4001", "", "", 1 }));
+            SdlGLCodesWeb.GLCodesTableRow lNuts = Assert.Single(lCodes.TableData, G => G.ID == lProductID && G.GLType == 1);
+            Assert.Equal(new object[] { "4000", "Sales snacks", "Revenue", 2 }, new object[] { lNuts.GLAccount, lNuts.GLAccountDescription, lNuts.GLAccountType, lNuts.RowFilter });
+            Assert.Equal("8400", Assert.Single(lCodes.TableData, G => G.ID == lCard && G.GLType == 3).GLAccount);
+            Assert.DoesNotContain(lCodes.TableData, G => G.GLAccount == "4001");
+        }
+    }
+}
