@@ -3,6 +3,7 @@ using System.Linq;
 using SdlUtils;
 using SdlUtils.Enums;
 using SdlUtils.Structs;
+using TorteBex.Accounting_Close_and_Post;
 using TorteBex.Database_Imports;
 using Xunit;
 
@@ -26,6 +27,28 @@ namespace Lordalia.Tests.Reports1
             SdlCache.ResetAll();
             return ImportDatabaseActivities.ImportProducts(file(new object[] { "Snacks " + pName, "Crisps " + pName, pName, "", "25.50", "10", "x", "x", "", "x", "", "", "", "", "600" + pName.Length }),
                                                            ImportedDocTypes.Contacts, 1);
+        }
+
+        [Fact]
+        public void DisplayAsPostedShowsTheInvoiceAndPaymentOfTheExportAndTheClosingBalance()
+        {
+            DateTime lDay = new DateTime(2036, 4, 10, 12, 0, 0);
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive) VALUES (94810, 'Dinner 94810', 'Dinner', 1, 1)");
+            Db.Execute("INSERT INTO SdlGLCodes (ProductID, GLAccount, GLAccountDescription) VALUES (94810, '1000', 'Food sales')");
+            int lRes = Seed.Reservation(Seed.Contact("Bea", "Posted 94810"), lDay.Date, lDay.Date.AddDays(2));
+            string[] lExport = { "ReservationID=" + lRes, "Pastel_ExportID=94810", "ExcludeMonthEnds=0" };
+            int lCharge = Seed.Transaction(115m, lDay, "Dinner", lExport.Concat(new[] { "ProductID=94810", "Tax1=15", "Tax=15" }).ToArray());
+            Seed.Transaction(-115m, lDay, "Card", lExport.Concat(new[] { "PaymentTypeID=1", "BankDate=" + Seed.Sql(lDay) }).ToArray());
+            Db.Execute("INSERT INTO SdInvoices (InvoiceID, ReservationID, Comments, DateCreated, IssueDate, IsCancelled) VALUES (94810, " + lRes + ", 'Stay', " + Seed.Sql(lDay) + ", " + Seed.Sql(lDay) + ", 0)");
+            Db.Execute("INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, Amount, IsCancelled) VALUES (94810, " + lCharge + ", 115, 0)");
+            SdlCache.ResetAll();
+
+            var lSheet = Xl.Rows(new DisplayAsPosted().DisplayAsPostedReport(94810, true, false, lDay.AddDays(1), lDay.AddDays(-1), 100m));
+            Assert.Equal(new[] { "\"Bea Posted 94810\"", "15", "100", "115" }, Xl.Row(lSheet, "94810").Where((c, i) => i == 3 || i >= 8).Take(4).ToArray());
+            Assert.Equal(115m, Xl.Number(lSheet, "\"Card\"", 13));
+            Assert.Equal(230m, Xl.Number(lSheet, "Grand Total", 10));
+            Assert.Equal(330m, Xl.Number(lSheet, "Closing Balance", 10));
+            Assert.Equal(100m, Xl.Number(Xl.Rows(new DisplayAsPosted().DisplayAsPostedReport(94811, true, false, lDay.AddDays(1), lDay.AddDays(-1), 100m)), "Closing Balance", 10));
         }
 
         [Fact]

@@ -149,7 +149,7 @@ namespace TorteBex.Accounting_Close_and_Post
                     //check whether according to the agruments passed that the record may be shown
                     if (mayShow(obj, pGuestOnly))
                     {
-                        resId = Convert.ToInt32(obj["ResID"]);
+                        resId = (int)obj["ResID"];
                         foreach (JToken line in obj["Lines"])
                         {
                             mCol = 1;
@@ -162,21 +162,21 @@ namespace TorteBex.Accounting_Close_and_Post
                                 getOneLine(obj["Lines"], out oneTax, out oneExcl, out oneTotal);
                                 if (line["Created"] == null)
                                 {
-                                    excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["DueDate"]).ToString("dd/MM/yyyy"));
+                                    excelView.setCellValue(mRow, mCol++, ((DateTime)obj["DueDate"]).ToString("dd/MM/yyyy"));
                                     if (printType != reportType.Summary)
                                     { mCol++; }
                                 }
                                 else
                                 {
-                                    excelView.setCellValue(mRow, mCol++, printType == reportType.Summary ? Convert.ToDateTime(obj["DueDate"]).ToString("dd/MM/yyyy") : Convert.ToDateTime(line["Created"]).ToString("dd/MM/yyyy"));
+                                    excelView.setCellValue(mRow, mCol++, printType == reportType.Summary ? ((DateTime)obj["DueDate"]).ToString("dd/MM/yyyy") : ((DateTime)line["Created"]).ToString("dd/MM/yyyy"));
                                     if (printType != reportType.Summary)
                                     {
-                                        excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(line["Effective"]).ToString("dd/MM/yyyy"));
+                                        excelView.setCellValue(mRow, mCol++, ((DateTime)line["Effective"]).ToString("dd/MM/yyyy"));
                                     }
                                 }
 
                                 excelView.setCellFormat(mRow, mCol, "@");
-                                excelView.setCellValue(mRow, mCol++, Convert.ToInt32(obj["InvoiceID"]));
+                                excelView.setCellValue(mRow, mCol++, (int)obj["InvoiceID"]);
                                 excelView.setCellFormat(mRow, mCol, "@");
                                 excelView.setCellValue(mRow, mCol++, resId > 0 ? resId.ToString() : "");
                                 excelView.setCellValue(mRow, mCol++, "\"" + getDebtor(obj["Debtor"].ToString()) + "\"");
@@ -197,36 +197,36 @@ namespace TorteBex.Accounting_Close_and_Post
 
                                 if (line["Created"] == null)
                                 {
-                                    excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["DueDate"]).ToString("dd/MM/yyyy"));
+                                    excelView.setCellValue(mRow, mCol++, ((DateTime)obj["DueDate"]).ToString("dd/MM/yyyy"));
                                     if (printType != reportType.Summary)
                                     { mCol++; }
                                 }
                                 else
                                 {
-                                    excelView.setCellValue(mRow, mCol++, printType == reportType.Summary ? Convert.ToDateTime(obj["DueDate"]).ToString("dd/MM/yyyy") : Convert.ToDateTime(line["Created"]).ToString("dd/MM/yyyy"));
+                                    excelView.setCellValue(mRow, mCol++, printType == reportType.Summary ? ((DateTime)obj["DueDate"]).ToString("dd/MM/yyyy") : ((DateTime)line["Created"]).ToString("dd/MM/yyyy"));
                                     if (printType != reportType.Summary)
                                     {
-                                        excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(line["Effective"]).ToString("dd/MM/yyyy"));
+                                        excelView.setCellValue(mRow, mCol++, ((DateTime)line["Effective"]).ToString("dd/MM/yyyy"));
                                     }
                                 }
 
 
                                 excelView.setCellFormat(mRow, mCol, "@");
-                                excelView.setCellValue(mRow, mCol++, Convert.ToInt32(obj["InvoiceID"]));
+                                excelView.setCellValue(mRow, mCol++, (int)obj["InvoiceID"]);
                                 excelView.setCellFormat(mRow, mCol, "@");
                                 excelView.setCellValue(mRow, mCol++, resId > 0 ? resId.ToString() : "");
                                 excelView.setCellValue(mRow, mCol++, "\"" + getDebtor(obj["Debtor"].ToString()) + "\"");
                                 excelView.setCellValue(mRow, mCol++, exportId == 1 ? "" : "\"" + line["Code"] + "\"");
                                 excelView.setCellValue(mRow, mCol++, "\"" + line["Description"] + "\"");
                                 excelView.setCellValue(mRow, mCol++, printType != reportType.Summary ? exportId == 1 ? "" : "\"" + line["Comments"] + "\"" : "\"" + obj["Reference"] + "\"");
-                                excelView.setCellValue(mRow, mCol++, Convert.ToInt32(line["Quantity"]));
-                                excelView.setCellValue(mRow, mCol++, Convert.ToDecimal(line["Tax"]));
-                                excelView.setCellValue(mRow, mCol++, Convert.ToDecimal(line["Exclusive"]));
-                                excelView.setCellValue(mRow, mCol, Convert.ToDecimal(line["Total"]));
+                                excelView.setCellValue(mRow, mCol++, (int)line["Quantity"]);
+                                excelView.setCellValue(mRow, mCol++, (decimal)line["Tax"]);
+                                excelView.setCellValue(mRow, mCol++, (decimal)line["Exclusive"]);
+                                excelView.setCellValue(mRow, mCol, (decimal)line["Total"]);
 
-                                reportCollected = reportCollected + Convert.ToDecimal(line["Total"]); //grand total
-                                reportTax = reportTax + Convert.ToDecimal(line["Tax"]);
-                                reportExcl = reportExcl + Convert.ToDecimal(line["Exclusive"]);
+                                reportCollected = reportCollected + (decimal)line["Total"]; //grand total
+                                reportTax = reportTax + (decimal)line["Tax"];
+                                reportExcl = reportExcl + (decimal)line["Exclusive"];
                             }
 
                         }
@@ -249,7 +249,7 @@ namespace TorteBex.Accounting_Close_and_Post
                     //check whether according to the agruments passed that the record may be shown
                     if (mayShow(obj, pGuestOnly))
                     {
-                        resId = Convert.ToInt32(obj["ResID"]);
+                        resId = (int)obj["ResID"];
 
                         //get the total of all the credit notes for this debtor for the allocated invoice
                         mCol = 1;
@@ -278,28 +278,28 @@ namespace TorteBex.Accounting_Close_and_Post
                                     continue;
                                 }
 
-                                oneTax += Convert.ToDecimal(debCred["ReportTax"]);
-                                oneExcl += Convert.ToDecimal(debCred["ReportTotal"]) - Convert.ToDecimal(debCred["ReportTax"]);
-                                oneTotal += Convert.ToDecimal(debCred["ReportTotal"]);
+                                oneTax += (decimal)debCred["ReportTax"];
+                                oneExcl += (decimal)debCred["ReportTotal"] - (decimal)debCred["ReportTax"];
+                                oneTotal += (decimal)debCred["ReportTotal"];
 
                             }
                             if (obj["DateCreated"] == null)
                             {
-                                excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["Date"]).ToString("dd/MM/yyyy"));
+                                excelView.setCellValue(mRow, mCol++, ((DateTime)obj["Date"]).ToString("dd/MM/yyyy"));
                                 if (printType != reportType.Summary)
                                 { mCol++; }
                             }
                             else
                             {
-                                excelView.setCellValue(mRow, mCol++, printType != reportType.Summary ? Convert.ToDateTime(obj["DateCreated"]).ToString("dd/MM/yyyy") : Convert.ToDateTime(obj["Date"]).ToString("dd/MM/yyyy"));
+                                excelView.setCellValue(mRow, mCol++, printType != reportType.Summary ? ((DateTime)obj["DateCreated"]).ToString("dd/MM/yyyy") : ((DateTime)obj["Date"]).ToString("dd/MM/yyyy"));
                                 if (printType != reportType.Summary)
                                 {
-                                    excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["DateEffective"]).ToString("dd/MM/yyyy"));
+                                    excelView.setCellValue(mRow, mCol++, ((DateTime)obj["DateEffective"]).ToString("dd/MM/yyyy"));
                                 }
                             }
 
                             excelView.setCellFormat(mRow, mCol, "@");
-                            excelView.setCellValue(mRow, mCol++, Convert.ToInt32(obj["InvoiceID"]));
+                            excelView.setCellValue(mRow, mCol++, (int)obj["InvoiceID"]);
                             excelView.setCellFormat(mRow, mCol, "@");
                             excelView.setCellValue(mRow, mCol++, resId > 0 ? resId.ToString() : "");
                             excelView.setCellValue(mRow, mCol++, "\"" + debtor + "\"");
@@ -320,37 +320,37 @@ namespace TorteBex.Accounting_Close_and_Post
 
                             if (obj["DateCreated"] == null)
                             {
-                                excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["Date"]).ToString("dd/MM/yyyy"));
+                                excelView.setCellValue(mRow, mCol++, ((DateTime)obj["Date"]).ToString("dd/MM/yyyy"));
                                 if (printType != reportType.Summary)
                                 { mCol++; }
                             }
                             else
                             {
-                                excelView.setCellValue(mRow, mCol++, printType != reportType.Summary ? Convert.ToDateTime(obj["DateCreated"]).ToString("dd/MM/yyyy") : Convert.ToDateTime(obj["Date"]).ToString("dd/MM/yyyy"));
+                                excelView.setCellValue(mRow, mCol++, printType != reportType.Summary ? ((DateTime)obj["DateCreated"]).ToString("dd/MM/yyyy") : ((DateTime)obj["Date"]).ToString("dd/MM/yyyy"));
                                 if (printType != reportType.Summary)
                                 {
-                                    excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["DateEffective"]).ToString("dd/MM/yyyy"));
+                                    excelView.setCellValue(mRow, mCol++, ((DateTime)obj["DateEffective"]).ToString("dd/MM/yyyy"));
                                 }
                             }
 
 
                             excelView.setCellFormat(mRow, mCol, "@");
-                            excelView.setCellValue(mRow, mCol++, Convert.ToInt32(obj["InvoiceID"]));
+                            excelView.setCellValue(mRow, mCol++, (int)obj["InvoiceID"]);
                             excelView.setCellFormat(mRow, mCol, "@");
                             excelView.setCellValue(mRow, mCol++, resId > 0 ? resId.ToString() : "");
                             excelView.setCellValue(mRow, mCol++, "\"" + getDebtor(obj["Debtor"].ToString()) + "\"");
                             excelView.setCellValue(mRow, mCol++, exportId == 1 ? "" : "\"" + obj["GLCode"] + "\"");
                             excelView.setCellValue(mRow, mCol++, "\"" + obj["Description"] + "\"");
                             excelView.setCellValue(mRow, mCol++, printType != reportType.Summary ? exportId == 1 ? "" : "\"" + obj["Comments"] + "\"" : "\"" + obj["Reference"] + "\"");
-                            excelView.setCellValue(mRow, mCol++, Convert.ToInt32(obj["Qty"]));
+                            excelView.setCellValue(mRow, mCol++, (int)obj["Qty"]);
 
-                            excelView.setCellValue(mRow, mCol++, Convert.ToDecimal(obj["ReportTax"]));
-                            excelView.setCellValue(mRow, mCol++, Convert.ToDecimal(obj["ReportTotal"]) - Convert.ToDecimal(obj["ReportTax"]));
-                            excelView.setCellValue(mRow, mCol, Convert.ToDecimal(obj["ReportTotal"]));
+                            excelView.setCellValue(mRow, mCol++, (decimal)obj["ReportTax"]);
+                            excelView.setCellValue(mRow, mCol++, (decimal)obj["ReportTotal"] - (decimal)obj["ReportTax"]);
+                            excelView.setCellValue(mRow, mCol, (decimal)obj["ReportTotal"]);
 
-                            reportCollected = reportCollected + Convert.ToDecimal(obj["ReportTotal"]); //grand total
-                            reportTax = reportTax + Convert.ToDecimal(obj["ReportTax"]);
-                            reportExcl = reportExcl + Convert.ToDecimal(obj["ReportTotal"]) - Convert.ToDecimal(obj["ReportTax"]);
+                            reportCollected = reportCollected + (decimal)obj["ReportTotal"]; //grand total
+                            reportTax = reportTax + (decimal)obj["ReportTax"];
+                            reportExcl = reportExcl + (decimal)obj["ReportTotal"] - (decimal)obj["ReportTax"];
                         }
 
                     }
@@ -415,16 +415,16 @@ namespace TorteBex.Accounting_Close_and_Post
                     //check whether according to the agruments passed that the record may be shown
                     if (mayShow(obj, pGuestOnly))
                     {
-                        expId = Convert.ToInt32(obj["ExpenseTypeID"]);
+                        expId = (int)obj["ExpenseTypeID"];
                         // if no payment type then its a refund
-                        if (Convert.ToInt32(obj["PaymentTypeID"]) <= 0 && SdlCache.IsRefund(expId))
+                        if ((int)obj["PaymentTypeID"] <= 0 && SdlCache.IsRefund(expId))
                         {
                             mRow++;
                             mCol = 1;
-                            resId = Convert.ToInt32(obj["ResID"]);
-                            excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["DateCreated"]).ToString("dd/MM/yyyy"));
+                            resId = (int)obj["ResID"];
+                            excelView.setCellValue(mRow, mCol++, ((DateTime)obj["DateCreated"]).ToString("dd/MM/yyyy"));
                             excelView.setCellFormat(mRow, mCol, "dd/MM/yyyy");
-                            excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["DateEffective"]).ToString("dd/MM/yyyy"));
+                            excelView.setCellValue(mRow, mCol++, ((DateTime)obj["DateEffective"]).ToString("dd/MM/yyyy"));
                             excelView.setCellFormatText(mRow, mCol);
                             excelView.setCellValue(mRow, mCol++, "");
                             excelView.setCellFormatText(mRow, mCol);
@@ -433,13 +433,13 @@ namespace TorteBex.Accounting_Close_and_Post
                             excelView.setCellValue(mRow, mCol++, "\"" + obj["GLCode"] + "\"");
                             excelView.setCellValue(mRow, mCol++, "\"" + obj["GLDesc"] + "\"");
                             excelView.setCellValue(mRow, mCol++, "\"" + obj["Reference"] + "\"");
-                            excelView.setCellValue(mRow, mCol++, Convert.ToInt32(obj["Qty"]));
+                            excelView.setCellValue(mRow, mCol++, (int)obj["Qty"]);
                             excelView.setCellValue(mRow, mCol++, "");
                             excelView.setCellValue(mRow, mCol++, "");
 
-                            excelView.setCellValue(mRow, mCol, Convert.ToDecimal(obj["Total"]) * -1);
+                            excelView.setCellValue(mRow, mCol, (decimal)obj["Total"] * -1);
 
-                            total1 = total1 + Convert.ToDecimal(obj["Total"]) * -1;
+                            total1 = total1 + (decimal)obj["Total"] * -1;
                         }
                     }
                 }
@@ -462,9 +462,9 @@ namespace TorteBex.Accounting_Close_and_Post
                     //check whether according to the agruments passed that the record may be shown
                     if (mayShow(obj, pGuestOnly))
                     {
-                        expId = Convert.ToInt32(obj["ExpenseTypeID"]);
+                        expId = (int)obj["ExpenseTypeID"];
                         // no payment type & a gratuity expense type
-                        if (Convert.ToInt32(obj["PaymentTypeID"]) <= 0)
+                        if ((int)obj["PaymentTypeID"] <= 0)
                         {
                             if (expId == 18 
                                 || expId == 19 
@@ -493,10 +493,10 @@ namespace TorteBex.Accounting_Close_and_Post
                                 }
                                 mRow++;
                                 mCol = 1;
-                                resId = Convert.ToInt32(obj["ResID"]);
-                                excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["DateCreated"]).ToString("dd/MM/yyyy"));
+                                resId = (int)obj["ResID"];
+                                excelView.setCellValue(mRow, mCol++, ((DateTime)obj["DateCreated"]).ToString("dd/MM/yyyy"));
                                 excelView.setCellFormat(mRow, mCol, "dd/MM/yyyy");
-                                excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["DateEffective"]).ToString("dd/MM/yyyy"));
+                                excelView.setCellValue(mRow, mCol++, ((DateTime)obj["DateEffective"]).ToString("dd/MM/yyyy"));
                                 excelView.setCellFormatText(mRow, mCol);
                                 excelView.setCellValue(mRow, mCol++, "");
                                 excelView.setCellFormatText(mRow, mCol);
@@ -505,13 +505,13 @@ namespace TorteBex.Accounting_Close_and_Post
                                 excelView.setCellValue(mRow, mCol++, "\"" + obj["GLCode"] + "\"");
                                 excelView.setCellValue(mRow, mCol++, "\"" + obj["GLDesc"] + "\"");
                                 excelView.setCellValue(mRow, mCol++, "\"" + obj["Reference"] + "\"");
-                                excelView.setCellValue(mRow, mCol++, Convert.ToInt32(obj["Qty"]));
+                                excelView.setCellValue(mRow, mCol++, (int)obj["Qty"]);
                                 excelView.setCellValue(mRow, mCol++, "");
                                 excelView.setCellValue(mRow, mCol++, "");
 
-                                excelView.setCellValue(mRow, mCol, Convert.ToDecimal(obj["Total"]) * -1);
+                                excelView.setCellValue(mRow, mCol, (decimal)obj["Total"] * -1);
 
-                                total1 = total1 + Convert.ToDecimal(obj["Total"]) * -1;
+                                total1 = total1 + (decimal)obj["Total"] * -1;
                             }
                         }
                     }
@@ -552,18 +552,18 @@ namespace TorteBex.Accounting_Close_and_Post
                     //check whether according to the agruments passed that the record may be shown
                     if (mayShow(obj, pGuestOnly))
                     {
-                        expId = Convert.ToInt32(obj["ExpenseTypeID"]);
+                        expId = (int)obj["ExpenseTypeID"];
                         // no payment type & expType == commissions
-                        if (Convert.ToInt32(obj["PaymentTypeID"]) <= 0)
+                        if ((int)obj["PaymentTypeID"] <= 0)
                         {
                             if (expId == 6)
                             {
                                 mRow++;
                                 mCol = 1;
-                                resId = Convert.ToInt32(obj["ResID"]);
-                                excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["DateCreated"]).ToString("dd/MM/yyyy"));
+                                resId = (int)obj["ResID"];
+                                excelView.setCellValue(mRow, mCol++, ((DateTime)obj["DateCreated"]).ToString("dd/MM/yyyy"));
                                 excelView.setCellFormat(mRow, mCol, "dd/MM/yyyy");
-                                excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["DateEffective"]).ToString("dd/MM/yyyy"));
+                                excelView.setCellValue(mRow, mCol++, ((DateTime)obj["DateEffective"]).ToString("dd/MM/yyyy"));
                                 excelView.setCellFormatText(mRow, mCol);
                                 excelView.setCellValue(mRow, mCol++, "");
                                 excelView.setCellFormatText(mRow, mCol);
@@ -572,13 +572,13 @@ namespace TorteBex.Accounting_Close_and_Post
                                 excelView.setCellValue(mRow, mCol++, "\"" + obj["GLCode"] + "\"");
                                 excelView.setCellValue(mRow, mCol++, "\"" + obj["GLDesc"] + "\"");
                                 excelView.setCellValue(mRow, mCol++, "\"" + obj["Reference"] + "\"");
-                                excelView.setCellValue(mRow, mCol++, Convert.ToInt32(obj["Qty"]));
+                                excelView.setCellValue(mRow, mCol++, (int)obj["Qty"]);
                                 excelView.setCellValue(mRow, mCol++, "");
                                 excelView.setCellValue(mRow, mCol++, "");
 
-                                excelView.setCellValue(mRow, mCol, Convert.ToDecimal(obj["Total"]) * -1);
+                                excelView.setCellValue(mRow, mCol, (decimal)obj["Total"] * -1);
 
-                                total1 = total1 + Convert.ToDecimal(obj["Total"]) * -1;
+                                total1 = total1 + (decimal)obj["Total"] * -1;
                             }
                         }
                     }
@@ -621,19 +621,19 @@ namespace TorteBex.Accounting_Close_and_Post
                     //check whether according to the agruments passed that the record may be shown
                     if (mayShow(obj, pGuestOnly))
                     {
-                        resId = Convert.ToInt32(obj["ResID"]);
+                        resId = (int)obj["ResID"];
                         mRow++;
                         mCol = 1;
-                        excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["Date"]).ToString("dd/MM/yyyy"));
+                        excelView.setCellValue(mRow, mCol++, ((DateTime)obj["Date"]).ToString("dd/MM/yyyy"));
                         excelView.setCellFormatText(mRow, mCol);
-                        excelView.setCellValue(mRow, mCol++, Convert.ToInt32(obj["InvoiceID"]));
+                        excelView.setCellValue(mRow, mCol++, (int)obj["InvoiceID"]);
                         excelView.setCellFormatText(mRow, mCol);
                         excelView.setCellValue(mRow, mCol++, resId > 0 ? resId.ToString() : "");
                         excelView.setCellValue(mRow, mCol++, "\"" + getDebtor(obj["Debtor"].ToString()) + "\"");
                         excelView.setCellValue(mRow, mCol++, exportId == 1 ? "" : "\"" + obj["GLCode"] + "\"");
                         excelView.setCellValue(mRow, mCol++, exportId == 1 ? "" : "\"" + obj["GLDesc"] + "\"");
-                        excelView.setCellValue(mRow, mCol, Convert.ToDecimal(obj["Total"]));
-                        total1 = total1 + Convert.ToDecimal(obj["Total"]);
+                        excelView.setCellValue(mRow, mCol, (decimal)obj["Total"]);
+                        total1 = total1 + (decimal)obj["Total"];
                     }
                 }
                 reportCollected = reportCollected + total1;
@@ -688,27 +688,27 @@ namespace TorteBex.Accounting_Close_and_Post
                     {
                         foreach (JToken line in obj["Lines"])
                         {
-                            resId = Convert.ToInt32(obj["ResID"]);
+                            resId = (int)obj["ResID"];
                             mCol = 1;
                             mRow++;
-                            excelView.setCellValue(mRow, mCol++, printType != reportType.Summary ? Convert.ToDateTime(line["Created"]).ToString("dd/MM/yyyy") : Convert.ToDateTime(obj["Date"]).ToString("dd/MM/yyyy"));
+                            excelView.setCellValue(mRow, mCol++, printType != reportType.Summary ? ((DateTime)line["Created"]).ToString("dd/MM/yyyy") : ((DateTime)obj["Date"]).ToString("dd/MM/yyyy"));
                             excelView.setCellFormat(mRow, mCol, "dd/MM/yyyy");
-                            excelView.setCellValue(mRow, mCol++, printType != reportType.Summary ? Convert.ToDateTime(line["Effective"]).ToString("dd/MM/yyyy") : "");
+                            excelView.setCellValue(mRow, mCol++, printType != reportType.Summary ? ((DateTime)line["Effective"]).ToString("dd/MM/yyyy") : "");
                             excelView.setCellFormatText(mRow, mCol);
-                            excelView.setCellValue(mRow, mCol++, Convert.ToInt32(obj["InvoiceID"]));
+                            excelView.setCellValue(mRow, mCol++, (int)obj["InvoiceID"]);
                             excelView.setCellFormatText(mRow, mCol);
                             excelView.setCellValue(mRow, mCol++, resId > 0 ? resId.ToString() : "");
                             excelView.setCellValue(mRow, mCol++, "\"" + getDebtor(obj["Debtor"].ToString()) + "\"");
                             excelView.setCellValue(mRow, mCol++, "\"" + line["Code"] + "\"");
                             excelView.setCellValue(mRow, mCol++, "\"" + line["Description"] + "\"");
                             excelView.setCellValue(mRow, mCol++, "\"" + line["Comments"] + "\"");
-                            excelView.setCellValue(mRow, mCol++, Convert.ToInt32(line["Quantity"]));
-                            excelView.setCellValue(mRow, mCol++, Convert.ToDecimal(line["Tax"]) * -1);
-                            excelView.setCellValue(mRow, mCol++, Convert.ToDecimal(line["Exclusive"]) * -1);
+                            excelView.setCellValue(mRow, mCol++, (int)line["Quantity"]);
+                            excelView.setCellValue(mRow, mCol++, (decimal)line["Tax"] * -1);
+                            excelView.setCellValue(mRow, mCol++, (decimal)line["Exclusive"] * -1);
 
-                            excelView.setCellValue(mRow, mCol, Convert.ToDecimal(line["Total"]) * -1);
+                            excelView.setCellValue(mRow, mCol, (decimal)line["Total"] * -1);
 
-                            total1 = total1 + Convert.ToDecimal(line["Total"]) * -1;
+                            total1 = total1 + (decimal)line["Total"] * -1;
                         }
                     }
                 }
@@ -761,12 +761,12 @@ namespace TorteBex.Accounting_Close_and_Post
                         tax1 = 0;
                         foreach (JToken line in obj["Lines"])
                         {
-                            total1 = total1 + Convert.ToDecimal(line["Total"]);
-                            excl1 = excl1 + Convert.ToDecimal(line["Exclusive"]);
-                            tax1 = tax1 + Convert.ToDecimal(line["Tax"]);
+                            total1 = total1 + (decimal)line["Total"];
+                            excl1 = excl1 + (decimal)line["Exclusive"];
+                            tax1 = tax1 + (decimal)line["Tax"];
                         }
 
-                        excelView.setCellValue(mRow, mCol++, Convert.ToDateTime(obj["Date"]).ToString("dd/MM/yyyy"));
+                        excelView.setCellValue(mRow, mCol++, ((DateTime)obj["Date"]).ToString("dd/MM/yyyy"));
                         excelView.setCellFormatText(mRow, mCol);
                         excelView.setCellValue(mRow, mCol++, "\"" + obj["OrderNumber"] + "\"");
                         excelView.setCellFormatText(mRow, mCol);
@@ -821,14 +821,14 @@ namespace TorteBex.Accounting_Close_and_Post
 
             if (pObj["AccID"] != null)
             {
-                actualAccId = Convert.ToInt32(pObj["AccID"]);
+                actualAccId = (int)pObj["AccID"];
             }
 
             if (pGuestOnly)
             {
                 if (pObj["ResID"] != null)
                 {
-                    actualResId = Convert.ToInt32(pObj["ResID"]);
+                    actualResId = (int)pObj["ResID"];
                 }
                 if (actualResId <= 0 || actualAccId > 0)
                 {
@@ -850,9 +850,9 @@ namespace TorteBex.Accounting_Close_and_Post
             total = 0;
             foreach (JToken line in pLines)
             {
-                tax = tax + Convert.ToDecimal(line["Tax"]);
-                excl = excl + Convert.ToDecimal(line["Exclusive"]);
-                total = total + Convert.ToDecimal(line["Total"]);
+                tax = tax + (decimal)line["Tax"];
+                excl = excl + (decimal)line["Exclusive"];
+                total = total + (decimal)line["Total"];
             }
         }
 
@@ -913,14 +913,14 @@ namespace TorteBex.Accounting_Close_and_Post
                 if (mayShow(obj, pGuestOnly))
                 {
                     //GL LIST ORDERED ON PAYMENT TYPE - IF NOT A PAYMENT TYPE THEN STOP (COULD BE A GIRO EXPENSE),
-                    if (Convert.ToInt32(obj["PaymentTypeID"]) <= 0)
+                    if ((int)obj["PaymentTypeID"] <= 0)
                     {
                         break;
                     }
 
-                    bankDate = Convert.ToDateTime(obj["DateEffective"]);
+                    bankDate = (DateTime)obj["DateEffective"];
 
-                    resId = Convert.ToInt32(obj["ResID"]);
+                    resId = (int)obj["ResID"];
                     //DEPOSITS ARE LINKED TO RESERVATIONS
                     //ALL OTHER PAYMENTS ARE LINKED TO CASUAL SALES OR TO ACCOUNTS
                     if (pIsDeposit)
@@ -941,16 +941,16 @@ namespace TorteBex.Accounting_Close_and_Post
                             continue;
                         }
                     }
-                    invId = Convert.ToInt32(obj["InvoiceID"]);
+                    invId = (int)obj["InvoiceID"];
                     if (pExcelView != null)
                     {
                         pRow++;
                         pCol = 1;
-                        pExcelView.setCellValue(pRow, pCol++, Convert.ToDateTime(obj["DateCreated"]).ToString("dd/MM/yyyy"));
+                        pExcelView.setCellValue(pRow, pCol++, ((DateTime)obj["DateCreated"]).ToString("dd/MM/yyyy"));
                         pExcelView.setCellFormat(mRow, mCol, "dd/MM/yyyy");
-                        pExcelView.setCellValue(pRow, pCol++, Convert.ToDateTime(obj["DateEffective"]).ToString("dd/MM/yyyy"));
+                        pExcelView.setCellValue(pRow, pCol++, ((DateTime)obj["DateEffective"]).ToString("dd/MM/yyyy"));
                         pExcelView.setCellFormat(mRow, mCol, "dd/MM/yyyy");
-                        pExcelView.setCellValue(pRow, pCol++, Convert.ToDateTime(obj["Date"]).ToString("dd/MM/yyyy"));
+                        pExcelView.setCellValue(pRow, pCol++, ((DateTime)obj["Date"]).ToString("dd/MM/yyyy"));
                         pExcelView.setCellValue(pRow, pCol++, obj["IssueDateString"]);
                         pExcelView.setCellFormatText(pRow, pCol);
                         pExcelView.setCellValue(pRow, pCol++, invId > 0 ? invId.ToString() : "");
@@ -964,16 +964,16 @@ namespace TorteBex.Accounting_Close_and_Post
                         pExcelView.setCellValue(pRow, pCol++, "");
                         pExcelView.setCellValue(pRow, pCol++, "");
                         pExcelView.setCellFormat(pRow, pCol, pExcelView.getCurrencyFormat());
-                        pExcelView.setCellValue(pRow, pCol, Convert.ToDecimal(obj["Total"]) * -1);
+                        pExcelView.setCellValue(pRow, pCol, (decimal)obj["Total"] * -1);
                     }
 
-                    total = total + Convert.ToDecimal(obj["Total"]) * -1; //negatives
+                    total = total + (decimal)obj["Total"] * -1; //negatives
 
                     d = new Debtor();
-                    d.Balance = Convert.ToDecimal(obj["Total"]) * -1;
+                    d.Balance = (decimal)obj["Total"] * -1;
                     d.Name = getDebtor(obj["Debtor"].ToString());
-                    d.ReservationID = Convert.ToInt32(obj["ResID"]);
-                    d.AccountID = Convert.ToInt32(obj["AccID"]);
+                    d.ReservationID = (int)obj["ResID"];
+                    d.AccountID = (int)obj["AccID"];
                     addDebtor(ref pDebtors, d, pDebtorType);
                 }
             }

@@ -24,3 +24,16 @@ namespace SdlUtils
         }
     }
 }
+
+namespace SdlUtils
+{
+    public partial class SdlCache
+    {
+        /// <summary>True where the expense type refunds the guest (SdlExpenseTypes.ShowRefund).</summary>
+        public static bool IsRefund(int pExpenseTypeID)
+        {
+            System.Data.DataTable lTable = SdlData.GetTable("SELECT ShowRefund FROM SdlExpenseTypes WITH (NOLOCK) WHERE ExpenseTypeID = " + pExpenseTypeID);
+            return lTable.Rows.Count > 0 && SdlData.GetBool(lTable.Rows[0], "ShowRefund");
+        }
+    }
+}

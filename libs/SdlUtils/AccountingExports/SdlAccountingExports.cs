@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using DatabaseHandlers;
+using SBase;
+
+namespace SdlUtils
+{
+    /// <summary>
+    /// What an accounting export (a close-and-post: the transactions whose SdTransactions.Pastel_ExportID it gave them, and the
+    /// goods received it took) posted to the accounting package, as JSON documents: tax invoices, retained credits, payments and
+    /// expenses, expenses allocated from earlier closes, credit notes and supplier invoices. Each call reads the exports
+    /// pFromExport to pToExport; pExcludeCancelled leaves out cancelled invoices and transactions; pReservationID, where above 0,
+    /// keeps only that folio's documents; pError holds the reason where the call returns false.
+    /// </summary>
+    public static partial class SdlAccountingExports
+    {
+        #region Documents
+
+        /// <summary>The tax invoices of the export's charges and levies: one line per transaction where pDetailed, else one per GL code.</summary>
+        public static bool TaxInvoices(bool pExcludeCancelled, ref List<JObject> pInvoices, bool pDetailed, int pFromExport, int pToExport, out string pError, int pReservationID)
+        {
+            return read(ref pInvoices, out pError, () => invoices(pExcludeCancelled, false, pDetailed, pFromExport, pToExport, pReservationID));
+        }
+
+        /// <summary>The credits retained on the export's debtors (expense type RetainedCredit), one document each.</summary>
+        public static bool RetainedCredits(bool pExcludeCancelled, ref List<JObject> pCredits, int pFromExport, int pToExport, out string pError, int pReservationID)
+        {
+            return read(ref pCredits, out pError, () => transactions(pExcludeCancelled, pFromExport, pToExport, pReservationID,
+                " AND T.ExpenseTypeID = " + kRetainedCreditExpenseTypeID, "T.TransactionID").Select(document).ToList());
+        }
+
+        /// <summary>The export's payments (payment type first) and then its other expenses, one document each.</summary>
+        public static bool Payments(bool pExcludeCancelled, ref List<JObject> pPayments, int pFromExport, int pToExport, out string pError, int pReservationID)
+        {
+            return read(ref pPayments, out pError, () => transactions(pExcludeCancelled, pFromExport, pToExport, pReservationID,
+                " AND (T.PaymentTypeID IS NOT NULL OR (T.ExpenseTypeID IS NOT NULL AND T.ExpenseTypeID <> " + kRetainedCreditExpenseTypeID + "))",
+                "CASE WHEN T.PaymentTypeID IS NULL THEN 1 ELSE 0 END, T.PaymentTypeID, T.TransactionID").Select(document).ToList());
+        }
+
+        /// <summary>Expenses of earlier exports that are on an invoice of this export's charges.</summary>
+        public static bool ExpenseAllocations(bool pExcludeCancelled, ref List<JObject> pExpenses, int pFromExport, int pToExport, out string pError, int pReservationID)
+        {
+            string lInvoiced = "SELECT X2.InvoiceID FROM SxInvoiceTransaction X2 WITH (NOLOCK) INNER JOIN SdTransactions T2 WITH (NOLOCK) ON T2.TransactionID = X2.TransactionID " +
+                               "WHERE (T2.ProductID IS NOT NULL OR T2.LevyID IS NOT NULL) AND T2.Pastel_ExportID BETWEEN " + pFromExport + " AND " + pToExport;
+            return read(ref pExpenses, out pError, () => transactions(pExcludeCancelled, -1, pFromExport - 1, pReservationID,
+                " AND T.ExpenseTypeID IS NOT NULL AND T.PaymentTypeID IS NULL AND X.InvoiceID IN (" + lInvoiced + ")", "T.TransactionID").Select(document).ToList());
+        }
+
+        /// <summary>
+        /// The credit notes of the export: its cancelled invoices, dated on cancelling; pInvoices gets the invoices they credit.
+        /// </summary>
+        public static bool CreditNotes(bool pExcludeCancelled, ref List<JObject> pCreditNotes, ref List<JObject> pInvoices, bool pDetailed, int pFromExport, int pToExport, out string pError, int pReservationID)
+        {
+            List<JObject> lCredited = new List<JObject>();
+            bool lResult = read(ref pCreditNotes, out pError, () =>
+            {
+                List<JObject> lNotes = new List<JObject>();
+                foreach (JObject lInvoice in invoices(false, true, pDetailed, pFromExport, pToExport, pReservationID))
+                {
+                    JObject lNote = (JObject)lInvoice.DeepClone();
+                    lNote["Date"] = lInvoice["CancelDate"];
+                    lNote["Reference"] = lInvoice["CancelReason"];
+                    lNotes.Add(lNote);
+                    lCredited.Add(lInvoice);
+                }
+                return lNotes;
+            });
+            pInvoices.AddRange(lCredited);
+            return lResult;
+        }
+
+        /// <summary>The supplier invoices (goods received) that the export took, with a line per product received.</summary>
+        public static bool SupplierInvoices(bool pExcludeCancelled, ref List<JObject> pInvoices, int pFromExport, int pToExport, out string pError, int pReservationID)
+        {
+            return read(ref pInvoices, out pError, () =>
+            {
+                List<JObject> lInvoices = new List<JObject>();
+                DataTable lTable = SdlData.GetTable("SELECT H.OrderNumber, H.InvoiceNumber, H.DateTimeReceived, H.SupplierID, D.ProductID, D.UnitPrice, D.NumUnitsReceived, D.TaxPerc " +
+                    "FROM SdlGoodsReceivedHeader H WITH (NOLOCK) INNER JOIN SdlGoodsReceivedDetail D WITH (NOLOCK) ON D.OrderNumber = H.OrderNumber " +
+                    "WHERE H.Pastel_ExportID BETWEEN " + pFromExport + " AND " + pToExport + " ORDER BY H.DateTimeReceived, H.OrderNumber, D.GoodsReceivedDetailID");
+                foreach (IGrouping<string, DataRow> lOrder in lTable.Rows.Cast<DataRow>().GroupBy(R => SdlData.GetString(R, "OrderNumber")))
+                {
+                    DataRow lFirst = lOrder.First();
+                    JArray lLines = new JArray();
+                    foreach (DataRow lRow in lOrder)
+                    {
+                        decimal lExcl = Math.Round(SdlData.GetDecimal(lRow, "UnitPrice") * SdlData.GetDecimal(lRow, "NumUnitsReceived"), 2);
+                        decimal lTax = Math.Round(lExcl * SdlData.GetDecimal(lRow, "TaxPerc") / 100m, 2);
+                        lLines.Add(new JObject(new JProperty("Description", SdhProducts.GetProductName(SdlData.GetInt(lRow, "ProductID"))),
+                            new JProperty("Quantity", SdlData.GetDecimal(lRow, "NumUnitsReceived")), new JProperty("Tax", lTax), new JProperty("Exclusive", lExcl), new JProperty("Total", lExcl + lTax)));
+                    }
+                    lInvoices.Add(new JObject(new JProperty("Date", SdlData.GetDate(lFirst, "DateTimeReceived")), new JProperty("OrderNumber", lOrder.Key),
+                        new JProperty("Reference", SdlData.GetString(lFirst, "InvoiceNumber")), new JProperty("SupplierName", SdlCache.GetAccountName(SdlData.GetInt(lFirst, "SupplierID"))),
+                        new JProperty("ResID", -1), new JProperty("AccID", SdlData.GetInt(lFirst, "SupplierID")), new JProperty("Lines", lLines)));
+                }
+                return lInvoices;
+            });
+        }
+
+        #endregion
+
+        #region Reading
+
+        /// <summary>The expense type the program books a retained credit under (SClasses' ExpenseTypes.RetainedCredit).</summary>
+        const int kRetainedCreditExpenseTypeID = 30;
+
+        static bool read(ref List<JObject> pList, out string pError, Func<List<JObject>> pRead)
+        {
+            pError = "";
+            if (pList == null)
+            {
+                pList = new List<JObject>();
+            }
+            try
+            {
+                pList.AddRange(pRead());
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                pError = ex.Message;
+                return false;
+            }
+        }
+
+        /// <summary>The transactions of the exports (the invoice each is on, its item's GL code and name), as rows.</summary>
+        static List<DataRow> transactions(bool pExcludeCancelled, int pFromExport, int pToExport, int pReservationID, string pWhere, string pOrderBy)
+        {
+            string lItem = "COALESCE(T.ProductID, T.LevyID, T.PaymentTypeID, T.ExpenseTypeID)";
+            string lGL = "(SELECT TOP 1 {0} FROM SdlGLCodes G WITH (NOLOCK) WHERE (G.ProductID = T.ProductID OR G.LevyID = T.LevyID OR G.PaymentTypeID = T.PaymentTypeID OR G.ExpenseTypeID = T.ExpenseTypeID) AND G.IsPurchases = 0)";
+            return SdlData.GetTable("SELECT T.TransactionID, T.ReservationID, T.AccountID, T.ContactID, T.ProductID, T.LevyID, T.PaymentTypeID, T.ExpenseTypeID, T.Quantity, T.Amount, " +
+                "ISNULL(T.Tax1, 0) + ISNULL(T.Tax2, 0) + ISNULL(T.Tax3, 0) + ISNULL(T.Tax4, 0) + ISNULL(T.Tax5, 0) AS TaxTotal, T.Comments, T.DateCreated, T.DateEffective, T.BankDate, " +
+                "X.InvoiceID, I.IssueDate, I.DateCreated AS InvoiceCreated, I.Comments AS InvoiceComments, I.IsCancelled AS InvoiceCancelled, I.CancelDate, I.CancelReason, " +
+                string.Format(lGL, "G.GLAccount") + " AS GLCode, " + string.Format(lGL, "G.GLAccountDescription") + " AS GLDesc, " + lItem + " AS ItemID " +
+                "FROM SdTransactions T WITH (NOLOCK) LEFT OUTER JOIN SxInvoiceTransaction X WITH (NOLOCK) ON X.TransactionID = T.TransactionID" + (pExcludeCancelled ? " AND X.IsCancelled = 0" : "") +
+                " LEFT OUTER JOIN SdInvoices I WITH (NOLOCK) ON I.InvoiceID = X.InvoiceID " +
+                "WHERE T.ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) + " AND T.Pastel_ExportID BETWEEN " + pFromExport + " AND " + pToExport +
+                (pExcludeCancelled ? " AND T.Cancel_TransactionID IS NULL" : "") + (pReservationID > 0 ? " AND T.ReservationID = " + pReservationID : "") + pWhere +
+                " ORDER BY " + pOrderBy).Rows.Cast<DataRow>().ToList();
+        }
+
+        /// <summary>The invoices of the exports' charges and levies (only the cancelled ones where pCancelledOnly).</summary>
+        static List<JObject> invoices(bool pExcludeCancelled, bool pCancelledOnly, bool pDetailed, int pFromExport, int pToExport, int pReservationID)
+        {
+            List<JObject> lInvoices = new List<JObject>();
+            List<DataRow> lRows = transactions(pExcludeCancelled && !pCancelledOnly, pFromExport, pToExport, pReservationID,
+                " AND (T.ProductID IS NOT NULL OR T.LevyID IS NOT NULL) AND X.InvoiceID IS NOT NULL" + (pExcludeCancelled ? " AND I.IsCancelled = 0" : "") +
+                (pCancelledOnly ? " AND I.IsCancelled = 1" : ""), "X.InvoiceID, T.TransactionID");
+            foreach (IGrouping<int, DataRow> lInvoice in lRows.GroupBy(R => SdlData.GetInt(R, "InvoiceID")))
+            {
+                JObject lDocument = document(lInvoice.First());
+                JArray lLines = new JArray();
+                if (pDetailed)
+                {
+                    foreach (DataRow lRow in lInvoice)
+                    {
+                        JObject lLine = line(new[] { lRow });
+                        lLine["Created"] = SdlData.GetDate(lRow, "DateCreated");
+                        lLine["Effective"] = SdlData.GetDate(lRow, "DateEffective");
+                        lLines.Add(lLine);
+                    }
+                }
+                else
+                {
+                    foreach (IGrouping<string, DataRow> lCode in lInvoice.GroupBy(R => SdlData.GetString(R, "GLCode") + "|" + SdlData.GetInt(R, "ItemID")))
+                    {
+                        lLines.Add(line(lCode.ToArray()));
+                    }
+                }
+                lDocument["Lines"] = lLines;
+                lInvoices.Add(lDocument);
+            }
+            return lInvoices;
+        }
+
+        /// <summary>An invoice line of one or more transactions of one item.</summary>
+        static JObject line(DataRow[] pRows)
+        {
+            decimal lTotal = pRows.Sum(R => SdlData.GetDecimal(R, "Amount"));
+            decimal lTax = pRows.Sum(R => SdlData.GetDecimal(R, "TaxTotal"));
+            return new JObject(new JProperty("Code", SdlData.GetString(pRows[0], "GLCode")), new JProperty("Description", itemName(pRows[0])),
+                new JProperty("Comments", string.Join(", ", pRows.Select(R => SdlData.GetString(R, "Comments")).Where(C => C != "").Distinct())),
+                new JProperty("Quantity", pRows.Sum(R => SdlData.GetInt(R, "Quantity"))), new JProperty("Tax", lTax), new JProperty("Exclusive", lTotal - lTax), new JProperty("Total", lTotal));
+        }
+
+        /// <summary>A transaction as a document: its debtor, invoice, dates, GL code, quantity and amounts.</summary>
+        static JObject document(DataRow pRow)
+        {
+            int lReservationID = SdlData.GetInt(pRow, "ReservationID");
+            int lAccountID = SdlData.GetInt(pRow, "AccountID");
+            int lContactID = SdlData.GetInt(pRow, "ContactID");
+            DateTime lIssued = SdlData.Column(pRow, "IssueDate") != DBNull.Value ? SdlData.GetDate(pRow, "IssueDate") : SdlData.GetDate(pRow, "InvoiceCreated");
+            DateTime lEffective = SdlData.GetDate(pRow, "DateEffective");
+            decimal lTotal = SdlData.GetDecimal(pRow, "Amount");
+            decimal lTax = SdlData.GetDecimal(pRow, "TaxTotal");
+            int lInvoiceID = SdlData.GetInt(pRow, "InvoiceID");
+            return new JObject(new JProperty("TransactionID", SdlData.GetInt(pRow, "TransactionID")), new JProperty("ResID", lReservationID), new JProperty("AccID", lAccountID),
+                new JProperty("InvoiceID", lInvoiceID),
+                new JProperty("Debtor", lAccountID > 0 ? SdlCache.GetAccountName(lAccountID) : lReservationID > 0 ? SdhReservation.GetGuestName(lReservationID) :
+                                        lContactID > 0 ? SdlContact.GetTitleNameSurname(lContactID) : ""),
+                new JProperty("DueDate", lIssued), new JProperty("IssueDateString", lInvoiceID > 0 ? lIssued.ToString("dd/MM/yyyy") : ""),
+                new JProperty("CancelDate", SdlData.GetDate(pRow, "CancelDate")), new JProperty("CancelReason", SdlData.GetString(pRow, "CancelReason")),
+                new JProperty("Date", SdlData.Column(pRow, "BankDate") != DBNull.Value ? SdlData.GetDate(pRow, "BankDate") : lEffective),
+                new JProperty("DateCreated", SdlData.GetDate(pRow, "DateCreated")), new JProperty("DateEffective", lEffective),
+                new JProperty("Reference", lInvoiceID > 0 && SdlData.GetString(pRow, "Comments") == "" ? SdlData.GetString(pRow, "InvoiceComments") : SdlData.GetString(pRow, "Comments")),
+                new JProperty("Comments", SdlData.GetString(pRow, "Comments")), new JProperty("Description", itemName(pRow)),
+                new JProperty("GLCode", SdlData.GetString(pRow, "GLCode")), new JProperty("GLDesc", SdlData.GetString(pRow, "GLDesc")),
+                new JProperty("Qty", SdlData.GetInt(pRow, "Quantity")), new JProperty("Total", lTotal), new JProperty("ReportTotal", lTotal), new JProperty("ReportTax", lTax),
+                new JProperty("PaymentTypeID", SdlData.GetInt(pRow, "PaymentTypeID")), new JProperty("ExpenseTypeID", SdlData.GetInt(pRow, "ExpenseTypeID")));
+        }
+
+        /// <summary>The name of the transaction's item: its product, levy, payment type or expense type.</summary>
+        static string itemName(DataRow pRow)
+        {
+            int lID = SdlData.GetInt(pRow, "ItemID");
+            return SdlData.GetInt(pRow, "ProductID") > 0 ? SdhProducts.GetProductName(lID) : SdlData.GetInt(pRow, "LevyID") > 0 ? SdlCache.GetLevyName(lID) :
+                   SdlData.GetInt(pRow, "PaymentTypeID") > 0 ? SdlCache.GetPaymentTypeName(lID) : SdlCache.GetExpenseTypeName(lID);
+        }
+
+        #endregion
+    }
+
+    /// <summary>A debtor's share of what was posted: its name, balance, folio and account.</summary>
+    public struct Debtor
+    {
+        public string Name;
+        public decimal Balance;
+        public int ReservationID;
+        public int AccountID;
+    }
+}
