@@ -101,7 +101,7 @@ namespace SdlUtils
         {
             try
             {
-                ProductTypeID = PosDb.InsertIdentity("INSERT INTO SdlProductTypes (Name, Description, IsActive) VALUES (@Name, @Description, 1)",
+                ProductTypeID = PosDb.InsertIdentity("INSERT INTO SdlProductTypes (Name, Description, IsActive, VenueID) VALUES (@Name, @Description, 1, " + SdlBase.SdlDB.SQLSetIdStr(VenueID) + ")",
                     D =>
                     {
                         D.AddParameter("@Name", DbType.String, Name ?? "", ParameterDirection.Input);
