@@ -52,6 +52,19 @@ namespace Lordalia.Tests.Reports1
         }
 
         [Fact]
+        public void ACancelledInvoiceOfTheExportIsCreditedSoItNetsToNothing()
+        {
+            DateTime lDay = new DateTime(2036, 5, 10, 12, 0, 0);
+            int lCharge = Seed.Transaction(50m, lDay, "Lunch", "ProductID=1", "Pastel_ExportID=94820", "ExcludeMonthEnds=0");
+            Db.Execute("INSERT INTO SdInvoices (InvoiceID, DateCreated, IssueDate, IsCancelled, CancelDate, CancelReason) VALUES (94820, " + Seed.Sql(lDay) + ", " + Seed.Sql(lDay) + ", 1, " + Seed.Sql(lDay) + ", 'Wrong payer')");
+            Db.Execute("INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, Amount, IsCancelled) VALUES (94820, " + lCharge + ", 50, 1)");
+
+            var lSheet = Xl.Rows(new DisplayAsPosted().DisplayAsPostedReport(94820, true, false, lDay.AddDays(1), lDay.AddDays(-1), 0m));
+            Assert.Equal(new[] { "50", "-50" }, lSheet.Where(r => r[1] == "94820" || r[2] == "94820").Select(r => r[r[1] == "94820" ? 10 : 11]).ToArray());
+            Assert.Equal(0m, Xl.Number(lSheet, "Grand Total", 10));
+        }
+
+        [Fact]
         public void PostImportedFileStoresTheContactsWithTheirReservationAndTheCompanies()
         {
             int lRoom = Seed.Room(94801, "Room 94801");

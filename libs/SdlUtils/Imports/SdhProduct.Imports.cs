@@ -171,8 +171,8 @@ namespace SdlUtils
         }
 
         /// <summary>
-        /// Stores the rate name (SdlRateNames); a product of ProductIDs that it does not price yet gets a zero price for today, so that the
-        /// rate name offers it.
+        /// Stores the rate name (SdlRateNames); a product of ProductIDs that it does not price yet is priced at its own price
+        /// (SdlProducts.Price) for today, so that the rate name offers it.
         /// </summary>
         public bool Save()
         {
@@ -183,7 +183,7 @@ namespace SdlUtils
                 List<int> lPriced = PosDb.Rows("SELECT DISTINCT ProductID FROM SdRateValues WITH (NOLOCK) WHERE RateNameID = " + RateNameID + " AND ProductID IS NOT NULL", (D, R) => D.SQLGetId(R, 0));
                 foreach (int lProductID in ProductIDs.Where(P => !lPriced.Contains(P)))
                 {
-                    new SdhMonthRates().AddNewProductRates(lProductID, -1, RateNameID, 0, 0);
+                    new SdhMonthRates().AddNewProductRates(lProductID, -1, RateNameID, 0, new SdhProduct() { ProductID = lProductID }.Price);
                 }
                 return true;
             }
