@@ -137,6 +137,9 @@ namespace TSqlStandIn
                 {
                     while (i < pSql.Length && (Char.IsDigit(pSql[i]) || pSql[i] == '.')) i++;
                     lTokens.Add(new Token(Kind.Number, pSql.Substring(lStart, i - lStart)));
+                    // Reports I (cash-up): T-SQL reads "=2AND" as "=2 AND"; PostgreSQL needs the space
+                    bool lExponent = i + 1 < pSql.Length && (pSql[i] == 'e' || pSql[i] == 'E') && (Char.IsDigit(pSql[i + 1]) || pSql[i + 1] == '-' || pSql[i + 1] == '+');
+                    if (i < pSql.Length && Char.IsLetter(pSql[i]) && !lExponent) lTokens.Add(new Token(Kind.Space, " "));
                 }
                 else
                 {
@@ -266,6 +269,12 @@ namespace TSqlStandIn
                 if (lWord == "ISNULL")
                 {
                     lOut.Add(new Token(Kind.Word, "COALESCE"));
+                    continue;
+                }
+                // key statistics: COUNT and SUM of whole numbers give int, as in SQL Server (install.sql)
+                if ((lWord == "COUNT" || lWord == "SUM") && lNext != null && lNext.IsSymbol("("))
+                {
+                    lOut.Add(new Token(Kind.Word, "tsql_" + lWord.ToLowerInvariant()));
                     continue;
                 }
                 if (lWord == "LIKE")

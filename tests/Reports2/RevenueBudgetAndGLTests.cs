@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Lordalia.Tests.Reports1;
 using SdlUtils;
+using TorteBex.Other;
 using TorteBex.Revenue;
 using Xunit;
 
@@ -43,6 +44,20 @@ namespace Lordalia.Tests.Reports2
             Assert.Equal(200m, Sheet.Number(lSheet, "Accom Budget", 1));
             Assert.Equal(1m, Sheet.Number(lSheet, "No. of Accom Rooms Sold", 1));
             Assert.Equal(1300m, Sheet.Number(lSheet, "Grand Total (Excl. levies)", 2));
+        }
+
+        [Fact]
+        public void ExportGLCodesListsTheStoredMappingsWithTheAccountsDescriptions()
+        {
+            Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, IsActive) VALUES (94203, 'Cider 4203', 'Cider', 1)");
+            Db.Execute("INSERT INTO SdlGLCodes (ProductID, GLAccount) VALUES (94203, '4203')");
+            SdlCache.ResetAll();
+
+            SdlGLCodesWeb lCodes = new SdlGLCodesWeb(new List<SdlGLCodesWeb.Account>() { new SdlGLCodesWeb.Account() { Code = "4203", Name = "Cider sales", Type = "REVENUE" } });
+            List<string[]> lSheet = Sheet.Rows(new ExportGLCodes(lCodes).GetBytes());
+
+            Assert.Equal(new[] { "Semper Product Code", "GL Account Code", "GL Account Description", "Accounting Account Type", "GL Account Type" }, lSheet[0]);
+            Assert.Equal(new[] { "Cider 4203", "4203", "Cider sales", "REVENUE", "1" }, Sheet.Row(lSheet, "Cider 4203"));
         }
     }
 }
