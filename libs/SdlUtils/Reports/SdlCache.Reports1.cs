@@ -10,7 +10,7 @@ namespace SdlUtils
         /// <summary>True where an amount is nil to the cent.</summary>
         public static bool IsZero(decimal pAmount)
         {
-            return Math.Round(pAmount, 2) == 0;
+            return SBase.Utils.IsZero(pAmount);
         }
 
         /// <summary>
