@@ -103,18 +103,10 @@ namespace SdlUtils
                     }
                     else
                     {
-                        lDb.CreateCommand("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, IsActive, DateCreated) " +
+                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, IsActive, DateCreated) " +
                                           "VALUES (" + SdlCache.ActiveVenue.VenueID + ", " + SdlBase.SdlDB.SQLSetIdStr(ProductID) + ", " + SdlBase.SdlDB.SQLSetIdStr(ContactID) + ", " +
                                           SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", @DateArrival, @DateDepart, " + Adults + ", " + Child1 + ", " + Child2 + ", " + Child3 +
-                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", 1, GETDATE()); SELECT CAST(SCOPE_IDENTITY() AS int)", null);
-                        addParameters(lDb);
-                        using (System.Data.Common.DbDataReader lReader = lDb.ExecuteReader())
-                        {
-                            while (!lReader.Read() && lReader.NextResult())
-                            {
-                            }
-                            ReservationID = lDb.SQLGetId(lReader, 0);
-                        }
+                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", 1, GETDATE())", addParameters);
                     }
                     foreach (int lContactID in mContactIDs)
                     {

@@ -74,17 +74,8 @@ namespace SdlUtils
                         addParameters(lDb);
                         return lDb.ExecuteNonQuery() == 1;
                     }
-                    lDb.CreateCommand("INSERT INTO " + lTable + " (TitleID, Firstname, Lastname, TelNumberCell, TelNumberHome, TelNumberWork, EmailAddress, Comment, AddressPostalAddress, AddressHomeAddress, IsActive, DateCreated) " +
-                                      "VALUES (" + SdlBase.SdlDB.SQLSetIdStr(TitleID) + ", @Firstname, @Lastname, @TelNumberCell, @TelNumberHome, @TelNumberWork, @EmailAddress, @Comment, @AddressPostalAddress, @AddressHomeAddress, 1, GETDATE()); " +
-                                      "SELECT CAST(SCOPE_IDENTITY() AS int)", null);
-                    addParameters(lDb);
-                    using (DbDataReader lReader = lDb.ExecuteReader())
-                    {
-                        while (!lReader.Read() && lReader.NextResult())
-                        {
-                        }
-                        ContactID = lDb.SQLGetId(lReader, 0);
-                    }
+                    ContactID = PosDb.InsertIdentity("INSERT INTO " + lTable + " (TitleID, Firstname, Lastname, TelNumberCell, TelNumberHome, TelNumberWork, EmailAddress, Comment, AddressPostalAddress, AddressHomeAddress, IsActive, DateCreated) " +
+                                      "VALUES (" + SdlBase.SdlDB.SQLSetIdStr(TitleID) + ", @Firstname, @Lastname, @TelNumberCell, @TelNumberHome, @TelNumberWork, @EmailAddress, @Comment, @AddressPostalAddress, @AddressHomeAddress, 1, GETDATE())", addParameters);
                     return ContactID > 0;
                 }
             }
