@@ -11,7 +11,7 @@ namespace Lordalia.Tests.Reports1
     /// <summary>Reads the Excel files that reports give, and makes the workbooks that imports read.</summary>
     public static class Xl
     {
-        /// <summary>The rows of the first sheet (or the named one) of an .xlsx file, each as its cells' shown texts.</summary>
+        /// <summary>The rows of the first sheet (or the named one) of an .xlsx file, each as its cells' values (numbers and dates invariant).</summary>
         public static List<string[]> Rows(byte[] pBytes, string pSheet = null)
         {
             using (XLWorkbook lWorkbook = new XLWorkbook(new MemoryStream(pBytes)))
@@ -70,12 +70,16 @@ namespace Lordalia.Tests.Reports1
 
         private static string text(IXLCell pCell)
         {
-            object lValue = pCell.HasFormula ? pCell.Value : pCell.Value;
+            object lValue = pCell.Value;
             if (lValue is double)
             {
                 return ((double)lValue).ToString("0.####", System.Globalization.CultureInfo.InvariantCulture);
             }
-            return Convert.ToString(lValue);
+            if (lValue is DateTime)
+            {
+                return ((DateTime)lValue).ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+            }
+            return Convert.ToString(lValue, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
