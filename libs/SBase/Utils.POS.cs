@@ -20,7 +20,7 @@ namespace SBase
         /// <summary>An ID written into SQL: NULL where there is none.</summary>
         public static string SQLSetIdParm(int pID)
         {
-            return pID > 0 ? pID.ToString(CultureInfo.InvariantCulture) : "NULL";
+            return SQLSetIdStr(pID);
         }
 
         /// <summary>True where the WHERE clause (with its keyword) selects at least one row of the table.</summary>

@@ -41,7 +41,7 @@ namespace SBase
         /// <summary>A text written into SQL as a quoted literal.</summary>
         public static string SQLString(this string pValue)
         {
-            return "'" + (pValue ?? "").Replace("'", "''") + "'";
+            return SQLString(pValue, false);
         }
 
         /// <summary>The last moment of the day (23:59:59.997, as SQL Server's datetime keeps it).</summary>

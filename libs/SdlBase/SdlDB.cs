@@ -39,7 +39,7 @@ namespace SdlBase
         /// <summary>An ID written into SQL: NULL where there is none.</summary>
         public static string SQLSetIdStr(int pID)
         {
-            return pID > 0 ? pID.ToString() : "NULL";
+            return SBase.Utils.SQLSetIdStr(pID);
         }
     }
 }
