@@ -87,6 +87,12 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>What a master unit of the product holds in its smaller units' measure: a litre or a kilogram (in ml or mg) for a bulk product, else its SalesQuantity.</summary>
+        public static decimal GetMasterUnitContent(SdhProduct pProduct)
+        {
+            return pProduct.IsBulkProduct ? (pProduct.MeasurementTypeID == (int)MeasurementTypes.Weight ? 1000000m : 1000m) : pProduct.SalesQuantity;
+        }
+
         /// <summary>
         /// Splits a quantity of a stock product into whole master units (pUnits) and the rest counted in the product's
         /// smaller units (pSmallerUnits, of pSmallerProduct). A product without smaller units keeps its quantity and
@@ -105,7 +111,7 @@ namespace SdlUtils
                 return;
             }
             pSmallerProduct = lSmaller;
-            decimal lContent = pProduct.IsBulkProduct ? (pProduct.MeasurementTypeID == (int)MeasurementTypes.Weight ? 1000000m : 1000m) : pProduct.SalesQuantity;
+            decimal lContent = GetMasterUnitContent(pProduct);
             if (lContent <= 0)
             {
                 return;

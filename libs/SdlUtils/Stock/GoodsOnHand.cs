@@ -47,11 +47,8 @@ namespace SdlUtils
             {
                 case MeasurementTypes.VOLUMETRIC:
                 case MeasurementTypes.MASS:
-                    if (pProduct.IsBulkProduct)
-                    {
-                        return pDbBalance / (pProduct.MeasurementTypeID == (int)MeasurementTypes.VOLUMETRIC ? 1000m : 1000000m);
-                    }
-                    return pProduct.SalesQuantity > 0 ? pDbBalance / pProduct.SalesQuantity : pDbBalance;
+                    decimal lContent = SdlCache.GetMasterUnitContent(pProduct);
+                    return lContent > 0 ? pDbBalance / lContent : pDbBalance;
                 default:
                     return pDbBalance;
             }

@@ -246,7 +246,7 @@ namespace SdlUtils
                 return pQuantity;
             }
             SdhProduct lSmaller = SdlCache.GetProduct(pProductID);
-            decimal lContent = pProduct.IsBulkProduct ? (pProduct.MeasurementTypeID == (int)MeasurementTypes.MASS ? 1000000m : 1000m) : pProduct.SalesQuantity;
+            decimal lContent = SdlCache.GetMasterUnitContent(pProduct);
             if (lSmaller == null || lSmaller.SalesQuantity <= 0 || lContent <= 0)
             {
                 return pQuantity;
