@@ -73,7 +73,7 @@ namespace SdlUtils
             }
             decimal lUnits = pUnits;
             SdhProduct lSmaller = pProduct.SmallUnitsProductID > 0 ? SdlCache.GetProduct(pProduct.SmallUnitsProductID) : null;
-            decimal lContent = pProduct.IsBulkProduct ? (pProduct.MeasurementTypeID == (int)Enums.MeasurementTypes.Weight ? 1000000m : 1000m) : pProduct.SalesQuantity;
+            decimal lContent = SdlCache.GetMasterUnitContent(pProduct);
             if (pSmallerUnits != 0 && lSmaller != null && lContent > 0)
             {
                 lUnits += pSmallerUnits * lSmaller.SalesQuantity / lContent;

@@ -56,7 +56,7 @@ namespace SdlUtils
                 return pProduct.SalesQuantity.ToString("0.##") + "mm";
             }
             bool lVolume = pProduct.MeasurementTypeID == (int)MeasurementTypes.Volume;
-            decimal lContent = pProduct.IsBulkProduct ? (lVolume ? 1000m : 1000000m) : pProduct.SalesQuantity;
+            decimal lContent = GetMasterUnitContent(pProduct);
             if (lVolume)
             {
                 ProductVolume lNamed = ProductVolumes.FirstOrDefault(V => V.AmountInML == (double)lContent);
