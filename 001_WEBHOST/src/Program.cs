@@ -92,9 +92,8 @@ namespace WEBHOST
 
                 config.Routes.MapHttpRoute("DefaultApiRoute", "LordaliaServer/{controller}/{action}/{id}", new { controller = "WEB", id = RouteParameter.Optional });
                 
-                using (HttpSelfHostServer server = new HttpSelfHostServer(config))
+                using (HttpSelfHostServer server = openServer(config))
                 {
-                    server.OpenAsync().Wait();
                     Console.WriteLine("Web Server running on " + hostAddress + "/LordaliaServer/WEB/");
                     Console.WriteLine("Press Enter to quit.");
                     Console.ReadLine();
@@ -107,6 +106,29 @@ namespace WEBHOST
         }
 
         
+        /// <summary>
+        /// Opens the self-host. Under Mono its listener now and then hands back no result for the first accept (the accept
+        /// ran to its end on a pool thread before the call returned) and the open faults with a NullReferenceException:
+        /// that server is closed and a new one opened.
+        /// </summary>
+        static HttpSelfHostServer openServer(HttpSelfHostConfiguration pConfig)
+        {
+            for (int lTry = 1; ; lTry++)
+            {
+                HttpSelfHostServer lServer = new HttpSelfHostServer(pConfig);
+                try
+                {
+                    lServer.OpenAsync().Wait();
+                    return lServer;
+                }
+                catch (AggregateException ex) when (lTry < 5 && ex.InnerException is NullReferenceException)
+                {
+                    SBase.Utils.WriteLog(ex, SBase.Utils.LogType.Error);
+                    lServer.CloseAsync().Wait();
+                }
+            }
+        }
+
         static int getVenueID(string pHostAddress)
         {
             try
