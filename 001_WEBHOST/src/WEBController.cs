@@ -16,6 +16,11 @@ using ChannelManagement.Classes;
 using ChannelManagement.Channels;
 
 using SPMS2CRS;
+using BDCPromotion = ChannelManagement.Classes.BDCPromotion;
+using ChannelDiscount = ChannelManagement.Classes.ChannelDiscount;
+using RoomTypeExpectation = ChannelManagement.Classes.RoomTypeExpectation;
+using SdlAttractions = SdlUtils.SdlAttractions;
+using SdlRestaurant = SdlUtils.SdlRestaurant;
 
 namespace WEBHOST
 {
@@ -783,7 +788,7 @@ namespace WEBHOST
         }
 
         [HttpPost]
-        public Structs.ResponseStruct UploadSemperChannelSpecials(List<ChannelManagementStructs.SemperActiveSpecial> pSpecials, int pVenueID, int pChannelID, int pActiveUserID)
+        public Structs.ResponseStruct UploadSemperChannelSpecials(List<ChannelManagementStructs.LordaliaActiveSpecial> pSpecials, int pVenueID, int pChannelID, int pActiveUserID)
         {
             try
             {

@@ -6,7 +6,6 @@ using SdlUtils;
 using SdlUtils.Structs;
 //using SdlUtils.Funcs;
 using SdlUtils.Enums;
-using SdlBase.LordaliaWCF.Enums;
 
 namespace TorteBex
 {

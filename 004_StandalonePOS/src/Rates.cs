@@ -16,7 +16,7 @@ namespace StandalonePOS
 
             if (SdlCache.RateNames.Count > 0)
             {
-                List<Int32> productRates = SdhRateNames.GetRateNameIDs(-1, -1, SdlUtils.Enums.RateConsts.Rate, false, false, SdlBase.LordaliaWCF.Enums.ShAppTypes.POS);
+                List<Int32> productRates = SdhRateNames.GetRateNameIDs(-1, -1, SdlUtils.Enums.RateConsts.Rate, false, false, SdlUtils.Enums.ShAppTypes.POS);
                 
                 if (productRates != null)
                 {

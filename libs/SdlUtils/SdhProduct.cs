@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using SdlUtils.Enums;
 
 namespace SdlUtils
 {
@@ -58,9 +60,88 @@ namespace SdlUtils
         }
     }
 
-    /// <summary>The cost of a stock take's variances.</summary>
+    /// <summary>The variances of a stock take (the units counted less the balance listed), their reasons and costs, and their posting to the stock on hand.</summary>
     public partial class StockTakeVariance
     {
+        /// <summary>A product's count as corrected on the variance screen (master units and smaller units), with the variance's reason.</summary>
+        public class StockTakeVarianceProduct
+        {
+            public int ProductID;
+            public decimal UnitsRecorded;
+            public decimal SmallerUnitsRecorded;
+            public string Reason = "";
+        }
+
+        /// <summary>Corrects the counts of products in a storage area, costing each variance; false where the take's stock was updated.</summary>
+        public static bool UpdateVariances(int pScheduleID, int pStorageAreaID, int pActiveUserID, List<StockTakeVarianceProduct> pProductsList)
+        {
+            StockTakeSchedule lSchedule = StockTakeSchedule.Load(pScheduleID);
+            if (lSchedule == null || lSchedule.DateStockUpdated > DateTime.MinValue)
+            {
+                return false;
+            }
+            foreach (StockTakeVarianceProduct lItem in pProductsList ?? new List<StockTakeVarianceProduct>())
+            {
+                SdhProduct lProduct = SdlCache.GetProduct(lItem.ProductID);
+                decimal lUnits = GoodsOnHand.GetUnitsAsDbBalance(lProduct, GoodsOnHand.GetUnitsWithSmallerUnits(lProduct, lItem.UnitsRecorded, lItem.SmallerUnitsRecorded));
+                StockTakeSchedule.SaveStockTakeRecording(pScheduleID, lItem.ProductID, pActiveUserID, DateTime.Now, lUnits, pStorageAreaID);
+                costVariances(pScheduleID, " AND ProductID = " + lItem.ProductID + " AND StorageAreaID = " + pStorageAreaID);
+                SdlActivityLog.AddActivity("Stock take #" + pScheduleID + ": count of " + SdhProducts.GetProductName(lItem.ProductID) + " altered to " + lItem.UnitsRecorded.ToString("0.####"),
+                                           ActivityCategory.StockTakes, pScheduleID, pActiveUserID);
+            }
+            return true;
+        }
+
+        /// <summary>Saves the reasons for the products' variances; false where none of them is on the take.</summary>
+        public static bool SaveVarianceReasons(int pScheduleID, List<StockTakeVarianceProduct> pProducts)
+        {
+            int lSaved = 0;
+            foreach (StockTakeVarianceProduct lItem in pProducts ?? new List<StockTakeVarianceProduct>())
+            {
+                lSaved += PosDb.Execute("UPDATE SdlStockTake SET Reason = " + Tables.SQLString("SdlStockTake", "Reason", lItem.Reason, true) + " WHERE ScheduleID = " + pScheduleID + " AND ProductID = " + lItem.ProductID);
+            }
+            return lSaved > 0;
+        }
+
+        /// <summary>
+        /// Posts a counted stock take: each product's count (of the storage area given, else of each area) becomes its
+        /// stock on hand there, its variance costed, and the take is stamped as updated once all its counts are posted.
+        /// False where the take is not counted yet or its stock was updated already.
+        /// </summary>
+        public static bool UpdateStock(Structs.UpdateStockVairanceData pStockTakeData)
+        {
+            StockTakeSchedule lSchedule = StockTakeSchedule.Load(pStockTakeData.ScheduleID);
+            if (lSchedule == null || lSchedule.StockTakenDate == DateTime.MinValue || lSchedule.DateStockUpdated > DateTime.MinValue)
+            {
+                return false;
+            }
+            string lWhere = " AND StorageAreaID " + (pStockTakeData.StorageAreaID > 0 ? "= " + pStockTakeData.StorageAreaID : "> 0") + " AND (IsTransCreated IS NULL OR IsTransCreated = 0)";
+            costVariances(pStockTakeData.ScheduleID, lWhere);
+            foreach (DataRow lRow in SdlData.GetTable("SELECT ProductID, StorageAreaID, UnitsRecorded, CostPrice FROM SdlStockTake WITH (NOLOCK) WHERE ScheduleID = " + pStockTakeData.ScheduleID + lWhere).Rows)
+            {
+                decimal lUnits = SdlData.GetDecimal(lRow, "UnitsRecorded");
+                SdhProduct.UpdateStockOnHand(SdlData.GetInt(lRow, "ProductID"), SdlData.GetInt(lRow, "StorageAreaID"), lUnits, lUnits, true, pStockTakeData.ActiveUserID,
+                                             SdlData.GetDecimal(lRow, "CostPrice"), "", "stock take #" + pStockTakeData.ScheduleID);
+            }
+            PosDb.Execute("UPDATE SdlStockTake SET IsTransCreated = 1 WHERE ScheduleID = " + pStockTakeData.ScheduleID + lWhere);
+            PosDb.Execute("UPDATE SdlStockSchedule SET DateStockUpdated = GETDATE() WHERE ScheduleID = " + pStockTakeData.ScheduleID +
+                          " AND NOT EXISTS (SELECT 1 FROM SdlStockTake WITH (NOLOCK) WHERE ScheduleID = " + pStockTakeData.ScheduleID + " AND (IsTransCreated IS NULL OR IsTransCreated = 0))");
+            SdlActivityLog.AddActivity("User updated the stock of stock take #" + pStockTakeData.ScheduleID, ActivityCategory.StockTakes, pStockTakeData.ScheduleID, pStockTakeData.ActiveUserID);
+            return true;
+        }
+
+        /// <summary>Costs the variances of a take's lines (those the condition picks): the units counted less the balance listed, in master units, at the line's cost.</summary>
+        private static void costVariances(int pScheduleID, string pWhere)
+        {
+            foreach (DataRow lRow in SdlData.GetTable("SELECT StockTakeID, ProductID, StorageAreaID, BalanceAvailable, UnitsRecorded, CostPrice FROM SdlStockTake WITH (NOLOCK) WHERE ScheduleID = " + pScheduleID + pWhere).Rows)
+            {
+                SdhProduct lProduct = SdlCache.GetProduct(SdlData.GetInt(lRow, "ProductID"));
+                decimal lVariance = GoodsOnHand.GetDbBalanceAsUnits(lProduct, SdlData.GetDecimal(lRow, "UnitsRecorded") - SdlData.GetDecimal(lRow, "BalanceAvailable"));
+                decimal lCost = GetTotalVarianceCost(lVariance, 0, lProduct, SdlData.GetInt(lRow, "StorageAreaID"), SdlData.GetDecimal(lRow, "CostPrice"));
+                PosDb.Execute("UPDATE SdlStockTake SET VarianceCost = " + lCost.ToString(System.Globalization.CultureInfo.InvariantCulture) + " WHERE StockTakeID = " + SdlData.GetInt(lRow, "StockTakeID"));
+            }
+        }
+
         /// <summary>
         /// The cost of a variance of pUnits master units and pSmallerUnits of the product's smaller units: at pCostPrice
         /// a master unit where it is given, else at the product's current cost in the storage area.
@@ -71,13 +152,7 @@ namespace SdlUtils
             {
                 return 0;
             }
-            decimal lUnits = pUnits;
-            SdhProduct lSmaller = pProduct.SmallUnitsProductID > 0 ? SdlCache.GetProduct(pProduct.SmallUnitsProductID) : null;
-            decimal lContent = SdlCache.GetMasterUnitContent(pProduct);
-            if (pSmallerUnits != 0 && lSmaller != null && lContent > 0)
-            {
-                lUnits += pSmallerUnits * lSmaller.SalesQuantity / lContent;
-            }
+            decimal lUnits = GoodsOnHand.GetUnitsWithSmallerUnits(pProduct, pUnits, pSmallerUnits);
             decimal lCost = pCostPrice >= 0 ? pCostPrice : SdhProduct.GetProductCurrentCostPrice(pProduct, 1, pStorageAreaID);
             return Math.Round(lUnits * lCost, 4);
         }

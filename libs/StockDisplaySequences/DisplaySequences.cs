@@ -43,6 +43,31 @@ namespace StockDisplaySequences
             }
             return pItems.OrderBy(I => lPlaces.ContainsKey(pID(I)) ? 0 : 1).ThenBy(I => lPlaces.ContainsKey(pID(I)) ? lPlaces[pID(I)] : 0).ThenBy(I => pName(I)).ToList();
         }
+
+        /// <summary>
+        /// Saves the places of items (ID, place) of a kind: the places of each list (terminal, category, sub-category) that
+        /// the items name are replaced by theirs.
+        /// </summary>
+        public static bool Save<T>(List<T> pItems, SequenceTypes pType, Func<T, int[]> pList, Func<T, int> pID, Func<T, int> pSequence)
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                foreach (IGrouping<string, T> lList in (pItems ?? new List<T>()).GroupBy(I => string.Join(",", pList(I))))
+                {
+                    int[] lKey = pList(lList.First());
+                    string lWhere = " WHERE PosTerminalID=" + lKey[0] + " AND SequenceType=" + (int)pType + " AND CategoryID=" + lKey[1] + " AND SubCategoryID=" + lKey[2];
+                    lDb.CreateCommand("DELETE FROM SdDisplaySequences" + lWhere, null);
+                    lDb.ExecuteNonQuery();
+                    foreach (T lItem in lList)
+                    {
+                        lDb.CreateCommand("INSERT INTO SdDisplaySequences (PosTerminalID, SequenceType, CategoryID, SubCategoryID, ItemID, Sequence) VALUES (" + lKey[0] + ", " + (int)pType + ", " +
+                                          lKey[1] + ", " + lKey[2] + ", " + pID(lItem) + ", " + pSequence(lItem) + ")", null);
+                        lDb.ExecuteNonQuery();
+                    }
+                }
+            }
+            return true;
+        }
     }
 
     public class CategorySequences
@@ -58,6 +83,11 @@ namespace StockDisplaySequences
         {
             return Sequences.Order(pCategories, T => T.ProductTypeID, T => T.Name, pTerminalID, SequenceTypes.Category, 0, 0);
         }
+
+        public static bool SaveDisplaySequences(List<CategorySequence> pCategorySequence)
+        {
+            return Sequences.Save(pCategorySequence, SequenceTypes.Category, S => new[] { S.PosTerminalID, 0, 0 }, S => S.CategoryID, S => S.Sequence);
+        }
     }
 
     public class SubCategorySequences
@@ -71,6 +101,11 @@ namespace StockDisplaySequences
         public static List<SubCategory> OrderBySequence(int pTerminalID, int pCategoryID, List<SubCategory> pSubCategories)
         {
             return Sequences.Order(pSubCategories, S => S.SubCategoryID, S => S.Name, pTerminalID, SequenceTypes.SubCategory, pCategoryID, 0);
+        }
+
+        public static bool SaveDisplaySequences(List<SubCategorySequence> pSubCategorySequence)
+        {
+            return Sequences.Save(pSubCategorySequence, SequenceTypes.SubCategory, S => new[] { S.PosTerminalID, S.CategoryID, 0 }, S => S.SubCategoryID, S => S.Sequence);
         }
     }
 
@@ -86,6 +121,11 @@ namespace StockDisplaySequences
         public static List<SdhProduct> OrderBySequence(int pTerminalID, int pCategoryID, int pSubCategoryID, List<SdhProduct> pProducts)
         {
             return Sequences.Order(pProducts, P => P.ProductID, P => P.Name, pTerminalID, SequenceTypes.Product, pCategoryID, Math.Max(pSubCategoryID, 0));
+        }
+
+        public static bool SaveDisplaySequences(List<ProductSequence> pProductsSequence)
+        {
+            return Sequences.Save(pProductsSequence, SequenceTypes.Product, S => new[] { S.PosTerminalID, S.CategoryID, Math.Max(S.SubCategoryID, 0) }, S => S.ProductID, S => S.Sequence);
         }
     }
 }

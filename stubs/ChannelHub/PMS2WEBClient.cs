@@ -17,7 +17,7 @@ namespace ChannelHub
                      GALLERY = "GalleryImage", ROOMTYPE = "RoomType", CHANNELROOMTYPE = "ChannelRoomType", ROOM = "Room", CHANNELROOM = "ChannelRoom",
                      POLICIES = "PolicySetups", PROMOTION = "BDCPromotion", OPPORTUNITY = "BDCOpportunity", DISCOUNT = "ChannelDiscount",
                      DESCRIPTIONS = "RoomTypeDescriptions", EXPECTATIONS = "RoomTypeExpectations", PUSH = "Push", RESERVATION = "Reservation",
-                     CANCELLATION = "Cancellation", RATEINFO = "ChannelRateInfo";
+                     CANCELLATION = "Cancellation", RATEINFO = "ChannelRateInfo", FEEPOLICIES = "FeePolicies";
 
         #region Venue
 
@@ -256,7 +256,7 @@ namespace ChannelHub
                 RoomRateSetups = HubStore.Values<List<SdlRoomType.PolicySetup>>(POLICIES, -1, -1, lProperty.ChannelPropertyID).FirstOrDefault() ?? new List<SdlRoomType.PolicySetup>(),
                 Rooms = HubStore.Values<SdlRoomType>(ROOMTYPE, lProperty.VenueID).Where(R => R.ChannelPropertyID == lProperty.ChannelPropertyID).ToList(),
                 Restaurant = HubStore.Values<SdlRestaurant>(RESTAURANT, lProperty.VenueID).FirstOrDefault(),
-                FeePolicies = new List<SdlFeePolicy>()
+                FeePolicies = HubStore.Values<List<SdlFeePolicy>>(FEEPOLICIES, -1, -1, lProperty.ChannelPropertyID).FirstOrDefault() ?? new List<SdlFeePolicy>()
             };
             pData = HubStore.Serialize(lInfo);
             return true;
@@ -697,6 +697,22 @@ namespace ChannelHub
             }
             lHeld.Value.Action = lOpportunity.Action;
             HubStore.Save(OPPORTUNITY, lHeld.VenueID, lHeld.ChannelID, lHeld.PropertyID, lHeld.KeyID, lHeld.Value);
+            return true;
+        }
+
+        /// <summary>Keeps the fee policies of a channel property (they replace those it had) and records their push to the channel.</summary>
+        public bool UploadFeePolicies(byte[] pData, int pChannelPropertyID, int pChannelID, out string pMessage)
+        {
+            pMessage = string.Empty;
+            ChannelProperty lProperty = property(pChannelPropertyID);
+            if (lProperty == null)
+            {
+                pMessage = "Channel property not found";
+                return false;
+            }
+            List<SdlFeePolicy> lPolicies = (List<SdlFeePolicy>)HubStore.Deserialize(pData);
+            HubStore.Save(FEEPOLICIES, lProperty.VenueID, pChannelID, pChannelPropertyID, pChannelPropertyID, lPolicies);
+            push(lProperty, "FeePolicies", String.Join(", ", lPolicies.Select(P => P.Code)));
             return true;
         }
 

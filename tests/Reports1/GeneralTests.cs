@@ -26,7 +26,7 @@ namespace Lordalia.Tests.Reports1
             List<ReportInfo> lReports = TorteBex.ReportsList.GetReportsList(true);
             Assert.Contains(lReports, R => R.mReportID == 260 && R.mName == "Product List");
             Assert.DoesNotContain(TorteBex.ReportsList.GetReportsList(false), R => R.mReportID == 260);
-            List<ReportInfo> lResort = TorteBex.ReportsList.FilterOutReports(SdlBase.LordaliaWCF.Enums.ShAppTypes.picaResortZa, lReports);
+            List<ReportInfo> lResort = TorteBex.ReportsList.FilterOutReports(SdlUtils.Enums.ShAppTypes.picaResortZa, lReports);
             Assert.True(lResort.Count > 0 && lResort.Count < lReports.Count);
             Assert.DoesNotContain(lResort, R => R.mHeader == "Reservations");
         }

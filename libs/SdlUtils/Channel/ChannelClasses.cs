@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
@@ -63,6 +65,52 @@ namespace SdlUtils
                 throw new Exception("Could not load fee policies", ex);
             }
             return lPolicies;
+        }
+
+        /// <summary>Saves the fee policies of their channel properties (new ones, FeePolicyID not set, are added); false where one has no code or property.</summary>
+        public static bool SaveVenueFeePolicies(List<SdlFeePolicies> pFeePolicies)
+        {
+            List<SdlFeePolicies> lPolicies = pFeePolicies ?? new List<SdlFeePolicies>();
+            if (lPolicies.Any(P => P.ChannelPropertyID <= 0 || String.IsNullOrEmpty(P.Code)))
+            {
+                return false;
+            }
+            foreach (SdlFeePolicies lPolicy in lPolicies)
+            {
+                string[] lColumns = { "Code", "Description", "ChargeFrequency", "Condition", "Coverage", "PolicyType", "Reserve", "Type" };
+                string[] lValues = new[] { lPolicy.Code, lPolicy.Description, lPolicy.ChargeFrequency, lPolicy.Condition, lPolicy.Coverage, lPolicy.PolicyType, lPolicy.Reserve, lPolicy.Type }
+                                   .Select((V, i) => Tables.SQLString("SdFeePolicies", lColumns[i], V, false)).ToArray();
+                string lAmount = lPolicy.Amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                if (lPolicy.FeePolicyID <= 0 || PosDb.Execute("UPDATE SdFeePolicies SET ChannelPropertyID = " + lPolicy.ChannelPropertyID + ", Amount = " + lAmount + ", " +
+                                                              string.Join(", ", lColumns.Select((C, i) => C + " = " + lValues[i])) + " WHERE FeePolicyID = " + lPolicy.FeePolicyID) == 0)
+                {
+                    lPolicy.FeePolicyID = PosDb.InsertIdentity("INSERT INTO SdFeePolicies (ChannelPropertyID, Amount, " + string.Join(", ", lColumns) + ") VALUES (" + lPolicy.ChannelPropertyID + ", " +
+                                                               lAmount + ", " + string.Join(", ", lValues) + ")", D => { });
+                }
+            }
+            return true;
+        }
+
+        /// <summary>Sends the fee policies of each of their channel properties to the channel through the hub.</summary>
+        public static bool UploadVenueFeePolicies(List<SdlFeePolicies> pFeePolicies, int pChannelID, out string pMessage)
+        {
+            pMessage = string.Empty;
+            foreach (IGrouping<int, SdlFeePolicies> lProperty in (pFeePolicies ?? new List<SdlFeePolicies>()).GroupBy(P => P.ChannelPropertyID))
+            {
+                List<SPMS2CRS.SdlFeePolicy> lPolicies = lProperty.Select(P => new SPMS2CRS.SdlFeePolicy()
+                {
+                    Code = P.Code, Amount = P.Amount, ChargeFrequency = P.ChargeFrequency, Condition = P.Condition, Coverage = P.Coverage, PolicyType = P.PolicyType, Reserve = P.Reserve, Type = P.Type
+                }).ToList();
+                using (MemoryStream lData = new MemoryStream())
+                {
+                    new BinaryFormatter().Serialize(lData, lPolicies);
+                    if (!SdlCache.PMS2WEB.UploadFeePolicies(lData.ToArray(), lProperty.Key, pChannelID, out pMessage))
+                    {
+                        return false;
+                    }
+                }
+            }
+            return true;
         }
     }
 

@@ -33,13 +33,13 @@ namespace SdlUtils
         /// The IDs of the rate names of a kind (rates or packages) that have values for the product (or category) where given,
         /// active unless pInclInActive, and for the POS only those it shows.
         /// </summary>
-        public static List<int> GetRateNameIDs(int pProductID, int pProductTypeID, RateConsts pKind, bool pInclInActive, bool pInternetOnly, SdlBase.LordaliaWCF.Enums.ShAppTypes pAppType)
+        public static List<int> GetRateNameIDs(int pProductID, int pProductTypeID, RateConsts pKind, bool pInclInActive, bool pInternetOnly, ShAppTypes pAppType)
         {
             List<int> lPriced = PosDb.Rows("SELECT DISTINCT RateNameID FROM SdRateValues WITH (NOLOCK) WHERE 1=1" +
                                            (pProductID > 0 ? " AND ProductID=" + pProductID.ToString() : "") + (pProductTypeID > 0 ? " AND ProductTypeID=" + pProductTypeID.ToString() : ""),
                                            (D, R) => D.SQLGetId(R, 0));
             return SdlCache.RateNames.Where(N => N.IsPackage == (pKind == RateConsts.Package) && (pInclInActive || N.IsActive)
-                                                && (pAppType != SdlBase.LordaliaWCF.Enums.ShAppTypes.POS || N.ShowInPOS)
+                                                && (pAppType != ShAppTypes.POS || N.ShowInPOS)
                                                 && ((pProductID <= 0 && pProductTypeID <= 0) || lPriced.Contains(N.RateNameID)))
                                      .Select(N => N.RateNameID).ToList();
         }

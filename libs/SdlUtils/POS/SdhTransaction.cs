@@ -253,6 +253,28 @@ namespace SdlUtils
             TransactionType = pOther.TransactionType;
         }
 
+        /// <summary>The transactions of the list that an accounting export took (SdTransactions.Pastel_ExportID set).</summary>
+        public static List<int> TransactionsExported(List<int> pTranIDs)
+        {
+            return idsWhere(pTranIDs, "SELECT TransactionID FROM SdTransactions WITH (NOLOCK) WHERE Pastel_ExportID > 0 AND TransactionID IN ");
+        }
+
+        /// <summary>The transactions of the list that stand on an invoice that is not cancelled (SxInvoiceTransaction).</summary>
+        public static List<int> IsAllOnInvoice(List<int> pTranIDs)
+        {
+            return idsWhere(pTranIDs, "SELECT X.TransactionID FROM SxInvoiceTransaction X WITH (NOLOCK) INNER JOIN SdInvoices I WITH (NOLOCK) ON I.InvoiceID = X.InvoiceID " +
+                                      "WHERE X.IsCancelled = 0 AND I.IsCancelled = 0 AND X.TransactionID IN ");
+        }
+
+        static List<int> idsWhere(List<int> pTranIDs, string pSQL)
+        {
+            if (pTranIDs == null || pTranIDs.Count == 0)
+            {
+                return new List<int>();
+            }
+            return PosDb.Rows(pSQL + "(" + string.Join(",", pTranIDs) + ")", (D, R) => D.SQLGetId(R, 0)).Distinct().ToList();
+        }
+
         #endregion
 
         #region Save

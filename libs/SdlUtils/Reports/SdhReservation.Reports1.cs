@@ -17,6 +17,8 @@ namespace SdlUtils
         public int ContactID = -1;
         public int ProductID = -1;
         public int ReservationStatusID = -1;
+        /// <summary>The agent (an account) that made the booking.</summary>
+        public int AgentAccountID = -1;
         public DateTime DateArrival;
         public DateTime DateDeparture;
         public short Adults;
@@ -51,6 +53,7 @@ namespace SdlUtils
             ContactID = idOrNone(lRow, "ContactID");
             ProductID = idOrNone(lRow, "ProductID");
             ReservationStatusID = idOrNone(lRow, "ReservationStatusID");
+            AgentAccountID = idOrNone(lRow, "Agent_AccountID");
             DateArrival = SdlData.GetDate(lRow, "DateArrival");
             DateDeparture = SdlData.GetDate(lRow, "DateDepart");
             Adults = (short)SdlData.GetInt(lRow, "Adults");
@@ -122,6 +125,38 @@ namespace SdlUtils
                 Utils.WriteLog(ex, Utils.LogType.Error);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The reservations booked online (through a channel or the website: those with a web reservation number) that
+        /// arrive, or were booked where ByDateCreated, in the filter's period; of one channel where ChannelID is set; the
+        /// cancelled ones too where IncludeCancelled; SearchText (where given) filters guest names and web numbers.
+        /// </summary>
+        public static List<Structs.ReservationManagementStruct> LoadOnlineReservations(Structs.ReservationManagementFilterStruct pFilterData)
+        {
+            string lDate = pFilterData.ByDateCreated ? "R.DateCreated" : "R.DateArrival";
+            string lSQL = "SELECT R.ReservationID, R.WebResNumber, R.ChannelID, R.ProductID, R.ReservationStatusID, R.DateArrival, R.DateDepart, R.DateCreated, R.IsActive, " +
+                          "ISNULL(C.Firstname, '') + ' ' + ISNULL(C.Lastname, '') AS GuestName FROM SdReservations R WITH (NOLOCK) LEFT JOIN " + SdlCache.GetSharedTableName("SdContacts") +
+                          " C ON C.ContactID = R.ContactID WHERE ISNULL(R.WebResNumber, '') <> '' AND " + lDate + " >= '" + pFilterData.FromDate.Date.ToString("yyyy-MM-dd") + "' AND " +
+                          lDate + " < '" + pFilterData.ToDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "'" + (pFilterData.ChannelID > 0 ? " AND R.ChannelID = " + pFilterData.ChannelID : "") +
+                          (pFilterData.IncludeCancelled ? "" : " AND R.IsActive = 1") + " ORDER BY " + lDate + ", R.ReservationID";
+            List<Structs.ReservationManagementStruct> lList = new List<Structs.ReservationManagementStruct>();
+            foreach (DataRow lRow in SdlData.GetTable(lSQL).Rows)
+            {
+                Structs.ReservationManagementStruct lRes = new Structs.ReservationManagementStruct()
+                {
+                    ReservationID = SdlData.GetInt(lRow, "ReservationID"), WebResNumber = SdlData.GetString(lRow, "WebResNumber"), ChannelID = idOrNone(lRow, "ChannelID"),
+                    GuestName = SdlData.GetString(lRow, "GuestName").Trim(), ProductName = SdhProducts.GetProductName(SdlData.GetInt(lRow, "ProductID")),
+                    Status = (SdlCache.ReservationStatuses.Find(S => S.ReservationStatusID == SdlData.GetInt(lRow, "ReservationStatusID")) ?? new SdlReservationStatus()).Description,
+                    DateArrival = SdlData.GetDate(lRow, "DateArrival"), DateDeparture = SdlData.GetDate(lRow, "DateDepart"), DateCreated = SdlData.GetDate(lRow, "DateCreated"),
+                    IsActive = SdlData.GetBool(lRow, "IsActive")
+                };
+                if (String.IsNullOrEmpty(pFilterData.SearchText) || (lRes.GuestName + " " + lRes.WebResNumber).IndexOf(pFilterData.SearchText, StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    lList.Add(lRes);
+                }
+            }
+            return lList;
         }
 
         #endregion

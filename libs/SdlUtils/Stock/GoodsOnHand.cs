@@ -54,6 +54,22 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>Master units of a product as SdlGoodsOnHand keeps them (the inverse of GetDbBalanceAsUnits).</summary>
+        public static decimal GetUnitsAsDbBalance(SdhProduct pProduct, decimal pUnits)
+        {
+            decimal lContent = pProduct == null ? 0 : SdlCache.GetMasterUnitContent(pProduct);
+            bool lMeasured = pProduct != null && (pProduct.MeasurementTypeID == (int)MeasurementTypes.VOLUMETRIC || pProduct.MeasurementTypeID == (int)MeasurementTypes.MASS);
+            return lMeasured && lContent > 0 ? pUnits * lContent : pUnits;
+        }
+
+        /// <summary>Master units and smaller units (of the product's smaller product) counted together, in master units.</summary>
+        public static decimal GetUnitsWithSmallerUnits(SdhProduct pProduct, decimal pUnits, decimal pSmallerUnits)
+        {
+            SdhProduct lSmaller = pProduct != null && pProduct.SmallUnitsProductID > 0 ? SdlCache.GetProduct(pProduct.SmallUnitsProductID) : null;
+            decimal lContent = pProduct == null ? 0 : SdlCache.GetMasterUnitContent(pProduct);
+            return pSmallerUnits != 0 && lSmaller != null && lContent > 0 ? pUnits + pSmallerUnits * lSmaller.SalesQuantity / lContent : pUnits;
+        }
+
         #endregion
 
         #region Cost prices

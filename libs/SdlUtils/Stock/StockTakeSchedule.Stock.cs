@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using SBase;
+using SdlUtils.Enums;
 
 namespace SdlUtils
 {
@@ -30,6 +32,85 @@ namespace SdlUtils
                 StockTakenDate = SdlData.GetDate(lRow, "StockTakenDateTime"),
                 DateStockUpdated = SdlData.GetDate(lRow, "DateStockUpdated")
             };
+        }
+
+        /// <summary>
+        /// Saves the stock take: a new one (ScheduleID not set) gets its ID and its list date now; one whose stock is not
+        /// yet updated gets its storage area.
+        /// </summary>
+        public bool SaveStockSchedule()
+        {
+            try
+            {
+                if (ScheduleID > 0)
+                {
+                    return PosDb.Execute("UPDATE SdlStockSchedule SET StorageAreaID = " + Utils.SQLSetIdStr(StorageAreaID) + " WHERE ScheduleID = " + ScheduleID + " AND DateStockUpdated IS NULL") > 0;
+                }
+                StockListCreatedDate = DateTime.Now;
+                ScheduleID = PosDb.InsertIdentity("INSERT INTO SdlStockSchedule (StorageAreaID, StockListCreatedDateTime) VALUES (" + Utils.SQLSetIdStr(StorageAreaID) + ", @Created)",
+                                                  D => D.AddParameter("@Created", DbType.DateTime, StockListCreatedDate, ParameterDirection.Input));
+                return ScheduleID > 0;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                throw new Exception("Could not save the stock take", ex);
+            }
+        }
+
+        /// <summary>Deletes a stock take with its list; false where there is none or its stock was updated.</summary>
+        public static bool DeleteSchedule(int pScheduleID)
+        {
+            StockTakeSchedule lSchedule = Load(pScheduleID);
+            if (lSchedule == null || lSchedule.DateStockUpdated > DateTime.MinValue)
+            {
+                return false;
+            }
+            PosDb.Execute("DELETE FROM SdlStockTake WHERE ScheduleID = " + pScheduleID);
+            return PosDb.Execute("DELETE FROM SdlStockSchedule WHERE ScheduleID = " + pScheduleID) > 0;
+        }
+
+        /// <summary>
+        /// Puts products on the stock take's list (those not on it yet), each with the balance that the take's storage area
+        /// (all areas where it has none) holds now and its current cost a master unit; false where the take is closed.
+        /// </summary>
+        public static bool AddProductsToStockList(int pScheduleID, int pActiveUserID, List<int> pProductIDs)
+        {
+            StockTakeSchedule lSchedule = Load(pScheduleID);
+            if (lSchedule == null || lSchedule.DateStockUpdated > DateTime.MinValue)
+            {
+                return false;
+            }
+            List<int> lListed = GetProductsInStockTake(pScheduleID);
+            foreach (int lProductID in (pProductIDs ?? new List<int>()).Distinct().Where(P => !lListed.Contains(P)))
+            {
+                SdhProduct lProduct = SdlCache.GetProduct(lProductID);
+                if (lProduct == null)
+                {
+                    continue;
+                }
+                decimal lBalance = lSchedule.StorageAreaID > 0 ? GoodsOnHand.getGoodsOnHandForProduct(lProductID, lSchedule.StorageAreaID) : SdhProducts.GetCurrentBalanceInAllStorageAreas(lProductID);
+                PosDb.InsertIdentity("INSERT INTO SdlStockTake (ScheduleID, ProductID, ProductTypeID, SubCategoryID, StorageAreaID, BalanceAvailable, UnitsRecorded, CostPrice, IsTransCreated) VALUES (" +
+                                     pScheduleID + ", " + lProductID + ", " + Utils.SQLSetIdStr(lProduct.ProductTypeID) + ", " + Utils.SQLSetIdStr(lProduct.SubCategoryID) + ", " +
+                                     Utils.SQLSetIdStr(lSchedule.StorageAreaID) + ", @Balance, 0, @Cost, 0)", D =>
+                                     {
+                                         D.AddParameter("@Balance", DbType.Decimal, lBalance, ParameterDirection.Input);
+                                         D.AddParameter("@Cost", DbType.Decimal, SdhProduct.GetProductCurrentCostPrice(lProduct, 1, lSchedule.StorageAreaID), ParameterDirection.Input);
+                                     });
+            }
+            SdlActivityLog.AddActivity("Products added to stock take #" + pScheduleID, ActivityCategory.StockTakes, pScheduleID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>Takes products off the stock take's list; false where none was on it.</summary>
+        public static bool RemoveProductsFromStockList(int pScheduleID, List<int> pProductIDs)
+        {
+            bool lRemoved = false;
+            foreach (int lProductID in pProductIDs ?? new List<int>())
+            {
+                lRemoved = RemoveProductFromStockList(pScheduleID, lProductID) || lRemoved;
+            }
+            return lRemoved;
         }
 
         /// <summary>The products on the stock take's list.</summary>
