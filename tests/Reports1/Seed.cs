@@ -65,7 +65,7 @@ namespace Lordalia.Tests.Reports1
         /// <summary>A transaction of the venue; pColumns adds "Column=value" pairs (values as SQL).</summary>
         public static int Transaction(decimal pAmount, DateTime pEffective, string pComments, params string[] pColumns)
         {
-            int lID = SdlSequence.GetNextValue("SdTransactions");
+            int lID = Math.Max(SdlSequence.GetNextValue("SdTransactions"), Convert.ToInt32(Db.Rows("SELECT ISNULL(MAX(TransactionID), 0) + 1 FROM SdTransactions")[0][0]));
             string lNames = "TransactionID, VenueID, Amount, Quantity, DateCreated, DateEffective, Comments";
             string lValues = lID + ", " + SdlCache.ActiveVenue.VenueID + ", " + pAmount.ToString(CultureInfo.InvariantCulture) + ", 1, " + Sql(pEffective) + ", " + Sql(pEffective) + ", '" + pComments + "'";
             foreach (string lColumn in pColumns)

@@ -80,7 +80,7 @@ namespace SdlUtils
                                          });
                     if (pUpdateStock)
                     {
-                        decimal lDbUnits = GoodsOnHand.GetUnitsAsDbBalance(lProduct, lItem.Quantity);
+                        decimal lDbUnits = Math.Round(GoodsOnHand.GetUnitsAsDbBalance(lProduct, lItem.Quantity), 4);
                         SdhProduct.UpdateStockOnHand(lProduct.ProductID, lItem.StorageAreaID, -lDbUnits, -lDbUnits, false, pActiveUserID, lCost, "", "issued to " + SdlCache.UserDisplayName(pUserID));
                     }
                     SdlActivityLog.AddActivity("Issued " + lItem.Quantity.ToString("0.####") + " x " + lProduct.Name + " to " + SdlCache.UserDisplayName(pUserID) + " (" + pReason + ")",
