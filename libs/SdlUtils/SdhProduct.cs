@@ -75,16 +75,13 @@ namespace SdlUtils
         /// <summary>Corrects the counts of products in a storage area, costing each variance; false where the take's stock was updated.</summary>
         public static bool UpdateVariances(int pScheduleID, int pStorageAreaID, int pActiveUserID, List<StockTakeVarianceProduct> pProductsList)
         {
-            StockTakeSchedule lSchedule = StockTakeSchedule.Load(pScheduleID);
-            if (lSchedule == null || lSchedule.DateStockUpdated > DateTime.MinValue)
+            if (!StockTakeSchedule.IsOpen(pScheduleID))
             {
                 return false;
             }
             foreach (StockTakeVarianceProduct lItem in pProductsList ?? new List<StockTakeVarianceProduct>())
             {
-                SdhProduct lProduct = SdlCache.GetProduct(lItem.ProductID);
-                decimal lUnits = GoodsOnHand.GetUnitsAsDbBalance(lProduct, GoodsOnHand.GetUnitsWithSmallerUnits(lProduct, lItem.UnitsRecorded, lItem.SmallerUnitsRecorded));
-                StockTakeSchedule.SaveStockTakeRecording(pScheduleID, lItem.ProductID, pActiveUserID, DateTime.Now, lUnits, pStorageAreaID);
+                StockTakeSchedule.SaveStockTakeCount(pScheduleID, pStorageAreaID, lItem.ProductID, lItem.UnitsRecorded, lItem.SmallerUnitsRecorded, DateTime.Now, pActiveUserID);
                 costVariances(pScheduleID, " AND ProductID = " + lItem.ProductID + " AND StorageAreaID = " + pStorageAreaID);
                 SdlActivityLog.AddActivity("Stock take #" + pScheduleID + ": count of " + SdhProducts.GetProductName(lItem.ProductID) + " altered to " + lItem.UnitsRecorded.ToString("0.####"),
                                            ActivityCategory.StockTakes, pScheduleID, pActiveUserID);

@@ -22,16 +22,13 @@ namespace SdlUtils
         /// </summary>
         public static bool Save(int pScheduleID, int pStorageAreaID, DateTime pRecordDate, bool pChangeRecordDate, int pActiveUserID, List<StockTakeRecordProduct> pProducts)
         {
-            StockTakeSchedule lSchedule = StockTakeSchedule.Load(pScheduleID);
-            if (lSchedule == null || lSchedule.DateStockUpdated > DateTime.MinValue)
+            if (!StockTakeSchedule.IsOpen(pScheduleID))
             {
                 return false;
             }
             foreach (StockTakeRecordProduct lCount in pProducts ?? new List<StockTakeRecordProduct>())
             {
-                SdhProduct lProduct = SdlCache.GetProduct(lCount.ProductID);
-                decimal lUnits = GoodsOnHand.GetUnitsAsDbBalance(lProduct, GoodsOnHand.GetUnitsWithSmallerUnits(lProduct, lCount.Units, lCount.SmallerUnits));
-                StockTakeSchedule.SaveStockTakeRecording(pScheduleID, lCount.ProductID, pActiveUserID, pRecordDate, lUnits, pStorageAreaID);
+                StockTakeSchedule.SaveStockTakeCount(pScheduleID, pStorageAreaID, lCount.ProductID, lCount.Units, lCount.SmallerUnits, pRecordDate, pActiveUserID);
             }
             PosDb.Execute("UPDATE SdlStockSchedule SET StockTakenDateTime = '" + pRecordDate.ToString("yyyy-MM-dd HH:mm:ss") + "' WHERE ScheduleID = " + pScheduleID +
                           (pChangeRecordDate ? "" : " AND StockTakenDateTime IS NULL"));

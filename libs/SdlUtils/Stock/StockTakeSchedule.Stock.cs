@@ -58,11 +58,24 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>True where the stock take exists and its stock is not updated yet (its list and counts may change).</summary>
+        public static bool IsOpen(int pScheduleID)
+        {
+            StockTakeSchedule lSchedule = Load(pScheduleID);
+            return lSchedule != null && lSchedule.DateStockUpdated == DateTime.MinValue;
+        }
+
+        /// <summary>Records a count of master units and smaller units of a product, kept as the stock on hand keeps balances.</summary>
+        public static void SaveStockTakeCount(int pScheduleID, int pStorageAreaID, int pProductID, decimal pUnits, decimal pSmallerUnits, DateTime pDate, int pUserID)
+        {
+            SdhProduct lProduct = SdlCache.GetProduct(pProductID);
+            SaveStockTakeRecording(pScheduleID, pProductID, pUserID, pDate, GoodsOnHand.GetUnitsAsDbBalance(lProduct, GoodsOnHand.GetUnitsWithSmallerUnits(lProduct, pUnits, pSmallerUnits)), pStorageAreaID);
+        }
+
         /// <summary>Deletes a stock take with its list; false where there is none or its stock was updated.</summary>
         public static bool DeleteSchedule(int pScheduleID)
         {
-            StockTakeSchedule lSchedule = Load(pScheduleID);
-            if (lSchedule == null || lSchedule.DateStockUpdated > DateTime.MinValue)
+            if (!IsOpen(pScheduleID))
             {
                 return false;
             }
