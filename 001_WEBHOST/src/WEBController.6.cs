@@ -3,7 +3,7 @@ namespace WEBHOST
     using System;
     using System.Net.Http;
     using System.Web.Http;
-    using System.Web.Http.Results;
+    //using System.Web.Http.Results;
     using System.Net.Http.Headers;
     using SBase;
     using DatabaseHandlers;

@@ -95,6 +95,22 @@ namespace SBase
             }
         }
 
+        /// <summary>Counts the rows that a WHERE clause selects, with a date given to it as the parameter pParameterName.</summary>
+        public static int CountRows(string pTable, DateTime pDate, string pWhere, string pParameterName)
+        {
+            using (DbConnection lConnection = Database.ConnectionFactory.Open())
+            using (DbCommand lCommand = lConnection.CreateCommand())
+            {
+                lCommand.CommandText = "SELECT COUNT(*) FROM " + pTable + " " + pWhere;
+                DbParameter lParameter = lCommand.CreateParameter();
+                lParameter.ParameterName = pParameterName;
+                lParameter.DbType = System.Data.DbType.DateTime;
+                lParameter.Value = pDate;
+                lCommand.Parameters.Add(lParameter);
+                return Convert.ToInt32(lCommand.ExecuteScalar());
+            }
+        }
+
         #endregion
     }
 }

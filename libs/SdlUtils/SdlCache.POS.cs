@@ -170,6 +170,11 @@ namespace SdlUtils
             return lUser == null ? "" : (lUser.Firstname + " " + lUser.Lastname).Trim();
         }
 
+        public static string GetUserFirstLastName(int pUserID)
+        {
+            return UserDisplayName(pUserID);
+        }
+
         /// <summary>True where the user is a superuser or holds the right (SxUserRights).</summary>
         public static bool UserMayExecute(int pUserID, int pRightID)
         {

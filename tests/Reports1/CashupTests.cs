@@ -35,10 +35,8 @@ namespace Lordalia.Tests.Reports1
             {
                 Assert.True(Transactions.AddPOSPayment(new POSPaymentStruct() { PosTabID = lTab, PosTabUserID = pUserID, PosTerminalID = "T1", PaymentTypeID = lType, Tendered = lType == 1 ? 30 : 20 }, pUserID).Result);
             }
-            // the cash-up itself (WEBController.6's DoCashUp, not yet built): the user's lines take a new number, 28 counted
-            int lCashUpID = 1 + Convert.ToInt32(Db.Rows("SELECT COALESCE(MAX(CashUpNumber), 0) FROM SXCashUps")[0][0]);
-            Db.Execute("UPDATE SdTransactions SET CashUpNumber=" + lCashUpID + ", DateCashedUp=GETDATE() WHERE CashUpNumber IS NULL AND UserID=" + pUserID);
-            Db.Execute("INSERT INTO SXCashUps (CashUpNumber, UserID, Total, FloatReceived, DateCashedUp) VALUES (" + lCashUpID + ", " + pUserID + ", 28, 200, GETDATE())");
+            int lCashUpID;
+            Assert.True(Cashup.DoCashUp(pUserID, 28m, out lCashUpID));
             return lCashUpID;
         }
 

@@ -5,6 +5,8 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using DatabaseHandlers;
 using SBase;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -98,6 +100,87 @@ namespace SdlUtils
                 }
                 return lInvoices;
             });
+        }
+
+        #endregion
+
+        #region Accounting summary
+
+        /// <summary>
+        /// The accounting summary of the close-and-post pReconID (its transactions, SdTransactions.Pastel_ExportID), or where
+        /// pReconID is 0 or less of the one still to make: the transactions not yet exported, effective up to pBalances.CloseDate and
+        /// captured up to pDateExported. The debtors' opening balance is what the earlier exports took.
+        /// </summary>
+        public static AccountingExportStruct GetAccountingExportData(int pReconID, AccountingExportBalances pBalances, DateTime pDateExported)
+        {
+            try
+            {
+                AccountingExportBalances lBalances = new AccountingExportBalances()
+                {
+                    CloseDate = pBalances.CloseDate,
+                    PrevCloseDate = pBalances.PrevCloseDate,
+                    ReportAccountingType = ReportAccountingType.ClosePost
+                };
+                string lSince = pReconID > 0 ? "T.Pastel_ExportID < " + pReconID : "T.Pastel_ExportID IS NOT NULL";
+                lBalances.OpeningBalance = SdlData.GetDecimal(SdlData.GetTable("SELECT SUM(T.Amount) AS Balance FROM SdTransactions T WITH (NOLOCK) WHERE T.ExcludeMonthEnds = " +
+                                                                               DatabaseHandler.SQLBoolean(false) + " AND " + lSince).Rows[0], "Balance");
+                return Summary(pReconID > 0 ? "T.Pastel_ExportID = " + pReconID : "T.Pastel_ExportID IS NULL AND T.DateEffective <= " + sqlDate(pBalances.CloseDate) +
+                                                                                 " AND T.DateCreated <= " + sqlDate(pDateExported), lBalances);
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                throw new Exception("Could not load the accounting export", ex);
+            }
+        }
+
+        /// <summary>
+        /// The summary of the transactions that pPeriodWhere (on SdTransactions T) selects, month-end exclusions left out, with
+        /// the balances given; the closing balance is the opening balance and the transactions together.
+        /// </summary>
+        public static AccountingExportStruct Summary(string pPeriodWhere, AccountingExportBalances pBalances)
+        {
+            string lGL = "(SELECT TOP 1 {0} FROM SdlGLCodes G WITH (NOLOCK) WHERE (G.ProductID = T.ProductID OR G.LevyID = T.LevyID OR G.PaymentTypeID = T.PaymentTypeID OR G.ExpenseTypeID = T.ExpenseTypeID) AND G.IsPurchases = 0)";
+            AccountingExportStruct lData = new AccountingExportStruct() { Balances = pBalances };
+            foreach (DataRow lRow in SdlData.GetTable("SELECT T.TransactionID, T.ReservationID, T.AccountID, T.ContactID, T.ProductID, T.LevyID, T.PaymentTypeID, T.ExpenseTypeID, T.Amount, " +
+                "ISNULL(T.Tax1, 0) + ISNULL(T.Tax2, 0) + ISNULL(T.Tax3, 0) + ISNULL(T.Tax4, 0) + ISNULL(T.Tax5, 0) AS TaxTotal, T.Tax1Perc, T.DateEffective, T.BankDate, T.DateCreated, " +
+                "R.DateArrival, RC.Name AS RevenueCentre, COALESCE(T.ProductID, T.LevyID, T.PaymentTypeID, T.ExpenseTypeID) AS ItemID, " +
+                string.Format(lGL, "G.GLAccount") + " AS GLCode, " + string.Format(lGL, "G.GLAccountDescription") + " AS GLDesc " +
+                "FROM SdTransactions T WITH (NOLOCK) LEFT OUTER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = T.ReservationID " +
+                "LEFT OUTER JOIN SdlPOSRevenueCentres RC WITH (NOLOCK) ON RC.POSRevenueID = T.POSRevenueID " +
+                "WHERE T.ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) + " AND " + pPeriodWhere + " ORDER BY T.DateEffective, T.TransactionID").Rows)
+            {
+                int lReservationID = SdlData.GetInt(lRow, "ReservationID");
+                int lAccountID = SdlData.GetInt(lRow, "AccountID");
+                int lContactID = SdlData.GetInt(lRow, "ContactID");
+                lData.Lines.Add(new AccountingExportStruct.Line()
+                {
+                    TransactionID = SdlData.GetInt(lRow, "TransactionID"),
+                    ReservationID = lReservationID,
+                    AccountID = lAccountID,
+                    Kind = SdlData.GetInt(lRow, "ProductID") > 0 ? "Sales" : SdlData.GetInt(lRow, "LevyID") > 0 ? "Levies" : SdlData.GetInt(lRow, "PaymentTypeID") > 0 ? "Payments" : "Expenses",
+                    Description = SdlData.ItemName(lRow),
+                    GLCode = SdlData.GetString(lRow, "GLCode"),
+                    GLDescription = SdlData.GetString(lRow, "GLDesc"),
+                    Debtor = lAccountID > 0 ? SdlCache.GetAccountName(lAccountID) : lReservationID > 0 ? SdhReservation.GetGuestName(lReservationID) :
+                             lContactID > 0 ? SdlContact.GetTitleNameSurname(lContactID) : "",
+                    DateEffective = SdlData.GetDate(lRow, "DateEffective"),
+                    BankDate = SdlData.GetDate(lRow, "BankDate"),
+                    DateCreated = SdlData.GetDate(lRow, "DateCreated"),
+                    DateArrival = SdlData.GetDate(lRow, "DateArrival"),
+                    Amount = SdlData.GetDecimal(lRow, "Amount"),
+                    Tax = SdlData.GetDecimal(lRow, "TaxTotal"),
+                    TaxPercentage = SdlData.GetDecimal(lRow, "Tax1Perc"),
+                    RevenueCentre = SdlData.GetString(lRow, "RevenueCentre")
+                });
+            }
+            pBalances.ClosingBalance = pBalances.OpeningBalance + lData.Lines.Sum(L => L.Amount);
+            return lData;
+        }
+
+        static string sqlDate(DateTime pDate)
+        {
+            return "'" + pDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
         }
 
         #endregion

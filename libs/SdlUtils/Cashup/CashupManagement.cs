@@ -4,11 +4,12 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using SBase;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
     /// <summary>Cash-up management: the cash-ups of a day (or of a period, added up per user), each with its totals.</summary>
-    public partial class CashupManagement
+    public partial class CashupManagement : Cashup
     {
         #region Models
 
@@ -47,6 +48,15 @@ namespace SdlUtils
             public decimal Over;
         }
 
+        /// <summary>A line of a cash-up's detail: a sale, expense or payment item added up, or an amount the user declared.</summary>
+        public class CashUpManagementDetailedModel
+        {
+            public string Category = "";
+            public string Description = "";
+            public decimal Quantity;
+            public decimal Amount;
+        }
+
         #endregion
 
         #region Loading
@@ -68,6 +78,91 @@ namespace SdlUtils
                 Utils.WriteLog(ex, Utils.LogType.Error);
                 throw new Exception("Could not load the cash-ups", ex);
             }
+        }
+
+        /// <summary>
+        /// The cash-ups made from pFromDate to pToDate (whole days) as LoadPerUserCashUp chooses them: per user a row adding
+        /// them up, followed by the user's cash-ups as sub-rows.
+        /// </summary>
+        public static List<ManagementUsersData> LoadSummarizedUserCashUps(int pUserID, string pUserDesc, DateTime pFromDate, DateTime pToDate, List<int> pUsers)
+        {
+            try
+            {
+                List<ManagementUsersData> lList = new List<ManagementUsersData>();
+                foreach (IGrouping<int, ManagementUsersData> lUser in loadCashUps(pUserID, pUserDesc, pFromDate.Date, pToDate.Date.AddDays(1), pUsers).GroupBy(C => C.UserID))
+                {
+                    ManagementUsersData lSum = new ManagementUsersData()
+                    {
+                        UserID = lUser.Key,
+                        User = lUser.First().User,
+                        CashupNumberIDs = String.Join(",", lUser.Select(C => C.CashupNumberID)),
+                        CashupDate = lUser.Max(C => C.CashupDate)
+                    };
+                    foreach (ManagementUsersData lCashup in lUser)
+                    {
+                        lSum.Sales += lCashup.Sales;
+                        lSum.Expenses += lCashup.Expenses;
+                        lSum.Returns += lCashup.Returns;
+                        lSum.Revenue += lCashup.Revenue;
+                        lSum.Posting += lCashup.Posting;
+                        lSum.PostedExpenses += lCashup.PostedExpenses;
+                        lSum.Cash += lCashup.Cash;
+                        lSum.Payout += lCashup.Payout;
+                        lSum.CashOnHand += lCashup.CashOnHand;
+                        lSum.CreditCard += lCashup.CreditCard;
+                        lSum.Transfer += lCashup.Transfer;
+                        lSum.OtherTotalPayment += lCashup.OtherTotalPayment;
+                        lSum.TotalPayments += lCashup.TotalPayments;
+                        lSum.PostedPayments += lCashup.PostedPayments;
+                        lSum.Grautities += lCashup.Grautities;
+                        lSum.GratuitiesPosted += lCashup.GratuitiesPosted;
+                        lSum.Balance += lCashup.Balance;
+                        lSum.EmployeeCommissions += lCashup.EmployeeCommissions;
+                        lSum.floatReceived += lCashup.floatReceived;
+                        lSum.cashupTotal += lCashup.cashupTotal;
+                        lSum.Over += lCashup.Over;
+                        lCashup.SubRow = true;
+                    }
+                    lList.Add(lSum);
+                    lList.AddRange(lUser);
+                }
+                return lList;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                throw new Exception("Could not load the cash-ups", ex);
+            }
+        }
+
+        /// <summary>The lines of a cash-up: its sales, expenses and payments per item (as the cash-up report shows them), then the amounts declared.</summary>
+        public static List<CashUpManagementDetailedModel> loadDetailedCashUpManagement(int pcashUpID)
+        {
+            try
+            {
+                CashUpContentModel lContent = LoadCashUpTransNew(-1, pcashUpID, false);
+                List<CashUpManagementDetailedModel> lLines = new List<CashUpManagementDetailedModel>();
+                foreach (KeyValuePair<string, List<CashUpLine>> lPart in new Dictionary<string, List<CashUpLine>>() { { "Sales", lContent.mSales }, { "Expenses", lContent.mExpenses }, { "Payments", lContent.mPayments } })
+                {
+                    lLines.AddRange(lPart.Value.Select(L => new CashUpManagementDetailedModel() { Category = lPart.Key, Description = L.mDescription, Quantity = L.mQuantity, Amount = L.mAmount }));
+                }
+                foreach (UserCashupPayments lDeclared in CashupPayments.LoadUserCashPayments(pcashUpID, false) ?? new List<UserCashupPayments>())
+                {
+                    lLines.Add(new CashUpManagementDetailedModel() { Category = "Declared", Description = lDeclared.Name, Amount = lDeclared.Amount });
+                }
+                return lLines;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                throw new Exception("Could not load the cash-up", ex);
+            }
+        }
+
+        /// <summary>The users who have cashed up, to choose cash-ups by.</summary>
+        public static List<SearchUserComboModel> loadCashupUsers()
+        {
+            return loadCashupSearchUserComboBox();
         }
 
         private static List<ManagementUsersData> loadCashUps(int pUserID, string pUserDesc, DateTime pFrom, DateTime pTo, List<int> pUsers)

@@ -25,6 +25,7 @@ namespace SdlUtils.Enums
         AutoMail = 16,
         Document = 17,
         Product = 18,
-        StockTakes = 19
+        StockTakes = 19,
+        DAYEND = 20
     }
 }

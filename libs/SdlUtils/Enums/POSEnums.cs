@@ -67,7 +67,10 @@ namespace SdlUtils.Enums
         Confirmed = 2,
         CheckedIn = 3,
         CheckedOut = 4,
-        Cancelled = 5
+        Cancelled = 5,
+        PROVISIONAL = Provisional,
+        CHECKEDIN = CheckedIn,
+        CHECKEDOUT = CheckedOut
     }
 
     /// <summary>The applications a user may open (SdUsers.AuthApps, a bit set).</summary>

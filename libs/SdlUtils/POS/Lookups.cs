@@ -166,6 +166,13 @@ namespace SdlUtils
             DebtorAgeing lAgeing = SdhDebtor.GetDebtorAgeingDebtors().FirstOrDefault(A => A.accountID == pAccountID);
             return lAgeing.balance + pTotal > lLimit.Value;
         }
+
+        /// <summary>The account numbers that more than one account holds (a month-end posts per account number).</summary>
+        public static List<string> GetDuplicateAccNumbers()
+        {
+            return PosDb.Rows("SELECT AccountNumber FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE AccountNumber IS NOT NULL AND AccountNumber <> '' " +
+                              "GROUP BY AccountNumber HAVING COUNT(*) > 1 ORDER BY AccountNumber", (D, R) => D.SQLGetString(R, 0));
+        }
     }
 
     /// <summary>A contact (SdContacts).</summary>

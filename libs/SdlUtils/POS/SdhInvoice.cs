@@ -6,6 +6,7 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
 using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -145,6 +146,40 @@ namespace SdlUtils
             }
             IsCancelled = lDone || IsCancelled;
             return lDone;
+        }
+
+        /// <summary>The payments and expenses allocated to the invoice (on it beside its charges).</summary>
+        static string allocationsWhere(int pInvoiceID)
+        {
+            return "WHERE InvoiceID=" + pInvoiceID + " AND IsCancelled=" + DatabaseHandler.SQLBoolean(false) + " AND TransactionID IN (SELECT T.TransactionID FROM SdTransactions T " +
+                   "WHERE T.PaymentTypeID IS NOT NULL OR T.ExpenseTypeID IS NOT NULL)";
+        }
+
+        /// <summary>True where the invoice stands (not cancelled) and no payment or expense is allocated to it.</summary>
+        public static bool AllowCancel(int pInvoiceID)
+        {
+            return Utils.CountRows("SdInvoices", "WHERE InvoiceID=" + pInvoiceID + " AND IsCancelled=" + DatabaseHandler.SQLBoolean(false)) > 0 &&
+                   Utils.CountRows("SxInvoiceTransaction", allocationsWhere(pInvoiceID)) == 0;
+        }
+
+        /// <summary>Credits the invoice in full: it is cancelled (dated now, by the user) and its charges are free to invoice again.</summary>
+        public static ResponseStruct CreateCreditNoteOnInvoice(int pInvID, int pActiveUserID)
+        {
+            if (!AllowCancel(pInvID))
+            {
+                return new ResponseStruct() { ID = pInvID, Result = false, CaptionText = "Credit note", MessageText = "Invoice " + pInvID + " cannot be credited: it is cancelled, or payments are allocated to it." };
+            }
+            bool lDone = new SdhInvoice().VoidInvoice(pInvID, "Credit note", pActiveUserID, false) &&
+                         PosDb.Execute("UPDATE SdInvoices SET CancelDate=GETDATE(), Cancel_UserID=" + pActiveUserID + " WHERE InvoiceID=" + pInvID) > 0;
+            return new ResponseStruct() { ID = pInvID, Result = lDone, CaptionText = "Credit note", MessageText = lDone ? "A credit note was made on invoice " + pInvID : "Invoice " + pInvID + " was not credited." };
+        }
+
+        /// <summary>Takes the payments and expenses allocated to the invoice off it; the answer says how many.</summary>
+        public static ResponseStruct RemoveAllocationOnInvoice(int pInvoiceID)
+        {
+            PosDb.Execute("UPDATE SdTransactions SET InvoiceID=NULL WHERE InvoiceID=" + pInvoiceID + " AND TransactionID IN (SELECT TransactionID FROM SxInvoiceTransaction " + allocationsWhere(pInvoiceID) + ")");
+            int lRemoved = PosDb.Execute("DELETE FROM SxInvoiceTransaction " + allocationsWhere(pInvoiceID));
+            return new ResponseStruct() { ID = pInvoiceID, Result = lRemoved > 0, CaptionText = "Allocations", MessageText = lRemoved + " allocation(s) removed from invoice " + pInvoiceID };
         }
     }
 }

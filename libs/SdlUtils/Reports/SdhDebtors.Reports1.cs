@@ -11,6 +11,8 @@ namespace SdlUtils.Structs
     {
         public string Debtor = "";
         public decimal Balance;
+        public int AccountID;
+        public int ReservationID;
     }
 
     /// <summary>A ledger's balances at a day-end: accounts, guests, and the casual sales (neither account nor guest).</summary>
@@ -36,22 +38,28 @@ namespace SdlUtils.Structs
 
 namespace SdlUtils.SdhDebtors
 {
-    /// <summary>The ledgers at a day-end (SdSalesRecon): the transactions the day-ends up to it took in; -2 for all so far.</summary>
+    /// <summary>
+    /// The ledgers at a day-end (SdSalesRecon): the transactions the day-ends up to it took in; -2 for all so far. Where
+    /// pIsDayEnd is false, pReconID is a month-end (SdlMonthEnds) and the month-ends up to it count.
+    /// </summary>
     public static class Ledgers
     {
-        /// <summary>The day-end's date (now for -2) and its transactions, each with its guest's departure.</summary>
-        public static DataTable Transactions(int pReconID, out DateTime pReconDate)
+        /// <summary>The day-end's date (now for -2) and its transactions, each with its guest's arrival and departure.</summary>
+        public static DataTable Transactions(int pReconID, out DateTime pReconDate, bool pIsDayEnd = true)
         {
             pReconDate = DateTime.Now;
             string lWhere = "T.Cancel_TransactionID IS NULL";
             if (pReconID != -2)
             {
-                DataTable lRecon = SdlData.GetTable("SELECT SalesReconDate FROM SdSalesRecon WITH (NOLOCK) WHERE SalesReconID = " + pReconID);
-                pReconDate = lRecon.Rows.Count == 0 ? pReconDate : SdlData.GetDate(lRecon.Rows[0], "SalesReconDate");
-                lWhere += " AND T.SalesReconID IS NOT NULL AND T.SalesReconID <= " + pReconID;
+                string lColumn = pIsDayEnd ? "SalesReconID" : "MonthEndID";
+                DataTable lRecon = SdlData.GetTable(pIsDayEnd ? "SELECT SalesReconDate AS ReconDate FROM SdSalesRecon WITH (NOLOCK) WHERE SalesReconID = " + pReconID
+                                                              : "SELECT MonthEndDate AS ReconDate FROM SdlMonthEnds WITH (NOLOCK) WHERE MonthEndID = " + pReconID);
+                pReconDate = lRecon.Rows.Count == 0 ? pReconDate : SdlData.GetDate(lRecon.Rows[0], "ReconDate");
+                lWhere += " AND T." + lColumn + " IS NOT NULL AND T." + lColumn + " <= " + pReconID;
             }
-            return SdlData.GetTable("SELECT T.AccountID, T.ReservationID, T.Amount, R.DateDepart FROM SdTransactions T WITH (NOLOCK) " +
-                                    "LEFT OUTER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = T.ReservationID WHERE " + lWhere);
+            return SdlData.GetTable("SELECT T.TransactionID, T.AccountID, T.ReservationID, T.Amount, T.DateEffective, T.ProductID, T.LevyID, T.ExpenseTypeID, T.PaymentTypeID, " +
+                                    "R.DateArrival, R.DateDepart FROM SdTransactions T WITH (NOLOCK) " +
+                                    "LEFT OUTER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = T.ReservationID WHERE " + lWhere + " ORDER BY T.DateEffective, T.TransactionID");
         }
 
         /// <summary>The ledger of the rows: per account and per guest (a reservation without an account), named.</summary>
@@ -60,13 +68,19 @@ namespace SdlUtils.SdhDebtors
             AccountingReconStruct lLedger = new AccountingReconStruct() { ReconDate = pReconDate };
             foreach (IGrouping<int, DataRow> lAccount in pAccountRows.GroupBy(R => SdlData.GetInt(R, "AccountID")).OrderBy(G => SdlCache.GetAccountName(G.Key)))
             {
-                lLedger.Accounts.Add(new AccountingReconItem() { Debtor = SdlCache.GetAccountName(lAccount.Key), Balance = lAccount.Sum(R => SdlData.GetDecimal(R, "Amount")) });
+                lLedger.Accounts.Add(new AccountingReconItem() { Debtor = SdlCache.GetAccountName(lAccount.Key), AccountID = lAccount.Key, Balance = lAccount.Sum(R => SdlData.GetDecimal(R, "Amount")) });
             }
             foreach (IGrouping<int, DataRow> lGuest in pGuestRows.GroupBy(R => SdlData.GetInt(R, "ReservationID")).OrderBy(G => G.Key))
             {
-                lLedger.Guests.Add(new AccountingReconItem() { Debtor = SdhReservation.GetGuestName(lGuest.Key) + " (" + lGuest.Key + ")", Balance = lGuest.Sum(R => SdlData.GetDecimal(R, "Amount")) });
+                lLedger.Guests.Add(new AccountingReconItem() { Debtor = SdhReservation.GetGuestName(lGuest.Key) + " (" + lGuest.Key + ")", ReservationID = lGuest.Key, Balance = lGuest.Sum(R => SdlData.GetDecimal(R, "Amount")) });
             }
             return lLedger;
+        }
+
+        /// <summary>True where the row is a payment on a stay that begins after the date (a deposit held).</summary>
+        public static bool Deposit(DataRow pRow, DateTime pDate)
+        {
+            return SdlData.GetInt(pRow, "PaymentTypeID") > 0 && SdlData.GetInt(pRow, "ReservationID") > 0 && SdlData.GetDate(pRow, "DateArrival") > pDate;
         }
 
         /// <summary>True where the row's guest is still to leave on the date (in house or arriving).</summary>
@@ -79,10 +93,10 @@ namespace SdlUtils.SdhDebtors
     /// <summary>The debtors ledger at a day-end: accounts and departed guests, and the casual sales.</summary>
     public static class DebtorsClosingBalance
     {
-        public static AccountingReconStruct GetReportData(int pReconID)
+        public static AccountingReconStruct GetReportData(int pReconID, bool pIsDayEnd = true)
         {
             DateTime lDate;
-            List<DataRow> lRows = Ledgers.Transactions(pReconID, out lDate).Rows.Cast<DataRow>().ToList();
+            List<DataRow> lRows = Ledgers.Transactions(pReconID, out lDate, pIsDayEnd).Rows.Cast<DataRow>().ToList();
             AccountingReconStruct lLedger = Ledgers.Balances(lRows.Where(R => SdlData.GetInt(R, "AccountID") > 0 && !Ledgers.InHouse(R, lDate)),
                 lRows.Where(R => SdlData.GetInt(R, "AccountID") <= 0 && SdlData.GetInt(R, "ReservationID") > 0 && !Ledgers.InHouse(R, lDate)), lDate);
             lLedger.ClosingBalance = lRows.Where(R => SdlData.GetInt(R, "AccountID") <= 0 && SdlData.GetInt(R, "ReservationID") <= 0).Sum(R => SdlData.GetDecimal(R, "Amount"));
@@ -93,10 +107,21 @@ namespace SdlUtils.SdhDebtors
     /// <summary>The guest ledger at a day-end: guests still in house (or to arrive), and the accounts billed on their stays.</summary>
     public static class InHouseClosingBalance
     {
-        public static AccountingReconStruct GetReportData(int pReconID)
+        public static AccountingReconStruct GetReportData(int pReconID, bool pIsDayEnd = true)
         {
             DateTime lDate;
-            List<DataRow> lRows = Ledgers.Transactions(pReconID, out lDate).Rows.Cast<DataRow>().Where(R => Ledgers.InHouse(R, lDate)).ToList();
+            List<DataRow> lRows = Ledgers.Transactions(pReconID, out lDate, pIsDayEnd).Rows.Cast<DataRow>().Where(R => Ledgers.InHouse(R, lDate)).ToList();
+            return Ledgers.Balances(lRows.Where(R => SdlData.GetInt(R, "AccountID") > 0), lRows.Where(R => SdlData.GetInt(R, "AccountID") <= 0), lDate);
+        }
+    }
+
+    /// <summary>The deposit ledger at a day-end: the payments held on stays that begin after it, per guest (or the account that paid).</summary>
+    public static class DepositsClosingBalance
+    {
+        public static AccountingReconStruct GetReportData(int pReconID, bool pIsDayEnd = true)
+        {
+            DateTime lDate;
+            List<DataRow> lRows = Ledgers.Transactions(pReconID, out lDate, pIsDayEnd).Rows.Cast<DataRow>().Where(R => Ledgers.Deposit(R, lDate)).ToList();
             return Ledgers.Balances(lRows.Where(R => SdlData.GetInt(R, "AccountID") > 0), lRows.Where(R => SdlData.GetInt(R, "AccountID") <= 0), lDate);
         }
     }
