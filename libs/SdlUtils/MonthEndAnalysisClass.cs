@@ -64,7 +64,7 @@ namespace SdlUtils
                     lDb.AddParameter("@Balance", DbType.Decimal, lOpening, ParameterDirection.Input);
                 });
                 PosDb.Execute("UPDATE SdTransactions SET MonthEndID = " + pMonthEndID + " WHERE MonthEndID IS NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) +
-                              " AND DateEffective <= '" + lEnd.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'");
+                              " AND DateEffective <= " + DatabaseHandler.SQLDate(lEnd));
                 SdlActivityLog.AddActivity("User performed Month-end #" + pMonthEndID + " for " + lEnd.ToString("MMMM yyyy", CultureInfo.InvariantCulture) +
                                            (pDetailedRadioButton ? " (detailed report: " + pMonthEndFilter + ")" : pAccountSummaryButton ? " (account summary)" : " (full summary)"),
                                            ActivityCategory.Accounts, pMonthEndID, pActiveUserID);

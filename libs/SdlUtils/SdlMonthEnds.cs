@@ -29,19 +29,19 @@ namespace SdlUtils
             {
                 lock (mLock)
                 {
-                    string lSet = "SalesReconDate=" + sqlDate(pReconDate) + ", IncludeAccomm=" + DatabaseHandler.SQLBoolean(pIncludeAccomm) + ", DoClosingStock=" +
+                    string lSet = "SalesReconDate=" + DatabaseHandler.SQLDate(pReconDate) + ", IncludeAccomm=" + DatabaseHandler.SQLBoolean(pIncludeAccomm) + ", DoClosingStock=" +
                                   DatabaseHandler.SQLBoolean(pDoClosingStock) + ", CreatedUserID=" + pCreatedUserID + ", CreatedDate=GETDATE()";
                     if (PosDb.Execute("UPDATE SdSalesRecon SET " + lSet + " WHERE SalesReconID=" + pReconID) == 0)
                     {
                         PosDb.Execute("SET IDENTITY_INSERT SdSalesRecon ON; INSERT INTO SdSalesRecon (SalesReconID, SalesReconDate, IncludeAccomm, DoClosingStock, CreatedUserID, CreatedDate) VALUES (" +
-                                      pReconID + ", " + sqlDate(pReconDate) + ", " + DatabaseHandler.SQLBoolean(pIncludeAccomm) + ", " + DatabaseHandler.SQLBoolean(pDoClosingStock) + ", " +
+                                      pReconID + ", " + DatabaseHandler.SQLDate(pReconDate) + ", " + DatabaseHandler.SQLBoolean(pIncludeAccomm) + ", " + DatabaseHandler.SQLBoolean(pDoClosingStock) + ", " +
                                       pCreatedUserID + ", GETDATE()); SET IDENTITY_INSERT SdSalesRecon OFF");
                     }
                     string lAccommodation = "ProductID IN (SELECT P.ProductID FROM SdlProducts P WITH (NOLOCK) INNER JOIN SdlProductTypes PT WITH (NOLOCK) ON PT.ProductTypeID = P.ProductTypeID " +
                                             "WHERE PT.IsAccommodation = " + DatabaseHandler.SQLBoolean(true) + ")";
                     PosDb.Execute("UPDATE SdTransactions SET SalesReconID=" + pReconID + " WHERE SalesReconID IS NULL AND ((" + lAccommodation +
-                                  " AND DateEffective <= " + sqlDate(pIncludeAccomm ? pReconDate : pReconDate.AddDays(-1).Date) + ") OR ((ProductID IS NULL OR NOT " + lAccommodation + ")" +
-                                  " AND DateEffective <= " + sqlDate(pReconDate) + "))");
+                                  " AND DateEffective <= " + DatabaseHandler.SQLDate(pIncludeAccomm ? pReconDate : pReconDate.AddDays(-1).Date) + ") OR ((ProductID IS NULL OR NOT " + lAccommodation + ")" +
+                                  " AND DateEffective <= " + DatabaseHandler.SQLDate(pReconDate) + "))");
                     PosDb.Execute("UPDATE SdSalesRecon SET DayEndTotal=ISNULL((SELECT SUM(T.Amount) FROM SdTransactions T WHERE T.SalesReconID=" + pReconID + "), 0) WHERE SalesReconID=" + pReconID);
                 }
             }
@@ -63,7 +63,7 @@ namespace SdlUtils
         public static bool UnallocatedPaymentsOrExpensesExist(DateTime pMonthEndDate, out string pAccID)
         {
             DataTable lTable = SdlData.GetTable("SELECT TOP 1 T.AccountID FROM SdTransactions T WITH (NOLOCK) WHERE T.AccountID IS NOT NULL AND T.Cancel_TransactionID IS NULL " +
-                "AND (T.PaymentTypeID IS NOT NULL OR T.ExpenseTypeID IS NOT NULL) AND T.DateEffective <= " + sqlDate(pMonthEndDate) +
+                "AND (T.PaymentTypeID IS NOT NULL OR T.ExpenseTypeID IS NOT NULL) AND T.DateEffective <= " + DatabaseHandler.SQLDate(pMonthEndDate) +
                 " AND NOT EXISTS (SELECT 1 FROM SxInvoiceTransaction X WITH (NOLOCK) WHERE X.TransactionID = T.TransactionID AND X.IsCancelled = " + DatabaseHandler.SQLBoolean(false) + ")" +
                 " ORDER BY T.AccountID");
             pAccID = lTable.Rows.Count == 0 ? "" : SdlData.GetInt(lTable.Rows[0], "AccountID").ToString(CultureInfo.InvariantCulture);
@@ -127,9 +127,5 @@ namespace SdlUtils
 
         #endregion
 
-        static string sqlDate(DateTime pDate)
-        {
-            return "'" + pDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
-        }
     }
 }

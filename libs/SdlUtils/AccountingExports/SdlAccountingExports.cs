@@ -124,8 +124,8 @@ namespace SdlUtils
                 string lSince = pReconID > 0 ? "T.Pastel_ExportID < " + pReconID : "T.Pastel_ExportID IS NOT NULL";
                 lBalances.OpeningBalance = SdlData.GetDecimal(SdlData.GetTable("SELECT SUM(T.Amount) AS Balance FROM SdTransactions T WITH (NOLOCK) WHERE T.ExcludeMonthEnds = " +
                                                                                DatabaseHandler.SQLBoolean(false) + " AND " + lSince).Rows[0], "Balance");
-                return Summary(pReconID > 0 ? "T.Pastel_ExportID = " + pReconID : "T.Pastel_ExportID IS NULL AND T.DateEffective <= " + sqlDate(pBalances.CloseDate) +
-                                                                                 " AND T.DateCreated <= " + sqlDate(pDateExported), lBalances);
+                return Summary(pReconID > 0 ? "T.Pastel_ExportID = " + pReconID : "T.Pastel_ExportID IS NULL AND T.DateEffective <= " + DatabaseHandler.SQLDate(pBalances.CloseDate) +
+                                                                                 " AND T.DateCreated <= " + DatabaseHandler.SQLDate(pDateExported), lBalances);
             }
             catch (Exception ex)
             {
@@ -178,10 +178,6 @@ namespace SdlUtils
             return lData;
         }
 
-        static string sqlDate(DateTime pDate)
-        {
-            return "'" + pDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
-        }
 
         #endregion
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
+using DatabaseHandlers;
 using SBase;
 using SdlUtils.Structs;
 
@@ -135,7 +136,7 @@ namespace SdlUtils
                     int lCashUpID = nextNumber();
                     DataTable lUser = SdlData.GetTable("SELECT FloatControl, FloatAmount FROM SdUsers WITH (NOLOCK) WHERE UserID=" + pUserID);
                     decimal lFloat = lUser.Rows.Count > 0 && SdlData.GetBool(lUser.Rows[0], "FloatControl") ? SdlData.GetDecimal(lUser.Rows[0], "FloatAmount") : 0;
-                    string lNow = sqlDate(DateTime.Now);
+                    string lNow = DatabaseHandler.SQLDate(DateTime.Now);
 
                     PosDb.Execute("UPDATE SdTransactions SET CashUpNumber=" + lCashUpID + ", DateCashedUp=" + lNow + lOpen);
                     PosDb.Execute("INSERT INTO SXCashUps (CashUpNumber, UserID, Total, FloatReceived, DateCashedUp) VALUES (" + lCashUpID + ", " + pUserID + ", " +
@@ -177,13 +178,13 @@ namespace SdlUtils
         public static bool CashupButtonEnabled(int pUserID)
         {
             return AnyOutstandingCashups(pUserID) && pUserID > 0 &&
-                   Utils.CountRows("SdPosTabs", "WHERE UserID=" + pUserID + " AND Closed=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false)) == 0;
+                   Utils.CountRows("SdPosTabs", "WHERE UserID=" + pUserID + " AND Closed=" + DatabaseHandler.SQLBoolean(false)) == 0;
         }
 
         /// <summary>The denominations of cash to count, highest first, none counted yet.</summary>
         public static List<CashOnHandModel> PopulateCashOnHand()
         {
-            return SdlData.GetTable("SELECT DenominationID, Description, Value FROM SdlCashDenominations WITH (NOLOCK) WHERE IsActive=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) +
+            return SdlData.GetTable("SELECT DenominationID, Description, Value FROM SdlCashDenominations WITH (NOLOCK) WHERE IsActive=" + DatabaseHandler.SQLBoolean(true) +
                                     " ORDER BY Value DESC").Rows.Cast<DataRow>()
                           .Select(R => new CashOnHandModel() { DenominationID = SdlData.GetInt(R, "DenominationID"), Description = SdlData.GetString(R, "Description"), Value = SdlData.GetDecimal(R, "Value") })
                           .ToList();
@@ -197,10 +198,6 @@ namespace SdlUtils
             return Math.Max(lLast.Rows[0].ItemArray.Select(V => V.SQLObjectGetId()).Max(), 0) + 1;
         }
 
-        static string sqlDate(DateTime pDate)
-        {
-            return "'" + pDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
-        }
 
         #endregion
 
@@ -249,7 +246,7 @@ namespace SdlUtils
             }
             if (!pIgnore)
             {
-                lSQL += " AND C.DateCashedUp >= " + sqlDate(pFromDate.Date) + " AND C.DateCashedUp < " + sqlDate(pToDate.Date.AddDays(1));
+                lSQL += " AND C.DateCashedUp >= " + DatabaseHandler.SQLDate(pFromDate.Date) + " AND C.DateCashedUp < " + DatabaseHandler.SQLDate(pToDate.Date.AddDays(1));
             }
             List<HistoryCashupModel> lList = new List<HistoryCashupModel>();
             foreach (DataRow lRow in SdlData.GetTable(lSQL + " ORDER BY C.DateCashedUp DESC, C.CashUpNumber DESC").Rows)
@@ -327,7 +324,7 @@ namespace SdlUtils
         {
             lock (mLock)
             {
-                PosDb.Execute("INSERT INTO SxConsCashup (ConsCashUpNumber, CashUpNumber, DateCashedUp) VALUES (" + pConsCashUpID + ", " + pCashUpID + ", " + sqlDate(DateTime.Now) + ")");
+                PosDb.Execute("INSERT INTO SxConsCashup (ConsCashUpNumber, CashUpNumber, DateCashedUp) VALUES (" + pConsCashUpID + ", " + pCashUpID + ", " + DatabaseHandler.SQLDate(DateTime.Now) + ")");
             }
             SdlActivityLog.AddActivity("Cash-up " + pCashUpID + " consolidated in cash-up " + pConsCashUpID, Enums.ActivityCategory.POS, pConsCashUpID, pActiveUserID);
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
+using DatabaseHandlers;
 using SBase;
 using SdlUtils.Structs;
 
@@ -182,7 +183,7 @@ namespace SdlUtils
                           sum("PostedPayments", "T.PaymentTypeID NOT IN (" + kNotPayments + ") AND " + lPosted) +
                           "(SELECT SUM(C.Total) FROM SXCashUps C WITH (NOLOCK) WHERE C.CashUpNumber = T.CashUpNumber) AS CashupTotal, " +
                           "(SELECT SUM(C.FloatReceived) FROM SXCashUps C WITH (NOLOCK) WHERE C.CashUpNumber = T.CashUpNumber) AS FloatReceived " +
-                          "FROM SdTransactions T WITH (NOLOCK) WHERE T.CashUpNumber IS NOT NULL AND T.DateCashedUp >= " + sqlDate(pFrom) + " AND T.DateCashedUp < " + sqlDate(pTo);
+                          "FROM SdTransactions T WITH (NOLOCK) WHERE T.CashUpNumber IS NOT NULL AND T.DateCashedUp >= " + DatabaseHandler.SQLDate(pFrom) + " AND T.DateCashedUp < " + DatabaseHandler.SQLDate(pTo);
             if (pUserID > 0)
             {
                 lSQL += " AND T.UserID = " + pUserID;
@@ -235,10 +236,6 @@ namespace SdlUtils
             return "SUM(CASE WHEN " + pCondition + " THEN T.Amount ELSE 0 END) AS " + pName + ", ";
         }
 
-        private static string sqlDate(DateTime pDate)
-        {
-            return "'" + pDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
-        }
 
         #endregion
     }

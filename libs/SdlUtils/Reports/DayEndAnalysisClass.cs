@@ -165,8 +165,8 @@ namespace SdlUtils
             DateTime lHeldAt = pReportType == AccountingSummaryDepositsReportType.DepositsApplied ? pData.Balances.PrevCloseDate : pData.Balances.CloseDate;
             string lSQL = "SELECT T.ReservationID, T.AccountID, T.PaymentTypeID, T.Amount, T.DateEffective, T.BankDate, T.DateCreated FROM SdTransactions T WITH (NOLOCK) " +
                           "INNER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = T.ReservationID WHERE T.PaymentTypeID IS NOT NULL AND T.Cancel_TransactionID IS NULL " +
-                          "AND T.DateEffective <= " + sqlDate(lHeldAt) + " AND R.DateArrival > " + sqlDate(lHeldAt) +
-                          (pReportType == AccountingSummaryDepositsReportType.DepositsApplied ? " AND R.DateArrival <= " + sqlDate(pData.Balances.CloseDate) : "") +
+                          "AND T.DateEffective <= " + DatabaseHandler.SQLDate(lHeldAt) + " AND R.DateArrival > " + DatabaseHandler.SQLDate(lHeldAt) +
+                          (pReportType == AccountingSummaryDepositsReportType.DepositsApplied ? " AND R.DateArrival <= " + DatabaseHandler.SQLDate(pData.Balances.CloseDate) : "") +
                           " ORDER BY T.ReservationID, T.DateEffective, T.TransactionID";
             List<DataRow> lRows = SdlData.GetTable(lSQL).Rows.Cast<DataRow>().ToList();
             List<AccountingSummaryDepositsModel> lLines = new List<AccountingSummaryDepositsModel>();
@@ -401,10 +401,6 @@ namespace SdlUtils
 
         #endregion
 
-        static string sqlDate(DateTime pDate)
-        {
-            return "'" + pDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
-        }
 
         static string shortDate(DateTime pDate)
         {
