@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using DatabaseHandlers;
 using SBase;
 using SdlUtils.Enums;
 
@@ -21,17 +22,17 @@ namespace SdlUtils
             {
                 if (SdlCache.GetProduct(lAllocation.ProductID) == null || lAllocation.AccountID <= 0 || lAllocation.DateTo.Date <= lAllocation.DateFrom.Date ||
                     SdlData.GetTable("SELECT AllocationID FROM SdAllocations WITH (NOLOCK) WHERE ProductID = " + lAllocation.ProductID + " AND AccountID <> " + lAllocation.AccountID +
-                                     " AND AllocationID <> " + lAllocation.AllocationID + " AND DateFrom < " + sqlDate(lAllocation.DateTo) + " AND DateTo > " + sqlDate(lAllocation.DateFrom)).Rows.Count > 0)
+                                     " AND AllocationID <> " + lAllocation.AllocationID + " AND DateFrom < " + DatabaseHandler.SQLDate(lAllocation.DateTo.Date) + " AND DateTo > " + DatabaseHandler.SQLDate(lAllocation.DateFrom.Date)).Rows.Count > 0)
                 {
                     return false;
                 }
             }
             foreach (Allocation lAllocation in lAllocations)
             {
-                string lValues = lAllocation.ProductID + ", " + lAllocation.AccountID + ", " + sqlDate(lAllocation.DateFrom) + ", " + sqlDate(lAllocation.DateTo) + ", " + Utils.SQLSetIdStr(pActiveUserID);
+                string lValues = lAllocation.ProductID + ", " + lAllocation.AccountID + ", " + DatabaseHandler.SQLDate(lAllocation.DateFrom.Date) + ", " + DatabaseHandler.SQLDate(lAllocation.DateTo.Date) + ", " + Utils.SQLSetIdStr(pActiveUserID);
                 if (lAllocation.AllocationID <= 0 ||
-                    PosDb.Execute("UPDATE SdAllocations SET ProductID = " + lAllocation.ProductID + ", AccountID = " + lAllocation.AccountID + ", DateFrom = " + sqlDate(lAllocation.DateFrom) +
-                                  ", DateTo = " + sqlDate(lAllocation.DateTo) + " WHERE AllocationID = " + lAllocation.AllocationID) == 0)
+                    PosDb.Execute("UPDATE SdAllocations SET ProductID = " + lAllocation.ProductID + ", AccountID = " + lAllocation.AccountID + ", DateFrom = " + DatabaseHandler.SQLDate(lAllocation.DateFrom.Date) +
+                                  ", DateTo = " + DatabaseHandler.SQLDate(lAllocation.DateTo.Date) + " WHERE AllocationID = " + lAllocation.AllocationID) == 0)
                 {
                     lAllocation.AllocationID = PosDb.InsertIdentity("INSERT INTO SdAllocations (ProductID, AccountID, DateFrom, DateTo, UserID) VALUES (" + lValues + ")", D => { });
                 }
@@ -55,11 +56,6 @@ namespace SdlUtils
                 SdlActivityLog.AddActivity("Allocation of room " + SdhProducts.GetProductName(lAllocation.ProductID) + " removed", ActivityCategory.Reservations, lAllocation.AllocationID, pActiveUserID);
             }
             return lRemoved;
-        }
-
-        static string sqlDate(DateTime pDate)
-        {
-            return "'" + pDate.Date.ToString("yyyy-MM-dd") + "'";
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DatabaseHandlers;
 using SBase;
 using SdlUtils.Enums;
 using SdlUtils.Structs;
@@ -48,7 +49,7 @@ namespace SdlUtils
             {
                 return false;
             }
-            PosDb.Execute("UPDATE SdReservations SET DateArrival = " + sqlDate(pFromDate) + ", DateDepart = " + sqlDate(pToDate) + " WHERE ReservationID IN (" + string.Join(",", lBlocks) + ")");
+            PosDb.Execute("UPDATE SdReservations SET DateArrival = " + DatabaseHandler.SQLDate(pFromDate.Date) + ", DateDepart = " + DatabaseHandler.SQLDate(pToDate.Date) + " WHERE ReservationID IN (" + string.Join(",", lBlocks) + ")");
             foreach (int lReservationID in lBlocks)
             {
                 SdlActivityLog.AddActivity("Blocked room moved to " + pFromDate.ToString("dd/MM/yyyy") + " - " + pToDate.ToString("dd/MM/yyyy"), ActivityCategory.Reservations, lReservationID, pActiveUserID);
@@ -83,11 +84,6 @@ namespace SdlUtils
         static bool isFree(int pProductID, DateTime pFrom, DateTime pTo, int pReservationID)
         {
             return pTo.Date > pFrom.Date && SdlCache.ActiveVenue.CountReservationsOnProduct(pFrom, pTo, "", "", pProductID, pReservationID) == 0;
-        }
-
-        static string sqlDate(DateTime pDate)
-        {
-            return "'" + pDate.Date.ToString("yyyy-MM-dd") + "'";
         }
     }
 }

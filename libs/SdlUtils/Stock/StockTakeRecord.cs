@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using DatabaseHandlers;
 using SBase;
 using SdlUtils.Enums;
 
@@ -30,7 +31,7 @@ namespace SdlUtils
             {
                 StockTakeSchedule.SaveStockTakeCount(pScheduleID, pStorageAreaID, lCount.ProductID, lCount.Units, lCount.SmallerUnits, pRecordDate, pActiveUserID);
             }
-            PosDb.Execute("UPDATE SdlStockSchedule SET StockTakenDateTime = '" + pRecordDate.ToString("yyyy-MM-dd HH:mm:ss") + "' WHERE ScheduleID = " + pScheduleID +
+            PosDb.Execute("UPDATE SdlStockSchedule SET StockTakenDateTime = " + DatabaseHandler.SQLDate(pRecordDate) + " WHERE ScheduleID = " + pScheduleID +
                           (pChangeRecordDate ? "" : " AND StockTakenDateTime IS NULL"));
             SdlActivityLog.AddActivity("User recorded stock take #" + pScheduleID + " (" + SdlCache.GetStorageAreaName(pStorageAreaID) + ")", ActivityCategory.StockTakes, pScheduleID, pActiveUserID);
             return true;
