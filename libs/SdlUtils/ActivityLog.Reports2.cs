@@ -5,6 +5,7 @@ using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
+using SdlUtils.Enums;
 using SdlUtils.Structs;
 
 namespace SdlUtils
@@ -53,6 +54,22 @@ namespace SdlUtils
                 Utils.WriteLog(ex, Utils.LogType.Error);
                 throw new Exception("Could not load the activity log", ex);
             }
+        }
+
+        /// <summary>A category of the activity log (ActivityCategory) as the log screen offers it.</summary>
+        public class Categories
+        {
+            public int CategoryID;
+            public string Name = "";
+        }
+
+        /// <summary>The categories that the log screen of an application offers: the point of sale its own (sales, stock, day-end, admin), the others all.</summary>
+        public static List<Categories> LoadCategories(ShAppTypes pCurrentApp)
+        {
+            ActivityCategory[] lPOS = { ActivityCategory.Admin, ActivityCategory.POS, ActivityCategory.Transactions, ActivityCategory.System, ActivityCategory.Stock,
+                                        ActivityCategory.Product, ActivityCategory.StockTakes, ActivityCategory.DAYEND };
+            return Enum.GetValues(typeof(ActivityCategory)).Cast<ActivityCategory>().Distinct().Where(C => pCurrentApp != ShAppTypes.POS || lPOS.Contains(C))
+                       .Select(C => new Categories() { CategoryID = (int)C, Name = C.ToString() }).ToList();
         }
     }
 

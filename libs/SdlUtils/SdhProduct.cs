@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using SdlUtils.Enums;
 
 namespace SdlUtils
@@ -70,6 +71,41 @@ namespace SdlUtils
             public decimal UnitsRecorded;
             public decimal SmallerUnitsRecorded;
             public string Reason = "";
+            public string ProductName = "";
+            public int StorageAreaID;
+            /// <summary>The master units that the take listed as on hand, the variance in master units and what it costs.</summary>
+            public decimal UnitsAvailable;
+            public decimal VarianceUnits;
+            public decimal VarianceCost;
+        }
+
+        /// <summary>
+        /// The products of a stock take (of one storage area where pStorageAreaID is given) with their counts (in master units
+        /// and smaller units), the balances listed, the variances costed at each line's cost, and their reasons; by name.
+        /// </summary>
+        public static List<StockTakeVarianceProduct> GetStockTakeVarianceProducts(int pScheduleID, int pStorageAreaID)
+        {
+            List<StockTakeVarianceProduct> lList = new List<StockTakeVarianceProduct>();
+            foreach (DataRow lRow in SdlData.GetTable("SELECT ProductID, StorageAreaID, BalanceAvailable, UnitsRecorded, CostPrice, Reason FROM SdlStockTake WITH (NOLOCK) WHERE ProductID IS NOT NULL AND ScheduleID = " +
+                                                      pScheduleID + (pStorageAreaID > 0 ? " AND StorageAreaID = " + pStorageAreaID : "")).Rows)
+            {
+                SdhProduct lProduct = SdlCache.GetProduct(SdlData.GetInt(lRow, "ProductID"));
+                StockTakeVarianceProduct lItem = new StockTakeVarianceProduct()
+                {
+                    ProductID = SdlData.GetInt(lRow, "ProductID"),
+                    ProductName = lProduct == null ? "" : lProduct.Name,
+                    StorageAreaID = SdlData.GetInt(lRow, "StorageAreaID"),
+                    Reason = SdlData.GetString(lRow, "Reason"),
+                    UnitsAvailable = GoodsOnHand.GetDbBalanceAsUnits(lProduct, SdlData.GetDecimal(lRow, "BalanceAvailable")),
+                    UnitsRecorded = GoodsOnHand.GetDbBalanceAsUnits(lProduct, SdlData.GetDecimal(lRow, "UnitsRecorded"))
+                };
+                lItem.VarianceUnits = lItem.UnitsRecorded - lItem.UnitsAvailable;
+                lItem.VarianceCost = GetTotalVarianceCost(lItem.VarianceUnits, 0, lProduct, lItem.StorageAreaID, SdlData.GetDecimal(lRow, "CostPrice"));
+                SdhProduct lSmaller = null;
+                SdlCache.doStockProductFractionUnits(lProduct, ref lItem.UnitsRecorded, ref lItem.SmallerUnitsRecorded, ref lSmaller);
+                lList.Add(lItem);
+            }
+            return lList.OrderBy(P => P.ProductName).ToList();
         }
 
         /// <summary>Corrects the counts of products in a storage area, costing each variance; false where the take's stock was updated.</summary>

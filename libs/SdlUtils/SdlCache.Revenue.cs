@@ -22,7 +22,7 @@ namespace SdlUtils
     }
 
     /// <summary>One entry of a lookup list: its ID and name.</summary>
-    public partial class SdlLookupItem
+    public partial class SdlLookupElement
     {
         public int ID;
         public string name = "";
@@ -31,7 +31,7 @@ namespace SdlUtils
     /// <summary>A lookup list (ID and name), read once per cache.</summary>
     public partial class SdlLookupList
     {
-        public List<SdlLookupItem> list = new List<SdlLookupItem>();
+        public List<SdlLookupElement> list = new List<SdlLookupElement>();
     }
 
     public partial class Devices
@@ -52,7 +52,7 @@ namespace SdlUtils
                 return getItem("LuLookupPOSRevenueIDs", () => new SdlLookupList()
                 {
                     list = rows("SELECT POSRevenueID, Name FROM SdlPOSRevenueCentres WITH (NOLOCK) ORDER BY POSRevenueID",
-                        R => new SdlLookupItem() { ID = SdlData.GetInt(R, "POSRevenueID"), name = SdlData.GetString(R, "Name") })
+                        R => new SdlLookupElement() { ID = SdlData.GetInt(R, "POSRevenueID"), name = SdlData.GetString(R, "Name") })
                 });
             }
         }

@@ -21,6 +21,13 @@ namespace SdlUtils
             get { return SdlData.GetString(venueRow(), "ReservationText1"); }
         }
 
+        /// <summary>The captions of the venue's other free reservation texts and of its free contact texts (SdVenue).</summary>
+        public string ReservationText2 { get { return SdlData.GetString(venueRow(), "ReservationText2"); } }
+        public string ReservationText3 { get { return SdlData.GetString(venueRow(), "ReservationText3"); } }
+        public string ReservationText4 { get { return SdlData.GetString(venueRow(), "ReservationText4"); } }
+        public string ContactText1 { get { return SdlData.GetString(venueRow(), "ContactText1"); } }
+        public string ContactText2 { get { return SdlData.GetString(venueRow(), "ContactText2"); } }
+
         /// <summary>The title given to contacts without one (SdVenue.DefaultTitleID).</summary>
         public int DefaultTitleID
         {

@@ -32,7 +32,33 @@ namespace SdlUtils
             public List<StockIssueValidate> NoStock = new List<StockIssueValidate>();
         }
 
+        /// <summary>A product that may be issued: its category, measure, the master units on hand in all storage areas and a master unit's current cost.</summary>
+        public class StockIssueProductDetails
+        {
+            public int ProductID;
+            public string Name = "";
+            public string CategoryName = "";
+            public string Measurement = "";
+            public decimal UnitsOnHand;
+            public decimal CostPrice;
+        }
+
         #endregion
+
+        /// <summary>The products that may be issued: the active stock items that are not recipes and are not marked never issued (SdlProducts.NeverIssued), by name.</summary>
+        public static List<StockIssueProductDetails> GetProductsToIssue()
+        {
+            return SdlData.GetTable("SELECT ProductID FROM SdlProducts WITH (NOLOCK) WHERE IsActive = 1 AND StockItem = 1 AND ISNULL(IsRecipe, 0) = 0 AND ISNULL(NeverIssued, 0) = 0 ORDER BY Name")
+                          .Rows.Cast<DataRow>().Select(R => SdlCache.GetProduct(SdlData.GetInt(R, "ProductID"))).Where(P => P != null).Select(P => new StockIssueProductDetails()
+                          {
+                              ProductID = P.ProductID,
+                              Name = P.Name,
+                              CategoryName = SdlCache.GetProductType(P.ProductTypeID) == null ? "" : SdlCache.GetProductType(P.ProductTypeID).Name,
+                              Measurement = SdlCache.GetProductMeasurementString(P),
+                              UnitsOnHand = GoodsOnHand.GetDbBalanceAsUnits(P, SdhProducts.GetCurrentBalanceInAllStorageAreas(P.ProductID)),
+                              CostPrice = SdhProduct.GetProductCurrentCostPrice(P, 1, -1)
+                          }).ToList();
+        }
 
         /// <summary>Splits the list: a product whose storage area holds the quantity asked (of all the list asks of it there) can be issued.</summary>
         public static StockIssueListData ValidateIssueProductsList(List<StockIssueValidate> pItems)

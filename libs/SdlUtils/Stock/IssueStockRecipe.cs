@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -10,6 +11,40 @@ namespace SdlUtils
     /// </summary>
     public class IssueStockRecipe
     {
+        /// <summary>A recipe that may be issued: its category, its ingredients and what one of it costs now.</summary>
+        public class StockIssueRecipeDetails
+        {
+            public int ProductID;
+            public string Name = "";
+            public string CategoryName = "";
+            public List<string> Ingredients = new List<string>();
+            public decimal CostPrice;
+        }
+
+        /// <summary>The active recipes that have ingredients (SdRecipeProducts), by name.</summary>
+        public static List<StockIssueRecipeDetails> GetRecipesToIssue()
+        {
+            List<StockIssueRecipeDetails> lRecipes = new List<StockIssueRecipeDetails>();
+            foreach (SdhProduct lRecipe in SdlCache.Products.Where(P => P.IsActive && P.IsRecipe).OrderBy(P => P.Name))
+            {
+                StockIssueRecipeDetails lDetails = new StockIssueRecipeDetails() { ProductID = lRecipe.ProductID, Name = lRecipe.Name };
+                SdhProductType lType = SdlCache.GetProductType(lRecipe.ProductTypeID);
+                lDetails.CategoryName = lType == null ? "" : lType.Name;
+                foreach (RecipeProductDetails lIngredient in Recipes.Load(lRecipe.ProductID, DateTime.Today).Products)
+                {
+                    SdhProduct lProduct = SdlCache.GetProduct(lIngredient.ProductId);
+                    decimal lUnits = GoodsOnHand.GetDbBalanceAsUnits(lProduct, lIngredient.Units);
+                    lDetails.Ingredients.Add(lUnits.ToString("0.####") + " x " + (lProduct == null ? "" : lProduct.Name));
+                    lDetails.CostPrice += SdhProduct.GetProductCurrentCostPrice(lProduct, lUnits, -1);
+                }
+                if (lDetails.Ingredients.Count > 0)
+                {
+                    lRecipes.Add(lDetails);
+                }
+            }
+            return lRecipes;
+        }
+
         /// <summary>
         /// Issues the ingredients of the recipes of the list's Stock (ProductID a recipe, Quantity how many) to pUserID;
         /// false where an ingredient lacks stock (nothing is issued then) or nothing was issued.

@@ -115,6 +115,29 @@ namespace SdlUtils
             return true;
         }
 
+        /// <summary>
+        /// Lists the stock of a storage area on a stock take (the take is given the area where one is named): each active
+        /// stock item that the area holds (that any area holds where the take has none) is put on the list with its
+        /// balance now. False where the take is unknown or its stock was updated.
+        /// </summary>
+        public static bool SaveStockList(int pScheduleID, int pActiveUserID, int pStorageAreaID)
+        {
+            StockTakeSchedule lSchedule = Load(pScheduleID);
+            if (lSchedule == null || lSchedule.DateStockUpdated > DateTime.MinValue)
+            {
+                return false;
+            }
+            if (pStorageAreaID > 0 && lSchedule.StorageAreaID != pStorageAreaID)
+            {
+                lSchedule.StorageAreaID = pStorageAreaID;
+                lSchedule.SaveStockSchedule();
+            }
+            List<int> lProductIDs = SdlData.GetTable("SELECT DISTINCT G.ProductID FROM SdlGoodsOnHand G WITH (NOLOCK) INNER JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = G.ProductID " +
+                                                     "WHERE P.IsActive = 1 AND P.StockItem = 1 AND ISNULL(P.IsRecipe, 0) = 0" + (lSchedule.StorageAreaID > 0 ? " AND G.StorageAreaID = " + lSchedule.StorageAreaID : ""))
+                                           .Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ProductID")).ToList();
+            return AddProductsToStockList(pScheduleID, pActiveUserID, lProductIDs);
+        }
+
         /// <summary>Takes products off the stock take's list; false where none was on it.</summary>
         public static bool RemoveProductsFromStockList(int pScheduleID, List<int> pProductIDs)
         {
