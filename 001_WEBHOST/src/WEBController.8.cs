@@ -12,6 +12,7 @@ using SdlUtils.Controls;
 using SdlUtils.DateControls;
 using SdlUtils.Structs;
 using SdlUtils.Enums;
+using SdlBase.LordaliaWCF.Enums;
 using WEBHOST.Attributes;
 
 namespace WEBHOST {

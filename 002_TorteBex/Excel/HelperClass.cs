@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
@@ -28,6 +29,17 @@ namespace TorteBex
         public static DataSet GetDataSetStoredProcedure2(string pProcedure, List<DBParam> pParameters)
         {
             return fill(pProcedure, pParameters, CommandType.StoredProcedure, "");
+        }
+
+        /// <summary>
+        /// The room types that the income comparison reports may be run for (their active room and conference types), by name:
+        /// without the ghost rooms unless pInclGhostRooms, and without the types not let by the night (24 hours) unless pInclHourlyRooms,
+        /// as the reports pick their selected types.
+        /// </summary>
+        public static List<TypeStruct> GetIncomeCompReportRoomTypes(bool pInclGhostRooms, bool pInclHourlyRooms)
+        {
+            return Revenue.IncomeCompProduct.GetAllRoomProductTypes().Where(T => (pInclGhostRooms || !T.IsGhostRoom) && (pInclHourlyRooms || T.Is24Hours))
+                          .OrderBy(T => T.Name).Select(T => new TypeStruct() { TypeID = T.ProductTypeID, Name = T.Name }).ToList();
         }
 
         /// <summary>The first table of a DataSet; an empty table where it has none.</summary>

@@ -13,6 +13,13 @@ namespace SdlUtils
             DataTable lTable = SdlData.GetTable("SELECT Description FROM SdlLevies WITH (NOLOCK) WHERE LevyID = " + pLevyID);
             return lTable.Rows.Count == 0 ? "" : SdlData.GetString(lTable.Rows[0], "Description");
         }
+
+        /// <summary>How the levy's amount is worked out (SdlLevies.AmountType); a percentage for an unknown levy.</summary>
+        public static Enums.LevyAmountTypes GetLevyAmountType(int pLevyID)
+        {
+            DataTable lTable = SdlData.GetTable("SELECT AmountType FROM SdlLevies WITH (NOLOCK) WHERE LevyID = " + pLevyID);
+            return lTable.Rows.Count == 0 ? Enums.LevyAmountTypes.Percentage : (Enums.LevyAmountTypes)SdlData.GetInt(lTable.Rows[0], "AmountType");
+        }
     }
 
     /// <summary>Names and descriptions of payment types (the cache's SdlPaymentTypes).</summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using SdlUtils.Enums;
+using SdlUtils.Controls;
 using SdlUtils.Structs;
 
 namespace SdlUtils
@@ -22,6 +23,47 @@ namespace SdlUtils
         {
             SdhProduct lProduct = SdlCache.GetProduct(pProductID);
             return lProduct == null ? "" : lProduct.Description;
+        }
+
+        /// <summary>The category of the product; -1 for an unknown product.</summary>
+        public static int GetProductTypeID(int pProductID)
+        {
+            return SdlCache.GetProductTypeID(pProductID);
+        }
+
+        /// <summary>The description of the product's category; "" for an unknown product.</summary>
+        public static string GetProductTypeDescription(int pProductID)
+        {
+            return SdhProductTypes.getDescription(SdlCache.GetProductTypeID(pProductID));
+        }
+
+        /// <summary>
+        /// The booking wizard's room types: the active room types that are not ghost rooms, let by the night (24 hours) where
+        /// p24HourRooms, else by the hour, each with its active rooms that no active reservation holds from pStartDate to
+        /// pEndDate; the types with a free room only, by name.
+        /// </summary>
+        public static List<WizardRoomTypeSelect> GetWizardAccommodationProducts(bool p24HourRooms, DateTime pStartDate, DateTime pEndDate)
+        {
+            List<int> lTaken = SdlData.GetTable("SELECT DISTINCT ProductID FROM SdReservations WITH (NOLOCK) WHERE IsActive = 1 AND ProductID IS NOT NULL AND ISNULL(ReservationStatusID, 0) NOT IN (" +
+                                                (int)ResStatus.CheckedOut + ", " + (int)ResStatus.Cancelled + ") AND DateArrival < '" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
+                                                "' AND DateDepart > '" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "'").Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ProductID")).ToList();
+            List<WizardRoomTypeSelect> lTypes = new List<WizardRoomTypeSelect>();
+            foreach (SdhProductType lType in SdlCache.ProductTypes.Where(T => T.IsActive && T.IsAccommodation && !T.IsGhostRoom && T.Is24Hours == p24HourRooms).OrderBy(T => T.Name))
+            {
+                List<int> lFree = SdlCache.Products.Where(P => P.ProductTypeID == lType.ProductTypeID && P.IsActive && !lTaken.Contains(P.ProductID)).OrderBy(P => P.Name).Select(P => P.ProductID).ToList();
+                if (lFree.Count > 0)
+                {
+                    lTypes.Add(new WizardRoomTypeSelect() { ProductTypeID = lType.ProductTypeID, Name = lType.Name, MaxPax = lType.MaxPax, FreeProductIDs = lFree });
+                }
+            }
+            return lTypes;
+        }
+
+        /// <summary>True where the venue has an active room that is not hidden of an active room type let by the hour (not 24 hours).</summary>
+        public static bool HasVisibleNon24HourRooms()
+        {
+            return SdlCache.ProductTypes.Where(T => T.IsActive && T.IsAccommodation && !T.Is24Hours)
+                                        .Any(T => SdlCache.Products.Any(P => P.ProductTypeID == T.ProductTypeID && P.IsActive && !P.IsHidden));
         }
 
         /// <summary>What kind of product type (room, extra, conference, inventoried, …) a product type is.</summary>

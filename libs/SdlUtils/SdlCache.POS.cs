@@ -27,6 +27,12 @@ namespace SdlUtils
             get { return getItem("Accounts", SdlAccount.LoadAll); }
         }
 
+        /// <summary>The kinds of account (SdlAccountTypes), by name.</summary>
+        public static List<SdlAccountType> LuAccountTypes
+        {
+            get { return getItem("LuAccountTypes", SdlAccountType.LoadAll); }
+        }
+
         public static List<SdlExpenseType> ExpenseTypes
         {
             get { return getItem("ExpenseTypes", SdlExpenseTypes.LoadAll); }

@@ -142,6 +142,14 @@ namespace SdlUtils
             return lArea == null ? "" : lArea.Name;
         }
 
+        /// <summary>True where the storage area holds no stock (SdlGoodsOnHand) and no terminal draws its stock from it (SxPosTerminalCategories).</summary>
+        public static bool MayDeactivateStorageArea(int pStorageAreaID)
+        {
+            DataTable lTable = SdlData.GetTable("SELECT (SELECT SUM(BalanceAvail) FROM SdlGoodsOnHand WITH (NOLOCK) WHERE StorageAreaID = " + pStorageAreaID + ") AS Stock, " +
+                                                "(SELECT COUNT(*) FROM SxPosTerminalCategories WITH (NOLOCK) WHERE StorageAreaID = " + pStorageAreaID + ") AS Terminals");
+            return SdlData.GetDecimal(lTable.Rows[0], "Stock") == 0 && SdlData.GetInt(lTable.Rows[0], "Terminals") == 0;
+        }
+
         #endregion
 
         #region Accounts and shared tables

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using SBase;
+using SdlBase.LordaliaWCF.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -45,6 +47,21 @@ namespace SdlUtils
         {
             get { return getItem("ActiveVenue", SdlVenueInfo.LoadActiveVenue); }
             set { setItem("ActiveVenue", value); }
+        }
+
+        /// <summary>What a terminal of the application is told about the server and the venue.</summary>
+        public static ActiveTerminalInfo GetTerminalInfo(ShAppTypes pTerminal)
+        {
+            return new ActiveTerminalInfo()
+            {
+                AppType = pTerminal,
+                VenueID = ActiveVenue.VenueID,
+                VenueName = ActiveVenue.Name,
+                ServerName = Environment.MachineName,
+                ServerDateTime = DateTime.Now,
+                CurrencySymbol = ActiveVenue.CurrencySymbol,
+                DefaultRateNameID = pTerminal == ShAppTypes.POS ? ActiveVenue.DefaultRateNameID : ActiveVenue.DefaultReservationRateNameID
+            };
         }
 
         /// <summary>The cached item under pKey, loaded by pLoader when it is not held.</summary>

@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
+using System.Linq;
+using SBase;
+using SdlUtils.Structs;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 
@@ -29,5 +34,98 @@ namespace SdlUtils
             }
             return lVenue;
         }
+
+        #region Front desk
+
+        /// <summary>The basic settings of a venue that the screens read at start (its SdVenue row).</summary>
+        public struct ActiveVenueInfoStruct
+        {
+            public int mVenueID;
+            public string mName;
+            public string mCurrencySymbol;
+            public string mVATRegNo;
+            public string mTelBusiness;
+            public string mEmailManager;
+            public string mWebSite;
+            public int mDefaultRateNameID;
+            public int mDefaultReservationRateNameID;
+            public string mSharedDatabase;
+            public bool mCRSActive;
+        }
+
+        /// <summary>A field of the guest's details that the check-in app (or the e-guest form) asks for (SdCheckInAppFields).</summary>
+        public class CheckInAppFieldsData
+        {
+            public string FieldName = "";
+            public string Caption = "";
+            public bool IsVisible;
+            public bool IsRequired;
+            public int DisplayOrder;
+        }
+
+        /// <summary>The venue's settings as its SdVenue row holds them now; a venue ID of 0 where there is no such venue.</summary>
+        public static ActiveVenueInfoStruct GetActiveVenueInfoFromDB(int pVenueID)
+        {
+            DataRow lRow = SdlData.GetTable("SELECT * FROM SdVenue WITH (NOLOCK) WHERE VenueID = " + pVenueID).Rows.Cast<DataRow>().FirstOrDefault();
+            if (lRow == null)
+            {
+                return new ActiveVenueInfoStruct() { mName = "" };
+            }
+            return new ActiveVenueInfoStruct()
+            {
+                mVenueID = SdlData.GetInt(lRow, "VenueID"),
+                mName = SdlData.GetString(lRow, "Name"),
+                mCurrencySymbol = SdlData.GetString(lRow, "CurrencySymbol"),
+                mVATRegNo = SdlData.GetString(lRow, "VATRegNo"),
+                mTelBusiness = SdlData.GetString(lRow, "TelBusiness"),
+                mEmailManager = SdlData.GetString(lRow, "EmailManager"),
+                mWebSite = SdlData.GetString(lRow, "WebSite"),
+                mDefaultRateNameID = SdlData.GetInt(lRow, "DefaultRateNameID"),
+                mDefaultReservationRateNameID = SdlData.GetInt(lRow, "DefaultReservationRateNameID"),
+                mSharedDatabase = SdlData.GetString(lRow, "SharedDatabase"),
+                mCRSActive = SdlData.GetBool(lRow, "CRSActive")
+            };
+        }
+
+        /// <summary>The venue's deposit terms (an empty set where there is no such venue).</summary>
+        public static VenueDepositDetails GetVenueDepositDetails(int pVenueID)
+        {
+            DataRow lRow = SdlData.GetTable("SELECT * FROM SdVenue WITH (NOLOCK) WHERE VenueID = " + pVenueID).Rows.Cast<DataRow>().FirstOrDefault();
+            if (lRow == null)
+            {
+                return new VenueDepositDetails();
+            }
+            return new VenueDepositDetails()
+            {
+                SecurityDeposit = SdlData.GetBool(lRow, "SecurityDeposit"),
+                SecurityDepositAmount = SdlData.GetDecimal(lRow, "SecurityDepositAmount"),
+                PayBeforeStay = SdlData.GetBool(lRow, "PayBeforeStay"),
+                CancellationPolicy = SdlData.GetString(lRow, "WebCancellationPolicy"),
+                CurrencySymbol = SdlData.GetString(lRow, "CurrencySymbol")
+            };
+        }
+
+        /// <summary>The fields that the check-in app (pIsEGuest: the e-guest form) shows, in their order.</summary>
+        public static List<CheckInAppFieldsData> GetCheckInAppFieldsData(bool pIsEGuest)
+        {
+            return SdlData.GetTable("SELECT FieldName, Caption, IsVisible, IsRequired, DisplayOrder FROM SdCheckInAppFields WITH (NOLOCK) WHERE IsEGuest = " +
+                                    DatabaseHandler.SQLBoolean(pIsEGuest) + " ORDER BY DisplayOrder, FieldName").Rows.Cast<DataRow>()
+                          .Select(R => new CheckInAppFieldsData()
+                          {
+                              FieldName = SdlData.GetString(R, "FieldName"),
+                              Caption = SdlData.GetString(R, "Caption"),
+                              IsVisible = SdlData.GetBool(R, "IsVisible"),
+                              IsRequired = SdlData.GetBool(R, "IsRequired"),
+                              DisplayOrder = SdlData.GetInt(R, "DisplayOrder")
+                          }).ToList();
+        }
+
+        /// <summary>The active reservations of a status on a product, other than pIgnoreResID.</summary>
+        public int CountReservationStatusOnProduct(int pProductID, int pResStatusID, int pIgnoreResID)
+        {
+            return Utils.CountRows("SdReservations", "WHERE IsActive = 1 AND ProductID = " + pProductID + " AND ReservationStatusID = " + pResStatusID + " AND ReservationID <> " + pIgnoreResID);
+        }
+
+        #endregion
     }
 }

@@ -146,5 +146,29 @@ namespace SdlUtils
         }
 
         #endregion
+
+        #region Day-end picker
+
+        /// <summary>The days that cash-up management may be opened on: those with cash-ups.</summary>
+        public class DayEndPicker
+        {
+            /// <summary>A day with cash-ups: how many, and what they counted (SxCashUps.Total) together.</summary>
+            public class DayEndInfo
+            {
+                public DateTime DayEndDate;
+                public int CashUps;
+                public decimal CashUpTotal;
+            }
+
+            /// <summary>Each day that has cash-ups (SxCashUps.DateCashedUp), the latest first.</summary>
+            public static List<DayEndInfo> GetDayEndList()
+            {
+                return SdlData.GetTable("SELECT DateCashedUp, Total FROM SxCashUps WITH (NOLOCK) WHERE DateCashedUp IS NOT NULL").Rows.Cast<DataRow>()
+                              .GroupBy(R => SdlData.GetDate(R, "DateCashedUp").Date).OrderByDescending(G => G.Key)
+                              .Select(G => new DayEndInfo() { DayEndDate = G.Key, CashUps = G.Count(), CashUpTotal = G.Sum(R => SdlData.GetDecimal(R, "Total")) }).ToList();
+            }
+        }
+
+        #endregion
     }
 }

@@ -101,6 +101,20 @@ namespace SdlUtils
             Rights = lUser.Rights;
             return true;
         }
+
+        /// <summary>The last ten folios (reservations) that the user opened (SdRecentFolios), the latest first, each once.</summary>
+        public static List<DbClasses.RecentFolioInfo> LoadRecentFolios(int pUserID)
+        {
+            return PosDb.Rows("SELECT TOP 10 F.ReservationID, MAX(F.DateOpened), MAX(ISNULL(C.Firstname, '') + ' ' + ISNULL(C.Lastname, '')), MAX(P.Name), MAX(R.DateArrival), MAX(R.DateDepart) " +
+                              "FROM SdRecentFolios F WITH (NOLOCK) INNER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = F.ReservationID " +
+                              "LEFT JOIN " + SdlCache.GetSharedTableName("SdContacts") + " C WITH (NOLOCK) ON C.ContactID = R.ContactID LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = R.ProductID " +
+                              "WHERE F.UserID = " + pUserID + " GROUP BY F.ReservationID ORDER BY MAX(F.DateOpened) DESC",
+                (D, R) => new DbClasses.RecentFolioInfo()
+                {
+                    ReservationID = D.SQLGetId(R, 0), DateOpened = D.SQLGetDateTime(R, 1), GuestName = D.SQLGetString(R, 2).Trim(), RoomName = D.SQLGetString(R, 3),
+                    DateArrival = D.SQLGetDateTime(R, 4), DateDepart = D.SQLGetDateTime(R, 5)
+                });
+        }
     }
 
     public partial class SdlUsers
@@ -166,6 +180,42 @@ namespace SdlUtils
             DebtorAgeing lAgeing = SdhDebtor.GetDebtorAgeingDebtors().FirstOrDefault(A => A.accountID == pAccountID);
             return lAgeing.balance + pTotal > lLimit.Value;
         }
+
+        /// <summary>The active companies and agents (the accounts that book or pay for a reservation) whose name holds pAccountName.</summary>
+        public static List<AccountsStruct> LoadBookedByPayByAccounts(string pAccountName)
+        {
+            return SdlCache.Accounts.Where(A => A.mIsActive && (A.mAccountTypeID == (int)AccountTypeConsts.Company || A.mAccountTypeID == (int)AccountTypeConsts.Agent)
+                                               && (String.IsNullOrEmpty(pAccountName) || (A.mName ?? "").IndexOf(pAccountName, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+        }
+
+        /// <summary>The contacts of the account (SdContacts.AccountID), by name.</summary>
+        public static List<SdlContact> GetContacts(int pAccountID)
+        {
+            return PosDb.Rows("SELECT ContactID FROM " + SdlCache.GetSharedTableName("SdContacts") + " WITH (NOLOCK) WHERE AccountID = " + pAccountID + " ORDER BY Lastname, Firstname",
+                              (D, R) => new SdlContact(D.SQLGetId(R, 0)));
+        }
+
+        /// <summary>The account's contacts as the account screen lists them.</summary>
+        public static List<AccountContactDetails> GetContactDetails(int pAccountID)
+        {
+            return GetContacts(pAccountID).Select(C => new AccountContactDetails()
+            {
+                AccountID = pAccountID, ContactID = C.ContactID, Name = (C.Firstname + " " + C.Lastname).Trim(), EmailAddress = C.EmailAddress,
+                TelNumberWork = C.TelNumberWork, TelNumberCell = C.TelNumberCell, IsActive = C.IsActive
+            }).ToList();
+        }
+
+        /// <summary>One contact of the account; null where the contact is not the account's.</summary>
+        public static AccountContactDetails GetContactDetails(int pAccountID, int pContactID)
+        {
+            return GetContactDetails(pAccountID).FirstOrDefault(C => C.ContactID == pContactID);
+        }
+
+        /// <summary>True where goods have been received from the supplier (SdlGoodsReceivedHeader.SupplierID).</summary>
+        public static bool SupplierHasGRVRecorded(int pAccountID)
+        {
+            return Utils.CountRows("SdlGoodsReceivedHeader", "WHERE SupplierID = " + pAccountID) > 0;
+        }
     }
 
     /// <summary>A contact (SdContacts).</summary>
@@ -174,6 +224,7 @@ namespace SdlUtils
         public int ContactID;
         public string Firstname = "";
         public string Lastname = "";
+        public bool IsActive;
 
         public static SdlContact getContact(int pContactID)
         {
@@ -190,6 +241,13 @@ namespace SdlUtils
         {
             return PosDb.Rows("SELECT AccountID, SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE AccountID IS NOT NULL AND Cancel_TransactionID IS NULL GROUP BY AccountID",
                 (D, R) => new DebtorAgeing() { accountID = D.SQLGetId(R, 0), balance = D.SQLGetDecimal(R, 1) });
+        }
+
+        /// <summary>What of the reservation is allocated to the account (billed to it): the sum of the reservation's lines on the account that stand.</summary>
+        public static decimal GetDebtorAlloctions(int pAccountID, int pResID)
+        {
+            return PosDb.Rows("SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE Cancel_TransactionID IS NULL AND AccountID = " + pAccountID + " AND ReservationID = " + pResID,
+                              (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
         }
     }
 

@@ -19,6 +19,16 @@ namespace SdlUtils
         public bool IsActive;
         public bool IsPackage;
         public bool ShowInPOS;
+
+        /// <summary>The categories that the rate has prices for (SdRateValues: a category's own prices, or its products').</summary>
+        public List<int> ProductTypeIDs
+        {
+            get
+            {
+                return PosDb.Rows("SELECT DISTINCT ISNULL(V.ProductTypeID, P.ProductTypeID) FROM SdRateValues V WITH (NOLOCK) LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = V.ProductID " +
+                                  "WHERE V.RateNameID = " + RateNameID + " AND ISNULL(V.ProductTypeID, P.ProductTypeID) IS NOT NULL", (D, R) => D.SQLGetId(R, 0));
+            }
+        }
     }
 
     public partial class SdhRateNames
@@ -42,6 +52,55 @@ namespace SdlUtils
                                                 && (pAppType != SdlBase.LordaliaWCF.Enums.ShAppTypes.POS || N.ShowInPOS)
                                                 && ((pProductID <= 0 && pProductTypeID <= 0) || lPriced.Contains(N.RateNameID)))
                                      .Select(N => N.RateNameID).ToList();
+        }
+
+        public static bool IsPackage(int pRateNameID)
+        {
+            return SdlCache.GetRateIsPackage(pRateNameID);
+        }
+
+        /// <summary>The active rooms that the rate has prices for (their own, or their category's) on a day from pStartDate to pEndDate.</summary>
+        public static List<int> GetAccommodationProducts(int pRateNameID, DateTime pStartDate, DateTime pEndDate)
+        {
+            List<int> lPriced = PosDb.Rows("SELECT DISTINCT P.ProductID FROM SdRateValues V WITH (NOLOCK) INNER JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = V.ProductID OR (V.ProductID IS NULL AND P.ProductTypeID = V.ProductTypeID) " +
+                                           "WHERE V.RateNameID = " + pRateNameID + " AND V.RateDate >= '" + pStartDate.ToString("yyyy-MM-dd") + "' AND V.RateDate < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "'",
+                                           (D, R) => D.SQLGetId(R, 0));
+            return SdlCache.Products.Where(P => P.IsActive && lPriced.Contains(P.ProductID) && SdlCache.IsTypeAccommodation(P.ProductTypeID)).OrderBy(P => P.Name).Select(P => P.ProductID).ToList();
+        }
+
+        /// <summary>The rate names that may be charged for the product (any time).</summary>
+        public static List<PosRateNames> GetRateNames(int pProductID, int pAccountID, RateConsts pRateType, bool pAccomOnly, bool pForConference, SdlBase.LordaliaWCF.Enums.ShAppTypes pCurrentApp)
+        {
+            return GetRateNames(pProductID, pAccountID, pRateType, pAccomOnly, pForConference, pCurrentApp, DateTime.MinValue, DateTime.MinValue);
+        }
+
+        /// <summary>
+        /// The active rate names of the kind (rates or packages) that have prices for the product or its category (for any product
+        /// where pProductID is 0 or less; for rooms where pAccomOnly), on a day of pStartDate to pEndDate where these are given;
+        /// not the rates of a device (a POS terminal's own rate), the conference-only rates only for a conference, and for the
+        /// point of sale only those it shows. pAccountID is the account charged, which does not narrow the rates.
+        /// </summary>
+        public static List<PosRateNames> GetRateNames(int pProductID, int pAccountID, RateConsts pRateType, bool pAccomOnly, bool pForConference, SdlBase.LordaliaWCF.Enums.ShAppTypes pCurrentApp,
+                                                      DateTime pStartDate, DateTime pEndDate)
+        {
+            string lWhere = "WHERE 1 = 1";
+            if (pProductID > 0)
+            {
+                lWhere += " AND (V.ProductID = " + pProductID + " OR (V.ProductID IS NULL AND V.ProductTypeID = " + SdlCache.GetProductTypeID(pProductID) + "))";
+            }
+            if (pAccomOnly)
+            {
+                lWhere += " AND ISNULL(V.ProductTypeID, P.ProductTypeID) IN (SELECT ProductTypeID FROM SdlProductTypes WHERE IsAccommodation = " + DatabaseHandler.SQLBoolean(true) + ")";
+            }
+            if (pStartDate > DateTime.MinValue)
+            {
+                lWhere += " AND V.RateDate >= '" + pStartDate.ToString("yyyy-MM-dd") + "' AND V.RateDate < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "'";
+            }
+            List<int> lPriced = PosDb.Rows("SELECT DISTINCT V.RateNameID FROM SdRateValues V WITH (NOLOCK) LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = V.ProductID " + lWhere, (D, R) => D.SQLGetId(R, 0));
+            List<int> lDeviceRates = SdlCache.Terminals.Select(T => T.RateNameID).ToList();
+            return SdlCache.RateNames.Where(N => N.IsActive && N.IsPackage == (pRateType == RateConsts.Package) && lPriced.Contains(N.RateNameID) && !lDeviceRates.Contains(N.RateNameID)
+                                                && (pForConference || !N.ConfOnlyRate) && (pCurrentApp != SdlBase.LordaliaWCF.Enums.ShAppTypes.POS || N.ShowInPOS))
+                                     .Select(N => new PosRateNames() { RateNameID = N.RateNameID, Name = N.Name, Description = N.Description, IsPackage = N.IsPackage }).ToList();
         }
 
         public static bool IsPackageFromDB(int pRateNameID)
@@ -106,6 +165,25 @@ namespace SdlUtils
                 return 0;
             }
             return lVals.mRateType == (int)RateTypeConsts.PER_PERSON ? lVals.mAdultpp[pDate.Day - 1] : lVals.mUnit[pDate.Day - 1];
+        }
+
+        /// <summary>The rate name's prices from pStartDate to pEndDate of the category's products (or of the category itself), a product and day a line.</summary>
+        public static List<DateControls.RateDisplayDetails> GetRateDisplayDetails(int pRateNameID, int pProductTypeID, DateTime pStartDate, DateTime pEndDate)
+        {
+            return PosDb.Rows("SELECT V.RateDate, V.ProductID, P.Name, V.RateType, V.Unit, V.Adultpp, V.Child1pp, V.Child2pp, V.Child3pp FROM SdRateValues V WITH (NOLOCK) LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = V.ProductID " +
+                              "WHERE V.RateNameID = " + pRateNameID + " AND ISNULL(V.ProductTypeID, P.ProductTypeID) = " + pProductTypeID + " AND V.RateDate >= '" + pStartDate.ToString("yyyy-MM-dd") +
+                              "' AND V.RateDate < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "' ORDER BY P.Name, V.RateDate",
+                (D, R) => new DateControls.RateDisplayDetails()
+                {
+                    RateDate = D.SQLGetDateTime(R, 0), ProductID = D.SQLGetId(R, 1), ProductName = D.SQLGetString(R, 2), RateType = D.SQLGetId(R, 3), Unit = D.SQLGetDecimal(R, 4),
+                    Adultpp = D.SQLGetDecimal(R, 5), Child1pp = D.SQLGetDecimal(R, 6), Child2pp = D.SQLGetDecimal(R, 7), Child3pp = D.SQLGetDecimal(R, 8)
+                });
+        }
+
+        /// <summary>True where the rate has prices for the product (its own, or its category's).</summary>
+        public static bool IsRateLinkedToProduct(int pProductID, int pRateNameID)
+        {
+            return Utils.CountRows("SdRateValues", "WHERE RateNameID = " + pRateNameID + " AND (ProductID = " + pProductID + " OR (ProductID IS NULL AND ProductTypeID = " + SdlCache.GetProductTypeID(pProductID) + "))") > 0;
         }
 
         /// <summary>How the product is charged under a rate name on a date (per unit where it has no price).</summary>

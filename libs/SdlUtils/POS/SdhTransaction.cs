@@ -9,6 +9,7 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
 using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -529,6 +530,149 @@ namespace SdlUtils
                 lDb.CreateCommand(pSQL, null);
                 return lDb.ExecuteNonQuery();
             }
+        }
+
+        #endregion
+
+        #region Folio
+
+        /// <summary>A line of a folio as the screens lay it out: one transaction, or several packed or summed into one.</summary>
+        public struct sTransDispInfo
+        {
+            public List<int> mTransactionIDs;
+            public DateTime mDate;
+            public string mDescription;
+            public int mProductID;
+            public int mProductTypeID;
+            public decimal mQuantity;
+            public decimal mUnitPrice;
+            public decimal mAmount;
+            public decimal mTax;
+            public int mContactID;
+            public int mAccountID;
+            public TransactionTypes mTransactionType;
+        }
+
+        /// <summary>The reservation's lines in the layout of the view (its statement).</summary>
+        public static List<sTransDispInfo> GetPackedTransactions(SdhReservation pReservation, TransactionViewConsts pView)
+        {
+            return new SdhTransactionLayout(pView, pReservation.ReservationID, -1, HTMLDocType.Statement, true).Transactions;
+        }
+
+        /// <summary>The lines that stand (not cancelled) of a reservation, or with pIsGroup of the group whose master pReservationID is and of its members.</summary>
+        public static List<SdhTransaction> GetResGroupTrans(int pReservationID, bool pIsGroup)
+        {
+            string lReservations = pIsGroup ? "SELECT ReservationID FROM SdReservations WHERE ReservationID = " + pReservationID + " OR Group_ReservationID = " + pReservationID
+                                            : pReservationID.ToString();
+            return new SdhTransaction().LoadTransactions(" WHERE Cancel_TransactionID IS NULL AND ReservationID IN (" + lReservations + ") ORDER BY DateEffective, TransactionID");
+        }
+
+        /// <summary>The totals of the reservation's lines that stand.</summary>
+        public static ReservationBalances CalcReservationBalances(int pReservationID)
+        {
+            List<SdhTransaction> lLines = GetResGroupTrans(pReservationID, false);
+            ReservationBalances lBalances = new ReservationBalances()
+            {
+                TotalBeforeDeductions = lLines.Where(T => T.TransactionType == TransactionTypes.Sale).Sum(T => T.Amount),
+                Deductions = lLines.Where(T => T.TransactionType == TransactionTypes.Expense).Sum(T => T.Amount),
+                Payments = lLines.Where(T => T.TransactionType == TransactionTypes.EPayment || T.TransactionType == TransactionTypes.Payout).Sum(T => T.Amount)
+            };
+            lBalances.TotalBalanceDue = lBalances.TotalBeforeDeductions + lBalances.Deductions;
+            lBalances.OutstandingBalance = lBalances.TotalBalanceDue + lBalances.Payments;
+            return lBalances;
+        }
+
+        /// <summary>True where the reservation has an accommodation charge that stands.</summary>
+        public static bool AccomChargeExist(int pReservationID)
+        {
+            return Utils.CountRows("SdTransactions", accomChargeWhere("ReservationID", pReservationID)) > 0;
+        }
+
+        /// <summary>
+        /// True where the reservation has an accommodation charge that stands for the night pEffectiveDate; with pUseOriginal
+        /// one charged to another folio (its master's) for this reservation (OriginalReservationID).
+        /// </summary>
+        public static bool AccomChargeExist(int pReservationID, DateTime pEffectiveDate, bool pUseOriginal)
+        {
+            return AccomChargeExist(pReservationID, pEffectiveDate, pUseOriginal, 0);
+        }
+
+        /// <summary>As AccomChargeExist for a night, leaving out the charges of the contact pContactID where it is above 0.</summary>
+        public static bool AccomChargeExist(int pReservationID, DateTime pEffectiveDate, bool pUseOriginal, int pContactID)
+        {
+            return Utils.CountRows("SdTransactions", accomChargeWhere(pUseOriginal ? "OriginalReservationID" : "ReservationID", pReservationID) + onDate(pEffectiveDate) +
+                                                     (pContactID > 0 ? " AND (ContactID IS NULL OR ContactID <> " + pContactID + ")" : "")) > 0;
+        }
+
+        /// <summary>True where a line of the product for the date stands on the reservation (on the quote where pIsQuote), other than pIgnoreTransactionID.</summary>
+        public static bool TranExist(int pProductID, int pQuoteResID, DateTime pEffectiveDate, bool pIsQuote, int pIgnoreTransactionID)
+        {
+            return Utils.CountRows("SdTransactions", "WHERE Cancel_TransactionID IS NULL AND ProductID = " + pProductID + " AND " + (pIsQuote ? "QuoteID = " : "ReservationID = ") + pQuoteResID +
+                                                     onDate(pEffectiveDate) + " AND TransactionID <> " + pIgnoreTransactionID) > 0;
+        }
+
+        /// <summary>True where a line of the reservation (or with pInclGroup of its group) has been exported to the accounting package.</summary>
+        public static bool ReservationHasExportedTransactions(int pReservationID, bool pInclGroup)
+        {
+            string lReservations = pInclGroup ? "SELECT ReservationID FROM SdReservations WHERE ReservationID = " + pReservationID + " OR Group_ReservationID = " + pReservationID : pReservationID.ToString();
+            return Utils.CountRows("SdTransactions", "WHERE Pastel_ExportID > 0 AND ReservationID IN (" + lReservations + ")") > 0;
+        }
+
+        /// <summary>
+        /// The debtor's lines that stand with a date in the range, each with the account's balance after it (its balance
+        /// before the range brought forward).
+        /// </summary>
+        public static List<HistoryTransaction> GetDebtorTransactionHistory(int pDebtorID, DateTime pStartDate, DateTime pEndDate)
+        {
+            string lWhere = " WHERE Cancel_TransactionID IS NULL AND AccountID = " + pDebtorID;
+            decimal lBalance = PosDb.Rows("SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK)" + lWhere + " AND DateEffective < " + sqlDate(pStartDate.Date), (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
+            List<HistoryTransaction> lHistory = new List<HistoryTransaction>();
+            foreach (SdhTransaction lTran in new SdhTransaction().LoadTransactions(lWhere + " AND DateEffective >= " + sqlDate(pStartDate.Date) + " AND DateEffective < " +
+                                                                                   sqlDate(pEndDate.Date.AddDays(1)) + " ORDER BY DateEffective, TransactionID"))
+            {
+                lBalance += lTran.Amount;
+                lHistory.Add(new HistoryTransaction()
+                {
+                    TransactionID = lTran.TransactionID, DateEffective = lTran.DateEffective, Description = lTran.describe(), ReservationID = lTran.ReservationID,
+                    InvoiceID = lTran.InvoiceID, Debit = lTran.Amount > 0 ? lTran.Amount : 0, Credit = lTran.Amount < 0 ? -lTran.Amount : 0, Balance = lBalance
+                });
+            }
+            return lHistory;
+        }
+
+        /// <summary>What the line is: its comment, else its product, payment or expense type.</summary>
+        internal string describe()
+        {
+            if (!String.IsNullOrEmpty(Comments))
+            {
+                return Comments;
+            }
+            switch (TransactionType)
+            {
+                case TransactionTypes.EPayment:
+                case TransactionTypes.Payout:
+                    return SdlCache.GetPaymentTypeDescription(PaymentTypeID);
+                case TransactionTypes.Expense:
+                    return SdlCache.GetExpenseTypeDescription(ExpenseTypeID);
+                default:
+                    return LevyID > 0 ? SdlCache.GetLevyName(LevyID) : SdhProducts.GetProductName(ProductID);
+            }
+        }
+
+        static string accomChargeWhere(string pReservationColumn, int pReservationID)
+        {
+            return "WHERE Cancel_TransactionID IS NULL AND PaymentTypeID IS NULL AND ExpenseTypeID IS NULL AND " + pReservationColumn + " = " + pReservationID +
+                   " AND ProductID IN (SELECT P.ProductID FROM SdlProducts P INNER JOIN SdlProductTypes PT ON PT.ProductTypeID = P.ProductTypeID WHERE PT.IsAccommodation = " + DatabaseHandler.SQLBoolean(true) + ")";
+        }
+
+        static string onDate(DateTime pDate)
+        {
+            return " AND DateEffective >= " + sqlDate(pDate.Date) + " AND DateEffective < " + sqlDate(pDate.Date.AddDays(1));
+        }
+
+        static string sqlDate(DateTime pDate)
+        {
+            return "'" + pDate.ToString("yyyy-MM-dd HH:mm:ss") + "'";
         }
 
         #endregion

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -28,6 +30,11 @@ namespace SdlUtils
         public bool AgentAsked;
         /// <summary>Held aside (the product is taken for the stay).</summary>
         public bool IsTempStorage;
+        /// <summary>The group's master reservation where the reservation is in a group (-1 where it is none).</summary>
+        public int GroupReservationID = -1;
+        /// <summary>The rate that the stay is charged at (-1 for the venue's reservation rate).</summary>
+        public int RateNameID = -1;
+        public bool IsActive;
         private List<int> mContactIDs = new List<int>();
 
         #endregion
@@ -41,13 +48,26 @@ namespace SdlUtils
         /// <summary>The reservation of the ID as stored (an unsaved one where there is none).</summary>
         public SdhReservation(int pReservationID)
         {
+            Load(pReservationID);
+        }
+
+        #endregion
+
+        #region Public
+
+        /// <summary>Reads the reservation of the ID; false (and the reservation left as it was) where there is none.</summary>
+        public bool Load(int pReservationID)
+        {
             DataTable lTable = SdlData.GetTable("SELECT * FROM SdReservations WITH (NOLOCK) WHERE ReservationID = " + pReservationID);
             if (lTable.Rows.Count == 0)
             {
-                return;
+                return false;
             }
             DataRow lRow = lTable.Rows[0];
             ReservationID = pReservationID;
+            GroupReservationID = idOrNone(lRow, "Group_ReservationID");
+            RateNameID = idOrNone(lRow, "RateNameID");
+            IsActive = SdlData.GetBool(lRow, "IsActive");
             ContactID = idOrNone(lRow, "ContactID");
             ProductID = idOrNone(lRow, "ProductID");
             ReservationStatusID = idOrNone(lRow, "ReservationStatusID");
@@ -64,11 +84,59 @@ namespace SdlUtils
             {
                 mContactIDs.Add(SdlData.GetInt(lContact, "ContactID"));
             }
+            return true;
         }
 
-        #endregion
+        /// <summary>The reservations that a condition on SdReservations R (and its guest, SdContacts C) picks, by arrival.</summary>
+        internal static List<SdhReservation> loadWhere(string pWhere)
+        {
+            return SdlData.GetTable("SELECT R.ReservationID FROM SdReservations R WITH (NOLOCK) LEFT JOIN " + SdlCache.GetSharedTableName("SdContacts") + " C WITH (NOLOCK) ON C.ContactID = R.ContactID " +
+                                    "LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = R.ProductID WHERE " + pWhere + " ORDER BY R.DateArrival, R.ReservationID")
+                          .Rows.Cast<DataRow>().Select(R => new SdhReservation(SdlData.GetInt(R, "ReservationID"))).ToList();
+        }
 
-        #region Public
+        /// <summary>Who may be charged on the reservation: its guest first, then the guests and accounts added to it (SxReservationBillAccounts).</summary>
+        public static List<BillAccount> GetBillingAccounts(int pReservationID)
+        {
+            List<BillAccount> lAccounts = new List<BillAccount>();
+            SdhReservation lReservation = new SdhReservation(pReservationID);
+            if (lReservation.ContactID > 0)
+            {
+                lAccounts.Add(new BillAccount() { ReservationID = pReservationID, ContactID = lReservation.ContactID, Name = SdlContact.GetNameSurname(lReservation.ContactID) });
+            }
+            foreach (DataRow lRow in SdlData.GetTable("SELECT ReservationBillAccountID, ContactID, AccountID FROM SxReservationBillAccounts WITH (NOLOCK) WHERE ReservationID = " + pReservationID +
+                                                      " ORDER BY ReservationBillAccountID").Rows)
+            {
+                BillAccount lAccount = new BillAccount()
+                {
+                    ReservationBillAccountID = SdlData.GetInt(lRow, "ReservationBillAccountID"), ReservationID = pReservationID,
+                    ContactID = idOrNone(lRow, "ContactID"), AccountID = idOrNone(lRow, "AccountID")
+                };
+                lAccount.Name = lAccount.AccountID > 0 ? SdlCache.GetAccountName(lAccount.AccountID) : SdlContact.GetNameSurname(lAccount.ContactID);
+                lAccounts.Add(lAccount);
+            }
+            return lAccounts;
+        }
+
+        /// <summary>
+        /// True where moving the stay from pOldArrivalDate – pOldDepartDate to pNewArrivalDate – pNewDepartureDate would drop
+        /// a night whose charge is on an invoice that stands (so the charge may not be taken off).
+        /// </summary>
+        public static bool CheckInvoiceDates1(int pReservationID, DateTime pNewArrivalDate, DateTime pNewDepartureDate, DateTime pOldArrivalDate, DateTime pOldDepartDate)
+        {
+            foreach (DataRow lRow in SdlData.GetTable("SELECT T.DateEffective FROM SdTransactions T WITH (NOLOCK) INNER JOIN SxInvoiceTransaction I WITH (NOLOCK) ON I.TransactionID = T.TransactionID " +
+                                                      "WHERE I.IsCancelled = 0 AND T.Cancel_TransactionID IS NULL AND T.ReservationID = " + pReservationID).Rows)
+            {
+                DateTime lNight = SdlData.GetDate(lRow, "DateEffective").Date;
+                bool lWasInStay = lNight >= pOldArrivalDate.Date && lNight < pOldDepartDate.Date;
+                bool lIsInStay = lNight >= pNewArrivalDate.Date && lNight < pNewDepartureDate.Date;
+                if (lWasInStay && !lIsInStay)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
 
         /// <summary>Adds a guest to the reservation; the first becomes the main guest.</summary>
         public void AddContact(int pContactID)

@@ -49,6 +49,7 @@ namespace SdlUtils
             Comment = SdlData.GetString(lRow, "Comment");
             AddressPostalAddress = SdlData.GetString(lRow, "AddressPostalAddress");
             AddressHomeAddress = SdlData.GetString(lRow, "AddressHomeAddress");
+            IsActive = SdlData.GetBool(lRow, "IsActive");
         }
 
         /// <summary>The ID of the title of that name; the venue's default title where there is none.</summary>

@@ -39,6 +39,14 @@ namespace SdlUtils
                           .Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ProductID")).ToList();
         }
 
+        /// <summary>The products on the lists of the stock takes pScheduleID to pScheduleOtherID (or only pScheduleID where the other is 0 or less).</summary>
+        public static List<int> GetProductsInStockTakesRange(int pScheduleID, int pScheduleOtherID)
+        {
+            int lEndID = pScheduleOtherID > 0 ? pScheduleOtherID : pScheduleID;
+            return SdlData.GetTable("SELECT DISTINCT ProductID FROM SdlStockTake WITH (NOLOCK) WHERE ProductID IS NOT NULL AND ScheduleID >= " + Math.Min(pScheduleID, lEndID) +
+                                    " AND ScheduleID <= " + Math.Max(pScheduleID, lEndID) + " ORDER BY ProductID").Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ProductID")).ToList();
+        }
+
         /// <summary>
         /// The opening balance of a product in a storage area over the stock takes pScheduleID to pOtherScheduleID (or
         /// only pScheduleID; the next one too where both are the same): the units counted at the first of them that
