@@ -437,7 +437,10 @@ namespace TorteBex
             {
                 return;
             }
-            List<IXLRange> lRanges = lNamed.Ranges.OrderByDescending(r => r.RangeAddress.FirstAddress.RowNumber).ToList();
+            // each row once (a row may be named more than once), the bottom row first, so that the rows still to go keep their numbers
+            var lRows = lNamed.Ranges.SelectMany(r => Enumerable.Range(r.RangeAddress.FirstAddress.RowNumber, r.RangeAddress.LastAddress.RowNumber - r.RangeAddress.FirstAddress.RowNumber + 1)
+                                                             .Select(lRow => new { Sheet = r.Worksheet, Row = lRow }))
+                                     .GroupBy(r => new { r.Sheet.Name, r.Row }).Select(g => g.First()).OrderByDescending(r => r.Row).ToList();
             if (pScope == XLScope.Workbook)
             {
                 mWorkbook.NamedRanges.Delete(pRangeName);
@@ -446,13 +449,9 @@ namespace TorteBex
             {
                 mSheet.NamedRanges.Delete(pRangeName);
             }
-            foreach (IXLRange lRange in lRanges)
+            foreach (var lRow in lRows)
             {
-                IXLWorksheet lSheet = lRange.Worksheet;
-                for (int lRow = lRange.RangeAddress.LastAddress.RowNumber; lRow >= lRange.RangeAddress.FirstAddress.RowNumber; lRow--)
-                {
-                    deleteRow(lSheet, lRow);
-                }
+                deleteRow(lRow.Sheet, lRow.Row);
             }
         }
 

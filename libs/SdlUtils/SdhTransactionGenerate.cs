@@ -24,7 +24,7 @@ namespace SdlUtils
         /// <summary>
         /// Charges each night of the stays of the group's reservations (its master pGroupID and members, active and not
         /// cancelled) that has no accommodation charge yet, at the reservation's rate (the venue's reservation rate where
-        /// it has none). With pAllocateMaster a member's nights go on the master's folio (the member kept as
+        /// it has none), where the rate has prices for the room. With pAllocateMaster a member's nights go on the master's folio (the member kept as
         /// OriginalReservationID). Where the group's arrival moved later than pOriginalDateArrival, the nights before the
         /// new arrival are taken off (their charges cancelled) where they are not invoiced. Returns the charges made.
         /// </summary>
@@ -51,6 +51,10 @@ namespace SdlUtils
                         continue;
                     }
                     SdhTransaction lCharge = chargeNight(lReservation, lRateNameID, lNight);
+                    if (lCharge == null)
+                    {
+                        continue;
+                    }
                     if (pAllocateMaster && lReservation.ReservationID != pGroupID)
                     {
                         lCharge.ReservationID = pGroupID;
@@ -65,15 +69,19 @@ namespace SdlUtils
             return lCharged;
         }
 
-        /// <summary>A night of the reservation's room at the rate: a price a unit, or a price a person for its adults and children.</summary>
+        /// <summary>A night of the reservation's room at the rate: a price a unit, or a price a person for its adults and children; null where the rate has no prices for the room that month.</summary>
         SdhTransaction chargeNight(SdhReservation pReservation, int pRateNameID, DateTime pNight)
         {
             SdhMonthRates lRates = new SdhMonthRates();
             lRates.Load(pRateNameID, pNight.Month, pNight.Year);
             int lTypeID = SdlCache.GetProductTypeID(pReservation.ProductID);
-            SdhMonthRates.kRateVals lVals = lRates.mRateVals.FirstOrDefault(V => V.mProductID == pReservation.ProductID) ?? lRates.mRateVals.FirstOrDefault(V => V.mProductID <= 0 && V.mProductTypeID == lTypeID);
+            SdhMonthRates.kRateVals lVals = lRates.GetRateVals(pReservation.ProductID);
+            if (lVals == null)
+            {
+                return null;
+            }
             int lDay = pNight.Day - 1;
-            decimal lPrice = lVals == null ? 0 : lVals.mRateType == (int)RateTypeConsts.PER_PERSON
+            decimal lPrice = lVals.mRateType == (int)RateTypeConsts.PER_PERSON
                 ? lVals.mAdultpp[lDay] * pReservation.Adults + lVals.mChild1pp[lDay] * pReservation.Child1 + lVals.mChild2pp[lDay] * pReservation.Child2 + lVals.mChild3pp[lDay] * pReservation.Child3
                 : lVals.mUnit[lDay];
             SdhProductType lType = SdlCache.GetProductType(lTypeID);

@@ -154,6 +154,13 @@ namespace SdlUtils
             return mRateVals.Count > 0;
         }
 
+        /// <summary>The month's prices of the product: its own, else its category's (prices without a product); null where it has none.</summary>
+        public kRateVals GetRateVals(int pProductID)
+        {
+            int lTypeID = SdlCache.GetProductTypeID(pProductID);
+            return mRateVals.FirstOrDefault(V => V.mProductID == pProductID) ?? mRateVals.FirstOrDefault(V => V.mProductID <= 0 && V.mProductTypeID == lTypeID);
+        }
+
         /// <summary>The product's price on a date under a rate name (per unit, or per adult where charged per person).</summary>
         public static decimal GetProductPriceForDate(int pRateNameID, int pProductID, DateTime pDate)
         {
@@ -167,10 +174,11 @@ namespace SdlUtils
             return lVals.mRateType == (int)RateTypeConsts.PER_PERSON ? lVals.mAdultpp[pDate.Day - 1] : lVals.mUnit[pDate.Day - 1];
         }
 
-        /// <summary>The rate name's prices from pStartDate to pEndDate of the category's products (or of the category itself), a product and day a line.</summary>
+        /// <summary>The rate name's prices from pStartDate to pEndDate of the category's products (or of the category itself, named as the category, product 0), a product and day a line.</summary>
         public static List<DateControls.RateDisplayDetails> GetRateDisplayDetails(int pRateNameID, int pProductTypeID, DateTime pStartDate, DateTime pEndDate)
         {
-            return PosDb.Rows("SELECT V.RateDate, V.ProductID, P.Name, V.RateType, V.Unit, V.Adultpp, V.Child1pp, V.Child2pp, V.Child3pp FROM SdRateValues V WITH (NOLOCK) LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = V.ProductID " +
+            return PosDb.Rows("SELECT V.RateDate, V.ProductID, ISNULL(P.Name, T.Name), V.RateType, V.Unit, V.Adultpp, V.Child1pp, V.Child2pp, V.Child3pp FROM SdRateValues V WITH (NOLOCK) " +
+                              "LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = V.ProductID LEFT JOIN SdlProductTypes T WITH (NOLOCK) ON T.ProductTypeID = V.ProductTypeID " +
                               "WHERE V.RateNameID = " + pRateNameID + " AND ISNULL(V.ProductTypeID, P.ProductTypeID) = " + pProductTypeID + " AND V.RateDate >= '" + pStartDate.ToString("yyyy-MM-dd") +
                               "' AND V.RateDate < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "' ORDER BY P.Name, V.RateDate",
                 (D, R) => new DateControls.RateDisplayDetails()
@@ -186,12 +194,12 @@ namespace SdlUtils
             return Utils.CountRows("SdRateValues", "WHERE RateNameID = " + pRateNameID + " AND (ProductID = " + pProductID + " OR (ProductID IS NULL AND ProductTypeID = " + SdlCache.GetProductTypeID(pProductID) + "))") > 0;
         }
 
-        /// <summary>How the product is charged under a rate name on a date (per unit where it has no price).</summary>
+        /// <summary>How the product is charged under a rate name on a date: by its own prices, else its category's (per unit where it has none).</summary>
         public static RateTypeConsts GetRateType(int pProductID, int pRateNameID, DateTime pDate)
         {
             SdhMonthRates lRates = new SdhMonthRates();
             lRates.Load(pRateNameID, pDate.Month, pDate.Year);
-            kRateVals lVals = lRates.mRateVals.FirstOrDefault(V => V.mProductID == pProductID);
+            kRateVals lVals = lRates.GetRateVals(pProductID);
             return lVals == null ? RateTypeConsts.PER_UNIT : (RateTypeConsts)lVals.mRateType;
         }
     }
