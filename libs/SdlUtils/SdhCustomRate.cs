@@ -3,12 +3,14 @@ using System.Data;
 
 namespace SdlUtils
 {
-    /// <summary>Prices agreed for one reservation that take the place of its rate's (SdCustomRates): a price a unit, or a price a person.</summary>
-    public class SdhCustomRate
+    /// <summary>
+    /// A custom rate (SdCustomRates): prices agreed for a product (any product where none is named) from DateFrom to
+    /// DateTo, per unit or per person (RateType, as RateTypeConsts), that take the place of the rate table's.
+    /// </summary>
+    public partial class SdhCustomRate
     {
         public int CustomRateID = -1;
-        public int ReservationID = -1;
-        public int RateNameID = -1;
+        public string Description = "";
         public int ProductID = -1;
         public int RateType;
         public decimal Unit;
@@ -16,14 +18,14 @@ namespace SdlUtils
         public decimal Child1pp;
         public decimal Child2pp;
         public decimal Child3pp;
-        public string Description = "";
-        public DateTime DateCreated;
+        public DateTime DateFrom;
+        public DateTime DateTo;
 
         public SdhCustomRate()
         {
         }
 
-        /// <summary>The custom rate of the ID as stored (a new one, ID -1, where there is none).</summary>
+        /// <summary>The custom rate of the ID (CustomRateID stays -1 where there is none).</summary>
         public SdhCustomRate(int pCustomRateID)
         {
             DataTable lTable = SdlData.GetTable("SELECT * FROM SdCustomRates WITH (NOLOCK) WHERE CustomRateID = " + pCustomRateID);
@@ -33,17 +35,16 @@ namespace SdlUtils
             }
             DataRow lRow = lTable.Rows[0];
             CustomRateID = pCustomRateID;
-            ReservationID = SdlData.GetInt(lRow, "ReservationID");
-            RateNameID = SdlData.GetInt(lRow, "RateNameID");
-            ProductID = SdlData.GetInt(lRow, "ProductID");
+            Description = SdlData.GetString(lRow, "Description");
+            ProductID = SdlData.Column(lRow, "ProductID") == DBNull.Value ? -1 : SdlData.GetInt(lRow, "ProductID");
             RateType = SdlData.GetInt(lRow, "RateType");
             Unit = SdlData.GetDecimal(lRow, "Unit");
             Adultpp = SdlData.GetDecimal(lRow, "Adultpp");
             Child1pp = SdlData.GetDecimal(lRow, "Child1pp");
             Child2pp = SdlData.GetDecimal(lRow, "Child2pp");
             Child3pp = SdlData.GetDecimal(lRow, "Child3pp");
-            Description = SdlData.GetString(lRow, "Description");
-            DateCreated = SdlData.GetDate(lRow, "DateCreated");
+            DateFrom = SdlData.GetDate(lRow, "DateFrom");
+            DateTo = SdlData.GetDate(lRow, "DateTo");
         }
     }
 }

@@ -83,10 +83,10 @@ namespace Lordalia.Tests.Web08
             Assert.True((bool)Get("CheckInvoiceDates1", lDates + "2033-03-11&pNewDepartureDate=2033-03-13"));
             Assert.False((bool)Get("CheckInvoiceDates1", lDates + "2033-03-10&pNewDepartureDate=2033-03-15"));
 
-            Db.Execute("INSERT INTO SdActivitarBookings (ActivitarRef, ReservationID, ContactID, TransactionID, Activity) VALUES ('W16-ACT', " + kStay + ", " + kJane + ", " + lNight + ", 'Massage')");
+            Db.Execute("INSERT INTO SdActivitarBookings (BookingToken, ReservationID, TransactionID, ActivityName) VALUES ('W16-ACT', " + kStay + ", " + lNight + ", 'Massage')");
             Assert.True((bool)Get("UnlinkActivitarTransaction", "pTransactionID=" + lNight + "&pActiveUserID=" + kClerk));
             Assert.False((bool)Get("UnlinkActivitarTransaction", "pTransactionID=" + lNight + "&pActiveUserID=" + kClerk));
-            Assert.Equal(DBNull.Value, Scalar("SELECT TransactionID FROM SdActivitarBookings WHERE ActivitarRef = 'W16-ACT'"));
+            Assert.Equal(DBNull.Value, Scalar("SELECT TransactionID FROM SdActivitarBookings WHERE BookingToken = 'W16-ACT'"));
 
             Assert.False((bool)Get("GroupMemberHasCheckedOut", "pGroupResID=" + kGroup));
             Db.Execute("UPDATE SdReservations SET ReservationStatusID = 4 WHERE ReservationID = " + kMember);
@@ -106,7 +106,7 @@ namespace Lordalia.Tests.Web08
             Assert.Equal(0, (int)Get("CountNotes", "pUserID=" + kNightClerk + "&pReminded=true&pDailyReminder=false" + lNotes));
             Assert.Equal(1, (int)Get("CountNotes", "pUserID=" + kNightClerk + "&pReminded=true&pDailyReminder=true" + lNotes));
 
-            Db.Execute("INSERT INTO SdRecentFolios (UserID, ReservationID, DateOpened) VALUES (" + kClerk + ", " + kStay + ", '2033-03-10 09:00'), (" + kClerk + ", " + kGroup + ", '2033-03-10 10:00'), " +
+            Db.Execute("INSERT INTO SdUserRecentFolios (UserID, ReservationID, DateOpened) VALUES (" + kClerk + ", " + kStay + ", '2033-03-10 09:00'), (" + kClerk + ", " + kGroup + ", '2033-03-10 10:00'), " +
                        "(" + kClerk + ", " + kStay + ", '2033-03-10 11:00')");
             JToken lFolios = Get("GetRecentFolios", "pUserID=" + kClerk);
             Assert.Equal(new[] { kStay, kGroup }, lFolios.Select(F => (int)F["ReservationID"]));

@@ -38,7 +38,7 @@ namespace Lordalia.Tests.Web08
             Assert.Empty(Get("ReservationCheckOutSearch", "pSearchString=" + kInHouse + "&pLastName=Smith"));
             Assert.Equal(new[] { kInHouse }, Get("ReservationCheckOutDepartures", "pDate=2033-03-14").Select(R => (int)R["ReservationID"]).Where(R => R / 1000 == 800));
 
-            Db.Execute("INSERT INTO SdGuestOnlineAccounts (ReservationID, ContactID, IsActive) VALUES (" + kStay + ", " + kJane + ", 1), (" + kGroup + ", " + kTom + ", 0)");
+            Db.Execute("INSERT INTO SdGuestOnlineAccounts (ReservationID, ContactID, ActivationCode, DateSent) VALUES (" + kStay + ", " + kJane + ", 'W16CODE', GETDATE()), (" + kGroup + ", " + kTom + ", NULL, NULL)");
             Assert.True((bool)Get("CheckIfGOAGuestActive", "pReservationID=" + kStay + "&pContactID=" + kJane));
             Assert.False((bool)Get("CheckIfGOAGuestActive", "pReservationID=" + kGroup + "&pContactID=" + kTom));
         }

@@ -48,10 +48,10 @@ namespace Lordalia.Tests.Web08
         [Fact]
         public void CustomRateIsLoadedAndAnUnknownOneIsNew()
         {
-            Db.Execute("INSERT INTO SdCustomRates (CustomRateID, ReservationID, RateNameID, ProductID, RateType, Unit, Description) VALUES (800001, " + kStay + ", " + kRack + ", " + kRoom11 + ", 0, 850, 'Returning guest')");
+            Db.Execute("INSERT INTO SdCustomRates (CustomRateID, ProductID, RateType, Unit, Description, DateFrom, DateTo) VALUES (800001, " + kRoom11 + ", 0, 850, 'Returning guest', '2033-03-10', '2033-03-13')");
             JToken lRate = Get("GetCustomRate", "pCustomRateID=800001");
             Assert.Equal(850m, (decimal)lRate["Unit"]);
-            Assert.Equal(kStay, (int)lRate["ReservationID"]);
+            Assert.Equal(kRoom11, (int)lRate["ProductID"]);
             Assert.Equal(-1, (int)Get("GetCustomRate", "pCustomRateID=800999")["CustomRateID"]);
         }
 

@@ -2,7 +2,7 @@ using System;
 
 namespace SdlUtils.DbClasses
 {
-    /// <summary>A folio (reservation) that a user opened lately (SdRecentFolios), with its guest, room and stay.</summary>
+    /// <summary>A folio (reservation) that a user opened lately (SdUserRecentFolios), with its guest, room and stay.</summary>
     public class RecentFolioInfo
     {
         public int ReservationID;

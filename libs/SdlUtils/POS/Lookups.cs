@@ -102,11 +102,11 @@ namespace SdlUtils
             return true;
         }
 
-        /// <summary>The last ten folios (reservations) that the user opened (SdRecentFolios), the latest first, each once.</summary>
+        /// <summary>The last ten folios (reservations) that the user opened (SdUserRecentFolios), the latest first, each once.</summary>
         public static List<DbClasses.RecentFolioInfo> LoadRecentFolios(int pUserID)
         {
             return PosDb.Rows("SELECT TOP 10 F.ReservationID, MAX(F.DateOpened), MAX(ISNULL(C.Firstname, '') + ' ' + ISNULL(C.Lastname, '')), MAX(P.Name), MAX(R.DateArrival), MAX(R.DateDepart) " +
-                              "FROM SdRecentFolios F WITH (NOLOCK) INNER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = F.ReservationID " +
+                              "FROM SdUserRecentFolios F WITH (NOLOCK) INNER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = F.ReservationID " +
                               "LEFT JOIN " + SdlCache.GetSharedTableName("SdContacts") + " C WITH (NOLOCK) ON C.ContactID = R.ContactID LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = R.ProductID " +
                               "WHERE F.UserID = " + pUserID + " GROUP BY F.ReservationID ORDER BY MAX(F.DateOpened) DESC",
                 (D, R) => new DbClasses.RecentFolioInfo()
