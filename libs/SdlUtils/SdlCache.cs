@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SBase;
-using SdlBase.LordaliaWCF.Enums;
+using SdlUtils.Enums;
 using SdlUtils.Structs;
 
 namespace SdlUtils

@@ -43,13 +43,13 @@ namespace SdlUtils
         /// The IDs of the rate names of a kind (rates or packages) that have values for the product (or category) where given,
         /// active unless pInclInActive, and for the POS only those it shows.
         /// </summary>
-        public static List<int> GetRateNameIDs(int pProductID, int pProductTypeID, RateConsts pKind, bool pInclInActive, bool pInternetOnly, SdlBase.LordaliaWCF.Enums.ShAppTypes pAppType)
+        public static List<int> GetRateNameIDs(int pProductID, int pProductTypeID, RateConsts pKind, bool pInclInActive, bool pInternetOnly, ShAppTypes pAppType)
         {
             List<int> lPriced = PosDb.Rows("SELECT DISTINCT RateNameID FROM SdRateValues WITH (NOLOCK) WHERE 1=1" +
                                            (pProductID > 0 ? " AND ProductID=" + pProductID.ToString() : "") + (pProductTypeID > 0 ? " AND ProductTypeID=" + pProductTypeID.ToString() : ""),
                                            (D, R) => D.SQLGetId(R, 0));
             return SdlCache.RateNames.Where(N => N.IsPackage == (pKind == RateConsts.Package) && (pInclInActive || N.IsActive)
-                                                && (pAppType != SdlBase.LordaliaWCF.Enums.ShAppTypes.POS || N.ShowInPOS)
+                                                && (pAppType != ShAppTypes.POS || N.ShowInPOS)
                                                 && ((pProductID <= 0 && pProductTypeID <= 0) || lPriced.Contains(N.RateNameID)))
                                      .Select(N => N.RateNameID).ToList();
         }
@@ -69,7 +69,7 @@ namespace SdlUtils
         }
 
         /// <summary>The rate names that may be charged for the product (any time).</summary>
-        public static List<PosRateNames> GetRateNames(int pProductID, int pAccountID, RateConsts pRateType, bool pAccomOnly, bool pForConference, SdlBase.LordaliaWCF.Enums.ShAppTypes pCurrentApp)
+        public static List<PosRateNames> GetRateNames(int pProductID, int pAccountID, RateConsts pRateType, bool pAccomOnly, bool pForConference, ShAppTypes pCurrentApp)
         {
             return GetRateNames(pProductID, pAccountID, pRateType, pAccomOnly, pForConference, pCurrentApp, DateTime.MinValue, DateTime.MinValue);
         }
@@ -80,7 +80,7 @@ namespace SdlUtils
         /// not the rates of a device (a POS terminal's own rate), the conference-only rates only for a conference, and for the
         /// point of sale only those it shows. pAccountID is the account charged, which does not narrow the rates.
         /// </summary>
-        public static List<PosRateNames> GetRateNames(int pProductID, int pAccountID, RateConsts pRateType, bool pAccomOnly, bool pForConference, SdlBase.LordaliaWCF.Enums.ShAppTypes pCurrentApp,
+        public static List<PosRateNames> GetRateNames(int pProductID, int pAccountID, RateConsts pRateType, bool pAccomOnly, bool pForConference, ShAppTypes pCurrentApp,
                                                       DateTime pStartDate, DateTime pEndDate)
         {
             string lWhere = "WHERE 1 = 1";
@@ -99,7 +99,7 @@ namespace SdlUtils
             List<int> lPriced = PosDb.Rows("SELECT DISTINCT V.RateNameID FROM SdRateValues V WITH (NOLOCK) LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = V.ProductID " + lWhere, (D, R) => D.SQLGetId(R, 0));
             List<int> lDeviceRates = SdlCache.Terminals.Select(T => T.RateNameID).ToList();
             return SdlCache.RateNames.Where(N => N.IsActive && N.IsPackage == (pRateType == RateConsts.Package) && lPriced.Contains(N.RateNameID) && !lDeviceRates.Contains(N.RateNameID)
-                                                && (pForConference || !N.ConfOnlyRate) && (pCurrentApp != SdlBase.LordaliaWCF.Enums.ShAppTypes.POS || N.ShowInPOS))
+                                                && (pForConference || !N.ConfOnlyRate) && (pCurrentApp != ShAppTypes.POS || N.ShowInPOS))
                                      .Select(N => new PosRateNames() { RateNameID = N.RateNameID, Name = N.Name, Description = N.Description, IsPackage = N.IsPackage }).ToList();
         }
 

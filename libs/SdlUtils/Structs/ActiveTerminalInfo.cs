@@ -5,7 +5,7 @@ namespace SdlUtils.Structs
     /// <summary>What an application's terminal is told about the server and venue it works with.</summary>
     public class ActiveTerminalInfo
     {
-        public SdlBase.LordaliaWCF.Enums.ShAppTypes AppType;
+        public Enums.ShAppTypes AppType;
         public int VenueID;
         public string VenueName = "";
         public string ServerName = "";
