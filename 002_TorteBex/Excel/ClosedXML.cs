@@ -401,6 +401,26 @@ namespace TorteBex
 
         #region Rows and columns
 
+        /// <summary>Writes the column headings in a row from column 1, bold, and marks the row as a column-header row.</summary>
+        public void setColumnHeaders(int pRow, params string[] pHeaders)
+        {
+            setRowValues(pRow, pHeaders);
+            setRowFontBold(pRow);
+            addRowToColumnHeadersRange(pRow);
+        }
+
+        /// <summary>Writes the values in a row from column 1 (a null leaves its cell empty).</summary>
+        public void setRowValues(int pRow, params object[] pValues)
+        {
+            for (int i = 0; i < pValues.Length; i++)
+            {
+                if (pValues[i] != null)
+                {
+                    setCellValue(pRow, i + 1, pValues[i]);
+                }
+            }
+        }
+
         /// <summary>Marks a row as a column-header row (repeated at the top of printed pages; shown as a header by the report).</summary>
         public void addRowToColumnHeadersRange(int pRow)
         {

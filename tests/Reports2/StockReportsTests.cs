@@ -59,7 +59,7 @@ namespace Lordalia.Tests.Reports2
             grv("GRV9370", lClosed.AddDays(5), 1, 9370, 12, 10);
             Db.Execute("INSERT INTO SdlIssuedStock (ReceivingUserID, ProductID, Quantity, StorageAreaID, DateIssued, CostPrice, Reason) VALUES (" + Pos.kUser + ", 9370, 2, 1, '" + lClosed.AddDays(6).ToString("yyyy-MM-dd HH:mm:ss") + "', 10, 'Staff')");
             Db.Execute("INSERT INTO SdlStockTransfers (ProductID, FromStorageAreaID, ToStorageAreaID, Quantity, CostPrice, TransferDate) VALUES (9370, 1, 9371, 3, 10, '" + lClosed.AddDays(7).ToString("yyyy-MM-dd HH:mm:ss") + "')");
-            StockLoss.Save(-1, 9370, 1, -1, -1, 1, "Broken");
+            SdlUtils.StockLoss.Save(-1, 9370, 1, -1, -1, 1, "Broken");
             Pos.Charge(Pos.Tab("Table 9370"), 9370, 5, 50);
 
             ProductMovementAnalysis lReport = new ProductMovementAnalysis();

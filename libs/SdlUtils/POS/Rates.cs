@@ -100,7 +100,13 @@ namespace SdlUtils
         {
             SdhMonthRates lRates = new SdhMonthRates();
             lRates.Load(pRateNameID, pDate.Month, pDate.Year);
-            kRateVals lVals = lRates.mRateVals.FirstOrDefault(V => V.mProductID == pProductID);
+            return lRates.GetProductPrice(pProductID, pDate);
+        }
+
+        /// <summary>The product's price on a day of the loaded month (per unit, or per adult where charged per person); 0 where it has none.</summary>
+        public decimal GetProductPrice(int pProductID, DateTime pDate)
+        {
+            kRateVals lVals = mRateVals.FirstOrDefault(V => V.mProductID == pProductID);
             if (lVals == null)
             {
                 return 0;

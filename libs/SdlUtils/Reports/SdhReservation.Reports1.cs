@@ -83,7 +83,7 @@ namespace SdlUtils
             }
         }
 
-        /// <summary>Stores the reservation (a new one gets its ID) and its guests.</summary>
+        /// <summary>Stores the reservation (a new one gets its ID) and its guests; the user is kept as who made it or who changed it last.</summary>
         public bool Save(int pUserID)
         {
             try
@@ -97,16 +97,16 @@ namespace SdlUtils
                                      ", Is24Hours = " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID));
                     if (ReservationID > 0)
                     {
-                        lDb.CreateCommand("UPDATE SdReservations SET " + lValues + " WHERE ReservationID = " + ReservationID, null);
+                        lDb.CreateCommand("UPDATE SdReservations SET " + lValues + ", ChangedUserID = " + pUserID + " WHERE ReservationID = " + ReservationID, null);
                         addParameters(lDb);
                         lDb.ExecuteNonQuery();
                     }
                     else
                     {
-                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, IsActive, DateCreated) " +
+                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, IsActive, DateCreated, CreatedUserID) " +
                                           "VALUES (" + SdlCache.ActiveVenue.VenueID + ", " + SdlBase.SdlDB.SQLSetIdStr(ProductID) + ", " + SdlBase.SdlDB.SQLSetIdStr(ContactID) + ", " +
                                           SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", @DateArrival, @DateDepart, " + Adults + ", " + Child1 + ", " + Child2 + ", " + Child3 +
-                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", 1, GETDATE())", addParameters);
+                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", 1, GETDATE(), " + pUserID + ")", addParameters);
                     }
                     foreach (int lContactID in mContactIDs)
                     {

@@ -13,6 +13,7 @@ namespace SdlUtils.Structs
     public struct TypeStruct
     {
         public int TypeID;
+        public string Name;
     }
 }
 
