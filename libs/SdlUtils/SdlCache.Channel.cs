@@ -111,6 +111,14 @@ namespace SdlUtils
             return ((SPMS2CRS.VenueChannelInfo[])ChannelHub.HubStore.Deserialize(lData)).Any(C => C.mChannel.ChannelID == pChannelID && !C.mChannel.OwnWebsiteChannel);
         }
 
+        /// <summary>True where the channel is the venue's own website on the hub.</summary>
+        public static bool IsOwnWebsiteChannel(int pChannelID)
+        {
+            byte[] lData;
+            return PMS2WEB.DownloadVenueChannels(ActiveVenue.VenueID, out lData)
+                   && ((SPMS2CRS.VenueChannelInfo[])ChannelHub.HubStore.Deserialize(lData)).Any(C => C.mChannel.ChannelID == pChannelID && C.mChannel.OwnWebsiteChannel);
+        }
+
         #endregion
     }
 

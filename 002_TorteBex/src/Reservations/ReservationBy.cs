@@ -77,12 +77,12 @@ namespace TorteBex.Reservations
             return List(grouped("Reservations by Reservation Reason", "reservation reason", pStartDate, pEndDate, pReservationByStruct, false, "R.ReservationReasonID", pResReason, "SdlReservationReasons", "ReservationReasonID"));
         }
 
-        /// <summary>The reservations that came from a channel of the venue that does not sell for others (its own website).</summary>
+        /// <summary>The reservations that came from the venue's own website (its channel on the hub that is its own website).</summary>
         public Report OwnWebsiteReport(DateTime pStartDate, DateTime pEndDate, ReservationByStruct pReservationByStruct)
         {
             Selection lSelection = select("Reservations by Own Website", "", pStartDate, pEndDate, pReservationByStruct, false);
             List<int> lChannels = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT DISTINCT ChannelID FROM SdReservations WITH (NOLOCK) WHERE ChannelID IS NOT NULL", ""))
-                                             .Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ChannelID")).Where(C => !SdlCache.IsOnlineChannel(C)).ToList();
+                                             .Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ChannelID")).Where(SdlCache.IsOwnWebsiteChannel).ToList();
             lSelection.Description.Insert(0, "This report selects all reservations made on own website.");
             lSelection.Where = " AND R.ChannelID IN (" + (lChannels.Count > 0 ? String.Join(",", lChannels.Select(C => C.ToString()).ToArray()) : "-1") + ")";
             return List(lSelection);

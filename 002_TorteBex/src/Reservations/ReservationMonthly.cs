@@ -43,7 +43,7 @@ namespace TorteBex.Reservations
                 int lRoom = lRooms.FindIndex(P => P.ProductID == SdlData.GetInt(lReservation, "ProductID"));
                 SdlReservationStatus lStatus = SdlCache.GetReservationStatus(SdlData.GetInt(lReservation, "ReservationStatusID"));
                 string lText = SdhReservation.GetGuestName(SdlData.GetInt(lReservation, "ReservationID")) +
-                               (pGroupNameAndPax ? " " + SdlData.GetString(lReservation, "GroupName") + " (" + SdlData.GetInt(lReservation, "Pax") + ")" : "") +
+                               (pGroupNameAndPax ? (" " + SdlData.GetString(lReservation, "GroupName")).TrimEnd() + " (" + SdlData.GetInt(lReservation, "Pax") + ")" : "") +
                                (pInclRemarks && SdlData.GetString(lReservation, "Remarks").Length > 0 ? " - " + SdlData.GetString(lReservation, "Remarks") : "");
                 for (DateTime lNight = SdlData.GetDate(lReservation, "DateArrival").Date; lRoom >= 0 && lNight < SdlData.GetDate(lReservation, "DateDepart").Date; lNight = lNight.AddDays(1))
                 {
