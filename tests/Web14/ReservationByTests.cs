@@ -75,14 +75,28 @@ namespace Lordalia.Tests.Web14
             }
         }
 
+        /// <summary>Own website 1422000 is the venue's for this test only: its hub record goes again, so the channel tests find the hub as they left it.</summary>
         [Fact]
         public void OwnWebsiteListsTheReservationsOfTheVenuesOwnChannel()
         {
-            Channel.ChannelData.Basics();
             DateTime lArrival = new DateTime(2046, 6, 5);
-            Reservation(1422001, kRoom, "Web", lArrival, lArrival.AddDays(1), ", ChannelID", ", " + Channel.ChannelData.kWebsite);
-            Reservation(1422002, kRoom2, "Bookie", lArrival, lArrival.AddDays(1), ", ChannelID", ", " + Channel.ChannelData.kBookingCom);
-            Assert.Equal(new[] { 1422001 }, folios(PostSheet("GenerateOwnWebsiteReport", Period(lArrival, lArrival), mByArrival), 1422000));
+            Reservation(1422001, kRoom, "Web", lArrival, lArrival.AddDays(1), ", ChannelID", ", 1422000");
+            Reservation(1422002, kRoom2, "Bookie", lArrival, lArrival.AddDays(1), ", ChannelID", ", 84");
+            string lMessage;
+            Assert.True(ChannelManagement.VenueChannels.UploadVenueChannels(new[] { new ChannelManagement.ChannelManagementStructs.VenueChannelInfo()
+            {
+                mChannel = new ChannelManagement.Classes.SdlChannel() { ChannelID = 1422000, Name = "Own site 14", OwnWebsiteChannel = true },
+                mVenueChannel = new ChannelManagement.Classes.SdlVenueChannel() { ChannelID = 1422000, VenueID = SdlCache.ActiveVenue.VenueID, Rates = new List<ChannelManagement.Classes.SdlVenueChannel.VenueChannelRatesStruct>() },
+                ProductIDs = new List<int>()
+            } }, out lMessage), lMessage);
+            try
+            {
+                Assert.Equal(new[] { 1422001 }, folios(PostSheet("GenerateOwnWebsiteReport", Period(lArrival, lArrival), mByArrival), 1422000));
+            }
+            finally
+            {
+                Db.Execute("DELETE FROM HubRecords WHERE Kind = 'VenueChannel' AND ChannelID = 1422000");
+            }
         }
 
         [Fact]
