@@ -35,5 +35,12 @@ namespace SdlUtils
                 throw new Exception("Could not change the group's tentative status", ex);
             }
         }
+
+        /// <summary>True where a member of the group (not the master) has checked out.</summary>
+        public static bool GroupMemberHasCheckedOut(int pGroupResID)
+        {
+            return Utils.CountRows("SdReservations", "WHERE Group_ReservationID = " + pGroupResID + " AND ReservationID <> " + pGroupResID +
+                                                     " AND ReservationStatusID = " + (int)ResStatus.CheckedOut) > 0;
+        }
     }
 }
