@@ -401,6 +401,26 @@ namespace TorteBex
 
         #region Rows and columns
 
+        /// <summary>Writes the column headings in a row from column 1, bold, and marks the row as a column-header row.</summary>
+        public void setColumnHeaders(int pRow, params string[] pHeaders)
+        {
+            setRowValues(pRow, pHeaders);
+            setRowFontBold(pRow);
+            addRowToColumnHeadersRange(pRow);
+        }
+
+        /// <summary>Writes the values in a row from column 1 (a null leaves its cell empty).</summary>
+        public void setRowValues(int pRow, params object[] pValues)
+        {
+            for (int i = 0; i < pValues.Length; i++)
+            {
+                if (pValues[i] != null)
+                {
+                    setCellValue(pRow, i + 1, pValues[i]);
+                }
+            }
+        }
+
         /// <summary>Marks a row as a column-header row (repeated at the top of printed pages; shown as a header by the report).</summary>
         public void addRowToColumnHeadersRange(int pRow)
         {
@@ -437,7 +457,10 @@ namespace TorteBex
             {
                 return;
             }
-            List<IXLRange> lRanges = lNamed.Ranges.OrderByDescending(r => r.RangeAddress.FirstAddress.RowNumber).ToList();
+            // each row once (a row may be named more than once), the bottom row first, so that the rows still to go keep their numbers
+            var lRows = lNamed.Ranges.SelectMany(r => Enumerable.Range(r.RangeAddress.FirstAddress.RowNumber, r.RangeAddress.LastAddress.RowNumber - r.RangeAddress.FirstAddress.RowNumber + 1)
+                                                             .Select(lRow => new { Sheet = r.Worksheet, Row = lRow }))
+                                     .GroupBy(r => new { r.Sheet.Name, r.Row }).Select(g => g.First()).OrderByDescending(r => r.Row).ToList();
             if (pScope == XLScope.Workbook)
             {
                 mWorkbook.NamedRanges.Delete(pRangeName);
@@ -446,13 +469,9 @@ namespace TorteBex
             {
                 mSheet.NamedRanges.Delete(pRangeName);
             }
-            foreach (IXLRange lRange in lRanges)
+            foreach (var lRow in lRows)
             {
-                IXLWorksheet lSheet = lRange.Worksheet;
-                for (int lRow = lRange.RangeAddress.LastAddress.RowNumber; lRow >= lRange.RangeAddress.FirstAddress.RowNumber; lRow--)
-                {
-                    deleteRow(lSheet, lRow);
-                }
+                deleteRow(lRow.Sheet, lRow.Row);
             }
         }
 
