@@ -874,7 +874,7 @@ namespace WEBHOST
         {
             try
             {
-                return IssueStock.GetProductsToIssue();
+                return SdlUtils.IssueStock.GetProductsToIssue();
             }
             catch (Exception ex)
             {

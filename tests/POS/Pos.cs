@@ -39,7 +39,7 @@ namespace Lordalia.Tests.POS
             {
                 throw new Exception(pResponse.StatusCode + " " + lText);
             }
-            return JToken.Parse(lText);
+            return lText.Length == 0 ? null : JToken.Parse(lText);
         }
 
         /// <summary>A venue, a waiter, two categories (food plate-controlled), two products, a terminal that prints them.</summary>

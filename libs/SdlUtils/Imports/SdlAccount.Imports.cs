@@ -90,5 +90,22 @@ namespace SdlUtils
         }
 
         #endregion
+
+        #region Checks
+
+        /// <summary>True where another account than pAccountID already has the name (spaces and case aside).</summary>
+        public static bool CheckIfAccountNameExist(string pAccountName, int pAccountID)
+        {
+            return Utils.CountRows(SdlCache.GetSharedTableName("SdAccounts"), "WHERE UPPER(LTRIM(RTRIM(Name))) = " + Utils.SQLString((pAccountName ?? "").Trim().ToUpperInvariant(), false) +
+                                   " AND AccountID <> " + pAccountID) > 0;
+        }
+
+        /// <summary>True where the account is flagged red (SdAccounts.RedFlag): the front desk warns before it is billed.</summary>
+        public static bool IsRedFlag(int pAccountID)
+        {
+            return Utils.CountRows(SdlCache.GetSharedTableName("SdAccounts"), "WHERE RedFlag = 1 AND AccountID = " + pAccountID) > 0;
+        }
+
+        #endregion
     }
 }

@@ -278,6 +278,74 @@ namespace SdlUtils
 
         #endregion
 
+        #region Bill-to checks
+
+        /// <summary>
+        /// The condition on SdTransactions for the standing lines of a reservation billed to an account (where pAccountID is
+        /// given) or else to a contact (its lines on no account).
+        /// </summary>
+        static string billedTo(int pResID, int pAccountID, int pContactID)
+        {
+            return "WHERE ReservationID = " + pResID + " AND Cancel_TransactionID IS NULL AND " +
+                   (pAccountID > 0 ? "AccountID = " + pAccountID : "ContactID = " + pContactID + " AND AccountID IS NULL");
+        }
+
+        /// <summary>The condition that a line stands on an invoice that is not cancelled.</summary>
+        const string mOnInvoice = "EXISTS (SELECT 1 FROM SxInvoiceTransaction X WITH (NOLOCK) INNER JOIN SdInvoices I WITH (NOLOCK) ON I.InvoiceID = X.InvoiceID " +
+                                  "WHERE X.TransactionID = SdTransactions.TransactionID AND X.IsCancelled = 0 AND I.IsCancelled = 0)";
+
+        /// <summary>True where a line of the reservation billed to the account (or contact) is on an invoice.</summary>
+        public static bool TranInvoicedOnBillAccount(int pResID, int pAccountID, int pContactID)
+        {
+            return IsAllTransInvoiced(pResID, pAccountID, pContactID) > 0;
+        }
+
+        /// <summary>How many lines of the reservation billed to the account (or contact) are on an invoice.</summary>
+        public static int IsAllTransInvoiced(int pResID, int pAccountID, int pContactID)
+        {
+            return Utils.CountRows("SdTransactions", billedTo(pResID, pAccountID, pContactID) + " AND " + mOnInvoice);
+        }
+
+        /// <summary>How many lines of the reservation are billed to the account (or contact).</summary>
+        public static int AllTransOnBooking(int pResID, int pAccountID, int pContactID)
+        {
+            return Utils.CountRows("SdTransactions", billedTo(pResID, pAccountID, pContactID));
+        }
+
+        /// <summary>True where the reservation has lines billed to the account (or contact).</summary>
+        public static bool CheckTransactionsExist(int pResID, int pAccountID, int pContactID)
+        {
+            return AllTransOnBooking(pResID, pAccountID, pContactID) > 0;
+        }
+
+        /// <summary>
+        /// What the reservation's lines billed to the contact (pReturnContactBalance) or to the account come to: the
+        /// charges less the payments.
+        /// </summary>
+        public static decimal CalcReservationContactAccountBalance(int pReservationID, int pContactID, int pAccountID, bool pReturnContactBalance)
+        {
+            return PosDb.Rows("SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) " + billedTo(pReservationID, pReturnContactBalance ? -1 : pAccountID, pContactID),
+                              (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Moves the contact's lines of a reservation that are on no invoice to another reservation (a guest moved to a stay
+        /// of their own); the lines keep where they came from (TransferedFrom_ReservationID).
+        /// </summary>
+        public static void TransferContactTransactionsToReservation(int pResID, int pNewResID, int pContactID, int pActiveUserID)
+        {
+            if (pNewResID <= 0 || pNewResID == pResID || new SdhReservation(pNewResID).ReservationID <= 0)
+            {
+                throw new ApplicationException("Reservation " + pNewResID + " does not exist or is the one the lines are on");
+            }
+            int lMoved = execute("UPDATE SdTransactions SET ReservationID = " + pNewResID + ", TransferedFrom_ReservationID = " + pResID + ", Change_UserID = " + pActiveUserID +
+                                 ", DateChanged = GETDATE() " + billedTo(pResID, -1, pContactID) + " AND NOT " + mOnInvoice);
+            SdlActivityLog.AddActivity(lMoved + " transactions of " + SdlContact.GetNameSurname(pContactID) + " moved from reservation " + pResID + " to reservation " + pNewResID,
+                                       ActivityCategory.Transactions, pNewResID, pActiveUserID);
+        }
+
+        #endregion
+
         #region Save
 
         /// <summary>

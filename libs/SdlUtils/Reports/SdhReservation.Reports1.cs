@@ -154,6 +154,22 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>The guests added with whether each has an account of their own on the reservation (SxReservationContacts.HaveAccount).</summary>
+        private Dictionary<int, bool> mHaveAccount = new Dictionary<int, bool>();
+
+        /// <summary>Adds a guest to the reservation, with or without an account of their own on it.</summary>
+        public void AddContact(int pContactID, bool pHaveAccount)
+        {
+            AddContact(pContactID);
+            mHaveAccount[pContactID] = pHaveAccount;
+        }
+
+        /// <summary>True where the reservation is a conference booking (SdReservations.IsConference).</summary>
+        public static bool IsConferenceReservation(int pResID)
+        {
+            return Utils.CountRows("SdReservations", "WHERE IsConference = 1 AND ReservationID = " + pResID) > 0;
+        }
+
         /// <summary>Stores the reservation (a new one gets its ID) and its guests; the user is kept as who made it or who changed it last.</summary>
         public bool Save(int pUserID)
         {
@@ -183,6 +199,11 @@ namespace SdlUtils
                     {
                         lDb.CreateCommand("IF NOT EXISTS (SELECT * FROM SxReservationContacts WHERE ReservationID = " + ReservationID + " AND ContactID = " + lContactID + ") " +
                                           "INSERT INTO SxReservationContacts (ReservationID, ContactID) VALUES (" + ReservationID + ", " + lContactID + ")", null);
+                        lDb.ExecuteNonQuery();
+                    }
+                    foreach (KeyValuePair<int, bool> lContact in mHaveAccount)
+                    {
+                        lDb.CreateCommand("UPDATE SxReservationContacts SET HaveAccount = " + DatabaseHandler.SQLBoolean(lContact.Value) + " WHERE ReservationID = " + ReservationID + " AND ContactID = " + lContact.Key, null);
                         lDb.ExecuteNonQuery();
                     }
                 }

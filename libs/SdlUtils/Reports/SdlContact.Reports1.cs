@@ -59,6 +59,12 @@ namespace SdlUtils
             return lTable.Rows.Count == 0 ? SdlCache.ActiveVenue.DefaultTitleID : SdlData.GetInt(lTable.Rows[0], "TitleID");
         }
 
+        /// <summary>True where the contact is flagged red (SdContacts.RedFlag), an undesirable guest.</summary>
+        public static bool IsRedFlag(int pContactID)
+        {
+            return Utils.CountRows(SdlCache.GetSharedTableName("SdContacts"), "WHERE RedFlag = 1 AND ContactID = " + pContactID) > 0;
+        }
+
         /// <summary>Stores the contact (a new one gets its ID).</summary>
         public bool Save(int pUserID)
         {

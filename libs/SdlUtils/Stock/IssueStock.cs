@@ -48,7 +48,7 @@ namespace SdlUtils
         /// <summary>The products that may be issued: the active stock items that are not recipes and are not marked never issued (SdlProducts.NeverIssued), by name.</summary>
         public static List<StockIssueProductDetails> GetProductsToIssue()
         {
-            return SdlData.GetTable("SELECT ProductID FROM SdlProducts WITH (NOLOCK) WHERE IsActive = 1 AND StockItem = 1 AND ISNULL(IsRecipe, 0) = 0 AND ISNULL(NeverIssued, 0) = 0 ORDER BY Name")
+            return SdlData.GetTable("SELECT ProductID FROM SdlProducts WITH (NOLOCK) WHERE IsActive = 1 AND StockItem = 1 AND (IsRecipe IS NULL OR IsRecipe = 0) AND (NeverIssued IS NULL OR NeverIssued = 0) ORDER BY Name")
                           .Rows.Cast<DataRow>().Select(R => SdlCache.GetProduct(SdlData.GetInt(R, "ProductID"))).Where(P => P != null).Select(P => new StockIssueProductDetails()
                           {
                               ProductID = P.ProductID,

@@ -133,7 +133,7 @@ namespace SdlUtils
                 lSchedule.SaveStockSchedule();
             }
             List<int> lProductIDs = SdlData.GetTable("SELECT DISTINCT G.ProductID FROM SdlGoodsOnHand G WITH (NOLOCK) INNER JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = G.ProductID " +
-                                                     "WHERE P.IsActive = 1 AND P.StockItem = 1 AND ISNULL(P.IsRecipe, 0) = 0" + (lSchedule.StorageAreaID > 0 ? " AND G.StorageAreaID = " + lSchedule.StorageAreaID : ""))
+                                                     "WHERE P.IsActive = 1 AND P.StockItem = 1 AND (P.IsRecipe IS NULL OR P.IsRecipe = 0)" + (lSchedule.StorageAreaID > 0 ? " AND G.StorageAreaID = " + lSchedule.StorageAreaID : ""))
                                            .Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ProductID")).ToList();
             return AddProductsToStockList(pScheduleID, pActiveUserID, lProductIDs);
         }
