@@ -437,7 +437,9 @@ namespace TorteBex
             {
                 return;
             }
-            List<IXLRange> lRanges = lNamed.Ranges.OrderByDescending(r => r.RangeAddress.FirstAddress.RowNumber).ToList();
+            // a row the name holds twice is deleted once (a range of a deleted row no longer names a row)
+            var lRows = lNamed.Ranges.SelectMany(r => Enumerable.Range(r.RangeAddress.FirstAddress.RowNumber, r.RangeAddress.LastAddress.RowNumber - r.RangeAddress.FirstAddress.RowNumber + 1)
+                                                     .Select(n => new { Sheet = r.Worksheet, Row = n })).Distinct().OrderByDescending(x => x.Row).ToList();
             if (pScope == XLScope.Workbook)
             {
                 mWorkbook.NamedRanges.Delete(pRangeName);
@@ -446,13 +448,9 @@ namespace TorteBex
             {
                 mSheet.NamedRanges.Delete(pRangeName);
             }
-            foreach (IXLRange lRange in lRanges)
+            foreach (var lRow in lRows)
             {
-                IXLWorksheet lSheet = lRange.Worksheet;
-                for (int lRow = lRange.RangeAddress.LastAddress.RowNumber; lRow >= lRange.RangeAddress.FirstAddress.RowNumber; lRow--)
-                {
-                    deleteRow(lSheet, lRow);
-                }
+                deleteRow(lRow.Sheet, lRow.Row);
             }
         }
 

@@ -39,6 +39,24 @@ namespace SdlUtils
         }
 
         /// <summary>
+        /// The product's stock in each active storage area, with the units of it that the GRV received into the area (only
+        /// its lines at pMatchUnitPrice where that is given).
+        /// </summary>
+        public static List<UnitsInStorageAreaStruct> GetGRVProductUnitsInAllStorageAreas(int pProductID, string pOrderNumber, decimal? pMatchUnitPrice)
+        {
+            DataTable lReceived = SdlData.GetTable("SELECT H.StorageAreaID, SUM(D.NumUnitsReceived) AS Units FROM SdlGoodsReceivedDetail D WITH (NOLOCK) INNER JOIN SdlGoodsReceivedHeader H WITH (NOLOCK) " +
+                "ON H.OrderNumber = D.OrderNumber WHERE D.OrderNumber = " + SBase.Utils.SQLString(pOrderNumber ?? "", false) + " AND D.ProductID = " + pProductID +
+                (pMatchUnitPrice.HasValue ? " AND D.UnitPrice = " + pMatchUnitPrice.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : "") + " GROUP BY H.StorageAreaID");
+            return SdlCache.StorageAreas.Where(A => A.IsActive).Select(A => new UnitsInStorageAreaStruct()
+            {
+                StorageAreaID = A.AreaID,
+                StorageAreaName = A.Name,
+                UnitsOnHand = GetCurrentBalanceInStorageArea(pProductID, A.AreaID),
+                UnitsReceived = lReceived.Rows.Cast<DataRow>().Where(R => SdlData.GetInt(R, "StorageAreaID") == A.AreaID).Sum(R => SdlData.GetDecimal(R, "Units"))
+            }).ToList();
+        }
+
+        /// <summary>
         /// The products of a category and sub-category (-1 or 0 for all) with their category names and flags, the
         /// inactive ones too where pIncludeInactive; pSearch (where given) filters names and descriptions.
         /// </summary>

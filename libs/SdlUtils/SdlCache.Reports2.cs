@@ -173,6 +173,28 @@ namespace SdlUtils
         public int VolumeID;
         public string Name;
         public int AmountInML;
+
+        /// <summary>Stores the volume (a new one gets its ID); false without a name or a positive amount.</summary>
+        public bool Save()
+        {
+            return saveMeasure("SdlProductVolumes", "ProductVolumeID", "AmountInML", ref VolumeID, Name, AmountInML);
+        }
+
+        /// <summary>Stores a named measure of SdlProductVolumes or SdlProductWeights.</summary>
+        internal static bool saveMeasure(string pTable, string pKey, string pAmountColumn, ref int pID, string pName, int pAmount)
+        {
+            if (String.IsNullOrEmpty((pName ?? "").Trim()) || pAmount <= 0)
+            {
+                return false;
+            }
+            string lName = SBase.Utils.SQLString(pName.Trim(), false);
+            if (pID > 0 && PosDb.Execute("UPDATE " + pTable + " SET Name=" + lName + ", " + pAmountColumn + "=" + pAmount + " WHERE " + pKey + "=" + pID) > 0)
+            {
+                return true;
+            }
+            pID = PosDb.InsertIdentity("INSERT INTO " + pTable + " (Name, " + pAmountColumn + ") VALUES (" + lName + ", " + pAmount + ")", D => { });
+            return pID > 0;
+        }
     }
 
     /// <summary>A named weight (SdlProductWeights).</summary>
@@ -181,6 +203,12 @@ namespace SdlUtils
         public int WeightID;
         public string Name;
         public int AmountInMG;
+
+        /// <summary>Stores the weight (a new one gets its ID); false without a name or a positive amount.</summary>
+        public bool Save()
+        {
+            return ProductVolume.saveMeasure("SdlProductWeights", "ProductWeightID", "AmountInMG", ref WeightID, Name, AmountInMG);
+        }
     }
 
     /// <summary>A storage area of the stock (SdlStorageAreas).</summary>

@@ -8,7 +8,7 @@ using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 
-namespace SdlUtils
+namespace SPMS2CRS
 {
     /// <summary>The contracts of the channels.</summary>
     public partial class ChannelContracts
@@ -33,7 +33,10 @@ namespace SdlUtils
             return lAddress.TrimEnd('/') + "/Contracts/" + pChannelID;
         }
     }
+}
 
+namespace SdlUtils
+{
     /// <summary>The reservation sync: sends the venue's reservations that the hub does not hold yet (no CRSID).</summary>
     public partial class SRSInterface
     {

@@ -97,9 +97,9 @@ namespace Lordalia.Tests.Channel
         public void ContractAcceptedForAChannelTheVenueHas()
         {
             Assert.Equal("http://localhost:8523/ChannelHub/Contracts/84", VenueChannels.GetChannelContractURL(kBookingCom));
-            Assert.True(VenueChannels.SaveContractAgreement(new ChannelContracts.ContractDetailsStruct() { VenueID = VenueID, ChannelID = kBookingCom }, kUser).Result);
+            Assert.True(VenueChannels.SaveContractAgreement(new SPMS2CRS.ChannelContracts.ContractDetailsStruct() { VenueID = VenueID, ChannelID = kBookingCom }, kUser).Result);
             Assert.True(VenueChannels.GetVenueChannel(VenueID, kBookingCom).mVenueChannel.AcceptedContract);
-            Assert.Equal("Could not save Contract Agreement, please try again !", VenueChannels.SaveContractAgreement(new ChannelContracts.ContractDetailsStruct() { VenueID = VenueID, ChannelID = 9999 }, kUser).MessageText);
+            Assert.Equal("Could not save Contract Agreement, please try again !", VenueChannels.SaveContractAgreement(new SPMS2CRS.ChannelContracts.ContractDetailsStruct() { VenueID = VenueID, ChannelID = 9999 }, kUser).MessageText);
         }
 
         [Fact]

@@ -182,7 +182,7 @@ namespace Lordalia.Tests.Reports2
                        "VALUES ('GRV9312', '2033-10-02 09:00', 'INV9312', 230, 0, 0, 9312, 1, 0)");
             Db.Execute("INSERT INTO SdlGoodsReceivedDetail (OrderNumber, ProductID, UnitPrice, NumUnitsReceived, TotUnitsReceived, NumUnitsReturned, TaxPerc) VALUES ('GRV9312', 9312, 20, 10, 10, 0, 15)");
 
-            List<string[]> lSheet = Sheet.Rows(new GoodsReceived().GoodsReceivedReport(new DateTime(2033, 10, 1), new DateTime(2033, 10, 31), true, false, 0));
+            List<string[]> lSheet = Sheet.Rows(new TorteBex.POS_And_Stock.GoodsReceived().GoodsReceivedReport(new DateTime(2033, 10, 1), new DateTime(2033, 10, 31), true, false, 0));
 
             Assert.NotNull(Sheet.Row(lSheet, "GRV9312"));
             string[] lLine = Sheet.Row(lSheet, "Sugar");

@@ -102,6 +102,46 @@ namespace SdlUtils
 
         #endregion
 
+        #region The accounting package's answer
+
+        /// <summary>
+        /// Keeps what the accounting package gave the documents it took: pData's "Documents" each name a transaction
+        /// ("TransactionID") or an invoice ("InvoiceID") and the package's own ID of it ("AccountingID"), stored in
+        /// SdAccountingReferences (replacing an earlier one). Nothing is kept, and pError says why, where a document
+        /// lacks these or names a transaction or invoice that does not exist.
+        /// </summary>
+        public static bool UpdateAccountingData(JObject pData, out string pError)
+        {
+            pError = "";
+            JArray lDocuments = pData == null ? null : pData["Documents"] as JArray;
+            if (lDocuments == null || lDocuments.Count == 0)
+            {
+                pError = "No documents were sent.";
+                return false;
+            }
+            List<string[]> lReferences = new List<string[]>();
+            foreach (JToken lDocument in lDocuments)
+            {
+                string lColumn = lDocument["TransactionID"] != null ? "TransactionID" : lDocument["InvoiceID"] != null ? "InvoiceID" : null;
+                string lAccountingID = lDocument["AccountingID"] == null ? "" : (string)lDocument["AccountingID"];
+                int lID = lColumn == null ? -1 : (int)lDocument[lColumn];
+                if (lColumn == null || lAccountingID.Length == 0 || Utils.CountRows(lColumn == "InvoiceID" ? "SdInvoices" : "SdTransactions", "WHERE " + lColumn + " = " + lID) == 0)
+                {
+                    pError = "Document " + lDocument.ToString(Newtonsoft.Json.Formatting.None) + " names no transaction or invoice of the program, or no accounting ID.";
+                    return false;
+                }
+                lReferences.Add(new[] { lColumn, lID.ToString(), lAccountingID });
+            }
+            foreach (string[] lReference in lReferences)
+            {
+                PosDb.Execute("DELETE FROM SdAccountingReferences WHERE " + lReference[0] + " = " + lReference[1]);
+                PosDb.Execute("INSERT INTO SdAccountingReferences (" + lReference[0] + ", AccountingID, DateUpdated) VALUES (" + lReference[1] + ", " + Utils.SQLString(lReference[2], false) + ", GETDATE())");
+            }
+            return true;
+        }
+
+        #endregion
+
         #region Reading
 
         /// <summary>The expense type the program books a retained credit under (SClasses' ExpenseTypes.RetainedCredit).</summary>

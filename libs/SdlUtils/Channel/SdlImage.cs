@@ -31,6 +31,14 @@ namespace SdlUtils
         /// <summary>Loads the image of the ID (ImageID stays -1 where there is none).</summary>
         public SdlImage(int pImageID)
         {
+            Load(pImageID);
+        }
+
+        /// <summary>Loads the image of the ID; an empty image (ImageID -1) where there is none.</summary>
+        public void Load(int pImageID)
+        {
+            ImageID = -1;
+            Image = null;
             if (pImageID <= 0)
             {
                 return;

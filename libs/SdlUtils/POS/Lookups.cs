@@ -101,6 +101,19 @@ namespace SdlUtils
             Rights = lUser.Rights;
             return true;
         }
+
+        /// <summary>Puts the reservation first in the user's recent folios (SdUserRecentFolios), which keep the latest ten; false for an unknown reservation.</summary>
+        public static bool AddRecentFolio(int pReservationID, int pUserID)
+        {
+            if (Utils.CountRows("SdReservations", "WHERE ReservationID=" + pReservationID) == 0)
+            {
+                return false;
+            }
+            PosDb.Execute("DELETE FROM SdUserRecentFolios WHERE UserID=" + pUserID + " AND ReservationID=" + pReservationID);
+            PosDb.Execute("INSERT INTO SdUserRecentFolios (UserID, ReservationID, DateOpened) VALUES (" + pUserID + ", " + pReservationID + ", GETDATE())");
+            PosDb.Execute("DELETE FROM SdUserRecentFolios WHERE UserID=" + pUserID + " AND ReservationID NOT IN (SELECT TOP 10 ReservationID FROM SdUserRecentFolios WHERE UserID=" + pUserID + " ORDER BY DateOpened DESC)");
+            return true;
+        }
     }
 
     public partial class SdlUsers
@@ -335,6 +348,22 @@ namespace SdlUtils
     {
         public int PredefinedTableID;
         public string Name;
+
+        /// <summary>Stores the table name (a new one takes the next ID); false for an empty name or one another table has.</summary>
+        public bool Save()
+        {
+            string lName = (Name ?? "").Trim();
+            if (lName.Length == 0 || Utils.CountRows("SdlPredefinedTables", "WHERE Name=" + Utils.SQLString(lName, false) + " AND PredefinedTableID<>" + PredefinedTableID) > 0)
+            {
+                return false;
+            }
+            if (PredefinedTableID > 0 && PosDb.Execute("UPDATE SdlPredefinedTables SET Name=" + Utils.SQLString(lName, false) + " WHERE PredefinedTableID=" + PredefinedTableID) > 0)
+            {
+                return true;
+            }
+            PredefinedTableID = PosDb.Rows("SELECT ISNULL(MAX(PredefinedTableID), 0) + 1 FROM SdlPredefinedTables", (D, R) => D.SQLGetId(R, 0)).First();
+            return PosDb.Execute("INSERT INTO SdlPredefinedTables (PredefinedTableID, Name) VALUES (" + PredefinedTableID + ", " + Utils.SQLString(lName, false) + ")") == 1;
+        }
     }
 
     public partial class PredefinedTables
@@ -381,9 +410,48 @@ namespace SdlUtils
     /// <summary>The programs this site's licence lets it run (SdVenue.LicensedApps, a set of ProgramTypes bits).</summary>
     public partial class Devices
     {
+        /// <summary>A computer or tablet that runs one of the programs: its own key, its name and the program (ProgramTypes).</summary>
+        public class DeviceInfo
+        {
+            public int DeviceID = -1;
+            public string DeviceName = "";
+            public string MachineKey = "";
+            public int ProgramType;
+        }
+
+        /// <summary>The device as registered (SdDevices), and whether the licence lets it run its program.</summary>
+        public class DeviceExecuteInfo
+        {
+            public int DeviceID = -1;
+            public bool MayExecute;
+            public string Message = "";
+        }
+
         public static bool MayExecuteApp(int pProgramType)
         {
             return (SdlCache.ActiveVenue.LicensedApps & pProgramType) != 0;
+        }
+
+        /// <summary>Registers the device under its key (or notes that it is seen again) and answers whether it may run its program.</summary>
+        public static DeviceExecuteInfo Save(DeviceInfo pDevice)
+        {
+            string lKey = (pDevice.MachineKey ?? "").Trim();
+            if (lKey.Length == 0)
+            {
+                return new DeviceExecuteInfo() { Message = "The device has no key." };
+            }
+            int lDeviceID = PosDb.Rows("SELECT DeviceID FROM SdDevices WHERE MachineKey=" + Utils.SQLString(lKey, false), (D, R) => D.SQLGetId(R, 0)).FirstOrDefault();
+            string lName = Utils.SQLString(pDevice.DeviceName ?? "", false);
+            if (lDeviceID > 0)
+            {
+                PosDb.Execute("UPDATE SdDevices SET DeviceName=" + lName + ", ProgramType=" + pDevice.ProgramType + ", LastSeen=GETDATE() WHERE DeviceID=" + lDeviceID);
+            }
+            else
+            {
+                lDeviceID = PosDb.InsertIdentity("INSERT INTO SdDevices (DeviceName, MachineKey, ProgramType, LastSeen) VALUES (" + lName + ", " + Utils.SQLString(lKey, false) + ", " + pDevice.ProgramType + ", GETDATE())", D => { });
+            }
+            bool lMay = MayExecuteApp(pDevice.ProgramType);
+            return new DeviceExecuteInfo() { DeviceID = lDeviceID, MayExecute = lMay, Message = lMay ? "" : "This site's licence does not cover the program on this device." };
         }
     }
 

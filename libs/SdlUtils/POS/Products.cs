@@ -251,6 +251,85 @@ namespace SdlUtils
         {
             return Load(pRecipeID, pDate).Products.Where(P => P.ProductId == pProductID).Sum(P => P.Units);
         }
+
+        /// <summary>
+        /// Stores a recipe: its ingredients take the place of those it had, each at its current cost a unit, and its product
+        /// is marked a recipe. False where the product is unknown, or an ingredient is unknown, the recipe itself, or has no units.
+        /// </summary>
+        public static bool SaveRecipe(RecipeStruct pRecipe)
+        {
+            List<RecipeProductDetails> lProducts = pRecipe.Products ?? new List<RecipeProductDetails>();
+            if (SdlCache.GetProduct(pRecipe.RecipeID) == null || lProducts.Count == 0 ||
+                lProducts.Any(P => P.ProductId == pRecipe.RecipeID || P.Units <= 0 || SdlCache.GetProduct(P.ProductId) == null))
+            {
+                return false;
+            }
+            PosDb.Execute("DELETE FROM SdRecipeProducts WHERE RecipeID=" + pRecipe.RecipeID);
+            foreach (RecipeProductDetails lProduct in lProducts)
+            {
+                decimal lCost = SdhProduct.GetProductCurrentCostPrice(SdlCache.GetProduct(lProduct.ProductId), 1, -1);
+                PosDb.Execute("INSERT INTO SdRecipeProducts (RecipeID, ProductID, Units, CostPrice) VALUES (" + pRecipe.RecipeID + ", " + lProduct.ProductId + ", " + GoodsReceived.sql(lProduct.Units) + ", " + GoodsReceived.sql(lCost) + ")");
+            }
+            PosDb.Execute("UPDATE SdlProducts SET IsRecipe=" + DatabaseHandler.SQLBoolean(true) + " WHERE ProductID=" + pRecipe.RecipeID);
+            return true;
+        }
+
+        /// <summary>
+        /// What each recipe costs (its ingredients, those given or else those stored, at their current cost) and sells for
+        /// today under the venue's rate, with the gross profit on the selling price excl. tax.
+        /// </summary>
+        public static List<RecipeCostingsStruct> GetRecipeCostingsData(List<RecipeStruct> pRecipes)
+        {
+            List<RecipeCostingsStruct> lCostings = new List<RecipeCostingsStruct>();
+            int lRateNameID = SdlCache.ActiveVenue.DefaultRateNameID;
+            foreach (RecipeStruct lRecipe in pRecipes ?? new List<RecipeStruct>())
+            {
+                SdhProduct lProduct = SdlCache.GetProduct(lRecipe.RecipeID);
+                List<RecipeProductDetails> lIngredients = lRecipe.Products != null && lRecipe.Products.Count > 0 ? lRecipe.Products : Load(lRecipe.RecipeID, DateTime.Today).Products;
+                decimal lCost = Math.Round(lIngredients.Sum(I => I.Units * SdhProduct.GetProductCurrentCostPrice(SdlCache.GetProduct(I.ProductId), 1, -1)), 2);
+                decimal lPrice = SdhMonthRates.GetProductPriceForDate(lRateNameID, lRecipe.RecipeID, DateTime.Today);
+                SdhProductType lType = lProduct == null ? null : SdlCache.GetProductType(lProduct.ProductTypeID);
+                decimal lExclusive = lPrice - (lType == null ? 0 : SdlCache.CalculateTax(lPrice, lType.TaxID));
+                lCostings.Add(new RecipeCostingsStruct()
+                {
+                    RecipeID = lRecipe.RecipeID, Name = lProduct == null ? lRecipe.Name : lProduct.Name, RateNameID = lRateNameID, EffectiveDate = DateTime.Today, CostPrice = lCost,
+                    SellingPrice = lPrice, NewSellingPrice = lPrice, GrossProfit = lExclusive - lCost, GPPercentage = lExclusive > 0 ? Math.Round((lExclusive - lCost) / lExclusive * 100, 2) : 0
+                });
+            }
+            return lCostings;
+        }
+
+        /// <summary>
+        /// Puts each recipe's new selling price into its rate name's table (per unit) for every day from its effective date
+        /// to the end of that month, and for the later days the table already prices.
+        /// </summary>
+        public static List<RecipeCostingsResult> UpdateRecipesRateTable(List<RecipeCostingsStruct> pRecipes)
+        {
+            List<RecipeCostingsResult> lResults = new List<RecipeCostingsResult>();
+            foreach (RecipeCostingsStruct lCosting in pRecipes ?? new List<RecipeCostingsStruct>())
+            {
+                SdhProduct lProduct = SdlCache.GetProduct(lCosting.RecipeID);
+                if (lProduct == null || lCosting.RateNameID <= 0 || lCosting.NewSellingPrice < 0)
+                {
+                    lResults.Add(new RecipeCostingsResult() { RecipeID = lCosting.RecipeID, Updated = false, Message = lProduct == null ? "Unknown recipe" : lCosting.RateNameID <= 0 ? "No rate name" : "The price is below 0" });
+                    continue;
+                }
+                DateTime lFrom = (lCosting.EffectiveDate > DateTime.MinValue ? lCosting.EffectiveDate : DateTime.Today).Date;
+                string lPrice = GoodsReceived.sql(lCosting.NewSellingPrice);
+                string lRow = " WHERE RateNameID=" + lCosting.RateNameID + " AND ProductID=" + lCosting.RecipeID;
+                PosDb.Execute("UPDATE SdRateValues SET RateType=" + (int)RateTypeConsts.PER_UNIT + ", Unit=" + lPrice + lRow + " AND RateDate>='" + lFrom.ToString("yyyy-MM-dd") + "'");
+                for (DateTime lDay = lFrom; lDay.Month == lFrom.Month; lDay = lDay.AddDays(1))
+                {
+                    if (Utils.CountRows("SdRateValues", lRow + " AND RateDate='" + lDay.ToString("yyyy-MM-dd") + "'") == 0)
+                    {
+                        PosDb.Execute("INSERT INTO SdRateValues (RateNameID, ProductID, ProductTypeID, RateType, RateDate, Unit) VALUES (" + lCosting.RateNameID + ", " + lCosting.RecipeID + ", " +
+                                      lProduct.ProductTypeID + ", " + (int)RateTypeConsts.PER_UNIT + ", '" + lDay.ToString("yyyy-MM-dd") + "', " + lPrice + ")");
+                    }
+                }
+                lResults.Add(new RecipeCostingsResult() { RecipeID = lCosting.RecipeID, Updated = true, Message = "" });
+            }
+            return lResults;
+        }
     }
 
     /// <summary>Stock written off (SdlStockLoss): sold lines whose stock does not come back.</summary>

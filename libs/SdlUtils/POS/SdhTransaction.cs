@@ -9,6 +9,7 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
 using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -56,6 +57,8 @@ namespace SdlUtils
         public int ModifierRuleID;
         public int OriginalReservationID;
         public int SalesDepartmentID;
+        /// <summary>The quote the line prices (SdTransactions.QuoteID).</summary>
+        public int QuoteID;
         public short Quantity;
         public decimal Amount;
         public decimal AmountInclLevies;
@@ -529,6 +532,178 @@ namespace SdlUtils
                 lDb.CreateCommand(pSQL, null);
                 return lDb.ExecuteNonQuery();
             }
+        }
+
+        #endregion
+
+        #region Folio (web host)
+
+        /// <summary>
+        /// Where pChargeMaster, the charges of the group's other reservations (not invoiced) go to the master's folio, each
+        /// keeping the reservation it came from (OriginalReservationID); else they go back to those reservations.
+        /// </summary>
+        public static void ChangeGroupAllocation(int pGroupResID, bool pChargeMaster, int pActiveUserID)
+        {
+            string lMembers = "SELECT ReservationID FROM SdReservations WHERE Group_ReservationID = " + pGroupResID + " AND ReservationID <> " + pGroupResID;
+            if (pChargeMaster)
+            {
+                execute("UPDATE SdTransactions SET OriginalReservationID = ReservationID, ReservationID = " + pGroupResID + " WHERE ReservationID IN (" + lMembers +
+                        ") AND Cancel_TransactionID IS NULL AND InvoiceID IS NULL AND PaymentTypeID IS NULL");
+            }
+            else
+            {
+                execute("UPDATE SdTransactions SET ReservationID = OriginalReservationID, OriginalReservationID = NULL WHERE ReservationID = " + pGroupResID +
+                        " AND OriginalReservationID IN (" + lMembers + ") AND InvoiceID IS NULL");
+            }
+            SdlActivityLog.AddActivity("Group # " + pGroupResID + (pChargeMaster ? " charged to its master" : " charged to each reservation"), ActivityCategory.Reservation, pGroupResID, pActiveUserID);
+        }
+
+        /// <summary>
+        /// Splits a folio line: SplitAmount of it (less than the line, of its sign) becomes a line of its own on a billing
+        /// account of the reservation, the tax shared pro rata. False where the line is unknown, cancelled, invoiced, the
+        /// amount does not fit, or the account is not one of the reservation's.
+        /// </summary>
+        public static bool SplitBillingAccountTransactions(SplitTransData pData, int pActiveUserID)
+        {
+            SdhTransaction lTran = new SdhTransaction();
+            if (!lTran.Load(pData.TransactionID) || lTran.Cancel_TransactionID > 0 || lTran.InvoiceID > 0 || pData.SplitAmount == 0 ||
+                Math.Sign(pData.SplitAmount) != Math.Sign(lTran.Amount) || Math.Abs(pData.SplitAmount) >= Math.Abs(lTran.Amount) ||
+                !isBillingAccount(lTran.ReservationID, pData.AccountID, pData.ContactID))
+            {
+                return false;
+            }
+            SdhTransaction lPart = new SdhTransaction(lTran.TransactionType);
+            lPart.copyFrom(lTran);
+            lPart.Amount = lPart.AmountInclLevies = pData.SplitAmount;
+            lPart.UnitPrice = lTran.Quantity != 0 ? pData.SplitAmount / lTran.Quantity : pData.SplitAmount;
+            lPart.Tax1 = Math.Round(lTran.Tax1 * pData.SplitAmount / lTran.Amount, 2);
+            lPart.AccountID = pData.AccountID;
+            lPart.ContactID = pData.ContactID;
+            lPart.Comments = lTran.Comments + " (split from " + lTran.TransactionID + ")";
+            if (!lPart.SaveNew(-1, -1, -1, -1, lTran.IsCashSale, pActiveUserID))
+            {
+                return false;
+            }
+            lTran.Amount -= pData.SplitAmount;
+            lTran.AmountInclLevies -= pData.SplitAmount;
+            lTran.UnitPrice = lTran.Quantity != 0 ? lTran.Amount / lTran.Quantity : lTran.Amount;
+            lTran.Tax1 -= lPart.Tax1;
+            return lTran.EditTransaction(" - " + pData.SplitAmount.ToString("0.00") + " split to transaction " + lPart.TransactionID, pActiveUserID);
+        }
+
+        /// <summary>
+        /// Moves folio lines (not cancelled, not invoiced) to a billing account of a reservation (pOrigionalReservationID's
+        /// where none is named); a line that leaves its reservation keeps where it came from. False where the account is
+        /// not one of the reservation's or no line moved.
+        /// </summary>
+        public static bool ReAllocateTransactionsToBillingAccount(ReAllocateTransData pData, int pOrigionalReservationID, int pActiveUserID)
+        {
+            int lResID = pData.ReservationID > 0 ? pData.ReservationID : pOrigionalReservationID;
+            if (pData.TransactionIDs == null || pData.TransactionIDs.Count == 0 || !isBillingAccount(lResID, pData.AccountID, pData.ContactID))
+            {
+                return false;
+            }
+            bool lMoved = execute("UPDATE SdTransactions SET ReservationID = " + lResID + ", AccountID = " + SdlBase.SdlDB.SQLSetIdStr(pData.AccountID) + ", ContactID = " + SdlBase.SdlDB.SQLSetIdStr(pData.ContactID) +
+                                  (lResID != pOrigionalReservationID ? ", OriginalReservationID = " + SdlBase.SdlDB.SQLSetIdStr(pOrigionalReservationID) : "") +
+                                  " WHERE TransactionID IN (" + idList(pData.TransactionIDs) + ") AND Cancel_TransactionID IS NULL AND InvoiceID IS NULL") > 0;
+            if (lMoved)
+            {
+                SdlActivityLog.AddActivity("Transactions " + idList(pData.TransactionIDs) + " moved to the bill of " + (pData.AccountID > 0 ? SdlAccount.GetName(pData.AccountID) : SdlContact.GetNameSurname(pData.ContactID)) +
+                                           " on reservation # " + lResID, ActivityCategory.Transactions, lResID, pActiveUserID);
+            }
+            return lMoved;
+        }
+
+        /// <summary>
+        /// Posts a line (a charge, a payment or an expense): its category and tax from its product where it has none, and
+        /// a payment as money received (below 0). Null where the reservation it is for is unknown or cancelled.
+        /// </summary>
+        public static SdhTransaction SaveNewTransaction(SdhTransaction pTran, int pAccountID, int pResID, int pProductID, int pPaymentID, bool pIsCashSale, int pActiveUserID)
+        {
+            if (pResID > 0 && Utils.CountRows("SdReservations", "WHERE ReservationID = " + pResID + " AND ReservationStatusID <> " + (int)ResStatus.Cancelled) == 0)
+            {
+                return null;
+            }
+            SdhProduct lProduct = SdlCache.GetProduct(pProductID > 0 ? pProductID : pTran.ProductID);
+            if (lProduct != null && pTran.CategoryID <= 0)
+            {
+                pTran.CategoryID = lProduct.ProductTypeID;
+                SdhProductType lType = SdlCache.GetProductType(lProduct.ProductTypeID);
+                pTran.Tax1ID = lType == null ? -1 : lType.TaxID;
+                pTran.Tax1 = SdlCache.CalculateTax(pTran.Amount, pTran.Tax1ID);
+            }
+            if (pPaymentID > 0 || pTran.PaymentTypeID > 0)
+            {
+                pTran.Amount = pTran.AmountInclLevies = -Math.Abs(pTran.Amount);
+            }
+            return pTran.SaveNew(pAccountID, pResID, pProductID, pPaymentID, pIsCashSale, pActiveUserID) ? pTran : null;
+        }
+
+        /// <summary>
+        /// Records a card payment a guest made on the internet as a payment on the folio (card payment type where none is
+        /// named), by the venue's interface user where no user is given. False for no amount, no folio, or a card reference
+        /// already recorded.
+        /// </summary>
+        public static bool SaveInternetCCTransaction(SHDBankingTransaction pBanking)
+        {
+            if (pBanking.Amount == 0 || (pBanking.ReservationID <= 0 && pBanking.AccountID <= 0) || String.IsNullOrEmpty(pBanking.CardReference) ||
+                Utils.CountRows("SdTransactions", "WHERE CreditCardReference = " + Utils.SQLString(pBanking.CardReference, false) + " AND Cancel_TransactionID IS NULL") > 0)
+            {
+                return false;
+            }
+            SdhTransaction lPayment = new SdhTransaction(TransactionTypes.EPayment);
+            lPayment.Amount = lPayment.AmountInclLevies = -Math.Abs(pBanking.Amount);
+            lPayment.ContactID = pBanking.ContactID;
+            lPayment.CreditCardReference = pBanking.CardReference;
+            lPayment.Comments = String.IsNullOrEmpty(pBanking.Description) ? "Internet card payment" : pBanking.Description;
+            lPayment.DateEffective = pBanking.TransactionDate > DateTime.MinValue ? pBanking.TransactionDate : DateTime.Now;
+            return lPayment.SaveNew(pBanking.AccountID, pBanking.ReservationID, -1, pBanking.PaymentTypeID > 0 ? pBanking.PaymentTypeID : (int)PaymentTypes.CreditCard, false,
+                                    pBanking.UserID > 0 ? pBanking.UserID : SdlCache.ActiveVenue.InterfaceUserID);
+        }
+
+        /// <summary>
+        /// Saves the charge screen's products on an account or contact (a cash sale where neither): each item on its day,
+        /// or on each day up to its DateTo where pRepeatCharges. Nothing is saved where an item's product is unknown or
+        /// its quantity is 0; ID holds the number of lines saved.
+        /// </summary>
+        public static ResponseStruct SaveChargeProductTransactions(List<ChargeProductTransStruct> pChargeItems, int pAccountID, int pContactID, string pTerminalNo, bool pRepeatCharges, int pActiveUserID)
+        {
+            foreach (ChargeProductTransStruct lItem in pChargeItems ?? new List<ChargeProductTransStruct>())
+            {
+                if (SdlCache.GetProduct(lItem.ProductID) == null || lItem.Quantity == 0)
+                {
+                    return new ResponseStruct() { ID = -1, Result = false, MessageText = "Product " + lItem.ProductID + " cannot be charged.", CaptionText = "Charge" };
+                }
+            }
+            int lSaved = 0;
+            foreach (ChargeProductTransStruct lItem in pChargeItems ?? new List<ChargeProductTransStruct>())
+            {
+                DateTime lDay = lItem.DateEffective > DateTime.MinValue ? lItem.DateEffective.Date : DateTime.Today;
+                do
+                {
+                    SdhTransaction lTran = new SdhTransaction(TransactionTypes.Sale) { ContactID = pContactID, Quantity = lItem.Quantity, UnitPrice = lItem.UnitPrice, DateEffective = lDay, TerminalID = pTerminalNo ?? "" };
+                    lTran.Amount = lTran.AmountInclLevies = lItem.UnitPrice * lItem.Quantity;
+                    lTran.Comments = String.IsNullOrEmpty(lItem.Comments) ? SdhProducts.GetProductDescription(lItem.ProductID) : lItem.Comments;
+                    if (SaveNewTransaction(lTran, pAccountID, lItem.ReservationID, lItem.ProductID, -1, pAccountID <= 0 && pContactID <= 0 && lItem.ReservationID <= 0, pActiveUserID) != null)
+                    {
+                        lSaved++;
+                    }
+                    lDay = lDay.AddDays(1);
+                }
+                while (pRepeatCharges && lDay <= lItem.DateTo.Date);
+            }
+            return new ResponseStruct() { ID = lSaved, Result = true, MessageText = lSaved + " charges saved", CaptionText = "Charge" };
+        }
+
+        /// <summary>True where the account or contact is billed on the reservation: its guest, or one of its billing accounts (SxReservationBillAccounts).</summary>
+        static bool isBillingAccount(int pResID, int pAccountID, int pContactID)
+        {
+            if (pAccountID <= 0 && pContactID <= 0)
+            {
+                return pResID > 0;
+            }
+            return Utils.CountRows("SxReservationBillAccounts", "WHERE ReservationID = " + pResID + (pAccountID > 0 ? " AND AccountID = " + pAccountID : " AND ContactID = " + pContactID)) > 0 ||
+                   (pAccountID <= 0 && Utils.CountRows("SxReservationContacts", "WHERE ReservationID = " + pResID + " AND ContactID = " + pContactID) > 0);
         }
 
         #endregion

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -28,6 +31,15 @@ namespace SdlUtils
         public bool AgentAsked;
         /// <summary>Held aside (the product is taken for the stay).</summary>
         public bool IsTempStorage;
+        /// <summary>The group's master reservation (Group_ReservationID), -1 where it is in no group.</summary>
+        public int GroupReservationID = -1;
+        public string GroupName = "";
+        /// <summary>The business source (SdlReferals).</summary>
+        public int ReferalID = -1;
+        /// <summary>The account that pays the stay (Agent_AccountID).</summary>
+        public int AgentAccountID = -1;
+        public decimal DepositAmount;
+        public DateTime DepositDueDate;
         private List<int> mContactIDs = new List<int>();
 
         #endregion
@@ -60,6 +72,12 @@ namespace SdlUtils
             Remarks = SdlData.GetString(lRow, "Remarks");
             AgentAsked = SdlData.GetBool(lRow, "AgentAsked");
             IsTempStorage = SdlData.GetBool(lRow, "TempStorage");
+            GroupReservationID = idOrNone(lRow, "Group_ReservationID");
+            GroupName = SdlData.GetString(lRow, "GroupName");
+            ReferalID = idOrNone(lRow, "ReferalID");
+            AgentAccountID = idOrNone(lRow, "Agent_AccountID");
+            DepositAmount = SdlData.GetDecimal(lRow, "DepositAmount");
+            DepositDueDate = SdlData.GetDate(lRow, "DepositDueDate");
             foreach (DataRow lContact in SdlData.GetTable("SELECT ContactID FROM SxReservationContacts WITH (NOLOCK) WHERE ReservationID = " + pReservationID).Rows)
             {
                 mContactIDs.Add(SdlData.GetInt(lContact, "ContactID"));
@@ -94,7 +112,9 @@ namespace SdlUtils
                                      ", ReservationStatusID = " + SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", DateArrival = @DateArrival, DateDepart = @DateDepart" +
                                      ", Adults = " + Adults + ", Child1 = " + Child1 + ", Child2 = " + Child2 + ", Child3 = " + Child3 +
                                      ", Remarks = @Remarks, AgentAsked = " + DatabaseHandler.SQLBoolean(AgentAsked) + ", TempStorage = " + DatabaseHandler.SQLBoolean(IsTempStorage) +
-                                     ", Is24Hours = " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID));
+                                     ", Is24Hours = " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) +
+                                     ", Group_ReservationID = " + SdlBase.SdlDB.SQLSetIdStr(GroupReservationID) + ", GroupName = @GroupName, ReferalID = " + SdlBase.SdlDB.SQLSetIdStr(ReferalID) +
+                                     ", Agent_AccountID = " + SdlBase.SdlDB.SQLSetIdStr(AgentAccountID);
                     if (ReservationID > 0)
                     {
                         lDb.CreateCommand("UPDATE SdReservations SET " + lValues + " WHERE ReservationID = " + ReservationID, null);
@@ -103,10 +123,11 @@ namespace SdlUtils
                     }
                     else
                     {
-                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, IsActive, DateCreated) " +
+                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, Group_ReservationID, GroupName, ReferalID, Agent_AccountID, IsActive, DateCreated) " +
                                           "VALUES (" + SdlCache.ActiveVenue.VenueID + ", " + SdlBase.SdlDB.SQLSetIdStr(ProductID) + ", " + SdlBase.SdlDB.SQLSetIdStr(ContactID) + ", " +
                                           SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", @DateArrival, @DateDepart, " + Adults + ", " + Child1 + ", " + Child2 + ", " + Child3 +
-                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", 1, GETDATE())", addParameters);
+                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", " +
+                                          SdlBase.SdlDB.SQLSetIdStr(GroupReservationID) + ", @GroupName, " + SdlBase.SdlDB.SQLSetIdStr(ReferalID) + ", " + SdlBase.SdlDB.SQLSetIdStr(AgentAccountID) + ", 1, GETDATE())", addParameters);
                     }
                     foreach (int lContactID in mContactIDs)
                     {
@@ -126,6 +147,200 @@ namespace SdlUtils
 
         #endregion
 
+        #region Booking (web host)
+
+        /// <summary>
+        /// Saves a reservation from the booking screen, after all its checks where pDoChecks; where pDoAutomatedEntries the
+        /// nights of the stay not charged yet are charged at the venue's reservation rate. ID holds the reservation's ID.
+        /// </summary>
+        public static ResponseStruct Save(SdhReservation pRes, int pActiveUserID, bool pDoChecks, bool pDoAutomatedEntries)
+        {
+            if (pDoChecks)
+            {
+                ResponseStruct lChecks = pRes.DoAllChecks();
+                if (!lChecks.Result)
+                {
+                    return lChecks;
+                }
+            }
+            bool lNew = pRes.ReservationID <= 0;
+            if (pRes.ContactID > 0)
+            {
+                pRes.AddContact(pRes.ContactID);
+            }
+            if (!pRes.Save(pActiveUserID))
+            {
+                return refused("Could not save the reservation, please try again !");
+            }
+            SdlActivityLog.AddActivity("User " + (lNew ? "created" : "changed") + " reservation # " + pRes.ReservationID, ActivityCategory.Reservation, pRes.ReservationID, pActiveUserID);
+            if (pDoAutomatedEntries)
+            {
+                new SdhTransactionGenerate().ChargeReservation(new ChargeInfo() { ReservationID = pRes.ReservationID }, pActiveUserID, true, false);
+            }
+            return new ResponseStruct() { ID = pRes.ReservationID, Result = true, MessageText = "Reservation saved", CaptionText = "Reservation" };
+        }
+
+        /// <summary>The stay's checks (dates, room, guests, the room free) and then the guest details the venue enforces.</summary>
+        public ResponseStruct DoAllChecks()
+        {
+            ResponseStruct lStay = checkStay();
+            return lStay.Result ? CheckEnforcedFields() : lStay;
+        }
+
+        /// <summary>
+        /// The guest details the venue insists on (its Enforce… settings): the business source, and the main guest's
+        /// telephone, mobile, address, nationality and ID or passport. ID holds the first missing one (EnforcedFieldEnum).
+        /// </summary>
+        public ResponseStruct CheckEnforcedFields()
+        {
+            SdlVenueInfo lVenue = SdlCache.ActiveVenue;
+            DataTable lTable = SdlData.GetTable("SELECT * FROM " + SdlCache.GetSharedTableName("SdContacts") + " WITH (NOLOCK) WHERE ContactID = " + ContactID);
+            DataRow lGuest = lTable.Rows.Count > 0 ? lTable.Rows[0] : lTable.NewRow();
+            Func<string[], bool> lBlank = C => C.All(N => SdlData.GetString(lGuest, N).Trim().Length == 0);
+            if ((lVenue.EnforceBussinessSource || lVenue.EnforceOnlineBusinessSource) && ReferalID <= 0)
+            {
+                return enforced(EnforcedFieldEnum.BusinessSource, "business source");
+            }
+            if (lVenue.EnforceOnlineTelNo && lBlank(new[] { "TelNumberWork", "TelNumberHome" }))
+            {
+                return enforced(EnforcedFieldEnum.TelNo, "telephone number");
+            }
+            if (lVenue.EnforceOnlineMobileNo && lBlank(new[] { "TelNumberCell" }))
+            {
+                return enforced(EnforcedFieldEnum.MobileNo, "mobile number");
+            }
+            if (lVenue.EnforceOnlineAddress && lBlank(new[] { "AddressHomeAddress", "AddressPostalAddress", "AddressWorkAddress" }))
+            {
+                return enforced(EnforcedFieldEnum.Address, "address");
+            }
+            if (lVenue.EnforceOnlineNationality && SdlData.GetInt(lGuest, "CountryID") <= 0)
+            {
+                return enforced(EnforcedFieldEnum.Nationality, "nationality");
+            }
+            if (lVenue.EnforceOnlineIDPassport && lBlank(new[] { "IDNo", "PassportNo" }))
+            {
+                return enforced(EnforcedFieldEnum.IDPassport, "ID or passport number");
+            }
+            return new ResponseStruct() { ID = (int)EnforcedFieldEnum.None, Result = true, MessageText = "", CaptionText = "Reservation" };
+        }
+
+        /// <summary>
+        /// Moves a reservation to another room and/or other dates where the room is free then; the room's lines not yet
+        /// invoiced move with it.
+        /// </summary>
+        public static ResponseStruct MoveReservationTo(MoveReservationStruct pMove, int pActiveUserID)
+        {
+            SdhReservation lRes = new SdhReservation(pMove.ReservationID);
+            if (lRes.ReservationID <= 0 || lRes.ReservationStatusID == (int)ResStatus.Cancelled || lRes.ReservationStatusID == (int)ResStatus.CheckedOut)
+            {
+                return refused("The reservation cannot be moved.");
+            }
+            int lOldRoomID = lRes.ProductID;
+            lRes.ProductID = pMove.NewProductID > 0 ? pMove.NewProductID : lRes.ProductID;
+            lRes.DateArrival = pMove.NewDateArrival > DateTime.MinValue ? pMove.NewDateArrival : lRes.DateArrival;
+            lRes.DateDeparture = pMove.NewDateDeparture > DateTime.MinValue ? pMove.NewDateDeparture : lRes.DateDeparture;
+            ResponseStruct lChecks = lRes.checkStay();
+            if (!lChecks.Result)
+            {
+                return lChecks;
+            }
+            if (!lRes.Save(pActiveUserID))
+            {
+                return refused("Could not move the reservation, please try again !");
+            }
+            if (lRes.ProductID != lOldRoomID)
+            {
+                PosDb.Execute("UPDATE SdTransactions SET ProductID = " + lRes.ProductID + ", Room_ProductID = " + lRes.ProductID + ", CategoryID = " + SdlBase.SdlDB.SQLSetIdStr(SdlCache.GetProductTypeID(lRes.ProductID)) +
+                              ", Comments = " + Utils.SQLString(SdhProducts.GetProductDescription(lRes.ProductID), false) +
+                              " WHERE ReservationID = " + lRes.ReservationID + " AND ProductID = " + lOldRoomID + " AND Cancel_TransactionID IS NULL AND InvoiceID IS NULL");
+            }
+            SdlActivityLog.AddActivity("User moved reservation # " + lRes.ReservationID + " to " + SdhProducts.GetProductName(lRes.ProductID) + ", " + lRes.DateArrival.ToString("yyyy-MM-dd") +
+                                       " - " + lRes.DateDeparture.ToString("yyyy-MM-dd"), ActivityCategory.Reservation, lRes.ReservationID, pActiveUserID);
+            return new ResponseStruct() { ID = lRes.ReservationID, Result = true, MessageText = "Reservation moved", CaptionText = "Reservation" };
+        }
+
+        /// <summary>Stores the deposit a reservation asks for and its due day; false for a deposit below 0 or an unknown reservation.</summary>
+        public static bool SaveDepositValues(ReservationDepositValues pValues)
+        {
+            if (pValues.DepositAmount < 0)
+            {
+                return false;
+            }
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("UPDATE SdReservations SET DepositAmount = @Amount, DepositDueDate = @Due WHERE ReservationID = " + pValues.ReservationID, null);
+                lDb.AddParameter("@Amount", DbType.Decimal, pValues.DepositAmount, ParameterDirection.Input);
+                lDb.AddParameter("@Due", DbType.DateTime, pValues.DepositDueDate > DateTime.MinValue ? (object)pValues.DepositDueDate : DBNull.Value, ParameterDirection.Input);
+                return lDb.ExecuteNonQuery() == 1;
+            }
+        }
+
+        /// <summary>
+        /// Cancels a reservation. Its room charges are reversed (all its charges where pReverseAll). Where
+        /// pProcessGuestPayment, what the guest paid is kept as a cancellation fee (the deposit deducted); else it stays on
+        /// the folio as a credit to refund. False where the reservation is unknown or already cancelled.
+        /// </summary>
+        public static bool ProcessDeductDepositCancelation(SdhReservation pReservation, string pReason, bool pProcessGuestPayment, bool pReverseAll, int pActiveUserID)
+        {
+            SdhReservation lRes = new SdhReservation(pReservation == null ? -1 : pReservation.ReservationID);
+            if (lRes.ReservationID <= 0 || lRes.ReservationStatusID == (int)ResStatus.Cancelled)
+            {
+                return false;
+            }
+            List<SdhTransaction> lLines = new SdhTransaction().LoadTransactions(" WHERE ReservationID = " + lRes.ReservationID + " AND Cancel_TransactionID IS NULL");
+            foreach (SdhTransaction lCharge in lLines.Where(T => T.PaymentTypeID <= 0 && T.ExpenseTypeID <= 0 && (pReverseAll || T.ProductID == lRes.ProductID)))
+            {
+                lCharge.CancelTransaction("Reservation cancelled: " + pReason, pActiveUserID);
+            }
+            decimal lPaid = -lLines.Where(T => T.PaymentTypeID > 0).Sum(T => T.Amount);
+            if (pProcessGuestPayment && lPaid > 0)
+            {
+                SdhTransaction lFee = new SdhTransaction(TransactionTypes.Sale) { Amount = lPaid, AmountInclLevies = lPaid, ContactID = lRes.ContactID, Comments = "Cancellation fee (deposit kept): " + pReason };
+                lFee.SaveNew(lRes.AgentAccountID, lRes.ReservationID, -1, -1, false, pActiveUserID);
+            }
+            PosDb.Execute("UPDATE SdReservations SET ReservationStatusID = " + (int)ResStatus.Cancelled + ", IsActive = 0, Cancel_UserID = " + pActiveUserID + " WHERE ReservationID = " + lRes.ReservationID);
+            SdlActivityLog.AddActivity("User cancelled reservation # " + lRes.ReservationID + (pProcessGuestPayment && lPaid > 0 ? ", deposit of " + lPaid.ToString("0.00") + " kept" : "") + ": " + pReason,
+                                       ActivityCategory.Reservation, lRes.ReservationID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>The stay's own checks: its dates, its room, its guests within the room's maximum, the room free for the stay.</summary>
+        private ResponseStruct checkStay()
+        {
+            SdhProduct lRoom = SdlCache.GetProduct(ProductID);
+            if (lRoom == null)
+            {
+                return refused("The reservation has no room.");
+            }
+            if (DateDeparture.Date < DateArrival.Date || (DateDeparture.Date == DateArrival.Date && !SdlCache.Is24Hours(ProductID)))
+            {
+                return refused("The departure date must be after the arrival date.");
+            }
+            int lGuests = Adults + Child1 + Child2 + Child3;
+            int lMaxPax = SdlCache.GetMaxPax(lRoom.ProductTypeID);
+            if (lGuests <= 0 || (lMaxPax > 0 && lGuests > lMaxPax))
+            {
+                return refused(lRoom.Name + " takes 1 to " + (lMaxPax > 0 ? lMaxPax.ToString() : "any number of") + " guests.");
+            }
+            if (!IsTempStorage && SdlCache.ActiveVenue.CountReservationsOnProduct(DateArrival, DateDeparture, "", "", ProductID, ReservationID) > 0)
+            {
+                return refused(lRoom.Name + " is booked for these dates.");
+            }
+            return new ResponseStruct() { ID = ReservationID, Result = true, MessageText = "", CaptionText = "Reservation" };
+        }
+
+        private static ResponseStruct refused(string pMessage)
+        {
+            return new ResponseStruct() { ID = -1, Result = false, MessageText = pMessage, CaptionText = "Reservation" };
+        }
+
+        private static ResponseStruct enforced(EnforcedFieldEnum pField, string pName)
+        {
+            return new ResponseStruct() { ID = (int)pField, Result = false, MessageText = "The venue asks for the guest's " + pName + ".", CaptionText = "Reservation" };
+        }
+
+        #endregion
+
         #region Private
 
         private void addParameters(IDatabase pDb)
@@ -133,6 +348,7 @@ namespace SdlUtils
             pDb.AddParameter("@DateArrival", DbType.DateTime, DateArrival, ParameterDirection.Input);
             pDb.AddParameter("@DateDepart", DbType.DateTime, DateDeparture, ParameterDirection.Input);
             pDb.AddParameter("@Remarks", DbType.String, Remarks ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@GroupName", DbType.String, GroupName ?? "", ParameterDirection.Input);
         }
 
         private static int idOrNone(DataRow pRow, string pColumn)

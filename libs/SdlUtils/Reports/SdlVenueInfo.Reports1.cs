@@ -56,6 +56,17 @@ namespace SdlUtils
             return SdlData.GetInt(lTable.Rows[0], "Reservations");
         }
 
+        /// <summary>The active reservations on each product that overlap the stay pArrival – pDeparture.</summary>
+        public Dictionary<int, int> CountReservationsOnProduct(List<int> pProductIDs, DateTime pArrival, DateTime pDeparture)
+        {
+            Dictionary<int, int> lCounts = new Dictionary<int, int>();
+            foreach (int lProductID in pProductIDs ?? new List<int>())
+            {
+                lCounts[lProductID] = CountReservationsOnProduct(pArrival, pDeparture, "", "", lProductID, -1);
+            }
+            return lCounts;
+        }
+
         /// <summary>The venue's SdVenue row.</summary>
         private DataRow venueRow()
         {

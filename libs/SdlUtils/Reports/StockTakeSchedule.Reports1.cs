@@ -15,6 +15,47 @@ namespace SdlUtils
             public string FileName = "";
             public byte[] Data = new byte[0];
         }
+
+        public int AttachmentID = -1;
+        public int ReservationID = -1;
+        public int ContactID = -1;
+        public int AccountID = -1;
+        public string FileName = "";
+        public string Description = "";
+        public byte[] FileData = new byte[0];
+        public int UserID = -1;
+
+        /// <summary>
+        /// Stores a file attached to a reservation, contact or account (SdAttachments; a new one gets its ID); false without
+        /// a file name, its bytes, or what it is attached to.
+        /// </summary>
+        public static bool Save(SdlAttachment pAttachment)
+        {
+            if (pAttachment == null || String.IsNullOrEmpty(pAttachment.FileName) || pAttachment.FileData == null || pAttachment.FileData.Length == 0 ||
+                (pAttachment.ReservationID <= 0 && pAttachment.ContactID <= 0 && pAttachment.AccountID <= 0))
+            {
+                return false;
+            }
+            Action<IDatabase> lParameters = D =>
+            {
+                D.AddParameter("@FileName", DbType.String, pAttachment.FileName, ParameterDirection.Input);
+                D.AddParameter("@Description", DbType.String, pAttachment.Description ?? "", ParameterDirection.Input);
+                D.AddParameter("@FileData", DbType.Binary, pAttachment.FileData, ParameterDirection.Input);
+            };
+            string lIDs = SdlBase.SdlDB.SQLSetIdStr(pAttachment.ReservationID) + ", " + SdlBase.SdlDB.SQLSetIdStr(pAttachment.ContactID) + ", " + SdlBase.SdlDB.SQLSetIdStr(pAttachment.AccountID) + ", " + SdlBase.SdlDB.SQLSetIdStr(pAttachment.UserID);
+            if (pAttachment.AttachmentID > 0)
+            {
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand("UPDATE SdAttachments SET FileName = @FileName, Description = @Description, FileData = @FileData WHERE AttachmentID = " + pAttachment.AttachmentID, null);
+                    lParameters(lDb);
+                    return lDb.ExecuteNonQuery() == 1;
+                }
+            }
+            pAttachment.AttachmentID = PosDb.InsertIdentity("INSERT INTO SdAttachments (ReservationID, ContactID, AccountID, UserID, FileName, Description, FileData, DateCreated) VALUES (" + lIDs +
+                                                            ", @FileName, @Description, @FileData, GETDATE())", lParameters);
+            return pAttachment.AttachmentID > 0;
+        }
     }
 
     /// <summary>A stock take (SdlStockSchedule) and its counted lines (SdlStockTake).</summary>

@@ -25,6 +25,12 @@ namespace SdlUtils
     /// </summary>
     public partial class GoodsOnHand
     {
+        public int GoodsOnHandID = -1;
+        public int ProductID = -1;
+        public int StorageAreaID = -1;
+        public decimal BalanceAvail;
+        public DateTime DateTimeReceived;
+
         #region Balances
 
         /// <summary>The balance of a product in a storage area, as SdlGoodsOnHand keeps it.</summary>
@@ -52,6 +58,67 @@ namespace SdlUtils
                 default:
                     return pDbBalance;
             }
+        }
+
+        /// <summary>
+        /// A GRV line's units as changed: each product's stock in its area moves by its new units less pOldNumUnits (what
+        /// the line held before). False where a product is unknown.
+        /// </summary>
+        public static bool Save(int pOldNumUnits, List<GoodsOnHand> pGoodsOnHand)
+        {
+            if (pGoodsOnHand == null || pGoodsOnHand.Any(G => SdlCache.GetProduct(G.ProductID) == null || G.StorageAreaID <= 0))
+            {
+                return false;
+            }
+            foreach (GoodsOnHand lGoods in pGoodsOnHand.Where(G => G.BalanceAvail != pOldNumUnits))
+            {
+                SdhProduct.UpdateStockOnHand(lGoods.ProductID, lGoods.StorageAreaID, lGoods.BalanceAvail - pOldNumUnits, lGoods.BalanceAvail - pOldNumUnits, false, -1, 0, "", "GRV line changed from " + pOldNumUnits + " units");
+            }
+            return true;
+        }
+
+        /// <summary>The goods of a GRV made from a purchase order go into stock; false where the GRV is not saved yet or a product is unknown.</summary>
+        public static bool SaveGoodsOnHandOnGRVConvert(List<GoodsOnHand> pData, string pOrderNumber, int pActiveUserID)
+        {
+            if (pData == null || !GoodsReceived.exists("SdlGoodsReceivedHeader", pOrderNumber) || pData.Any(G => SdlCache.GetProduct(G.ProductID) == null || G.StorageAreaID <= 0))
+            {
+                return false;
+            }
+            foreach (GoodsOnHand lGoods in pData)
+            {
+                SdhProduct.UpdateStockOnHand(lGoods.ProductID, lGoods.StorageAreaID, lGoods.BalanceAvail, lGoods.BalanceAvail, false, pActiveUserID, 0, pOrderNumber, "received on GRV " + pOrderNumber);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Moves stock into a storage area, each product out of its own area, recorded in SdlStockTransfers at its current
+        /// cost. All or nothing: "" where all moved, else why none did (a product short of stock, or moved to its own area).
+        /// </summary>
+        public static string SaveStockTransferInfoList(List<StockTransferInfo> pTransferInfo, int pToStorageAreaID, DateTime pEffectiveDate, int pActiveUserID)
+        {
+            List<string> lRefused = new List<string>();
+            foreach (var lFrom in (pTransferInfo ?? new List<StockTransferInfo>()).GroupBy(T => new { T.ProductID, T.FromStorageAreaID }))
+            {
+                decimal lOnHand = getGoodsOnHandForProduct(lFrom.Key.ProductID, lFrom.Key.FromStorageAreaID);
+                if (lFrom.Key.FromStorageAreaID == pToStorageAreaID || lFrom.Any(T => T.Quantity <= 0) || lFrom.Sum(T => T.Quantity) > lOnHand)
+                {
+                    lRefused.Add(SdhProducts.GetProductName(lFrom.Key.ProductID) + " (" + lOnHand.ToString("0.##") + " on hand)");
+                }
+            }
+            if (pToStorageAreaID <= 0 || lRefused.Count > 0 || pTransferInfo.Count == 0)
+            {
+                return "No stock was moved: " + (lRefused.Count > 0 ? String.Join(", ", lRefused.ToArray()) : "nothing to move") + ".";
+            }
+            foreach (StockTransferInfo lTransfer in pTransferInfo)
+            {
+                decimal lCost = SdhProduct.GetProductCurrentCostPrice(SdlCache.GetProduct(lTransfer.ProductID), 1, lTransfer.FromStorageAreaID);
+                SdhProduct.UpdateStockOnHand(lTransfer.ProductID, lTransfer.FromStorageAreaID, -lTransfer.Quantity, -lTransfer.Quantity, false, pActiveUserID, lCost, "", "moved to storage area " + pToStorageAreaID);
+                SdhProduct.UpdateStockOnHand(lTransfer.ProductID, pToStorageAreaID, lTransfer.Quantity, lTransfer.Quantity, false, pActiveUserID, lCost, "", "moved from storage area " + lTransfer.FromStorageAreaID);
+                PosDb.Execute("INSERT INTO SdlStockTransfers (ProductID, FromStorageAreaID, ToStorageAreaID, Quantity, CostPrice, TransferDate, UserID) VALUES (" + lTransfer.ProductID + ", " + lTransfer.FromStorageAreaID +
+                              ", " + pToStorageAreaID + ", " + GoodsReceived.sql(lTransfer.Quantity) + ", " + GoodsReceived.sql(lCost) + ", '" + pEffectiveDate.ToString("yyyy-MM-dd HH:mm:ss") + "', " + pActiveUserID + ")");
+            }
+            return "";
         }
 
         #endregion

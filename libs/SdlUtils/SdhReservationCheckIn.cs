@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Net;
+using System.Text;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SBase;
+using SdlUtils.Enums;
+
+namespace SdlUtils
+{
+    /// <summary>
+    /// A guest's registration for a reservation (SdReservationCheckIns): the details the guest gives (kept on the contact),
+    /// a photo (an SdImages ID, PhotoString the camera's base-64 picture), made at the desk, ahead of the stay
+    /// (pre-check-in) or on the e-guest form.
+    /// </summary>
+    public partial class SdhReservationCheckIn
+    {
+        public int CheckInID = -1;
+        public int ReservationID = -1;
+        /// <summary>The guest; a new guest of the reservation where not given.</summary>
+        public int ContactID = -1;
+        public string Firstname = "";
+        public string Lastname = "";
+        public string EmailAddress = "";
+        public string TelNumberCell = "";
+        public string AddressHomeAddress = "";
+        public string IDNo = "";
+        public string PassportNo = "";
+        public int CountryID = -1;
+        public int Photo = -1;
+        public string PhotoString = "";
+
+        /// <summary>
+        /// Records the registration: the guest's details and photo, and at the desk (neither ahead nor on the e-guest form)
+        /// the reservation is checked in. Returns the registration's ID; -1 where the reservation is unknown, cancelled or
+        /// checked out, or a check-in at the desk comes before the day of arrival.
+        /// </summary>
+        public int Save(bool pPreCheckIn, bool pIsEGuest)
+        {
+            SdhReservation lRes = new SdhReservation(ReservationID);
+            bool lAtDesk = !pPreCheckIn && !pIsEGuest;
+            if (lRes.ReservationID <= 0 || lRes.ReservationStatusID == (int)ResStatus.Cancelled || lRes.ReservationStatusID == (int)ResStatus.CheckedOut ||
+                (lAtDesk && lRes.DateArrival.Date > DateTime.Today))
+            {
+                return -1;
+            }
+            try
+            {
+                SdlContact lGuest = new SdlContact(ContactID);
+                lGuest.Firstname = given(Firstname, lGuest.Firstname);
+                lGuest.Lastname = given(Lastname, lGuest.Lastname);
+                lGuest.EmailAddress = given(EmailAddress, lGuest.EmailAddress);
+                lGuest.TelNumberCell = given(TelNumberCell, lGuest.TelNumberCell);
+                lGuest.AddressHomeAddress = given(AddressHomeAddress, lGuest.AddressHomeAddress);
+                if (!lGuest.Save(-1))
+                {
+                    return -1;
+                }
+                ContactID = lGuest.ContactID;
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand("UPDATE " + SdlCache.GetSharedTableName("SdContacts") + " SET IDNo = ISNULL(NULLIF(@IDNo, ''), IDNo), PassportNo = ISNULL(NULLIF(@PassportNo, ''), PassportNo)" +
+                                      (CountryID > 0 ? ", CountryID = " + CountryID : "") + " WHERE ContactID = " + ContactID, null);
+                    lDb.AddParameter("@IDNo", DbType.String, IDNo ?? "", ParameterDirection.Input);
+                    lDb.AddParameter("@PassportNo", DbType.String, PassportNo ?? "", ParameterDirection.Input);
+                    lDb.ExecuteNonQuery();
+                }
+                lRes.AddContact(ContactID);
+                if (lAtDesk)
+                {
+                    lRes.ReservationStatusID = (int)ResStatus.CheckedIn;
+                }
+                lRes.Save(-1);
+                CheckInID = PosDb.InsertIdentity("INSERT INTO SdReservationCheckIns (ReservationID, ContactID, PhotoImageID, IsPreCheckIn, IsEGuest, DateCreated) VALUES (" + ReservationID + ", " + ContactID + ", " +
+                                                 SdlBase.SdlDB.SQLSetIdStr(Photo) + ", " + DatabaseHandler.SQLBoolean(pPreCheckIn) + ", " + DatabaseHandler.SQLBoolean(pIsEGuest) + ", GETDATE())", D => { });
+                SdlActivityLog.AddActivity((lAtDesk ? "Guest checked in" : pIsEGuest ? "E-guest registration" : "Guest pre-checked in") + " on reservation # " + ReservationID + ": " + lGuest.Firstname + " " + lGuest.Lastname,
+                                           ActivityCategory.Reservation, ReservationID, -1);
+                return CheckInID;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.RES);
+                throw new Exception("Could not save the check-in", ex);
+            }
+        }
+
+        /// <summary>
+        /// Attaches to the reservation a document (HTML) of its stay and the details of its guests (those given, else all
+        /// its guests) and their registrations; false where the reservation is unknown or has no guest.
+        /// </summary>
+        public static bool GenerateGuestDetailsDocument(int pReservationID, List<int> pContactIDs, bool pIsPreCheckIn, bool pIsEGuest)
+        {
+            SdhReservation lRes = new SdhReservation(pReservationID);
+            List<int> lContactIDs = pContactIDs != null && pContactIDs.Count > 0 ? pContactIDs
+                : SdlData.GetTable("SELECT ContactID FROM SxReservationContacts WITH (NOLOCK) WHERE ReservationID = " + pReservationID).Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ContactID")).ToList();
+            if (lRes.ReservationID <= 0 || lContactIDs.Count == 0)
+            {
+                return false;
+            }
+            string lTitle = pIsEGuest ? "E-guest registration" : pIsPreCheckIn ? "Pre-check-in" : "Guest registration";
+            StringBuilder lHtml = new StringBuilder("<html><body><h1>" + lTitle + "</h1><p>Reservation " + pReservationID + ": " + WebUtility.HtmlEncode(SdhProducts.GetProductName(lRes.ProductID)) + ", " +
+                                                    lRes.DateArrival.ToString("yyyy-MM-dd") + " - " + lRes.DateDeparture.ToString("yyyy-MM-dd") + "</p>");
+            foreach (DataRow lGuest in SdlData.GetTable("SELECT * FROM " + SdlCache.GetSharedTableName("SdContacts") + " WITH (NOLOCK) WHERE ContactID IN (" + String.Join(",", lContactIDs.Select(C => C.ToString()).ToArray()) + ")").Rows)
+            {
+                lHtml.Append("<table>");
+                foreach (string lField in new[] { "Firstname", "Lastname", "IDNo", "PassportNo", "EmailAddress", "TelNumberCell", "AddressHomeAddress" })
+                {
+                    lHtml.Append("<tr><th>" + lField + "</th><td>" + WebUtility.HtmlEncode(SdlData.GetString(lGuest, lField)) + "</td></tr>");
+                }
+                DataTable lCheckIns = SdlData.GetTable("SELECT DateCreated FROM SdReservationCheckIns WITH (NOLOCK) WHERE ReservationID = " + pReservationID + " AND ContactID = " + SdlData.GetInt(lGuest, "ContactID") + " ORDER BY DateCreated DESC");
+                lHtml.Append("<tr><th>Registered</th><td>" + (lCheckIns.Rows.Count > 0 ? SdlData.GetDate(lCheckIns.Rows[0], "DateCreated").ToString("yyyy-MM-dd HH:mm") : "") + "</td></tr></table>");
+            }
+            lHtml.Append("</body></html>");
+            return SdlAttachment.Save(new SdlAttachment()
+            {
+                ReservationID = pReservationID, ContactID = lContactIDs[0], FileName = lTitle.Replace(" ", "") + "_" + pReservationID + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".html",
+                Description = lTitle, FileData = Encoding.UTF8.GetBytes(lHtml.ToString())
+            });
+        }
+
+        private static string given(string pValue, string pCurrent)
+        {
+            return String.IsNullOrEmpty(pValue) ? pCurrent : pValue.Trim();
+        }
+    }
+}

@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using SBase;
+using SdlUtils.Enums;
+using SdlUtils.PmsInvoice;
+using SdlUtils.Structs;
+
+namespace SdlUtils
+{
+    /// <summary>
+    /// Makes the charges (sale lines) of products, stays and quotes from the rate table (SdRateValues: a rate name's
+    /// price of a product, or of a room category, on a day) or from a custom rate. A price per unit is the row's Unit; a
+    /// price per person is the price for the number of adults (Adult1 … Adult9p) where the row has one, else Adultpp an
+    /// adult, plus each child's price. The lines are kept in mChargeTransactions; the Charge… methods save them.
+    /// </summary>
+    public partial class SdhTransactionGenerate
+    {
+        public List<SdhTransaction> mChargeTransactions = new List<SdhTransaction>();
+        private readonly string mTerminalID;
+
+        /// <summary>A generator for this computer (its name is the terminal the lines come from).</summary>
+        public SdhTransactionGenerate() : this(Environment.MachineName)
+        {
+        }
+
+        public SdhTransactionGenerate(string pActiveTerminalID)
+        {
+            mTerminalID = pActiveTerminalID ?? "";
+        }
+
+        #region Prices
+
+        /// <summary>The price of the product's guests on a day (one line in mChargeTransactions, not saved).</summary>
+        public void GetPerPersonPrice(int pRateNameID, int pProductID, DateTime pDate, short pAdults, short pChild1, short pChild2, short pChild3, int pReservationID, int pCustomRateID, bool pIsFromCasualSaleWizard)
+        {
+            mChargeTransactions = new List<SdhTransaction>() { line(pProductID, pDate, 1, price(pRateNameID, pProductID, pDate, pCustomRateID, RateTypeConsts.PER_PERSON, pAdults, pChild1, pChild2, pChild3), pRateNameID, pReservationID, 1) };
+            mChargeTransactions[0].IsCashSale = pIsFromCasualSaleWizard;
+        }
+
+        /// <summary>The price of one unit of the product on a day (one line in mChargeTransactions, not saved).</summary>
+        public void GetPerUnitPrice(int pRateNameID, int pProductID, DateTime pDate, int pReservationID, int pCustomRateID, bool pIsFromCasualSaleWizard)
+        {
+            mChargeTransactions = new List<SdhTransaction>() { line(pProductID, pDate, 1, price(pRateNameID, pProductID, pDate, pCustomRateID, RateTypeConsts.PER_UNIT, 0, 0, 0, 0), pRateNameID, pReservationID, 1) };
+            mChargeTransactions[0].IsCashSale = pIsFromCasualSaleWizard;
+        }
+
+        /// <summary>
+        /// The price on a day: of pType (per unit or per person) where it is given, else as the custom rate or the rate
+        /// table charges the product (PER_PACKAGE asks for that); 0 where neither has a price.
+        /// </summary>
+        private static decimal price(int pRateNameID, int pProductID, DateTime pDate, int pCustomRateID, RateTypeConsts pType, short pAdults, short pChild1, short pChild2, short pChild3)
+        {
+            SdhCustomRate lCustom = pCustomRateID > 0 ? new SdhCustomRate(pCustomRateID) : null;
+            if (lCustom != null && lCustom.CustomRateID > 0 && lCustom.Applies(pProductID, pDate))
+            {
+                bool lPerPerson = pType == RateTypeConsts.PER_PACKAGE ? lCustom.RateType == (int)RateTypeConsts.PER_PERSON : pType == RateTypeConsts.PER_PERSON;
+                return lPerPerson ? pAdults * lCustom.Adultpp + pChild1 * lCustom.Child1pp + pChild2 * lCustom.Child2pp + pChild3 * lCustom.Child3pp : lCustom.Unit;
+            }
+            DataRow lRow = rateRow(pRateNameID, pProductID, pDate);
+            if (lRow == null)
+            {
+                return 0;
+            }
+            if (!(pType == RateTypeConsts.PER_PACKAGE ? SdlData.GetInt(lRow, "RateType") == (int)RateTypeConsts.PER_PERSON : pType == RateTypeConsts.PER_PERSON))
+            {
+                return SdlData.GetDecimal(lRow, "Unit");
+            }
+            decimal lAdults = pAdults > 0 ? SdlData.GetDecimal(lRow, pAdults >= 9 ? "Adult9p" : "Adult" + pAdults) : 0;
+            if (lAdults > 0)
+            {
+                return lAdults + pChild1 * SdlData.GetDecimal(lRow, "Child1") + pChild2 * SdlData.GetDecimal(lRow, "Child2") + pChild3 * SdlData.GetDecimal(lRow, "Child3");
+            }
+            return pAdults * SdlData.GetDecimal(lRow, "Adultpp") + pChild1 * SdlData.GetDecimal(lRow, "Child1pp") + pChild2 * SdlData.GetDecimal(lRow, "Child2pp") + pChild3 * SdlData.GetDecimal(lRow, "Child3pp");
+        }
+
+        /// <summary>The rate table's row of the product on a day, else the row of its category.</summary>
+        private static DataRow rateRow(int pRateNameID, int pProductID, DateTime pDate)
+        {
+            DataTable lTable = SdlData.GetTable("SELECT * FROM SdRateValues WITH (NOLOCK) WHERE RateNameID = " + pRateNameID + " AND RateDate = '" + pDate.ToString("yyyy-MM-dd") +
+                                                "' AND (ProductID = " + pProductID + " OR (ProductID IS NULL AND ProductTypeID = " + SdlCache.GetProductTypeID(pProductID) + "))");
+            return lTable.Rows.Cast<DataRow>().OrderBy(R => SdlData.GetInt(R, "ProductID") == pProductID ? 0 : 1).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// A sale line of pQuantity units of the product on a day at a unit price, with the tax its category holds
+        /// (none on a room of a stay of pNights that is a long stay).
+        /// </summary>
+        private SdhTransaction line(int pProductID, DateTime pDate, short pQuantity, decimal pUnitPrice, int pRateNameID, int pReservationID, int pNights)
+        {
+            SdhProduct lProduct = SdlCache.GetProduct(pProductID);
+            SdhProductType lType = lProduct == null ? null : SdlCache.GetProductType(lProduct.ProductTypeID);
+            SdhTransaction lTran = new SdhTransaction(TransactionTypes.Sale);
+            lTran.ProductID = pProductID;
+            lTran.CategoryID = lProduct == null ? -1 : lProduct.ProductTypeID;
+            lTran.SubCategoryID = lProduct == null || lProduct.SubCategoryID <= 0 ? -1 : lProduct.SubCategoryID;
+            lTran.Comments = lProduct == null ? "" : lProduct.Description;
+            lTran.Quantity = pQuantity;
+            lTran.UnitPrice = pUnitPrice;
+            lTran.Amount = lTran.AmountInclLevies = pUnitPrice * pQuantity;
+            lTran.DateEffective = pDate.Date;
+            lTran.RateNameID = pRateNameID;
+            lTran.ReservationID = pReservationID;
+            lTran.TerminalID = mTerminalID;
+            lTran.Tax1ID = lType == null ? -1 : lType.TaxID;
+            bool lLongStay;
+            string lLabel = "";
+            lTran.Tax1 = SdlCache.CalculateTax(out lLongStay, lTran.Amount, lTran.Tax1ID, pProductID, pDate, ref lLabel, pNights, false, pRateNameID);
+            lTran.IsLongStay = lLongStay;
+            lTran.TaxLabel = lLabel;
+            lTran.Tax1Perc = lTran.Tax1 == 0 ? 0 : SdhTaxes.LoadAll().FirstOrDefault(T => T.mTaxID == lTran.Tax1ID).mPercentage;
+            return lTran;
+        }
+
+        #endregion
+
+        #region Charges
+
+        /// <summary>
+        /// Charges a product for each day of the charge (the reservation's guests priced per person where its rate says so),
+        /// to its reservation, account or contact; nothing where the product is unknown.
+        /// </summary>
+        public List<SdhTransaction> ChargeProduct(ChargeInfo pChargeInfo)
+        {
+            mChargeTransactions = new List<SdhTransaction>();
+            if (SdlCache.GetProduct(pChargeInfo.ProductID) == null)
+            {
+                return mChargeTransactions;
+            }
+            short lQuantity = pChargeInfo.Quantity > 0 ? pChargeInfo.Quantity : (short)1;
+            foreach (DateTime lDay in days(pChargeInfo.DateFrom, pChargeInfo.DateTo))
+            {
+                decimal lPrice = pChargeInfo.Amount > 0 ? pChargeInfo.Amount
+                    : price(pChargeInfo.RateNameID, pChargeInfo.ProductID, lDay, pChargeInfo.CustomRateID, RateTypeConsts.PER_PACKAGE, pChargeInfo.Adults, pChargeInfo.Child1, pChargeInfo.Child2, pChargeInfo.Child3);
+                SdhTransaction lTran = line(pChargeInfo.ProductID, lDay, lQuantity, lPrice, pChargeInfo.RateNameID, pChargeInfo.ReservationID, 1);
+                if (!String.IsNullOrEmpty(pChargeInfo.Comments))
+                {
+                    lTran.Comments = pChargeInfo.Comments;
+                }
+                save(lTran, pChargeInfo.AccountID, pChargeInfo.ContactID, pChargeInfo.ActiveUserID);
+            }
+            return mChargeTransactions;
+        }
+
+        /// <summary>
+        /// Charges a stay night by night: the room (the charge's product, else the reservation's) under the charge's rate
+        /// name (else the venue's reservation rate) or custom rate, to the reservation's guest; nights already charged are
+        /// left where pCheckTranExist. A stay of the venue's long-stay nights is free of tax unless pNoLongStay. Nothing
+        /// is charged to a reservation that is unknown or cancelled.
+        /// </summary>
+        public List<SdhTransaction> ChargeReservation(ChargeInfo pChargeInfo, int pActiveUserID, bool pCheckTranExist, bool pNoLongStay)
+        {
+            SdhReservation lRes = new SdhReservation(pChargeInfo.ReservationID);
+            mChargeTransactions = new List<SdhTransaction>();
+            if (lRes.ReservationID <= 0 || lRes.ReservationStatusID == (int)ResStatus.Cancelled)
+            {
+                return mChargeTransactions;
+            }
+            int lRoomID = pChargeInfo.ProductID > 0 ? pChargeInfo.ProductID : lRes.ProductID;
+            chargeStay(lRes, lRoomID, pChargeInfo.RateNameID, pChargeInfo.CustomRateID, lRes.ContactID, -1, pActiveUserID, pCheckTranExist, pNoLongStay, -1);
+            return mChargeTransactions;
+        }
+
+        /// <summary>
+        /// Charges the nights of a stay not yet charged to a billing account of the reservation, for its invoice; the room's
+        /// lines from pOriginalDateArrival that fall outside the stay now (its dates moved) are cancelled.
+        /// </summary>
+        public List<SdhTransaction> ChargeReservationForInvoice(SdhReservation pRes, BillAccount pBillAccount, int pActiveUserID, DateTime pOriginalDateArrival)
+        {
+            mChargeTransactions = new List<SdhTransaction>();
+            if (pRes == null || pRes.ReservationID <= 0)
+            {
+                return mChargeTransactions;
+            }
+            foreach (SdhTransaction lOld in new SdhTransaction().LoadTransactions(" WHERE ReservationID = " + pRes.ReservationID + " AND ProductID = " + pRes.ProductID +
+                " AND Cancel_TransactionID IS NULL AND InvoiceID IS NULL AND DateEffective >= '" + pOriginalDateArrival.ToString("yyyy-MM-dd") + "'"))
+            {
+                if (lOld.DateEffective < pRes.DateArrival.Date || lOld.DateEffective >= pRes.DateDeparture.Date)
+                {
+                    lOld.CancelTransaction("Stay moved", pActiveUserID);
+                }
+            }
+            int lContactID = pBillAccount != null && pBillAccount.ContactID > 0 ? pBillAccount.ContactID : pBillAccount != null && pBillAccount.AccountID > 0 ? -1 : pRes.ContactID;
+            chargeStay(pRes, pRes.ProductID, -1, -1, lContactID, pBillAccount == null ? -1 : pBillAccount.AccountID, pActiveUserID, true, false, -1);
+            return mChargeTransactions;
+        }
+
+        /// <summary>Charges each room of a (saved) quote for each night not yet charged to it (lines of the quote, on no folio yet).</summary>
+        public List<SdhTransaction> ChargeQuote(SdhQuote pQuote, int pActiveUserID)
+        {
+            mChargeTransactions = new List<SdhTransaction>();
+            pQuote = new SdhQuote(pQuote == null ? -1 : pQuote.QuoteID);
+            if (pQuote.QuoteID <= 0 || pQuote.ReservationID > 0)
+            {
+                return mChargeTransactions;
+            }
+            SdhReservation lStay = new SdhReservation() { DateArrival = pQuote.DateArrival, DateDeparture = pQuote.DateDeparture, Adults = pQuote.Adults, Child1 = pQuote.Child1, Child2 = pQuote.Child2, Child3 = pQuote.Child3 };
+            foreach (int lProductID in pQuote.ProductIDs ?? new List<int>())
+            {
+                chargeStay(lStay, lProductID, pQuote.RateNameID, -1, pQuote.ContactID, pQuote.AccountID, pActiveUserID, true, false, pQuote.QuoteID);
+            }
+            return mChargeTransactions;
+        }
+
+        /// <summary>Charges the room for each night of the stay (of a reservation, or of a quote where pQuoteID is given).</summary>
+        private void chargeStay(SdhReservation pStay, int pRoomID, int pRateNameID, int pCustomRateID, int pContactID, int pAccountID, int pActiveUserID, bool pCheckTranExist, bool pNoLongStay, int pQuoteID)
+        {
+            int lRateNameID = pRateNameID > 0 ? pRateNameID : SdlCache.ActiveVenue.DefaultReservationRateNameID;
+            List<DateTime> lNights = days(pStay.DateArrival, pStay.DateDeparture);
+            List<DateTime> lCharged = new List<DateTime>();
+            if (pCheckTranExist)
+            {
+                lCharged = new SdhTransaction().LoadTransactions(" WHERE ProductID = " + pRoomID + " AND Cancel_TransactionID IS NULL AND " +
+                    (pQuoteID > 0 ? "QuoteID = " + pQuoteID : "ReservationID = " + pStay.ReservationID)).Select(T => T.DateEffective.Date).ToList();
+            }
+            foreach (DateTime lNight in lNights.Where(N => !lCharged.Contains(N)))
+            {
+                decimal lPrice = price(lRateNameID, pRoomID, lNight, pCustomRateID, RateTypeConsts.PER_PACKAGE, pStay.Adults, pStay.Child1, pStay.Child2, pStay.Child3);
+                SdhTransaction lTran = line(pRoomID, lNight, 1, lPrice, lRateNameID, pStay.ReservationID, pNoLongStay ? 1 : lNights.Count);
+                lTran.Room_ProductID = pRoomID;
+                lTran.QuoteID = pQuoteID;
+                save(lTran, pAccountID, pContactID, pActiveUserID);
+            }
+        }
+
+        private void save(SdhTransaction pTran, int pAccountID, int pContactID, int pActiveUserID)
+        {
+            pTran.ContactID = pContactID;
+            if (pTran.SaveNew(pAccountID, pTran.ReservationID, pTran.ProductID, -1, pTran.ReservationID <= 0 && pAccountID <= 0 && pContactID <= 0 && pTran.QuoteID <= 0, pActiveUserID))
+            {
+                mChargeTransactions.Add(pTran);
+            }
+        }
+
+        /// <summary>The days from pFrom up to (not including) pTo; pFrom alone where pTo is not later.</summary>
+        internal static List<DateTime> days(DateTime pFrom, DateTime pTo)
+        {
+            List<DateTime> lDays = new List<DateTime>() { pFrom.Date };
+            for (DateTime lDay = pFrom.Date.AddDays(1); lDay < pTo.Date; lDay = lDay.AddDays(1))
+            {
+                lDays.Add(lDay);
+            }
+            return lDays;
+        }
+
+        #endregion
+    }
+}

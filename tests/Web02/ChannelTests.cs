@@ -1,0 +1,88 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using ChannelManagement;
+using ChannelManagement.Channels;
+using Newtonsoft.Json.Linq;
+using SdlUtils;
+using Xunit;
+using static Lordalia.Tests.POS.Pos;
+using static Lordalia.Tests.Web02.Web02Data;
+using ChannelData = Lordalia.Tests.Channel.ChannelData;
+
+namespace Lordalia.Tests.Web02
+{
+    /// <summary>Issue 10: the channel actions over HTTP (the venue's channels on the hub are ChannelData's).</summary>
+    [Collection("Program")]
+    public class ChannelTests
+    {
+        static int venue()
+        {
+            Ready();
+            ChannelData.Basics();
+            return ChannelData.VenueID;
+        }
+
+        [Fact]
+        public void VenueOnboardedWithItsChannelsContractDetailsAndRooms()
+        {
+            int lVenue = venue();
+            string lUser = kBy;
+            JArray lChannels = new JArray(Obj("ChannelID", ChannelData.kAirbnb, "CommPerc", 10.5, "CurrencyNumber", 710, "Emails", "desk210@venue.test"));
+            Assert.True(Bool("UploadVenueChannels", "pVenueID=" + lVenue + "&" + lUser, lChannels));
+            Assert.Equal("desk210@venue.test", VenueChannels.GetVenueChannel(lVenue, ChannelData.kAirbnb).mVenueChannel.Emails);
+
+            Assert.True(Bool("SaveContractAgreement", lUser, Obj("VenueID", lVenue, "ChannelID", ChannelData.kBookingCom)));
+            Assert.Equal("Could not save Contract Agreement, please try again !", (string)Post("SaveContractAgreement", lUser, Obj("VenueID", lVenue, "ChannelID", 9999))["MessageText"]);
+
+            JToken lDetails = Post("UploadVenueDetails", lUser, Obj("VenueID", lVenue, "Name", "Test Venue", "AddressWorkCity", "Wilderness 210"));
+            Assert.True((bool)lDetails["Result"], (string)lDetails["MessageText"]);
+            byte[] lHeld;
+            Assert.True(SdlCache.PMS2WEB.DownloadVenue(lVenue, out lHeld));
+            Assert.Equal("Wilderness 210", ((SPMS2CRS.SdlVenue)new BinaryFormatter().Deserialize(new MemoryStream(lHeld))).PhysicalCity);
+
+            string lRooms = "pVenueID=" + lVenue + "&pChannelID=" + ChannelData.kWebsite + "&pChannelPropertyID=-1&" + lUser;
+            JObject lRoom = Obj("ProductID", Room(1), "ProductTypeID", kRoomType, "Uploaded", true);
+            Assert.True(Bool("UploadRoomsToChannel", lRooms, new JArray(lRoom)));
+            Assert.Contains(new Rooms(lVenue, ChannelData.kWebsite, -1).GetChannelRoomsLinkedToChannel(), R => R.ProductID == Room(1));
+            lRoom["Uploaded"] = false;
+            Assert.True(Bool("UploadRoomsToChannel", lRooms, new JArray(lRoom)));
+            Assert.DoesNotContain(new Rooms(lVenue, ChannelData.kWebsite, -1).GetChannelRoomsLinkedToChannel(), R => R.ProductID == Room(1));
+        }
+
+        [Fact]
+        public void RatesRoomTypesImagesAndGuestFormSentToTheHub()
+        {
+            int lVenue = venue();
+            string lUser = kBy;
+            JToken lRates = Post("UploadVenueChannelRates", "pVenueID=" + lVenue + "&pChannelID=" + ChannelData.kAirbnb + "&pChannelPropertyID=-1&" + lUser, new JArray(Obj("PublictRateID", kRate)));
+            Assert.True((bool)lRates["Result"], (string)lRates["MessageText"]);
+            SPMS2CRS.SdhRate lHeld = ChannelHub.HubStore.Values<SPMS2CRS.SdhRate>("RateValues", lVenue, -1, kRate, 204103).Single();
+            Assert.Equal(1000, lHeld.mRateVals.Single(V => V.mProductTypeID == kRoomType).mUnit[9]);
+
+            JObject lType = Obj("ProductTypeID", kRoomType, "Name", "Twin 210", "RoomCount", 2, "MaxGuests", 2, "MaxAdults", 2, "Description", "Twin beds");
+            Assert.True(Bool("UploadSemperChannelRoomTypes", "pVenueID=" + lVenue + "&pChannelID=" + ChannelData.kWebsite + "&" + lUser, new JArray(lType)));
+            Assert.Equal("Twin beds", Semper.GetRoomTypes(lVenue, ChannelData.kWebsite).Single(R => R.ProductTypeID == kRoomType).Description);
+
+            string lLogo = new Bitmap(5, 5).ToBase64String();
+            JObject lImages = Obj("LogoImage", Obj("Base64Image", lLogo, "ImageID", -1), "GalleryImages", new JArray());
+            Assert.True(Bool("UploadSemperChannelImages", "pVenueID=" + lVenue + "&" + lUser, lImages));
+            Assert.Equal(lLogo, Semper.GetImages(lVenue).LogoImage.Base64Image);
+
+            string[] lColumns = "ModeOfTravel,BusinessSource,TelNo,MobileNo,Address,Nationality,IDPassport".Split(',').SelectMany(F => new[] { "EnforceOnline" + F, "ShowOnline" + F })
+                .Concat(new[] { "ShowAvailability", "AllowPayLater", "DisplayUnitsLeft", "SendGuestConfirmationSMS", "SendVenueConfirmationSMS", "SMSConfNumbers" }).ToArray();
+            Post("UploadVenueDetails", lUser, Obj("VenueID", lVenue, "Name", "Test Venue"));
+            string lWere = VenueSettings(lColumns);
+            JToken lForm = Post("UploadSemperChannelEnforcedFieldSettings", "pVenueID=" + lVenue + "&" + lUser, Obj("EnforceMobileNo", true, "ShowMobileNo", true, "SMSConfNumbers", "0821210210"));
+            bool lEnforced = SdlCache.ActiveVenueFromDB.EnforceOnlineMobileNo;
+            string lNumbers = SdlCache.ActiveVenueFromDB.SMSConfNumbers;
+            Db.Execute(lWere);
+            Assert.True((bool)lForm["Result"], (string)lForm["MessageText"]);
+            Assert.True(lEnforced);
+            Assert.Equal("0821210210", lNumbers);
+        }
+    }
+}
