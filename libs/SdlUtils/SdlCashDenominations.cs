@@ -10,7 +10,7 @@ namespace SdlUtils
     /// <summary>A note or coin counted at a cash-up (SdlCashDenominations): its name and value.</summary>
     public partial class SdlCashDenominations
     {
-        public int CashDenominationID = -1;
+        public int DenominationID = -1;
         public string Description = "";
         public decimal Value;
         public bool IsActive = true;
@@ -19,7 +19,7 @@ namespace SdlUtils
         public bool Save(int pActiveUserID)
         {
             if (String.IsNullOrEmpty((Description ?? "").Trim()) || Value <= 0 ||
-                (IsActive && Utils.CountRows("SdlCashDenominations", "WHERE IsActive = 1 AND Value = " + GoodsReceived.sql(Value) + " AND CashDenominationID <> " + CashDenominationID) > 0))
+                (IsActive && Utils.CountRows("SdlCashDenominations", "WHERE IsActive = 1 AND Value = " + GoodsReceived.sql(Value) + " AND DenominationID <> " + DenominationID) > 0))
             {
                 return false;
             }
@@ -28,16 +28,16 @@ namespace SdlUtils
                 D.AddParameter("@Description", DbType.String, Description.Trim(), ParameterDirection.Input);
                 D.AddParameter("@Value", DbType.Decimal, Value, ParameterDirection.Input);
             };
-            bool lNew = CashDenominationID <= 0;
+            bool lNew = DenominationID <= 0;
             if (lNew)
             {
-                CashDenominationID = PosDb.InsertIdentity("INSERT INTO SdlCashDenominations (Description, Value, IsActive) VALUES (@Description, @Value, " + DatabaseHandler.SQLBoolean(IsActive) + ")", lParameters);
+                DenominationID = PosDb.InsertIdentity("INSERT INTO SdlCashDenominations (Description, Value, IsActive) VALUES (@Description, @Value, " + DatabaseHandler.SQLBoolean(IsActive) + ")", lParameters);
             }
             else
             {
                 using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
                 {
-                    lDb.CreateCommand("UPDATE SdlCashDenominations SET Description = @Description, Value = @Value, IsActive = " + DatabaseHandler.SQLBoolean(IsActive) + " WHERE CashDenominationID = " + CashDenominationID, null);
+                    lDb.CreateCommand("UPDATE SdlCashDenominations SET Description = @Description, Value = @Value, IsActive = " + DatabaseHandler.SQLBoolean(IsActive) + " WHERE DenominationID = " + DenominationID, null);
                     lParameters(lDb);
                     if (lDb.ExecuteNonQuery() != 1)
                     {
@@ -45,8 +45,8 @@ namespace SdlUtils
                     }
                 }
             }
-            SdlActivityLog.AddActivity("Cash denomination " + Description.Trim() + (lNew ? " added" : " changed"), ActivityCategory.Admin, CashDenominationID, pActiveUserID);
-            return CashDenominationID > 0;
+            SdlActivityLog.AddActivity("Cash denomination " + Description.Trim() + (lNew ? " added" : " changed"), ActivityCategory.Admin, DenominationID, pActiveUserID);
+            return DenominationID > 0;
         }
     }
 }

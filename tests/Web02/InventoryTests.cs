@@ -107,7 +107,7 @@ namespace Lordalia.Tests.Web02
             Assert.True(Bool("SaveCashDenomination", kBy, Obj("Description", "Coin 210", "Value", 2.10)));
             Assert.False(Bool("SaveCashDenomination", kBy, Obj("Description", "Same coin 210", "Value", 2.10)));
             Assert.False(Bool("SaveCashDenomination", kBy, Obj("Description", "Nothing 210", "Value", 0)));
-            Assert.Single(Db.Rows("SELECT CashDenominationID FROM SdlCashDenominations WHERE Value = 2.10"));
+            Assert.Single(Db.Rows("SELECT DenominationID FROM SdlCashDenominations WHERE Value = 2.10"));
         }
     }
 }
