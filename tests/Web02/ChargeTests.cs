@@ -7,7 +7,7 @@ using static Lordalia.Tests.Web02.Web02Data;
 
 namespace Lordalia.Tests.Web02
 {
-    /// <summary>Issue 10: prices and charges from the rate table and custom rates; posting, splitting and moving folio lines.</summary>
+    /// <summary>Issue 10: prices and charges from the rate table and custom rates; posting, splitting and moving folio lines; the accounting package's IDs.</summary>
     [Collection("Program")]
     public class ChargeTests
     {
@@ -75,7 +75,7 @@ namespace Lordalia.Tests.Web02
             JToken lCharge = Post("SaveNewTransaction", lPost + "&pProductID=" + kBreakfast + "&pPaymentID=-1", Obj("Quantity", 2, "Amount", 240));
             Assert.Equal(31.30m, (decimal)lCharge["Tax1"]);
             Assert.Equal(-500m, (decimal)Post("SaveNewTransaction", lPost + "&pProductID=-1&pPaymentID=" + kPayment, Obj("Amount", 500))["Amount"]);
-            Assert.Equal(JTokenType.Null, Post("SaveNewTransaction", lPost.Replace("=" + lRes, "=299999") + "&pProductID=" + kBreakfast + "&pPaymentID=-1", Obj("Amount", 1)).Type);
+            Assert.Equal(JTokenType.Null, Post("SaveNewTransaction", lPost.Replace("pResID=" + lRes, "pResID=299999") + "&pProductID=" + kBreakfast + "&pPaymentID=-1", Obj("Amount", 1)).Type);
 
             int lID = (int)lCharge["TransactionID"];
             JObject lSplit = Obj("TransactionID", lID, "SplitAmount", 90, "AccountID", kAcme);
@@ -105,6 +105,22 @@ namespace Lordalia.Tests.Web02
             object[] lLine = Lines("ReservationID = " + lRes).Single();
             Assert.Equal(-300m, (decimal)lLine[3]);
             Assert.Equal(2, Convert.ToInt32(lLine[2]));
+        }
+
+        [Fact]
+        public void AccountingPackageIDsKeptOnlyForDocumentsOfTheProgram()
+        {
+            int lRes = Reservation(Room(7), Mar(28), Mar(29));
+            int lID = (int)Post("SaveNewTransaction", "pAccountID=-1&pResID=" + lRes + "&pProductID=" + kBreakfast + "&pPaymentID=-1&pIsCashSale=false&" + kBy, Obj("Amount", 120))["TransactionID"];
+            JObject lAnswer = Obj("Documents", new JArray(Obj("TransactionID", lID, "AccountingID", "XERO-210")));
+            Assert.Equal("SuccessFully Updated", (string)Post("UpdateAccountingData", "", lAnswer));
+            lAnswer["Documents"][0]["AccountingID"] = "XERO-210B";
+            Post("UpdateAccountingData", "", lAnswer);
+            Assert.Equal("XERO-210B", Scalar("SELECT AccountingID FROM SdAccountingReferences WHERE TransactionID = " + lID));
+            Assert.Single(Db.Rows("SELECT AccountingID FROM SdAccountingReferences WHERE TransactionID = " + lID));
+            lAnswer["Documents"][0]["TransactionID"] = 299999;
+            Assert.StartsWith("Document", (string)Post("UpdateAccountingData", "", lAnswer));
+            Assert.Equal("No documents were sent.", (string)Post("UpdateAccountingData", "", new JObject()));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using SdlUtils;
 using Xunit;
@@ -33,7 +34,7 @@ namespace Lordalia.Tests.Web02
             Assert.Equal("dee@example.com", Scalar("SELECT EmailAddress FROM SdContacts WHERE ContactID = " + lDee));
             Assert.True(Bool("AttachCheckInDocument", "pReservationID=" + lRes + "&pIsPreCheckIn=false&pIsEGuest=false", new int[0]));
             Assert.False(Bool("AttachCheckInDocument", "pReservationID=299999&pIsPreCheckIn=false&pIsEGuest=false", new int[0]));
-            string lDocument = System.Text.Encoding.UTF8.GetString((byte[])Scalar("SELECT FileData FROM SdAttachments WHERE ReservationID = " + lRes + " AND Description = 'Guest registration'"));
+            string lDocument = Encoding.UTF8.GetString((byte[])Scalar("SELECT FileData FROM SdAttachments WHERE ReservationID = " + lRes + " AND Description = 'Guest registration'"));
             Assert.Contains("P210302", lDocument);
             Assert.Contains("dee@example.com", lDocument);
 
@@ -52,7 +53,7 @@ namespace Lordalia.Tests.Web02
             Ready();
             Assert.True(Bool("SaveAttachmentWeb", "", Obj("ContactID", kAnn, "FileName", "passport.txt", "Description", "Passport 210301", "FileData", "aGVsbG8=")));
             Assert.False(Bool("SaveAttachmentWeb", "", Obj("FileName", "orphan.txt", "FileData", "aGVsbG8=")));
-            Assert.Equal("hello", System.Text.Encoding.UTF8.GetString((byte[])Scalar("SELECT FileData FROM SdAttachments WHERE Description = 'Passport 210301'")));
+            Assert.Equal("hello", Encoding.UTF8.GetString((byte[])Scalar("SELECT FileData FROM SdAttachments WHERE Description = 'Passport 210301'")));
         }
 
         [Fact]
