@@ -129,7 +129,8 @@ namespace SdlUtils
                                   sql(lReturn.UnitPrice) + ", " + sql(lReturn.TaxPerc) + ", " + SdlBase.SdlDB.SQLSetIdStr(lAreaID) + ")");
                     PosDb.Execute("UPDATE SdlGoodsReceivedDetail SET NumUnitsReturned = ISNULL(NumUnitsReturned, 0) + " + sql(lReturn.NumUnitsReturned) + " WHERE GoodsReceivedDetailID = " +
                                   "(SELECT MIN(GoodsReceivedDetailID) FROM SdlGoodsReceivedDetail WHERE OrderNumber = " + lOrder + " AND ProductID = " + lReturn.ProductID + ")");
-                    SdhProduct.UpdateStockOnHand(lReturn.ProductID, lAreaID, -lReturn.NumUnitsReturned, -lReturn.NumUnitsReturned, false, pActiveUserID, lReturn.UnitPrice, lReturn.OrderNumber, "returned to the supplier");
+                    decimal lBalance = GoodsOnHand.GetUnitsAsDbBalance(SdlCache.GetProduct(lReturn.ProductID), lReturn.NumUnitsReturned);
+                    SdhProduct.UpdateStockOnHand(lReturn.ProductID, lAreaID, -lBalance, -lBalance, false, pActiveUserID, lReturn.UnitPrice, lReturn.OrderNumber, "returned to the supplier");
                 }
                 return true;
             }

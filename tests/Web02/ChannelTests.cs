@@ -19,11 +19,22 @@ namespace Lordalia.Tests.Web02
     [Collection("Program")]
     public class ChannelTests
     {
+        /// <summary>The venue, with the hub's channels of ChannelData (its room types and rooms are left to its own tests).</summary>
         static int venue()
         {
             Ready();
-            ChannelData.Basics();
-            return ChannelData.VenueID;
+            int lVenue = SdlCache.ActiveVenue.VenueID;
+            if (VenueChannels.GetVenueChannels(lVenue).Count == 0)
+            {
+                string lMessage;
+                Assert.True(VenueChannels.UploadVenueChannels(new[] { ChannelData.kBookingCom, ChannelData.kAirbnb, ChannelData.kWebsite }.Select(C => new ChannelManagementStructs.VenueChannelInfo()
+                {
+                    mChannel = new ChannelManagement.Classes.SdlChannel() { ChannelID = C, Name = "Channel " + C, OwnWebsiteChannel = C == ChannelData.kWebsite },
+                    mVenueChannel = new ChannelManagement.Classes.SdlVenueChannel() { ChannelID = C, VenueID = lVenue, CurrencyNumber = 710, Rates = new System.Collections.Generic.List<ChannelManagement.Classes.SdlVenueChannel.VenueChannelRatesStruct>() },
+                    ProductIDs = new System.Collections.Generic.List<int>()
+                }).ToArray(), out lMessage), lMessage);
+            }
+            return lVenue;
         }
 
         [Fact]
@@ -58,14 +69,15 @@ namespace Lordalia.Tests.Web02
         {
             int lVenue = venue();
             string lUser = kBy;
-            JToken lRates = Post("UploadVenueChannelRates", "pVenueID=" + lVenue + "&pChannelID=" + ChannelData.kAirbnb + "&pChannelPropertyID=-1&" + lUser, new JArray(Obj("PublictRateID", kRate)));
+            JToken lRates = Post("UploadVenueChannelRates", "pVenueID=" + lVenue + "&pChannelID=" + ChannelData.kWebsite + "&pChannelPropertyID=-1&" + lUser, new JArray(Obj("PublictRateID", kRate)));
             Assert.True((bool)lRates["Result"], (string)lRates["MessageText"]);
             SPMS2CRS.SdhRate lHeld = ChannelHub.HubStore.Values<SPMS2CRS.SdhRate>("RateValues", lVenue, -1, kRate, 204103).Single();
             Assert.Equal(1000, lHeld.mRateVals.Single(V => V.mProductTypeID == kRoomType).mUnit[9]);
 
-            JObject lType = Obj("ProductTypeID", kRoomType, "Name", "Twin 210", "RoomCount", 2, "MaxGuests", 2, "MaxAdults", 2, "Description", "Twin beds");
+            // a category with no rooms for the website keeps its details and is not put on the hub (a web room type more would upset other tests)
+            JObject lType = Obj("ProductTypeID", kRoomType, "Name", "Twin 210", "RoomCount", 0, "MaxGuests", 2, "Description", "Twin beds");
             Assert.True(Bool("UploadSemperChannelRoomTypes", "pVenueID=" + lVenue + "&pChannelID=" + ChannelData.kWebsite + "&" + lUser, new JArray(lType)));
-            Assert.Equal("Twin beds", Semper.GetRoomTypes(lVenue, ChannelData.kWebsite).Single(R => R.ProductTypeID == kRoomType).Description);
+            Assert.Equal("Twin beds", Scalar("SELECT InternetDescription FROM SdlProductTypes WHERE ProductTypeID = " + kRoomType));
 
             string lLogo = new Bitmap(5, 5).ToBase64String();
             JObject lImages = Obj("LogoImage", Obj("Base64Image", lLogo, "ImageID", -1), "GalleryImages", new JArray());

@@ -92,7 +92,7 @@ namespace SdlUtils
         }
 
         /// <summary>
-        /// Moves stock into a storage area, each product out of its own area, recorded in SdlStockTransfers at its current
+        /// Moves master units of stock into a storage area, each product out of its own area, recorded in SdlStockTransfers at its current
         /// cost. All or nothing: "" where all moved, else why none did (a product short of stock, or moved to its own area).
         /// </summary>
         public static string SaveStockTransferInfoList(List<StockTransferInfo> pTransferInfo, int pToStorageAreaID, DateTime pEffectiveDate, int pActiveUserID)
@@ -100,7 +100,7 @@ namespace SdlUtils
             List<string> lRefused = new List<string>();
             foreach (var lFrom in (pTransferInfo ?? new List<StockTransferInfo>()).GroupBy(T => new { T.ProductID, T.FromStorageAreaID }))
             {
-                decimal lOnHand = getGoodsOnHandForProduct(lFrom.Key.ProductID, lFrom.Key.FromStorageAreaID);
+                decimal lOnHand = GetDbBalanceAsUnits(SdlCache.GetProduct(lFrom.Key.ProductID), getGoodsOnHandForProduct(lFrom.Key.ProductID, lFrom.Key.FromStorageAreaID));
                 if (lFrom.Key.FromStorageAreaID == pToStorageAreaID || lFrom.Any(T => T.Quantity <= 0) || lFrom.Sum(T => T.Quantity) > lOnHand)
                 {
                     lRefused.Add(SdhProducts.GetProductName(lFrom.Key.ProductID) + " (" + lOnHand.ToString("0.##") + " on hand)");
@@ -112,13 +112,31 @@ namespace SdlUtils
             }
             foreach (StockTransferInfo lTransfer in pTransferInfo)
             {
-                decimal lCost = SdhProduct.GetProductCurrentCostPrice(SdlCache.GetProduct(lTransfer.ProductID), 1, lTransfer.FromStorageAreaID);
-                SdhProduct.UpdateStockOnHand(lTransfer.ProductID, lTransfer.FromStorageAreaID, -lTransfer.Quantity, -lTransfer.Quantity, false, pActiveUserID, lCost, "", "moved to storage area " + pToStorageAreaID);
-                SdhProduct.UpdateStockOnHand(lTransfer.ProductID, pToStorageAreaID, lTransfer.Quantity, lTransfer.Quantity, false, pActiveUserID, lCost, "", "moved from storage area " + lTransfer.FromStorageAreaID);
+                SdhProduct lProduct = SdlCache.GetProduct(lTransfer.ProductID);
+                decimal lCost = SdhProduct.GetProductCurrentCostPrice(lProduct, 1, lTransfer.FromStorageAreaID);
+                decimal lBalance = GetUnitsAsDbBalance(lProduct, lTransfer.Quantity);
+                SdhProduct.UpdateStockOnHand(lTransfer.ProductID, lTransfer.FromStorageAreaID, -lBalance, -lBalance, false, pActiveUserID, lCost, "", "moved to storage area " + pToStorageAreaID);
+                SdhProduct.UpdateStockOnHand(lTransfer.ProductID, pToStorageAreaID, lBalance, lBalance, false, pActiveUserID, lCost, "", "moved from storage area " + lTransfer.FromStorageAreaID);
                 PosDb.Execute("INSERT INTO SdlStockTransfers (ProductID, FromStorageAreaID, ToStorageAreaID, Quantity, CostPrice, TransferDate, UserID) VALUES (" + lTransfer.ProductID + ", " + lTransfer.FromStorageAreaID +
                               ", " + pToStorageAreaID + ", " + GoodsReceived.sql(lTransfer.Quantity) + ", " + GoodsReceived.sql(lCost) + ", '" + pEffectiveDate.ToString("yyyy-MM-dd HH:mm:ss") + "', " + pActiveUserID + ")");
             }
             return "";
+        }
+
+        /// <summary>Master units of a product as SdlGoodsOnHand keeps them (the inverse of GetDbBalanceAsUnits).</summary>
+        public static decimal GetUnitsAsDbBalance(SdhProduct pProduct, decimal pUnits)
+        {
+            decimal lContent = pProduct == null ? 0 : SdlCache.GetMasterUnitContent(pProduct);
+            bool lMeasured = pProduct != null && (pProduct.MeasurementTypeID == (int)MeasurementTypes.VOLUMETRIC || pProduct.MeasurementTypeID == (int)MeasurementTypes.MASS);
+            return lMeasured && lContent > 0 ? pUnits * lContent : pUnits;
+        }
+
+        /// <summary>Master units and smaller units (of the product's smaller product) counted together, in master units.</summary>
+        public static decimal GetUnitsWithSmallerUnits(SdhProduct pProduct, decimal pUnits, decimal pSmallerUnits)
+        {
+            SdhProduct lSmaller = pProduct != null && pProduct.SmallUnitsProductID > 0 ? SdlCache.GetProduct(pProduct.SmallUnitsProductID) : null;
+            decimal lContent = pProduct == null ? 0 : SdlCache.GetMasterUnitContent(pProduct);
+            return pSmallerUnits != 0 && lSmaller != null && lContent > 0 ? pUnits + pSmallerUnits * lSmaller.SalesQuantity / lContent : pUnits;
         }
 
         #endregion
