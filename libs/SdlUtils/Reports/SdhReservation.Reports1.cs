@@ -101,7 +101,7 @@ namespace SdlUtils
             }
         }
 
-        /// <summary>Stores the reservation (a new one gets its ID) and its guests.</summary>
+        /// <summary>Stores the reservation (a new one gets its ID) and its guests; the user is kept as who made it or who changed it last.</summary>
         public bool Save(int pUserID)
         {
             try
@@ -117,17 +117,17 @@ namespace SdlUtils
                                      ", Agent_AccountID = " + SdlBase.SdlDB.SQLSetIdStr(AgentAccountID);
                     if (ReservationID > 0)
                     {
-                        lDb.CreateCommand("UPDATE SdReservations SET " + lValues + " WHERE ReservationID = " + ReservationID, null);
+                        lDb.CreateCommand("UPDATE SdReservations SET " + lValues + ", ChangedUserID = " + pUserID + " WHERE ReservationID = " + ReservationID, null);
                         addParameters(lDb);
                         lDb.ExecuteNonQuery();
                     }
                     else
                     {
-                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, Group_ReservationID, GroupName, ReferalID, Agent_AccountID, IsActive, DateCreated) " +
+                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, Group_ReservationID, GroupName, ReferalID, Agent_AccountID, IsActive, DateCreated, CreatedUserID) " +
                                           "VALUES (" + SdlCache.ActiveVenue.VenueID + ", " + SdlBase.SdlDB.SQLSetIdStr(ProductID) + ", " + SdlBase.SdlDB.SQLSetIdStr(ContactID) + ", " +
                                           SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", @DateArrival, @DateDepart, " + Adults + ", " + Child1 + ", " + Child2 + ", " + Child3 +
                                           ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", " +
-                                          SdlBase.SdlDB.SQLSetIdStr(GroupReservationID) + ", @GroupName, " + SdlBase.SdlDB.SQLSetIdStr(ReferalID) + ", " + SdlBase.SdlDB.SQLSetIdStr(AgentAccountID) + ", 1, GETDATE())", addParameters);
+                                          SdlBase.SdlDB.SQLSetIdStr(GroupReservationID) + ", @GroupName, " + SdlBase.SdlDB.SQLSetIdStr(ReferalID) + ", " + SdlBase.SdlDB.SQLSetIdStr(AgentAccountID) + ", 1, GETDATE(), " + pUserID + ")", addParameters);
                     }
                     foreach (int lContactID in mContactIDs)
                     {
