@@ -457,9 +457,10 @@ namespace TorteBex
             {
                 return;
             }
-            // a row the name holds twice is deleted once (a range of a deleted row no longer names a row)
+            // each row once (a row may be named more than once), the bottom row first, so that the rows still to go keep their numbers
             var lRows = lNamed.Ranges.SelectMany(r => Enumerable.Range(r.RangeAddress.FirstAddress.RowNumber, r.RangeAddress.LastAddress.RowNumber - r.RangeAddress.FirstAddress.RowNumber + 1)
-                                                     .Select(n => new { Sheet = r.Worksheet, Row = n })).Distinct().OrderByDescending(x => x.Row).ToList();
+                                                             .Select(lRow => new { Sheet = r.Worksheet, Row = lRow }))
+                                     .GroupBy(r => new { r.Sheet.Name, r.Row }).Select(g => g.First()).OrderByDescending(r => r.Row).ToList();
             if (pScope == XLScope.Workbook)
             {
                 mWorkbook.NamedRanges.Delete(pRangeName);

@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using SBase;
 using SdlUtils.Enums;
 
 namespace SdlUtils
 {
-    /// <summary>A reservation checked out by a user: its folio settled, the stay ends (on the day given, else today, where that is before the booked departure).</summary>
+    /// <summary>
+    /// A reservation checked out by a user: its folio settled, the stay ends (on the day given, else today, where that is
+    /// before the booked departure); and the reservations in house that the self check-out app may check out.
+    /// </summary>
     public partial class SdhReservationCheckOut
     {
         public int ReservationID = -1;
@@ -33,6 +37,29 @@ namespace SdlUtils
                           (lDay < lRes.DateDeparture.Date ? ", DateDepart = '" + lDay.ToString("yyyy-MM-dd") + "'" : "") + " WHERE ReservationID = " + ReservationID);
             SdlActivityLog.AddActivity("User checked out reservation # " + ReservationID, ActivityCategory.Reservation, ReservationID, UserID);
             return true;
+        }
+
+        /// <summary>
+        /// The checked-in reservations whose number or room is pSearchString and whose guest's surname is pLastName (the
+        /// guest proves the stay is theirs).
+        /// </summary>
+        public static List<SdhReservation> Search(string pSearchString, string pLastName)
+        {
+            string lSearch = (pSearchString ?? "").Trim();
+            int lNumber;
+            return SdhReservation.loadWhere(checkedIn() + " AND LOWER(C.Lastname) = " + Utils.SQLString((pLastName ?? "").Trim().ToLowerInvariant(), false) + " AND (" +
+                                            (Int32.TryParse(lSearch, out lNumber) ? "R.ReservationID = " + lNumber + " OR " : "") + "P.Name = " + Utils.SQLString(lSearch, false) + ")");
+        }
+
+        /// <summary>The checked-in reservations that depart on the date.</summary>
+        public static List<SdhReservation> GetDepartures(DateTime pDate)
+        {
+            return SdhReservation.loadWhere(checkedIn() + " AND R.DateDepart >= '" + pDate.ToString("yyyy-MM-dd") + "' AND R.DateDepart < '" + pDate.AddDays(1).ToString("yyyy-MM-dd") + "'");
+        }
+
+        static string checkedIn()
+        {
+            return "R.IsActive = 1 AND R.ReservationStatusID = " + (int)ResStatus.CheckedIn;
         }
     }
 }

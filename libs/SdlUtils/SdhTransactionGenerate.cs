@@ -18,7 +18,7 @@ namespace SdlUtils
     public partial class SdhTransactionGenerate
     {
         public List<SdhTransaction> mChargeTransactions = new List<SdhTransaction>();
-        private readonly string mTerminalID;
+        public string ActiveTerminalID = "";
 
         /// <summary>A generator for this computer (its name is the terminal the lines come from).</summary>
         public SdhTransactionGenerate() : this(Environment.MachineName)
@@ -27,7 +27,7 @@ namespace SdlUtils
 
         public SdhTransactionGenerate(string pActiveTerminalID)
         {
-            mTerminalID = pActiveTerminalID ?? "";
+            ActiveTerminalID = pActiveTerminalID ?? "";
         }
 
         #region Prices
@@ -102,7 +102,7 @@ namespace SdlUtils
             lTran.DateEffective = pDate.Date;
             lTran.RateNameID = pRateNameID;
             lTran.ReservationID = pReservationID;
-            lTran.TerminalID = mTerminalID;
+            lTran.TerminalID = ActiveTerminalID;
             lTran.Tax1ID = lType == null ? -1 : lType.TaxID;
             bool lLongStay;
             string lLabel = "";
@@ -145,7 +145,7 @@ namespace SdlUtils
 
         /// <summary>
         /// Charges a stay night by night: the room (the charge's product, else the reservation's) under the charge's rate
-        /// name (else the venue's reservation rate) or custom rate, to the reservation's guest; nights already charged are
+        /// name (else the reservation's, else the venue's reservation rate) or custom rate, to the reservation's guest; nights already charged are
         /// left where pCheckTranExist. A stay of the venue's long-stay nights is free of tax unless pNoLongStay. Nothing
         /// is charged to a reservation that is unknown or cancelled.
         /// </summary>
@@ -158,7 +158,7 @@ namespace SdlUtils
                 return mChargeTransactions;
             }
             int lRoomID = pChargeInfo.ProductID > 0 ? pChargeInfo.ProductID : lRes.ProductID;
-            chargeStay(lRes, lRoomID, pChargeInfo.RateNameID, pChargeInfo.CustomRateID, lRes.ContactID, -1, pActiveUserID, pCheckTranExist, pNoLongStay, -1);
+            chargeStay(lRes, lRoomID, pChargeInfo.RateNameID > 0 ? pChargeInfo.RateNameID : lRes.RateNameID, pChargeInfo.CustomRateID, lRes.ContactID, -1, pActiveUserID, pCheckTranExist, pNoLongStay, -1);
             return mChargeTransactions;
         }
 
@@ -182,7 +182,7 @@ namespace SdlUtils
                 }
             }
             int lContactID = pBillAccount != null && pBillAccount.ContactID > 0 ? pBillAccount.ContactID : pBillAccount != null && pBillAccount.AccountID > 0 ? -1 : pRes.ContactID;
-            chargeStay(pRes, pRes.ProductID, -1, -1, lContactID, pBillAccount == null ? -1 : pBillAccount.AccountID, pActiveUserID, true, false, -1);
+            chargeStay(pRes, pRes.ProductID, pRes.RateNameID, -1, lContactID, pBillAccount == null ? -1 : pBillAccount.AccountID, pActiveUserID, true, false, -1);
             return mChargeTransactions;
         }
 
@@ -242,6 +242,109 @@ namespace SdlUtils
                 lDays.Add(lDay);
             }
             return lDays;
+        }
+
+        #endregion
+
+        #region Groups
+
+        /// <summary>
+        /// Charges each night of the stays of the group's reservations (its master pGroupID and members, active and not
+        /// cancelled) that has no accommodation charge yet, at the reservation's rate (the venue's reservation rate where
+        /// it has none), where the rate has prices for the room. With pAllocateMaster a member's nights go on the master's folio (the member kept as
+        /// OriginalReservationID). Where the group's arrival moved later than pOriginalDateArrival, the nights before the
+        /// new arrival are taken off (their charges cancelled) where they are not invoiced. Returns the charges made.
+        /// </summary>
+        public List<SdhTransaction> ChargeGroupReservations(int pGroupID, bool pAllocateMaster, int pActiveUserID, DateTime pOriginalDateArrival)
+        {
+            List<SdhTransaction> lCharged = new List<SdhTransaction>();
+            foreach (DataRow lRow in SdlData.GetTable("SELECT ReservationID FROM SdReservations WITH (NOLOCK) WHERE (ReservationID = " + pGroupID + " OR Group_ReservationID = " + pGroupID +
+                                                      ") AND IsActive = 1 AND ISNULL(ReservationStatusID, 0) <> " + (int)ResStatus.Cancelled + " ORDER BY ReservationID").Rows)
+            {
+                SdhReservation lReservation = new SdhReservation(SdlData.GetInt(lRow, "ReservationID"));
+                if (lReservation.ProductID <= 0 || !SdlCache.IsAccommodation(lReservation.ProductID))
+                {
+                    continue;
+                }
+                if (pOriginalDateArrival > DateTime.MinValue && pOriginalDateArrival.Date < lReservation.DateArrival.Date)
+                {
+                    cancelNights(lReservation.ReservationID, pOriginalDateArrival.Date, lReservation.DateArrival.Date, pActiveUserID);
+                }
+                int lRateNameID = lReservation.RateNameID > 0 ? lReservation.RateNameID : SdlCache.ActiveVenue.DefaultReservationRateNameID;
+                for (DateTime lNight = lReservation.DateArrival.Date; lNight < lReservation.DateDeparture.Date; lNight = lNight.AddDays(1))
+                {
+                    if (SdhTransaction.AccomChargeExist(lReservation.ReservationID, lNight, false) || SdhTransaction.AccomChargeExist(lReservation.ReservationID, lNight, true))
+                    {
+                        continue;
+                    }
+                    SdhTransaction lCharge = chargeNight(lReservation, lRateNameID, lNight);
+                    if (lCharge == null)
+                    {
+                        continue;
+                    }
+                    if (pAllocateMaster && lReservation.ReservationID != pGroupID)
+                    {
+                        lCharge.ReservationID = pGroupID;
+                        lCharge.OriginalReservationID = lReservation.ReservationID;
+                    }
+                    if (lCharge.SaveNew(-1, -1, -1, -1, false, pActiveUserID))
+                    {
+                        lCharged.Add(lCharge);
+                    }
+                }
+            }
+            return lCharged;
+        }
+
+        /// <summary>A night of the reservation's room at the rate: a price a unit, or a price a person for its adults and children; null where the rate has no prices for the room that month.</summary>
+        SdhTransaction chargeNight(SdhReservation pReservation, int pRateNameID, DateTime pNight)
+        {
+            SdhMonthRates lRates = new SdhMonthRates();
+            lRates.Load(pRateNameID, pNight.Month, pNight.Year);
+            int lTypeID = SdlCache.GetProductTypeID(pReservation.ProductID);
+            SdhMonthRates.kRateVals lVals = lRates.GetRateVals(pReservation.ProductID);
+            if (lVals == null)
+            {
+                return null;
+            }
+            int lDay = pNight.Day - 1;
+            decimal lPrice = lVals.mRateType == (int)RateTypeConsts.PER_PERSON
+                ? lVals.mAdultpp[lDay] * pReservation.Adults + lVals.mChild1pp[lDay] * pReservation.Child1 + lVals.mChild2pp[lDay] * pReservation.Child2 + lVals.mChild3pp[lDay] * pReservation.Child3
+                : lVals.mUnit[lDay];
+            SdhProductType lType = SdlCache.GetProductType(lTypeID);
+            SdhTransaction lCharge = new SdhTransaction(TransactionTypes.Sale)
+            {
+                ReservationID = pReservation.ReservationID,
+                ContactID = pReservation.ContactID,
+                ProductID = pReservation.ProductID,
+                CategoryID = lTypeID,
+                Room_ProductID = pReservation.ProductID,
+                RateNameID = pRateNameID,
+                Quantity = 1,
+                UnitPrice = lPrice,
+                Amount = lPrice,
+                Tax1ID = lType == null ? -1 : lType.TaxID,
+                Tax1 = lType == null ? 0 : SdlCache.CalculateTax(lPrice, lType.TaxID),
+                Comments = SdhProducts.GetProductName(pReservation.ProductID) + " " + pNight.ToString("dd MMM yyyy"),
+                TerminalID = ActiveTerminalID,
+                DateEffective = pNight,
+                IsCashSale = false
+            };
+            return lCharge;
+        }
+
+        /// <summary>Cancels the reservation's accommodation charges of the nights pFrom to the day before pTo that are not on an invoice that stands.</summary>
+        static void cancelNights(int pReservationID, DateTime pFrom, DateTime pTo, int pActiveUserID)
+        {
+            foreach (SdhTransaction lTran in new SdhTransaction().LoadTransactions(" WHERE Cancel_TransactionID IS NULL AND PaymentTypeID IS NULL AND ExpenseTypeID IS NULL AND (ReservationID = " + pReservationID +
+                                                                                   " OR OriginalReservationID = " + pReservationID + ") AND DateEffective >= '" + pFrom.ToString("yyyy-MM-dd") +
+                                                                                   "' AND DateEffective < '" + pTo.ToString("yyyy-MM-dd") + "'"))
+            {
+                if (!SdlCache.IsNonAccommodation(lTran.ProductID) && !SdhTransaction.IsInvoiced(lTran.TransactionID))
+                {
+                    lTran.CancelTransaction("arrival moved to " + pTo.ToString("dd MMM yyyy"), pActiveUserID);
+                }
+            }
         }
 
         #endregion

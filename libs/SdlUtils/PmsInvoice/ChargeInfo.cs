@@ -1,6 +1,6 @@
 using System;
 
-namespace SdlUtils.Structs
+namespace SdlUtils.PmsInvoice
 {
     /// <summary>
     /// What is charged: a product (the reservation's room where none is given) from DateFrom up to DateTo (one day where
