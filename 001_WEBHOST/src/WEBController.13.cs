@@ -844,7 +844,7 @@ namespace WEBHOST
         {
             try
             {
-                return new TorteBex.Month_End.ExportSelected(pMonthEndID, Enums.ReportAccountingType.Month).doExportMonthEnd();
+                return new TorteBex.Month_End.ExportSelected(pMonthEndID, SdlUtils.Enums.ReportAccountingType.Month).doExportMonthEnd();
             }
             catch (Exception ex)
             {
@@ -858,7 +858,7 @@ namespace WEBHOST
         {
             try
             {
-                return new TorteBex.Month_End.ExportSelected(pDayEndReconID, Enums.ReportAccountingType.DayEnd).doExportMonthEnd();
+                return new TorteBex.Month_End.ExportSelected(pDayEndReconID, SdlUtils.Enums.ReportAccountingType.DayEnd).doExportMonthEnd();
             }
             catch (Exception ex)
             {

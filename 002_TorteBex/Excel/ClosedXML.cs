@@ -212,6 +212,40 @@ namespace TorteBex
             setCellFormula1(pRow, pCol, lFormula);
         }
 
+        /// <summary>Writes pValues into row pRow from column 1 (texts as texts, amounts in the currency format, dates as dates) and answers the next row.</summary>
+        public int setRowValues(int pRow, params object[] pValues)
+        {
+            for (int c = 0; c < pValues.Length; c++)
+            {
+                if (pValues[c] is string)
+                {
+                    mSheet.Cell(pRow, c + 1).SetValue((string)pValues[c]);
+                }
+                else
+                {
+                    setCellValue(pRow, c + 1, pValues[c] is DBNull ? "" : pValues[c]);
+                }
+                if (pValues[c] is decimal)
+                {
+                    setCellFormat(pRow, c + 1, getCurrencyFormat());
+                }
+                else if (pValues[c] is DateTime)
+                {
+                    setCellFormat(pRow, c + 1, "dd/MM/yyyy");
+                }
+            }
+            return pRow + 1;
+        }
+
+        /// <summary>Writes a row of column headings (bold, marked as a column-header row) and answers the next row.</summary>
+        public int setHeaderRow(int pRow, params string[] pHeadings)
+        {
+            setRowValues(pRow, pHeadings);
+            setRowFontBold(pRow);
+            addRowToColumnHeadersRange(pRow);
+            return pRow + 1;
+        }
+
         #endregion
 
         #region Formats

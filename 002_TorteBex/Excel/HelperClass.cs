@@ -40,6 +40,16 @@ namespace TorteBex
             return pDataSet.Tables[0];
         }
 
+        /// <summary>@StartDate and @EndDate of a period of whole days: from the start of pStartDate to the last second of pEndDate.</summary>
+        public static List<DBParam> PeriodParams(DateTime pStartDate, DateTime pEndDate)
+        {
+            return new List<DBParam>()
+            {
+                new DBParam() { Name = "@StartDate", DBType = DbType.DateTime, Value = pStartDate.Date },
+                new DBParam() { Name = "@EndDate", DBType = DbType.DateTime, Value = pEndDate.Date.AddDays(1).AddSeconds(-1) }
+            };
+        }
+
         private static DataSet fill(string pSQL, List<DBParam> pParameters, CommandType pType, string pDatabaseName)
         {
             try

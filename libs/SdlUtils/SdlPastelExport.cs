@@ -37,6 +37,12 @@ namespace SdlUtils
             get { return mReconID; }
         }
 
+        /// <summary>The lines of the last export kept by Export (pKeepFile), one a posting, as the file holds them.</summary>
+        public string ExportText
+        {
+            get { return mFileText; }
+        }
+
         #region Period WHERE clauses
 
         /// <summary>The column that ties a transaction to the period: MonthEndID, or SalesReconID for a day-end.</summary>

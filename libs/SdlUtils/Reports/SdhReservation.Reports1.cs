@@ -83,7 +83,7 @@ namespace SdlUtils
             }
         }
 
-        /// <summary>Stores the reservation (a new one gets its ID) and its guests.</summary>
+        /// <summary>Stores the reservation (a new one gets its ID and pUserID as the user who made it) and its guests.</summary>
         public bool Save(int pUserID)
         {
             try
@@ -103,10 +103,10 @@ namespace SdlUtils
                     }
                     else
                     {
-                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, IsActive, DateCreated) " +
+                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, IsActive, DateCreated, UserID) " +
                                           "VALUES (" + SdlCache.ActiveVenue.VenueID + ", " + SdlBase.SdlDB.SQLSetIdStr(ProductID) + ", " + SdlBase.SdlDB.SQLSetIdStr(ContactID) + ", " +
                                           SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", @DateArrival, @DateDepart, " + Adults + ", " + Child1 + ", " + Child2 + ", " + Child3 +
-                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", 1, GETDATE())", addParameters);
+                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", 1, GETDATE(), " + SdlBase.SdlDB.SQLSetIdStr(pUserID) + ")", addParameters);
                     }
                     foreach (int lContactID in mContactIDs)
                     {
