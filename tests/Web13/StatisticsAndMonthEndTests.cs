@@ -74,7 +74,7 @@ namespace Lordalia.Tests.Web13
         }
 
         [Fact]
-        public void KeyStatisticsYearlyCoverThePastYear()
+        public void KeyStatisticsYearlyCountTheNightsOfThePastYearByNationality()
         {
             Seed();
             DateTime lArrival = DateTime.Today.AddDays(-30);
@@ -83,7 +83,8 @@ namespace Lordalia.Tests.Web13
                 Db.Execute("INSERT INTO SdReservations (ReservationID, VenueID, ContactID, ProductID, DateArrival, DateDepart, Adults, ReservationStatusID) VALUES (1300005, (SELECT MIN(VenueID) FROM SdVenue), 1300001, 1300001, '" +
                     lArrival.ToString("yyyy-MM-dd") + "', '" + lArrival.AddDays(2).ToString("yyyy-MM-dd") + "', 2, 4)");
             }
-            Assert.Contains(Sheet("GetKeyStatsYearlyReport", "pComplimentary=true&pShowAmountVatIncl=true&pShowGhostRooms=true", kLake), R => R[0] == "Kenya");
+            string[] lKenya = Row(Sheet("GetKeyStatsYearlyReport", "pComplimentary=true&pShowAmountVatIncl=true&pShowGhostRooms=true", kLake), "Kenya");
+            Assert.Equal(6m, lKenya.Skip(1).Where(C => C != "").Sum(C => Decimal.Parse(C, System.Globalization.CultureInfo.InvariantCulture)));
         }
     }
 }
