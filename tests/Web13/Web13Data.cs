@@ -36,7 +36,7 @@ INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, 
 INSERT INTO SdlPaymentTypes (PaymentTypeID, Name, Description, IsActive) VALUES (26500, 'Lake Card', 'Lake Card', 1);
 INSERT INTO SdlRateNames (RateNameID, Name, IsActive) VALUES (26500, 'Lake Rack', 1);
 INSERT INTO SdlGLCodes (GLAccount, GLAccountDescription, ProductID) VALUES ('4700/001', 'Lake rooms', 1300001);
-INSERT INTO SdReservations (ReservationID, ContactID, ProductID, DateArrival, DateDepart, Adults, Child1, ReservationStatusID, DateCreated, Agent_AccountID, GroupName, UserID, Remarks) VALUES (1300001, 1300001, 1300001, '2047-03-10', '2047-03-12', 2, 1, 2, '2047-03-01', 1300001, 'Lake Rally', 1300001, 'Late arrival');
+INSERT INTO SdReservations (ReservationID, ContactID, ProductID, DateArrival, DateDepart, Adults, Child1, ReservationStatusID, DateCreated, Agent_AccountID, GroupName, CreatedUserID, Remarks) VALUES (1300001, 1300001, 1300001, '2047-03-10', '2047-03-12', 2, 1, 2, '2047-03-01', 1300001, 'Lake Rally', 1300001, 'Late arrival');
 INSERT INTO SdReservations (ReservationID, ContactID, ProductID, DateArrival, DateDepart, Adults, ReservationStatusID, DateCreated, GroupName) VALUES (1300002, 1300002, 1300002, '2047-03-08', '2047-03-11', 1, 3, '2047-02-20', 'Lake Rally');
 INSERT INTO SdReservations (ReservationID, ContactID, ProductID, DateArrival, DateDepart, Adults, ReservationStatusID, DateCreated) VALUES (1300003, 1300003, 1300003, '2047-03-07', '2047-03-10', 2, 3, '2047-02-21');
 INSERT INTO SdReservations (ReservationID, ContactID, ProductID, DateArrival, DateDepart, Adults, ReservationStatusID, DateCreated, CancelDate, Cancel_UserID) VALUES (1300004, 1300004, 1300003, '2047-03-11', '2047-03-13', 2, 5, '2047-03-02', '2047-03-05', 1300001);

@@ -38,7 +38,7 @@ namespace TorteBex.FrontDesk
         {
             mExcelView.setCellValue(mRow, 1, pHeading);
             mExcelView.setRowFontBold(mRow);
-            mRow = mExcelView.setHeaderRow(mRow + 1, "Date", "Folio", "Room", "Guest", "Adults", "Children", "Nights", "Status", "Booked By", "Remarks");
+            mRow = mExcelView.setColumnHeaders(mRow + 1, "Date", "Folio", "Room", "Guest", "Adults", "Children", "Nights", "Status", "Booked By", "Remarks");
             foreach (DataRow lRow in pReservations.Rows)
             {
                 mRow = mExcelView.setRowValues(mRow, SdlData.GetDate(lRow, pDateColumn), lRow["ReservationID"], lRow["Room"], lRow["Guest"], lRow["Adults"], lRow["Children"],

@@ -43,7 +43,7 @@ namespace TorteBex.FrontDesk
             DataTable lRooms;
             DataRow[,] lHeld = held(pStartDate, pEndDate, out lRooms);
             int lDays = lHeld.GetLength(1);
-            lExcelView.setHeaderRow(1, new[] { "Room", "Room Type" }.Concat(Enumerable.Range(0, lDays).Select(d => pStartDate.Date.AddDays(d).ToString("dd/MM"))).ToArray());
+            lExcelView.setColumnHeaders(1, new[] { "Room", "Room Type" }.Concat(Enumerable.Range(0, lDays).Select(d => pStartDate.Date.AddDays(d).ToString("dd/MM"))).ToArray());
             for (int r = 0; r < lRooms.Rows.Count; r++)
             {
                 lExcelView.setRowValues(r + 2, new object[] { lRooms.Rows[r]["Room"], lRooms.Rows[r]["RoomType"] }.Concat(Enumerable.Range(0, lDays).Select(d => (object)(lHeld[r, d] == null ? 1 : 0))).ToArray());

@@ -20,7 +20,7 @@ namespace TorteBex.FrontDesk
             DataTable lRooms;
             DataRow[,] lHeld = AvailabilityByProduct.held(pStartDate, pEndDate, out lRooms);
             int lDays = lHeld.GetLength(1);
-            int lRow = lExcelView.setHeaderRow(1, new[] { "Room Type", "Rooms" }.Concat(Enumerable.Range(0, lDays).Select(d => pStartDate.Date.AddDays(d).ToString("dd/MM"))).ToArray());
+            int lRow = lExcelView.setColumnHeaders(1, new[] { "Room Type", "Rooms" }.Concat(Enumerable.Range(0, lDays).Select(d => pStartDate.Date.AddDays(d).ToString("dd/MM"))).ToArray());
             foreach (var lType in Enumerable.Range(0, lRooms.Rows.Count).GroupBy(r => SdlData.GetString(lRooms.Rows[r], "RoomType")))
             {
                 List<int> lTypeRooms = lType.ToList();

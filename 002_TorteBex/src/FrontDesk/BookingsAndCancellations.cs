@@ -33,7 +33,7 @@ namespace TorteBex.FrontDesk
         {
             mExcelView.setCellValue(mRow, 1, pHeading);
             mExcelView.setRowFontBold(mRow);
-            mRow = mExcelView.setHeaderRow(mRow + 1, "Folio", "Guest", "Room", "Arrival", "Departure", "Nights", "Adults", "Children", pDateHeading, "Booked By");
+            mRow = mExcelView.setColumnHeaders(mRow + 1, "Folio", "Guest", "Room", "Arrival", "Departure", "Nights", "Adults", "Children", pDateHeading, "Booked By");
             foreach (DataRow lRow in pReservations.Rows)
             {
                 mRow = mExcelView.setRowValues(mRow, lRow["ReservationID"], lRow["Guest"], lRow["Room"], SdlData.GetDate(lRow, "DateArrival"), SdlData.GetDate(lRow, "DateDepart"),

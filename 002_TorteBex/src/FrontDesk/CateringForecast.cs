@@ -15,7 +15,7 @@ namespace TorteBex.FrontDesk
             ClosedXML lExcelView = new ClosedXML("Catering Forecast");
             List<DataRow> lMeals = MealPlan.mealsByDate(pStartDate, pEndDate).Rows.Cast<DataRow>().ToList();
             List<string> lCategories = lMeals.Select(M => SdlData.GetString(M, "MealCategory")).Distinct().OrderBy(C => C).ToList();
-            int lRow = lExcelView.setHeaderRow(1, new[] { "Date" }.Concat(lCategories).ToArray());
+            int lRow = lExcelView.setColumnHeaders(1, new[] { "Date" }.Concat(lCategories).ToArray());
             for (DateTime lDate = pStartDate.Date; lDate <= pEndDate.Date; lDate = lDate.AddDays(1))
             {
                 lRow = lExcelView.setRowValues(lRow, new object[] { lDate }.Concat(lCategories.Select(C => (object)lMeals

@@ -101,7 +101,7 @@ namespace TorteBex.FrontDesk
                 }
                 pExcel.setCellValue(pRow, 1, lSection == Section.StayOvers ? "Stay Overs" : lSection.ToString());
                 pExcel.setRowFontBold(pRow);
-                pRow = pExcel.setHeaderRow(pRow + 1, pHeadings);
+                pRow = pExcel.setColumnHeaders(pRow + 1, pHeadings);
                 foreach (DataRow lRow in lStays[lSection])
                 {
                     pRow = pExcel.setRowValues(pRow, pColumns(lRow));
@@ -115,7 +115,7 @@ namespace TorteBex.FrontDesk
                 List<DataRow> lFree = freeRooms(pDate, lStays, pProductTypes);
                 pExcel.setCellValue(pRow, 1, "Available Rooms");
                 pExcel.setRowFontBold(pRow);
-                pRow = pExcel.setHeaderRow(pRow + 1, "Room", "Room Type");
+                pRow = pExcel.setColumnHeaders(pRow + 1, "Room", "Room Type");
                 foreach (DataRow lRoom in lFree)
                 {
                     pRow = pExcel.setRowValues(pRow, lRoom["Room"], lRoom["RoomType"]);

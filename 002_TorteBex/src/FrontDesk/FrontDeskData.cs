@@ -25,7 +25,7 @@ namespace TorteBex.FrontDesk
                           "LTRIM(ISNULL(C.Firstname, '') + ' ' + ISNULL(C.Lastname, '')) AS Guest, C.EmailAddress, C.TelNumberCell, R.DateArrival, R.DateDepart, " +
                           "R.Adults, R.Child1 + R.Child2 + R.Child3 AS Children, R.ReservationStatusID, ISNULL(S.Description, '') AS Status, " +
                           "ISNULL(R.GroupName, '') AS GroupName, ISNULL(R.Remarks, '') AS Remarks, ISNULL(A.Name, '') AS BookedBy, R.DateCreated, R.CancelDate, " +
-                          "R.IsConference, R.UserID, R.Cancel_UserID " +
+                          "R.IsConference, R.CreatedUserID, R.Cancel_UserID " +
                           "FROM SdReservations R WITH (NOLOCK) " +
                           "LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = R.ProductID " +
                           "LEFT JOIN SdlProductTypes T WITH (NOLOCK) ON T.ProductTypeID = P.ProductTypeID " +

@@ -14,7 +14,7 @@ namespace TorteBex.FrontDesk
         {
             ClosedXML lExcelView = new ClosedXML("Pax List Group");
             List<DataRow> lStays = FrontDeskData.Staying(pStartDate, pEndDate, " AND ISNULL(R.GroupName, '') <> ''").Rows.Cast<DataRow>().ToList();
-            int lRow = lExcelView.setHeaderRow(1, "Group", "Date", "Rooms", "Adults", "Children");
+            int lRow = lExcelView.setColumnHeaders(1, "Group", "Date", "Rooms", "Adults", "Children");
             foreach (var lGroup in lStays.GroupBy(R => SdlData.GetString(R, "GroupName")).OrderBy(G => G.Key))
             {
                 for (DateTime lDate = pStartDate.Date; lDate <= pEndDate.Date; lDate = lDate.AddDays(1))

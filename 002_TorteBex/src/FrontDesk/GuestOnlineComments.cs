@@ -14,7 +14,7 @@ namespace TorteBex.FrontDesk
             DataTable lComments = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT G.DateCreated, G.ReservationID, LTRIM(ISNULL(C.Firstname, '') + ' ' + ISNULL(C.Lastname, '')) AS Guest, G.Comment " +
                 "FROM SdGuestOnlineComments G WITH (NOLOCK) LEFT JOIN SdContacts C WITH (NOLOCK) ON C.ContactID = G.ContactID " +
                 "WHERE G.DateCreated >= @StartDate AND G.DateCreated <= @EndDate AND G.IsActive = 1 ORDER BY G.DateCreated", HelperClass.PeriodParams(pStartDate, pEndDate)));
-            int lRow = lExcelView.setHeaderRow(1, "Date", "Folio", "Guest", "Comment");
+            int lRow = lExcelView.setColumnHeaders(1, "Date", "Folio", "Guest", "Comment");
             foreach (DataRow lComment in lComments.Rows)
             {
                 lRow = lExcelView.setRowValues(lRow, lComment.ItemArray);

@@ -13,7 +13,7 @@ namespace TorteBex.FrontDesk
         public Report HouseKeepingSummarisedReport(DateTime pStartDate, bool pArrivals, bool pRoomingList, bool pDepartures, bool pAvailableProducts, bool pCheckResStatus)
         {
             ClosedXML lExcelView = new ClosedXML("Housekeeping Summarised");
-            int lRow = lExcelView.setHeaderRow(1, "Section", "Rooms", "Room Numbers", "Adults", "Children");
+            int lRow = lExcelView.setColumnHeaders(1, "Section", "Rooms", "Room Numbers", "Adults", "Children");
             Dictionary<DetailedHouseKeeping.Section, List<DataRow>> lStays = DetailedHouseKeeping.stays(pStartDate, pCheckResStatus, null);
             foreach (DetailedHouseKeeping.Section lSection in lStays.Keys)
             {

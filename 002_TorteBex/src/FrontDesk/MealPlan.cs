@@ -35,7 +35,7 @@ namespace TorteBex.FrontDesk
             int lRow;
             if (pDetailed)
             {
-                lRow = lExcelView.setHeaderRow(1, "Date", "Folio", "Room", "Guest", "Meal Category", "Product", "Quantity");
+                lRow = lExcelView.setColumnHeaders(1, "Date", "Folio", "Room", "Guest", "Meal Category", "Product", "Quantity");
                 foreach (DataRow lMeal in lMeals)
                 {
                     lRow = lExcelView.setRowValues(lRow, SdlData.GetDate(lMeal, "DateEffective").Date, lMeal["ReservationID"], lMeal["Room"], lMeal["Guest"], lMeal["MealCategory"], lMeal["Product"], lMeal["Quantity"]);
@@ -43,7 +43,7 @@ namespace TorteBex.FrontDesk
             }
             else
             {
-                lRow = lExcelView.setHeaderRow(1, "Date", "Meal Category", "Product", "Quantity");
+                lRow = lExcelView.setColumnHeaders(1, "Date", "Meal Category", "Product", "Quantity");
                 foreach (var lGroup in lMeals.GroupBy(M => new { Date = SdlData.GetDate(M, "DateEffective").Date, Category = SdlData.GetString(M, "MealCategory"), Product = SdlData.GetString(M, "Product") }))
                 {
                     lRow = lExcelView.setRowValues(lRow, lGroup.Key.Date, lGroup.Key.Category, lGroup.Key.Product, lGroup.Sum(M => SdlData.GetInt(M, "Quantity")));
@@ -67,7 +67,7 @@ namespace TorteBex.FrontDesk
                 : mealsByDate(pStartDate, pEndDate);
             List<DataRow> lMeals = lTable.Rows.Cast<DataRow>().ToList();
             List<string> lCategories = lMeals.Select(M => SdlData.GetString(M, "MealCategory")).Distinct().OrderBy(C => C).ToList();
-            int lRow = lExcelView.setHeaderRow(1, new[] { "Folio", "Room", "Guest", "Adults", "Children", "Arrival", "Departure" }.Concat(lCategories).ToArray());
+            int lRow = lExcelView.setColumnHeaders(1, new[] { "Folio", "Room", "Guest", "Adults", "Children", "Arrival", "Departure" }.Concat(lCategories).ToArray());
             foreach (var lStay in lMeals.GroupBy(M => SdlData.GetInt(M, "ReservationID")))
             {
                 DataRow lFirst = lStay.First();

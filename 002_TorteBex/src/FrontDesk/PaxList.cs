@@ -19,7 +19,7 @@ namespace TorteBex.FrontDesk
             {
                 lExcelView.setCellValue(lRow, 1, lConference ? "Conference" : "Accommodation");
                 lExcelView.setRowFontBold(lRow);
-                lRow = lExcelView.setHeaderRow(lRow + 1, "Date", "Arrival Adults", "Arrival Children", "Stay Over Adults", "Stay Over Children", "Departure Adults", "Departure Children");
+                lRow = lExcelView.setColumnHeaders(lRow + 1, "Date", "Arrival Adults", "Arrival Children", "Stay Over Adults", "Stay Over Children", "Departure Adults", "Departure Children");
                 List<DataRow> lKind = lStays.Where(R => SdlData.GetBool(R, "IsConference") == lConference).ToList();
                 int[] lTotals = new int[6];
                 for (DateTime lDate = pStartDate.Date; lDate <= pEndDate.Date; lDate = lDate.AddDays(1))

@@ -15,7 +15,7 @@ namespace TorteBex.FrontDesk
                 "FROM SdQuotes Q WITH (NOLOCK) INNER JOIN SdContacts C WITH (NOLOCK) ON C.ContactID = Q.ContactID " +
                 "WHERE Q.DateCreated >= @StartDate AND Q.DateCreated <= @EndDate AND ISNULL(C.EmailAddress, '') <> '' " +
                 "GROUP BY C.ContactID, C.Firstname, C.Lastname, C.EmailAddress ORDER BY C.Lastname, C.Firstname", HelperClass.PeriodParams(pStartDate, pEndDate)));
-            int lRow = lExcelView.setHeaderRow(1, "Firstname", "Lastname", "Email", "Quotes", "Last Quote");
+            int lRow = lExcelView.setColumnHeaders(1, "Firstname", "Lastname", "Email", "Quotes", "Last Quote");
             foreach (DataRow lContact in lContacts.Rows)
             {
                 lRow = lExcelView.setRowValues(lRow, lContact.ItemArray);

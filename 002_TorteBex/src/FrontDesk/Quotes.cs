@@ -18,7 +18,7 @@ namespace TorteBex.FrontDesk
                 "ISNULL((SELECT U.Firstname + ' ' + U.Lastname FROM SdUsers U WITH (NOLOCK) WHERE U.UserID = Q.UserID), '') AS UserName, ISNULL(Q.Description, '') AS Description " +
                 "FROM SdQuotes Q WITH (NOLOCK) LEFT JOIN SdContacts C WITH (NOLOCK) ON C.ContactID = Q.ContactID LEFT JOIN SdAccounts A WITH (NOLOCK) ON A.AccountID = Q.AccountID " +
                 "WHERE Q.DateCreated >= @StartDate AND Q.DateCreated <= @EndDate" + (pInactive ? "" : " AND Q.IsActive = 1") + " ORDER BY Q.QuoteID", HelperClass.PeriodParams(pStartDate, pEndDate)));
-            int lRow = lExcelView.setHeaderRow(1, "Quote", "Created", "Guest", "Company", "Arrival", "Departure", "Adults", "Amount", "Status", "User", "Description");
+            int lRow = lExcelView.setColumnHeaders(1, "Quote", "Created", "Guest", "Company", "Arrival", "Departure", "Adults", "Amount", "Status", "User", "Description");
             foreach (DataRow lQuote in lQuotes.Rows)
             {
                 lRow = lExcelView.setRowValues(lRow, lQuote.ItemArray);

@@ -18,7 +18,7 @@ namespace TorteBex.FrontDesk
             List<DataRow> lStays = FrontDeskData.Staying(pStartDate, pEndDate, pExclude ? " AND R.ReservationStatusID <> " + (int)ResStatus.Provisional : "").Rows.Cast<DataRow>()
                 .Where(R => SdlData.GetDate(R, "DateDepart").Date > pStartDate.Date).ToList();
             Func<DataRow, int> lNights = R => Enumerable.Range(0, (pEndDate.Date - pStartDate.Date).Days + 1).Count(d => FrontDeskData.Sleeps(R, pStartDate.Date.AddDays(d)));
-            int lRow = lExcelView.setHeaderRow(1, "Room Type", "Reservations", "Room Nights", "Adults", "Children");
+            int lRow = lExcelView.setColumnHeaders(1, "Room Type", "Reservations", "Room Nights", "Adults", "Children");
             foreach (var lType in lStays.GroupBy(R => SdlData.GetString(R, "RoomType")).OrderBy(G => G.Key))
             {
                 lRow = lExcelView.setRowValues(lRow, lType.Key, lType.Count(), lType.Sum(lNights), lType.Sum(R => SdlData.GetInt(R, "Adults")), lType.Sum(R => SdlData.GetInt(R, "Children")));

@@ -14,7 +14,7 @@ namespace TorteBex.FrontDesk
             DataTable lMessages = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT S.DateSent, S.Name, S.Number, S.Message, S.ReservationID, " +
                 "ISNULL((SELECT U.Firstname + ' ' + U.Lastname FROM SdUsers U WITH (NOLOCK) WHERE U.UserID = S.UserID), '') AS UserName " +
                 "FROM SdSMSMessages S WITH (NOLOCK) WHERE S.DateSent >= @StartDate AND S.DateSent <= @EndDate ORDER BY S.DateSent", HelperClass.PeriodParams(pStartDate, pEndDate)));
-            int lRow = lExcelView.setHeaderRow(1, "Sent", "To", "Number", "Message", "Folio", "User");
+            int lRow = lExcelView.setColumnHeaders(1, "Sent", "To", "Number", "Message", "Folio", "User");
             foreach (DataRow lMessage in lMessages.Rows)
             {
                 lRow = lExcelView.setRowValues(lRow, lMessage.ItemArray);

@@ -30,8 +30,8 @@ namespace TorteBex.FrontDesk
                                    "FROM SdTransactions T WITH (NOLOCK) WHERE T.DateCreated >= @StartDate AND T.DateCreated <= @EndDate" + (pEmployeeID > 0 ? " AND T.UserID = " + pEmployeeID : "");
             if (pNewRes)
             {
-                print("New Reservations", new[] { "Created", "Folio", "Guest", "Arrival", "Departure", "User" }, String.Format(lReservations, String.Format(kUser, "R.UserID")) +
-                    "R.DateCreated >= @StartDate AND R.DateCreated <= @EndDate" + (pEmployeeID > 0 ? " AND R.UserID = " + pEmployeeID : "") + " ORDER BY R.DateCreated", lParams);
+                print("New Reservations", new[] { "Created", "Folio", "Guest", "Arrival", "Departure", "User" }, String.Format(lReservations, String.Format(kUser, "R.CreatedUserID")) +
+                    "R.DateCreated >= @StartDate AND R.DateCreated <= @EndDate" + (pEmployeeID > 0 ? " AND R.CreatedUserID = " + pEmployeeID : "") + " ORDER BY R.DateCreated", lParams);
             }
             if (pNewTrans)
             {
@@ -71,7 +71,7 @@ namespace TorteBex.FrontDesk
             }
             mExcelView.setActiveSheet(++mSheets);
             DataTable lTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(pSQL, pParams));
-            int lRow = mExcelView.setHeaderRow(1, pHeadings);
+            int lRow = mExcelView.setColumnHeaders(1, pHeadings);
             foreach (DataRow lData in lTable.Rows)
             {
                 lRow = mExcelView.setRowValues(lRow, lData.ItemArray);

@@ -16,7 +16,7 @@ namespace TorteBex.Invoices
             ClosedXML lExcelView = new ClosedXML("Departmental Income");
             List<DataRow> lLines = InvoiceData.Lines(pStartDate, pEndDate, pEffective == 0 ? "I.IssueDate" : "I.DateCreated", false,
                 pEntity == 1 ? " AND I.AccountID IS NULL" : pEntity == 2 ? " AND I.AccountID IS NOT NULL" : "");
-            int lRow = lExcelView.setHeaderRow(1, "Department", "Quantity", "Amount");
+            int lRow = lExcelView.setColumnHeaders(1, "Department", "Quantity", "Amount");
             foreach (var lType in lLines.Where(L => SdlData.GetString(L, "Kind") == "Charges").GroupBy(L => SdlData.GetString(L, "ProductType") != "" ? SdlData.GetString(L, "ProductType") : SdlData.GetString(L, "Item")).OrderBy(G => G.Key))
             {
                 lRow = lExcelView.setRowValues(lRow, lType.Key, lType.Sum(L => SdlData.GetInt(L, "Quantity")), lType.Sum(L => SdlData.GetDecimal(L, "Amount")));

@@ -73,7 +73,7 @@ namespace TorteBex.Invoices
         /// </summary>
         public static int WriteInvoices(ClosedXML pExcel, int pRow, List<DataRow> pLines, string[] pHeadings, Func<DataRow, object[]> pColumns, int pSign)
         {
-            pRow = pExcel.setHeaderRow(pRow, pHeadings.Concat(new[] { "Charges", "Expenses", "Payments", "Total" }).ToArray());
+            pRow = pExcel.setColumnHeaders(pRow, pHeadings.Concat(new[] { "Charges", "Expenses", "Payments", "Total" }).ToArray());
             decimal[] lTotals = new decimal[4];
             foreach (var lInvoice in pLines.GroupBy(L => SdlData.GetInt(L, "InvoiceID")))
             {
@@ -95,7 +95,7 @@ namespace TorteBex.Invoices
         /// </summary>
         public static int WriteDetailed(ClosedXML pExcel, int pRow, List<DataRow> pLines, string pGroupBy, bool pCancelled)
         {
-            pRow = pExcel.setHeaderRow(pRow, "Item", "Description", "Quantity", "Tax", "Amount");
+            pRow = pExcel.setColumnHeaders(pRow, "Item", "Description", "Quantity", "Tax", "Amount");
             foreach (var lInvoice in pLines.GroupBy(L => SdlData.GetInt(L, "InvoiceID")))
             {
                 DataRow lFirst = lInvoice.First();

@@ -19,7 +19,7 @@ namespace TorteBex.Invoices
             {
                 lExcelView.setCellValue(lRow, 1, lKind[1]);
                 lExcelView.setRowFontBold(lRow);
-                lRow = lExcelView.setHeaderRow(lRow + 1, "GL Code", "Item", "Quantity", "Amount");
+                lRow = lExcelView.setColumnHeaders(lRow + 1, "GL Code", "Item", "Quantity", "Amount");
                 List<DataRow> lOfKind = lLines.Where(L => SdlData.GetString(L, "Kind") == lKind[0]).ToList();
                 foreach (var lCode in lOfKind.GroupBy(L => new { GL = SdlData.GetString(L, "GLAccount"), Item = SdlData.GetString(L, "Item") }).OrderBy(G => G.Key.GL).ThenBy(G => G.Key.Item))
                 {

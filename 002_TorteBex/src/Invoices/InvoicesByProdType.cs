@@ -21,7 +21,7 @@ namespace TorteBex.Invoices
             ClosedXML lExcelView = new ClosedXML(pTitle);
             string lDate = pByEffective ? "IssueDate" : "DateCreated";
             List<DataRow> lLines = InvoiceData.Lines(pStartDate, pEndDate, "I." + lDate, false, "");
-            int lRow = lExcelView.setHeaderRow(1, "Date", pGroupBy == "Item" ? "Product" : "Product Type", "Quantity", "Amount");
+            int lRow = lExcelView.setColumnHeaders(1, "Date", pGroupBy == "Item" ? "Product" : "Product Type", "Quantity", "Amount");
             foreach (var lDay in lLines.GroupBy(L => SdlData.GetDate(L, lDate).Date))
             {
                 foreach (var lGroup in lDay.Where(L => SdlData.GetString(L, "Kind") == "Charges").GroupBy(L => SdlData.GetString(L, pGroupBy)).OrderBy(G => G.Key))

@@ -27,7 +27,7 @@ namespace TorteBex.Key_Statistics
                     "WHERE T.Cancel_TransactionID IS NULL AND T.ReservationID IN (" + String.Join(", ", lStays.Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ReservationID"))) + ") GROUP BY T.ReservationID", null))
                     .Rows.Cast<DataRow>().ToDictionary(R => SdlData.GetInt(R, "ReservationID"));
             }
-            int lRow = lExcelView.setHeaderRow(1, "Folio", "Guest", "Room", "Arrival", "Departure", "Nights", "Charges", "Invoiced", "Payments", "Balance");
+            int lRow = lExcelView.setColumnHeaders(1, "Folio", "Guest", "Room", "Arrival", "Departure", "Nights", "Charges", "Invoiced", "Payments", "Balance");
             decimal[] lTotals = new decimal[4];
             foreach (DataRow lStay in lStays.Rows)
             {

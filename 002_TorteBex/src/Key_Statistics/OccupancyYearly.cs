@@ -50,7 +50,7 @@ namespace TorteBex.Key_Statistics
             List<DataRow> lStays = FrontDeskData.Staying(lStart, lStart.AddYears(1).AddDays(-1), reservationWhere(pComplimentary, pGhostRoom, pExclProvBookings, pProductTypes)).Rows.Cast<DataRow>().ToList();
             List<DataRow> lRooms = FrontDeskData.Rooms(pProductTypes).Rows.Cast<DataRow>().Where(R => pGhostRoom || !SdlData.GetBool(R, "IsGhostRoom")).ToList();
             int lCapacity = pType == 0 ? lRooms.Count : lRooms.Sum(R => SdlData.GetInt(R, "MaxPax"));
-            lExcelView.setHeaderRow(1, new[] { "Day" }.Concat(Enumerable.Range(0, 12).Select(m => lStart.AddMonths(m).ToString("MMM yyyy"))).ToArray());
+            lExcelView.setColumnHeaders(1, new[] { "Day" }.Concat(Enumerable.Range(0, 12).Select(m => lStart.AddMonths(m).ToString("MMM yyyy"))).ToArray());
             decimal[] lUsed = new decimal[12];
             for (int lDay = 1; lDay <= 31; lDay++)
             {

@@ -41,7 +41,7 @@ namespace TorteBex.Marketing
                 (lByCountry ? " AND R.Agent_AccountID IS NOT NULL" : "") + OccupancyYearly.reservationWhere(pComplimentary, true, false, pProductTypes) +
                 " ORDER BY R.ReservationID", HelperClass.PeriodParams(pStartDate, pEndDate))).Rows.Cast<DataRow>().ToList();
             decimal lTotal = lSales.Sum(S => SdlData.GetDecimal(S, "Amount"));
-            int lRow = lExcelView.setHeaderRow(1, lByCountry ? new[] { "Country", pGroup, "Reservations", "Room Nights", "Amount", "%" } : new[] { pGroup, "Reservations", "Room Nights", "Amount", "%" });
+            int lRow = lExcelView.setColumnHeaders(1, lByCountry ? new[] { "Country", pGroup, "Reservations", "Room Nights", "Amount", "%" } : new[] { pGroup, "Reservations", "Room Nights", "Amount", "%" });
             foreach (var lGroup in lSales.GroupBy(S => new { Country = SdlData.GetString(S, "Country"), Account = SdlData.GetString(S, "Account") }).OrderBy(G => lByCountry ? G.Key.Country : "").ThenBy(G => G.Key.Account))
             {
                 List<DataRow> lStays = lGroup.GroupBy(S => SdlData.GetInt(S, "ReservationID")).Select(S => S.First()).ToList();

@@ -27,7 +27,7 @@ namespace TorteBex.Marketing
             List<IGrouping<string, DataRow>> lRates = lIncome.GroupBy(R => SdlData.GetString(R, "Rate")).OrderBy(G => G.Key).ToList();
             lExcelView.setCellValue(1, 1, "Accommodation Income");
             lExcelView.setRowFontBold(1);
-            int lRow = lExcelView.setHeaderRow(2, new[] { "Rate" }.Concat(lMonths).ToArray());
+            int lRow = lExcelView.setColumnHeaders(2, new[] { "Rate" }.Concat(lMonths).ToArray());
             foreach (var lRate in lRates)
             {
                 lRow = lExcelView.setRowValues(lRow, new object[] { lRate.Key }.Concat(Enumerable.Range(0, 12).Select(m => (object)lMonth(lRate, m))).ToArray());
@@ -36,7 +36,7 @@ namespace TorteBex.Marketing
             lExcelView.setRowFontBold(lRow - 1);
             lExcelView.setCellValue(++lRow, 1, "Contribution %");
             lExcelView.setRowFontBold(lRow);
-            lRow = lExcelView.setHeaderRow(lRow + 1, new[] { "Rate" }.Concat(lMonths).ToArray());
+            lRow = lExcelView.setColumnHeaders(lRow + 1, new[] { "Rate" }.Concat(lMonths).ToArray());
             foreach (var lRate in lRates)
             {
                 lRow = lExcelView.setRowValues(lRow, new object[] { lRate.Key }.Concat(Enumerable.Range(0, 12).Select(m => (object)(double)(lMonth(lIncome, m) == 0 ? 0 : Math.Round(lMonth(lRate, m) * 100 / lMonth(lIncome, m), 2)))).ToArray());

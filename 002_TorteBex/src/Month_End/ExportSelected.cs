@@ -40,7 +40,7 @@ namespace TorteBex.Month_End
                 lExcelView.setRowFontBold(lRow);
                 lRow += 2;
             }
-            lRow = lExcelView.setHeaderRow(lRow, "Period", "Date", "Type", "Account", "Reference", "Description", "Amount", "Tax");
+            lRow = lExcelView.setColumnHeaders(lRow, "Period", "Date", "Type", "Account", "Reference", "Description", "Amount", "Tax");
             decimal lTotal = 0;
             foreach (string lLine in lExport.ExportText.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
             {

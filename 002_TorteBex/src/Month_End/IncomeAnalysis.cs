@@ -34,7 +34,7 @@ namespace TorteBex.Month_End
                 decimal lSales = lSum(lCharges, "Amount") - lSum(lCharges, "Tax");
                 return new object[] { lSales, lSum(lCharges, "Tax"), lSum(pRows.Where(R => SdlData.GetString(R, "Kind") == "Expenses"), "Amount"), lSum(lCharges, "Cost"), lSales - lSum(lCharges, "Cost") };
             };
-            int lRow = lExcelView.setHeaderRow(1, "Folio", "Guest", "Status", "Sales (excl. tax)", "Tax", "Expenses", "Cost of Sales", "Gross Profit");
+            int lRow = lExcelView.setColumnHeaders(1, "Folio", "Guest", "Status", "Sales (excl. tax)", "Tax", "Expenses", "Cost of Sales", "Gross Profit");
             foreach (var lFolio in lIncome.GroupBy(R => SdlData.GetInt(R, "ReservationID")))
             {
                 DataRow lFirst = lFolio.First();
@@ -46,7 +46,7 @@ namespace TorteBex.Month_End
             lRow += 2;
             lExcelView.setCellValue(lRow, 1, "Adjustments of earlier month-ends");
             lExcelView.setRowFontBold(lRow);
-            lRow = lExcelView.setHeaderRow(lRow + 1, "Folio", "Guest", "Item", "Amount", "Tax", "Cost");
+            lRow = lExcelView.setColumnHeaders(lRow + 1, "Folio", "Guest", "Item", "Amount", "Tax", "Cost");
             foreach (DataRow lAdjustment in lAdjusted)
             {
                 lRow = lExcelView.setRowValues(lRow, lAdjustment["ReservationID"], lAdjustment["Guest"], lAdjustment["Item"], SdlData.GetDecimal(lAdjustment, "Amount"), SdlData.GetDecimal(lAdjustment, "Tax"), SdlData.GetDecimal(lAdjustment, "Cost"));

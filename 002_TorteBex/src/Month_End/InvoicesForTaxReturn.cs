@@ -15,7 +15,7 @@ namespace TorteBex.Month_End
         {
             ClosedXML lExcelView = new ClosedXML("Invoices for Tax Return");
             List<DataRow> lLines = InvoiceData.Lines(pStartDate, pEndDate, pEffective || !pCreated ? "I.IssueDate" : "I.DateCreated", false, "").Where(L => SdlData.GetString(L, "Kind") != "Payments").ToList();
-            int lRow = lExcelView.setHeaderRow(1, "Invoice No.", "Effective", "Created", "Guest", "Account", "Excl. Tax", "Tax", "Total");
+            int lRow = lExcelView.setColumnHeaders(1, "Invoice No.", "Effective", "Created", "Guest", "Account", "Excl. Tax", "Tax", "Total");
             foreach (var lInvoice in lLines.GroupBy(L => SdlData.GetInt(L, "InvoiceID")))
             {
                 DataRow lFirst = lInvoice.First();

@@ -55,7 +55,7 @@ namespace TorteBex.Month_End
                 "WHERE T.ExcludeMonthEnds = 0 AND " + pWhere + " ORDER BY T.DateEffective, T.TransactionID", pParams));
             mExcelView.setCellValue(mRow, 1, pHeading);
             mExcelView.setRowFontBold(mRow);
-            mRow = mExcelView.setHeaderRow(mRow + 1, "Effective", "Bank Date", "Folio", "Guest", "Company", "Type", "Amount");
+            mRow = mExcelView.setColumnHeaders(mRow + 1, "Effective", "Bank Date", "Folio", "Guest", "Company", "Type", "Amount");
             foreach (DataRow lRow in lRows.Rows)
             {
                 mRow = mExcelView.setRowValues(mRow, lRow.ItemArray);

@@ -20,7 +20,7 @@ namespace TorteBex.Month_End
                 "WHERE (T.PaymentTypeID IS NOT NULL OR T.ExpenseTypeID IS NOT NULL) AND T.Cancel_TransactionID IS NULL AND NOT EXISTS (SELECT * FROM SxInvoiceTransaction X WITH (NOLOCK) " +
                 "INNER JOIN SdInvoices I WITH (NOLOCK) ON I.InvoiceID = X.InvoiceID WHERE X.TransactionID = T.TransactionID AND X.IsCancelled = 0 AND I.IsCancelled = 0) " +
                 "ORDER BY A.Name, T.DateEffective, T.TransactionID", "")).Rows.Cast<DataRow>().ToList();
-            int lRow = lExcelView.setHeaderRow(1, "Account", "Effective", "Type", "Item", "Comments", "Amount");
+            int lRow = lExcelView.setColumnHeaders(1, "Account", "Effective", "Type", "Item", "Comments", "Amount");
             foreach (var lAccount in lOpen.GroupBy(R => SdlData.GetString(R, "Account")))
             {
                 foreach (DataRow lTransaction in lAccount)

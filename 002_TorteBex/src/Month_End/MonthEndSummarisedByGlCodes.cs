@@ -24,7 +24,7 @@ namespace TorteBex.Month_End
             string[] lKinds = { "Charges", "Expenses", "Payments", "Corrections" };
             Func<IEnumerable<DataRow>, object[]> lSums = pRows => lKinds.Select(K => (object)pRows.Where(L => SdlData.GetString(L, "Kind") == K).Sum(L => SdlData.GetDecimal(L, "Amount")))
                 .Concat(new object[] { pRows.Sum(L => SdlData.GetDecimal(L, "Amount")) }).ToArray();
-            int lRow = lExcelView.setHeaderRow(1, "GL Code", "Item", "Sales", "Expenses", "Payments", "Corrections", "Total");
+            int lRow = lExcelView.setColumnHeaders(1, "GL Code", "Item", "Sales", "Expenses", "Payments", "Corrections", "Total");
             foreach (var lCode in lLines.GroupBy(L => SdlData.GetString(L, "GLAccount")).OrderBy(G => G.Key))
             {
                 string lName = lCode.Key == "" ? "(no GL code)" : lCode.Key;

@@ -32,7 +32,7 @@ namespace TorteBex.Patron_and_Employee_Accounts
                 "WHERE T.PaymentTypeID IS NOT NULL AND T.Cancel_TransactionID IS NULL AND A.AccountTypeID IN (" + (int)EnumHandler.SdlAccountTypes.PATRON_ACCOUNT + ", " + (int)EnumHandler.SdlAccountTypes.EMPLOYEE_ACCOUNT + ") " +
                 "AND " + pDateColumn + " >= @StartDate AND " + pDateColumn + " <= @EndDate" + (pDepositsOnly ? " AND CAST(T.DateEffective AS DATE) > CAST(ISNULL(T.BankDate, T.DateCreated) AS DATE)" : "") +
                 " ORDER BY A.Name, T.DateEffective, T.TransactionID", HelperClass.PeriodParams(pStartDate, pEndDate))).Rows.Cast<DataRow>().ToList();
-            int lRow = lExcelView.setHeaderRow(1, "Account", "Account Type", "Effective", "Received", "Payment Type", "Comments", "Amount");
+            int lRow = lExcelView.setColumnHeaders(1, "Account", "Account Type", "Effective", "Received", "Payment Type", "Comments", "Amount");
             foreach (var lAccount in lPayments.GroupBy(P => SdlData.GetString(P, "Account")))
             {
                 foreach (DataRow lPayment in lAccount)
