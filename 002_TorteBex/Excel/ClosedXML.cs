@@ -401,24 +401,39 @@ namespace TorteBex
 
         #region Rows and columns
 
-        /// <summary>Writes the column headings in a row from column 1, bold, and marks the row as a column-header row.</summary>
-        public void setColumnHeaders(int pRow, params string[] pHeaders)
+        /// <summary>Writes the column headings in a row from column 1, bold, marks the row as a column-header row and answers the next row.</summary>
+        public int setColumnHeaders(int pRow, params string[] pHeaders)
         {
             setRowValues(pRow, pHeaders);
             setRowFontBold(pRow);
             addRowToColumnHeadersRange(pRow);
+            return pRow + 1;
         }
 
-        /// <summary>Writes the values in a row from column 1 (a null leaves its cell empty).</summary>
-        public void setRowValues(int pRow, params object[] pValues)
+        /// <summary>
+        /// Writes the values in a row from column 1 and answers the next row: a null leaves its cell empty, a DBNull empties
+        /// it, texts stay texts, and amounts and dates in a cell of no number format of its own (or its column's) take the
+        /// currency and date formats.
+        /// </summary>
+        public int setRowValues(int pRow, params object[] pValues)
         {
             for (int i = 0; i < pValues.Length; i++)
             {
-                if (pValues[i] != null)
+                IXLCell lCell = mSheet.Cell(pRow, i + 1);
+                if (pValues[i] is string)
                 {
-                    setCellValue(pRow, i + 1, pValues[i]);
+                    lCell.SetValue((string)pValues[i]);
+                }
+                else if (pValues[i] != null)
+                {
+                    setCellValue(pRow, i + 1, pValues[i] is DBNull ? "" : pValues[i]);
+                }
+                if ((pValues[i] is decimal || pValues[i] is DateTime) && lCell.Style.NumberFormat.NumberFormatId <= 0 && String.IsNullOrEmpty(lCell.Style.NumberFormat.Format))
+                {
+                    lCell.Style.NumberFormat.Format = pValues[i] is decimal ? getCurrencyFormat() : "dd/MM/yyyy";
                 }
             }
+            return pRow + 1;
         }
 
         /// <summary>Marks a row as a column-header row (repeated at the top of printed pages; shown as a header by the report).</summary>
