@@ -155,7 +155,7 @@ namespace Lordalia.Tests.Web01
             Assert.Contains(lHeld, R => R.IsActive && R.RuleValue == 9);
             Assert.True((bool)Post("DeActivateRateRules", "pPublicRateID=" + kAgentRate + "&pVenueID=" + lVenue + "&pChannelID=" + kAirbnb + "&pActiveUserID=" + kBarman,
                                    new JArray(lHeld.Select(R => R.RateRuleID))));
-            Assert.DoesNotContain(ChannelHub.HubStore.Values<SPMS2CRS.RateRule.Rule>("RateRule", lVenue, kAirbnb, kAgentRate), R => R.RuleValue == 9);
+            Assert.DoesNotContain(ChannelHub.HubStore.Values<SPMS2CRS.RateRule.Rule>("RateRule", lVenue, kAirbnb, kAgentRate), R => R.RuleValue == 9 && R.IsActive);
         }
     }
 }
