@@ -236,6 +236,57 @@ namespace SdlUtils
             finish(pHTMLDocType, pEmail, lPayment.ReservationID, pActiveUserID);
         }
 
+        /// <summary>
+        /// Fills in a quote: its stay, rooms and guests, the contact and account (the quote's where none are given), its
+        /// lines laid out as pInvoiceType says with their total, and the link (pViewerURL and the GUID) that shows it online.
+        /// </summary>
+        public void AddQuoteVariables(int pHTMLDocID, int pContactID, int pAccountID, int pInvoiceID, int pActiveUserID, HTMLDocType pHTMLDocType, TransactionViewConsts pInvoiceType,
+                                      bool pUseGroupPax, bool pEmail, SdhQuote pQuote, string pViewerURL, Guid pCustomDocGUIDno, int pReservationID)
+        {
+            if (pQuote == null || pQuote.QuoteID <= 0)
+            {
+                throw new ApplicationException("There is no such quote");
+            }
+            addCommon(pHTMLDocID, pActiveUserID, Guid.Empty);
+            addParties(pReservationID, pContactID > 0 ? pContactID : pQuote.ContactID, pAccountID > 0 ? pAccountID : pQuote.AccountID, pUseGroupPax);
+            addInvoice(pInvoiceID);
+            mVariables["QuoteID"] = pQuote.QuoteID.ToString();
+            mVariables["ArrivalDate"] = pQuote.DateArrival.ToString("dd MMM yyyy");
+            mVariables["DepartureDate"] = pQuote.DateDeparture.ToString("dd MMM yyyy");
+            mVariables["Nights"] = Math.Max(0, (pQuote.DateDeparture.Date - pQuote.DateArrival.Date).Days).ToString();
+            mVariables["Rooms"] = String.Join(", ", pQuote.ProductIDs.Select(P => SdhProducts.GetProductName(P)).ToArray());
+            mVariables["Adults"] = pQuote.Adults.ToString();
+            mVariables["DocumentLink"] = (pViewerURL ?? "") + pCustomDocGUIDno;
+            addLines(new SdhTransactionLayout(pInvoiceType, -1, pQuote.QuoteID, pHTMLDocType, true).Transactions);
+            finish(pHTMLDocType, pEmail, pReservationID, pActiveUserID);
+        }
+
+        /// <summary>Fills in a purchase order (SdlPurchaseOrderHeader): its number, dates, supplier (pAccountID where given), storage area and lines, each units at their price, with the total.</summary>
+        public void AddPurchaseOrderVariables(string pOrderNumber, HTMLDocType pHTMLDocType, int pAccountID, int pContactID, int pHTMLDocID, bool pEmail, int pActiveUserID, int pReservationID)
+        {
+            DataRow lOrder = SdlData.GetTable("SELECT * FROM SdlPurchaseOrderHeader WITH (NOLOCK) WHERE OrderNumber = " + Utils.SQLString(pOrderNumber ?? "", false)).Rows.Cast<DataRow>().FirstOrDefault();
+            if (lOrder == null)
+            {
+                throw new ApplicationException("There is no purchase order " + pOrderNumber);
+            }
+            addCommon(pHTMLDocID, pActiveUserID, Guid.Empty);
+            addParties(pReservationID, pContactID, pAccountID > 0 ? pAccountID : SdlData.GetInt(lOrder, "SupplierID"), false);
+            DateTime lOrdered = SdlData.GetDate(lOrder, "OrderDate");
+            mVariables["OrderNumber"] = SdlData.GetString(lOrder, "OrderNumber");
+            mVariables["OrderDate"] = lOrdered.ToString("dd MMM yyyy");
+            mVariables["DeliveryDate"] = SdlData.Column(lOrder, "DeliveryDate") == DBNull.Value ? "" : SdlData.GetDate(lOrder, "DeliveryDate").ToString("dd MMM yyyy");
+            mVariables["StorageArea"] = SdlCache.GetStorageAreaName(SdlData.GetInt(lOrder, "StorageAreaID"));
+            mVariables["SupplierRef"] = SdlData.GetString(lOrder, "SupplierRef");
+            mVariables["Comments"] = SdlData.GetString(lOrder, "Comments");
+            addLines(SdlData.GetTable("SELECT ProductID, NumUnits, UnitPrice FROM SdlPurchaseOrderDetail WITH (NOLOCK) WHERE OrderNumber = " + Utils.SQLString(pOrderNumber, false) + " ORDER BY PurchaseOrderDetailID")
+                            .Rows.Cast<DataRow>().Select(R => new SdhTransaction.sTransDispInfo()
+                            {
+                                mDate = lOrdered, mDescription = SdhProducts.GetProductName(SdlData.GetInt(R, "ProductID")), mProductID = SdlData.GetInt(R, "ProductID"),
+                                mQuantity = SdlData.GetDecimal(R, "NumUnits"), mUnitPrice = SdlData.GetDecimal(R, "UnitPrice"), mAmount = SdlData.GetDecimal(R, "NumUnits") * SdlData.GetDecimal(R, "UnitPrice")
+                            }).ToList());
+            finish(pHTMLDocType, pEmail, pReservationID, pActiveUserID);
+        }
+
         #endregion
 
         #region Private
