@@ -364,11 +364,11 @@ namespace WEBHOST
     }
 
     [HttpPost]
-    public SdlUtils.Structs.ResponseStruct UploadSemperChannelGoogleHotelSettings(ChannelManagement.GoogleHotels.SemperGoogleHotelSettings pData, int pActiveUserID)
+    public SdlUtils.Structs.ResponseStruct UploadSemperChannelGoogleHotelSettings(ChannelManagement.GoogleHotels.LordaliaGoogleHotelSettings pData, int pActiveUserID)
     {
       try
       {
-        return ChannelManagement.GoogleHotels.UploadSemperGoogleHotelSettings(pData, pActiveUserID);
+        return ChannelManagement.GoogleHotels.UploadLordaliaGoogleHotelSettings(pData, pActiveUserID);
       }
       catch (Exception ex)
       {
@@ -928,7 +928,7 @@ namespace WEBHOST
         if (!pData.HasValues && pData.Count == 2) return false;
         if (pData["pUserID"] == null && pData["pUserName"] == null) return false;
 
-        var iUserID = Convert.ToInt32(pData["pUserID"]);
+        var iUserID = Convert.ToInt32((int?)pData["pUserID"]);
         var iUserName = Convert.ToString(pData["pUserName"]);
         if (String.IsNullOrEmpty(iUserName)) return false;
         return SdlUtils.SdlUsers.UsernameExists(iUserID, iUserName);
@@ -953,7 +953,7 @@ namespace WEBHOST
         if (!pData.HasValues && pData.Count == 2) return false;
         if (pData["pUserID"] == null && pData["pPassword"] == null) return false;
 
-        var iUserID = Convert.ToInt32(pData["pUserID"]);
+        var iUserID = Convert.ToInt32((int?)pData["pUserID"]);
         var iPassword = Convert.ToString(pData["pPassword"]);
         if (String.IsNullOrEmpty(iPassword)) return false;
         return SdlUtils.SdlUsers.PasswordExists(iUserID, iPassword);

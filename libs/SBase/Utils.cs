@@ -2,6 +2,8 @@ using System;
 using System.Configuration;
 using System.Data.Common;
 using System.IO;
+using System.Net.Configuration;
+using System.Net.Mail;
 
 namespace SBase
 {
@@ -92,6 +94,34 @@ namespace SBase
             {
                 lCommand.CommandText = "SELECT COUNT(*) FROM " + pTable + " " + pWhere;
                 return Convert.ToInt32(lCommand.ExecuteScalar());
+            }
+        }
+
+        #endregion
+
+        #region E-mail
+
+        /// <summary>
+        /// Sends an e-mail as system.net/mailSettings/smtp configures (read here, since Mono's SmtpClient does not read it):
+        /// through its SMTP server, or into its pickup directory (a relative one lies beside the program).
+        /// </summary>
+        public static void SendMail(string pTo, string pSubject, string pBody)
+        {
+            SmtpSection lSettings = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+            using (SmtpClient lClient = new SmtpClient())
+            {
+                lClient.DeliveryMethod = lSettings.DeliveryMethod;
+                if (lSettings.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                {
+                    lClient.PickupDirectoryLocation = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, lSettings.SpecifiedPickupDirectory.PickupDirectoryLocation);
+                    Directory.CreateDirectory(lClient.PickupDirectoryLocation);
+                }
+                else
+                {
+                    lClient.Host = lSettings.Network.Host;
+                    lClient.Port = lSettings.Network.Port;
+                }
+                lClient.Send(new MailMessage(lSettings.From, pTo, pSubject, pBody));
             }
         }
 

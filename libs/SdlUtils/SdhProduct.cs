@@ -56,6 +56,20 @@ namespace SdlUtils
             }
             return pProduct.CostPrice * pUnits;
         }
+
+        /// <summary>Sets the product's stock on hand to nothing in every storage area that holds it; false where there is no such product.</summary>
+        public static bool ClearProductStock(int pProductID, int pActiveUserID)
+        {
+            if (SdlCache.GetProduct(pProductID) == null)
+            {
+                return false;
+            }
+            foreach (int lAreaID in PosDb.Rows("SELECT DISTINCT StorageAreaID FROM SdlGoodsOnHand WITH (NOLOCK) WHERE ProductID = " + pProductID, (D, R) => D.SQLGetId(R, 0)))
+            {
+                UpdateStockOnHand(pProductID, lAreaID, 0, 0, true, pActiveUserID, 0, "", "cleared");
+            }
+            return true;
+        }
     }
 
     /// <summary>The cost of a stock take's variances.</summary>

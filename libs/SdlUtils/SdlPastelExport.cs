@@ -21,6 +21,7 @@ namespace SdlUtils
         int mReconID;
         DateTime mExportDate;
         bool mIsDayEnd;
+        bool mIsClosePost;
         string mFileName = "";
         string mFileText = "";
 
@@ -29,6 +30,12 @@ namespace SdlUtils
             mReconID = pReconID;
             mExportDate = pExportDate;
             mIsDayEnd = pIsDayEnd;
+        }
+
+        /// <summary>The export of a month-end, day-end or close-and-post (whose transactions hold its ID in Pastel_ExportID).</summary>
+        public SdlPastelExport(int pReconID, DateTime pExportDate, Enums.ReportAccountingType pType) : this(pReconID, pExportDate, pType == Enums.ReportAccountingType.DayEnd)
+        {
+            mIsClosePost = pType == Enums.ReportAccountingType.ClosePost;
         }
 
         /// <summary>The month-end (or day-end) that is exported.</summary>
@@ -42,7 +49,7 @@ namespace SdlUtils
         /// <summary>The column that ties a transaction to the period: MonthEndID, or SalesReconID for a day-end.</summary>
         string periodColumn(bool pReversed)
         {
-            return "SdTransactions." + (pReversed ? "Reversed_" : "") + (mIsDayEnd ? "SalesReconID" : "MonthEndID");
+            return "SdTransactions." + (pReversed ? "Reversed_" : "") + (mIsClosePost ? "Pastel_ExportID" : mIsDayEnd ? "SalesReconID" : "MonthEndID");
         }
 
         string periodWhere(string pItemColumn)
@@ -148,7 +155,8 @@ namespace SdlUtils
                 addLines(lLines, lMissing, GetLeviesSQLWhere(), "LevyID", "SdlLevies", -1);
                 addLines(lLines, lMissing, GetExpensesSQLWhere(), "ExpenseTypeID", "SdlExpenseTypes", -1);
                 addLines(lLines, lMissing, GetPaymentsSQLWhere(), "PaymentTypeID", "SdlPaymentTypes", -1);
-                foreach (string lItem in new[] { "ProductID", "LevyID", "ExpenseTypeID", "PaymentTypeID" })
+                // a close-and-post holds a reversed line and its reversal both, so it has no reversals of its own
+                foreach (string lItem in mIsClosePost ? new string[0] : new[] { "ProductID", "LevyID", "ExpenseTypeID", "PaymentTypeID" })
                 {
                     string lTable = lItem == "ProductID" ? "SdlProducts" : lItem == "LevyID" ? "SdlLevies" : lItem == "ExpenseTypeID" ? "SdlExpenseTypes" : "SdlPaymentTypes";
                     addLines(lLines, lMissing, GetReversalsSQLWhere() + " AND SdTransactions." + lItem + " IS NOT NULL", lItem, lTable, 1);
@@ -192,7 +200,7 @@ namespace SdlUtils
                 }
                 if (pKeepFile)
                 {
-                    mFileName = (mIsDayEnd ? "DayEnd_" : "MonthEnd_") + mReconID + "_" + mExportDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ".txt";
+                    mFileName = (mIsClosePost ? "ClosePost_" : mIsDayEnd ? "DayEnd_" : "MonthEnd_") + mReconID + "_" + mExportDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ".txt";
                     mFileText = lText.ToString();
                 }
                 if (lMissing.Count > 0)
@@ -246,7 +254,7 @@ namespace SdlUtils
 
         string referenceText()
         {
-            return (mIsDayEnd ? "DE" : "ME") + mReconID;
+            return (mIsClosePost ? "CP" : mIsDayEnd ? "DE" : "ME") + mReconID;
         }
 
         /// <summary>The GL account of the debtors control: the GL code that names no item.</summary>

@@ -29,5 +29,16 @@ namespace SdlUtils
             }
             return lVenue;
         }
+
+        /// <summary>Keeps the text the eGuest app shows the venue's guests (SdVenue.EGuestText); false where there is no such venue.</summary>
+        public static bool SaveEGuestTextSemper(int pVenueID, string pText)
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("UPDATE SdVenue SET EGuestText = @EGuestText WHERE VenueID = " + pVenueID, null);
+                lDb.AddParameter("@EGuestText", System.Data.DbType.String, pText ?? "", System.Data.ParameterDirection.Input);
+                return lDb.ExecuteNonQuery() > 0;
+            }
+        }
     }
 }

@@ -102,6 +102,80 @@ namespace SdlUtils
 
         #endregion
 
+        #region Mappings
+
+        /// <summary>How a tax of the program is named in an accounting package (SdlTaxMappings): its tax type there.</summary>
+        public class TaxMappings
+        {
+            public int TaxID = -1;
+            public string TaxName = "";
+            public int AccountingSystem;
+            public string TaxType = "";
+        }
+
+        /// <summary>Replaces the tax mappings of an accounting package; false, with the reason, where one names no tax of the program or no tax type.</summary>
+        public static bool SaveTaxMappings(List<TaxMappings> pTaxMappings, int pAccountingSystem, out string pMessage)
+        {
+            List<TaxMappings> lMappings = pTaxMappings ?? new List<TaxMappings>();
+            List<int> lTaxIDs = SdhTaxes.LoadAll().Select(T => T.mTaxID).ToList();
+            TaxMappings lWrong = lMappings.FirstOrDefault(M => String.IsNullOrEmpty(M.TaxType) || !lTaxIDs.Contains(M.TaxID));
+            if (lWrong != null)
+            {
+                pMessage = "Tax " + lWrong.TaxID + " " + lWrong.TaxName + " names no tax of the program or no tax type";
+                return false;
+            }
+            PosDb.Execute("DELETE FROM SdlTaxMappings WHERE AccountingSystem = " + pAccountingSystem);
+            foreach (TaxMappings lMapping in lMappings)
+            {
+                PosDb.Execute("INSERT INTO SdlTaxMappings (TaxID, AccountingSystem, TaxType) VALUES (" + lMapping.TaxID + ", " + pAccountingSystem + ", " + Utils.SQLString(lMapping.TaxType, false) + ")");
+            }
+            pMessage = lMappings.Count + " tax mappings saved";
+            return true;
+        }
+
+        /// <summary>
+        /// Brings the GL mapping up to date: each active product without a mapping of its own takes that of its product type,
+        /// or else of its sub-category. pMapping answers each product, levy, payment and expense type with its GL account as
+        /// JSON; pMessage what was mapped and what has no GL account, and the answer is false where anything has none.
+        /// </summary>
+        public static bool UpdateMapping(int pUserID, ref string pMapping, out string pMessage)
+        {
+            List<DataRow> lCodes = SdlData.GetTable("SELECT * FROM SdlGLCodes WITH (NOLOCK) WHERE IsPurchases IS NULL OR IsPurchases = " + DatabaseHandler.SQLBoolean(false)).Rows.Cast<DataRow>().ToList();
+            Func<string, int, DataRow> lMapped = (C, I) => lCodes.FirstOrDefault(R => SdlData.Column(R, C) != DBNull.Value && SdlData.GetInt(R, C) == I && SdlData.GetString(R, "GLAccount") != "");
+            List<SdlGLCode> lNew = new List<SdlGLCode>();
+            JArray lItems = new JArray();
+            List<string> lMissing = new List<string>();
+            Action<string, int, string, DataRow> lAdd = (T, I, N, R) =>
+            {
+                lItems.Add(new JObject(new JProperty("Type", T), new JProperty("ID", I), new JProperty("Name", N), new JProperty("GLAccount", R == null ? "" : SdlData.GetString(R, "GLAccount"))));
+                if (R == null)
+                {
+                    lMissing.Add(N);
+                }
+            };
+            foreach (SdhProduct lProduct in SdlCache.Products.Where(P => P.IsActive))
+            {
+                DataRow lOwn = lMapped("ProductID", lProduct.ProductID);
+                DataRow lCategory = lOwn ?? lMapped("ProductTypeID", lProduct.ProductTypeID) ?? lMapped("SubCategoryID", lProduct.SubCategoryID);
+                if (lOwn == null && lCategory != null)
+                {
+                    lNew.Add(new SdlGLCode() { ProductID = lProduct.ProductID, GLAccount = SdlData.GetString(lCategory, "GLAccount"), GLAccountDescription = SdlData.GetString(lCategory, "GLAccountDescription"),
+                                               GLAccountType = SdlData.GetString(lCategory, "GLAccountType") });
+                }
+                lAdd("Product", lProduct.ProductID, lProduct.Name, lCategory);
+            }
+            SdlLevies.LoadAll().Where(L => L.mIsActive).ToList().ForEach(L => lAdd("Levy", L.mLevyID, L.mName, lMapped("LevyID", L.mLevyID)));
+            SdlCache.PaymentTypes.Where(P => P.IsActive).ToList().ForEach(P => lAdd("PaymentType", P.PaymentTypeID, P.Description, lMapped("PaymentTypeID", P.PaymentTypeID)));
+            SdlCache.ExpenseTypes.Where(E => E.IsActive).ToList().ForEach(E => lAdd("ExpenseType", E.ExpenseTypeID, E.Description, lMapped("ExpenseTypeID", E.ExpenseTypeID)));
+            SdlGLCode.SaveAll(ref lNew);
+            pMapping = lItems.ToString(Newtonsoft.Json.Formatting.None);
+            pMessage = lNew.Count + " products mapped from their category" + (lMissing.Count > 0 ? "; no GL account for: " + String.Join(", ", lMissing.ToArray()) : "");
+            SdlActivityLog.AddActivity("GL mapping updated: " + lNew.Count + " products mapped", Enums.ActivityCategory.Accounts, -1, pUserID);
+            return lMissing.Count == 0;
+        }
+
+        #endregion
+
         #region Reading
 
         /// <summary>The expense type the program books a retained credit under (SClasses' ExpenseTypes.RetainedCredit).</summary>

@@ -78,6 +78,8 @@ namespace SdlUtils
         public AuthApp AuthApps;
         public bool FloatControl;
         public decimal FloatAmount;
+        /// <summary>The user accepted the terms and conditions of use.</summary>
+        public bool TCsAccepted;
         public List<int> Rights = new List<int>();
 
         /// <summary>Loads the user; false where there is none.</summary>
@@ -99,7 +101,28 @@ namespace SdlUtils
             FloatControl = lUser.FloatControl;
             FloatAmount = lUser.FloatAmount;
             Rights = lUser.Rights;
+            TCsAccepted = lUser.TCsAccepted;
             return true;
+        }
+
+        /// <summary>Writes the user's row back (its rights stay as stored); false where there is no such user.</summary>
+        public bool Save()
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("UPDATE SdUsers SET Username=@Username, Firstname=@Firstname, Lastname=@Lastname, LoginPassword=@LoginPassword, IsActive=@IsActive, IsSuperUser=@IsSuperUser, " +
+                                  "AuthApps=" + (int)AuthApps + ", FloatControl=@FloatControl, FloatAmount=@FloatAmount, TCsAccepted=@TCsAccepted WHERE UserID=" + UserID, null);
+                lDb.AddParameter("@Username", DbType.String, Username ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@Firstname", DbType.String, Firstname ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@Lastname", DbType.String, Lastname ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@LoginPassword", DbType.String, LoginPassword ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@IsActive", DbType.Boolean, IsActive, ParameterDirection.Input);
+                lDb.AddParameter("@IsSuperUser", DbType.Boolean, IsSuperUser, ParameterDirection.Input);
+                lDb.AddParameter("@FloatControl", DbType.Boolean, FloatControl, ParameterDirection.Input);
+                lDb.AddParameter("@FloatAmount", DbType.Decimal, FloatAmount, ParameterDirection.Input);
+                lDb.AddParameter("@TCsAccepted", DbType.Boolean, TCsAccepted, ParameterDirection.Input);
+                return lDb.ExecuteNonQuery() > 0;
+            }
         }
     }
 
@@ -112,12 +135,12 @@ namespace SdlUtils
 
         public static List<SdlUser> LoadAll(string pWhere)
         {
-            List<SdlUser> lUsers = PosDb.Rows("SELECT UserID, Username, Firstname, Lastname, LoginPassword, IsActive, IsSuperUser, AuthApps, FloatControl, FloatAmount FROM SdUsers WITH (NOLOCK) " + pWhere,
+            List<SdlUser> lUsers = PosDb.Rows("SELECT UserID, Username, Firstname, Lastname, LoginPassword, IsActive, IsSuperUser, AuthApps, FloatControl, FloatAmount, TCsAccepted FROM SdUsers WITH (NOLOCK) " + pWhere,
                 (D, R) => new SdlUser()
                 {
                     UserID = D.SQLGetId(R, 0), Username = D.SQLGetString(R, 1), Firstname = D.SQLGetString(R, 2), Lastname = D.SQLGetString(R, 3),
                     LoginPassword = D.SQLGetString(R, 4), IsActive = D.SQLGetBoolean(R, 5), IsSuperUser = D.SQLGetBoolean(R, 6), AuthApps = (AuthApp)D.SQLGetId(R, 7),
-                    FloatControl = D.SQLGetBoolean(R, 8), FloatAmount = D.SQLGetDecimal(R, 9)
+                    FloatControl = D.SQLGetBoolean(R, 8), FloatAmount = D.SQLGetDecimal(R, 9), TCsAccepted = D.SQLGetBoolean(R, 10)
                 });
             foreach (var lRight in PosDb.Rows("SELECT UserID, RightID FROM SxUserRights WITH (NOLOCK)", (D, R) => new KeyValuePair<int, int>(D.SQLGetId(R, 0), D.SQLGetId(R, 1))))
             {
@@ -128,6 +151,18 @@ namespace SdlUtils
                 }
             }
             return lUsers;
+        }
+
+        /// <summary>True where a user other than pUserID has the user name (in any case).</summary>
+        public static bool UsernameExists(int pUserID, string pUserName)
+        {
+            return Utils.CountRows("SdUsers", "WHERE UserID<>" + pUserID + " AND LOWER(Username)=LOWER(" + Utils.SQLString(pUserName ?? "", false) + ")") > 0;
+        }
+
+        /// <summary>True where a user other than pUserID logs in with the password.</summary>
+        public static bool PasswordExists(int pUserID, string pPassword)
+        {
+            return Utils.CountRows("SdUsers", "WHERE UserID<>" + pUserID + " AND LoginPassword=" + Utils.SQLString(pPassword ?? "", false)) > 0;
         }
 
         public static string getUserFirstLastName(int pUserID)

@@ -64,6 +64,30 @@ namespace SdlUtils
             public List<decimal> mChild1pp = new List<decimal>(new decimal[31]);
             public List<decimal> mChild2pp = new List<decimal>(new decimal[31]);
             public List<decimal> mChild3pp = new List<decimal>(new decimal[31]);
+
+            // a JSON body fills the day lists afresh (Json.NET adds to a list that holds days already); a list it leaves out keeps 31 days
+            [System.Runtime.Serialization.OnDeserializing]
+            void clearDays(System.Runtime.Serialization.StreamingContext pContext)
+            {
+                dayLists().ForEach(L => L.Clear());
+            }
+
+            [System.Runtime.Serialization.OnDeserialized]
+            void fillDays(System.Runtime.Serialization.StreamingContext pContext)
+            {
+                foreach (System.Collections.IList lDays in dayLists())
+                {
+                    while (lDays.Count < 31)
+                    {
+                        lDays.Add(lDays is List<int> ? (object)0 : 0m);
+                    }
+                }
+            }
+
+            List<System.Collections.IList> dayLists()
+            {
+                return GetType().GetFields().Select(F => F.GetValue(this) as System.Collections.IList).Where(L => L != null).ToList();
+            }
         }
 
         public int RateNameID;
@@ -107,6 +131,114 @@ namespace SdlUtils
             }
             return lVals.mRateType == (int)RateTypeConsts.PER_PERSON ? lVals.mAdultpp[pDate.Day - 1] : lVals.mUnit[pDate.Day - 1];
         }
+
+        #region Rate setup
+
+        /// <summary>
+        /// A child rate's prices worked out from its parent's (pRateVals, a product's month under the parent rate): each price
+        /// that the parent has is the parent's times the child's ParentPercentage / 100 plus its ParentAmount (SdlRateNames).
+        /// </summary>
+        public static kRateVals GetRateValsFromParent(int pChildRateNameID, kRateVals pRateVals)
+        {
+            var lRule = PosDb.Rows("SELECT ParentRateNameID, ParentPercentage, ParentAmount FROM SdlRateNames WITH (NOLOCK) WHERE RateNameID=" + pChildRateNameID,
+                                   (D, R) => new { ParentID = R.IsDBNull(0) ? -1 : D.SQLGetId(R, 0), Percentage = D.SQLGetDecimal(R, 1), Amount = D.SQLGetDecimal(R, 2) }).FirstOrDefault();
+            if (lRule == null || lRule.ParentID <= 0)
+            {
+                throw new ApplicationException("Rate " + pChildRateNameID + " is not worked out from another rate");
+            }
+            Func<decimal, decimal> lChildPrice = P => P == 0 ? 0 : Math.Round(P * lRule.Percentage / 100 + lRule.Amount, 2, MidpointRounding.AwayFromZero);
+            kRateVals lVals = new kRateVals();
+            foreach (System.Reflection.FieldInfo lField in typeof(kRateVals).GetFields())
+            {
+                object lValue = lField.GetValue(pRateVals);
+                lField.SetValue(lVals, lValue is List<decimal> ? ((List<decimal>)lValue).Select(lChildPrice).ToList() : lValue is List<int> ? new List<int>((List<int>)lValue) : lValue);
+            }
+            lVals.mRateNameID = pChildRateNameID;
+            return lVals;
+        }
+
+        /// <summary>
+        /// Saves the prices the rate calculator worked out: each product's prices on every day of its period under the rate
+        /// (its other prices of those days stay). False, with nothing saved, where the rate, a product or a period is wrong.
+        /// </summary>
+        public static bool SaveCalculateAllRatesData(List<CalculateProdRatesItem> pProducts, int pRateNameID, int pActiveUserID)
+        {
+            List<CalculateProdRatesItem> lItems = pProducts ?? new List<CalculateProdRatesItem>();
+            if (!SdlCache.RateNames.Any(N => N.RateNameID == pRateNameID) || lItems.Any(I => SdlCache.GetProduct(I.ProductID) == null || I.EndDate.Date < I.StartDate.Date))
+            {
+                return false;
+            }
+            Func<decimal, string> lSql = V => V.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            foreach (CalculateProdRatesItem lItem in lItems)
+            {
+                int lTypeID = lItem.ProductTypeID > 0 ? lItem.ProductTypeID : SdlCache.GetProduct(lItem.ProductID).ProductTypeID;
+                string lWhere = " WHERE RateNameID=" + pRateNameID + " AND ProductID=" + lItem.ProductID + " AND RateDate>='" + lItem.StartDate.ToString("yyyy-MM-dd") + "' AND RateDate<'" +
+                                lItem.EndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "'";
+                string lPrices = lItem.RateType + ", " + lSql(lItem.Unit) + ", " + lSql(lItem.Adultpp) + ", " + lSql(lItem.Child1pp) + ", " + lSql(lItem.Child2pp) + ", " + lSql(lItem.Child3pp);
+                List<DateTime> lStored = PosDb.Rows("SELECT RateDate FROM SdRateValues" + lWhere, (D, R) => D.SQLGetDateTime(R, 0).Date);
+                PosDb.Execute("UPDATE SdRateValues SET ProductTypeID=" + lTypeID + ", RateType=" + lItem.RateType + ", Unit=" + lSql(lItem.Unit) + ", Adultpp=" + lSql(lItem.Adultpp) + ", Child1pp=" +
+                              lSql(lItem.Child1pp) + ", Child2pp=" + lSql(lItem.Child2pp) + ", Child3pp=" + lSql(lItem.Child3pp) + lWhere);
+                List<string> lNew = new List<string>();
+                for (DateTime lDay = lItem.StartDate.Date; lDay <= lItem.EndDate.Date; lDay = lDay.AddDays(1))
+                {
+                    if (!lStored.Contains(lDay))
+                    {
+                        lNew.Add("(" + pRateNameID + ", " + lItem.ProductID + ", " + lTypeID + ", '" + lDay.ToString("yyyy-MM-dd") + "', " + lPrices + ")");
+                    }
+                }
+                if (lNew.Count > 0)
+                {
+                    PosDb.Execute("INSERT INTO SdRateValues (RateNameID, ProductID, ProductTypeID, RateDate, RateType, Unit, Adultpp, Child1pp, Child2pp, Child3pp) VALUES " + String.Join(", ", lNew.ToArray()));
+                }
+            }
+            SdlActivityLog.AddActivity("Calculated prices of " + lItems.Count + " products saved for rate " + pRateNameID, ActivityCategory.Rates, pRateNameID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>
+        /// Copies a month's prices of a rate (the month of pFromDate; rooms where pIsAccom, else the other products) to pMonths
+        /// months from pStartDate's. Each day takes the prices of the same day of the month, or with pRetainPattern of the
+        /// nearest day of the same weekday, so that weekends stay weekends.
+        /// </summary>
+        public static ResponseStruct CopyToOtherMonths(DateTime pFromDate, DateTime pStartDate, int pMonths, bool pRetainPattern, int pRateNameID, bool pIsAccom, int pActiveUserID)
+        {
+            ResponseStruct lResponse = new ResponseStruct() { ID = pRateNameID, CaptionText = "Copy rates", MessageText = "" };
+            DateTime lFrom = new DateTime(pFromDate.Year, pFromDate.Month, 1);
+            string lTypes = " AND ProductTypeID " + (pIsAccom ? "" : "NOT ") + "IN (SELECT T.ProductTypeID FROM SdlProductTypes T WHERE T.IsAccommodation=" + DatabaseHandler.SQLBoolean(true) + ")";
+            string lSource = " WHERE RateNameID=" + pRateNameID + lTypes;
+            if (pMonths < 1 || Utils.CountRows("SdRateValues", lSource + " AND RateDate>='" + lFrom.ToString("yyyy-MM-dd") + "' AND RateDate<'" + lFrom.AddMonths(1).ToString("yyyy-MM-dd") + "'") == 0)
+            {
+                lResponse.MessageText = "There are no prices in " + lFrom.ToString("MMMM yyyy") + " to copy";
+                return lResponse;
+            }
+            List<string> lColumns = PosDb.Rows("SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE LOWER(TABLE_NAME)='sdratevalues'", (D, R) => D.SQLGetString(R, 0))
+                                         .Where(C => !C.Equals("RateDate", StringComparison.OrdinalIgnoreCase)).ToList();
+            string lColumnList = String.Join(", ", lColumns.ToArray());
+            for (int lMonth = 0; lMonth < pMonths; lMonth++)
+            {
+                DateTime lTo = new DateTime(pStartDate.Year, pStartDate.Month, 1).AddMonths(lMonth);
+                PosDb.Execute("DELETE FROM SdRateValues" + lSource + " AND RateDate>='" + lTo.ToString("yyyy-MM-dd") + "' AND RateDate<'" + lTo.AddMonths(1).ToString("yyyy-MM-dd") + "'");
+                for (DateTime lDay = lTo; lDay < lTo.AddMonths(1); lDay = lDay.AddDays(1))
+                {
+                    DateTime lCopied = lFrom.AddDays(Math.Min(lDay.Day, DateTime.DaysInMonth(lFrom.Year, lFrom.Month)) - 1);
+                    if (pRetainPattern)
+                    {
+                        int lShift = ((int)lDay.DayOfWeek - (int)lCopied.DayOfWeek + 7) % 7;
+                        lCopied = lCopied.AddDays(lShift > 3 ? lShift - 7 : lShift);
+                        lCopied = lCopied < lFrom ? lCopied.AddDays(7) : lCopied >= lFrom.AddMonths(1) ? lCopied.AddDays(-7) : lCopied;
+                    }
+                    PosDb.Execute("INSERT INTO SdRateValues (" + lColumnList + ", RateDate) SELECT " + lColumnList + ", '" + lDay.ToString("yyyy-MM-dd") + "' FROM SdRateValues" + lSource +
+                                  " AND RateDate='" + lCopied.ToString("yyyy-MM-dd") + "'");
+                }
+            }
+            SdlActivityLog.AddActivity("Prices of rate " + pRateNameID + " for " + lFrom.ToString("MMMM yyyy") + " copied to " + pMonths + " months from " + pStartDate.ToString("MMMM yyyy"),
+                                       ActivityCategory.Rates, pRateNameID, pActiveUserID);
+            lResponse.Result = true;
+            lResponse.MessageText = "Prices copied to " + pMonths + " months";
+            return lResponse;
+        }
+
+        #endregion
 
         /// <summary>How the product is charged under a rate name on a date (per unit where it has no price).</summary>
         public static RateTypeConsts GetRateType(int pProductID, int pRateNameID, DateTime pDate)
@@ -266,6 +398,41 @@ namespace SdlUtils
         public string ValueTo = "";
         public decimal ReplaceValueY;
         public bool IsActive;
+        /// <summary>The rule being worked on (its ModifierRuleLinkID once saved; -1 where saving failed).</summary>
+        public int ActiveRuleID = -1;
+
+        /// <summary>Saves the rule (a new one gets the next ModifierRuleLinkID); ActiveRuleID answers it. False where it names no product.</summary>
+        public bool Save(int pActiveUserID)
+        {
+            if (SdlCache.GetProduct(ProductID) == null)
+            {
+                return false;
+            }
+            bool lNew = ModifierRuleLinkID <= 0;
+            if (lNew)
+            {
+                ModifierRuleLinkID = PosDb.Rows("SELECT ISNULL(MAX(ModifierRuleLinkID), 0) + 1 FROM SdlModifierRules", (D, R) => D.SQLGetId(R, 0)).First();
+                PosDb.Execute("INSERT INTO SdlModifierRules (ModifierRuleLinkID, IsActive) VALUES (" + ModifierRuleLinkID + ", " + DatabaseHandler.SQLBoolean(false) + ")");
+            }
+            PosDb.Execute("UPDATE SdlModifierRules SET ModifierRuleID=" + ModifierRuleID + ", ProductID=" + ProductID + ", WeekDays=" + Utils.SQLString(WeekDays ?? "", false) +
+                          ", ValueFrom=" + Utils.SQLString(ValueFrom ?? "", false) + ", ValueTo=" + Utils.SQLString(ValueTo ?? "", false) + ", ReplaceValueY=" +
+                          ReplaceValueY.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", IsActive=" + DatabaseHandler.SQLBoolean(IsActive) + " WHERE ModifierRuleLinkID=" + ModifierRuleLinkID);
+            ActiveRuleID = ModifierRuleLinkID;
+            SdlActivityLog.AddActivity("Modifier rule " + ModifierRuleLinkID + (lNew ? " added" : " changed") + " for product " + ProductID, ActivityCategory.POS, ModifierRuleLinkID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>Whether another active rule of the same kind stands for the product on the same days and hours (ID answers it).</summary>
+        public ResponseStruct CheckRuleExists()
+        {
+            SdlModifierRules lSame = LoadAll(ModifierRuleID, false).FirstOrDefault(R => R.ModifierRuleLinkID != ModifierRuleLinkID && R.ProductID == ProductID &&
+                                                                                    R.WeekDays == (WeekDays ?? "") && R.ValueFrom == (ValueFrom ?? "") && R.ValueTo == (ValueTo ?? ""));
+            return new ResponseStruct()
+            {
+                Result = lSame != null, ID = lSame != null ? lSame.ModifierRuleLinkID : -1, CaptionText = "Modifier rule",
+                MessageText = lSame != null ? "Rule " + lSame.ModifierRuleLinkID + " does this already" : ""
+            };
+        }
 
         public static List<SdlModifierRules> LoadAll(int pModifierRuleID, bool pInclInActive)
         {

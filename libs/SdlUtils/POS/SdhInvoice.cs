@@ -6,6 +6,7 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
 using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -145,6 +146,87 @@ namespace SdlUtils
             }
             IsCancelled = lDone || IsCancelled;
             return lDone;
+        }
+
+        /// <summary>
+        /// Allocates parts of a payment to invoices (SxInvoiceTransaction rows of the payment, with the amount each gets).
+        /// Refused with the reason where the payment is not a standing payment, an invoice is cancelled or unknown, a part is
+        /// not above 0 or more than the invoice still owes, or the parts come to more than the payment has left.
+        /// </summary>
+        public static ResponseStruct AllocatePaymentToInvoices(AllocatePaymentToInvoiceStruct pData, int pActiveUserID)
+        {
+            ResponseStruct lResponse = new ResponseStruct() { ID = pData.PaymentTransactionID, CaptionText = "Allocate payment", MessageText = "" };
+            SdhTransaction lPayment = new SdhTransaction();
+            List<AllocatePaymentToInvoiceStruct.InvoiceAllocation> lParts = pData.Invoices ?? new List<AllocatePaymentToInvoiceStruct.InvoiceAllocation>();
+            if (!lPayment.Load(pData.PaymentTransactionID) || lPayment.PaymentTypeID <= 0 || lPayment.Cancel_TransactionID > 0)
+            {
+                lResponse.MessageText = "Transaction " + pData.PaymentTransactionID + " is not a standing payment";
+                return lResponse;
+            }
+            decimal lLeft = -lPayment.Amount - allocated("X.TransactionID=" + lPayment.TransactionID);
+            foreach (AllocatePaymentToInvoiceStruct.InvoiceAllocation lPart in lParts)
+            {
+                SdhInvoice lInvoice = new SdhInvoice(lPart.InvoiceID);
+                decimal lOwed = lInvoice.Amount - allocated("X.InvoiceID=" + lPart.InvoiceID);
+                if (lInvoice.InvoiceID <= 0 || lInvoice.IsCancelled || lPart.Amount <= 0 || lPart.Amount > lOwed)
+                {
+                    lResponse.MessageText = "Invoice " + lPart.InvoiceID + " cannot take " + lPart.Amount.ToString("0.00") + (lInvoice.InvoiceID > 0 ? " (it owes " + lOwed.ToString("0.00") + ")" : "");
+                    return lResponse;
+                }
+            }
+            if (lParts.Sum(P => P.Amount) > lLeft)
+            {
+                lResponse.MessageText = "The payment has only " + lLeft.ToString("0.00") + " left to allocate";
+                return lResponse;
+            }
+            foreach (AllocatePaymentToInvoiceStruct.InvoiceAllocation lPart in lParts)
+            {
+                PosDb.Execute("INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, Amount, IsCancelled, DateCreated) VALUES (" + lPart.InvoiceID + ", " + lPayment.TransactionID + ", " +
+                              lPart.Amount.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + DatabaseHandler.SQLBoolean(false) + ", GETDATE())");
+            }
+            SdlActivityLog.AddActivity("Payment " + lPayment.TransactionID + " allocated to invoices " + String.Join(", ", lParts.Select(P => P.InvoiceID.ToString()).ToArray()), ActivityCategory.Invoice,
+                                       lPayment.TransactionID, pActiveUserID);
+            lResponse.Result = true;
+            lResponse.MessageText = "Payment allocated to " + lParts.Count + " invoices";
+            return lResponse;
+        }
+
+        /// <summary>
+        /// Makes an invoice hold the charges of pInvoice.Transactions: those no longer listed are taken off it, those newly
+        /// listed (standing and on no other invoice) are put on, and its amount follows. The invoice's lines after the change.
+        /// </summary>
+        public static List<SdhTransaction> ReAllocateTransactions(SdhInvoice pInvoice, int pActiveUserID)
+        {
+            SdhInvoice lStored = new SdhInvoice(pInvoice.InvoiceID);
+            if (lStored.InvoiceID <= 0 || lStored.IsCancelled)
+            {
+                throw new ApplicationException("Invoice " + pInvoice.InvoiceID + " is cancelled or does not exist");
+            }
+            List<int> lListed = (pInvoice.Transactions ?? new List<SdhTransaction>()).Select(T => T.TransactionID).ToList();
+            List<int> lTakenOff = lStored.Transactions.Where(T => T.PaymentTypeID <= 0 && !lListed.Contains(T.TransactionID)).Select(T => T.TransactionID).ToList();
+            List<int> lBefore = lStored.Transactions.Select(T => T.TransactionID).ToList();
+            lStored.AddTransactions(lListed);
+            List<int> lPutOn = lStored.Transactions.Select(T => T.TransactionID).Where(I => !lBefore.Contains(I)).ToList();
+            foreach (int lID in lTakenOff)
+            {
+                PosDb.Execute("UPDATE SxInvoiceTransaction SET IsCancelled=" + DatabaseHandler.SQLBoolean(true) + " WHERE InvoiceID=" + lStored.InvoiceID + " AND TransactionID=" + lID);
+                PosDb.Execute("UPDATE SdTransactions SET InvoiceID=NULL WHERE TransactionID=" + lID);
+            }
+            foreach (int lID in lPutOn)
+            {
+                PosDb.Execute("INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, IsCancelled, DateCreated) VALUES (" + lStored.InvoiceID + ", " + lID + ", " + DatabaseHandler.SQLBoolean(false) + ", GETDATE())");
+                PosDb.Execute("UPDATE SdTransactions SET InvoiceID=" + lStored.InvoiceID + " WHERE TransactionID=" + lID);
+            }
+            PosDb.Execute("UPDATE SdInvoices SET Amount=ISNULL((SELECT SUM(T.Amount) FROM SdTransactions T WHERE T.InvoiceID=" + lStored.InvoiceID + "), 0) WHERE InvoiceID=" + lStored.InvoiceID);
+            SdlActivityLog.AddActivity("Invoice " + lStored.InvoiceID + " re-allocated: " + lPutOn.Count + " lines put on, " + lTakenOff.Count + " taken off", ActivityCategory.Invoice, lStored.InvoiceID, pActiveUserID);
+            return new SdhInvoice(lStored.InvoiceID).Transactions;
+        }
+
+        /// <summary>What payments have been allocated (SxInvoiceTransaction rows of payments that stand, picked by pWhere on X).</summary>
+        static decimal allocated(string pWhere)
+        {
+            return PosDb.Rows("SELECT ISNULL(SUM(X.Amount), 0) FROM SxInvoiceTransaction X INNER JOIN SdTransactions T ON T.TransactionID=X.TransactionID WHERE " + pWhere +
+                              " AND X.IsCancelled=" + DatabaseHandler.SQLBoolean(false) + " AND T.PaymentTypeID IS NOT NULL", (D, R) => D.SQLGetDecimal(R, 0)).First();
         }
     }
 }

@@ -9,6 +9,7 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
 using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -75,6 +76,8 @@ namespace SdlUtils
         public string TerminalID;
         public string CreditCardReference;
         public string Barcode;
+        /// <summary>The Activitar booking that the line charges (the token Activitar gave it); empty for other lines.</summary>
+        public string ActivitarBookingToken;
         public bool IsPOSPrinted;
         public bool IsPOSDouble;
         public bool HasBeenPlated;
@@ -141,7 +144,7 @@ namespace SdlUtils
             Quantity = 1;
             Amount = AmountInclLevies = UnitPrice = Tax1 = CostPrice = PromotionalValue = CashChangeAmount = 0;
             Tax1Perc = 0;
-            Comments = POSComment = ProcessMessage = PayoutReason = ReturnedReason = TaxLabel = POSTerminalID = TerminalID = CreditCardReference = Barcode = "";
+            Comments = POSComment = ProcessMessage = PayoutReason = ReturnedReason = TaxLabel = POSTerminalID = TerminalID = CreditCardReference = Barcode = ActivitarBookingToken = "";
             IsPOSPrinted = IsPOSDouble = HasBeenPlated = PosRateRuleApplied = IsTransferred = IsPrePaid = StockUpdated = IsStockProcessed = StockExcluded = IsLongStay = ConsumedIndicator = false;
             IsCashSale = true;
             IsExpense = pType == TransactionTypes.Expense;
@@ -528,6 +531,173 @@ namespace SdlUtils
             {
                 lDb.CreateCommand(pSQL, null);
                 return lDb.ExecuteNonQuery();
+            }
+        }
+
+        #endregion
+
+        #region Reservations
+
+        /// <summary>
+        /// The standing lines of a reservation (oldest first), or with pIsGroup those of every reservation of its group:
+        /// the group's own reservation and its members.
+        /// </summary>
+        public static List<SdhTransaction> GetResGroupTrans(int pReservationID, bool pIsGroup)
+        {
+            string lReservations = pReservationID.ToString();
+            if (pIsGroup)
+            {
+                int lGroupID = PosDb.Rows("SELECT ISNULL(Group_ReservationID, ReservationID) FROM SdReservations WHERE ReservationID=" + pReservationID, (D, R) => D.SQLGetId(R, 0)).FirstOrDefault();
+                lReservations = "SELECT R.ReservationID FROM SdReservations R WHERE R.ReservationID=" + lGroupID + " OR R.Group_ReservationID=" + lGroupID;
+            }
+            return new SdhTransaction().LoadTransactions(" WHERE SdTransactions.ReservationID IN (" + lReservations + ") AND SdTransactions.Cancel_TransactionID IS NULL" +
+                                                         " ORDER BY SdTransactions.DateEffective, SdTransactions.TransactionID");
+        }
+
+        /// <summary>
+        /// Saves a line of a reservation: a new one is charged to the reservation's guest under its rate, with the tax of
+        /// its product; a stored one is written back unless it is cancelled or on an invoice.
+        /// </summary>
+        public static void SaveReservationTransaction(ref SdhTransaction pTran, int pActiveUserID)
+        {
+            if (pTran.TransactionID > 0)
+            {
+                if (pTran.Cancel_TransactionID > 0 || IsInvoiced(pTran.TransactionID))
+                {
+                    throw new ApplicationException("Transaction " + pTran.TransactionID + " is cancelled or invoiced and cannot be changed");
+                }
+                pTran.setTax();
+                pTran.EditTransaction("", pActiveUserID);
+                return;
+            }
+            SdhReservation lRes = new SdhReservation(pTran.ReservationID);
+            if (lRes.ReservationID <= 0)
+            {
+                throw new ApplicationException("Reservation " + pTran.ReservationID + " does not exist");
+            }
+            pTran.ContactID = pTran.ContactID > 0 ? pTran.ContactID : lRes.ContactID;
+            pTran.RateNameID = pTran.RateNameID > 0 ? pTran.RateNameID : lRes.RateNameID;
+            pTran.setTax();
+            pTran.SaveNew(-1, lRes.ReservationID, -1, -1, false, pActiveUserID);
+        }
+
+        /// <summary>
+        /// Saves the lines edited on a reservation (pResID), or on a quote where pQuoteID is given (charged to
+        /// pQuoteOtherAccID), under the rate and terminal given; the commission is worked out again where pCommissionRecalc.
+        /// </summary>
+        public static bool SaveEditedTransactions(List<SdhTransaction> pTrans, int pResID, int pRateNameID, string pTerminalNo, bool pCommissionRecalc, int pQuoteID,
+                                                  int pQuoteOtherAccID, int pActiveUserID)
+        {
+            foreach (SdhTransaction lTran in pTrans ?? new List<SdhTransaction>())
+            {
+                SdhTransaction lSaved = lTran;
+                lSaved.RateNameID = pRateNameID > 0 ? pRateNameID : lSaved.RateNameID;
+                lSaved.TerminalID = String.IsNullOrEmpty(pTerminalNo) ? lSaved.TerminalID : pTerminalNo;
+                if (pQuoteID > 0)
+                {
+                    SdhQuote.SaveTransaction(lSaved, pQuoteID, pQuoteOtherAccID, pActiveUserID);
+                }
+                else
+                {
+                    lSaved.ReservationID = pResID;
+                    SaveReservationTransaction(ref lSaved, pActiveUserID);
+                }
+            }
+            if (pCommissionRecalc)
+            {
+                SdhCommission.SetCommissionValues(pQuoteID, new SdhReservation(pResID));
+            }
+            return true;
+        }
+
+        /// <summary>Adds the line to a quote (pResID, the quote's number) for an account, as made at pDateCreated.</summary>
+        public bool InsertQuote(DateTime pDateCreated, int pAccountID, int pResID, int pActiveUserID)
+        {
+            DateCreated = pDateCreated;
+            TransactionID = -1;
+            return SdhQuote.SaveTransaction(this, pResID, pAccountID, pActiveUserID);
+        }
+
+        /// <summary>
+        /// Invoices a closed booking whose credit was refunded (its standing lines hold a refund and come to nothing), to
+        /// the account given or else the one that pays the booking; the new invoice's ID, or -1 where there is nothing to close.
+        /// </summary>
+        public static int InvoiceRefundedZeroBalancedBooking(SdhReservation pRes, int pActiveUserID, int pAccID = -1)
+        {
+            SdhReservation lRes = new SdhReservation(pRes.ReservationID);
+            List<SdhTransaction> lTrans = GetResGroupTrans(lRes.ReservationID, false);
+            if (lRes.ReservationID <= 0 || !lTrans.Any(T => T.ExpenseTypeID > 0 && SdlCache.IsRefund(T.ExpenseTypeID)) || !SdlCache.IsZero(lTrans.Sum(T => T.Amount)))
+            {
+                return -1;
+            }
+            SdhInvoice lInvoice = new SdhInvoice() { AccountID = pAccID > 0 ? pAccID : lRes.AgentAccountID, Comments = "Refunded booking " + lRes.ReservationID };
+            lInvoice.AddTransactions(lTrans.Select(T => T.TransactionID).ToList());
+            string lMessage;
+            return lInvoice.SaveInvoice(pActiveUserID, out lMessage) ? lInvoice.InvoiceID : -1;
+        }
+
+        /// <summary>
+        /// The money side of a cancellation: the reservation's charges and levies not on an invoice are reversed, and the
+        /// fee (where above 0) is charged with its product.
+        /// </summary>
+        public static bool ProcessCancellation(ProcessCancellationStruct pData)
+        {
+            SdhReservation lRes = new SdhReservation(pData.ReservationID);
+            if (lRes.ReservationID <= 0 || (pData.CancellationFee > 0 && SdlCache.GetProduct(pData.FeeProductID) == null))
+            {
+                return false;
+            }
+            foreach (SdhTransaction lTran in GetResGroupTrans(lRes.ReservationID, false).Where(T => (T.ProductID > 0 || T.LevyID > 0) && !IsInvoiced(T.TransactionID)))
+            {
+                lTran.CancelTransaction("Reservation cancelled " + pData.Reason, pData.ActiveUserID);
+            }
+            if (pData.CancellationFee > 0)
+            {
+                SdhTransaction lFee = new SdhTransaction(TransactionTypes.Sale)
+                {
+                    ReservationID = lRes.ReservationID, ProductID = pData.FeeProductID, Amount = pData.CancellationFee, UnitPrice = pData.CancellationFee,
+                    Comments = ("Cancellation fee " + pData.Reason).Trim(), TerminalID = pData.TerminalID ?? ""
+                };
+                SaveReservationTransaction(ref lFee, pData.ActiveUserID);
+            }
+            SdlActivityLog.AddActivity("Cancellation of reservation " + lRes.ReservationID + " processed, fee " + pData.CancellationFee.ToString("0.00"), ActivityCategory.Reservations,
+                                       lRes.ReservationID, pData.ActiveUserID);
+            return true;
+        }
+
+        /// <summary>Marks gratuities (lines with a Tip_UserID) as paid out to their staff; none is marked where any is not an unpaid gratuity.</summary>
+        public static bool MarkTipsPaid(List<int> pTransactionIDs, int pActiveUserID)
+        {
+            if (pTransactionIDs == null || pTransactionIDs.Count == 0)
+            {
+                return false;
+            }
+            string lWhere = " WHERE TransactionID IN (" + idList(pTransactionIDs.Distinct().ToList()) + ") AND Tip_UserID IS NOT NULL AND Cancel_TransactionID IS NULL AND TipPaid=" + DatabaseHandler.SQLBoolean(false);
+            if (Utils.CountRows("SdTransactions", lWhere) != pTransactionIDs.Distinct().Count())
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET TipPaid=" + DatabaseHandler.SQLBoolean(true) + ", TipPaidDate=GETDATE(), TipPaid_UserID=" + pActiveUserID + lWhere);
+            SdlActivityLog.AddActivity("Gratuities paid out: transactions " + idList(pTransactionIDs), ActivityCategory.Transactions, pTransactionIDs[0], pActiveUserID);
+            return true;
+        }
+
+        /// <summary>The tax of a product line: its category's tax, held in the amount (and its category where none is set).</summary>
+        internal void setTax()
+        {
+            SdhProduct lProduct = ProductID > 0 ? SdlCache.GetProduct(ProductID) : null;
+            if (lProduct == null)
+            {
+                return;
+            }
+            CategoryID = CategoryID > 0 ? CategoryID : lProduct.ProductTypeID;
+            SdhProductType lType = SdlCache.GetProductType(lProduct.ProductTypeID);
+            if (lType != null && lType.TaxID > 0)
+            {
+                TaxInfo lTax = SdlCache.GetTaxInfo(lType.TaxID);
+                Tax1ID = lType.TaxID;
+                Tax1Perc = (double)lTax.mPercentage;
+                Tax1 = SdlCache.CalculateTax(Amount, lType.TaxID);
             }
         }
 

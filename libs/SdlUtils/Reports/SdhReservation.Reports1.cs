@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
+using System.Linq;
 using SBase;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -28,6 +31,17 @@ namespace SdlUtils
         public bool AgentAsked;
         /// <summary>Held aside (the product is taken for the stay).</summary>
         public bool IsTempStorage;
+        /// <summary>The account that pays: an agent or a company (SdReservations.Agent_AccountID).</summary>
+        public int AgentAccountID = -1;
+        public int RateNameID = -1;
+        public int GroupReservationID = -1;
+        public string GroupName = "";
+        public bool IsActive = true;
+        public bool NoShow;
+        /// <summary>The guest's currency (SdlCurrencyCodes) and the rate of exchange the stay is quoted at, and when it was set.</summary>
+        public int CurrencyNumber = -1;
+        public decimal CurrencyRate = 1;
+        public DateTime CurrencyDateTime;
         private List<int> mContactIDs = new List<int>();
 
         #endregion
@@ -60,6 +74,15 @@ namespace SdlUtils
             Remarks = SdlData.GetString(lRow, "Remarks");
             AgentAsked = SdlData.GetBool(lRow, "AgentAsked");
             IsTempStorage = SdlData.GetBool(lRow, "TempStorage");
+            AgentAccountID = idOrNone(lRow, "Agent_AccountID");
+            RateNameID = idOrNone(lRow, "RateNameID");
+            GroupReservationID = idOrNone(lRow, "Group_ReservationID");
+            GroupName = SdlData.GetString(lRow, "GroupName");
+            IsActive = SdlData.GetBool(lRow, "IsActive");
+            NoShow = SdlData.GetBool(lRow, "NoShow");
+            CurrencyNumber = idOrNone(lRow, "CurrencyNumber");
+            CurrencyRate = SdlData.Column(lRow, "CurrencyRate") == DBNull.Value ? 1 : SdlData.GetDecimal(lRow, "CurrencyRate");
+            CurrencyDateTime = SdlData.GetDate(lRow, "CurrencyDateTime");
             foreach (DataRow lContact in SdlData.GetTable("SELECT ContactID FROM SxReservationContacts WITH (NOLOCK) WHERE ReservationID = " + pReservationID).Rows)
             {
                 mContactIDs.Add(SdlData.GetInt(lContact, "ContactID"));
@@ -94,7 +117,10 @@ namespace SdlUtils
                                      ", ReservationStatusID = " + SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", DateArrival = @DateArrival, DateDepart = @DateDepart" +
                                      ", Adults = " + Adults + ", Child1 = " + Child1 + ", Child2 = " + Child2 + ", Child3 = " + Child3 +
                                      ", Remarks = @Remarks, AgentAsked = " + DatabaseHandler.SQLBoolean(AgentAsked) + ", TempStorage = " + DatabaseHandler.SQLBoolean(IsTempStorage) +
-                                     ", Is24Hours = " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID));
+                                     ", Is24Hours = " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", Agent_AccountID = " + SdlBase.SdlDB.SQLSetIdStr(AgentAccountID) +
+                                     ", RateNameID = " + SdlBase.SdlDB.SQLSetIdStr(RateNameID) + ", Group_ReservationID = " + SdlBase.SdlDB.SQLSetIdStr(GroupReservationID) + ", GroupName = @GroupName" +
+                                     ", IsActive = " + DatabaseHandler.SQLBoolean(IsActive) + ", NoShow = " + DatabaseHandler.SQLBoolean(NoShow) + ", CurrencyNumber = " + SdlBase.SdlDB.SQLSetIdStr(CurrencyNumber) +
+                                     ", CurrencyRate = @CurrencyRate, CurrencyDateTime = @CurrencyDateTime";
                     if (ReservationID > 0)
                     {
                         lDb.CreateCommand("UPDATE SdReservations SET " + lValues + " WHERE ReservationID = " + ReservationID, null);
@@ -103,10 +129,10 @@ namespace SdlUtils
                     }
                     else
                     {
-                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, IsActive, DateCreated) " +
-                                          "VALUES (" + SdlCache.ActiveVenue.VenueID + ", " + SdlBase.SdlDB.SQLSetIdStr(ProductID) + ", " + SdlBase.SdlDB.SQLSetIdStr(ContactID) + ", " +
-                                          SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", @DateArrival, @DateDepart, " + Adults + ", " + Child1 + ", " + Child2 + ", " + Child3 +
-                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", 1, GETDATE())", addParameters);
+                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, DateCreated) VALUES (" + SdlCache.ActiveVenue.VenueID + ", GETDATE())", D => { });
+                        lDb.CreateCommand("UPDATE SdReservations SET " + lValues + " WHERE ReservationID = " + ReservationID, null);
+                        addParameters(lDb);
+                        lDb.ExecuteNonQuery();
                     }
                     foreach (int lContactID in mContactIDs)
                     {
@@ -124,6 +150,94 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>
+        /// Cancels a reservation: it is closed with the cancelled status and the user who cancelled it (as a no-show where
+        /// the venue keeps cancellations on the day of arrival so, SdVenue.SaveCancelAsNoShow). A reservation whose guest
+        /// has checked in or out cannot be cancelled.
+        /// </summary>
+        public static ResponseStruct SaveCancelledReservation(SdhReservation pRes, int pActiveUserID)
+        {
+            ResponseStruct lResponse = new ResponseStruct() { ID = pRes.ReservationID, MessageText = "", CaptionText = "Cancel reservation" };
+            SdhReservation lRes = new SdhReservation(pRes.ReservationID);
+            if (lRes.ReservationID <= 0 || lRes.ReservationStatusID == (int)ResStatus.CheckedIn || lRes.ReservationStatusID == (int)ResStatus.CheckedOut || lRes.ReservationStatusID == (int)ResStatus.Cancelled)
+            {
+                lResponse.MessageText = lRes.ReservationID <= 0 ? "Reservation " + pRes.ReservationID + " does not exist" : "Reservation " + lRes.ReservationID + " cannot be cancelled in its status";
+                return lResponse;
+            }
+            bool lNoShow = SdlData.GetBool(SdlData.GetTable("SELECT SaveCancelAsNoShow FROM SdVenue WITH (NOLOCK) WHERE VenueID = " + SdlCache.ActiveVenue.VenueID).Rows[0], "SaveCancelAsNoShow");
+            lRes.ReservationStatusID = (int)ResStatus.Cancelled;
+            lRes.IsActive = false;
+            lRes.NoShow = lNoShow && lRes.DateArrival.Date <= DateTime.Today;
+            lRes.Remarks = String.IsNullOrEmpty(pRes.Remarks) ? lRes.Remarks : pRes.Remarks;
+            lResponse.Result = lRes.Save(pActiveUserID) && PosDb.Execute("UPDATE SdReservations SET Cancel_UserID = " + pActiveUserID + " WHERE ReservationID = " + lRes.ReservationID) > 0;
+            if (lResponse.Result)
+            {
+                SdlActivityLog.AddActivity("Reservation " + lRes.ReservationID + " cancelled" + (lRes.NoShow ? " as a no-show" : ""), ActivityCategory.Reservations, lRes.ReservationID, pActiveUserID);
+                lResponse.MessageText = "Reservation " + lRes.ReservationID + " cancelled";
+            }
+            return lResponse;
+        }
+
+        /// <summary>
+        /// Makes the reservation that the wizard gathered: the guest (a new contact where none is chosen), the payer, and
+        /// the room given, or else the first of pMasterProductID's rooms that is free for the stay. ID answers the new
+        /// reservation; a stay that ends before it starts, or a room that is taken, is refused with the reason.
+        /// </summary>
+        public static ResponseStruct CreateNewReservation(NewReservationWizardDetails pNewResDetails, int pMasterProductID, string pActiveTerminalID)
+        {
+            ResponseStruct lResponse = new ResponseStruct() { ID = -1, MessageText = "", CaptionText = "New reservation" };
+            if (pNewResDetails.DateDeparture.Date <= pNewResDetails.DateArrival.Date)
+            {
+                lResponse.MessageText = "The departure must be after the arrival";
+                return lResponse;
+            }
+            List<int> lRooms = pNewResDetails.ProductID > 0 ? new List<int>() { pNewResDetails.ProductID }
+                             : SdlCache.Products.Where(P => P.IsActive && (P.ProductID == pMasterProductID || P.MasterProductID == pMasterProductID)).Select(P => P.ProductID).ToList();
+            int lRoomID = lRooms.FirstOrDefault(P => SdlCache.ActiveVenue.CountReservationsOnProduct(pNewResDetails.DateArrival, pNewResDetails.DateDeparture, "", "", P, -1) == 0);
+            if (lRoomID <= 0)
+            {
+                lResponse.MessageText = "No room is free for the stay";
+                return lResponse;
+            }
+            SdlContact lContact = new SdlContact(pNewResDetails.ContactID);
+            if (lContact.ContactID <= 0)
+            {
+                lContact.Firstname = pNewResDetails.Firstname ?? "";
+                lContact.Lastname = pNewResDetails.Lastname ?? "";
+                lContact.EmailAddress = pNewResDetails.EmailAddress ?? "";
+                lContact.TelNumberCell = pNewResDetails.TelNumberCell ?? "";
+                lContact.TitleID = SdlCache.ActiveVenue.DefaultTitleID;
+                lContact.Save(pNewResDetails.ActiveUserID);
+            }
+            SdhReservation lRes = new SdhReservation()
+            {
+                ProductID = lRoomID, DateArrival = pNewResDetails.DateArrival, DateDeparture = pNewResDetails.DateDeparture, Adults = pNewResDetails.Adults,
+                Child1 = pNewResDetails.Child1, Child2 = pNewResDetails.Child2, Child3 = pNewResDetails.Child3, RateNameID = pNewResDetails.RateNameID,
+                ReservationStatusID = pNewResDetails.ReservationStatusID > 0 ? pNewResDetails.ReservationStatusID : (int)ResStatus.Provisional, Remarks = pNewResDetails.Remarks ?? "",
+                AgentAccountID = pNewResDetails.AgentAccountID > 0 ? pNewResDetails.AgentAccountID : pNewResDetails.AccountID, GroupReservationID = pNewResDetails.GroupReservationID,
+                GroupName = pNewResDetails.GroupName ?? ""
+            };
+            lRes.AddContact(lContact.ContactID);
+            if (!lRes.Save(pNewResDetails.ActiveUserID))
+            {
+                lResponse.MessageText = "The reservation could not be saved";
+                return lResponse;
+            }
+            SdlActivityLog.AddActivity("Reservation " + lRes.ReservationID + " made with the wizard" + (String.IsNullOrEmpty(pActiveTerminalID) ? "" : " at " + pActiveTerminalID),
+                                       ActivityCategory.Reservations, lRes.ReservationID, pNewResDetails.ActiveUserID);
+            lResponse.Result = true;
+            lResponse.ID = lRes.ReservationID;
+            lResponse.MessageText = "Reservation " + lRes.ReservationID + " saved";
+            return lResponse;
+        }
+
+        /// <summary>Charges the stay of a reservation made with the wizard at its rate, with the levies the wizard chose; false where no night has a price.</summary>
+        public static bool SaveWizardReservationTrans(int pResID, string pActiveTerminalID, NewReservationWizardDetails pResDetails)
+        {
+            SdhReservation lRes = new SdhReservation(pResID);
+            return lRes.ReservationID > 0 && new SdhTransactionGenerate(pActiveTerminalID).ChargeAccommodation(lRes, pResDetails.Levies, pResDetails.ActiveUserID).Count > 0;
+        }
+
         #endregion
 
         #region Private
@@ -133,6 +247,9 @@ namespace SdlUtils
             pDb.AddParameter("@DateArrival", DbType.DateTime, DateArrival, ParameterDirection.Input);
             pDb.AddParameter("@DateDepart", DbType.DateTime, DateDeparture, ParameterDirection.Input);
             pDb.AddParameter("@Remarks", DbType.String, Remarks ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@GroupName", DbType.String, GroupName ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@CurrencyRate", DbType.Decimal, CurrencyRate, ParameterDirection.Input);
+            pDb.AddParameter("@CurrencyDateTime", DbType.DateTime, CurrencyDateTime < System.Data.SqlTypes.SqlDateTime.MinValue.Value ? (object)null : CurrencyDateTime, ParameterDirection.Input);
         }
 
         private static int idOrNone(DataRow pRow, string pColumn)

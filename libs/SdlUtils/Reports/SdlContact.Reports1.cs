@@ -151,5 +151,47 @@ namespace SdlUtils
         }
 
         #endregion
+
+        #region Marketing
+
+        /// <summary>
+        /// The guests to market to: active contacts with at least the least number of stays (reservations checked in or out;
+        /// those arriving in the period where it is given), filtered by the options, with their title, cell number, nationality and postal address.
+        /// </summary>
+        public static System.Collections.Generic.List<Structs.MarketingContact> SearchMarketingContacts(Structs.ContactsSearchOptions pSearchOptions)
+        {
+            string lStays = "R.ReservationStatusID IN (" + (int)Enums.ResStatus.CheckedIn + ", " + (int)Enums.ResStatus.CheckedOut + ")";
+            if (pSearchOptions.StayFrom > System.Data.SqlTypes.SqlDateTime.MinValue.Value)
+            {
+                lStays += " AND R.DateArrival >= '" + pSearchOptions.StayFrom.ToString("yyyy-MM-dd") + "'";
+            }
+            if (pSearchOptions.StayTo > System.Data.SqlTypes.SqlDateTime.MinValue.Value)
+            {
+                lStays += " AND R.DateArrival < '" + pSearchOptions.StayTo.Date.AddDays(1).ToString("yyyy-MM-dd") + "'";
+            }
+            string lWhere = "C.IsActive = 1" + (pSearchOptions.CountryID > 0 ? " AND C.CountryID = " + pSearchOptions.CountryID : "") +
+                            (String.IsNullOrEmpty(pSearchOptions.Province) ? "" : " AND C.AddressPostalProv = " + Utils.SQLString(pSearchOptions.Province, false)) +
+                            (String.IsNullOrEmpty(pSearchOptions.City) ? "" : " AND C.AddressPostalCity = " + Utils.SQLString(pSearchOptions.City, false)) +
+                            (pSearchOptions.OnlyWithEmail ? " AND ISNULL(C.EmailAddress, '') <> ''" : "") + (pSearchOptions.OnlyConsented ? " AND C.GuestConsent = 1" : "");
+            DataTable lTable = SdlData.GetTable("SELECT C.ContactID, MAX(T.Name) AS TitleName, MAX(C.Firstname) AS Firstname, MAX(C.Lastname) AS Lastname, MAX(C.EmailAddress) AS EmailAddress, " +
+                "MAX(C.TelNumberCell) AS TelNumberCell, MAX(N.Name) AS Country, MAX(C.AddressPostalProv) AS Province, MAX(C.AddressPostalCity) AS City, MAX(C.AddressPostalCode) AS PostalCode, COUNT(DISTINCT R.ReservationID) AS Visits " +
+                "FROM " + SdlCache.GetSharedTableName("SdContacts") + " C INNER JOIN SxReservationContacts X ON X.ContactID = C.ContactID INNER JOIN SdReservations R ON R.ReservationID = X.ReservationID AND " + lStays +
+                " LEFT JOIN " + SdlCache.GetSharedTableName("SdlTitles") + " T ON T.TitleID = C.TitleID LEFT JOIN SlCountries N ON N.CountryID = C.CountryID WHERE " + lWhere +
+                " GROUP BY C.ContactID HAVING COUNT(DISTINCT R.ReservationID) >= " + Math.Max(1, pSearchOptions.MinNumberOfVisits) + " ORDER BY MAX(C.Lastname), MAX(C.Firstname)");
+            System.Collections.Generic.List<Structs.MarketingContact> lContacts = new System.Collections.Generic.List<Structs.MarketingContact>();
+            foreach (DataRow lRow in lTable.Rows)
+            {
+                lContacts.Add(new Structs.MarketingContact()
+                {
+                    TitleName = SdlData.GetString(lRow, "TitleName"), FirstName = SdlData.GetString(lRow, "Firstname"), LastName = SdlData.GetString(lRow, "Lastname"),
+                    EmailAddress = SdlData.GetString(lRow, "EmailAddress"), CellNumber = SdlData.GetString(lRow, "TelNumberCell"), NumberOfVisits = SdlData.GetInt(lRow, "Visits"),
+                    AddressCountryName = SdlData.GetString(lRow, "Country"), AddressPostalProv = SdlData.GetString(lRow, "Province"), AddressPostalCity = SdlData.GetString(lRow, "City"),
+                    AddressPostalCode = SdlData.GetString(lRow, "PostalCode")
+                });
+            }
+            return lContacts;
+        }
+
+        #endregion
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using SBase;
 
 namespace SdlUtils
@@ -28,6 +30,42 @@ namespace SdlUtils
                 Utils.WriteLog(ex, Utils.LogType.Error);
                 throw new Exception("Could not load the stock recorded at the close", ex);
             }
+        }
+
+        /// <summary>
+        /// Closes the stock: what each stock item has on hand in each storage area is recorded (SdClosingStockList and
+        /// SdClosingStockOnHand, in master units) with its average and last cost and its selling price excl. tax at the venue's
+        /// default rate (none where it has no price). The sales not taken off the stock stay as they are, for the report of
+        /// unprocessed sales between two closes. False where the user is not known.
+        /// </summary>
+        public static bool CloseStock(int pActiveUserID)
+        {
+            if (!SdlCache.Users.Exists(U => U.UserID == pActiveUserID))
+            {
+                return false;
+            }
+            int lCloseID = PosDb.InsertIdentity("INSERT INTO SdClosingStockList (CloseDate, UserID) VALUES (GETDATE(), " + pActiveUserID + ")", D => { });
+            int lRateNameID = SdlCache.ActiveVenue.DefaultRateNameID;
+            DataTable lOnHand = SdlData.GetTable("SELECT G.ProductID, G.StorageAreaID, SUM(G.BalanceAvail) AS Balance FROM SdlGoodsOnHand G WITH (NOLOCK) INNER JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = G.ProductID " +
+                                                 "WHERE P.StockItem = 1 GROUP BY G.ProductID, G.StorageAreaID");
+            foreach (DataRow lRow in lOnHand.Rows)
+            {
+                SdhProduct lProduct = SdlCache.GetProduct(SdlData.GetInt(lRow, "ProductID"));
+                int lAreaID = SdlData.GetInt(lRow, "StorageAreaID");
+                if (lProduct == null)
+                {
+                    continue;
+                }
+                decimal lPrice = lRateNameID > 0 ? SdhMonthRates.GetProductPriceForDate(lRateNameID, lProduct.ProductID, DateTime.Today) : 0;
+                SdhProductType lType = SdlCache.GetProductType(lProduct.ProductTypeID);
+                string lSelling = lPrice > 0 ? (lPrice - SdlCache.CalculateTax(lPrice, lType != null ? lType.TaxID : -1)).ToString(CultureInfo.InvariantCulture) : "NULL";
+                PosDb.Execute("INSERT INTO SdClosingStockOnHand (ClosingStockListID, ProductID, StorageAreaID, Quantity, CostPrice, LastCostPrice, SellingPrice) VALUES (" + lCloseID + ", " +
+                              lProduct.ProductID + ", " + lAreaID + ", " + GoodsOnHand.GetDbBalanceAsUnits(lProduct, SdlData.GetDecimal(lRow, "Balance")).ToString(CultureInfo.InvariantCulture) + ", " +
+                              GoodsOnHand.GetCostPricesForProducts(new List<int>() { lProduct.ProductID }, lAreaID)[lProduct.ProductID].AverageCostPrice.ToString(CultureInfo.InvariantCulture) + ", " +
+                              SdhProduct.GetProductLastPrice(lProduct.ProductID).ToString(CultureInfo.InvariantCulture) + ", " + lSelling + ")");
+            }
+            SdlActivityLog.AddActivity("Stock closed (close " + lCloseID + ", " + lOnHand.Rows.Count + " products on hand)", Enums.ActivityCategory.Stock, lCloseID, pActiveUserID);
+            return lCloseID > 0;
         }
     }
 }
