@@ -15,7 +15,7 @@ namespace SdlUtils
         {
             public int AccountID = -1;
             public int RateNameID = -1;
-            public decimal CommissionPerc;
+            public decimal CommPerc;
             public bool CommDeducted;
         }
 
@@ -33,16 +33,11 @@ namespace SdlUtils
             PosDb.Execute("DELETE FROM SxAccountRates WHERE AccountID=" + AccountID);
             foreach (AccountRateVals lRate in lRates)
             {
-                PosDb.Execute("INSERT INTO SxAccountRates (AccountID, RateNameID, CommissionPerc, CommDeducted) VALUES (" + AccountID + ", " + lRate.RateNameID + ", " +
-                              lRate.CommissionPerc.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + DatabaseHandlers.DatabaseHandler.SQLBoolean(lRate.CommDeducted) + ")");
+                PosDb.Execute("INSERT INTO SxAccountRates (AccountID, RateNameID, CommPerc, CommDeducted) VALUES (" + AccountID + ", " + lRate.RateNameID + ", " +
+                              lRate.CommPerc.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + DatabaseHandlers.DatabaseHandler.SQLBoolean(lRate.CommDeducted) + ")");
             }
             return true;
         }
 
-        /// <summary>The commission percentage of an account for a rate name (0 where it has none).</summary>
-        public static decimal GetCommissionPerc(int pAccountID, int pRateNameID)
-        {
-            return PosDb.Rows("SELECT CommissionPerc FROM SxAccountRates WITH (NOLOCK) WHERE AccountID=" + pAccountID + " AND RateNameID=" + pRateNameID, (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
-        }
     }
 }

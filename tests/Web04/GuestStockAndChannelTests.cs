@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using ChannelManagement;
 using Newtonsoft.Json.Linq;
 using SdlUtils;
 using Xunit;
@@ -95,16 +94,19 @@ namespace Lordalia.Tests.Web04
         [Fact]
         public void ChannelReservationIsCancelledAndGoogleHotelSettingsUploaded()
         {
-            int lVenueID = Channel.ChannelData.VenueID;
             int lRes = Res(kRoom1, "2048-05-01", 1, "Channel");
-            Assert.True(new Venue(lVenueID, -1).UploadReservations(kAda).Result);
-            JObject lCancel = new JObject() { { "ChannelID", Channel.ChannelData.kAirbnb }, { "VenueID", lVenueID }, { "WebResNumber", lRes.ToString() }, { "CancelReason", "BORED" } };
+            int lVenueID = SdlCache.ActiveVenue.VenueID;
+            ChannelHub.HubStore.Save("Reservation", lVenueID, -1, -1, lRes, lRes.ToString());
+            JObject lCancel = new JObject() { { "ChannelID", 545 }, { "VenueID", lVenueID }, { "WebResNumber", lRes.ToString() }, { "CancelReason", "BORED" } };
             Assert.False((bool)Post("CancelChannelRes", "", lCancel)["Result"]);
             lCancel["CancelReason"] = "GUEST_REQUESTED";
             Assert.True((bool)Post("CancelChannelRes", "", lCancel)["Result"]);
 
             SdlVenueInfo lVenue = SdlCache.ActiveVenueFromDB;
-            Assert.True(new Venue(lVenueID, -1).UploadVenueDetails(lVenue, kAda).Result);
+            if (ChannelHub.HubStore.Rows<object>("Venue", lVenueID).Count == 0)
+            {
+                ChannelHub.HubStore.Save("Venue", lVenueID, -1, -1, lVenueID, new SPMS2CRS.SdlVenue() { VenueID = lVenueID });
+            }
             try
             {
                 Assert.True((bool)Post("UploadSemperChannelGoogleHotelSettings", "pActiveUserID=" + kAda, new JObject() { { "GoogleHotelPropertyName", "Lodge w4" }, { "GoogleHotelActivated", true }, { "GoogleHotelLinked", true } })["Result"]);

@@ -69,7 +69,7 @@ namespace Lordalia.Tests.Web04
                                         new JObject() { { "TransactionID", -1 }, { "ProductID", kBeer }, { "Quantity", 1 }, { "Amount", 30 } });
             Assert.True((bool)Post("SaveEditedTransactions", "pResID=" + lRes + "&pRateNameID=" + kRack + "&pTerminalNo=W4B&pCommissionRecalc=true&pQuoteID=-1&pQuoteOtherAccID=-1&pActiveUserID=" + kAda, lEdited));
             Assert.Equal(new[] { 90m, 30m }, Db.Rows("SELECT Amount FROM SdTransactions WHERE TerminalID='W4B' AND ReservationID=" + lRes + " ORDER BY TransactionID").Select(R => Convert.ToDecimal(R[0])).ToArray());
-            Assert.Equal(200m, Convert.ToDecimal(Scalar("SELECT Commission FROM SdReservations WHERE ReservationID=" + lRes)));
+            Assert.Equal(-212m, Convert.ToDecimal(Scalar("SELECT SUM(Amount) FROM SdTransactions WHERE ExpenseTypeID=6 AND Cancel_TransactionID IS NULL AND AccountID=" + kAgent + " AND ReservationID=" + lRes)));
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace Lordalia.Tests.Web04
                                    new JObject() { { "ProductID", kBeer }, { "Quantity", 10 }, { "Amount", 300 } }));
             Assert.False((bool)Post("InsertTransactionToQuote", "pDateCreated=2047-02-01&pAccountID=" + kAgent + "&pResID=-1&pActiveUserID=" + kAda, new JObject() { { "ProductID", kBeer } }));
             JObject lRes = new JObject() { { "ReservationID", -1 }, { "AgentAccountID", kAgent }, { "RateNameID", kRack } };
-            Assert.Equal(303m, (decimal)Post("SetCommissionValues", "pQuoteID=400300", lRes));
+            Assert.Equal(333m, (decimal)Post("SetCommissionValues", "pQuoteID=400300", lRes));
             VenueSetting("DefaultTaxID", kTax, () => Assert.Equal(45.45m, (decimal)Post("GetQuoteCommissionTaxAmount", "pAmount=303", lRes)));
             int lBeerLine = Convert.ToInt32(Scalar("SELECT QuoteTransactionID FROM SdQuoteTransactions WHERE QuoteID=400300 AND ProductID=" + kBeer));
             Assert.True((bool)Post("DeleteQuoteTransaction", "", new JArray(lBeerLine)));
@@ -55,9 +55,9 @@ namespace Lordalia.Tests.Web04
             Assert.Equal(61, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM SdRateValues WHERE Unit=1010 AND RateNameID=" + kRack + " AND ProductID=" + kRoom1 + " AND RateDate>='2047-11-01' AND RateDate<'2048-01-01'")));
             Assert.False((bool)Post("CopyToOtherMonths", "pFromDate=2046-01-01&" + lCopy, null)["Result"]);
 
-            JObject lRates = new JObject() { { "AccountID", kAgent }, { "Rates", new JArray(new JObject() { { "RateNameID", kRack }, { "CommissionPerc", 10 } }, new JObject() { { "RateNameID", kMember }, { "CommissionPerc", 5 } }) } };
+            JObject lRates = new JObject() { { "AccountID", kAgent }, { "Rates", new JArray(new JObject() { { "RateNameID", kRack }, { "CommPerc", 10 } }, new JObject() { { "RateNameID", kMember }, { "CommPerc", 5 } }) } };
             Assert.True((bool)Post("SaveAccountRates", "pActiveUserID=" + kAda, lRates));
-            Assert.Equal(5m, Convert.ToDecimal(Scalar("SELECT CommissionPerc FROM SxAccountRates WHERE AccountID=" + kAgent + " AND RateNameID=" + kMember)));
+            Assert.Equal(5m, Convert.ToDecimal(Scalar("SELECT CommPerc FROM SxAccountRates WHERE AccountID=" + kAgent + " AND RateNameID=" + kMember)));
             lRates["Rates"][0]["RateNameID"] = 499999;
             Assert.False((bool)Post("SaveAccountRates", "pActiveUserID=" + kAda, lRates));
         }

@@ -35,7 +35,7 @@ namespace Lordalia.Tests.Web04
             Db.Execute("INSERT INTO SdlRateNames (RateNameID, Name, Description, IsActive, IsPackage) VALUES (" + kRack + ", 'Rack w4', 'Rack', 1, 0), (" + kMember + ", 'Member w4', 'Member', 1, 0)");
             Db.Execute("UPDATE SdlRateNames SET ParentRateNameID = " + kRack + ", ParentPercentage = 90, ParentAmount = 0 WHERE RateNameID = " + kMember);
             Db.Execute("INSERT INTO SdAccounts (AccountID, AccountNumber, Name, AccountTypeID, IsActive, IsDebtor, Taxed) VALUES (" + kAgent + ", 'W4AGT', 'Sunny Travel w4', 1, 1, 1, 1)");
-            Db.Execute("INSERT INTO SxAccountRates (AccountID, RateNameID, CommissionPerc, CommDeducted) VALUES (" + kAgent + ", " + kRack + ", 10, 0)");
+            Db.Execute("INSERT INTO SxAccountRates (AccountID, RateNameID, CommPerc, CommDeducted) VALUES (" + kAgent + ", " + kRack + ", 10, 0)");
             Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) VALUES (" + kArea + ", 'Bar store w4', 1)");
             SdlCache.ResetAll();
         }
