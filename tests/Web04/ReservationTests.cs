@@ -84,6 +84,8 @@ namespace Lordalia.Tests.Web04
             Assert.Equal(-300m, Convert.ToDecimal(Scalar("SELECT SUM(Amount) FROM SdTransactions WHERE Cancel_TransactionID IS NULL AND ReservationID=" + lRes)));
             lCancel["FeeProductID"] = 499999;
             Assert.False((bool)Post("ProcessCancellation", "", lCancel));
+            int lNight = Convert.ToInt32(Scalar("SELECT MIN(TransactionID) FROM SdTransactions WHERE ReservationID=" + lRes));
+            Assert.Contains("cannot be changed", Assert.ThrowsAny<Exception>(() => Line(lRes, new JObject() { { "TransactionID", lNight }, { "ProductID", kRoom1 }, { "Amount", 1 } })).Message);
 
             Assert.True((bool)Post("SaveCancelledReservation", "pActiveUserID=" + kAda, new JObject() { { "ReservationID", lRes } })["Result"]);
             Assert.Equal(new object[] { 5, false, kAda }, Db.Rows("SELECT ReservationStatusID, IsActive, Cancel_UserID FROM SdReservations WHERE ReservationID=" + lRes)[0]);

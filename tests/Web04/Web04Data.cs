@@ -72,15 +72,16 @@ namespace Lordalia.Tests.Web04
         public static void VenueSetting(string pColumn, object pValue, Action pCheck)
         {
             Seed();
+            Func<object, string> lSql = V => V is DBNull ? "NULL" : V is string ? "'" + ((string)V).Replace("'", "''") + "'" : V.ToString();
             object lOld = Db.Rows("SELECT " + pColumn + " FROM SdVenue ORDER BY VenueID")[0][0];
-            Db.Execute("UPDATE SdVenue SET " + pColumn + "=" + (pValue is string ? "'" + pValue + "'" : pValue.ToString()));
+            Db.Execute("UPDATE SdVenue SET " + pColumn + "=" + lSql(pValue));
             try
             {
                 pCheck();
             }
             finally
             {
-                Db.Execute("UPDATE SdVenue SET " + pColumn + "=" + (lOld is DBNull ? "NULL" : lOld is string ? "'" + ((string)lOld).Replace("'", "''") + "'" : lOld is bool ? ((bool)lOld ? "1" : "0") : lOld.ToString()));
+                Db.Execute("UPDATE SdVenue SET " + pColumn + "=" + lSql(lOld));
             }
         }
 

@@ -578,15 +578,16 @@ namespace SdlUtils
 
         /// <summary>
         /// Saves a line of a reservation: a new one is charged to the reservation's guest under its rate, with the tax of
-        /// its product; a stored one is written back unless it is cancelled or on an invoice.
+        /// its product; a stored one is written back unless it is gone, cancelled or on an invoice.
         /// </summary>
         public static void SaveReservationTransaction(ref SdhTransaction pTran, int pActiveUserID)
         {
             if (pTran.TransactionID > 0)
             {
-                if (pTran.Cancel_TransactionID > 0 || IsInvoiced(pTran.TransactionID))
+                SdhTransaction lStored = new SdhTransaction();
+                if (!lStored.Load(pTran.TransactionID) || lStored.Cancel_TransactionID > 0 || IsInvoiced(pTran.TransactionID))
                 {
-                    throw new ApplicationException("Transaction " + pTran.TransactionID + " is cancelled or invoiced and cannot be changed");
+                    throw new ApplicationException("Transaction " + pTran.TransactionID + " does not stand, or is cancelled or invoiced, and cannot be changed");
                 }
                 pTran.setTax();
                 pTran.EditTransaction("", pActiveUserID);
