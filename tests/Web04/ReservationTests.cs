@@ -88,7 +88,7 @@ namespace Lordalia.Tests.Web04
             Assert.Contains("cannot be changed", Assert.ThrowsAny<Exception>(() => Line(lRes, new JObject() { { "TransactionID", lNight }, { "ProductID", kRoom1 }, { "Amount", 1 } })).Message);
 
             Assert.True((bool)Post("SaveCancelledReservation", "pActiveUserID=" + kAda, new JObject() { { "ReservationID", lRes } })["Result"]);
-            Assert.Equal(new object[] { 5, false, kAda }, Db.Rows("SELECT ReservationStatusID, IsActive, Cancel_UserID FROM SdReservations WHERE ReservationID=" + lRes)[0]);
+            Assert.Equal(new object[] { 5, false, kAda, true }, Db.Rows("SELECT ReservationStatusID, IsActive, Cancel_UserID, CancelDate IS NOT NULL FROM SdReservations WHERE ReservationID=" + lRes)[0]);
             Assert.False((bool)Post("SaveCancelledReservation", "pActiveUserID=" + kAda, new JObject() { { "ReservationID", lRes } })["Result"]);
 
             Assert.Equal(-1, (int)Post("InvoiceRefundedZeroBalancedBooking", "pActiveUserID=" + kAda, new JObject() { { "ReservationID", lRes } }));

@@ -106,7 +106,7 @@ namespace SdlUtils
             }
         }
 
-        /// <summary>Stores the reservation (a new one gets its ID) and its guests.</summary>
+        /// <summary>Stores the reservation (a new one gets its ID) and its guests; the user is kept as who made it or who changed it last.</summary>
         public bool Save(int pUserID)
         {
             try
@@ -123,13 +123,13 @@ namespace SdlUtils
                                      ", CurrencyRate = @CurrencyRate, CurrencyDateTime = @CurrencyDateTime";
                     if (ReservationID > 0)
                     {
-                        lDb.CreateCommand("UPDATE SdReservations SET " + lValues + " WHERE ReservationID = " + ReservationID, null);
+                        lDb.CreateCommand("UPDATE SdReservations SET " + lValues + ", ChangedUserID = " + pUserID + " WHERE ReservationID = " + ReservationID, null);
                         addParameters(lDb);
                         lDb.ExecuteNonQuery();
                     }
                     else
                     {
-                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, DateCreated) VALUES (" + SdlCache.ActiveVenue.VenueID + ", GETDATE())", D => { });
+                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, DateCreated, CreatedUserID) VALUES (" + SdlCache.ActiveVenue.VenueID + ", GETDATE(), " + pUserID + ")", D => { });
                         lDb.CreateCommand("UPDATE SdReservations SET " + lValues + " WHERE ReservationID = " + ReservationID, null);
                         addParameters(lDb);
                         lDb.ExecuteNonQuery();
@@ -151,7 +151,7 @@ namespace SdlUtils
         }
 
         /// <summary>
-        /// Cancels a reservation: it is closed with the cancelled status and the user who cancelled it (as a no-show where
+        /// Cancels a reservation: it is closed with the cancelled status, the user who cancelled it and when (as a no-show where
         /// the venue keeps cancellations on the day of arrival so, SdVenue.SaveCancelAsNoShow). A reservation whose guest
         /// has checked in or out cannot be cancelled.
         /// </summary>
@@ -169,7 +169,7 @@ namespace SdlUtils
             lRes.IsActive = false;
             lRes.NoShow = lNoShow && lRes.DateArrival.Date <= DateTime.Today;
             lRes.Remarks = String.IsNullOrEmpty(pRes.Remarks) ? lRes.Remarks : pRes.Remarks;
-            lResponse.Result = lRes.Save(pActiveUserID) && PosDb.Execute("UPDATE SdReservations SET Cancel_UserID = " + pActiveUserID + " WHERE ReservationID = " + lRes.ReservationID) > 0;
+            lResponse.Result = lRes.Save(pActiveUserID) && PosDb.Execute("UPDATE SdReservations SET Cancel_UserID = " + pActiveUserID + ", CancelDate = GETDATE() WHERE ReservationID = " + lRes.ReservationID) > 0;
             if (lResponse.Result)
             {
                 SdlActivityLog.AddActivity("Reservation " + lRes.ReservationID + " cancelled" + (lRes.NoShow ? " as a no-show" : ""), ActivityCategory.Reservations, lRes.ReservationID, pActiveUserID);
