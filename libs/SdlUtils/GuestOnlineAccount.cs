@@ -100,6 +100,14 @@ namespace SdlUtils
             };
         }
 
+        /// <summary>True where the guest's online account for the reservation has been activated (an activation code sent) and the reservation is still active and not checked out or cancelled.</summary>
+        public static bool CheckIfGuestActive(int pReservationID, int pContactID)
+        {
+            return SBase.Utils.CountRows("SdGuestOnlineAccounts A INNER JOIN SdReservations R ON R.ReservationID = A.ReservationID",
+                                         "WHERE A.ReservationID = " + pReservationID + " AND A.ContactID = " + pContactID + " AND A.ActivationCode IS NOT NULL AND R.IsActive = 1 AND ISNULL(R.ReservationStatusID, 0) NOT IN (" +
+                                         (int)ResStatus.CheckedOut + ", " + (int)ResStatus.Cancelled + ")") > 0;
+        }
+
         /// <summary>Adds what a guest wrote to the remarks of the reservation, and takes it off the list; refused where it has been acted on.</summary>
         public static ResponseStruct ConvertGuestOnlineComment(GuestOnlineMessage pMessage, int pActiveUserID)
         {

@@ -13,7 +13,10 @@ namespace SdlUtils
             public int ProductStatusID = -1;
         }
 
-        /// <summary>Sets a room's status, logged with the user; false where the product is not a room.</summary>
+        /// <summary>
+        /// Sets a room's status, logged with the user (the night audit's daily reset leaves a status so set as it is); false
+        /// where the product is not a room.
+        /// </summary>
         public static bool UpdateProductStatus(HousekeepingItem pRoom, int pProductStatusID, int pUserID)
         {
             SdhProduct lRoom = SdlCache.GetProduct(pRoom.ProductID);
@@ -21,7 +24,7 @@ namespace SdlUtils
             {
                 return false;
             }
-            PosDb.Execute("UPDATE SdlProducts SET ProductStatusID=" + SBase.Utils.SQLSetIdStr(pProductStatusID) + " WHERE ProductID=" + lRoom.ProductID);
+            PosDb.Execute("UPDATE SdlProducts SET ProductStatusID=" + SBase.Utils.SQLSetIdStr(pProductStatusID) + ", Original_ProductStatusID=NULL WHERE ProductID=" + lRoom.ProductID);
             pRoom.ProductStatusID = pProductStatusID;
             SdlActivityLog.AddActivity("Room " + lRoom.Name + " status set to " + pProductStatusID, ActivityCategory.Housekeeping, lRoom.ProductID, pUserID);
             return true;

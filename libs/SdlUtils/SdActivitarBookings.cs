@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using SdlUtils.Enums;
 
 namespace SdlUtils
@@ -9,7 +11,7 @@ namespace SdlUtils
     /// activity there and hands the booking (its token) here, where it is kept (SdActivitarBookings) and charged to the
     /// reservation by a line that carries the token.
     /// </summary>
-    public partial class SdActivitarBookings
+    public class SdActivitarBookings
     {
         /// <summary>An activity booked with Activitar, as the wizard hands it on.</summary>
         public class BookingInfo
@@ -53,6 +55,20 @@ namespace SdlUtils
             });
             SdlActivityLog.AddActivity("Activitar booking " + pData.BookingToken + " (" + pData.ActivityName + ") charged to reservation " + pData.ReservationID, ActivityCategory.Reservations,
                                        pData.ReservationID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>Unlinks the transaction from its Activitar bookings (they are no longer charged); false where none was linked to it.</summary>
+        public static bool UnlinkTransaction(int pTransactionID, int pActiveUserID)
+        {
+            List<int> lBookings = SdlData.GetTable("SELECT ActivitarBookingID FROM SdActivitarBookings WITH (NOLOCK) WHERE TransactionID = " + pTransactionID)
+                                         .Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ActivitarBookingID")).ToList();
+            if (lBookings.Count == 0)
+            {
+                return false;
+            }
+            PosDb.Execute("UPDATE SdActivitarBookings SET TransactionID = NULL WHERE TransactionID = " + pTransactionID);
+            SdlActivityLog.AddActivity("Activitar booking " + string.Join(", ", lBookings) + " unlinked from transaction " + pTransactionID, ActivityCategory.Transactions, pTransactionID, pActiveUserID);
             return true;
         }
     }

@@ -63,5 +63,12 @@ namespace SdlUtils
             }
             return lMade.Result;
         }
+
+        /// <summary>True where a member of the group (not the master) has checked out.</summary>
+        public static bool GroupMemberHasCheckedOut(int pGroupResID)
+        {
+            return Utils.CountRows("SdReservations", "WHERE Group_ReservationID = " + pGroupResID + " AND ReservationID <> " + pGroupResID +
+                                                     " AND ReservationStatusID = " + (int)ResStatus.CheckedOut) > 0;
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace SdlUtils
     /// A quote: what a stay or conference would cost an account. Its lines (SdQuoteTransactions) are held apart from the
     /// transactions, so that they count nowhere until the quote is taken up.
     /// </summary>
-    public partial class SdhQuote
+    public class SdhQuote
     {
         /// <summary>
         /// Saves a line of a quote for an account: a new line (TransactionID -1) is added and gets its ID in TransactionID,
@@ -71,6 +71,30 @@ namespace SdlUtils
         static string sqlAmount(decimal pAmount)
         {
             return pAmount.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A room that a quote may offer.</summary>
+        public class SdhQuoteAccommRoom
+        {
+            public int ProductID;
+            public string Name = "";
+            public int ProductTypeID;
+            public string ProductTypeName = "";
+            public int MaxPax;
+        }
+
+        /// <summary>
+        /// The active rooms that are not hidden of the active room types that are not ghost rooms, let by the night (24 hours)
+        /// where p24HourRooms, else by the hour; by type and name.
+        /// </summary>
+        public static List<SdhQuoteAccommRoom> GetQuoteAccommodationRooms(bool p24HourRooms)
+        {
+            return (from T in SdlCache.ProductTypes
+                    where T.IsActive && T.IsAccommodation && !T.IsGhostRoom && T.Is24Hours == p24HourRooms
+                    from P in SdlCache.Products
+                    where P.ProductTypeID == T.ProductTypeID && P.IsActive && !P.IsHidden
+                    orderby T.Name, P.Name
+                    select new SdhQuoteAccommRoom() { ProductID = P.ProductID, Name = P.Name, ProductTypeID = T.ProductTypeID, ProductTypeName = T.Name, MaxPax = T.MaxPax }).ToList();
         }
     }
 }

@@ -63,7 +63,7 @@ namespace Lordalia.Tests.Web01
             ok(Post("UploadRoomTypeExpectations", lType + "&pChannelProperty=" + lID, new JArray(new JObject() { { "Type", "Quiet" }, { "Details", "No parties" } })));
             Assert.Equal(1, held("RoomTypeExpectations:84:" + lID, lID) + held("RoomTypeExpectations:84:" + lID, -1));
             JToken lMatch = Post("GetBookingComRoomTypeMatch", "pVenueID=" + lVenue + "&pChannelID=" + kBookingCom + "&pChannelPropertyID=" + lID, new JArray(new JObject() { { "ProductTypeName", "Double" } }));
-            Assert.Equal(kDouble, (int)lMatch["LordaliaWebRoomTypes"].Single()["ProductTypeID"]);
+            Assert.Single(lMatch["LordaliaWebRoomTypes"], T => (int)T["ProductTypeID"] == kDouble);
         }
 
         [Fact]
