@@ -112,7 +112,7 @@ namespace SdlUtils
         public static ResponseStruct ConvertGuestOnlineComment(GuestOnlineMessage pMessage, int pActiveUserID)
         {
             ResponseStruct lResponse = new ResponseStruct() { ID = pMessage.CommentID, CaptionText = "Guest comment", MessageText = "" };
-            DataTable lTable = SdlData.GetTable("SELECT ReservationID, Comment FROM SdGuestOnlineComments WITH (NOLOCK) WHERE IsActioned = 0 AND CommentID = " + pMessage.CommentID);
+            DataTable lTable = SdlData.GetTable("SELECT ReservationID, Comment FROM SdGuestOnlineComments WITH (NOLOCK) WHERE IsActive = 1 AND CommentID = " + pMessage.CommentID);
             SdhReservation lRes = lTable.Rows.Count == 0 ? new SdhReservation() : new SdhReservation(SdlData.GetInt(lTable.Rows[0], "ReservationID"));
             if (lRes.ReservationID <= 0)
             {
@@ -125,14 +125,14 @@ namespace SdlUtils
             return lResponse;
         }
 
-        /// <summary>Takes what guests wrote off the list (marked acted on, by the user); false where none was waiting.</summary>
+        /// <summary>Takes what guests wrote off the list (no longer active, acted on by the user); false where none was waiting.</summary>
         public static bool ActionRemoveGuestOnlineComments(List<int> pCommentIDs, int pActiveUserID)
         {
             if (pCommentIDs == null || pCommentIDs.Count == 0)
             {
                 return false;
             }
-            return PosDb.Execute("UPDATE SdGuestOnlineComments SET IsActioned = 1, Actioned_UserID = " + pActiveUserID + ", DateActioned = GETDATE() WHERE IsActioned = 0 AND CommentID IN (" +
+            return PosDb.Execute("UPDATE SdGuestOnlineComments SET IsActive = 0, Actioned_UserID = " + pActiveUserID + ", DateActioned = GETDATE() WHERE IsActive = 1 AND CommentID IN (" +
                                  String.Join(",", pCommentIDs.Select(I => I.ToString()).ToArray()) + ")") > 0;
         }
     }

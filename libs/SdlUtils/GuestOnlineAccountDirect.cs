@@ -58,7 +58,7 @@ namespace SdlUtils
             {
                 return false;
             }
-            return PosDb.InsertIdentity("INSERT INTO SdGuestOnlineComments (ReservationID, ContactID, Comment, DateCreated, IsActioned) VALUES (" + pResID + ", " + pContactID + ", @Comment, GETDATE(), 0)",
+            return PosDb.InsertIdentity("INSERT INTO SdGuestOnlineComments (ReservationID, ContactID, Comment, DateCreated, IsActive) VALUES (" + pResID + ", " + pContactID + ", @Comment, GETDATE(), 1)",
                                         D => D.AddParameter("@Comment", DbType.String, pRemarks, ParameterDirection.Input)) > 0;
         }
 
