@@ -23,7 +23,7 @@ namespace Lordalia.Tests.Web04
             JObject lRes = new JObject() { { "ReservationID", -1 }, { "AgentAccountID", kAgent }, { "RateNameID", kRack } };
             Assert.Equal(333m, (decimal)Post("SetCommissionValues", "pQuoteID=400300", lRes));
             VenueSetting("DefaultTaxID", kTax, () => Assert.Equal(45.45m, (decimal)Post("GetQuoteCommissionTaxAmount", "pAmount=303", lRes)));
-            int lBeerLine = Convert.ToInt32(Scalar("SELECT QuoteTransactionID FROM SdQuoteTransactions WHERE QuoteID=400300 AND ProductID=" + kBeer));
+            int lBeerLine = Convert.ToInt32(Scalar("SELECT TransactionID FROM SdTransactions WHERE QuoteID=400300 AND ProductID=" + kBeer));
             Assert.True((bool)Post("DeleteQuoteTransaction", "", new JArray(lBeerLine)));
             Assert.False((bool)Post("DeleteQuoteTransaction", "", new JArray(lBeerLine)));
         }
