@@ -79,6 +79,15 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>
+        /// A month of the rate name's prices of one product, or of a category's own prices (those without a product) where
+        /// pProductID is 0 or less; empty where the rate has none that month.
+        /// </summary>
+        public SdhMonthRates(int pMonth, int pYear, int pRateNameID, int pProductID, int pProductTypeID) : this(pMonth, pYear, pRateNameID)
+        {
+            mRateVals = mRateVals.Where(V => pProductID > 0 ? V.mProductID == pProductID : V.mProductID <= 0 && V.mProductTypeID == pProductTypeID).ToList();
+        }
+
         /// <summary>The first days of the months for which the rate name has room (accommodation) prices.</summary>
         public static List<DateTime> GetAccomSavedDates(int pRateNameID)
         {

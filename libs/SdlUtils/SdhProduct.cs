@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using DatabaseHandlers;
+using SBase;
 using SdlUtils.Enums;
 
 namespace SdlUtils
@@ -73,6 +76,134 @@ namespace SdlUtils
             }
             return true;
         }
+    }
+
+    public partial class SdhProduct
+    {
+        #region Product maintenance
+
+        /// <summary>The active smaller units (products sold as part of another's master unit) measured as pMeasurementTypeID, by name.</summary>
+        public static List<SdhProduct> LoadSmallerUnitProductsList(int pMeasurementTypeID)
+        {
+            return SdlCache.Products.Where(P => P.IsActive && P.IsSmallProduct && P.MeasurementTypeID == pMeasurementTypeID).OrderBy(P => P.Name).ToList();
+        }
+
+        /// <summary>The active stock items measured as pMeasurementTypeID that may be sold in smaller units (not smaller units themselves), by name.</summary>
+        public static List<SdhProduct> LoadChooseMasterProductList(int pMeasurementTypeID)
+        {
+            return SdlCache.Products.Where(P => P.IsActive && P.IsStockItem && !P.IsSmallProduct && P.MeasurementTypeID == pMeasurementTypeID).OrderBy(P => P.Name).ToList();
+        }
+
+        /// <summary>
+        /// Moves a sub-category of category pOriginalProductTypeID (named pSubCategoryName where that is given) to category
+        /// pProductTypeID, with its products of the original category. False where the sub-category is not of the original
+        /// category or the new category is unknown.
+        /// </summary>
+        public static bool UpdateProductCategory(int pOriginalProductTypeID, int pProductTypeID, int pSubCategoryID, string pSubCategoryName, int pActiveUser)
+        {
+            SubCategory lSub = SdlCache.SubCategories.FirstOrDefault(S => S.SubCategoryID == pSubCategoryID && S.ProductTypeID == pOriginalProductTypeID);
+            if (lSub == null || SdlCache.GetProductType(pProductTypeID) == null)
+            {
+                return false;
+            }
+            string lName = String.IsNullOrEmpty(pSubCategoryName) ? lSub.Name : pSubCategoryName.Trim();
+            PosDb.Execute("UPDATE SdlSubCategories SET ProductTypeID = " + pProductTypeID + ", Name = " + Utils.SQLString(lName, false) + " WHERE SubCategoryID = " + pSubCategoryID);
+            int lMoved = PosDb.Execute("UPDATE SdlProducts SET ProductTypeID = " + pProductTypeID + " WHERE SubCategoryID = " + pSubCategoryID + " AND ProductTypeID = " + pOriginalProductTypeID);
+            SdlActivityLog.AddActivity("Sub-category " + lName + " moved from " + SdhProductTypes.getName(pOriginalProductTypeID) + " to " + SdhProductTypes.getName(pProductTypeID) +
+                                       " with " + lMoved + " products", ActivityCategory.Product, pSubCategoryID, pActiveUser);
+            return true;
+        }
+
+        /// <summary>True where a product other than pProductID has the scale's product number pScaleProdID.</summary>
+        public static bool ScaleProdIDExist(int pScaleProdID, int pProductID)
+        {
+            return Utils.CountRows("SdlProducts", "WHERE ScaleProductID = " + pScaleProdID + " AND ProductID <> " + pProductID) > 0;
+        }
+
+        /// <summary>The scale's next free product number: one above the highest a product has ("1" where none has one).</summary>
+        public static string GetNextScaleProdID()
+        {
+            return (PosDb.Rows("SELECT MAX(ScaleProductID) FROM SdlProducts WITH (NOLOCK)", (D, R) => D.SQLGetId(R, 0)).FirstOrDefault() + 1).ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>How many active products are sold on the venue's own website at a price of their own (SdlProducts.OwnWebsiteProduct, Price).</summary>
+        public static int CountInternetRatesOnProduct()
+        {
+            return Utils.CountRows("SdlProducts", "WHERE OwnWebsiteProduct = " + DatabaseHandler.SQLBoolean(true) + " AND IsActive = " + DatabaseHandler.SQLBoolean(true));
+        }
+
+        /// <summary>
+        /// Takes a smaller unit off the products sold in it; it stays a product of its own, active or not as pIsActive says.
+        /// False where it is no smaller unit.
+        /// </summary>
+        public static bool RemoveSmallerUnitFromProduct(bool pIsActive, int pSmallUnitProductID)
+        {
+            SdhProduct lSmall = SdlCache.GetProduct(pSmallUnitProductID);
+            if (lSmall == null || !lSmall.IsSmallProduct)
+            {
+                return false;
+            }
+            PosDb.Execute("UPDATE SdlProducts SET SmallUnitsProductID = NULL WHERE SmallUnitsProductID = " + pSmallUnitProductID);
+            PosDb.Execute("UPDATE SdlProducts SET IsActive = " + DatabaseHandler.SQLBoolean(pIsActive) + " WHERE ProductID = " + pSmallUnitProductID);
+            return true;
+        }
+
+        /// <summary>What one of the product's smaller units costs: its share of the master unit's current cost; 0 where it is sold in none.</summary>
+        public static decimal GetSmallerUnitPrice(int pProductID)
+        {
+            SdhProduct lProduct = SdlCache.GetProduct(pProductID);
+            SdhProduct lSmall = lProduct == null ? null : SdlCache.GetProduct(lProduct.SmallUnitsProductID);
+            decimal lContent = lProduct == null ? 0 : SdlCache.GetMasterUnitContent(lProduct);
+            if (lSmall == null || lContent <= 0)
+            {
+                return 0;
+            }
+            return Math.Round(GetProductCurrentCostPrice(lProduct, 1, -1) * lSmall.SalesQuantity / lContent, 4);
+        }
+
+        /// <summary>The percentage of the category's tax ("0" where it has none).</summary>
+        public static string GetProductTaxPerc(int pProductTypeID)
+        {
+            SdhProductType lType = SdlCache.GetProductType(pProductTypeID);
+            Structs.TaxInfo lTax = lType == null ? new Structs.TaxInfo() : SdlCache.GetTaxInfo(lType.TaxID);
+            return lTax.mTaxID > 0 ? lTax.mPercentage.ToString("0.##", CultureInfo.InvariantCulture) : "0";
+        }
+
+        /// <summary>True where the product's stock has moved: received, counted, issued, transferred or held in a storage area.</summary>
+        public static bool IsStockPerformedOnProduct(Int32 pProductID)
+        {
+            string lWhere = "WHERE ProductID = " + pProductID;
+            return new[] { "SdlGoodsReceivedDetail", "SdlStockTake", "SdlIssuedStock", "SdlStockTransfers", "SdlGoodsOnHand" }.Any(T => Utils.CountRows(T, lWhere) > 0);
+        }
+
+        /// <summary>True where a rate prices the product itself (SdRateValues).</summary>
+        public static bool IsProductLinkedToRate(Int32 pProductID)
+        {
+            return Utils.CountRows("SdRateValues", "WHERE ProductID = " + pProductID) > 0;
+        }
+
+        /// <summary>
+        /// Prices the product at pPrice a unit under every active rate that is no package, from today for a year (in place of
+        /// the prices it had on those days), and makes pPrice its own price. False for an unknown product or a price below 0.
+        /// </summary>
+        public static bool DoProductRates(int pProductID, decimal pPrice)
+        {
+            if (SdlCache.GetProduct(pProductID) == null || pPrice < 0)
+            {
+                return false;
+            }
+            bool lDone = SdlCache.RateNames.Where(N => N.IsActive && !N.IsPackage).ToList().All(N => new SdhMonthRates().AddNewProductRates(pProductID, -1, N.RateNameID, 12, pPrice));
+            PosDb.Execute("UPDATE SdlProducts SET Price = " + pPrice.ToString(CultureInfo.InvariantCulture) + " WHERE ProductID = " + pProductID);
+            return lDone;
+        }
+
+        /// <summary>The product's price today under the rate name (0 where the rate has none).</summary>
+        public static decimal GetProductPrice(int pProductID, int pRateNameID)
+        {
+            return SdhMonthRates.GetProductPriceForDate(pRateNameID, pProductID, DateTime.Today);
+        }
+
+        #endregion
     }
 
     /// <summary>The variances of a stock take (the units counted less the balance listed), their reasons and costs, and their posting to the stock on hand.</summary>

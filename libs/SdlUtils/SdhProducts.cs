@@ -99,6 +99,32 @@ namespace SdlUtils
         }
 
         /// <summary>
+        /// What is no longer active, of the kinds asked for: products (not smaller units), categories, sub-categories and
+        /// smaller units, each kind by name, for the screen that restores them.
+        /// </summary>
+        public static List<DeletedProductsList> LoadDeletedProductsListStruct(bool pProduct, bool pCategory, bool pSubCategory, bool pIsSmallerUnits)
+        {
+            List<DeletedProductsList> lList = new List<DeletedProductsList>();
+            Func<int, string> lCategory = I => SdhProductTypes.getName(I);
+            if (pProduct || pIsSmallerUnits)
+            {
+                lList.AddRange(SdlCache.Products.Where(P => !P.IsActive && (P.IsSmallProduct ? pIsSmallerUnits : pProduct)).OrderBy(P => P.IsSmallProduct).ThenBy(P => P.Name)
+                    .Select(P => new DeletedProductsList() { ID = P.ProductID, Kind = P.IsSmallProduct ? "Smaller unit" : "Product", Name = P.Name, Description = P.Description, CategoryName = lCategory(P.ProductTypeID) }));
+            }
+            if (pCategory)
+            {
+                lList.AddRange(SdlCache.ProductTypes.Where(T => !T.IsActive).OrderBy(T => T.Name)
+                    .Select(T => new DeletedProductsList() { ID = T.ProductTypeID, Kind = "Category", Name = T.Name, Description = T.Description }));
+            }
+            if (pSubCategory)
+            {
+                lList.AddRange(SdlCache.SubCategories.Where(S => !S.IsActive).OrderBy(S => S.Name)
+                    .Select(S => new DeletedProductsList() { ID = S.SubCategoryID, Kind = "Sub-category", Name = S.Name, Description = S.Description, CategoryName = lCategory(S.ProductTypeID) }));
+            }
+            return lList;
+        }
+
+        /// <summary>
         /// The products of a category and sub-category (-1 or 0 for all) with their category names and flags, the
         /// inactive ones too where pIncludeInactive; pSearch (where given) filters names and descriptions.
         /// </summary>

@@ -176,6 +176,27 @@ namespace SdlUtils
             return SdhReservation.loadWhere(notCheckedIn() + " AND R.DateArrival >= '" + pDate.ToString("yyyy-MM-dd") + "' AND R.DateArrival < '" + pDate.AddDays(1).ToString("yyyy-MM-dd") + "'");
         }
 
+        /// <summary>An extra that the check-in app offers (SdCheckInAppProducts), and how many of it a guest chose.</summary>
+        public class CheckInAppProducts
+        {
+            public int ProductID;
+            public string Description = "";
+            public decimal Price;
+            public int DisplayOrder;
+            public int Quantity;
+        }
+
+        /// <summary>The extras that the app offers (the e-guest form's where pIsEGuest, else the desk app's) of active products, in their order.</summary>
+        public static List<CheckInAppProducts> GetCheckInAppProducts(bool pIsEGuest)
+        {
+            return PosDb.Rows("SELECT A.ProductID, A.Description, A.Price, A.DisplayOrder, P.Name FROM SdCheckInAppProducts A WITH (NOLOCK) INNER JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = A.ProductID " +
+                              "WHERE A.IsEGuest = " + DatabaseHandler.SQLBoolean(pIsEGuest) + " AND P.IsActive = " + DatabaseHandler.SQLBoolean(true) + " ORDER BY A.DisplayOrder, P.Name",
+                (D, R) => new CheckInAppProducts()
+                {
+                    ProductID = D.SQLGetId(R, 0), Description = D.SQLGetString(R, 1) == "" ? D.SQLGetString(R, 4) : D.SQLGetString(R, 1), Price = D.SQLGetDecimal(R, 2), DisplayOrder = D.SQLGetId(R, 3)
+                });
+        }
+
         static string notCheckedIn()
         {
             return "R.IsActive = 1 AND R.ReservationStatusID IN (" + (int)ResStatus.Provisional + ", " + (int)ResStatus.Confirmed + ")";

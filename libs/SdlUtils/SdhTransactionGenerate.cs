@@ -225,6 +225,13 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>What the reservation's stay comes to at its rate (else the venue's reservation rate): each night of its room for its guests, as chargeStay prices it.</summary>
+        internal static decimal stayPrice(SdhReservation pStay)
+        {
+            int lRateNameID = pStay.RateNameID > 0 ? pStay.RateNameID : SdlCache.ActiveVenue.DefaultReservationRateNameID;
+            return days(pStay.DateArrival, pStay.DateDeparture).Sum(N => price(lRateNameID, pStay.ProductID, N, -1, RateTypeConsts.PER_PACKAGE, pStay.Adults, pStay.Child1, pStay.Child2, pStay.Child3));
+        }
+
         private void save(SdhTransaction pTran, int pAccountID, int pContactID, int pActiveUserID)
         {
             pTran.ContactID = pContactID;

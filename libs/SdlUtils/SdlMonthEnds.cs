@@ -72,6 +72,43 @@ namespace SdlUtils
 
         #endregion
 
+        #region Exports
+
+        /// <summary>
+        /// True where the close (pExportID of pType: a month-end, day-end or close-and-post) may go to the accounting package on
+        /// pExportDate: it exists, the closes of its kind before it went already (a month-end's GL file, a close-and-post's export)
+        /// and, for a close-and-post, the date is not before its close. Else false, with the reason.
+        /// </summary>
+        public static bool CanExport(ReportAccountingType pType, int pExportID, DateTime pExportDate, out string pMessage)
+        {
+            string lName = pType == ReportAccountingType.MonthEnd ? "Month-end" : pType == ReportAccountingType.DayEnd ? "Day-end" : "Close-and-post";
+            string lTable = pType == ReportAccountingType.MonthEnd ? "SdlMonthEnds" : pType == ReportAccountingType.DayEnd ? "SdSalesRecon" : "SdAccountingExports";
+            string lKey = pType == ReportAccountingType.ClosePost ? "ExportID" : SdlAccountingExports.exportColumn(pType);
+            DataTable lClose = SdlData.GetTable("SELECT * FROM " + lTable + " WITH (NOLOCK) WHERE " + lKey + " = " + pExportID);
+            string lDone = pType == ReportAccountingType.MonthEnd ? "GLDateCreated" : pType == ReportAccountingType.ClosePost ? "DateExported" : null;
+            DataTable lWaiting = lDone == null ? new DataTable() : SdlData.GetTable("SELECT MIN(" + lKey + ") AS Waiting FROM " + lTable + " WITH (NOLOCK) WHERE " + lKey + " < " + pExportID + " AND " + lDone + " IS NULL");
+            if (lClose.Rows.Count == 0)
+            {
+                pMessage = lName + " " + pExportID + " does not exist";
+            }
+            else if (lWaiting.Rows.Count > 0 && SdlData.GetInt(lWaiting.Rows[0], "Waiting") > 0)
+            {
+                pMessage = lName + " " + SdlData.GetInt(lWaiting.Rows[0], "Waiting") + " before it has not gone to the accounting package yet";
+            }
+            else if (pType == ReportAccountingType.ClosePost && pExportDate.Date < SdlData.GetDate(lClose.Rows[0], "CloseDate").Date)
+            {
+                pMessage = "The export date is before the close of " + SdlData.GetDate(lClose.Rows[0], "CloseDate").ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            }
+            else
+            {
+                pMessage = "";
+                return true;
+            }
+            return false;
+        }
+
+        #endregion
+
         #region Accounting summaries and ledgers
 
         /// <summary>

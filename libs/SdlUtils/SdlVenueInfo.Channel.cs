@@ -74,6 +74,10 @@ namespace SdlUtils
         public int AddressPostalCntryID { get { return Convert.ToInt32(getChannelValue<object>("AddressPostalCntryID") ?? 0); } set { setChannelValue("AddressPostalCntryID", value); } }
         public int AddressWorkCntryID { get { return Convert.ToInt32(getChannelValue<object>("AddressWorkCntryID") ?? 0); } set { setChannelValue("AddressWorkCntryID", value); } }
         public int DefaultReservationRateNameID { get { return Convert.ToInt32(getChannelValue<object>("DefaultReservationRateNameID") ?? 0); } set { setChannelValue("DefaultReservationRateNameID", value); } }
+        /// <summary>The product the telephone system's calls are charged under.</summary>
+        public int TELInterfaceProductID { get { return Convert.ToInt32(getChannelValue<object>("TELInterfaceProductID") ?? 0); } set { setChannelValue("TELInterfaceProductID", value); } }
+        /// <summary>The outside point of sale sends its charges over its socket, not as files.</summary>
+        public bool POSInterfaceSocket { get { return Convert.ToBoolean(getChannelValue<object>("POSInterfaceSocket") ?? false); } set { setChannelValue("POSInterfaceSocket", value); } }
         public int InterfaceUserID { get { return Convert.ToInt32(getChannelValue<object>("InterfaceUserID") ?? 0); } set { setChannelValue("InterfaceUserID", value); } }
         public int LogoImageID { get { return Convert.ToInt32(getChannelValue<object>("LogoImageID") ?? 0); } set { setChannelValue("LogoImageID", value); } }
         public int MainImageID { get { return Convert.ToInt32(getChannelValue<object>("MainImageID") ?? 0); } set { setChannelValue("MainImageID", value); } }

@@ -17,7 +17,7 @@ namespace ChannelHub
                      GALLERY = "GalleryImage", ROOMTYPE = "RoomType", CHANNELROOMTYPE = "ChannelRoomType", ROOM = "Room", CHANNELROOM = "ChannelRoom",
                      POLICIES = "PolicySetups", PROMOTION = "BDCPromotion", OPPORTUNITY = "BDCOpportunity", DISCOUNT = "ChannelDiscount",
                      DESCRIPTIONS = "RoomTypeDescriptions", EXPECTATIONS = "RoomTypeExpectations", PUSH = "Push", RESERVATION = "Reservation",
-                     CANCELLATION = "Cancellation", RATEINFO = "ChannelRateInfo", FEEPOLICIES = "FeePolicies";
+                     CANCELLATION = "Cancellation", RATEINFO = "ChannelRateInfo", FEEPOLICIES = "FeePolicies", REVIEW = "BDCGuestReview";
 
         #region Venue
 
@@ -676,6 +676,19 @@ namespace ChannelHub
         {
             pData = HubStore.Serialize(HubStore.Values<BDCPromotion>(PROMOTION, pVenueID, -1, pChannelPropertyID));
             return true;
+        }
+
+        /// <summary>
+        /// The review score of a Booking.com property: the average score of the guests' reviews that Booking.com passed on
+        /// (kind "BDCGuestReview") and how many there are; false where the property is unknown or has no reviews.
+        /// </summary>
+        public bool GetBDCGRPropertyScores(int pVenueID, int pChannelPropertyID, out decimal pReviewScore, out int pNumberOfReviews, out string pMessage)
+        {
+            List<BDCGuestReview> lReviews = HubStore.Values<BDCGuestReview>(REVIEW, pVenueID, -1, pChannelPropertyID);
+            pNumberOfReviews = lReviews.Count;
+            pReviewScore = lReviews.Count == 0 ? 0 : Math.Round(lReviews.Average(R => R.Score), 1);
+            pMessage = property(pChannelPropertyID) == null ? "Channel property " + pChannelPropertyID + " not found" : lReviews.Count == 0 ? "The property has no guest reviews yet" : "";
+            return pMessage == "";
         }
 
         public bool GetBDCOpportunities1(int pVenueID, int pChannelPropertyID, out byte[] pData)

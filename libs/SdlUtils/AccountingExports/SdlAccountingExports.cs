@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using DatabaseHandlers;
@@ -292,6 +295,208 @@ namespace SdlUtils
             return lData;
         }
 
+
+        #endregion
+
+        #region Close-and-posts and their checks
+
+        /// <summary>The column that ties a transaction to a close of the kind: MonthEndID, SalesReconID or Pastel_ExportID.</summary>
+        internal static string exportColumn(ReportAccountingType pType)
+        {
+            return pType == ReportAccountingType.MonthEnd ? "MonthEndID" : pType == ReportAccountingType.DayEnd ? "SalesReconID" : "Pastel_ExportID";
+        }
+
+        /// <summary>The close-and-posts numbered pFrom and on (SdAccountingExports), newest first, with who made them and how many transactions each took.</summary>
+        public static List<AccountingExportData> loadAccountsExported(int pFrom)
+        {
+            return SdlData.GetTable("SELECT E.ExportID, E.CloseDate, E.DateExported, E.UserID, E.OpeningBalance, E.ClosingBalance, " +
+                                    "(SELECT COUNT(*) FROM SdTransactions T WITH (NOLOCK) WHERE T.Pastel_ExportID = E.ExportID) AS Transactions " +
+                                    "FROM SdAccountingExports E WITH (NOLOCK) WHERE E.ExportID >= " + pFrom + " ORDER BY E.ExportID DESC").Rows.Cast<DataRow>()
+                .Select(R => new AccountingExportData()
+                {
+                    ExportID = SdlData.GetInt(R, "ExportID"), CloseDate = SdlData.GetDate(R, "CloseDate"), DateExported = SdlData.GetDate(R, "DateExported"),
+                    UserName = SdlCache.UserDisplayName(SdlData.GetInt(R, "UserID")), OpeningBalance = SdlData.GetDecimal(R, "OpeningBalance"),
+                    ClosingBalance = SdlData.GetDecimal(R, "ClosingBalance"), Transactions = SdlData.GetInt(R, "Transactions")
+                }).ToList();
+        }
+
+        /// <summary>
+        /// Makes a close-and-post up to pCreateDate: the transactions not yet exported, effective up to then, and the goods
+        /// received up to then take its number (Pastel_ExportID), which SdAccountingExports keeps with its balances; it waits
+        /// to be exported (Close). False where an earlier one still waits, or there is nothing to post.
+        /// </summary>
+        public static bool Create(DateTime pCreateDate, int pActiveUserID)
+        {
+            if (Utils.CountRows("SdAccountingExports", "WHERE DateExported IS NULL") > 0)
+            {
+                return false;
+            }
+            DateTime lPrevClose = SdlData.GetDate(SdlData.GetTable("SELECT MAX(CloseDate) AS PrevClose FROM SdAccountingExports WITH (NOLOCK)").Rows[0], "PrevClose");
+            AccountingExportStruct lData = GetAccountingExportData(-1, new AccountingExportBalances() { CloseDate = pCreateDate, PrevCloseDate = lPrevClose }, DateTime.Now);
+            if (lData.Lines.Count == 0)
+            {
+                return false;
+            }
+            int lExportID = PosDb.Rows("SELECT ISNULL(MAX(X.ID), 0) + 1 FROM (SELECT MAX(ExportID) AS ID FROM SdAccountingExports UNION ALL SELECT MAX(Pastel_ExportID) FROM SdTransactions) X", (D, R) => D.SQLGetId(R, 0)).First();
+            PosDb.Execute("INSERT INTO SdAccountingExports (ExportID, ReportAccountingType, CloseDate, UserID, OpeningBalance, ClosingBalance, DateCreated) VALUES (" + lExportID + ", " +
+                          (int)ReportAccountingType.ClosePost + ", " + DatabaseHandler.SQLDate(pCreateDate) + ", " + pActiveUserID + ", " + GoodsReceived.sql(lData.Balances.OpeningBalance) + ", " +
+                          GoodsReceived.sql(lData.Balances.ClosingBalance) + ", GETDATE())");
+            PosDb.Execute("UPDATE SdTransactions SET Pastel_ExportID = " + lExportID + " WHERE TransactionID IN (" + String.Join(",", lData.Lines.Select(L => L.TransactionID.ToString()).ToArray()) + ")");
+            PosDb.Execute("UPDATE SdlGoodsReceivedHeader SET Pastel_ExportID = " + lExportID + " WHERE Pastel_ExportID IS NULL AND DateTimeReceived <= " + DatabaseHandler.SQLDate(pCreateDate));
+            SdlActivityLog.AddActivity("Close-and-post " + lExportID + " made up to " + pCreateDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + ": " + lData.Lines.Count + " transactions",
+                                       ActivityCategory.Accounts, lExportID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>Closes the close-and-post that waits: it went to the accounting package on pExportDate. False where none waits or the date is before its close.</summary>
+        public static bool Close(DateTime pExportDate, int pActiveUserID)
+        {
+            DataTable lOpen = SdlData.GetTable("SELECT TOP 1 ExportID, CloseDate FROM SdAccountingExports WITH (NOLOCK) WHERE DateExported IS NULL ORDER BY ExportID");
+            if (lOpen.Rows.Count == 0 || pExportDate.Date < SdlData.GetDate(lOpen.Rows[0], "CloseDate").Date)
+            {
+                return false;
+            }
+            int lExportID = SdlData.GetInt(lOpen.Rows[0], "ExportID");
+            PosDb.Execute("UPDATE SdAccountingExports SET DateExported = " + DatabaseHandler.SQLDate(pExportDate) + ", UserID = " + pActiveUserID + " WHERE ExportID = " + lExportID);
+            SdlActivityLog.AddActivity("Close-and-post " + lExportID + " exported on " + pExportDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), ActivityCategory.Accounts, lExportID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>True where no close-and-post is due: every transaction (month-end exclusions aside) and every goods received is in one.</summary>
+        public static bool SkipAccountingExport()
+        {
+            return Utils.CountRows("SdTransactions", "WHERE Pastel_ExportID IS NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false)) == 0 &&
+                   Utils.CountRows("SdlGoodsReceivedHeader", "WHERE Pastel_ExportID IS NULL") == 0;
+        }
+
+        /// <summary>
+        /// Writes the general-journal file of a close-and-post (one line a transaction, the debtors by account) into the folder
+        /// the accounting package Sage imports from (appSetting SageImportFolder, beside the program where relative). False, with
+        /// the reason, for an unknown close-and-post or where a transaction has no GL code.
+        /// </summary>
+        public static bool PostToSage(int pAccountingExportID, out string pMessage)
+        {
+            DataTable lExport = SdlData.GetTable("SELECT CloseDate FROM SdAccountingExports WITH (NOLOCK) WHERE ExportID = " + pAccountingExportID);
+            if (lExport.Rows.Count == 0)
+            {
+                pMessage = "Close-and-post " + pAccountingExportID + " does not exist";
+                return false;
+            }
+            SdlPastelExport lJournal = new SdlPastelExport(pAccountingExportID, SdlData.GetDate(lExport.Rows[0], "CloseDate"), ReportAccountingType.ClosePost);
+            string lError = "";
+            if (!lJournal.Export(false, true, ref lError, true))
+            {
+                pMessage = lError;
+                return false;
+            }
+            string lFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["SageImportFolder"] ?? "sage");
+            Directory.CreateDirectory(lFolder);
+            string lFile = Path.Combine(lFolder, "ClosePost_" + pAccountingExportID + ".txt");
+            File.WriteAllText(lFile, lJournal.ExportText);
+            pMessage = "Close-and-post " + pAccountingExportID + " written for Sage to " + lFile;
+            return true;
+        }
+
+        /// <summary>The tax types each tax is named by in the accounting packages (SdlTaxMappings), by package and tax.</summary>
+        public static List<TaxMappings> GetTaxMappings()
+        {
+            return SdlData.GetTable("SELECT M.TaxID, T.Name, M.AccountingSystem, M.TaxType FROM SdlTaxMappings M WITH (NOLOCK) LEFT OUTER JOIN SdlTaxes T WITH (NOLOCK) ON T.TaxID = M.TaxID " +
+                                    "ORDER BY M.AccountingSystem, T.Name").Rows.Cast<DataRow>()
+                .Select(R => new TaxMappings() { TaxID = SdlData.GetInt(R, "TaxID"), TaxName = SdlData.GetString(R, "Name"), AccountingSystem = SdlData.GetInt(R, "AccountingSystem"), TaxType = SdlData.GetString(R, "TaxType") })
+                .ToList();
+        }
+
+        /// <summary>The reservations still to arrive (provisional or confirmed) whose arrival is on or before the export date: no-shows not yet dealt with.</summary>
+        public static int CountNoshowReservations(DateTime pExportDate)
+        {
+            return Utils.CountRows("SdReservations", "WHERE IsActive = 1 AND ReservationStatusID IN (" + (int)ResStatus.Provisional + ", " + (int)ResStatus.Confirmed + ") AND DateArrival < " +
+                                   DatabaseHandler.SQLDate(pExportDate.Date.AddDays(1)));
+        }
+
+        /// <summary>The reservations checked in whose departure is on or before the export date: guests not yet checked out.</summary>
+        public static int CountCheckedInReservations(DateTime pExportDate)
+        {
+            return Utils.CountRows("SdReservations", "WHERE IsActive = 1 AND ReservationStatusID = " + (int)ResStatus.CheckedIn + " AND DateDepart < " + DatabaseHandler.SQLDate(pExportDate.Date.AddDays(1)));
+        }
+
+        /// <summary>The lines not yet exported that name product 0, an ID that the program reads as none, so that no GL code can post them.</summary>
+        public static int CheckZeroIDsOnProducts()
+        {
+            return Utils.CountRows("SdTransactions", "WHERE Pastel_ExportID IS NULL AND ProductID = 0");
+        }
+
+        /// <summary>True where every active product has a GL account (SdlGLCodes): its own, else its category's or sub-category's.</summary>
+        public static bool CheckPastelIDsOnProducts()
+        {
+            List<DataRow> lCodes = SdlData.GetTable("SELECT ProductID, ProductTypeID, SubCategoryID FROM SdlGLCodes WITH (NOLOCK) WHERE GLAccount IS NOT NULL AND GLAccount <> '' AND (IsPurchases IS NULL OR IsPurchases = " +
+                                                    DatabaseHandler.SQLBoolean(false) + ")").Rows.Cast<DataRow>().ToList();
+            Func<string, int, bool> lMapped = (C, I) => I > 0 && lCodes.Any(R => SdlData.GetInt(R, C) == I);
+            return SdlCache.Products.Where(P => P.IsActive).All(P => lMapped("ProductID", P.ProductID) || lMapped("ProductTypeID", P.ProductTypeID) || lMapped("SubCategoryID", P.SubCategoryID));
+        }
+
+        /// <summary>
+        /// True where the debtors' accounts may be exported: no account number is held twice, and each account that a line not
+        /// yet exported is charged to has a number; else false, with the numbers and accounts at fault.
+        /// </summary>
+        public static bool ValidateAccountData(out string pMessage)
+        {
+            List<string> lFaults = SdlAccount.GetDuplicateAccNumbers().Select(N => "account number " + N + " is held by more than one account").ToList();
+            lFaults.AddRange(SdlData.GetTable("SELECT DISTINCT A.Name FROM SdTransactions T WITH (NOLOCK) INNER JOIN " + SdlCache.GetSharedTableName("SdAccounts") + " A WITH (NOLOCK) ON A.AccountID = T.AccountID " +
+                                              "WHERE T.Pastel_ExportID IS NULL AND (A.AccountNumber IS NULL OR A.AccountNumber = '') ORDER BY A.Name").Rows.Cast<DataRow>()
+                                        .Select(R => SdlData.GetString(R, "Name") + " has no account number"));
+            pMessage = String.Join("; ", lFaults.ToArray());
+            return lFaults.Count == 0;
+        }
+
+        /// <summary>True where no item (product, levy, payment or expense type) is mapped to more than one GL account; else false, with the items.</summary>
+        public static bool CheckDuplicateTypes(out string pMessage)
+        {
+            List<string> lDuplicates = new List<string>();
+            foreach (string lColumn in new[] { "ProductID", "LevyID", "PaymentTypeID", "ExpenseTypeID" })
+            {
+                lDuplicates.AddRange(SdlData.GetTable("SELECT " + lColumn + " AS ItemID FROM SdlGLCodes WITH (NOLOCK) WHERE " + lColumn + " IS NOT NULL AND (IsPurchases IS NULL OR IsPurchases = " +
+                                                      DatabaseHandler.SQLBoolean(false) + ") GROUP BY " + lColumn + " HAVING COUNT(DISTINCT GLAccount) > 1").Rows.Cast<DataRow>()
+                                            .Select(R => lColumn.Replace("ID", "") + " " + SdlData.GetInt(R, "ItemID")));
+            }
+            pMessage = lDuplicates.Count == 0 ? "" : "Mapped to more than one GL account: " + String.Join(", ", lDuplicates.ToArray());
+            return lDuplicates.Count == 0;
+        }
+
+        /// <summary>True where every transaction of the close (pAccountingType a ReportAccountingType) has a GL code; else false, with the items that have none.</summary>
+        public static bool ValidateGLCodes(out string pMessage, int pExportID, int pAccountingType)
+        {
+            List<string> lMissing = SdlMonthEnds.GetAcountingSummaryData((ReportAccountingType)pAccountingType, pExportID).Lines.Where(L => L.GLCode == "").Select(L => L.Description).Distinct().ToList();
+            pMessage = lMissing.Count == 0 ? "" : "No GL code for: " + String.Join(", ", lMissing.ToArray());
+            return lMissing.Count == 0;
+        }
+
+        /// <summary>
+        /// True where each tax on the close's transactions has its tax type in the accounting package (SdlTaxMappings); else
+        /// false, with the taxes that have none.
+        /// </summary>
+        public static bool ValidateTaxMapping(out string pMessage, int pExportID, int pAccountingSystem, int pReportAccountingType)
+        {
+            List<string> lMissing = SdlData.GetTable("SELECT DISTINCT ISNULL(X.Name, 'Tax ' + CAST(T.Tax1ID AS nvarchar(20))) AS Name FROM SdTransactions T WITH (NOLOCK) LEFT OUTER JOIN SdlTaxes X WITH (NOLOCK) ON X.TaxID = T.Tax1ID " +
+                                                     "WHERE T." + exportColumn((ReportAccountingType)pReportAccountingType) + " = " + pExportID + " AND T.Tax1ID IS NOT NULL AND T.Tax1ID > 0 AND NOT EXISTS " +
+                                                     "(SELECT 1 FROM SdlTaxMappings M WITH (NOLOCK) WHERE M.TaxID = T.Tax1ID AND M.AccountingSystem = " + pAccountingSystem + ")").Rows.Cast<DataRow>()
+                                           .Select(R => SdlData.GetString(R, "Name")).OrderBy(N => N).ToList();
+            pMessage = lMissing.Count == 0 ? "" : "No tax type for: " + String.Join(", ", lMissing.ToArray());
+            return lMissing.Count == 0;
+        }
+
+        /// <summary>
+        /// True where each revenue centre of the close's transactions posts to a GL account (SdlGLCodes.PosRevenueID); else
+        /// false, with the revenue centres that have none.
+        /// </summary>
+        public static bool ValidateRevCentreMapping(out string pMessage, int pExportID, int pAccountingSystem, int pReportAccountingType)
+        {
+            List<string> lMissing = SdlData.GetTable("SELECT DISTINCT RC.Name FROM SdTransactions T WITH (NOLOCK) INNER JOIN SdlPOSRevenueCentres RC WITH (NOLOCK) ON RC.POSRevenueID = T.POSRevenueID " +
+                                                     "WHERE T." + exportColumn((ReportAccountingType)pReportAccountingType) + " = " + pExportID + " AND NOT EXISTS (SELECT 1 FROM SdlGLCodes G WITH (NOLOCK) " +
+                                                     "WHERE G.PosRevenueID = T.POSRevenueID AND G.GLAccount IS NOT NULL AND G.GLAccount <> '')").Rows.Cast<DataRow>()
+                                           .Select(R => SdlData.GetString(R, "Name")).OrderBy(N => N).ToList();
+            pMessage = lMissing.Count == 0 ? "" : "No GL account for the revenue centres: " + String.Join(", ", lMissing.ToArray());
+            return lMissing.Count == 0;
+        }
 
         #endregion
 

@@ -266,6 +266,18 @@ namespace SdlUtils
         }
 
         /// <summary>The account numbers that more than one account holds (a month-end posts per account number).</summary>
+        /// <summary>
+        /// The accounts that the lines of a day-end (a month-end where pIsDayEnd is false) are charged to that the accounting
+        /// package cannot take: without an account number, or with one that another account holds too.
+        /// </summary>
+        public static List<string> GetInValidPastelAccounts(int pReconID, bool pIsDayEnd)
+        {
+            List<string> lDuplicates = GetDuplicateAccNumbers();
+            return PosDb.Rows("SELECT DISTINCT A.Name, A.AccountNumber FROM SdTransactions T WITH (NOLOCK) INNER JOIN " + SdlCache.GetSharedTableName("SdAccounts") + " A WITH (NOLOCK) ON A.AccountID = T.AccountID " +
+                              "WHERE T." + (pIsDayEnd ? "SalesReconID" : "MonthEndID") + " = " + pReconID + " ORDER BY A.Name", (D, R) => new[] { D.SQLGetString(R, 0), D.SQLGetString(R, 1) })
+                         .Where(A => A[1] == "" || lDuplicates.Contains(A[1])).Select(A => A[0] + (A[1] == "" ? " (no account number)" : " (account number " + A[1] + " held twice)")).ToList();
+        }
+
         public static List<string> GetDuplicateAccNumbers()
         {
             return PosDb.Rows("SELECT AccountNumber FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE AccountNumber IS NOT NULL AND AccountNumber <> '' " +

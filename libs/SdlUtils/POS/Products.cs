@@ -166,6 +166,42 @@ namespace SdlUtils
         {
             return SdlCache.GetProductType(pProductTypeID) ?? new SdhProductType() { ProductTypeID = pProductTypeID };
         }
+
+        /// <summary>
+        /// The measures a product's master unit may hold: units; a named volume or weight (SdlProductVolumes, SdlProductWeights;
+        /// a bulk product a litre or a kilogram); a length in millimetres.
+        /// </summary>
+        public static List<Measurements> loadMeasurements(MeasurementTypes pMeasurementType, bool pIsBulk)
+        {
+            switch (pMeasurementType)
+            {
+                case MeasurementTypes.Volume:
+                    return pIsBulk ? new List<Measurements>() { new Measurements() { Name = "1L", Amount = 1000 } }
+                                   : SdlCache.ProductVolumes.Select(V => new Measurements() { MeasurementID = V.VolumeID, Name = V.Name, Amount = V.AmountInML }).ToList();
+                case MeasurementTypes.Weight:
+                    return pIsBulk ? new List<Measurements>() { new Measurements() { Name = "1kg", Amount = 1000000 } }
+                                   : SdlCache.ProductWeights.Select(W => new Measurements() { MeasurementID = W.WeightID, Name = W.Name, Amount = W.AmountInMG }).ToList();
+                case MeasurementTypes.LINEAR:
+                    return new List<Measurements>() { new Measurements() { Name = "mm", Amount = 1 } };
+                default:
+                    return new List<Measurements>() { new Measurements() { Name = "Units", Amount = 1 } };
+            }
+        }
+
+        /// <summary>The categories named (the main one first; those above 0), each with its active sub-categories by name.</summary>
+        public static ProductCategories GetAllMainAndSubCategories(int pProductTypeID, int pCategoryID2, int pCategoryID3, int pCategoryID4, int pCategoryID5)
+        {
+            ProductCategories lCategories = new ProductCategories();
+            foreach (SdhProductType lType in new[] { pProductTypeID, pCategoryID2, pCategoryID3, pCategoryID4, pCategoryID5 }.Where(I => I > 0).Select(SdlCache.GetProductType).Where(T => T != null))
+            {
+                lCategories.Categories.Add(new ProductCategories.Category()
+                {
+                    ProductTypeID = lType.ProductTypeID, Name = lType.Name,
+                    SubCategories = SdlCache.SubCategories.Where(S => S.ProductTypeID == lType.ProductTypeID && S.IsActive).OrderBy(S => S.Name).ToList()
+                });
+            }
+            return lCategories;
+        }
     }
 
     /// <summary>Which storage area and printer a terminal uses for a category (SxPosTerminalCategories).</summary>
@@ -240,6 +276,13 @@ namespace SdlUtils
                 Products = PosDb.Rows("SELECT ProductID, Units, CostPrice FROM SdRecipeProducts WITH (NOLOCK) WHERE RecipeID=" + pRecipeID.ToString(),
                                       (D, R) => new RecipeProductDetails() { ProductId = D.SQLGetId(R, 0), Units = D.SQLGetDecimal(R, 1), CostPrice = D.SQLGetDecimal(R, 2) })
             };
+        }
+
+        /// <summary>The products that are recipes (the active ones where pOnlyActive), by name, each with the ingredients one unit uses on the date.</summary>
+        public static List<RecipeStruct> LoadAll(bool pOnlyActive, DateTime pForDate)
+        {
+            return SdlCache.Products.Where(P => P.IsRecipe && (P.IsActive || !pOnlyActive)).OrderBy(P => P.Name)
+                                    .Select(P => new RecipeStruct() { RecipeID = P.ProductID, Name = P.Name, Products = Load(P.ProductID, pForDate).Products }).ToList();
         }
 
         public static List<int> GetRecipeProductIDs(int pRecipeID, DateTime pDate)

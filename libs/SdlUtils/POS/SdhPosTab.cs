@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
+using System.Globalization;
+using System.IO;
 using System.Data.Common;
 using System.Data.SqlTypes;
 using System.Linq;
@@ -402,6 +405,207 @@ namespace SdlUtils
                 }
             }
             return lList;
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// The interfaces of outside systems that charge guests and accounts: a third-party point of sale, whose charges come as
+    /// files into the folder the appSetting POSInterfaceFolder names (or over its socket, where the venue says so:
+    /// SdVenue.POSInterfaceSocket), and the telephone system (PABX), whose call records come as files into the folder that
+    /// TELInterfaceFolder names (relative folders beside the program). A file is read into SdPOSInterface or SdTELInterface
+    /// when its list is asked for, and moved into the folder's "read" folder. Lines are posted to a reservation or account
+    /// from there: a call under the venue's telephone product (SdVenue.TELInterfaceProductID), a charge under the product
+    /// the point of sale names.
+    /// POS file line: yyyy-MM-dd HH:mm:ss,room,check number,product ID,description,amount
+    /// TEL file line: yyyy-MM-dd HH:mm:ss,extension,number dialled,seconds,cost
+    /// </summary>
+    public partial class SdhPosTab
+    {
+        #region Interfaces
+
+        /// <summary>True where the venue's point of sale sends its charges over its socket rather than as files.</summary>
+        public static bool IsPosSocket()
+        {
+            return SdlCache.ActiveVenue.POSInterfaceSocket;
+        }
+
+        /// <summary>The calls recorded on a day (those not posted yet where pUnpostedChecked), new call files read first.</summary>
+        public static List<TELInterfaceStruct> GetTELInterfaceList(DateTime pFilterDate, bool pUnpostedChecked)
+        {
+            readInterfaceFiles(true);
+            return interfaceLines(true, "CallDate", pFilterDate, pUnpostedChecked, "").Select(R => new TELInterfaceStruct()
+            {
+                TELInterfaceID = SdlData.GetInt(R, "TELInterfaceID"), CallDate = SdlData.GetDate(R, "CallDate"), Extension = SdlData.GetString(R, "Extension"),
+                NumberDialled = SdlData.GetString(R, "NumberDialled"), Duration = SdlData.GetInt(R, "Duration"), Cost = SdlData.GetDecimal(R, "Cost"),
+                ReservationID = idOrNone(R, "ReservationID"), AccountID = idOrNone(R, "AccountID"), TransactionID = idOrNone(R, "TransactionID"), IsPosted = idOrNone(R, "TransactionID") > 0
+            }).ToList();
+        }
+
+        /// <summary>
+        /// The charges the point of sale sent on a day, over its socket or as files as pPOSSocketInterface says (those not posted
+        /// yet where pUnpostedChecked); new files are read first.
+        /// </summary>
+        public static List<POSInterfaceStruct> GetPOSInterfaceList(DateTime pFilterDate, bool pPOSSocketInterface, bool pUnpostedChecked)
+        {
+            if (!pPOSSocketInterface)
+            {
+                readInterfaceFiles(false);
+            }
+            return interfaceLines(false, "DateReceived", pFilterDate, pUnpostedChecked, " AND IsSocket = " + DatabaseHandler.SQLBoolean(pPOSSocketInterface)).Select(R => new POSInterfaceStruct()
+            {
+                POSInterfaceID = SdlData.GetInt(R, "POSInterfaceID"), DateReceived = SdlData.GetDate(R, "DateReceived"), Room = SdlData.GetString(R, "Room"),
+                CheckNumber = SdlData.GetString(R, "CheckNumber"), Description = SdlData.GetString(R, "Description"), Amount = SdlData.GetDecimal(R, "Amount"), IsSocket = SdlData.GetBool(R, "IsSocket"),
+                ReservationID = idOrNone(R, "ReservationID"), AccountID = idOrNone(R, "AccountID"), TransactionID = idOrNone(R, "TransactionID"), IsPosted = idOrNone(R, "TransactionID") > 0
+            }).ToList();
+        }
+
+        /// <summary>Deletes the point of sale's files that were read (new ones are read first).</summary>
+        public static bool ClearPOSInterfaceFiles()
+        {
+            readInterfaceFiles(false);
+            string lRead = Path.Combine(interfaceFolder(false), "read");
+            foreach (string lFile in Directory.Exists(lRead) ? Directory.GetFiles(lRead) : new string[0])
+            {
+                File.Delete(lFile);
+            }
+            return true;
+        }
+
+        /// <summary>The reservations in house that an interface line may be posted to, those of the room it names first.</summary>
+        public static List<InterfaceResersPostStruct> GetInterfacePostResersList(bool pIsTelephone, int pPosTelID)
+        {
+            string lRoom = interfaceReference(pIsTelephone, pPosTelID);
+            return LoadInHouseReservations().Where(G => G.AccountID <= 0)
+                .Select(G => new InterfaceResersPostStruct() { ReservationID = G.ResID, RoomName = G.Room, GuestName = G.Name, DateArrival = G.Arrival, DateDeparture = G.Departure, IsRoomOfLine = lRoom != "" && G.Room == lRoom })
+                .OrderByDescending(G => G.IsRoomOfLine).ThenBy(G => G.RoomName).ToList();
+        }
+
+        /// <summary>The active accounts not blocked from the point of sale that an interface line may be posted to, by name (the account it names first), with their balances.</summary>
+        public static List<InterfaceAccountsPostStruct> GetInterfacePostAccountList(bool pIsTelephone, int pPosTelID)
+        {
+            string lNumber = interfaceReference(pIsTelephone, pPosTelID);
+            return PosDb.Rows("SELECT A.AccountID, A.AccountNumber, A.Name, (SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE T.AccountID = A.AccountID AND T.Cancel_TransactionID IS NULL) " +
+                              "FROM " + SdlCache.GetSharedTableName("SdAccounts") + " A WITH (NOLOCK) WHERE A.IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND A.BlockPOS = " + DatabaseHandler.SQLBoolean(false),
+                              (D, R) => new InterfaceAccountsPostStruct() { AccountID = D.SQLGetId(R, 0), AccountNumber = D.SQLGetString(R, 1), Name = D.SQLGetString(R, 2), Balance = D.SQLGetDecimal(R, 3) })
+                        .OrderByDescending(A => lNumber != "" && A.AccountNumber == lNumber).ThenBy(A => A.Name).ToList();
+        }
+
+        /// <summary>Posts an interface line (a call where pIsTelephone, else a charge) to the reservation pTag; false where it is posted already, or the reservation is unknown or cancelled.</summary>
+        public static bool PostInterfaceReservation(bool pIsTelephone, int pTag, int pPosTelID, int pActiveUserID)
+        {
+            SdhReservation lRes = new SdhReservation(pTag);
+            return lRes.ReservationID > 0 && lRes.ReservationStatusID != (int)ResStatus.Cancelled && postInterfaceLine(pIsTelephone, pPosTelID, lRes.ReservationID, -1, pActiveUserID);
+        }
+
+        /// <summary>Posts an interface line (a call where pIsTelephone, else a charge) to the account pTag; false where it is posted already or the account is unknown.</summary>
+        public static bool PostInterfaceAccount(bool pIsTelephone, int pTag, int pPosTelID, int pActiveUserID)
+        {
+            return Utils.CountRows(SdlCache.GetSharedTableName("SdAccounts"), "WHERE AccountID = " + pTag) > 0 && postInterfaceLine(pIsTelephone, pPosTelID, -1, pTag, pActiveUserID);
+        }
+
+        static bool postInterfaceLine(bool pIsTelephone, int pLineID, int pResID, int pAccountID, int pActiveUserID)
+        {
+            string lTable = pIsTelephone ? "SdTELInterface" : "SdPOSInterface";
+            string lKey = (pIsTelephone ? "TELInterfaceID" : "POSInterfaceID") + " = " + pLineID;
+            DataTable lLine = SdlData.GetTable("SELECT * FROM " + lTable + " WITH (NOLOCK) WHERE " + lKey + " AND TransactionID IS NULL");
+            if (lLine.Rows.Count == 0)
+            {
+                return false;
+            }
+            DataRow lRow = lLine.Rows[0];
+            SdhProduct lProduct = SdlCache.GetProduct(pIsTelephone ? SdlCache.ActiveVenue.TELInterfaceProductID : SdlData.GetInt(lRow, "ProductID"));
+            if (lProduct == null)
+            {
+                return false;
+            }
+            int lSeconds = SdlData.GetInt(lRow, "Duration");
+            string lCheck = pIsTelephone ? "" : SdlData.GetString(lRow, "CheckNumber");
+            SdhTransaction lTran = new SdhTransaction(TransactionTypes.Sale)
+            {
+                ProductID = lProduct.ProductID, CategoryID = lProduct.ProductTypeID, Quantity = 1, ReservationID = pResID,
+                Amount = SdlData.GetDecimal(lRow, pIsTelephone ? "Cost" : "Amount"), DateEffective = SdlData.GetDate(lRow, pIsTelephone ? "CallDate" : "DateReceived").Date,
+                Comments = pIsTelephone ? "Call to " + SdlData.GetString(lRow, "NumberDialled") + " (" + lSeconds / 60 + ":" + (lSeconds % 60).ToString("00") + ")"
+                                        : SdlData.GetString(lRow, "Description") + (lCheck == "" ? "" : " (check " + lCheck + ")"),
+                TerminalID = pIsTelephone ? "TEL" : "POSInterface"
+            };
+            lTran.UnitPrice = lTran.Amount;
+            if (pResID > 0)
+            {
+                SdhTransaction.SaveReservationTransaction(ref lTran, pActiveUserID);
+            }
+            else
+            {
+                lTran.setTax();
+                lTran.SaveNew(pAccountID, -1, -1, -1, false, pActiveUserID);
+            }
+            PosDb.Execute("UPDATE " + lTable + " SET " + (pResID > 0 ? "ReservationID = " + pResID : "AccountID = " + pAccountID) + ", TransactionID = " + lTran.TransactionID +
+                          ", DatePosted = GETDATE(), Posted_UserID = " + pActiveUserID + " WHERE " + lKey);
+            SdlActivityLog.AddActivity((pIsTelephone ? "Call " : "POS charge ") + pLineID + " posted to " + (pResID > 0 ? "reservation " + pResID : "account " + pAccountID) + ": " + lTran.Comments,
+                                       ActivityCategory.Transactions, lTran.TransactionID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>The room or account a line names: a call's extension, a charge's room.</summary>
+        static string interfaceReference(bool pIsTelephone, int pLineID)
+        {
+            return PosDb.Rows("SELECT " + (pIsTelephone ? "Extension FROM SdTELInterface WITH (NOLOCK) WHERE TELInterfaceID = " : "Room FROM SdPOSInterface WITH (NOLOCK) WHERE POSInterfaceID = ") + pLineID,
+                              (D, R) => D.SQLGetString(R, 0)).FirstOrDefault() ?? "";
+        }
+
+        static List<DataRow> interfaceLines(bool pIsTelephone, string pDateColumn, DateTime pDate, bool pUnposted, string pWhere)
+        {
+            return SdlData.GetTable("SELECT * FROM " + (pIsTelephone ? "SdTELInterface" : "SdPOSInterface") + " WITH (NOLOCK) WHERE " + pDateColumn + " >= " + DatabaseHandler.SQLDate(pDate.Date) +
+                                    " AND " + pDateColumn + " < " + DatabaseHandler.SQLDate(pDate.Date.AddDays(1)) + (pUnposted ? " AND TransactionID IS NULL" : "") + pWhere + " ORDER BY " + pDateColumn)
+                          .Rows.Cast<DataRow>().ToList();
+        }
+
+        static int idOrNone(DataRow pRow, string pColumn)
+        {
+            return SdlData.Column(pRow, pColumn) == DBNull.Value ? -1 : SdlData.GetInt(pRow, pColumn);
+        }
+
+        static string interfaceFolder(bool pIsTelephone)
+        {
+            string lSetting = pIsTelephone ? "TELInterfaceFolder" : "POSInterfaceFolder";
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings[lSetting] ?? (pIsTelephone ? "interface/tel" : "interface/pos"));
+        }
+
+        /// <summary>Reads the interface's new files, a row a line (a line that does not read is logged and left out), and moves each into the "read" folder.</summary>
+        static void readInterfaceFiles(bool pIsTelephone)
+        {
+            string lFolder = interfaceFolder(pIsTelephone);
+            if (!Directory.Exists(lFolder))
+            {
+                return;
+            }
+            string lRead = Directory.CreateDirectory(Path.Combine(lFolder, "read")).FullName;
+            foreach (string lFile in Directory.GetFiles(lFolder).OrderBy(F => F))
+            {
+                string lName = Path.GetFileName(lFile);
+                foreach (string lText in File.ReadAllLines(lFile).Where(L => L.Trim().Length > 0))
+                {
+                    string[] f = lText.Split(',');
+                    try
+                    {
+                        DateTime lDate = DateTime.ParseExact(f[0].Trim(), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                        decimal lAmount = Decimal.Parse(f[f.Length - 1].Trim(), CultureInfo.InvariantCulture);
+                        PosDb.Execute(pIsTelephone
+                            ? "INSERT INTO SdTELInterface (CallDate, Extension, NumberDialled, Duration, Cost, FileName) VALUES (" + DatabaseHandler.SQLDate(lDate) + ", " + Utils.SQLString(f[1].Trim(), false) + ", " +
+                              Utils.SQLString(f[2].Trim(), false) + ", " + Int32.Parse(f[3].Trim(), CultureInfo.InvariantCulture) + ", " + GoodsReceived.sql(lAmount) + ", " + Utils.SQLString(lName, false) + ")"
+                            : "INSERT INTO SdPOSInterface (DateReceived, IsSocket, Room, CheckNumber, ProductID, Description, Amount, FileName) VALUES (" + DatabaseHandler.SQLDate(lDate) + ", " +
+                              DatabaseHandler.SQLBoolean(false) + ", " + Utils.SQLString(f[1].Trim(), false) + ", " + Utils.SQLString(f[2].Trim(), false) + ", " + Int32.Parse(f[3].Trim(), CultureInfo.InvariantCulture) + ", " +
+                              Utils.SQLString(String.Join(",", f.Skip(4).Take(f.Length - 5)).Trim(), false) + ", " + GoodsReceived.sql(lAmount) + ", " + Utils.SQLString(lName, false) + ")");
+                    }
+                    catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException || ex is OverflowException)
+                    {
+                        Utils.WriteLog("Interface file " + lName + ": line not read: " + lText + " (" + ex.Message + ")", Utils.LogType.Error);
+                    }
+                }
+                File.Copy(lFile, Path.Combine(lRead, lName), true);
+                File.Delete(lFile);
+            }
         }
 
         #endregion

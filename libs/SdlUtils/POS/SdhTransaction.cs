@@ -631,6 +631,16 @@ namespace SdlUtils
         #region Reservations
 
         /// <summary>
+        /// The price of the reservation's stay at its rate, as its nights are charged, with the venue's currency; "" for an
+        /// unknown reservation. The terminal asking makes no difference to the price.
+        /// </summary>
+        public static string GetReservationRatePrice(int pResID, string pActiveTerminalID)
+        {
+            SdhReservation lRes = new SdhReservation(pResID);
+            return lRes.ReservationID <= 0 ? "" : SdhTransactionGenerate.stayPrice(lRes).CurrenceyFormat();
+        }
+
+        /// <summary>
         /// The standing lines of a reservation (oldest first), or with pIsGroup those of every reservation of its group:
         /// the group's own reservation and its members.
         /// </summary>

@@ -556,6 +556,58 @@ namespace SdlUtils
 
         #endregion
 
+        #region Invoicing the history (support)
+
+        /// <summary>
+        /// Invoices the history: each reservation checked out by pInvDate (departed on or before it) with standing lines on no
+        /// invoice gets an invoice of them for each account they are charged to (and one for the guest), issued on pInvDate.
+        /// pMessage says how many invoices were made and which could not be; false where any could not.
+        /// </summary>
+        public static bool InvoiceAllHistory(DateTime pInvDate, int pActiveUserID, out string pMessage)
+        {
+            return invoiceHistory("ReservationStatusID = " + (int)ResStatus.CheckedOut + " AND DateDepart < " + DatabaseHandler.SQLDate(pInvDate.Date.AddDays(1)),
+                                  "History of reservation ", pInvDate, pActiveUserID, out pMessage);
+        }
+
+        /// <summary>
+        /// Invoices what cancelled reservations still hold (their cancellation fees), for those cancelled on or before pInvDate,
+        /// as InvoiceAllHistory does; false where any could not be invoiced.
+        /// </summary>
+        public static bool InvoiceAllHistoryCancellationFees(DateTime pInvDate, int pActiveUserID)
+        {
+            string lMessage;
+            return invoiceHistory("ReservationStatusID = " + (int)ResStatus.Cancelled + " AND ISNULL(CancelDate, DateArrival) < " + DatabaseHandler.SQLDate(pInvDate.Date.AddDays(1)),
+                                  "Cancellation of reservation ", pInvDate, pActiveUserID, out lMessage);
+        }
+
+        static bool invoiceHistory(string pWhere, string pComment, DateTime pInvDate, int pActiveUserID, out string pMessage)
+        {
+            int lMade = 0;
+            List<string> lFailed = new List<string>();
+            foreach (int lResID in SdlData.GetTable("SELECT ReservationID FROM SdReservations WITH (NOLOCK) WHERE " + pWhere + " ORDER BY ReservationID").Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ReservationID")))
+            {
+                foreach (IGrouping<int, SdhTransaction> lAccount in SdhTransaction.GetResGroupTrans(lResID, false).Where(T => !SdhTransaction.IsInvoiced(T.TransactionID)).GroupBy(T => T.AccountID))
+                {
+                    SdhInvoice lInvoice = new SdhInvoice() { AccountID = lAccount.Key, Comments = pComment + lResID };
+                    lInvoice.AddTransactions(lAccount.Select(T => T.TransactionID).ToList());
+                    string lError;
+                    if (lInvoice.SaveInvoice(pActiveUserID, out lError))
+                    {
+                        PosDb.Execute("UPDATE SdInvoices SET IssueDate = " + DatabaseHandler.SQLDate(pInvDate) + " WHERE InvoiceID = " + lInvoice.InvoiceID);
+                        lMade++;
+                    }
+                    else
+                    {
+                        lFailed.Add(lResID + " (" + lError + ")");
+                    }
+                }
+            }
+            pMessage = lMade + " invoices made" + (lFailed.Count > 0 ? "; not invoiced: reservation " + String.Join(", ", lFailed.ToArray()) : "");
+            return lFailed.Count == 0;
+        }
+
+        #endregion
+
         #region Private
 
         private void addParameters(IDatabase pDb)

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
+using System.Linq;
 using System.Data.Common;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
@@ -197,6 +200,87 @@ namespace SdlUtils
                 });
             }
             return lContacts;
+        }
+
+        #endregion
+
+        #region Guest history, surveys and reviews (web host)
+
+        /// <summary>
+        /// The stays of a guest (the main guest or one added to the reservation), newest first: room, dates, nights, status,
+        /// rate and what the folio's standing charges came to.
+        /// </summary>
+        public static List<Structs.ContactResHistory> GetContactReservationHistory(int pContactID)
+        {
+            return SdlData.GetTable("SELECT R.ReservationID, R.DateArrival, R.DateDepart, R.ReservationStatusID, R.RateNameID, P.Name AS RoomName, " +
+                                    "(SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE T.ReservationID = R.ReservationID AND T.Cancel_TransactionID IS NULL AND (T.ProductID IS NOT NULL OR T.LevyID IS NOT NULL)) AS Total " +
+                                    "FROM SdReservations R WITH (NOLOCK) LEFT OUTER JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = R.ProductID WHERE R.ContactID = " + pContactID +
+                                    " OR R.ReservationID IN (SELECT X.ReservationID FROM SxReservationContacts X WITH (NOLOCK) WHERE X.ContactID = " + pContactID + ") ORDER BY R.DateArrival DESC, R.ReservationID DESC")
+                          .Rows.Cast<DataRow>().Select(R =>
+                          {
+                              SdlReservationStatus lStatus = SdlCache.ReservationStatuses.FirstOrDefault(S => S.ReservationStatusID == SdlData.GetInt(R, "ReservationStatusID"));
+                              SdhRateName lRate = SdlCache.RateNames.FirstOrDefault(N => N.RateNameID == SdlData.GetInt(R, "RateNameID"));
+                              DateTime lArrival = SdlData.GetDate(R, "DateArrival"), lDeparture = SdlData.GetDate(R, "DateDepart");
+                              return new Structs.ContactResHistory()
+                              {
+                                  ReservationID = SdlData.GetInt(R, "ReservationID"), RoomName = SdlData.GetString(R, "RoomName"), DateArrival = lArrival, DateDeparture = lDeparture,
+                                  Nights = Math.Max(0, (lDeparture.Date - lArrival.Date).Days), Status = lStatus == null ? "" : lStatus.Description, RateName = lRate == null ? "" : lRate.Name,
+                                  Total = SdlData.GetDecimal(R, "Total")
+                              };
+                          }).ToList();
+        }
+
+        /// <summary>The surveys and reviews a guest gave (SdGuestSurveys) from pFrom up to pTo (whole days), newest first, with the channel they came from.</summary>
+        public static List<Structs.GuestSurveyList> GetGuestSurveysList(Int32 pContactID, DateTime pFrom, DateTime pTo)
+        {
+            return SdlData.GetTable("SELECT * FROM SdGuestSurveys WITH (NOLOCK) WHERE ContactID = " + pContactID + " AND SurveyDate >= " + DatabaseHandler.SQLDate(pFrom.Date) +
+                                    " AND SurveyDate < " + DatabaseHandler.SQLDate(pTo.Date.AddDays(1)) + " ORDER BY SurveyDate DESC, SurveyID DESC").Rows.Cast<DataRow>()
+                .Select(R => new Structs.GuestSurveyList()
+                {
+                    SurveyID = SdlData.GetInt(R, "SurveyID"), ReservationID = SdlData.GetInt(R, "ReservationID"), SurveyDate = SdlData.GetDate(R, "SurveyDate"), Score = SdlData.GetDecimal(R, "Score"),
+                    Source = SdlData.GetInt(R, "ChannelID") == (int)Enums.ChannelID.BookingCom ? "Booking.com" : SdlData.GetInt(R, "ChannelID") > 0 ? "Channel " + SdlData.GetInt(R, "ChannelID") : "Venue",
+                    Headline = SdlData.GetString(R, "Headline"), Positive = SdlData.GetString(R, "Positive"), Negative = SdlData.GetString(R, "Negative"), Reply = SdlData.GetString(R, "Reply")
+                }).ToList();
+        }
+
+        /// <summary>
+        /// Notes that the pre-check-in mail went to a guest of the reservation now (SxReservationContacts.PreCheckInSentDate);
+        /// false where the contact is no guest of the reservation.
+        /// </summary>
+        public static bool UpdatePreCheckInSentDate(int pContactID, int pReservationID, int pActiveUserID)
+        {
+            if (Utils.CountRows("SdReservations", "WHERE ReservationID = " + pReservationID + " AND ContactID = " + pContactID) > 0)
+            {
+                PosDb.Execute("IF NOT EXISTS (SELECT * FROM SxReservationContacts WHERE ReservationID = " + pReservationID + " AND ContactID = " + pContactID + ") " +
+                              "INSERT INTO SxReservationContacts (ReservationID, ContactID) VALUES (" + pReservationID + ", " + pContactID + ")");
+            }
+            return PosDb.Execute("UPDATE SxReservationContacts SET PreCheckInSentDate = GETDATE(), PreCheckInSent_UserID = " + pActiveUserID + " WHERE ReservationID = " + pReservationID +
+                                 " AND ContactID = " + pContactID) > 0;
+        }
+
+        /// <summary>
+        /// Fetches the review score of the venue's Booking.com property from the channel hub (the average of its guests'
+        /// reviews); pMessage gives the score and the number of reviews, or why there is none.
+        /// </summary>
+        public static bool RetrieveBDCGRPropertyScores(out string pMessage)
+        {
+            byte[] lData;
+            SPMS2CRS.ChannelProperty[] lProperties = SdlCache.PMS2WEB.DownloadChannelPropertyInfo(SdlCache.ActiveVenue.VenueID, (int)Enums.ChannelID.BookingCom, out lData)
+                ? (SPMS2CRS.ChannelProperty[])ChannelHub.HubStore.Deserialize(lData) : new SPMS2CRS.ChannelProperty[0];
+            if (lProperties.Length == 0)
+            {
+                pMessage = "The venue has no Booking.com property on the channel hub";
+                return false;
+            }
+            decimal lScore;
+            int lReviews;
+            if (!SdlCache.PMS2WEB.GetBDCGRPropertyScores(SdlCache.ActiveVenue.VenueID, lProperties[0].ChannelPropertyID, out lScore, out lReviews, out pMessage))
+            {
+                return false;
+            }
+            pMessage = "Booking.com review score " + lScore.ToString("0.0", CultureInfo.InvariantCulture) + " from " + lReviews + " reviews";
+            SdlActivityLog.AddActivity(pMessage, Enums.ActivityCategory.Reviews, lProperties[0].ChannelPropertyID, -1);
+            return true;
         }
 
         #endregion
