@@ -18,6 +18,7 @@ using LordaliaServer.Services;
 using WEBHOST.Attributes;
 using LogType = SBase.Utils.LogType;
 using OccGraphStruct = TorteBex.Key_Statistics.OccupancyGraph.OccGraphStruct;
+using ChannelProperty = ChannelManagement.ChannelProperty;
 
 namespace WEBHOST
 {
@@ -729,7 +730,7 @@ namespace WEBHOST
         {
             try
             {
-                return ChannelManagement.Channels.Lordalia.GetLanguages();
+                return ChannelManagement.Channels.Semper.GetLanguages();
             }
             catch (Exception ex)
             {

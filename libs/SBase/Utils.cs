@@ -82,6 +82,16 @@ namespace SBase
 
         #endregion
 
+        #region Machine
+
+        /// <summary>The names of this machine's serial ports (a PABX or other interface is wired to one); none where it has none.</summary>
+        public static string[] GetSerialPortNames()
+        {
+            return System.IO.Ports.SerialPort.GetPortNames();
+        }
+
+        #endregion
+
         #region Database
 
         /// <summary>Counts the rows of a table that a WHERE clause (with its keyword) selects.</summary>

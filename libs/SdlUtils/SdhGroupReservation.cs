@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DatabaseHandlers;
 using SBase;
 using SdlUtils.Enums;
@@ -33,6 +34,42 @@ namespace SdlUtils
             {
                 Utils.WriteLog(ex, Utils.LogType.Error);
                 throw new Exception("Could not change the group's tentative status", ex);
+            }
+        }
+
+        /// <summary>
+        /// Sets a value (pField, a column of SdReservations; an ID of 0 or less is none) on the reservation and, where pChange,
+        /// on the group's reservation and all its active rooms. True where a reservation was changed; false for a column that
+        /// SdReservations does not have.
+        /// </summary>
+        public static bool ChangeGroupVals(int pResID, int pGroupResID, string pField, int pVal, bool pChange, int pActiveUserID)
+        {
+            try
+            {
+                string lColumn = PosDb.Rows("SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE LOWER(TABLE_NAME)='sdreservations' AND LOWER(COLUMN_NAME)=" +
+                                            Utils.SQLString((pField ?? "").Trim().ToLowerInvariant(), false), (D, R) => D.SQLGetString(R, 0)).FirstOrDefault();
+                if (lColumn == null || lColumn.Equals("ReservationID", StringComparison.OrdinalIgnoreCase))
+                {
+                    return false;
+                }
+                string lWhere = "ReservationID=" + pResID;
+                if (pChange && pGroupResID > 0)
+                {
+                    lWhere += " OR ReservationID=" + pGroupResID + " OR (Group_ReservationID=" + pGroupResID + " AND IsActive=" + DatabaseHandler.SQLBoolean(true) + ")";
+                }
+                string lValue = lColumn.EndsWith("ID", StringComparison.OrdinalIgnoreCase) ? Utils.SQLSetIdStr(pVal) : pVal.ToString();
+                bool lChanged = PosDb.Execute("UPDATE SdReservations SET " + lColumn + "=" + lValue + " WHERE " + lWhere) > 0;
+                if (lChanged)
+                {
+                    SdlActivityLog.AddActivity("Reservation " + pResID + (pChange && pGroupResID > 0 ? " and its group " + pGroupResID : "") + ": " + lColumn + " set to " + lValue,
+                                               ActivityCategory.Reservations, pResID, pActiveUserID);
+                }
+                return lChanged;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                throw new Exception("Could not change the group's values", ex);
             }
         }
     }

@@ -82,5 +82,66 @@ namespace SdlUtils
             }
             return lList;
         }
+
+        /// <summary>
+        /// The active products that are not rooms, for the label scale's setup: whether the scale sells each, its PLU and its
+        /// price today under the venue's default rate.
+        /// </summary>
+        public static List<ScaleSetupListItem> LoadScaleSetupStruct()
+        {
+            SdhMonthRates lRates = new SdhMonthRates();
+            lRates.Load(SdlCache.ActiveVenue.DefaultRateNameID, DateTime.Today.Month, DateTime.Today.Year);
+            return SdlCache.Products.Where(P => P.IsActive && !SdlCache.IsAccommodation(P.ProductID)).OrderBy(P => P.Name).Select(P =>
+            {
+                SdhProductType lType = SdlCache.GetProductType(P.ProductTypeID);
+                SdhMonthRates.kRateVals lVals = lRates.mRateVals.FirstOrDefault(V => V.mProductID == P.ProductID);
+                return new ScaleSetupListItem()
+                {
+                    ProductID = P.ProductID,
+                    ProductName = P.Name,
+                    Description = P.Description,
+                    CategoryName = lType == null ? "" : lType.Name,
+                    SoldViaScale = P.SoldViaScale,
+                    PLU = P.ScaleProductID > 0 ? P.ScaleProductID : 0,
+                    Price = lVals == null ? 0 : lVals.mUnit[DateTime.Today.Day - 1]
+                };
+            }).ToList();
+        }
+
+        /// <summary>
+        /// The stock products' balances in a storage area (all for 0 or less), of a category and sub-category (all for 0 or
+        /// less) whose name or description holds pSearchStr; bulk products only where pShowBulkProduct.
+        /// </summary>
+        public static List<StockOnHandListItem> LoadStockOnHandListStruct(int pStorageAreaID, int pCategoryID, int pSubCategoryID, string pSearchStr, bool pShowBulkProduct)
+        {
+            List<StockOnHandListItem> lList = new List<StockOnHandListItem>();
+            foreach (SdhProduct lProduct in SdlCache.Products.Where(P => P.IsActive && P.IsStockItem && (pShowBulkProduct || !P.IsBulkProduct) &&
+                                                                        (pCategoryID <= 0 || P.ProductTypeID == pCategoryID) && (pSubCategoryID <= 0 || P.SubCategoryID == pSubCategoryID) &&
+                                                                        (String.IsNullOrEmpty(pSearchStr) || (P.Name + " " + P.Description).IndexOf(pSearchStr, StringComparison.OrdinalIgnoreCase) >= 0))
+                                                     .OrderBy(P => P.Name))
+            {
+                decimal lUnits = pStorageAreaID > 0 ? GetCurrentBalanceInStorageArea(lProduct.ProductID, pStorageAreaID) : GetCurrentBalanceInAllStorageAreas(lProduct.ProductID);
+                decimal lCost = SdhProduct.GetProductCurrentCostPrice(lProduct, lUnits, pStorageAreaID);
+                decimal lSmallerUnits = 0;
+                SdhProduct lSmaller = null;
+                SdlCache.doStockProductFractionUnits(lProduct, ref lUnits, ref lSmallerUnits, ref lSmaller);
+                SdhProductType lType = SdlCache.GetProductType(lProduct.ProductTypeID);
+                SubCategory lSub = SubCategory.GetSubCategory(lProduct.SubCategoryID);
+                lList.Add(new StockOnHandListItem()
+                {
+                    ProductID = lProduct.ProductID,
+                    ProductName = lProduct.Name,
+                    Description = lProduct.Description,
+                    CategoryName = lType == null ? "" : lType.Name,
+                    SubCategoryName = lSub == null ? "" : lSub.Name,
+                    Units = lUnits,
+                    SmallerUnits = lSmallerUnits,
+                    SmallerProductName = lSmaller == null ? "" : lSmaller.Name,
+                    ReOrderLevel = lProduct.ReOrderLevel,
+                    CostValue = Math.Round(lCost, 2)
+                });
+            }
+            return lList;
+        }
     }
 }

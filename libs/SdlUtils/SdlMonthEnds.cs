@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Globalization;
 using DatabaseHandlers;
 using SBase;
@@ -50,6 +52,55 @@ namespace SdlUtils
                 Utils.WriteLog(ex, Utils.LogType.Error);
                 throw new Exception("Could not make the day-end", ex);
             }
+        }
+
+        /// <summary>A day-end as the month-end screen lists it.</summary>
+        public class DayEndModel
+        {
+            public int DayEndNo;
+            public DateTime DayEndDate;
+            public decimal DayEndTotal;
+            public string CreatedUser = "";
+        }
+
+        /// <summary>A transaction of a day-end: its item, folio and amount.</summary>
+        public class DayEndTransactionModel
+        {
+            public int TransactionID;
+            public DateTime DateEffective;
+            public string Description = "";
+            public int ReservationID;
+            public int AccountID;
+            public decimal Amount;
+        }
+
+        /// <summary>The day-ends made, newest first.</summary>
+        public static List<DayEndModel> ListDayEnds()
+        {
+            return SdlData.GetTable("SELECT SalesReconID, SalesReconDate, DayEndTotal, CreatedUserID FROM SdSalesRecon WITH (NOLOCK) ORDER BY SalesReconID DESC").Rows.Cast<DataRow>()
+                .Select(R => new DayEndModel()
+                {
+                    DayEndNo = SdlData.GetInt(R, "SalesReconID"),
+                    DayEndDate = SdlData.GetDate(R, "SalesReconDate"),
+                    DayEndTotal = SdlData.GetDecimal(R, "DayEndTotal"),
+                    CreatedUser = SdlCache.UserDisplayName(SdlData.GetInt(R, "CreatedUserID"))
+                }).ToList();
+        }
+
+        /// <summary>The transactions that day-end pDayEndNo took, in date order.</summary>
+        public static List<DayEndTransactionModel> ListDayEndTransactions(int pDayEndNo)
+        {
+            return SdlData.GetTable("SELECT TransactionID, DateEffective, ProductID, LevyID, PaymentTypeID, ExpenseTypeID, ReservationID, AccountID, Amount FROM SdTransactions WITH (NOLOCK) " +
+                                    "WHERE SalesReconID = " + pDayEndNo + " ORDER BY DateEffective, TransactionID").Rows.Cast<DataRow>()
+                .Select(R => new DayEndTransactionModel()
+                {
+                    TransactionID = SdlData.GetInt(R, "TransactionID"),
+                    DateEffective = SdlData.GetDate(R, "DateEffective"),
+                    Description = SdlData.ItemName(R),
+                    ReservationID = SdlData.GetInt(R, "ReservationID"),
+                    AccountID = SdlData.GetInt(R, "AccountID"),
+                    Amount = SdlData.GetDecimal(R, "Amount")
+                }).ToList();
         }
 
         #endregion

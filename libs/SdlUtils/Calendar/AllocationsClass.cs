@@ -5,6 +5,7 @@ using System.Linq;
 using DatabaseHandlers;
 using SBase;
 using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -40,6 +41,23 @@ namespace SdlUtils
                                            lAllocation.DateFrom.ToString("dd/MM/yyyy") + " to " + lAllocation.DateTo.ToString("dd/MM/yyyy"), ActivityCategory.Reservations, lAllocation.AllocationID, pActiveUserID);
             }
             return true;
+        }
+
+        /// <summary>The account the room is allotted to on the arrival date (none where no allocation holds the room then).</summary>
+        public static AllocationAccountStruct GetAllocationAccount(int pProductID, DateTime pArrivalDate)
+        {
+            DataTable lTable = SdlData.GetTable("SELECT AllocationID, AccountID, DateFrom, DateTo FROM SdAllocations WITH (NOLOCK) WHERE ProductID = " + pProductID +
+                                                " AND DateFrom <= " + DatabaseHandler.SQLDate(pArrivalDate.Date) + " AND DateTo > " + DatabaseHandler.SQLDate(pArrivalDate.Date) + " ORDER BY DateFrom DESC");
+            if (lTable.Rows.Count == 0)
+            {
+                return new AllocationAccountStruct() { AllocationID = -1, AccountID = -1, AccountName = "" };
+            }
+            DataRow lRow = lTable.Rows[0];
+            return new AllocationAccountStruct()
+            {
+                AllocationID = SdlData.GetInt(lRow, "AllocationID"), AccountID = SdlData.GetInt(lRow, "AccountID"), AccountName = SdlAccount.GetName(SdlData.GetInt(lRow, "AccountID")),
+                DateFrom = SdlData.GetDate(lRow, "DateFrom"), DateTo = SdlData.GetDate(lRow, "DateTo")
+            };
         }
 
         /// <summary>Releases the allocations; false where one of them was not held.</summary>

@@ -154,6 +154,13 @@ namespace SdlUtils
             return PosDb.Rows("SELECT Name FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WHERE AccountID=" + pAccountID.ToString(), (D, R) => D.SQLGetString(R, 0)).FirstOrDefault() ?? "";
         }
 
+        /// <summary>The rate name that the account's reservations are made at (SdAccounts.DefaultReservationRateNameID; -1 where it has none).</summary>
+        public static int GetDefaultReservationRateNameID(int pAccountID)
+        {
+            return PosDb.Rows("SELECT DefaultReservationRateNameID FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WHERE AccountID=" + pAccountID.ToString(),
+                              (D, R) => R.IsDBNull(0) ? -1 : D.SQLGetId(R, 0)).DefaultIfEmpty(-1).First();
+        }
+
         /// <summary>True where the account has a credit limit that its balance plus pTotal would pass.</summary>
         public static bool CreditLimitExceeded(int pAccountID, decimal pTotal)
         {
@@ -245,13 +252,20 @@ namespace SdlUtils
     {
         public static List<SdlExpenseType> LoadAll()
         {
-            return PosDb.Rows("SELECT ExpenseTypeID, Description, IsTaxable, TaxID FROM SdlExpenseTypes WITH (NOLOCK)",
-                (D, R) => new SdlExpenseType() { ExpenseTypeID = D.SQLGetId(R, 0), Description = D.SQLGetString(R, 1), IsTaxable = D.SQLGetBoolean(R, 2), TaxID = D.SQLGetId(R, 3) });
+            return PosDb.Rows("SELECT ExpenseTypeID, Description, IsTaxable, TaxID, IsActive FROM SdlExpenseTypes WITH (NOLOCK)",
+                (D, R) => new SdlExpenseType() { ExpenseTypeID = D.SQLGetId(R, 0), Description = D.SQLGetString(R, 1), IsTaxable = D.SQLGetBoolean(R, 2), TaxID = D.SQLGetId(R, 3), IsActive = R.IsDBNull(4) || D.SQLGetBoolean(R, 4) });
         }
 
         public static string GetExpenseTypeDescription(int pExpenseTypeID)
         {
             return SdlCache.GetExpenseTypeDescription(pExpenseTypeID);
+        }
+
+        /// <summary>The reasons a discount is given, in name order (the inactive ones too where pInclInActive).</summary>
+        public static List<DiscountReasons> loadDiscountReasons(bool pInclInActive)
+        {
+            return PosDb.Rows("SELECT DiscountReasonID, DiscountReason, IsActive FROM SdlDiscountReasons WITH (NOLOCK)" + (pInclInActive ? "" : " WHERE IsActive=" + DatabaseHandler.SQLBoolean(true)) +
+                              " ORDER BY DiscountReason", (D, R) => new DiscountReasons() { DiscountReasonID = D.SQLGetId(R, 0), DiscountReason = D.SQLGetString(R, 1), IsActive = D.SQLGetBoolean(R, 2) });
         }
     }
 
@@ -307,6 +321,12 @@ namespace SdlUtils
         {
             return PosDb.Rows("SELECT TaxID, Name, Percentage, IsActive FROM SdlTaxes WITH (NOLOCK)",
                 (D, R) => new TaxInfo() { mTaxID = D.SQLGetId(R, 0), mName = D.SQLGetString(R, 1), mPercentage = (double)D.SQLGetDecimal(R, 2), mIsActive = D.SQLGetBoolean(R, 3) });
+        }
+
+        /// <summary>The taxes on an expense type (none where it is not taxable).</summary>
+        public static List<TaxInfo> GetExpenseTaxInfos(int pExpenseTypeID)
+        {
+            return SdlCache.GetExpenseTaxInfos(pExpenseTypeID);
         }
 
         /// <summary>The taxes on a category (SdlProductTypes.TaxID); pReservationID is the reservation the line is for, if any.</summary>

@@ -161,6 +161,17 @@ namespace SdlUtils
                 });
         }
 
+        /// <summary>
+        /// The active room types (accommodation let as rooms) by name: only those with an active room where hasActiveRooms, and
+        /// without the ghost-room types (bookings held without a room) where excludeNoRoomTypes.
+        /// </summary>
+        public static List<SdhProductType> GetProductTypes(bool hasActiveRooms, bool excludeNoRoomTypes)
+        {
+            return SdlCache.ProductTypes.Where(T => T.IsActive && T.IsAccommodation && T.ProductTypeType == ProductTypeTypes.Room && (!excludeNoRoomTypes || !T.IsGhostRoom) &&
+                                                    (!hasActiveRooms || SdlCache.Products.Any(P => P.IsActive && P.ProductTypeID == T.ProductTypeID)))
+                                        .OrderBy(T => T.Name).ToList();
+        }
+
         /// <summary>The category (an empty one where there is none).</summary>
         public static SdhProductType getProductType(int pProductTypeID)
         {

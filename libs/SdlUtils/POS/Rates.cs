@@ -163,6 +163,42 @@ namespace SdlUtils
                 });
         }
 
+        /// <summary>Every rule, the inactive ones too (the rate screen's list).</summary>
+        public static List<SdlPOSRateRules> Load()
+        {
+            return LoadAll(-1, true, true, "");
+        }
+
+        /// <summary>True where another active rule of the same kind stands for the same terminal, product, category, days and hours.</summary>
+        public static bool CheckRuleExist(SdlPOSRateRules pRule)
+        {
+            return LoadAll(pRule.POSRateRuleID, true, false, "").Any(R => R.POSRateRuleLinkID != pRule.POSRateRuleLinkID && R.TerminalNo.Trim() == (pRule.TerminalNo ?? "").Trim() &&
+                                                                        R.ProductID == pRule.ProductID && R.ProductTypeID == pRule.ProductTypeID && R.WeekDays == (pRule.WeekDays ?? "") &&
+                                                                        R.ValueFrom == (pRule.ValueFrom ?? "") && R.ValueTo == (pRule.ValueTo ?? ""));
+        }
+
+        /// <summary>Saves the rule (a new one, POSRateRuleLinkID 0 or less, gets the next link ID); false where it names a product or category that is not known.</summary>
+        public bool Save(int pActiveUserID)
+        {
+            if ((ProductID > 0 && SdlCache.GetProduct(ProductID) == null) || (ProductTypeID > 0 && SdlCache.GetProductType(ProductTypeID) == null))
+            {
+                return false;
+            }
+            bool lNew = POSRateRuleLinkID <= 0;
+            if (lNew)
+            {
+                POSRateRuleLinkID = PosDb.Rows("SELECT ISNULL(MAX(POSRateRuleLinkID), 0) + 1 FROM SdlPOSRateRules", (D, R) => D.SQLGetId(R, 0)).First();
+                PosDb.Execute("INSERT INTO SdlPOSRateRules (POSRateRuleLinkID) VALUES (" + POSRateRuleLinkID + ")");
+            }
+            Func<decimal, string> lSql = V => V.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            PosDb.Execute("UPDATE SdlPOSRateRules SET POSRateRuleID=" + POSRateRuleID + ", Description=" + Utils.SQLString(Description ?? "", false) + ", TerminalNo=" + Utils.SQLString(TerminalNo ?? "", false) +
+                          ", WeekDays=" + Utils.SQLString(WeekDays ?? "", false) + ", ValueFrom=" + Utils.SQLString(ValueFrom ?? "", false) + ", ValueTo=" + Utils.SQLString(ValueTo ?? "", false) +
+                          ", ProductID=" + Utils.SQLSetIdStr(ProductID) + ", ProductTypeID=" + Utils.SQLSetIdStr(ProductTypeID) + ", ReplaceValue1=" + lSql(ReplaceValue1) + ", ReplaceValue3=" + lSql(ReplaceValue3) +
+                          ", IsActive=" + DatabaseHandler.SQLBoolean(IsActive) + " WHERE POSRateRuleLinkID=" + POSRateRuleLinkID);
+            SdlActivityLog.AddActivity("POS rate rule " + POSRateRuleLinkID + " " + (lNew ? "added" : "changed") + " : " + Description, ActivityCategory.POS, POSRateRuleLinkID, pActiveUserID);
+            return true;
+        }
+
         /// <summary>
         /// What the tab holds for the rule: its special line (a free line of the rule's product), the quantity charged in the
         /// rule's category (specials left out) and the tab's sales total.

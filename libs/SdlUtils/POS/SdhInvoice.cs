@@ -148,6 +148,61 @@ namespace SdlUtils
             return lDone;
         }
 
+        /// <summary>The invoice (that stands) of the reservation's lines: of those an account pays where pOnAccount, else of the guests' lines; 0 where there is none.</summary>
+        public static int GetInvoiceIDOnReservation(int pResID, bool pOnAccount)
+        {
+            return PosDb.Rows("SELECT MAX(I.InvoiceID) FROM SdInvoices I INNER JOIN SxInvoiceTransaction X ON X.InvoiceID=I.InvoiceID INNER JOIN SdTransactions T ON T.TransactionID=X.TransactionID " +
+                              "WHERE T.ReservationID=" + pResID + " AND X.IsCancelled=" + DatabaseHandler.SQLBoolean(false) + " AND I.IsCancelled=" + DatabaseHandler.SQLBoolean(false) +
+                              " AND I.AccountID IS " + (pOnAccount ? "NOT NULL" : "NULL"), (D, R) => R.IsDBNull(0) ? 0 : D.SQLGetId(R, 0)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// True where a line that stands of the room is on an invoice that stands: on the reservation itself, or charged for it
+        /// (OriginalReservationID) to its group's folio (pGroupReservationFolio) or its conference (pConfResID), where above 0.
+        /// </summary>
+        public static bool IsResTransInvoiced(int pReservationID, int pGroupReservationFolio, int pConfResID)
+        {
+            string lFolios = "T.ReservationID=" + pReservationID;
+            if (pGroupReservationFolio > 0)
+            {
+                lFolios += " OR (T.ReservationID=" + pGroupReservationFolio + " AND T.OriginalReservationID=" + pReservationID + ")";
+            }
+            if (pConfResID > 0)
+            {
+                lFolios += " OR (T.Conf_ReservationID=" + pConfResID + " AND T.OriginalReservationID=" + pReservationID + ")";
+            }
+            return Utils.CountRows("SxInvoiceTransaction X INNER JOIN SdTransactions T ON T.TransactionID=X.TransactionID",
+                                   "WHERE X.IsCancelled=" + DatabaseHandler.SQLBoolean(false) + " AND T.Cancel_TransactionID IS NULL AND (" + lFolios + ")") > 0;
+        }
+
+        /// <summary>
+        /// The invoice (that stands) of the commission an agent or company (pOtherAccID) earns on the reservation at the rate;
+        /// -1 where the commission is not invoiced.
+        /// </summary>
+        public static int CommissionInvoiced(int pOtherAccID, int pRateNameID, int pReservationID)
+        {
+            return PosDb.Rows("SELECT MAX(X.InvoiceID) FROM SxInvoiceTransaction X INNER JOIN SdTransactions T ON T.TransactionID=X.TransactionID WHERE X.IsCancelled=" + DatabaseHandler.SQLBoolean(false) +
+                              " AND T.Cancel_TransactionID IS NULL AND T.ExpenseTypeID=" + (int)ExpenseTypes.Commission + " AND T.AccountID=" + pOtherAccID + " AND T.ReservationID=" + pReservationID +
+                              " AND (T.RateNameID IS NULL OR T.RateNameID=" + pRateNameID + ")", (D, R) => R.IsDBNull(0) ? -1 : D.SQLGetId(R, 0)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Moves an invoice that an account pays (on account) to the guest's interim or final invoices: neither it nor its
+        /// lines are on the account any more. False where the invoice does not stand or is not on account.
+        /// </summary>
+        public static bool MoveInvoice(int pInvID, int pActiveUserID)
+        {
+            if (Utils.CountRows("SdInvoices", "WHERE InvoiceID=" + pInvID + " AND AccountID IS NOT NULL AND IsCancelled=" + DatabaseHandler.SQLBoolean(false)) == 0)
+            {
+                return false;
+            }
+            PosDb.Execute("UPDATE SdTransactions SET AccountID=NULL, IsCashSale=" + DatabaseHandler.SQLBoolean(true) + " WHERE TransactionID IN (SELECT X.TransactionID FROM SxInvoiceTransaction X WHERE X.InvoiceID=" +
+                          pInvID + " AND X.IsCancelled=" + DatabaseHandler.SQLBoolean(false) + ")");
+            PosDb.Execute("UPDATE SdInvoices SET AccountID=NULL WHERE InvoiceID=" + pInvID);
+            SdlActivityLog.AddActivity("Invoice " + pInvID + " moved from the account to the guest", ActivityCategory.Invoice, pInvID, pActiveUserID);
+            return true;
+        }
+
         /// <summary>The payments and expenses allocated to the invoice (on it beside its charges).</summary>
         static string allocationsWhere(int pInvoiceID)
         {

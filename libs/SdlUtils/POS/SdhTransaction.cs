@@ -554,5 +554,91 @@ namespace SdlUtils
         }
 
         #endregion
+
+        #region Balances and folio changes
+
+        /// <summary>The balance of the reservation: its lines that stand.</summary>
+        public static decimal CalcReservationBalance(int pResID)
+        {
+            return sum("ReservationID=" + pResID);
+        }
+
+        /// <summary>The balance of a group: the lines that stand of the group's reservation and of its rooms.</summary>
+        public static decimal CalcBalanceOnGroup(int pResID)
+        {
+            return sum("ReservationID IN (SELECT R.ReservationID FROM SdReservations R WHERE R.ReservationID=" + pResID + " OR R.Group_ReservationID=" + pResID + ")");
+        }
+
+        /// <summary>
+        /// The balance on the reservation of a guest (pReturnContactBalance: the guest's own lines, that no account pays) or of an
+        /// account (its lines, of the guest pContactID where above 0).
+        /// </summary>
+        public static decimal CalcReservationContactAccountBalance(int pResID, int pContactID, int pAccountID, bool pReturnContactBalance)
+        {
+            return sum("ReservationID=" + pResID + (pReturnContactBalance ? " AND AccountID IS NULL AND ContactID=" + pContactID
+                                                                          : " AND AccountID=" + pAccountID + (pContactID > 0 ? " AND ContactID=" + pContactID : "")));
+        }
+
+        /// <summary>The payments on the reservation (those that stand only, where pStandingOnly), with the refunds paid out where pInclRefunds.</summary>
+        public static decimal CalcPaymentsOnReservation(int pReservationID, bool pStandingOnly, bool pInclRefunds)
+        {
+            string lRefunds = pInclRefunds ? " OR ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")" : "";
+            return PosDb.Rows("SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE ReservationID=" + pReservationID + " AND (PaymentTypeID IS NOT NULL" + lRefunds + ")" +
+                              (pStandingOnly ? " AND Cancel_TransactionID IS NULL" : ""), (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// True where the reservation's payments (of its accounts where pForAccount, else of its guests) that stand are to be paid
+        /// back as they are: there are some, and none was made in a foreign currency (SdTransactions.ForexAmount).
+        /// </summary>
+        public static bool MustRefundReservation(int pResID, bool pForAccount)
+        {
+            List<decimal> lForex = PosDb.Rows("SELECT ForexAmount FROM SdTransactions WITH (NOLOCK) WHERE ReservationID=" + pResID + " AND PaymentTypeID IS NOT NULL AND Cancel_TransactionID IS NULL AND AccountID IS " +
+                                              (pForAccount ? "NOT NULL" : "NULL"), (D, R) => D.SQLGetDecimal(R, 0));
+            return lForex.Count > 0 && lForex.All(F => F == 0);
+        }
+
+        /// <summary>
+        /// Cancels the lines that stand on the reservation (with pIsGroup on the group's reservation and its rooms too), its
+        /// payments left where pNotPayments. Lines on an invoice that stands are left; the answer is false where any was left.
+        /// </summary>
+        public static bool CancelAllTransactions(int pResID, bool pIsGroup, string pReason, int pActiveUserID, bool pNotPayments)
+        {
+            string lReservations = pIsGroup ? "SELECT R.ReservationID FROM SdReservations R WHERE R.ReservationID=" + pResID + " OR R.Group_ReservationID=" + pResID : pResID.ToString();
+            bool lAll = true;
+            foreach (SdhTransaction lTran in new SdhTransaction().LoadTransactions(" WHERE Cancel_TransactionID IS NULL AND ReservationID IN (" + lReservations + ")" +
+                                                                                  (pNotPayments ? " AND PaymentTypeID IS NULL" : "") + " ORDER BY TransactionID"))
+            {
+                if (IsInvoiced(lTran.TransactionID) || !lTran.CancelTransaction(pReason, pActiveUserID))
+                {
+                    lAll = false;
+                }
+            }
+            return lAll;
+        }
+
+        /// <summary>
+        /// Moves a line to a debtor's account (it is no longer paid in cash). False where the line does not stand, is on an
+        /// invoice that stands, or the account is not a debtor's.
+        /// </summary>
+        public static bool ReAllocateTransactionToDebtor(int pTransactionID, int pAccountID, int pActiveUserID)
+        {
+            SdhTransaction lTran = new SdhTransaction();
+            if (!lTran.Load(pTransactionID) || lTran.Cancel_TransactionID > 0 || IsInvoiced(pTransactionID) ||
+                Utils.CountRows(SdlCache.GetSharedTableName("SdAccounts"), "WHERE AccountID=" + pAccountID + " AND IsDebtor=" + DatabaseHandler.SQLBoolean(true)) == 0)
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET AccountID=" + pAccountID + ", IsCashSale=" + DatabaseHandler.SQLBoolean(false) + " WHERE TransactionID=" + pTransactionID);
+            SdlActivityLog.AddActivity("Transaction " + pTransactionID + " allocated to debtor " + SdlAccount.GetName(pAccountID), ActivityCategory.Transactions, pTransactionID, pActiveUserID);
+            return true;
+        }
+
+        static decimal sum(string pWhere)
+        {
+            return PosDb.Rows("SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE Cancel_TransactionID IS NULL AND " + pWhere, (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
+        }
+
+        #endregion
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
@@ -100,6 +101,13 @@ namespace SdlUtils
                                      ", Is24Hours = " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID));
                     if (ReservationID > 0)
                     {
+                        if (ProductID > 0)
+                        {
+                            // a stay moved to another room is kept for the interfaces (GetChangedRoomsInfos)
+                            lDb.CreateCommand("INSERT INTO SdReservationRoomChanges (ReservationID, Old_ProductID, ProductID, UserID, DateChanged) SELECT ReservationID, ProductID, " + ProductID + ", " +
+                                              SdlBase.SdlDB.SQLSetIdStr(pUserID) + ", GETDATE() FROM SdReservations WHERE ReservationID = " + ReservationID + " AND ProductID IS NOT NULL AND ProductID <> " + ProductID, null);
+                            lDb.ExecuteNonQuery();
+                        }
                         lDb.CreateCommand("UPDATE SdReservations SET " + lValues + " WHERE ReservationID = " + ReservationID, null);
                         addParameters(lDb);
                         lDb.ExecuteNonQuery();
@@ -157,6 +165,215 @@ namespace SdlUtils
                 }
             }
             return lList;
+        }
+
+        #endregion
+
+        #region Front desk lists
+
+        /// <summary>A reservation as the month-end screen lists it.</summary>
+        public class ReservationModel
+        {
+            public int ReservationID;
+            public string GuestName = "";
+            public string RoomName = "";
+            public string Status = "";
+            public DateTime DateArrival;
+            public DateTime DateDeparture;
+        }
+
+        /// <summary>The rooms of a room type on a day: how many there are, are booked, are blocked (out of service) and are free.</summary>
+        public class Availability
+        {
+            public DateTime Date;
+            public int Rooms;
+            public int Booked;
+            public int Blocked;
+            public int Available;
+        }
+
+        /// <summary>A reservation that the interfaces are told of: its guest and room (and the room it left, where it changed) and when.</summary>
+        public class ReservationInfo
+        {
+            public int ReservationID;
+            public int ContactID;
+            public string GuestName = "";
+            public int ProductID;
+            public string RoomName = "";
+            public int Old_ProductID = -1;
+            public string OldRoomName = "";
+            public DateTime DateArrival;
+            public DateTime DateDeparture;
+            public DateTime ActionDate;
+        }
+
+        /// <summary>What a guest of a reservation pays: the lines of the folio that stand, their charges, payments and balance.</summary>
+        public class ReservationBill
+        {
+            public class BillLine
+            {
+                public int TransactionID;
+                public DateTime DateEffective;
+                public string Description = "";
+                public int Quantity;
+                public decimal Amount;
+            }
+
+            public int ReservationID;
+            public int ContactID;
+            public string GuestName = "";
+            public string RoomName = "";
+            public DateTime DateArrival;
+            public DateTime DateDeparture;
+            public List<BillLine> Lines = new List<BillLine>();
+            public decimal Charges;
+            public decimal Payments;
+            public decimal Balance;
+        }
+
+        /// <summary>The reservations on a conference (SdReservations.Conf_ReservationID), the cancelled ones left out where pActiveOnly.</summary>
+        public static List<SdhReservation> GetConfResers(int pConfID, bool pActiveOnly)
+        {
+            return SdlData.GetTable("SELECT ReservationID FROM SdReservations WITH (NOLOCK) WHERE Conf_ReservationID = " + pConfID + " AND ReservationID <> " + pConfID +
+                                    (pActiveOnly ? " AND IsActive = 1" : "") + " ORDER BY ReservationID").Rows.Cast<DataRow>().Select(R => new SdhReservation(SdlData.GetInt(R, "ReservationID"))).ToList();
+        }
+
+        /// <summary>True where the conference holds back the cancelling of its rooms (SdReservations.DisableCancelRooms).</summary>
+        public static bool IsDisableCancelRooms(int pConfID)
+        {
+            return Utils.CountRows("SdReservations", "WHERE ReservationID = " + pConfID + " AND DisableCancelRooms = 1") > 0;
+        }
+
+        /// <summary>True where the reservation stands (SdReservations.IsActive).</summary>
+        public static bool GetIsActiveStatus(int pReservationID)
+        {
+            return Utils.CountRows("SdReservations", "WHERE ReservationID = " + pReservationID + " AND IsActive = 1") > 0;
+        }
+
+        /// <summary>
+        /// The reservations that stand and arrive from pStartDate to pEndDate, in arrival order; where isActual only those in
+        /// house (isInHouse) or checked out (isCheckedOut).
+        /// </summary>
+        public static List<ReservationModel> ListReservations(DateTime pStartDate, DateTime pEndDate, bool isActual, bool isInHouse = false, bool isCheckedOut = false)
+        {
+            List<int> lStatuses = new List<int>();
+            if (isInHouse)
+            {
+                lStatuses.Add((int)Enums.ResStatus.CheckedIn);
+            }
+            if (isCheckedOut)
+            {
+                lStatuses.Add((int)Enums.ResStatus.CheckedOut);
+            }
+            if (isActual && lStatuses.Count == 0)
+            {
+                return new List<ReservationModel>();
+            }
+            return SdlData.GetTable("SELECT ReservationID, ProductID, ReservationStatusID, DateArrival, DateDepart FROM SdReservations WITH (NOLOCK) WHERE IsActive = 1 AND DateArrival >= '" +
+                                    pStartDate.Date.ToString("yyyy-MM-dd") + "' AND DateArrival < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "'" +
+                                    (isActual ? " AND ReservationStatusID IN (" + String.Join(",", lStatuses) + ")" : "") + " ORDER BY DateArrival, ReservationID").Rows.Cast<DataRow>()
+                .Select(R => new ReservationModel()
+                {
+                    ReservationID = SdlData.GetInt(R, "ReservationID"),
+                    GuestName = GetGuestName(SdlData.GetInt(R, "ReservationID")),
+                    RoomName = SdhProducts.GetProductName(SdlData.GetInt(R, "ProductID")),
+                    Status = (SdlCache.GetReservationStatus(SdlData.GetInt(R, "ReservationStatusID")) ?? new SdlReservationStatus()).Description,
+                    DateArrival = SdlData.GetDate(R, "DateArrival"),
+                    DateDeparture = SdlData.GetDate(R, "DateDepart")
+                }).ToList();
+        }
+
+        /// <summary>Each day from pStartDate to pEndDate, the rooms of the room type (of every room type for 0 or less) that are booked, blocked and free.</summary>
+        public static List<Availability> GetAvailability(DateTime pStartDate, DateTime pEndDate, int pProductTypeID)
+        {
+            List<int> lRooms = SdlCache.Products.Where(P => P.IsActive && (pProductTypeID > 0 ? P.ProductTypeID == pProductTypeID : SdlCache.IsTypeAccommodation(P.ProductTypeID)))
+                                                .Select(P => P.ProductID).ToList();
+            List<DataRow> lStays = lRooms.Count == 0 ? new List<DataRow>() :
+                SdlData.GetTable("SELECT ProductID, ReservationStatusID, DateArrival, DateDepart FROM SdReservations WITH (NOLOCK) WHERE IsActive = 1 AND ProductID IN (" + String.Join(",", lRooms) +
+                                 ") AND DateArrival < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "' AND DateDepart > '" + pStartDate.Date.ToString("yyyy-MM-dd") + "'").Rows.Cast<DataRow>().ToList();
+            List<Availability> lDays = new List<Availability>();
+            for (DateTime lDay = pStartDate.Date; lDay <= pEndDate.Date; lDay = lDay.AddDays(1))
+            {
+                List<DataRow> lNight = lStays.Where(R => SdlData.GetDate(R, "DateArrival") < lDay.AddDays(1) && SdlData.GetDate(R, "DateDepart") > lDay).ToList();
+                Func<bool, int> lRoomsTaken = pBlocked => lNight.Where(R => (SdlData.GetInt(R, "ReservationStatusID") == (int)Enums.ReservationStatusTypes.Block) == pBlocked)
+                                                               .Select(R => SdlData.GetInt(R, "ProductID")).Distinct().Count();
+                Availability lAvailability = new Availability() { Date = lDay, Rooms = lRooms.Count, Booked = lRoomsTaken(false), Blocked = lRoomsTaken(true) };
+                lAvailability.Available = Math.Max(0, lAvailability.Rooms - lAvailability.Booked - lAvailability.Blocked);
+                lDays.Add(lAvailability);
+            }
+            return lDays;
+        }
+
+        /// <summary>
+        /// The reservations that something was done to from pFromDate: checked in (arrived) or checked out (departed) as the
+        /// ReservationActionType pActionType says.
+        /// </summary>
+        public static List<ReservationInfo> GetReservationInfos(int pActionType, DateTime pFromDate)
+        {
+            bool lCheckOut = pActionType == (int)Enums.ReservationActionType.CheckOut;
+            string lDate = lCheckOut ? "DateDepart" : "DateArrival";
+            string lStatuses = lCheckOut ? ((int)Enums.ResStatus.CheckedOut).ToString() : (int)Enums.ResStatus.CheckedIn + "," + (int)Enums.ResStatus.CheckedOut;
+            return SdlData.GetTable("SELECT ReservationID, ContactID, ProductID, DateArrival, DateDepart FROM SdReservations WITH (NOLOCK) WHERE ReservationStatusID IN (" + lStatuses + ") AND " +
+                                    lDate + " >= '" + pFromDate.ToString("yyyy-MM-dd HH:mm:ss") + "' ORDER BY " + lDate + ", ReservationID").Rows.Cast<DataRow>()
+                .Select(R => reservationInfo(R, SdlData.GetDate(R, lCheckOut ? "DateDepart" : "DateArrival"))).ToList();
+        }
+
+        /// <summary>The reservations moved to another room from pFromDate, a change each (SdReservationRoomChanges).</summary>
+        public static List<ReservationInfo> GetChangedRoomsInfos(DateTime pFromDate)
+        {
+            return SdlData.GetTable("SELECT R.ReservationID, R.ContactID, X.ProductID, X.Old_ProductID, R.DateArrival, R.DateDepart, X.DateChanged FROM SdReservationRoomChanges X WITH (NOLOCK) " +
+                                    "INNER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = X.ReservationID WHERE X.DateChanged >= '" + pFromDate.ToString("yyyy-MM-dd HH:mm:ss") +
+                                    "' ORDER BY X.DateChanged, X.ReservationRoomChangeID").Rows.Cast<DataRow>()
+                .Select(R =>
+                {
+                    ReservationInfo lInfo = reservationInfo(R, SdlData.GetDate(R, "DateChanged"));
+                    lInfo.Old_ProductID = SdlData.GetInt(R, "Old_ProductID");
+                    lInfo.OldRoomName = SdhProducts.GetProductName(lInfo.Old_ProductID);
+                    return lInfo;
+                }).ToList();
+        }
+
+        /// <summary>The bill of a guest of the reservation (of the main guest where pContactID is 0 or less): the guest's folio, its lines that stand.</summary>
+        public static ReservationBill GetReservationBill(int pReservationID, int pContactID)
+        {
+            SdhReservation lRes = new SdhReservation(pReservationID);
+            int lContactID = pContactID > 0 ? pContactID : lRes.ContactID;
+            ReservationBill lBill = new ReservationBill()
+            {
+                ReservationID = lRes.ReservationID, ContactID = lContactID, GuestName = SdlContact.GetTitleNameSurname(lContactID), RoomName = SdhProducts.GetProductName(lRes.ProductID),
+                DateArrival = lRes.DateArrival, DateDeparture = lRes.DateDeparture
+            };
+            List<SdhTransaction> lLines = new SdhTransaction().LoadTransactions(" WHERE Cancel_TransactionID IS NULL AND ReservationID=" + pReservationID + " ORDER BY DateEffective, TransactionID");
+            foreach (SdhTransaction lTran in SdhTransactionLayout.FilterTransArray(lLines, pReservationID, Enums.InvoiceType.Final, lContactID, -1))
+            {
+                lBill.Lines.Add(new ReservationBill.BillLine()
+                {
+                    TransactionID = lTran.TransactionID, DateEffective = lTran.DateEffective, Quantity = lTran.Quantity, Amount = lTran.Amount,
+                    Description = lTran.Comments != "" ? lTran.Comments : lTran.PaymentTypeID > 0 ? SdlCache.GetPaymentTypeDescription(lTran.PaymentTypeID) :
+                                  lTran.ExpenseTypeID > 0 ? SdlCache.GetExpenseTypeDescription(lTran.ExpenseTypeID) : lTran.LevyID > 0 ? SdlCache.GetLevyName(lTran.LevyID) : SdhProducts.GetProductName(lTran.ProductID)
+                });
+                if (lTran.PaymentTypeID > 0)
+                {
+                    lBill.Payments += lTran.Amount;
+                }
+                else
+                {
+                    lBill.Charges += lTran.Amount;
+                }
+            }
+            lBill.Balance = lBill.Charges + lBill.Payments;
+            return lBill;
+        }
+
+        private static ReservationInfo reservationInfo(DataRow pRow, DateTime pActionDate)
+        {
+            int lContactID = SdlData.GetInt(pRow, "ContactID");
+            return new ReservationInfo()
+            {
+                ReservationID = SdlData.GetInt(pRow, "ReservationID"), ContactID = lContactID, GuestName = SdlContact.GetTitleNameSurname(lContactID),
+                ProductID = SdlData.GetInt(pRow, "ProductID"), RoomName = SdhProducts.GetProductName(SdlData.GetInt(pRow, "ProductID")),
+                DateArrival = SdlData.GetDate(pRow, "DateArrival"), DateDeparture = SdlData.GetDate(pRow, "DateDepart"), ActionDate = pActionDate
+            };
         }
 
         #endregion
