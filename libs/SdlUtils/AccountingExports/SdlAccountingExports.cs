@@ -301,6 +301,91 @@ namespace SdlUtils
         }
 
         #endregion
+
+        #region Accounting data and analysis mappings
+
+        /// <summary>A revenue centre (SdlPOSRevenueCentres) and the GL account its takings post to (SdlGLCodes.POSRevenueID; "" where none).</summary>
+        public class RevCentreMapping
+        {
+            public int POSRevenueID;
+            public string RevenueCentre = "";
+            public bool IsActive;
+            public string GLAccount = "";
+            public string GLAccountDescription = "";
+        }
+
+        /// <summary>The accounting summary of a close as JSON (pAccountingType a ReportAccountingType: a month-end, day-end or close-and-post numbered pExportID).</summary>
+        public static JObject GetAccountingData(int pAccountingType, int pExportID)
+        {
+            return JObject.FromObject(SdlMonthEnds.GetAcountingSummaryData((ReportAccountingType)pAccountingType, pExportID));
+        }
+
+        /// <summary>The categories of the GL accounts the program maps to, each with its accounts; pErrorMessage says where none is mapped.</summary>
+        public static List<AccountingCategory> GetAccountCategories(ref string pErrorMessage)
+        {
+            List<AccountingCategory> lCategories = SdlData.GetTable("SELECT DISTINCT GLAccountType, GLAccount FROM SdlGLCodes WITH (NOLOCK) WHERE GLAccount IS NOT NULL AND GLAccount <> '' ORDER BY GLAccountType, GLAccount")
+                .Rows.Cast<DataRow>().GroupBy(R => SdlData.GetString(R, "GLAccountType"))
+                .Select(G => new AccountingCategory() { Category = G.Key, GLAccounts = G.Select(R => SdlData.GetString(R, "GLAccount")).ToList() }).ToList();
+            if (lCategories.Count == 0)
+            {
+                pErrorMessage = "No GL accounts are mapped";
+            }
+            return lCategories;
+        }
+
+        /// <summary>The analysis mappings of the revenue centres (SdlAnalysisMappings), of every accounting package.</summary>
+        public static AnalysisMappings GetAnalysisMappings()
+        {
+            return new AnalysisMappings()
+            {
+                Categories = SdlData.GetTable("SELECT M.AccountingSystem, M.POSRevenueID, RC.Name, M.Category, M.OptionName FROM SdlAnalysisMappings M WITH (NOLOCK) " +
+                                              "INNER JOIN SdlPOSRevenueCentres RC WITH (NOLOCK) ON RC.POSRevenueID = M.POSRevenueID ORDER BY M.AccountingSystem, RC.Name").Rows.Cast<DataRow>()
+                    .Select(R => new AnalysisCategory()
+                    {
+                        AccountingSystem = SdlData.GetInt(R, "AccountingSystem"), POSRevenueID = SdlData.GetInt(R, "POSRevenueID"), RevenueCentre = SdlData.GetString(R, "Name"),
+                        Category = SdlData.GetString(R, "Category"), Option = SdlData.GetString(R, "OptionName")
+                    }).ToList()
+            };
+        }
+
+        /// <summary>
+        /// Replaces the analysis mappings of an accounting package; false, with the reason and nothing saved, where one names no
+        /// revenue centre of the program or no category or option.
+        /// </summary>
+        public static bool SaveAnalysisMappings(List<AnalysisCategory> pMappings, int pAccountingSystem, out string pErrorMessage)
+        {
+            List<AnalysisCategory> lMappings = pMappings ?? new List<AnalysisCategory>();
+            List<int> lCentres = SdlData.GetTable("SELECT POSRevenueID FROM SdlPOSRevenueCentres WITH (NOLOCK)").Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "POSRevenueID")).ToList();
+            AnalysisCategory lWrong = lMappings.FirstOrDefault(M => !lCentres.Contains(M.POSRevenueID) || String.IsNullOrWhiteSpace(M.Category) || String.IsNullOrWhiteSpace(M.Option));
+            if (lWrong != null)
+            {
+                pErrorMessage = "Revenue centre " + lWrong.POSRevenueID + " " + lWrong.RevenueCentre + " names no revenue centre of the program, or no category or option";
+                return false;
+            }
+            PosDb.Execute("DELETE FROM SdlAnalysisMappings WHERE AccountingSystem = " + pAccountingSystem);
+            foreach (AnalysisCategory lMapping in lMappings)
+            {
+                PosDb.Execute("INSERT INTO SdlAnalysisMappings (AccountingSystem, POSRevenueID, Category, OptionName) VALUES (" + pAccountingSystem + ", " + lMapping.POSRevenueID + ", " +
+                              Utils.SQLString(lMapping.Category.Trim(), false) + ", " + Utils.SQLString(lMapping.Option.Trim(), false) + ")");
+            }
+            pErrorMessage = lMappings.Count + " analysis mappings saved";
+            return true;
+        }
+
+        /// <summary>The revenue centres by name, each with the GL account its takings post to.</summary>
+        public static List<RevCentreMapping> LoadRevCentreMapping()
+        {
+            return SdlData.GetTable("SELECT RC.POSRevenueID, RC.Name, RC.IsActive, (SELECT TOP 1 G.GLAccount FROM SdlGLCodes G WITH (NOLOCK) WHERE G.POSRevenueID = RC.POSRevenueID) AS GLAccount, " +
+                                    "(SELECT TOP 1 G.GLAccountDescription FROM SdlGLCodes G WITH (NOLOCK) WHERE G.POSRevenueID = RC.POSRevenueID) AS GLAccountDescription " +
+                                    "FROM SdlPOSRevenueCentres RC WITH (NOLOCK) ORDER BY RC.Name").Rows.Cast<DataRow>()
+                .Select(R => new RevCentreMapping()
+                {
+                    POSRevenueID = SdlData.GetInt(R, "POSRevenueID"), RevenueCentre = SdlData.GetString(R, "Name"), IsActive = SdlData.GetBool(R, "IsActive"),
+                    GLAccount = SdlData.GetString(R, "GLAccount"), GLAccountDescription = SdlData.GetString(R, "GLAccountDescription")
+                }).ToList();
+        }
+
+        #endregion
     }
 
     /// <summary>A debtor's share of what was posted: its name, balance, folio and account.</summary>

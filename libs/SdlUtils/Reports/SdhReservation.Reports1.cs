@@ -251,7 +251,7 @@ namespace SdlUtils
         }
 
         /// <summary>
-        /// The reservations that stand and arrive from pStartDate to pEndDate, in arrival order; where isActual only those in
+        /// The reservations that stand (blocked rooms left out) and arrive from pStartDate to pEndDate, in arrival order; where isActual only those in
         /// house (isInHouse) or checked out (isCheckedOut).
         /// </summary>
         public static List<ReservationModel> ListReservations(DateTime pStartDate, DateTime pEndDate, bool isActual, bool isInHouse = false, bool isCheckedOut = false)
@@ -269,7 +269,8 @@ namespace SdlUtils
             {
                 return new List<ReservationModel>();
             }
-            return SdlData.GetTable("SELECT ReservationID, ProductID, ReservationStatusID, DateArrival, DateDepart FROM SdReservations WITH (NOLOCK) WHERE IsActive = 1 AND DateArrival >= '" +
+            return SdlData.GetTable("SELECT ReservationID, ProductID, ReservationStatusID, DateArrival, DateDepart FROM SdReservations WITH (NOLOCK) WHERE IsActive = 1 AND ReservationStatusID <> " +
+                                    (int)Enums.ReservationStatusTypes.Block + " AND DateArrival >= '" +
                                     pStartDate.Date.ToString("yyyy-MM-dd") + "' AND DateArrival < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "'" +
                                     (isActual ? " AND ReservationStatusID IN (" + String.Join(",", lStatuses) + ")" : "") + " ORDER BY DateArrival, ReservationID").Rows.Cast<DataRow>()
                 .Select(R => new ReservationModel()
