@@ -72,5 +72,12 @@ namespace SdlUtils
                 throw new Exception("Could not change the group's values", ex);
             }
         }
+
+        /// <summary>True where a member of the group (not the master) has checked out.</summary>
+        public static bool GroupMemberHasCheckedOut(int pGroupResID)
+        {
+            return Utils.CountRows("SdReservations", "WHERE Group_ReservationID = " + pGroupResID + " AND ReservationID <> " + pGroupResID +
+                                                     " AND ReservationStatusID = " + (int)ResStatus.CheckedOut) > 0;
+        }
     }
 }
