@@ -78,6 +78,8 @@ namespace SdlUtils
         public AuthApp AuthApps;
         public bool FloatControl;
         public decimal FloatAmount;
+        /// <summary>The user accepted the terms and conditions of use.</summary>
+        public bool TCsAccepted;
         public List<int> Rights = new List<int>();
 
         /// <summary>Loads the user; false where there is none.</summary>
@@ -99,6 +101,40 @@ namespace SdlUtils
             FloatControl = lUser.FloatControl;
             FloatAmount = lUser.FloatAmount;
             Rights = lUser.Rights;
+            TCsAccepted = lUser.TCsAccepted;
+            return true;
+        }
+
+        /// <summary>Writes the user's row back (its rights stay as stored); false where there is no such user.</summary>
+        public bool Save()
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("UPDATE SdUsers SET Username=@Username, Firstname=@Firstname, Lastname=@Lastname, LoginPassword=@LoginPassword, IsActive=@IsActive, IsSuperUser=@IsSuperUser, " +
+                                  "AuthApps=" + (int)AuthApps + ", FloatControl=@FloatControl, FloatAmount=@FloatAmount, TCsAccepted=@TCsAccepted WHERE UserID=" + UserID, null);
+                lDb.AddParameter("@Username", DbType.String, Username ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@Firstname", DbType.String, Firstname ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@Lastname", DbType.String, Lastname ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@LoginPassword", DbType.String, LoginPassword ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@IsActive", DbType.Boolean, IsActive, ParameterDirection.Input);
+                lDb.AddParameter("@IsSuperUser", DbType.Boolean, IsSuperUser, ParameterDirection.Input);
+                lDb.AddParameter("@FloatControl", DbType.Boolean, FloatControl, ParameterDirection.Input);
+                lDb.AddParameter("@FloatAmount", DbType.Decimal, FloatAmount, ParameterDirection.Input);
+                lDb.AddParameter("@TCsAccepted", DbType.Boolean, TCsAccepted, ParameterDirection.Input);
+                return lDb.ExecuteNonQuery() > 0;
+            }
+        }
+
+        /// <summary>Puts the reservation first in the user's recent folios (SdUserRecentFolios), which keep the latest ten; false for an unknown reservation.</summary>
+        public static bool AddRecentFolio(int pReservationID, int pUserID)
+        {
+            if (Utils.CountRows("SdReservations", "WHERE ReservationID=" + pReservationID) == 0)
+            {
+                return false;
+            }
+            PosDb.Execute("DELETE FROM SdUserRecentFolios WHERE UserID=" + pUserID + " AND ReservationID=" + pReservationID);
+            PosDb.Execute("INSERT INTO SdUserRecentFolios (UserID, ReservationID, DateOpened) VALUES (" + pUserID + ", " + pReservationID + ", GETDATE())");
+            PosDb.Execute("DELETE FROM SdUserRecentFolios WHERE UserID=" + pUserID + " AND ReservationID NOT IN (SELECT TOP 10 ReservationID FROM SdUserRecentFolios WHERE UserID=" + pUserID + " ORDER BY DateOpened DESC)");
             return true;
         }
 
@@ -126,12 +162,12 @@ namespace SdlUtils
 
         public static List<SdlUser> LoadAll(string pWhere)
         {
-            List<SdlUser> lUsers = PosDb.Rows("SELECT UserID, Username, Firstname, Lastname, LoginPassword, IsActive, IsSuperUser, AuthApps, FloatControl, FloatAmount FROM SdUsers WITH (NOLOCK) " + pWhere,
+            List<SdlUser> lUsers = PosDb.Rows("SELECT UserID, Username, Firstname, Lastname, LoginPassword, IsActive, IsSuperUser, AuthApps, FloatControl, FloatAmount, TCsAccepted FROM SdUsers WITH (NOLOCK) " + pWhere,
                 (D, R) => new SdlUser()
                 {
                     UserID = D.SQLGetId(R, 0), Username = D.SQLGetString(R, 1), Firstname = D.SQLGetString(R, 2), Lastname = D.SQLGetString(R, 3),
                     LoginPassword = D.SQLGetString(R, 4), IsActive = D.SQLGetBoolean(R, 5), IsSuperUser = D.SQLGetBoolean(R, 6), AuthApps = (AuthApp)D.SQLGetId(R, 7),
-                    FloatControl = D.SQLGetBoolean(R, 8), FloatAmount = D.SQLGetDecimal(R, 9)
+                    FloatControl = D.SQLGetBoolean(R, 8), FloatAmount = D.SQLGetDecimal(R, 9), TCsAccepted = D.SQLGetBoolean(R, 10)
                 });
             foreach (var lRight in PosDb.Rows("SELECT UserID, RightID FROM SxUserRights WITH (NOLOCK)", (D, R) => new KeyValuePair<int, int>(D.SQLGetId(R, 0), D.SQLGetId(R, 1))))
             {
@@ -142,6 +178,18 @@ namespace SdlUtils
                 }
             }
             return lUsers;
+        }
+
+        /// <summary>True where a user other than pUserID has the user name (in any case).</summary>
+        public static bool UsernameExists(int pUserID, string pUserName)
+        {
+            return Utils.CountRows("SdUsers", "WHERE UserID<>" + pUserID + " AND LOWER(Username)=LOWER(" + Utils.SQLString(pUserName ?? "", false) + ")") > 0;
+        }
+
+        /// <summary>True where a user other than pUserID logs in with the password.</summary>
+        public static bool PasswordExists(int pUserID, string pPassword)
+        {
+            return Utils.CountRows("SdUsers", "WHERE UserID<>" + pUserID + " AND LoginPassword=" + Utils.SQLString(pPassword ?? "", false)) > 0;
         }
 
         public static string getUserFirstLastName(int pUserID)
@@ -420,6 +468,22 @@ namespace SdlUtils
     {
         public int PredefinedTableID;
         public string Name;
+
+        /// <summary>Stores the table name (a new one takes the next ID); false for an empty name or one another table has.</summary>
+        public bool Save()
+        {
+            string lName = (Name ?? "").Trim();
+            if (lName.Length == 0 || Utils.CountRows("SdlPredefinedTables", "WHERE Name=" + Utils.SQLString(lName, false) + " AND PredefinedTableID<>" + PredefinedTableID) > 0)
+            {
+                return false;
+            }
+            if (PredefinedTableID > 0 && PosDb.Execute("UPDATE SdlPredefinedTables SET Name=" + Utils.SQLString(lName, false) + " WHERE PredefinedTableID=" + PredefinedTableID) > 0)
+            {
+                return true;
+            }
+            PredefinedTableID = PosDb.Rows("SELECT ISNULL(MAX(PredefinedTableID), 0) + 1 FROM SdlPredefinedTables", (D, R) => D.SQLGetId(R, 0)).First();
+            return PosDb.Execute("INSERT INTO SdlPredefinedTables (PredefinedTableID, Name) VALUES (" + PredefinedTableID + ", " + Utils.SQLString(lName, false) + ")") == 1;
+        }
     }
 
     public partial class PredefinedTables
@@ -466,9 +530,48 @@ namespace SdlUtils
     /// <summary>The programs this site's licence lets it run (SdVenue.LicensedApps, a set of ProgramTypes bits).</summary>
     public partial class Devices
     {
+        /// <summary>A computer or tablet that runs one of the programs: its own key, its name and the program (ProgramTypes).</summary>
+        public class DeviceInfo
+        {
+            public int DeviceID = -1;
+            public string DeviceName = "";
+            public string MachineKey = "";
+            public int ProgramType;
+        }
+
+        /// <summary>The device as registered (SdDevices), and whether the licence lets it run its program.</summary>
+        public class DeviceExecuteInfo
+        {
+            public int DeviceID = -1;
+            public bool MayExecute;
+            public string Message = "";
+        }
+
         public static bool MayExecuteApp(int pProgramType)
         {
             return (SdlCache.ActiveVenue.LicensedApps & pProgramType) != 0;
+        }
+
+        /// <summary>Registers the device under its key (or notes that it is seen again) and answers whether it may run its program.</summary>
+        public static DeviceExecuteInfo Save(DeviceInfo pDevice)
+        {
+            string lKey = (pDevice.MachineKey ?? "").Trim();
+            if (lKey.Length == 0)
+            {
+                return new DeviceExecuteInfo() { Message = "The device has no key." };
+            }
+            int lDeviceID = PosDb.Rows("SELECT DeviceID FROM SdDevices WHERE MachineKey=" + Utils.SQLString(lKey, false), (D, R) => D.SQLGetId(R, 0)).FirstOrDefault();
+            string lName = Utils.SQLString(pDevice.DeviceName ?? "", false);
+            if (lDeviceID > 0)
+            {
+                PosDb.Execute("UPDATE SdDevices SET DeviceName=" + lName + ", ProgramType=" + pDevice.ProgramType + ", LastSeen=GETDATE() WHERE DeviceID=" + lDeviceID);
+            }
+            else
+            {
+                lDeviceID = PosDb.InsertIdentity("INSERT INTO SdDevices (DeviceName, MachineKey, ProgramType, LastSeen) VALUES (" + lName + ", " + Utils.SQLString(lKey, false) + ", " + pDevice.ProgramType + ", GETDATE())", D => { });
+            }
+            bool lMay = MayExecuteApp(pDevice.ProgramType);
+            return new DeviceExecuteInfo() { DeviceID = lDeviceID, MayExecute = lMay, Message = lMay ? "" : "This site's licence does not cover the program on this device." };
         }
     }
 

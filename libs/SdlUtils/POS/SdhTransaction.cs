@@ -57,6 +57,8 @@ namespace SdlUtils
         public int ModifierRuleID;
         public int OriginalReservationID;
         public int SalesDepartmentID;
+        /// <summary>The quote the line prices (SdTransactions.QuoteID).</summary>
+        public int QuoteID;
         public short Quantity;
         public decimal Amount;
         public decimal AmountInclLevies;
@@ -76,6 +78,8 @@ namespace SdlUtils
         public string TerminalID;
         public string CreditCardReference;
         public string Barcode;
+        /// <summary>The Activitar booking that the line charges (the token Activitar gave it); empty for other lines.</summary>
+        public string ActivitarBookingToken;
         public bool IsPOSPrinted;
         public bool IsPOSDouble;
         public bool HasBeenPlated;
@@ -142,7 +146,7 @@ namespace SdlUtils
             Quantity = 1;
             Amount = AmountInclLevies = UnitPrice = Tax1 = CostPrice = PromotionalValue = CashChangeAmount = 0;
             Tax1Perc = 0;
-            Comments = POSComment = ProcessMessage = PayoutReason = ReturnedReason = TaxLabel = POSTerminalID = TerminalID = CreditCardReference = Barcode = "";
+            Comments = POSComment = ProcessMessage = PayoutReason = ReturnedReason = TaxLabel = POSTerminalID = TerminalID = CreditCardReference = Barcode = ActivitarBookingToken = "";
             IsPOSPrinted = IsPOSDouble = HasBeenPlated = PosRateRuleApplied = IsTransferred = IsPrePaid = StockUpdated = IsStockProcessed = StockExcluded = IsLongStay = ConsumedIndicator = false;
             IsCashSale = true;
             IsExpense = pType == TransactionTypes.Expense;
@@ -635,6 +639,350 @@ namespace SdlUtils
 
         #endregion
 
+        #region Reservations
+
+        /// <summary>
+        /// The standing lines of a reservation (oldest first), or with pIsGroup those of every reservation of its group:
+        /// the group's own reservation and its members.
+        /// </summary>
+        public static List<SdhTransaction> GetResGroupTrans(int pReservationID, bool pIsGroup)
+        {
+            string lReservations = pReservationID.ToString();
+            if (pIsGroup)
+            {
+                int lGroupID = PosDb.Rows("SELECT ISNULL(Group_ReservationID, ReservationID) FROM SdReservations WHERE ReservationID=" + pReservationID, (D, R) => D.SQLGetId(R, 0)).FirstOrDefault();
+                lReservations = "SELECT R.ReservationID FROM SdReservations R WHERE R.ReservationID=" + lGroupID + " OR R.Group_ReservationID=" + lGroupID;
+            }
+            return new SdhTransaction().LoadTransactions(" WHERE SdTransactions.ReservationID IN (" + lReservations + ") AND SdTransactions.Cancel_TransactionID IS NULL" +
+                                                         " ORDER BY SdTransactions.DateEffective, SdTransactions.TransactionID");
+        }
+
+        /// <summary>
+        /// Saves a line of a reservation: a new one is charged to the reservation's guest under its rate, with the tax of
+        /// its product; a stored one is written back unless it is gone, cancelled or on an invoice.
+        /// </summary>
+        public static void SaveReservationTransaction(ref SdhTransaction pTran, int pActiveUserID)
+        {
+            if (pTran.TransactionID > 0)
+            {
+                SdhTransaction lStored = new SdhTransaction();
+                if (!lStored.Load(pTran.TransactionID) || lStored.Cancel_TransactionID > 0 || IsInvoiced(pTran.TransactionID))
+                {
+                    throw new ApplicationException("Transaction " + pTran.TransactionID + " does not stand, or is cancelled or invoiced, and cannot be changed");
+                }
+                pTran.setTax();
+                pTran.EditTransaction("", pActiveUserID);
+                return;
+            }
+            SdhReservation lRes = new SdhReservation(pTran.ReservationID);
+            if (lRes.ReservationID <= 0)
+            {
+                throw new ApplicationException("Reservation " + pTran.ReservationID + " does not exist");
+            }
+            pTran.ContactID = pTran.ContactID > 0 ? pTran.ContactID : lRes.ContactID;
+            pTran.RateNameID = pTran.RateNameID > 0 ? pTran.RateNameID : lRes.RateNameID;
+            pTran.setTax();
+            pTran.SaveNew(-1, lRes.ReservationID, -1, -1, false, pActiveUserID);
+        }
+
+        /// <summary>
+        /// Saves the lines edited on a reservation (pResID), or on a quote where pQuoteID is given (charged to
+        /// pQuoteOtherAccID), under the rate and terminal given; the commission is worked out again where pCommissionRecalc.
+        /// </summary>
+        public static bool SaveEditedTransactions(List<SdhTransaction> pTrans, int pResID, int pRateNameID, string pTerminalNo, bool pCommissionRecalc, int pQuoteID,
+                                                  int pQuoteOtherAccID, int pActiveUserID)
+        {
+            foreach (SdhTransaction lTran in pTrans ?? new List<SdhTransaction>())
+            {
+                SdhTransaction lSaved = lTran;
+                lSaved.RateNameID = pRateNameID > 0 ? pRateNameID : lSaved.RateNameID;
+                lSaved.TerminalID = String.IsNullOrEmpty(pTerminalNo) ? lSaved.TerminalID : pTerminalNo;
+                if (pQuoteID > 0)
+                {
+                    SdhQuote.SaveTransaction(lSaved, pQuoteID, pQuoteOtherAccID, pActiveUserID);
+                }
+                else
+                {
+                    lSaved.ReservationID = pResID;
+                    SaveReservationTransaction(ref lSaved, pActiveUserID);
+                }
+            }
+            if (pCommissionRecalc)
+            {
+                SdhCommission.SetCommissionValues(pQuoteID, new SdhReservation(pResID));
+            }
+            return true;
+        }
+
+        /// <summary>Adds the line to a quote (pResID, the quote's number) for an account, as made at pDateCreated (SdhQuote.SaveTransaction).</summary>
+        public bool InsertQuote(DateTime pDateCreated, int pAccountID, int pResID, int pActiveUserID)
+        {
+            TransactionID = -1;
+            if (!SdhQuote.SaveTransaction(this, pResID, pAccountID, pActiveUserID))
+            {
+                return false;
+            }
+            DateCreated = pDateCreated;
+            return execute("UPDATE SdTransactions SET DateCreated = " + sqlDate(pDateCreated) + " WHERE TransactionID = " + TransactionID) > 0;
+        }
+
+        /// <summary>
+        /// Invoices a closed booking whose credit was refunded (its standing lines hold a refund and come to nothing), to
+        /// the account given or else the one that pays the booking; the new invoice's ID, or -1 where there is nothing to close.
+        /// </summary>
+        public static int InvoiceRefundedZeroBalancedBooking(SdhReservation pRes, int pActiveUserID, int pAccID = -1)
+        {
+            SdhReservation lRes = new SdhReservation(pRes.ReservationID);
+            List<SdhTransaction> lTrans = GetResGroupTrans(lRes.ReservationID, false);
+            if (lRes.ReservationID <= 0 || !lTrans.Any(T => T.ExpenseTypeID > 0 && SdlCache.IsRefund(T.ExpenseTypeID)) || !SdlCache.IsZero(lTrans.Sum(T => T.Amount)))
+            {
+                return -1;
+            }
+            SdhInvoice lInvoice = new SdhInvoice() { AccountID = pAccID > 0 ? pAccID : lRes.AgentAccountID, Comments = "Refunded booking " + lRes.ReservationID };
+            lInvoice.AddTransactions(lTrans.Select(T => T.TransactionID).ToList());
+            string lMessage;
+            return lInvoice.SaveInvoice(pActiveUserID, out lMessage) ? lInvoice.InvoiceID : -1;
+        }
+
+        /// <summary>
+        /// The money side of a cancellation: the reservation's charges and levies not on an invoice are reversed, and the
+        /// fee (where above 0) is charged with its product.
+        /// </summary>
+        public static bool ProcessCancellation(ProcessCancellationStruct pData)
+        {
+            SdhReservation lRes = new SdhReservation(pData.ReservationID);
+            if (lRes.ReservationID <= 0 || (pData.CancellationFee > 0 && SdlCache.GetProduct(pData.FeeProductID) == null))
+            {
+                return false;
+            }
+            foreach (SdhTransaction lTran in GetResGroupTrans(lRes.ReservationID, false).Where(T => (T.ProductID > 0 || T.LevyID > 0) && !IsInvoiced(T.TransactionID)))
+            {
+                lTran.CancelTransaction("Reservation cancelled " + pData.Reason, pData.ActiveUserID);
+            }
+            if (pData.CancellationFee > 0)
+            {
+                SdhTransaction lFee = new SdhTransaction(TransactionTypes.Sale)
+                {
+                    ReservationID = lRes.ReservationID, ProductID = pData.FeeProductID, Amount = pData.CancellationFee, UnitPrice = pData.CancellationFee,
+                    Comments = ("Cancellation fee " + pData.Reason).Trim(), TerminalID = pData.TerminalID ?? ""
+                };
+                SaveReservationTransaction(ref lFee, pData.ActiveUserID);
+            }
+            SdlActivityLog.AddActivity("Cancellation of reservation " + lRes.ReservationID + " processed, fee " + pData.CancellationFee.ToString("0.00"), ActivityCategory.Reservations,
+                                       lRes.ReservationID, pData.ActiveUserID);
+            return true;
+        }
+
+        /// <summary>Marks gratuities (lines with a Tip_UserID) as paid out to their staff; none is marked where any is not an unpaid gratuity.</summary>
+        public static bool MarkTipsPaid(List<int> pTransactionIDs, int pActiveUserID)
+        {
+            if (pTransactionIDs == null || pTransactionIDs.Count == 0)
+            {
+                return false;
+            }
+            string lWhere = " WHERE TransactionID IN (" + idList(pTransactionIDs.Distinct().ToList()) + ") AND Tip_UserID IS NOT NULL AND Cancel_TransactionID IS NULL AND TipPaid=" + DatabaseHandler.SQLBoolean(false);
+            if (Utils.CountRows("SdTransactions", lWhere) != pTransactionIDs.Distinct().Count())
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET TipPaid=" + DatabaseHandler.SQLBoolean(true) + ", TipPaidDate=GETDATE(), TipPaid_UserID=" + pActiveUserID + lWhere);
+            SdlActivityLog.AddActivity("Gratuities paid out: transactions " + idList(pTransactionIDs), ActivityCategory.Transactions, pTransactionIDs[0], pActiveUserID);
+            return true;
+        }
+
+        /// <summary>The tax of a product line: its category's tax, held in the amount (and its category where none is set).</summary>
+        internal void setTax()
+        {
+            SdhProduct lProduct = ProductID > 0 ? SdlCache.GetProduct(ProductID) : null;
+            if (lProduct == null)
+            {
+                return;
+            }
+            CategoryID = CategoryID > 0 ? CategoryID : lProduct.ProductTypeID;
+            SdhProductType lType = SdlCache.GetProductType(lProduct.ProductTypeID);
+            if (lType != null && lType.TaxID > 0)
+            {
+                TaxInfo lTax = SdlCache.GetTaxInfo(lType.TaxID);
+                Tax1ID = lType.TaxID;
+                Tax1Perc = (double)lTax.mPercentage;
+                Tax1 = SdlCache.CalculateTax(Amount, lType.TaxID);
+            }
+        }
+
+        #endregion
+
+        #region Folio (web host)
+
+        /// <summary>
+        /// Where pChargeMaster, the charges of the group's other reservations (not invoiced) go to the master's folio, each
+        /// keeping the reservation it came from (OriginalReservationID); else they go back to those reservations.
+        /// </summary>
+        public static void ChangeGroupAllocation(int pGroupResID, bool pChargeMaster, int pActiveUserID)
+        {
+            string lMembers = "SELECT ReservationID FROM SdReservations WHERE Group_ReservationID = " + pGroupResID + " AND ReservationID <> " + pGroupResID;
+            if (pChargeMaster)
+            {
+                execute("UPDATE SdTransactions SET OriginalReservationID = ReservationID, ReservationID = " + pGroupResID + " WHERE ReservationID IN (" + lMembers +
+                        ") AND Cancel_TransactionID IS NULL AND InvoiceID IS NULL AND PaymentTypeID IS NULL");
+            }
+            else
+            {
+                execute("UPDATE SdTransactions SET ReservationID = OriginalReservationID, OriginalReservationID = NULL WHERE ReservationID = " + pGroupResID +
+                        " AND OriginalReservationID IN (" + lMembers + ") AND InvoiceID IS NULL");
+            }
+            SdlActivityLog.AddActivity("Group # " + pGroupResID + (pChargeMaster ? " charged to its master" : " charged to each reservation"), ActivityCategory.Reservation, pGroupResID, pActiveUserID);
+        }
+
+        /// <summary>
+        /// Splits a folio line: SplitAmount of it (less than the line, of its sign) becomes a line of its own on a billing
+        /// account of the reservation, the tax shared pro rata. False where the line is unknown, cancelled, invoiced, the
+        /// amount does not fit, or the account is not one of the reservation's.
+        /// </summary>
+        public static bool SplitBillingAccountTransactions(SplitTransData pData, int pActiveUserID)
+        {
+            SdhTransaction lTran = new SdhTransaction();
+            if (!lTran.Load(pData.TransactionID) || lTran.Cancel_TransactionID > 0 || lTran.InvoiceID > 0 || pData.SplitAmount == 0 ||
+                Math.Sign(pData.SplitAmount) != Math.Sign(lTran.Amount) || Math.Abs(pData.SplitAmount) >= Math.Abs(lTran.Amount) ||
+                !isBillingAccount(lTran.ReservationID, pData.AccountID, pData.ContactID))
+            {
+                return false;
+            }
+            SdhTransaction lPart = new SdhTransaction(lTran.TransactionType);
+            lPart.copyFrom(lTran);
+            lPart.Amount = lPart.AmountInclLevies = pData.SplitAmount;
+            lPart.UnitPrice = lTran.Quantity != 0 ? pData.SplitAmount / lTran.Quantity : pData.SplitAmount;
+            lPart.Tax1 = Math.Round(lTran.Tax1 * pData.SplitAmount / lTran.Amount, 2);
+            lPart.AccountID = pData.AccountID;
+            lPart.ContactID = pData.ContactID;
+            lPart.Comments = lTran.Comments + " (split from " + lTran.TransactionID + ")";
+            if (!lPart.SaveNew(-1, -1, -1, -1, lTran.IsCashSale, pActiveUserID))
+            {
+                return false;
+            }
+            lTran.Amount -= pData.SplitAmount;
+            lTran.AmountInclLevies -= pData.SplitAmount;
+            lTran.UnitPrice = lTran.Quantity != 0 ? lTran.Amount / lTran.Quantity : lTran.Amount;
+            lTran.Tax1 -= lPart.Tax1;
+            return lTran.EditTransaction(" - " + pData.SplitAmount.ToString("0.00") + " split to transaction " + lPart.TransactionID, pActiveUserID);
+        }
+
+        /// <summary>
+        /// Moves folio lines (not cancelled, not invoiced) to a billing account of a reservation (pOrigionalReservationID's
+        /// where none is named); a line that leaves its reservation keeps where it came from. False where the account is
+        /// not one of the reservation's or no line moved.
+        /// </summary>
+        public static bool ReAllocateTransactionsToBillingAccount(ReAllocateTransData pData, int pOrigionalReservationID, int pActiveUserID)
+        {
+            int lResID = pData.ReservationID > 0 ? pData.ReservationID : pOrigionalReservationID;
+            if (pData.TransactionIDs == null || pData.TransactionIDs.Count == 0 || !isBillingAccount(lResID, pData.AccountID, pData.ContactID))
+            {
+                return false;
+            }
+            bool lMoved = execute("UPDATE SdTransactions SET ReservationID = " + lResID + ", AccountID = " + SdlBase.SdlDB.SQLSetIdStr(pData.AccountID) + ", ContactID = " + SdlBase.SdlDB.SQLSetIdStr(pData.ContactID) +
+                                  (lResID != pOrigionalReservationID ? ", OriginalReservationID = " + SdlBase.SdlDB.SQLSetIdStr(pOrigionalReservationID) : "") +
+                                  " WHERE TransactionID IN (" + idList(pData.TransactionIDs) + ") AND Cancel_TransactionID IS NULL AND InvoiceID IS NULL") > 0;
+            if (lMoved)
+            {
+                SdlActivityLog.AddActivity("Transactions " + idList(pData.TransactionIDs) + " moved to the bill of " + (pData.AccountID > 0 ? SdlAccount.GetName(pData.AccountID) : SdlContact.GetNameSurname(pData.ContactID)) +
+                                           " on reservation # " + lResID, ActivityCategory.Transactions, lResID, pActiveUserID);
+            }
+            return lMoved;
+        }
+
+        /// <summary>
+        /// Posts a line (a charge, a payment or an expense): its category and tax from its product where it has none, and
+        /// a payment as money received (below 0). Null where the reservation it is for is unknown or cancelled.
+        /// </summary>
+        public static SdhTransaction SaveNewTransaction(SdhTransaction pTran, int pAccountID, int pResID, int pProductID, int pPaymentID, bool pIsCashSale, int pActiveUserID)
+        {
+            if (pResID > 0 && Utils.CountRows("SdReservations", "WHERE ReservationID = " + pResID + " AND ReservationStatusID <> " + (int)ResStatus.Cancelled) == 0)
+            {
+                return null;
+            }
+            SdhProduct lProduct = SdlCache.GetProduct(pProductID > 0 ? pProductID : pTran.ProductID);
+            if (lProduct != null && pTran.CategoryID <= 0)
+            {
+                pTran.CategoryID = lProduct.ProductTypeID;
+                SdhProductType lType = SdlCache.GetProductType(lProduct.ProductTypeID);
+                pTran.Tax1ID = lType == null ? -1 : lType.TaxID;
+                pTran.Tax1 = SdlCache.CalculateTax(pTran.Amount, pTran.Tax1ID);
+            }
+            if (pPaymentID > 0 || pTran.PaymentTypeID > 0)
+            {
+                pTran.Amount = pTran.AmountInclLevies = -Math.Abs(pTran.Amount);
+            }
+            return pTran.SaveNew(pAccountID, pResID, pProductID, pPaymentID, pIsCashSale, pActiveUserID) ? pTran : null;
+        }
+
+        /// <summary>
+        /// Records a card payment a guest made on the internet as a payment on the folio (card payment type where none is
+        /// named), by the venue's interface user where no user is given. False for no amount, no folio, or a card reference
+        /// already recorded.
+        /// </summary>
+        public static bool SaveInternetCCTransaction(SHDBankingTransaction pBanking)
+        {
+            if (pBanking.Amount == 0 || (pBanking.ReservationID <= 0 && pBanking.AccountID <= 0) || String.IsNullOrEmpty(pBanking.CardReference) ||
+                Utils.CountRows("SdTransactions", "WHERE CreditCardReference = " + Utils.SQLString(pBanking.CardReference, false) + " AND Cancel_TransactionID IS NULL") > 0)
+            {
+                return false;
+            }
+            SdhTransaction lPayment = new SdhTransaction(TransactionTypes.EPayment);
+            lPayment.Amount = lPayment.AmountInclLevies = -Math.Abs(pBanking.Amount);
+            lPayment.ContactID = pBanking.ContactID;
+            lPayment.CreditCardReference = pBanking.CardReference;
+            lPayment.Comments = String.IsNullOrEmpty(pBanking.Description) ? "Internet card payment" : pBanking.Description;
+            lPayment.DateEffective = pBanking.TransactionDate > DateTime.MinValue ? pBanking.TransactionDate : DateTime.Now;
+            return lPayment.SaveNew(pBanking.AccountID, pBanking.ReservationID, -1, pBanking.PaymentTypeID > 0 ? pBanking.PaymentTypeID : (int)PaymentTypes.CreditCard, false,
+                                    pBanking.UserID > 0 ? pBanking.UserID : SdlCache.ActiveVenue.InterfaceUserID);
+        }
+
+        /// <summary>
+        /// Saves the charge screen's products on an account or contact (a cash sale where neither): each item on its day,
+        /// or on each day up to its DateTo where pRepeatCharges. Nothing is saved where an item's product is unknown or
+        /// its quantity is 0; ID holds the number of lines saved.
+        /// </summary>
+        public static ResponseStruct SaveChargeProductTransactions(List<ChargeProductTransStruct> pChargeItems, int pAccountID, int pContactID, string pTerminalNo, bool pRepeatCharges, int pActiveUserID)
+        {
+            foreach (ChargeProductTransStruct lItem in pChargeItems ?? new List<ChargeProductTransStruct>())
+            {
+                if (SdlCache.GetProduct(lItem.ProductID) == null || lItem.Quantity == 0)
+                {
+                    return new ResponseStruct() { ID = -1, Result = false, MessageText = "Product " + lItem.ProductID + " cannot be charged.", CaptionText = "Charge" };
+                }
+            }
+            int lSaved = 0;
+            foreach (ChargeProductTransStruct lItem in pChargeItems ?? new List<ChargeProductTransStruct>())
+            {
+                DateTime lDay = lItem.DateEffective > DateTime.MinValue ? lItem.DateEffective.Date : DateTime.Today;
+                do
+                {
+                    SdhTransaction lTran = new SdhTransaction(TransactionTypes.Sale) { ContactID = pContactID, Quantity = lItem.Quantity, UnitPrice = lItem.UnitPrice, DateEffective = lDay, TerminalID = pTerminalNo ?? "" };
+                    lTran.Amount = lTran.AmountInclLevies = lItem.UnitPrice * lItem.Quantity;
+                    lTran.Comments = String.IsNullOrEmpty(lItem.Comments) ? SdhProducts.GetProductDescription(lItem.ProductID) : lItem.Comments;
+                    if (SaveNewTransaction(lTran, pAccountID, lItem.ReservationID, lItem.ProductID, -1, pAccountID <= 0 && pContactID <= 0 && lItem.ReservationID <= 0, pActiveUserID) != null)
+                    {
+                        lSaved++;
+                    }
+                    lDay = lDay.AddDays(1);
+                }
+                while (pRepeatCharges && lDay <= lItem.DateTo.Date);
+            }
+            return new ResponseStruct() { ID = lSaved, Result = true, MessageText = lSaved + " charges saved", CaptionText = "Charge" };
+        }
+
+        /// <summary>True where the account or contact is billed on the reservation: its guest, or one of its billing accounts (SxReservationBillAccounts).</summary>
+        static bool isBillingAccount(int pResID, int pAccountID, int pContactID)
+        {
+            if (pAccountID <= 0 && pContactID <= 0)
+            {
+                return pResID > 0;
+            }
+            return Utils.CountRows("SxReservationBillAccounts", "WHERE ReservationID = " + pResID + (pAccountID > 0 ? " AND AccountID = " + pAccountID : " AND ContactID = " + pContactID)) > 0 ||
+                   (pAccountID <= 0 && Utils.CountRows("SxReservationContacts", "WHERE ReservationID = " + pResID + " AND ContactID = " + pContactID) > 0);
+        }
+
+        #endregion
+
         #region Folio
 
         /// <summary>A line of a folio as the screens lay it out: one transaction, or several packed or summed into one.</summary>
@@ -658,14 +1006,6 @@ namespace SdlUtils
         public static List<sTransDispInfo> GetPackedTransactions(SdhReservation pReservation, TransactionViewConsts pView)
         {
             return new SdhTransactionLayout(pView, pReservation.ReservationID, -1, HTMLDocType.Statement, true).Transactions;
-        }
-
-        /// <summary>The lines that stand (not cancelled) of a reservation, or with pIsGroup of the group whose master pReservationID is and of its members.</summary>
-        public static List<SdhTransaction> GetResGroupTrans(int pReservationID, bool pIsGroup)
-        {
-            string lReservations = pIsGroup ? "SELECT ReservationID FROM SdReservations WHERE ReservationID = " + pReservationID + " OR Group_ReservationID = " + pReservationID
-                                            : pReservationID.ToString();
-            return new SdhTransaction().LoadTransactions(" WHERE Cancel_TransactionID IS NULL AND ReservationID IN (" + lReservations + ") ORDER BY DateEffective, TransactionID");
         }
 
         /// <summary>The totals of the reservation's lines that stand.</summary>
