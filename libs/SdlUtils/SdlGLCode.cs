@@ -50,6 +50,17 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>The mappings of the revenue centres (SdlGLCodes.POSRevenueID), by GL account.</summary>
+        public static List<SdlGLCode> GetRevCentreGLCodes()
+        {
+            return SdlData.GetTable("SELECT GLCodeID, POSRevenueID, IsPurchases, GLAccount, GLAccountDescription, GLAccountType FROM SdlGLCodes WITH (NOLOCK) WHERE POSRevenueID IS NOT NULL ORDER BY GLAccount")
+                .Rows.Cast<DataRow>().Select(R => new SdlGLCode()
+                {
+                    GLCodeID = SdlData.GetInt(R, "GLCodeID"), POSRevenueID = SdlData.GetInt(R, "POSRevenueID"), IsPurchases = SdlData.GetBool(R, "IsPurchases"),
+                    GLAccount = SdlData.GetString(R, "GLAccount"), GLAccountDescription = SdlData.GetString(R, "GLAccountDescription"), GLAccountType = SdlData.GetString(R, "GLAccountType")
+                }).ToList();
+        }
+
         int[] itemIDs()
         {
             return new[] { ProductID, LevyID, ExpenseTypeID, PaymentTypeID, POSRevenueID, ProductTypeID, SubCategoryID };

@@ -176,6 +176,19 @@ namespace SdlUtils
             return lMissing.Count == 0;
         }
 
+        /// <summary>
+        /// UpdateMapping with the mapping as a JSON object: its items ("Items") and the active revenue centres with the GL account
+        /// each posts to ("RevenueCentres").
+        /// </summary>
+        public static bool UpdateMapping(int pUserID, ref JObject pMapping, out string pMessage)
+        {
+            string lItems = "";
+            bool lMapped = UpdateMapping(pUserID, ref lItems, out pMessage);
+            pMapping = new JObject(new JProperty("Items", JArray.Parse(lItems)),
+                                   new JProperty("RevenueCentres", JArray.FromObject(LoadRevCentreMapping().Where(C => C.IsActive))));
+            return lMapped;
+        }
+
         #endregion
 
         #region The accounting package's answer

@@ -529,8 +529,7 @@ namespace SdlUtils
                 lBill.Lines.Add(new ReservationBill.BillLine()
                 {
                     TransactionID = lTran.TransactionID, DateEffective = lTran.DateEffective, Quantity = lTran.Quantity, Amount = lTran.Amount,
-                    Description = lTran.Comments != "" ? lTran.Comments : lTran.PaymentTypeID > 0 ? SdlCache.GetPaymentTypeDescription(lTran.PaymentTypeID) :
-                                  lTran.ExpenseTypeID > 0 ? SdlCache.GetExpenseTypeDescription(lTran.ExpenseTypeID) : lTran.LevyID > 0 ? SdlCache.GetLevyName(lTran.LevyID) : SdhProducts.GetProductName(lTran.ProductID)
+                    Description = lTran.describe()
                 });
                 if (lTran.PaymentTypeID > 0)
                 {
