@@ -66,6 +66,11 @@ namespace SdlUtils
             ReservationID = idOrNone(lRow, "ReservationID");
         }
 
+        /// <summary>The quote of the ID as the application pCurrentApp (the front desk or conferences) reads it: both read the same quote.</summary>
+        public SdhQuote(int pQuoteID, ShAppTypes pCurrentApp) : this(pQuoteID)
+        {
+        }
+
         /// <summary>Stores the quote (a new one gets its ID); false where it has no room, no guest or account, or its departure is before its arrival.</summary>
         public bool Save()
         {
