@@ -434,8 +434,7 @@ namespace SdlUtils
         /// <summary>The reservations on a conference (SdReservations.Conf_ReservationID), the cancelled ones left out where pActiveOnly.</summary>
         public static List<SdhReservation> GetConfResers(int pConfID, bool pActiveOnly)
         {
-            return SdlData.GetTable("SELECT ReservationID FROM SdReservations WITH (NOLOCK) WHERE Conf_ReservationID = " + pConfID + " AND ReservationID <> " + pConfID +
-                                    (pActiveOnly ? " AND IsActive = 1" : "") + " ORDER BY ReservationID").Rows.Cast<DataRow>().Select(R => new SdhReservation(SdlData.GetInt(R, "ReservationID"))).ToList();
+            return loadWhere("R.Conf_ReservationID = " + pConfID + " AND R.ReservationID <> " + pConfID + (pActiveOnly ? " AND R.IsActive = 1" : ""));
         }
 
         /// <summary>True where the conference holds back the cancelling of its rooms (SdReservations.DisableCancelRooms).</summary>
