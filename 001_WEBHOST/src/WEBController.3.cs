@@ -5,7 +5,7 @@ using System.IO;
 using Base;
 using SdlUtils;
 using SdlUtils.Enums;
-using SdlUtils.SearchUndesirables;
+using static SdlUtils.SearchUndesirables;
 using SdlUtils.Structs;
 using System.Web.Http;
 using WEBHOST.Attributes;
@@ -1130,7 +1130,7 @@ namespace WEBHOST
         }
 
         [HttpPost]
-        public bool DoDebtorInvoiceAllocation(int pTransactionID, int pTranAmount, int pResID, int pActiveUserID, List<Invoice> invoices)
+        public bool DoDebtorInvoiceAllocation(int pTransactionID, int pTranAmount, int pResID, int pActiveUserID, List<SdlUtils.PmsInvoice.Invoice> invoices)
         {
             try
             {

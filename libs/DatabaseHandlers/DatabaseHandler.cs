@@ -31,6 +31,12 @@ namespace DatabaseHandlers
             return pValue ? "1" : "0";
         }
 
+        /// <summary>A date and time as a SQL literal ('yyyy-MM-dd HH:mm:ss').</summary>
+        public static string SQLDate(DateTime pDate)
+        {
+            return "'" + pDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
+        }
+
         DatabaseHandler(string pDatabaseName)
         {
             ConnectionStringSettings lSettings = ConfigurationManager.ConnectionStrings[ConnectionFactory.DefaultConnectionName];

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using SBase;
 
 namespace SdlUtils
 {
@@ -20,6 +21,33 @@ namespace SdlUtils
         public int CurrencyNumber;
         public string Code = "";
         public string Symbol = "";
+
+        /// <summary>Saves the currency under its ISO number (SdlCurrencyCodes); false where it has no number or code.</summary>
+        public bool Save(int pActiveUserID)
+        {
+            if (CurrencyNumber <= 0 || String.IsNullOrEmpty(Code))
+            {
+                return false;
+            }
+            PosDb.SaveRow("SdlCurrencyCodes", "CurrencyNumber", CurrencyNumber, false, new Dictionary<string, object>() { { "Code", Code }, { "Symbol", Symbol ?? "" } });
+            SdlActivityLog.AddActivity("Currency " + Code + " (" + CurrencyNumber + ") saved", Enums.ActivityCategory.Admin, CurrencyNumber, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>Deletes the currency; false where goods were received in it.</summary>
+        public bool Delete(int pActiveUserID)
+        {
+            if (Utils.CountRows("SdlGoodsReceivedHeader", "WHERE CurrencyNumber = " + CurrencyNumber) > 0)
+            {
+                return false;
+            }
+            bool lDeleted = PosDb.Execute("DELETE FROM SdlCurrencyCodes WHERE CurrencyNumber = " + CurrencyNumber) > 0;
+            if (lDeleted)
+            {
+                SdlActivityLog.AddActivity("Currency " + Code + " (" + CurrencyNumber + ") deleted", Enums.ActivityCategory.Admin, CurrencyNumber, pActiveUserID);
+            }
+            return lDeleted;
+        }
     }
 
     public partial class SdlCache

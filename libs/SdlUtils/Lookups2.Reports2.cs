@@ -13,6 +13,31 @@ namespace SdlUtils
             DataTable lTable = SdlData.GetTable("SELECT Description FROM SdlLevies WITH (NOLOCK) WHERE LevyID = " + pLevyID);
             return lTable.Rows.Count == 0 ? "" : SdlData.GetString(lTable.Rows[0], "Description");
         }
+        /// <summary>Saves the levy (a new one gets its ID in pLevyInfo).</summary>
+        public static bool Save(ref LevyInfo pLevyInfo)
+        {
+            pLevyInfo.mLevyID = PosDb.SaveRow("SdlLevies", "LevyID", pLevyInfo.mLevyID, true, new System.Collections.Generic.Dictionary<string, object>()
+            {
+                { "Name", pLevyInfo.mName ?? "" }, { "Description", pLevyInfo.mDescription ?? "" }, { "Percentage", pLevyInfo.mPercentage },
+                { "IsActive", pLevyInfo.mIsActive }, { "AccomOnly", pLevyInfo.mAccomOnly }
+            });
+            return pLevyInfo.mLevyID > 0;
+        }
+
+        /// <summary>Puts the taxes that are charged on the levy (SxLevyTaxes) in place of those it had.</summary>
+        public static bool PutTaxes(int pLevyID, System.Collections.Generic.List<int> pTaxIDs)
+        {
+            if (pLevyID <= 0)
+            {
+                return false;
+            }
+            PosDb.Execute("DELETE FROM SxLevyTaxes WHERE LevyID = " + pLevyID);
+            foreach (int lTaxID in (pTaxIDs ?? new System.Collections.Generic.List<int>()).Distinct())
+            {
+                PosDb.Execute("INSERT INTO SxLevyTaxes (LevyID, TaxID) VALUES (" + pLevyID + ", " + lTaxID + ")");
+            }
+            return true;
+        }
     }
 
     /// <summary>Names and descriptions of payment types (the cache's SdlPaymentTypes).</summary>

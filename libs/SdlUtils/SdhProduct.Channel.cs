@@ -190,6 +190,13 @@ namespace SdlUtils
         public string Name = "";
         public bool ChargeOnArrival;
 
+        /// <summary>Saves the meal category (a new one gets the next free ID).</summary>
+        public bool Save()
+        {
+            MealCategoryID = PosDb.SaveRow("SdlMealCategories", "MealCategoryID", MealCategoryID, false, new Dictionary<string, object>() { { "Name", Name ?? "" }, { "ChargeOnArrival", ChargeOnArrival } });
+            return MealCategoryID > 0;
+        }
+
         public static List<SdlMealCategory> LoadAll()
         {
             List<SdlMealCategory> lCategories = new List<SdlMealCategory>();

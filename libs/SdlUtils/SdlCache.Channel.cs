@@ -122,6 +122,16 @@ namespace SdlUtils
         public System.Drawing.Color FontColor;
         public System.Drawing.Color FillColor;
 
+        /// <summary>Saves the status with its colours (a new one gets the next free ID).</summary>
+        public bool Save()
+        {
+            ReservationStatusID = PosDb.SaveRow("SdlReservationStatuses", "ReservationStatusID", ReservationStatusID, false, new Dictionary<string, object>()
+            {
+                { "Description", Description ?? "" }, { "FontColor", FontColor.ToArgb() }, { "FillColor", FillColor.ToArgb() }
+            });
+            return ReservationStatusID > 0;
+        }
+
         public static List<SdlReservationStatus> LoadAll()
         {
             List<SdlReservationStatus> lStatuses = new List<SdlReservationStatus>();

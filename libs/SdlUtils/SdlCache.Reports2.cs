@@ -189,5 +189,12 @@ namespace SdlUtils
         public int AreaID;
         public string Name;
         public bool IsActive;
+
+        /// <summary>Saves the storage area (a new one gets its AreaID).</summary>
+        public bool Save()
+        {
+            AreaID = PosDb.SaveRow("SdlStorageAreas", "AreaID", AreaID, true, new Dictionary<string, object>() { { "Name", Name ?? "" }, { "IsActive", IsActive } });
+            return AreaID > 0;
+        }
     }
 }

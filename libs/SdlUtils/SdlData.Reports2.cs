@@ -55,5 +55,15 @@ namespace SdlUtils
             object lValue = Column(pRow, pColumn);
             return lValue == DBNull.Value ? DateTime.MinValue : Convert.ToDateTime(lValue);
         }
+
+        /// <summary>The name of a transaction row's item: its product, levy, expense type or payment type.</summary>
+        public static string ItemName(DataRow pRow)
+        {
+            int lPaymentTypeID = GetInt(pRow, "PaymentTypeID");
+            int lExpenseTypeID = GetInt(pRow, "ExpenseTypeID");
+            int lLevyID = GetInt(pRow, "LevyID");
+            return lPaymentTypeID > 0 ? SdlCache.GetPaymentTypeDescription(lPaymentTypeID) : lExpenseTypeID > 0 ? SdlCache.GetExpenseTypeDescription(lExpenseTypeID) :
+                   lLevyID > 0 ? SdlCache.GetLevyName(lLevyID) : SdhProducts.GetProductName(GetInt(pRow, "ProductID"));
+        }
     }
 }

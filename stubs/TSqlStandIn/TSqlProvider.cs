@@ -121,7 +121,7 @@ namespace TSqlStandIn
         // point of sale: SQL Server moves a table's identity past a key inserted explicitly; PostgreSQL's identity sequence is
         // moved here the same way, so that later inserts that take the identity do not meet the explicit keys.
         static readonly System.Text.RegularExpressions.Regex mInsert = new System.Text.RegularExpressions.Regex(
-            @"^\s*INSERT\s+INTO\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?\s*\(([^)]*)\)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            @"^\s*(?:SET\s+IDENTITY_INSERT\s+\S+\s+ON\s*;?\s*)?INSERT\s+INTO\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?\s*\(([^)]*)\)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
         void advanceIdentity()
         {

@@ -266,6 +266,14 @@ namespace TSqlStandIn
                     if (lNext != null && lNext.IsSymbol("(")) i = closeParen(pTokens, n) - 1;
                     continue;
                 }
+                // day-end: SQL Server takes an explicit key only under SET IDENTITY_INSERT; PostgreSQL's identity (BY DEFAULT) takes it anyway
+                if (lWord == "SET" && lNext != null && lNext.Is("IDENTITY_INSERT"))
+                {
+                    int lSwitch = next(pTokens, next(pTokens, n + 1) + 1);
+                    int lEnd = next(pTokens, lSwitch + 1);
+                    i = lEnd < pTokens.Count && pTokens[lEnd].IsSymbol(";") ? lEnd : lSwitch;
+                    continue;
+                }
                 if (lWord == "ISNULL")
                 {
                     lOut.Add(new Token(Kind.Word, "COALESCE"));

@@ -5,6 +5,8 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using DatabaseHandlers;
 using SBase;
+using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -99,6 +101,110 @@ namespace SdlUtils
                 return lInvoices;
             });
         }
+
+        #endregion
+
+        #region Accounting summary
+
+        /// <summary>
+        /// Makes a close-and-post: the transactions not yet exported, effective up to pData.CloseDate and captured up to
+        /// pData.DateExported, and the goods received up to the close, get the new export's number (Pastel_ExportID), which
+        /// SdAccountingExports keeps with its dates and balances. False (with the reason) where there is nothing to post.
+        /// </summary>
+        public static bool PostToSummary(AccountingPostData pData, ref string pError, out string pMessage)
+        {
+            DateTime lPrevClose = SdlData.GetDate(SdlData.GetTable("SELECT MAX(CloseDate) AS PrevClose FROM SdAccountingExports WITH (NOLOCK)").Rows[0], "PrevClose");
+            AccountingExportStruct lData = GetAccountingExportData(-1, new AccountingExportBalances() { CloseDate = pData.CloseDate, PrevCloseDate = lPrevClose }, pData.DateExported);
+            if (lData.Lines.Count == 0)
+            {
+                pError = pMessage = "There is nothing to post up to " + pData.CloseDate.ToString("yyyy-MM-dd");
+                return false;
+            }
+            int lExportID = PosDb.Rows("SELECT ISNULL(MAX(X.ID), 0) + 1 FROM (SELECT MAX(ExportID) AS ID FROM SdAccountingExports UNION ALL SELECT MAX(Pastel_ExportID) FROM SdTransactions) X", (D, R) => D.SQLGetId(R, 0)).First();
+            PosDb.SaveRow("SdAccountingExports", "ExportID", lExportID, false, new Dictionary<string, object>()
+            {
+                { "ReportAccountingType", (int)ReportAccountingType.ClosePost }, { "CloseDate", pData.CloseDate }, { "DateExported", pData.DateExported }, { "UserID", pData.ActiveUserID },
+                { "OpeningBalance", lData.Balances.OpeningBalance }, { "ClosingBalance", lData.Balances.ClosingBalance }, { "DateCreated", DateTime.Now }
+            });
+            PosDb.Execute("UPDATE SdTransactions SET Pastel_ExportID = " + lExportID + " WHERE TransactionID IN (" + String.Join(",", lData.Lines.Select(L => L.TransactionID.ToString()).ToArray()) + ")");
+            PosDb.Execute("UPDATE SdlGoodsReceivedHeader SET Pastel_ExportID = " + lExportID + " WHERE Pastel_ExportID IS NULL AND DateTimeReceived <= " + DatabaseHandler.SQLDate(pData.CloseDate));
+            pMessage = "Close-and-post " + lExportID + ": " + lData.Lines.Count + " transactions posted, closing balance " + lData.Balances.ClosingBalance.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+            SdlActivityLog.AddActivity(pMessage, ActivityCategory.Accounts, lExportID, pData.ActiveUserID);
+            return true;
+        }
+
+        /// <summary>
+        /// The accounting summary of the close-and-post pReconID (its transactions, SdTransactions.Pastel_ExportID), or where
+        /// pReconID is 0 or less of the one still to make: the transactions not yet exported, effective up to pBalances.CloseDate and
+        /// captured up to pDateExported. The debtors' opening balance is what the earlier exports took.
+        /// </summary>
+        public static AccountingExportStruct GetAccountingExportData(int pReconID, AccountingExportBalances pBalances, DateTime pDateExported)
+        {
+            try
+            {
+                AccountingExportBalances lBalances = new AccountingExportBalances()
+                {
+                    CloseDate = pBalances.CloseDate,
+                    PrevCloseDate = pBalances.PrevCloseDate,
+                    ReportAccountingType = ReportAccountingType.ClosePost
+                };
+                string lSince = pReconID > 0 ? "T.Pastel_ExportID < " + pReconID : "T.Pastel_ExportID IS NOT NULL";
+                lBalances.OpeningBalance = SdlData.GetDecimal(SdlData.GetTable("SELECT SUM(T.Amount) AS Balance FROM SdTransactions T WITH (NOLOCK) WHERE T.ExcludeMonthEnds = " +
+                                                                               DatabaseHandler.SQLBoolean(false) + " AND " + lSince).Rows[0], "Balance");
+                return Summary(pReconID > 0 ? "T.Pastel_ExportID = " + pReconID : "T.Pastel_ExportID IS NULL AND T.DateEffective <= " + DatabaseHandler.SQLDate(pBalances.CloseDate) +
+                                                                                 " AND T.DateCreated <= " + DatabaseHandler.SQLDate(pDateExported), lBalances);
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                throw new Exception("Could not load the accounting export", ex);
+            }
+        }
+
+        /// <summary>
+        /// The summary of the transactions that pPeriodWhere (on SdTransactions T) selects, month-end exclusions left out, with
+        /// the balances given; the closing balance is the opening balance and the transactions together.
+        /// </summary>
+        public static AccountingExportStruct Summary(string pPeriodWhere, AccountingExportBalances pBalances)
+        {
+            string lGL = "(SELECT TOP 1 {0} FROM SdlGLCodes G WITH (NOLOCK) WHERE (G.ProductID = T.ProductID OR G.LevyID = T.LevyID OR G.PaymentTypeID = T.PaymentTypeID OR G.ExpenseTypeID = T.ExpenseTypeID) AND G.IsPurchases = 0)";
+            AccountingExportStruct lData = new AccountingExportStruct() { Balances = pBalances };
+            foreach (DataRow lRow in SdlData.GetTable("SELECT T.TransactionID, T.ReservationID, T.AccountID, T.ContactID, T.ProductID, T.LevyID, T.PaymentTypeID, T.ExpenseTypeID, T.Amount, " +
+                "ISNULL(T.Tax1, 0) + ISNULL(T.Tax2, 0) + ISNULL(T.Tax3, 0) + ISNULL(T.Tax4, 0) + ISNULL(T.Tax5, 0) AS TaxTotal, T.Tax1Perc, T.DateEffective, T.BankDate, T.DateCreated, " +
+                "R.DateArrival, RC.Name AS RevenueCentre, COALESCE(T.ProductID, T.LevyID, T.PaymentTypeID, T.ExpenseTypeID) AS ItemID, " +
+                string.Format(lGL, "G.GLAccount") + " AS GLCode, " + string.Format(lGL, "G.GLAccountDescription") + " AS GLDesc " +
+                "FROM SdTransactions T WITH (NOLOCK) LEFT OUTER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = T.ReservationID " +
+                "LEFT OUTER JOIN SdlPOSRevenueCentres RC WITH (NOLOCK) ON RC.POSRevenueID = T.POSRevenueID " +
+                "WHERE T.ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) + " AND " + pPeriodWhere + " ORDER BY T.DateEffective, T.TransactionID").Rows)
+            {
+                int lReservationID = SdlData.GetInt(lRow, "ReservationID");
+                int lAccountID = SdlData.GetInt(lRow, "AccountID");
+                int lContactID = SdlData.GetInt(lRow, "ContactID");
+                lData.Lines.Add(new AccountingExportStruct.Line()
+                {
+                    TransactionID = SdlData.GetInt(lRow, "TransactionID"),
+                    ReservationID = lReservationID,
+                    AccountID = lAccountID,
+                    Kind = SdlData.GetInt(lRow, "ProductID") > 0 ? "Sales" : SdlData.GetInt(lRow, "LevyID") > 0 ? "Levies" : SdlData.GetInt(lRow, "PaymentTypeID") > 0 ? "Payments" : "Expenses",
+                    Description = SdlData.ItemName(lRow),
+                    GLCode = SdlData.GetString(lRow, "GLCode"),
+                    GLDescription = SdlData.GetString(lRow, "GLDesc"),
+                    Debtor = lAccountID > 0 ? SdlCache.GetAccountName(lAccountID) : lReservationID > 0 ? SdhReservation.GetGuestName(lReservationID) :
+                             lContactID > 0 ? SdlContact.GetTitleNameSurname(lContactID) : "",
+                    DateEffective = SdlData.GetDate(lRow, "DateEffective"),
+                    BankDate = SdlData.GetDate(lRow, "BankDate"),
+                    DateCreated = SdlData.GetDate(lRow, "DateCreated"),
+                    DateArrival = SdlData.GetDate(lRow, "DateArrival"),
+                    Amount = SdlData.GetDecimal(lRow, "Amount"),
+                    Tax = SdlData.GetDecimal(lRow, "TaxTotal"),
+                    TaxPercentage = SdlData.GetDecimal(lRow, "Tax1Perc"),
+                    RevenueCentre = SdlData.GetString(lRow, "RevenueCentre")
+                });
+            }
+            pBalances.ClosingBalance = pBalances.OpeningBalance + lData.Lines.Sum(L => L.Amount);
+            return lData;
+        }
+
 
         #endregion
 

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.Common;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
@@ -60,6 +61,29 @@ namespace SdlUtils
                 Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
                 throw new Exception("Could not load image " + pImageID, ex);
             }
+        }
+
+        /// <summary>Loads the image of the ID in place of what this one holds (a new, empty image where there is none); false where there is none.</summary>
+        public bool Load(int pImageID)
+        {
+            SdlImage lImage = new SdlImage(pImageID);
+            ImageID = lImage.ImageID;
+            Image = lImage.Image;
+            BDCTagID = lImage.BDCTagID;
+            IsMain = lImage.IsMain;
+            IsGalleryImage = lImage.IsGalleryImage;
+            Amenity = lImage.Amenity;
+            Caption = lImage.Caption;
+            return ImageID > 0;
+        }
+
+        /// <summary>The images of the IDs as the website shows them (an ID with no image is left out).</summary>
+        public static List<Structs.VenueImageStruct> LoadOnlineImages(List<int> pImgIDs)
+        {
+            return (pImgIDs ?? new List<int>()).Select(I => new SdlImage(I)).Where(I => I.ImageID > 0).Select(I => new Structs.VenueImageStruct()
+            {
+                ImageID = I.ImageID, FileData = I.Image.ToBase64String(), Caption = I.Caption, IsMain = I.IsMain, IsGalleryImage = I.IsGalleryImage
+            }).ToList();
         }
 
         /// <summary>Saves the image: a new row where ImageID is not set yet (ImageID then holds the new ID).</summary>

@@ -13,6 +13,7 @@ namespace SdlUtils.Enums
         Transactions = 6,
         Reservation = Reservations,
         Transaction = Transactions,
+        Financial = Transactions,
         System = 7,
         Contact = 8,
         Conference = 9,

@@ -14,6 +14,7 @@ namespace SdlUtils.Enums
     /// <summary>The expense types that the program keeps for events (SdlExpenseTypes.ExpenseTypeID).</summary>
     public enum ExpenseTypes
     {
+        Commission = 6,
         EventDeposit = 11,
         EventCharge = 12
     }

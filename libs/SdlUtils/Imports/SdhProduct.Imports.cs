@@ -147,6 +147,21 @@ namespace SdlUtils
         }
     }
 
+    public partial class SubCategory
+    {
+        /// <summary>Saves the sub-category as the settings screen edits it (a new one gets its ID), with an activity-log entry.</summary>
+        public bool SaveWebCategory(int pActiveUserID)
+        {
+            SubCategoryID = PosDb.SaveRow("SdlSubCategories", "SubCategoryID", SubCategoryID, true, new Dictionary<string, object>()
+            {
+                { "ProductTypeID", ProductTypeID > 0 ? (object)ProductTypeID : null }, { "Name", Name ?? "" }, { "Description", Description ?? "" },
+                { "OnlineOrderingDisplayIndex", OnlineOrderingDisplayIndex }, { "IsActive", IsActive }
+            });
+            SdlActivityLog.AddActivity("Sub-category " + Name + " saved", ActivityCategory.Stock, SubCategoryID, pActiveUserID);
+            return SubCategoryID > 0;
+        }
+    }
+
     /// <summary>The sub-categories of products (SdlSubCategories).</summary>
     public partial class SubCategories
     {

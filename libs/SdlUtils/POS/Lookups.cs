@@ -61,6 +61,67 @@ namespace SdlUtils
                 return lDb.ExecuteNonQuery();
             }
         }
+
+        /// <summary>
+        /// Points the rows of each "Table.Column" that name one of pFromIDs at pToID; where the table's key (pKeyColumns, the
+        /// other columns of a composite key) would then repeat, the row of the old ID is dropped instead.
+        /// </summary>
+        public static void Repoint(IEnumerable<string> pTableColumns, List<int> pFromIDs, int pToID, params string[] pKeyColumns)
+        {
+            string lFrom = String.Join(",", pFromIDs.Select(I => I.ToString()).ToArray());
+            foreach (string lTableColumn in pTableColumns)
+            {
+                string lTable = lTableColumn.Substring(0, lTableColumn.LastIndexOf('.')), lColumn = lTableColumn.Substring(lTableColumn.LastIndexOf('.') + 1);
+                string[] lKeys = pKeyColumns.Where(K => K.StartsWith(lTable + ".")).Select(K => K.Substring(lTable.Length + 1)).ToArray();
+                if (lKeys.Length > 0)
+                {
+                    Execute("DELETE FROM " + lTable + " WHERE " + lColumn + " IN (" + lFrom + ") AND EXISTS (SELECT * FROM " + lTable + " K WHERE K." + lColumn + "=" + pToID +
+                            String.Concat(lKeys.Select(K => " AND K." + K + "=" + lTable + "." + K)) + ")");
+                }
+                Execute("UPDATE " + lTable + " SET " + lColumn + "=" + pToID + " WHERE " + lColumn + " IN (" + lFrom + ")");
+            }
+        }
+
+        /// <summary>
+        /// Writes a row of a table keyed by one int column and returns its key: an UPDATE where the row of pID stands, else an
+        /// INSERT (an identity key is given by the database; any other key is pID, or the next free one where pID is not set).
+        /// </summary>
+        public static int SaveRow(string pTable, string pKeyColumn, int pID, bool pIdentity, Dictionary<string, object> pValues)
+        {
+            Action<IDatabase> lParameters = D =>
+            {
+                foreach (KeyValuePair<string, object> lValue in pValues)
+                {
+                    // a null is an ID that is not set (an int); a date not set is a null date
+                    object lObject = lValue.Value;
+                    D.AddParameter("@" + lValue.Key, lObject == null || lObject is int ? DbType.Int32 : lObject is bool ? DbType.Boolean : lObject is decimal ? DbType.Decimal : lObject is double ? DbType.Double :
+                                   lObject is DateTime ? DbType.DateTime : lObject is byte[] ? DbType.Binary : DbType.String,
+                                   lObject is DateTime && (DateTime)lObject == DateTime.MinValue ? null : lObject, ParameterDirection.Input);
+                }
+            };
+            if (pID > 0 && Rows("SELECT COUNT(*) FROM " + pTable + " WHERE " + pKeyColumn + "=" + pID, (D, R) => D.SQLGetId(R, 0)).First() > 0)
+            {
+                using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+                {
+                    lDb.CreateCommand("UPDATE " + pTable + " SET " + String.Join(", ", pValues.Keys.Select(C => C + "=@" + C)) + " WHERE " + pKeyColumn + "=" + pID, null);
+                    lParameters(lDb);
+                    lDb.ExecuteNonQuery();
+                }
+                return pID;
+            }
+            if (pIdentity)
+            {
+                return InsertIdentity("INSERT INTO " + pTable + " (" + String.Join(", ", pValues.Keys) + ") VALUES (" + String.Join(", ", pValues.Keys.Select(C => "@" + C)) + ")", lParameters);
+            }
+            int lID = pID > 0 ? pID : Rows("SELECT ISNULL(MAX(" + pKeyColumn + "), 0) + 1 FROM " + pTable, (D, R) => D.SQLGetId(R, 0)).First();
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("INSERT INTO " + pTable + " (" + pKeyColumn + ", " + String.Join(", ", pValues.Keys) + ") VALUES (" + lID + ", " + String.Join(", ", pValues.Keys.Select(C => "@" + C)) + ")", null);
+                lParameters(lDb);
+                lDb.ExecuteNonQuery();
+            }
+            return lID;
+        }
     }
 
     #region Users
@@ -166,6 +227,22 @@ namespace SdlUtils
             DebtorAgeing lAgeing = SdhDebtor.GetDebtorAgeingDebtors().FirstOrDefault(A => A.accountID == pAccountID);
             return lAgeing.balance + pTotal > lLimit.Value;
         }
+
+        /// <summary>Merges accounts into a main account: whatever names them names the main one, and they are deleted.</summary>
+        public static bool MergeAccountInfo(List<int> pAccountIDs, int pMainAccount, int pActiveUserID)
+        {
+            List<int> lIDs = (pAccountIDs ?? new List<int>()).Where(A => A > 0 && A != pMainAccount).Distinct().ToList();
+            if (pMainAccount <= 0 || lIDs.Count <= 0 || Utils.CountRows(SdlCache.GetSharedTableName("SdAccounts"), "WHERE AccountID=" + pMainAccount) <= 0)
+            {
+                return false;
+            }
+            PosDb.Repoint(new[] { "SdTransactions.AccountID", "SdTransactions.Tip_AccountID", SdlCache.GetSharedTableName("SdContacts") + ".AccountID", "SdReservations.Other_AccountID",
+                                  "SdReservations.Agent_AccountID", "SdReservations.Agent2_AccountID", "SdInvoices.AccountID", "SxReservationBillAccounts.AccountID", "SdPosTabs.AccountID",
+                                  "SdlGoodsReceivedHeader.SupplierID" }, lIDs, pMainAccount);
+            PosDb.Execute("DELETE FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WHERE AccountID IN (" + String.Join(",", lIDs.Select(I => I.ToString()).ToArray()) + ")");
+            SdlActivityLog.AddActivity("Accounts " + String.Join(",", lIDs.Select(I => I.ToString()).ToArray()) + " merged into account " + pMainAccount, ActivityCategory.Admin, pMainAccount, pActiveUserID);
+            return true;
+        }
     }
 
     /// <summary>A contact (SdContacts).</summary>
@@ -174,6 +251,41 @@ namespace SdlUtils
         public int ContactID;
         public string Firstname = "";
         public string Lastname = "";
+
+        static readonly string[] mContactColumns = { "SdTransactions.ContactID", "SdReservations.ContactID", "SdReservations.Account_ContactID", "SxReservationContacts.ContactID",
+                                                     "SxReservationBillAccounts.ContactID", "SdInvoices.ContactID", "SxContactProfileInstance.ContactID", "SdPosTabs.ContactID" };
+
+        /// <summary>Merges contacts into a main contact: their reservations, transactions, invoices and profile name the main one, and they are deleted.</summary>
+        public static bool MergeContactInfo(List<int> pContactIDs, int pMainContactID, int pActiveUserID)
+        {
+            List<int> lIDs = (pContactIDs ?? new List<int>()).Where(C => C > 0 && C != pMainContactID).Distinct().ToList();
+            if (pMainContactID <= 0 || lIDs.Count <= 0 || getContact(pMainContactID) == null)
+            {
+                return false;
+            }
+            PosDb.Repoint(mContactColumns, lIDs, pMainContactID, "SxReservationContacts.ReservationID", "SxContactProfileInstance.ProfileInstanceID");
+            PosDb.Execute("DELETE FROM " + SdlCache.GetSharedTableName("SdContacts") + " WHERE ContactID IN (" + String.Join(",", lIDs.Select(I => I.ToString()).ToArray()) + ")");
+            SdlActivityLog.AddActivity("Contacts " + String.Join(",", lIDs.Select(I => I.ToString()).ToArray()) + " merged into contact " + pMainContactID, ActivityCategory.Contact, pMainContactID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>Deletes contacts (with their profile values); one that a reservation, transaction or invoice names stays. True where all were deleted.</summary>
+        public static bool DeleteDatabaseContacts(List<int> pContactIDs, int pActiveUserID)
+        {
+            bool lAll = true;
+            foreach (int lID in (pContactIDs ?? new List<int>()).Distinct())
+            {
+                if (mContactColumns.Where(C => !C.StartsWith("SxContactProfileInstance")).Any(C => Utils.CountRows(C.Split('.')[0], "WHERE " + C.Split('.')[1] + "=" + lID) > 0))
+                {
+                    lAll = false;
+                    continue;
+                }
+                PosDb.Execute("DELETE FROM SxContactProfileInstance WHERE ContactID=" + lID);
+                lAll = PosDb.Execute("DELETE FROM " + SdlCache.GetSharedTableName("SdContacts") + " WHERE ContactID=" + lID) > 0 && lAll;
+                SdlActivityLog.AddActivity("Contact " + lID + " deleted", ActivityCategory.Contact, lID, pActiveUserID);
+            }
+            return lAll;
+        }
 
         public static SdlContact getContact(int pContactID)
         {
@@ -232,6 +344,16 @@ namespace SdlUtils
         public string Description;
         public bool IsTaxable;
         public int TaxID;
+
+        /// <summary>Saves the expense type (a new one gets its ID).</summary>
+        public bool Save()
+        {
+            ExpenseTypeID = PosDb.SaveRow("SdlExpenseTypes", "ExpenseTypeID", ExpenseTypeID, true, new Dictionary<string, object>()
+            {
+                { "Description", Description ?? "" }, { "IsTaxable", IsTaxable }, { "TaxID", TaxID > 0 ? (object)TaxID : null }, { "IsActive", IsActive }
+            });
+            return ExpenseTypeID > 0;
+        }
     }
 
     public partial class SdlExpenseTypes
@@ -255,6 +377,13 @@ namespace SdlUtils
         public string Description;
         public bool IsActive;
 
+        /// <summary>Saves the payment type (a new one gets its ID).</summary>
+        public bool Save()
+        {
+            PaymentTypeID = PosDb.SaveRow("SdlPaymentTypes", "PaymentTypeID", PaymentTypeID, true, new Dictionary<string, object>() { { "Description", Description ?? "" }, { "IsActive", IsActive } });
+            return PaymentTypeID > 0;
+        }
+
         public static List<SdlPaymentType> LoadAll()
         {
             return PosDb.Rows("SELECT PaymentTypeID, Description, IsActive FROM SdlPaymentTypes WITH (NOLOCK)",
@@ -270,6 +399,30 @@ namespace SdlUtils
         public int DeviceType;
         public string IPAddress;
         public int IPPort;
+
+        /// <summary>The device's model: its DeviceType (PayBayDeviceType).</summary>
+        public int ModelID
+        {
+            get { return DeviceType; }
+            set { DeviceType = value; }
+        }
+
+        /// <summary>The port the device listens on: its IPPort.</summary>
+        public int PortNumber
+        {
+            get { return IPPort; }
+            set { IPPort = value; }
+        }
+
+        /// <summary>Saves the device as active (a new one gets the next free ID).</summary>
+        public bool Save()
+        {
+            PaymentDeviceID = PosDb.SaveRow("SdlPaymentDevices", "PaymentDeviceID", PaymentDeviceID, false, new Dictionary<string, object>()
+            {
+                { "Name", Name ?? "" }, { "DeviceType", DeviceType }, { "IPAddress", IPAddress ?? "" }, { "IPPort", IPPort }, { "IsActive", true }
+            });
+            return PaymentDeviceID > 0;
+        }
 
         public static List<SdlPaymentDevices> LoadAll()
         {
@@ -294,6 +447,15 @@ namespace SdlUtils
         public static List<TaxInfo> LoadAll()
         {
             return SdlCache.Taxes;
+        }
+
+        /// <summary>Saves a tax under its ID (a new one where pTaxID is not set).</summary>
+        public static bool Save(int pTaxID, TaxInfo pTaxInfo)
+        {
+            return PosDb.SaveRow("SdlTaxes", "TaxID", pTaxID, true, new Dictionary<string, object>()
+            {
+                { "Name", pTaxInfo.mName ?? "" }, { "Percentage", (decimal)pTaxInfo.mPercentage }, { "IsActive", pTaxInfo.mIsActive }
+            }) > 0;
         }
 
         internal static List<TaxInfo> load()
@@ -323,6 +485,13 @@ namespace SdlUtils
     {
         public int CommentID;
         public string Comment;
+
+        /// <summary>Saves the comment (a new one gets the next free ID).</summary>
+        public bool Save()
+        {
+            CommentID = PosDb.SaveRow("SdlSellingOptions", "CommentID", CommentID, false, new Dictionary<string, object>() { { "Comment", Comment ?? "" } });
+            return CommentID > 0;
+        }
 
         public static List<SellingOptions> LoadAll()
         {
@@ -438,6 +607,33 @@ namespace SdlUtils
     /// <summary>SQL text for values of a table's columns.</summary>
     public partial class Tables
     {
+        /// <summary>
+        /// Merges products into a main product: their sales, stock, recipes and goods received (for rooms, pIsAccomodation, also
+        /// their reservations) name the main one; their rates and GL codes go, and they are deleted.
+        /// </summary>
+        public static bool MergeProducts(List<MergedProducts> pProducts, int pMainProductID, bool pIsAccomodation, int pActiveUserID)
+        {
+            List<int> lIDs = (pProducts ?? new List<MergedProducts>()).Select(P => P.ProductID).Where(P => P > 0 && P != pMainProductID).Distinct().ToList();
+            if (pMainProductID <= 0 || lIDs.Count <= 0 || SdlCache.GetProduct(pMainProductID) == null)
+            {
+                return false;
+            }
+            string lIDList = String.Join(",", lIDs.Select(I => I.ToString()).ToArray());
+            List<string> lColumns = new List<string>() { "SdTransactions.ProductID", "SdRecipeProducts.ProductID", "SdRecipeProducts.RecipeID", "SdlGoodsOnHand.ProductID", "SdlGoodsReceivedDetail.ProductID",
+                                                         "SdlGoodsReturnedDetail.ProductID", "SdlIssuedStock.ProductID", "SdlStockTake.ProductID", "SdlStockLoss.ProductID", "SdlStockTransfers.ProductID" };
+            if (pIsAccomodation)
+            {
+                lColumns.AddRange(new[] { "SdTransactions.Room_ProductID", "SdReservations.ProductID" });
+            }
+            PosDb.Repoint(lColumns, lIDs, pMainProductID);
+            PosDb.Execute("DELETE FROM SdRateValues WHERE ProductID IN (" + lIDList + ")");
+            PosDb.Execute("DELETE FROM SdlGLCodes WHERE ProductID IN (" + lIDList + ")");
+            PosDb.Execute("DELETE FROM SdlProducts WHERE ProductID IN (" + lIDList + ")");
+            SdlActivityLog.AddActivity("Products " + String.Join(", ", pProducts.Where(P => lIDs.Contains(P.ProductID)).Select(P => P.Name ?? P.ProductID.ToString()).ToArray()) +
+                                       " merged into product " + pMainProductID, ActivityCategory.Stock, pMainProductID, pActiveUserID);
+            return true;
+        }
+
         /// <summary>A text value for a column, cut to the column's length; NULL for an empty value where pNullIfEmpty.</summary>
         public static string SQLString(string pTable, string pColumn, string pValue, bool pNullIfEmpty)
         {

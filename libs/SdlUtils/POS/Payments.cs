@@ -81,6 +81,32 @@ namespace SdlUtils
             Handler = pHandler;
         }
 
+        /// <summary>
+        /// Connects to the device of the ID on pPort of its address (SdlPaymentDevices.IPAddress): Handler holds the open socket,
+        /// or null where the device does not answer (written to the log).
+        /// </summary>
+        public SuhPayBayInterface(int pPaymentDeviceID, int pPort)
+        {
+            string lAddress = PosDb.Rows("SELECT IPAddress FROM SdlPaymentDevices WITH (NOLOCK) WHERE PaymentDeviceID=" + pPaymentDeviceID, (D, R) => D.SQLGetString(R, 0)).FirstOrDefault() ?? "";
+            Socket lSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            try
+            {
+                IAsyncResult lConnect = lSocket.BeginConnect(lAddress, pPort, null, null);
+                if (!lConnect.AsyncWaitHandle.WaitOne(3000))
+                {
+                    throw new TimeoutException("No answer from " + lAddress + ":" + pPort);
+                }
+                lSocket.EndConnect(lConnect);
+                Handler = lSocket;
+                Utils.WriteLog("PayBay device " + pPaymentDeviceID + " connected on " + lAddress + ":" + pPort, Utils.LogType.Message);
+            }
+            catch (Exception ex)
+            {
+                lSocket.Close();
+                Utils.WriteLog("PayBay device " + pPaymentDeviceID + " not reached on " + lAddress + ":" + pPort + ": " + ex.Message, Utils.LogType.E_REMOTESOCKET);
+            }
+        }
+
         /// <summary>Asks the device for the line's amount; false where it declines or does not answer.</summary>
         public bool startTransaction(PayBayTransactionType pType, SdhTransaction pTran, out string pCardReference, out decimal pAmount, out decimal pGratuity)
         {

@@ -76,6 +76,40 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>
+        /// Saves the product as the product screen edits it (pProduct, a new one gets its ID) with its price, cost price and
+        /// re-order level, and returns its ID.
+        /// </summary>
+        public int SaveWebProduct(SdhProduct pProduct, int pActiveUserID)
+        {
+            Func<int, object> lID = I => I > 0 ? (object)I : null;
+            pProduct.ProductID = PosDb.SaveRow("SdlProducts", "ProductID", pProduct.ProductID, true, new Dictionary<string, object>()
+            {
+                { "Name", pProduct.Name ?? "" }, { "Description", pProduct.Description ?? "" }, { "ProductTypeID", lID(pProduct.ProductTypeID) }, { "SubCategoryID", lID(pProduct.SubCategoryID) },
+                { "IsActive", pProduct.IsActive }, { "NeverSold", pProduct.NeverSold }, { "IsSmallProduct", pProduct.IsSmallProduct }, { "OnlySoldSmallerUnits", pProduct.OnlySoldSmallerUnits },
+                { "IsRecipe", pProduct.IsRecipe }, { "StockItem", pProduct.IsStockItem }, { "IsBulkProduct", pProduct.IsBulkProduct }, { "SoldViaScale", pProduct.SoldViaScale },
+                { "SmallUnitsProductID", lID(pProduct.SmallUnitsProductID) }, { "MeasurementTypeID", pProduct.MeasurementTypeID }, { "SalesQuantity", pProduct.SalesQuantity },
+                { "RRP", pProduct.RRP }, { "StaffPrice", pProduct.StaffPrice }, { "SellingOptions", String.Join(",", (pProduct.SellingOptions ?? new List<int>()).Select(O => O.ToString()).ToArray()) },
+                { "CanBeSoldAsDouble", pProduct.CanBeSoldAsDouble }, { "BarCode", pProduct.BarCode ?? "" }, { "MasterProductID", lID(pProduct.MasterProductID) },
+                { "Price", pProduct.Price }, { "CostPrice", pProduct.CostPrice }, { "ReOrderLevel", pProduct.ReOrderLevel }, { "VenueID", SdlCache.ActiveVenue.VenueID }
+            });
+            SdlActivityLog.AddActivity("Product " + pProduct.Name + " saved", ActivityCategory.Stock, pProduct.ProductID, pActiveUserID);
+            return pProduct.ProductID;
+        }
+
+        /// <summary>
+        /// True where the product may be made inactive: it has no stock on hand, is on no open POS tab and no reservation
+        /// that has not departed yet.
+        /// </summary>
+        public bool MayDeactivate()
+        {
+            return SdhProducts.GetCurrentBalanceInAllStorageAreas(ProductID) <= 0 &&
+                   Utils.CountRows("SdTransactions T INNER JOIN SdPosTabs P ON P.PosTabID = T.PosTabID", "WHERE T.ProductID = " + ProductID + " AND P.Closed = " +
+                                   DatabaseHandler.SQLBoolean(false) + " AND T.Cancel_TransactionID IS NULL") == 0 &&
+                   Utils.CountRows("SdReservations", "WHERE ProductID = " + ProductID + " AND IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND DateDepart >= " +
+                                   Utils.SQLString(DateTime.Today.ToString("yyyy-MM-dd"), false)) == 0;
+        }
+
         /// <summary>The product's last cost price: the unit price excl. tax of its latest goods received (0 where never received).</summary>
         public static decimal GetProductLastPrice(int pProductID)
         {
@@ -147,6 +181,19 @@ namespace SdlUtils
         public bool IsReturnedCategory;
         public bool IsAccommodation;
         public int TaxID;
+
+        /// <summary>Saves the category as the settings screen edits it (a new one gets its ID) and returns its ID.</summary>
+        public int SaveWebProductType(int pActiveUserID)
+        {
+            ProductTypeID = PosDb.SaveRow("SdlProductTypes", "ProductTypeID", ProductTypeID, true, new Dictionary<string, object>()
+            {
+                { "Name", Name ?? "" }, { "Description", Description ?? "" }, { "IsActive", IsActive }, { "PlateControl", PlateControl }, { "BlockPOS", BlockPOS },
+                { "IsReturnedCategory", IsReturnedCategory }, { "IsAccommodation", IsAccommodation }, { "TaxID", TaxID > 0 ? (object)TaxID : null },
+                { "MaxPax", MaxPax }, { "InternetDescription", InternetDescription ?? "" }, { "VenueID", SdlCache.ActiveVenue.VenueID }
+            });
+            SdlActivityLog.AddActivity("Category " + Name + " saved", ActivityCategory.Stock, ProductTypeID, pActiveUserID);
+            return ProductTypeID;
+        }
     }
 
     public partial class SdhProductTypes
@@ -216,6 +263,34 @@ namespace SdlUtils
             return lTerminals;
         }
 
+        /// <summary>
+        /// Saves the terminal (a new one gets its ID in pTerminal) with the storage area and printer of each of its categories
+        /// (a category of ProductTypes without an entry of its own gets the terminal's printer and no storage area).
+        /// </summary>
+        public static bool Save(ref SdhTerminal pTerminal)
+        {
+            pTerminal.PosTerminalID = PosDb.SaveRow("SdPosTerminals", "PosTerminalID", pTerminal.PosTerminalID, true, new Dictionary<string, object>()
+            {
+                { "TerminalNo", pTerminal.TermNo ?? "" }, { "TerminalName", pTerminal.TerminalName ?? "" }, { "Printer", pTerminal.Printer ?? "" }, { "PrintRaw", pTerminal.PrintRaw },
+                { "ExcludeResSystem", pTerminal.ExcludeResSystem }, { "RateNameID", pTerminal.RateNameID > 0 ? (object)pTerminal.RateNameID : null }
+            });
+            if (pTerminal.PosTerminalID <= 0)
+            {
+                return false;
+            }
+            List<CategoryStoragePrinter> lCategories = (pTerminal.CategoryStoragePrinterList ?? new List<CategoryStoragePrinter>()).ToList();
+            string lPrinter = pTerminal.Printer;
+            lCategories.AddRange((pTerminal.ProductTypes ?? new List<int>()).Where(C => !lCategories.Any(L => L.CategoryID == C))
+                                                                             .Select(C => new CategoryStoragePrinter() { CategoryID = C, StorageAreaID = -1, Printer = lPrinter }));
+            PosDb.Execute("DELETE FROM SxPosTerminalCategories WHERE PosTerminalID = " + pTerminal.PosTerminalID);
+            foreach (CategoryStoragePrinter lCategory in lCategories)
+            {
+                PosDb.Execute("INSERT INTO SxPosTerminalCategories (PosTerminalID, CategoryID, StorageAreaID, Printer) VALUES (" + pTerminal.PosTerminalID + ", " + lCategory.CategoryID + ", " +
+                              SdlBase.SdlDB.SQLSetIdStr(lCategory.StorageAreaID) + ", " + Utils.SQLString(lCategory.Printer, false) + ")");
+            }
+            return true;
+        }
+
         /// <summary>The terminal (an empty one where there is none).</summary>
         public static SdhTerminal Load(int pPosTerminalID)
         {
@@ -240,6 +315,30 @@ namespace SdlUtils
                 Products = PosDb.Rows("SELECT ProductID, Units, CostPrice FROM SdRecipeProducts WITH (NOLOCK) WHERE RecipeID=" + pRecipeID.ToString(),
                                       (D, R) => new RecipeProductDetails() { ProductId = D.SQLGetId(R, 0), Units = D.SQLGetDecimal(R, 1), CostPrice = D.SQLGetDecimal(R, 2) })
             };
+        }
+
+        /// <summary>
+        /// Saves each recipe: its ingredients (SdRecipeProducts) in place of those it had, each at its cost price where given, else
+        /// at the ingredient's current cost; the product it makes is marked a recipe.
+        /// </summary>
+        public static bool SaveAllRecipes(List<RecipeStruct> pRecipes)
+        {
+            if (pRecipes == null || pRecipes.Any(R => R.RecipeID <= 0))
+            {
+                return false;
+            }
+            foreach (RecipeStruct lRecipe in pRecipes)
+            {
+                PosDb.Execute("DELETE FROM SdRecipeProducts WHERE RecipeID=" + lRecipe.RecipeID);
+                foreach (RecipeProductDetails lProduct in lRecipe.Products ?? new List<RecipeProductDetails>())
+                {
+                    decimal lCost = lProduct.CostPrice > 0 ? lProduct.CostPrice : SdhProduct.GetProductCurrentCostPrice(SdlCache.GetProduct(lProduct.ProductId), 1, -1);
+                    PosDb.Execute("INSERT INTO SdRecipeProducts (RecipeID, ProductID, Units, CostPrice) VALUES (" + lRecipe.RecipeID + ", " + lProduct.ProductId + ", " +
+                                  lProduct.Units.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + lCost.ToString(System.Globalization.CultureInfo.InvariantCulture) + ")");
+                }
+                PosDb.Execute("UPDATE SdlProducts SET IsRecipe=" + DatabaseHandler.SQLBoolean(true) + " WHERE ProductID=" + lRecipe.RecipeID);
+            }
+            return true;
         }
 
         public static List<int> GetRecipeProductIDs(int pRecipeID, DateTime pDate)

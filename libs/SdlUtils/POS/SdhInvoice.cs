@@ -129,22 +129,50 @@ namespace SdlUtils
             }
         }
 
-        /// <summary>Cancels an invoice: its transactions are free to invoice again (logged unless pSilent).</summary>
-        public bool VoidInvoice(int pInvoiceID, string pReason, int pActiveUserID, bool pSilent)
+        /// <summary>
+        /// Cancels an invoice: its transactions are free to invoice again; where pCancelPosTrans, those of them that came from a
+        /// POS tab are cancelled too. Logged.
+        /// </summary>
+        public bool VoidInvoice(int pInvoiceID, string pReason, int pActiveUserID, bool pCancelPosTrans)
         {
             if (pInvoiceID <= 0)
             {
                 return false;
             }
+            if (pCancelPosTrans)
+            {
+                foreach (SdhTransaction lTran in new SdhInvoice(pInvoiceID).Transactions.Where(T => T.PosTabID > 0))
+                {
+                    lTran.CancelTransaction("Invoice " + pInvoiceID + " voided: " + pReason, pActiveUserID);
+                }
+            }
             PosDb.Execute("UPDATE SxInvoiceTransaction SET IsCancelled=" + DatabaseHandler.SQLBoolean(true) + " WHERE InvoiceID=" + pInvoiceID);
             PosDb.Execute("UPDATE SdTransactions SET InvoiceID=NULL WHERE InvoiceID=" + pInvoiceID);
             bool lDone = PosDb.Execute("UPDATE SdInvoices SET IsCancelled=" + DatabaseHandler.SQLBoolean(true) + ", CancelReason=" + Utils.SQLString(pReason, false) + " WHERE InvoiceID=" + pInvoiceID) > 0;
-            if (!pSilent)
-            {
-                SdlActivityLog.AddActivity("Invoice " + pInvoiceID + " cancelled : " + pReason, ActivityCategory.Transactions, pInvoiceID, pActiveUserID);
-            }
+            SdlActivityLog.AddActivity("Invoice " + pInvoiceID + " cancelled : " + pReason, ActivityCategory.Transactions, pInvoiceID, pActiveUserID);
             IsCancelled = lDone || IsCancelled;
             return lDone;
+        }
+
+        /// <summary>Saves the comments and buyer's details of a standing invoice; false where it is cancelled or none.</summary>
+        public bool UpdateInvoice()
+        {
+            if (Utils.CountRows("SdInvoices", "WHERE InvoiceID=" + InvoiceID + " AND IsCancelled=" + DatabaseHandler.SQLBoolean(false)) <= 0)
+            {
+                return false;
+            }
+            PosDb.SaveRow("SdInvoices", "InvoiceID", InvoiceID, true, new Dictionary<string, object>()
+            {
+                { "Comments", Comments ?? "" }, { "BuyerAddress", BuyerAddress ?? "" }, { "BuyerLPONumber", BuyerLPONumber ?? "" }, { "BuyerRegName", BuyerRegName ?? "" },
+                { "BuyerTaxAccName", BuyerTaxAccName ?? "" }, { "BuyerTPIN", BuyerTPIN ?? "" }
+            });
+            return true;
+        }
+
+        /// <summary>The transactions of the IDs that stand (not cancelled), in the order they were made.</summary>
+        public static List<SdhTransaction> GetTransactionList(List<int> pTranIDs)
+        {
+            return SdhTransaction.GetTransactions(pTranIDs).Where(T => T.Cancel_TransactionID <= 0).ToList();
         }
     }
 }

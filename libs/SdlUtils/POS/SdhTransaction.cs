@@ -517,6 +517,122 @@ namespace SdlUtils
             return lTip.SaveNew(-1, -1, -1, -1, true, pPayment.UserID);
         }
 
+        /// <summary>The lines of the IDs (in the order they were made).</summary>
+        public static List<SdhTransaction> GetTransactions(List<int> pTranIDs)
+        {
+            if (pTranIDs == null || pTranIDs.Count <= 0)
+            {
+                return new List<SdhTransaction>();
+            }
+            return new SdhTransaction().LoadTransactions(" WHERE TransactionID IN (" + idList(pTranIDs) + ") ORDER BY DateCreated, TransactionID");
+        }
+
+        /// <summary>
+        /// Moves lines (with the levies charged on them) to another reservation, noting the reservation they came from; a line
+        /// that is cancelled or on an invoice stays. False where none moved.
+        /// </summary>
+        static bool moveToReservation(List<int> pTranIDs, int pResID, int pActiveUserID)
+        {
+            List<int> lIDs = GetTransactions(pTranIDs).Where(T => T.Cancel_TransactionID <= 0 && !IsInvoiced(T.TransactionID) && T.ReservationID != pResID).Select(T => T.TransactionID).ToList();
+            if (pResID <= 0 || lIDs.Count <= 0)
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET TransferedFrom_ReservationID=ReservationID, ReservationID=" + pResID + ", IsTransferred=" + DatabaseHandler.SQLBoolean(true) +
+                    " WHERE Cancel_TransactionID IS NULL AND (TransactionID IN (" + idList(lIDs) + ") OR LevySource_TransactionID IN (" + idList(lIDs) + "))");
+            SdlActivityLog.AddActivity("Transactions " + idList(lIDs) + " transferred to reservation " + pResID, ActivityCategory.Transactions, pResID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>Moves a line (with its levies) to another reservation.</summary>
+        public static bool TransferTrans(int pTranID, int pResID, int pActiveUserID)
+        {
+            return moveToReservation(new List<int>() { pTranID }, pResID, pActiveUserID);
+        }
+
+        /// <summary>Moves the accommodation lines of a reservation (lines of products of an accommodation category) to its group's master reservation.</summary>
+        public static bool TransferAccommTransToGroup(SdhReservation pRes, int pActiveUserID)
+        {
+            int lGroupID = PosDb.Rows("SELECT Group_ReservationID FROM SdReservations WHERE ReservationID=" + pRes.ReservationID, (D, R) => R.IsDBNull(0) ? -1 : D.SQLGetId(R, 0)).FirstOrDefault();
+            if (lGroupID <= 0 || lGroupID == pRes.ReservationID)
+            {
+                return false;
+            }
+            List<int> lAccommodation = new SdhTransaction().LoadTransactions(" WHERE ReservationID=" + pRes.ReservationID + " AND LevyID IS NULL AND ProductID IN (SELECT P.ProductID FROM SdlProducts P " +
+                                                                             "INNER JOIN SdlProductTypes PT ON PT.ProductTypeID=P.ProductTypeID WHERE PT.IsAccommodation=" + DatabaseHandler.SQLBoolean(true) + ")")
+                                                        .Select(T => T.TransactionID).ToList();
+            return lAccommodation.Count > 0 && moveToReservation(lAccommodation, lGroupID, pActiveUserID);
+        }
+
+        /// <summary>
+        /// Moves folio lines to an open POS tab to be settled there: they leave their reservation (noted as where they came from)
+        /// and become cash sales of the tab. A cancelled or invoiced line stays; false where the tab is not open or none moved.
+        /// </summary>
+        public static bool TransferTransToPOS(List<int> pTransactionIDs, int pPosTabID, int pActiveUserID)
+        {
+            if (Utils.CountRows("SdPosTabs", "WHERE PosTabID=" + pPosTabID + " AND Closed=" + DatabaseHandler.SQLBoolean(false)) <= 0)
+            {
+                return false;
+            }
+            List<int> lIDs = GetTransactions(pTransactionIDs).Where(T => T.Cancel_TransactionID <= 0 && !IsInvoiced(T.TransactionID)).Select(T => T.TransactionID).ToList();
+            if (lIDs.Count <= 0)
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET PosTabID=" + pPosTabID + ", TransferedFrom_ReservationID=ReservationID, ReservationID=NULL, AccountID=NULL, IsCashSale=" + DatabaseHandler.SQLBoolean(true) +
+                    ", IsTransferred=" + DatabaseHandler.SQLBoolean(true) + ", IsPOSPrinted=" + DatabaseHandler.SQLBoolean(true) + " WHERE TransactionID IN (" + idList(lIDs) + ")");
+            SdlActivityLog.AddActivity("Transactions " + idList(lIDs) + " transferred to POS table " + pPosTabID, ActivityCategory.POS, pPosTabID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>
+        /// Allocates a debtor's payment to invoices, to each the amount given (SxInvoiceTransaction, beside the invoice's charges);
+        /// the payment goes on the reservation where pResID is set. False where the amounts (with those allocated before) pass the payment's (pTranAmount), an
+        /// invoice does not stand, or the payment is cancelled or none. An invoice allocated to again gets the amount added.
+        /// </summary>
+        public static bool DoDebtorInvoiceAllocation(int pTransactionID, int pTranAmount, int pResID, int pActiveUserID, List<PmsInvoice.Invoice> pInvoices)
+        {
+            List<PmsInvoice.Invoice> lInvoices = (pInvoices ?? new List<PmsInvoice.Invoice>()).Where(I => I.Amount != 0).GroupBy(I => I.InvoiceID)
+                                                 .Select(G => new PmsInvoice.Invoice() { InvoiceID = G.Key, Amount = G.Sum(I => Math.Abs(I.Amount)) }).ToList();
+            decimal lAllocated = PosDb.Rows("SELECT SUM(Amount) FROM SxInvoiceTransaction WHERE IsCancelled=" + DatabaseHandler.SQLBoolean(false) + " AND TransactionID=" + pTransactionID, (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
+            SdhTransaction lPayment = new SdhTransaction();
+            if (lInvoices.Count == 0 || lAllocated + lInvoices.Sum(I => I.Amount) > Math.Abs(pTranAmount) || !lPayment.Load(pTransactionID) || lPayment.Cancel_TransactionID > 0 ||
+                lInvoices.Any(I => Utils.CountRows("SdInvoices", "WHERE InvoiceID=" + I.InvoiceID + " AND IsCancelled=" + DatabaseHandler.SQLBoolean(false)) == 0))
+            {
+                return false;
+            }
+            foreach (PmsInvoice.Invoice lInvoice in lInvoices)
+            {
+                string lAmount = lInvoice.Amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                if (execute("UPDATE SxInvoiceTransaction SET Amount=Amount+" + lAmount + ", IsCancelled=" + DatabaseHandler.SQLBoolean(false) + " WHERE InvoiceID=" + lInvoice.InvoiceID + " AND TransactionID=" + pTransactionID) <= 0)
+                {
+                    execute("INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, Amount, IsCancelled, DateCreated) VALUES (" + lInvoice.InvoiceID + ", " + pTransactionID + ", " + lAmount + ", " +
+                            DatabaseHandler.SQLBoolean(false) + ", GETDATE())");
+                }
+            }
+            execute("UPDATE SdTransactions SET InvoiceID=" + lInvoices.Last().InvoiceID + (pResID > 0 ? ", ReservationID=" + pResID : "") + " WHERE TransactionID=" + pTransactionID);
+            SdlActivityLog.AddActivity("Payment " + pTransactionID + " allocated to invoices " + String.Join(",", lInvoices.Select(I => I.InvoiceID.ToString()).ToArray()), ActivityCategory.Invoice, pTransactionID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>
+        /// Saves a revenue centre (a new one gets its ID); where pAllocateID names another centre, the centre's transactions
+        /// and terminals are allocated to that one.
+        /// </summary>
+        public static bool SaveRevenueDetails(Structs.RevenueDetails pRevenueCentre, int pAllocateID)
+        {
+            pRevenueCentre.POSRevenueID = PosDb.SaveRow("SdlPOSRevenueCentres", "POSRevenueID", pRevenueCentre.POSRevenueID, true, new Dictionary<string, object>()
+            {
+                { "Name", pRevenueCentre.Name ?? "" }, { "IsActive", pRevenueCentre.IsActive }
+            });
+            if (pAllocateID > 0 && pAllocateID != pRevenueCentre.POSRevenueID)
+            {
+                execute("UPDATE SdTransactions SET POSRevenueID=" + pAllocateID + " WHERE POSRevenueID=" + pRevenueCentre.POSRevenueID);
+                execute("UPDATE SdPosTerminals SET RevGroup=" + pAllocateID + " WHERE RevGroup=" + pRevenueCentre.POSRevenueID);
+            }
+            return pRevenueCentre.POSRevenueID > 0;
+        }
+
         static string idList(List<int> pIDs)
         {
             return String.Join(",", pIDs.Select(I => I.ToString()).ToArray());

@@ -9,6 +9,50 @@ namespace SdlUtils
 {
     public partial class SdhDebtor
     {
+        #region Deposits and payments
+
+        /// <summary>The deposits of the account that LoadDepositTransactions read.</summary>
+        public List<ResTrans> DepositTrans;
+
+        /// <summary>
+        /// Reads the deposits of an account into DepositTrans: the payments, not cancelled, on the reservations billed to it (or
+        /// made on it) that came in before the reservation's arrival.
+        /// </summary>
+        public void LoadDepositTransactions(int pAccountID)
+        {
+            DepositTrans = PosDb.Rows("SELECT T.TransactionID, T.ReservationID, T.DateEffective, R.DateArrival, T.Amount, T.Comments FROM SdTransactions T WITH (NOLOCK) " +
+                                      "INNER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = T.ReservationID WHERE T.PaymentTypeID IS NOT NULL AND T.Cancel_TransactionID IS NULL " +
+                                      "AND (R.Other_AccountID = " + pAccountID + " OR T.AccountID = " + pAccountID + ") AND T.DateEffective < R.DateArrival ORDER BY T.DateEffective, T.TransactionID",
+                (D, R) => new ResTrans()
+                {
+                    TransactionID = D.SQLGetId(R, 0), ReservationID = D.SQLGetId(R, 1), DateEffective = D.SQLGetDateTime(R, 2), DateArrival = D.SQLGetDateTime(R, 3),
+                    Amount = D.SQLGetDecimal(R, 4), Description = D.SQLGetString(R, 5)
+                });
+            DepositTrans.ForEach(T => T.GuestName = SdhReservation.GetGuestName(T.ReservationID));
+        }
+
+        /// <summary>
+        /// The card payments (with a card reference, not cancelled) made in the period of pTransVerify (of its payment type where
+        /// set) that are verified (SdTransactions.PaymentVerified) as pVerified says.
+        /// </summary>
+        public static List<VerifyTransactionsStruct> GetWebVerificationTransactions(bool pVerified, TransactionsVerifyStruct pTransVerify)
+        {
+            return PosDb.Rows("SELECT T.TransactionID, ISNULL(T.ReservationID, 0), T.Amount, T.DateCreated, T.CreditCardReference, ISNULL(P.Description, ''), T.PaymentVerified " +
+                              "FROM SdTransactions T WITH (NOLOCK) LEFT JOIN SdlPaymentTypes P WITH (NOLOCK) ON P.PaymentTypeID = T.PaymentTypeID WHERE T.PaymentTypeID IS NOT NULL " +
+                              "AND T.Cancel_TransactionID IS NULL AND ISNULL(T.CreditCardReference, '') <> '' AND T.PaymentVerified = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(pVerified) +
+                              (pTransVerify.PaymentTypeID > 0 ? " AND T.PaymentTypeID = " + pTransVerify.PaymentTypeID : "") +
+                              (pTransVerify.DateFrom > DateTime.MinValue ? " AND T.DateCreated >= " + Utils.SQLString(pTransVerify.DateFrom.ToString("yyyy-MM-dd"), false) : "") +
+                              (pTransVerify.DateTo > DateTime.MinValue ? " AND T.DateCreated < " + Utils.SQLString(pTransVerify.DateTo.Date.AddDays(1).ToString("yyyy-MM-dd"), false) : "") +
+                              " ORDER BY T.DateCreated, T.TransactionID",
+                (D, R) => new VerifyTransactionsStruct()
+                {
+                    TransactionID = D.SQLGetId(R, 0), ReservationID = D.SQLGetId(R, 1), Amount = D.SQLGetDecimal(R, 2), DateCreated = D.SQLGetDateTime(R, 3), CreditCardReference = D.SQLGetString(R, 4),
+                    PaymentType = D.SQLGetString(R, 5), IsVerified = D.SQLGetBoolean(R, 6)
+                }).Select(V => { V.GuestName = V.ReservationID > 0 ? SdhReservation.GetGuestName(V.ReservationID) : ""; return V; }).ToList();
+        }
+
+        #endregion
+
         #region Ageing (reports I)
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
@@ -122,6 +123,34 @@ namespace SdlUtils
                 Utils.WriteLog(ex, Utils.LogType.Error);
                 return false;
             }
+        }
+
+        /// <summary>Marks the reservations as checked in on the web (SdReservations.WebChecked, with the time).</summary>
+        public static bool SetWebChecked(List<int> pResIDs, int pActiveUserID)
+        {
+            if (pResIDs == null || pResIDs.Count <= 0)
+            {
+                return false;
+            }
+            string lIDs = String.Join(",", pResIDs.Select(R => R.ToString()).ToArray());
+            bool lDone = PosDb.Execute("UPDATE SdReservations SET WebChecked = " + DatabaseHandler.SQLBoolean(true) + ", WebCheckedDate = GETDATE() WHERE ReservationID IN (" + lIDs + ")") > 0;
+            SdlActivityLog.AddActivity("Reservations " + lIDs + " checked in on the web", Enums.ActivityCategory.Reservation, pResIDs[0], pActiveUserID);
+            return lDone;
+        }
+
+        /// <summary>
+        /// Saves the contact's remarks (special requests, SdContacts.Comment); the reservations of the contact not departed yet
+        /// whose remarks were the old special request get the new one.
+        /// </summary>
+        public static bool UpdateContactRemarks(SdlContact pContact, string pOldSpecReq)
+        {
+            if (PosDb.Execute("UPDATE " + SdlCache.GetSharedTableName("SdContacts") + " SET Comment = " + Utils.SQLString(pContact.Comment, false) + " WHERE ContactID = " + pContact.ContactID) <= 0)
+            {
+                return false;
+            }
+            PosDb.Execute("UPDATE SdReservations SET Remarks = " + Utils.SQLString(pContact.Comment, false) + " WHERE ContactID = " + pContact.ContactID + " AND DateDepart >= " +
+                          Utils.SQLString(DateTime.Today.ToString("yyyy-MM-dd"), false) + " AND ISNULL(Remarks, '') = " + Utils.SQLString(pOldSpecReq ?? "", false));
+            return true;
         }
 
         #endregion

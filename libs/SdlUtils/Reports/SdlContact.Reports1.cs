@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Data.Common;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
@@ -100,6 +102,23 @@ namespace SdlUtils
         }
 
         #endregion
+
+        /// <summary>The guests (the main guest and those added) of each reservation, for the pre-check-in form.</summary>
+        public static List<Structs.PreCheckInGuestListStruct> GetPreCheckInContactsList(List<int> pResIDs)
+        {
+            if (pResIDs == null || pResIDs.Count <= 0)
+            {
+                return new List<Structs.PreCheckInGuestListStruct>();
+            }
+            return PosDb.Rows("SELECT R.ReservationID, C.ContactID, C.Firstname, C.Lastname, C.EmailAddress, C.TelNumberCell, R.DateArrival, R.DateDepart, R.WebChecked FROM SdReservations R WITH (NOLOCK) " +
+                              "INNER JOIN " + SdlCache.GetSharedTableName("SdContacts") + " C WITH (NOLOCK) ON C.ContactID = R.ContactID OR C.ContactID IN (SELECT X.ContactID FROM SxReservationContacts X " +
+                              "WHERE X.ReservationID = R.ReservationID) WHERE R.ReservationID IN (" + String.Join(",", pResIDs.Select(R => R.ToString()).ToArray()) + ") ORDER BY R.ReservationID, C.ContactID",
+                (D, R) => new Structs.PreCheckInGuestListStruct()
+                {
+                    ReservationID = D.SQLGetId(R, 0), ContactID = D.SQLGetId(R, 1), Firstname = D.SQLGetString(R, 2), Lastname = D.SQLGetString(R, 3), EmailAddress = D.SQLGetString(R, 4),
+                    TelNumberCell = D.SQLGetString(R, 5), DateArrival = D.SQLGetDateTime(R, 6), DateDepart = D.SQLGetDateTime(R, 7), IsWebChecked = D.SQLGetBoolean(R, 8)
+                });
+        }
 
         #region Names (reports I)
 

@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using SdlUtils.Enums;
+
+namespace SdlUtils
+{
+    /// <summary>What was sent to the guests of a reservation, how and to whom (SdReservationCorrespondence).</summary>
+    public partial class ReservationsCorrespondenceLog
+    {
+        public int LogID = -1;
+        public int ReservationID = -1;
+        public int UserID = -1;
+        public string DocumentName = "";
+        /// <summary>A CorrespondenceMethod.</summary>
+        public int Method;
+        public string EmailBody = "";
+        public string SentToEmail = "";
+        public DateTime DateSent;
+
+        /// <summary>Writes a sending to the reservation's correspondence log.</summary>
+        public static void AddCorrospondenceLog(int pReservationID, int pUserID, string pDocumentName, CorrespondenceMethod pMethod, string pEmailBody, string pSentToEmail)
+        {
+            PosDb.SaveRow("SdReservationCorrespondence", "LogID", -1, true, new Dictionary<string, object>()
+            {
+                { "ReservationID", pReservationID }, { "UserID", pUserID > 0 ? (object)pUserID : null }, { "DocumentName", pDocumentName ?? "" }, { "Method", (int)pMethod },
+                { "EmailBody", pEmailBody ?? "" }, { "SentToEmail", pSentToEmail ?? "" }, { "DateSent", DateTime.Now }
+            });
+        }
+    }
+}
