@@ -37,6 +37,20 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>The document as a PDF.</summary>
+        public byte[] ConvertToPDF()
+        {
+            try
+            {
+                return HtmlToPdf.HtmlToPdfConverter.Convert(HTMLText, Name);
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                throw new Exception("Could not convert the document " + Name + " to PDF", ex);
+            }
+        }
+
         /// <summary>The text with the reservation's values (its guest's name, number, dates, the venue) in place of the variables.</summary>
         public static string FillVariables(string pText, int pReservationID)
         {

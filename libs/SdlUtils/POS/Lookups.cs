@@ -243,6 +243,13 @@ namespace SdlUtils
             SdlActivityLog.AddActivity("Accounts " + String.Join(",", lIDs.Select(I => I.ToString()).ToArray()) + " merged into account " + pMainAccount, ActivityCategory.Admin, pMainAccount, pActiveUserID);
             return true;
         }
+
+        /// <summary>The account numbers that more than one account holds (a month-end posts per account number).</summary>
+        public static List<string> GetDuplicateAccNumbers()
+        {
+            return PosDb.Rows("SELECT AccountNumber FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE AccountNumber IS NOT NULL AND AccountNumber <> '' " +
+                              "GROUP BY AccountNumber HAVING COUNT(*) > 1 ORDER BY AccountNumber", (D, R) => D.SQLGetString(R, 0));
+        }
     }
 
     /// <summary>A contact (SdContacts).</summary>
