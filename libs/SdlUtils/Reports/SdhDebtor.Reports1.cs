@@ -15,13 +15,13 @@ namespace SdlUtils
         public List<ResTrans> DepositTrans;
 
         /// <summary>
-        /// Reads the deposits of an account into DepositTrans: the payments, not cancelled, on the reservations billed to it (or
+        /// Reads the deposits of an account into DepositTrans: the payments (not payouts), not cancelled, on the reservations billed to it (or
         /// made on it) that came in before the reservation's arrival.
         /// </summary>
         public void LoadDepositTransactions(int pAccountID)
         {
             DepositTrans = PosDb.Rows("SELECT T.TransactionID, T.ReservationID, T.DateEffective, R.DateArrival, T.Amount, T.Comments FROM SdTransactions T WITH (NOLOCK) " +
-                                      "INNER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = T.ReservationID WHERE T.PaymentTypeID IS NOT NULL AND T.Cancel_TransactionID IS NULL " +
+                                      "INNER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = T.ReservationID WHERE T.PaymentTypeID IS NOT NULL AND T.PaymentTypeID <> " + (int)Enums.PaymentTypes.Payout + " AND T.Cancel_TransactionID IS NULL " +
                                       "AND (R.Other_AccountID = " + pAccountID + " OR T.AccountID = " + pAccountID + ") AND T.DateEffective < R.DateArrival ORDER BY T.DateEffective, T.TransactionID",
                 (D, R) => new ResTrans()
                 {
