@@ -4,25 +4,19 @@
 // Run alone: mono SmsGatewayStandIn.exe <address>
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
-using System.Text;
 using System.Threading;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace SmsGatewayStandIn
 {
-    public class SmsGateway : IDisposable
+    public class SmsGateway : JsonListener
     {
         public readonly List<JObject> Messages = new List<JObject>();
-        readonly HttpListener mListener = new HttpListener();
 
-        public SmsGateway(string pAddress)
+        public SmsGateway(string pAddress) : base(pAddress)
         {
-            mListener.Prefixes.Add(pAddress.TrimEnd('/') + "/");
-            mListener.Start();
-            new Thread(serve) { IsBackground = true }.Start();
         }
 
         static void Main(string[] args)
@@ -34,54 +28,20 @@ namespace SmsGatewayStandIn
             }
         }
 
-        void serve()
+        protected override JToken answer(HttpListenerRequest pRequest, JObject pMessage, ref int pStatus)
         {
-            while (mListener.IsListening)
+            if (pMessage == null)
             {
-                HttpListenerContext lContext;
-                try
-                {
-                    lContext = mListener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                int lStatus = 200;
-                string lAnswer;
-                lock (Messages)
-                {
-                    if (lContext.Request.HttpMethod == "GET")
-                    {
-                        lAnswer = new JArray(Messages).ToString(Formatting.None);
-                    }
-                    else
-                    {
-                        JObject lMessage = JObject.Parse(new StreamReader(lContext.Request.InputStream, Encoding.UTF8).ReadToEnd());
-                        if (String.IsNullOrEmpty((string)lMessage["Number"]))
-                        {
-                            lStatus = 400;
-                            lAnswer = new JObject() { { "Message", "No number" } }.ToString(Formatting.None);
-                        }
-                        else
-                        {
-                            lMessage["MessageID"] = (Messages.Count + 1).ToString();
-                            Messages.Add(lMessage);
-                            lAnswer = new JObject() { { "MessageID", lMessage["MessageID"] } }.ToString(Formatting.None);
-                        }
-                    }
-                }
-                byte[] lBytes = Encoding.UTF8.GetBytes(lAnswer);
-                lContext.Response.StatusCode = lStatus;
-                lContext.Response.ContentType = "application/json";
-                lContext.Response.OutputStream.Write(lBytes, 0, lBytes.Length);
-                lContext.Response.Close();
+                return new JArray(Messages);
             }
-        }
-
-        public void Dispose()
-        {
-            mListener.Stop();
+            if (String.IsNullOrEmpty((string)pMessage["Number"]))
+            {
+                pStatus = 400;
+                return new JObject() { { "Message", "No number" } };
+            }
+            pMessage["MessageID"] = (Messages.Count + 1).ToString();
+            Messages.Add(pMessage);
+            return new JObject() { { "MessageID", pMessage["MessageID"] } };
         }
     }
 }

@@ -5,26 +5,20 @@
 // surname, ID or passport number holds x. Run alone: mono UndesirablesRegisterStandIn.exe <address>
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Threading;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace UndesirablesRegisterStandIn
 {
-    public class UndesirablesRegister : IDisposable
+    public class UndesirablesRegister : JsonListener
     {
         public readonly List<JObject> Guests = new List<JObject>();
-        readonly HttpListener mListener = new HttpListener();
 
-        public UndesirablesRegister(string pAddress)
+        public UndesirablesRegister(string pAddress) : base(pAddress)
         {
-            mListener.Prefixes.Add(pAddress.TrimEnd('/') + "/");
-            mListener.Start();
-            new Thread(serve) { IsBackground = true }.Start();
         }
 
         static void Main(string[] args)
@@ -36,55 +30,21 @@ namespace UndesirablesRegisterStandIn
             }
         }
 
-        void serve()
+        protected override JToken answer(HttpListenerRequest pRequest, JObject pGuest, ref int pStatus)
         {
-            while (mListener.IsListening)
+            if (pGuest == null)
             {
-                HttpListenerContext lContext;
-                try
-                {
-                    lContext = mListener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                int lStatus = 200;
-                string lAnswer;
-                lock (Guests)
-                {
-                    if (lContext.Request.HttpMethod == "GET")
-                    {
-                        string lName = (lContext.Request.QueryString["name"] ?? "").ToLowerInvariant();
-                        lAnswer = new JArray(Guests.Where(G => new[] { "Lastname", "IDNo", "PassportNo" }.Any(F => ((string)G[F] ?? "").ToLowerInvariant().Contains(lName)))).ToString(Formatting.None);
-                    }
-                    else
-                    {
-                        JObject lGuest = JObject.Parse(new StreamReader(lContext.Request.InputStream, Encoding.UTF8).ReadToEnd());
-                        if (String.IsNullOrEmpty((string)lGuest["Lastname"]))
-                        {
-                            lStatus = 400;
-                            lAnswer = new JObject() { { "Message", "No surname" } }.ToString(Formatting.None);
-                        }
-                        else
-                        {
-                            lGuest["ID"] = Guests.Count + 1;
-                            Guests.Add(lGuest);
-                            lAnswer = new JObject() { { "ID", lGuest["ID"] } }.ToString(Formatting.None);
-                        }
-                    }
-                }
-                byte[] lBytes = Encoding.UTF8.GetBytes(lAnswer);
-                lContext.Response.StatusCode = lStatus;
-                lContext.Response.ContentType = "application/json";
-                lContext.Response.OutputStream.Write(lBytes, 0, lBytes.Length);
-                lContext.Response.Close();
+                string lName = (pRequest.QueryString["name"] ?? "").ToLowerInvariant();
+                return new JArray(Guests.Where(G => new[] { "Lastname", "IDNo", "PassportNo" }.Any(F => ((string)G[F] ?? "").ToLowerInvariant().Contains(lName))));
             }
-        }
-
-        public void Dispose()
-        {
-            mListener.Stop();
+            if (String.IsNullOrEmpty((string)pGuest["Lastname"]))
+            {
+                pStatus = 400;
+                return new JObject() { { "Message", "No surname" } };
+            }
+            pGuest["ID"] = Guests.Count + 1;
+            Guests.Add(pGuest);
+            return new JObject() { { "ID", pGuest["ID"] } };
         }
     }
 }
