@@ -11,7 +11,7 @@ namespace SdlUtils
     /// <summary>
     /// An entry of the automated correspondence (SdAutomateWebCorrespondence): a document that goes out by e-mail or SMS when a
     /// reservation is made, reaches a status or gets a payment, to its guest and to further addresses; only for reservations at
-    /// one of its rates (SxAutomateWebCorrRates; all where it names none) and not for the companies it excludes (SxAutomateWebCorrAccounts).
+    /// one of its rates (SxAutomateWebCorrRates: the reservation's rate or its charges; all where it names none) and not for the companies it excludes (SxAutomateWebCorrAccounts).
     /// </summary>
     public partial class AutomateWebCorrespondence
     {
@@ -71,10 +71,12 @@ namespace SdlUtils
             bool lNew = pOldRes == null || pOldRes.ReservationID <= 0;
             bool lStatus = !lNew && pOldRes.ReservationStatusID != pNewRes.ReservationStatusID;
             bool lPayment = pTrans != null && pTrans.PaymentTypeID > 0;
+            SdhReservation lRes = new SdhReservation(lResID);
             List<int> lRates = PosDb.Rows("SELECT DISTINCT RateNameID FROM SdTransactions WITH (NOLOCK) WHERE RateNameID IS NOT NULL AND ReservationID = " + lResID, (D, R) => D.SQLGetId(R, 0));
+            lRates.Add(lRes.RateNameID);
             List<int> lAccounts = PosDb.Rows("SELECT ISNULL(Other_AccountID, 0), ISNULL(Agent_AccountID, 0) FROM SdReservations WITH (NOLOCK) WHERE ReservationID = " + lResID,
                                              (D, R) => new[] { D.SQLGetId(R, 0), D.SQLGetId(R, 1) }).SelectMany(A => A).Where(A => A > 0).ToList();
-            SdlContact lGuest = new SdlContact(new SdhReservation(lResID).ContactID);
+            SdlContact lGuest = new SdlContact(lRes.ContactID);
             foreach (AutomateWebCorrespondence lEntry in load("WHERE IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND AutomatedType = " + (int)pAutomatedType))
             {
                 bool lFires = lEntry.Trigger == TriggerTypes.NewReservation ? lNew

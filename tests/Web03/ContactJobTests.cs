@@ -61,6 +61,7 @@ namespace Lordalia.Tests.Web03
                 Assert.Equal(new[] { "0823000012", "0823000010" }, lMessage["Numbers"].Select(N => (string)N).ToArray());
                 Assert.True((bool)Post("SendSMS", "pActiveUserID=" + kDesk + "&pName=Mary&pNumber=", lMessage));
                 Assert.Equal(new[] { "0823000012", "0823000010" }, lGateway.Messages.Select(M => (string)M["Number"]).ToArray());
+                Assert.Equal(2, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM SdSMSMessages WHERE Message = 'Hi Mary, your room is ready' AND UserID = " + kDesk)));
                 Assert.False((bool)Post("SendSMS", "pActiveUserID=" + kDesk + "&pName=Nobody&pNumber=", new { Message = "Hi", Numbers = new string[0] }));
             }
         }
