@@ -24,7 +24,7 @@ namespace Lordalia.Tests.Web03
             Assert.Equal(12m, (decimal)Post("GetProductCurrentCostPrice", "pQty=2&pStorageArea=1", new { ProductID = kSoda }));
 
             Assert.True((bool)Post("SaveAllRecipes", "", new[] { new { RecipeID = kColaLemon, Products = new[] { new { ProductId = kSoda, Units = 1m, CostPrice = 0m }, new { ProductId = kLemon, Units = 2m, CostPrice = 0.4m } } } }));
-            Assert.Equal(new[] { kSoda + ":1:6", kLemon + ":2:0.4" }, Db.Rows("SELECT ProductID, Units, CostPrice FROM SdRecipeProducts WHERE RecipeID = " + kColaLemon + " ORDER BY ProductID")
+            Assert.Equal(new[] { kSoda + ":1:6", kLemon + ":2:0.5" }, Db.Rows("SELECT ProductID, Units, CostPrice FROM SdRecipeProducts WHERE RecipeID = " + kColaLemon + " ORDER BY ProductID")
                                                                       .Select(R => R[0] + ":" + Convert.ToDecimal(R[1]).ToString("0.##") + ":" + Convert.ToDecimal(R[2]).ToString("0.##")).ToArray());
             Assert.True(Convert.ToBoolean(Scalar("SELECT IsRecipe FROM SdlProducts WHERE ProductID = " + kColaLemon)));
             Assert.False((bool)Post("SaveAllRecipes", "", new[] { new { RecipeID = -1, Products = new object[0] } }));

@@ -32,6 +32,14 @@ namespace SdlUtils
         /// <summary>Loads the image of the ID (ImageID stays -1 where there is none).</summary>
         public SdlImage(int pImageID)
         {
+            Load(pImageID);
+        }
+
+        /// <summary>Loads the image of the ID; an empty image (ImageID -1) where there is none.</summary>
+        public void Load(int pImageID)
+        {
+            ImageID = -1;
+            Image = null;
             if (pImageID <= 0)
             {
                 return;
@@ -61,20 +69,6 @@ namespace SdlUtils
                 Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
                 throw new Exception("Could not load image " + pImageID, ex);
             }
-        }
-
-        /// <summary>Loads the image of the ID in place of what this one holds (a new, empty image where there is none); false where there is none.</summary>
-        public bool Load(int pImageID)
-        {
-            SdlImage lImage = new SdlImage(pImageID);
-            ImageID = lImage.ImageID;
-            Image = lImage.Image;
-            BDCTagID = lImage.BDCTagID;
-            IsMain = lImage.IsMain;
-            IsGalleryImage = lImage.IsGalleryImage;
-            Amenity = lImage.Amenity;
-            Caption = lImage.Caption;
-            return ImageID > 0;
         }
 
         /// <summary>The images of the IDs as the website shows them (an ID with no image is left out).</summary>
