@@ -97,7 +97,7 @@ namespace SdlUtils
                 {
                     if (lEmail)
                     {
-                        SdlEmail.Send(lAddress, SdhHTMLDoc.FillVariables(String.IsNullOrEmpty(lDoc.Subject) ? lDoc.Name : lDoc.Subject, lResID), lBody);
+                        Utils.SendMail(lAddress, SdhHTMLDoc.FillVariables(String.IsNullOrEmpty(lDoc.Subject) ? lDoc.Name : lDoc.Subject, lResID), lBody, true);
                     }
                     else if (!GuestOnlineAccount.SendSMS(new Base.SdlSMSService.SMSMessage() { Sender = SdlCache.ActiveVenue.Name, Message = Regex.Replace(lBody, "<[^>]*>", "").Trim() }, -1, "", lAddress))
                     {

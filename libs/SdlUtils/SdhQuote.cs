@@ -178,6 +178,43 @@ namespace SdlUtils
             return lLines > 0;
         }
 
+        /// <summary>
+        /// Saves a line of a quote (pQuoteID) for an account: a transaction of the quote, on no folio until the quote becomes a
+        /// reservation. A new line (TransactionID -1) is added, a stored one written back; its tax is its product's.
+        /// </summary>
+        public static bool SaveTransaction(SdhTransaction pTran, int pQuoteID, int pAccountID, int pActiveUserID)
+        {
+            if (pQuoteID <= 0)
+            {
+                return false;
+            }
+            pTran.QuoteID = pQuoteID;
+            pTran.ReservationID = -1;
+            pTran.setTax();
+            if (pTran.TransactionID > 0)
+            {
+                pTran.AccountID = pAccountID;
+                return pTran.EditTransaction("", pActiveUserID);
+            }
+            return pTran.SaveNew(pAccountID, -1, -1, -1, false, pActiveUserID);
+        }
+
+        /// <summary>The lines of a quote that stand and are on no folio yet.</summary>
+        public static List<SdhTransaction> LoadTransactions(int pQuoteID)
+        {
+            return new SdhTransaction().LoadTransactions(" WHERE QuoteID = " + pQuoteID + " AND ReservationID IS NULL AND Cancel_TransactionID IS NULL ORDER BY DateEffective, TransactionID");
+        }
+
+        /// <summary>Takes lines off their quotes (those on no folio yet); false where none of them was there.</summary>
+        public static bool DeleteTransaction(List<int> pIDs)
+        {
+            if (pIDs == null || pIDs.Count == 0)
+            {
+                return false;
+            }
+            return PosDb.Execute("DELETE FROM SdTransactions WHERE QuoteID IS NOT NULL AND ReservationID IS NULL AND TransactionID IN (" + String.Join(",", pIDs.Select(I => I.ToString()).ToArray()) + ")") > 0;
+        }
+
         /// <summary>A room that a quote may offer.</summary>
         public class SdhQuoteAccommRoom
         {

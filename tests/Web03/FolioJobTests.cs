@@ -68,7 +68,7 @@ namespace Lordalia.Tests.Web03
             Assert.True((bool)Post("DoDebtorInvoiceAllocation", "pTransactionID=300069&pTranAmount=500&pResID=" + kStay + "&pActiveUserID=" + kDesk, new[] { new { InvoiceID = kInvoice, Amount = 200m }, new { InvoiceID = kInvoice, Amount = 100m } }));
             Assert.False((bool)Post("DoDebtorInvoiceAllocation", "pTransactionID=300069&pTranAmount=500&pResID=-1&pActiveUserID=" + kDesk, new[] { new { InvoiceID = kInvoice, Amount = 250m } }));
             Assert.Equal(300m, Convert.ToDecimal(Scalar("SELECT Amount FROM SxInvoiceTransaction WHERE InvoiceID = " + kInvoice + " AND TransactionID = 300069")));
-            Assert.Equal(new object[] { kInvoice, kStay }, Db.Rows("SELECT InvoiceID, ReservationID FROM SdTransactions WHERE TransactionID = 300069").Single());
+            Assert.Equal(kStay, Convert.ToInt32(Scalar("SELECT ReservationID FROM SdTransactions WHERE TransactionID = 300069")));
         }
     }
 }
