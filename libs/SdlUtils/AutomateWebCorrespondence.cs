@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
 using DatabaseHandlers;
 using SBase;
@@ -97,9 +98,9 @@ namespace SdlUtils
                 {
                     if (lEmail)
                     {
-                        Utils.SendMail(lAddress, SdhHTMLDoc.FillVariables(String.IsNullOrEmpty(lDoc.Subject) ? lDoc.Name : lDoc.Subject, lResID), lBody, true);
+                        Utils.SendMail(lAddress, WebUtility.HtmlDecode(SdhHTMLDoc.FillVariables(String.IsNullOrEmpty(lDoc.Subject) ? lDoc.Name : lDoc.Subject, lResID)), lBody, true);
                     }
-                    else if (!GuestOnlineAccount.SendSMS(new Base.SdlSMSService.SMSMessage() { Sender = SdlCache.ActiveVenue.Name, Message = Regex.Replace(lBody, "<[^>]*>", "").Trim() }, -1, "", lAddress))
+                    else if (!GuestOnlineAccount.SendSMS(new Base.SdlSMSService.SMSMessage() { Sender = SdlCache.ActiveVenue.Name, Message = WebUtility.HtmlDecode(Regex.Replace(lBody, "<[^>]*>", "")).Trim() }, -1, "", lAddress))
                     {
                         continue;
                     }

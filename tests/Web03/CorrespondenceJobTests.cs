@@ -34,7 +34,7 @@ namespace Lordalia.Tests.Web03
         [Fact]
         public void ANewReservationGetsItsAutomatedEmailOnce()
         {
-            Db.Execute("INSERT INTO SdHTMLDocs (Name, HTMLDocType, Subject, HTMLText) VALUES ('W3 Welcome', 0, 'Booking [ReservationID]', '<p>Dear [FirstName], see you on [Arrival]</p>')");
+            Db.Execute("INSERT INTO SdHTMLDocs (Name, HTMLDocType, Subject, HTMLText) VALUES ('W3 Welcome', 0, 'Booking [[ReservationID]]', '<p>Dear [[FirstName]], see you on [[ArrivalDate]]</p>')");
             int lDoc = Convert.ToInt32(Scalar("SELECT MAX(HTMLDocID) FROM SdHTMLDocs WHERE Name = 'W3 Welcome'"));
             Assert.False((bool)Post("SaveAutomatedCorrespondenceEntry", "", new { HTMLDocID = -1 }));
             Assert.True((bool)Post("SaveAutomatedCorrespondenceEntry", "", new { EntryID = -1, Description = "W3 welcome", AutomatedType = "Email", Trigger = "NewReservation", HTMLDocID = lDoc,
@@ -47,7 +47,7 @@ namespace Lordalia.Tests.Web03
             Db.Execute("UPDATE SdAutomateWebCorrespondence SET IsActive = 0 WHERE Description = 'W3 welcome'");
             string[] lSent = Directory.GetFiles(lMail).Select(File.ReadAllText).Where(M => M.Contains("Subject: Booking " + kFuture)).ToArray();
             Assert.Equal(lBefore + 2, Directory.GetFiles(lMail).Length);
-            Assert.Contains(lSent, M => M.Contains("To: mary@w3.example") && M.Contains("Dear Mary, see you on " + DateTime.Today.AddDays(30).ToString("yyyy-MM-dd")));
+            Assert.Contains(lSent, M => M.Contains("To: mary@w3.example") && M.Contains("Dear Mary, see you on " + DateTime.Today.AddDays(30).ToString("dd MMM yyyy")));
             Assert.Contains(lSent, M => M.Contains("To: w3desk@lodge.example"));
         }
 

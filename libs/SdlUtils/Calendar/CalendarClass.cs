@@ -71,6 +71,24 @@ namespace SdlUtils
             }).ToList();
         }
 
+        /// <summary>A user's calendar settings; the defaults where the user has kept none.</summary>
+        public static CalendarProperties GetUsersCalendarProperties(int pUserID)
+        {
+            DataRow lRow = SdlData.GetTable("SELECT * FROM SdUserCalendarProperties WITH (NOLOCK) WHERE UserID = " + pUserID).Rows.Cast<DataRow>().FirstOrDefault();
+            if (lRow == null)
+            {
+                return new CalendarProperties() { UserID = pUserID };
+            }
+            return new CalendarProperties()
+            {
+                UserID = pUserID,
+                DaysShown = SdlData.GetInt(lRow, "DaysShown"),
+                CellWidth = SdlData.GetInt(lRow, "CellWidth"),
+                ShowRoomTypes = SdlData.GetBool(lRow, "ShowRoomTypes"),
+                ShowTempStorage = SdlData.GetBool(lRow, "ShowTempStorage")
+            };
+        }
+
         /// <summary>Stores a user's calendar settings; false for an unknown user or a view of no days (or of more than a year).</summary>
         public static bool SaveUsersCalendarProperties(CalendarProperties pProperties)
         {
