@@ -108,6 +108,33 @@ namespace SdlUtils
                                          (int)ResStatus.CheckedOut + ", " + (int)ResStatus.Cancelled + ")") > 0;
         }
 
+        /// <summary>
+        /// Sends the message to pNumber (to each of its Numbers where pNumber is empty), each sending kept in the log of sent
+        /// messages (SdSMSMessages); false where there was no number or the gateway did not take a message.
+        /// </summary>
+        public static bool SendSMS(Base.SdlSMSService.SMSMessage pMessage, int pActiveUserID, string pName, string pNumber)
+        {
+            List<string> lNumbers = String.IsNullOrEmpty(pNumber) ? (pMessage.Numbers ?? new List<string>()).Where(N => !String.IsNullOrEmpty(N)).ToList() : new List<string>() { pNumber };
+            bool lSent = lNumbers.Count > 0;
+            foreach (string lNumber in lNumbers)
+            {
+                try
+                {
+                    pMessage.MessageID = new Base.SdlSMSService.SdlSMSServiceClient().SendSMS(pMessage, lNumber);
+                    PosDb.SaveRow("SdSMSMessages", "SMSID", -1, true, new Dictionary<string, object>()
+                    {
+                        { "UserID", pActiveUserID > 0 ? (object)pActiveUserID : null }, { "Name", pName ?? "" }, { "Number", lNumber }, { "Message", pMessage.Message ?? "" }, { "DateSent", DateTime.Now }
+                    });
+                }
+                catch (System.Net.WebException ex)
+                {
+                    Utils.WriteLog(ex, Utils.LogType.Error);
+                    lSent = false;
+                }
+            }
+            return lSent;
+        }
+
         /// <summary>Adds what a guest wrote to the remarks of the reservation, and takes it off the list; refused where it has been acted on.</summary>
         public static ResponseStruct ConvertGuestOnlineComment(GuestOnlineMessage pMessage, int pActiveUserID)
         {
