@@ -14,15 +14,17 @@ namespace SdlUtils
 {
     /// <summary>
     /// An HTML document of the venue (a confirmation, an invoice, a statement) as the program sends it. Its template
-    /// (SdHTMLDocs) holds variables written [[Name]], which the Add…Variables calls fill in for a reservation, contact,
-    /// account, invoice, payment, quote or purchase order; a request for a document (SdCustomDocsData) is kept under a GUID
-    /// that its link names.
+    /// (SdHTMLDocs) holds variables written [[Name]], in its text and its e-mail subject, which the Add…Variables calls (and
+    /// FillVariables, for the automated e-mails) fill in for a reservation, contact, account, invoice, payment, quote or
+    /// purchase order; a request for a document (SdCustomDocsData) is kept under a GUID that its link names, and what became
+    /// of a document e-mailed to a guest is noted (SdEmailedHTMLDocs).
     /// </summary>
     public class SdhHTMLDoc
     {
         public int HTMLDocID = -1;
         public string Name = "";
         public string HTMLText = "";
+        public string Subject = "";
         public HTMLDocType HTMLDocType;
         public bool IsActive = true;
 
@@ -287,6 +289,44 @@ namespace SdlUtils
             finish(pHTMLDocType, pEmail, pReservationID, pActiveUserID);
         }
 
+        /// <summary>The text (a template's or its subject) with the reservation's values (its stay, guests and guest, the venue, today) in place of the variables.</summary>
+        public static string FillVariables(string pText, int pReservationID)
+        {
+            SdhHTMLDoc lDoc = new SdhHTMLDoc() { HTMLText = pText ?? "" };
+            lDoc.addCommon(-1, -1, Guid.Empty);
+            lDoc.addParties(pReservationID, -1, -1, false);
+            lDoc.finish(lDoc.HTMLDocType, false, pReservationID, -1);
+            return lDoc.HTMLText;
+        }
+
+        #endregion
+
+        #region E-mail tracking
+
+        /// <summary>
+        /// Notes what happened to a document of the kind sent to the contact about the reservation (SdEmailedHTMLDocs): e-mailed (a new
+        /// entry, also written to the reservation's correspondence log), opened or accepted (on the last one e-mailed). False where
+        /// a document opened or accepted was never e-mailed.
+        /// </summary>
+        public static bool UpdateEmailedHTMLDocFields(int pContactID, int pReservationID, HTMLDocType pHTMLDocType, UpdateDocsFieldsEnums pDocUpdateField, int pActiveUserID, SdhHTMLDoc pHTMLDoc)
+        {
+            SdhHTMLDoc lDoc = pHTMLDoc ?? new SdhHTMLDoc();
+            string lWhere = "WHERE ReservationID = " + pReservationID + " AND ContactID = " + pContactID + " AND HTMLDocType = " + (int)pHTMLDocType;
+            int lID = PosDb.Rows("SELECT MAX(EmailedDocID) FROM SdEmailedHTMLDocs " + lWhere, (D, R) => R.IsDBNull(0) ? -1 : D.SQLGetId(R, 0)).FirstOrDefault();
+            if (pDocUpdateField == UpdateDocsFieldsEnums.Emailed)
+            {
+                lID = PosDb.InsertIdentity("INSERT INTO SdEmailedHTMLDocs (ReservationID, ContactID, HTMLDocType, HTMLDocID, DocName, UserID) VALUES (" + pReservationID + ", " + pContactID + ", " +
+                                           (int)pHTMLDocType + ", " + SdlBase.SdlDB.SQLSetIdStr(lDoc.HTMLDocID) + ", " + Utils.SQLString(lDoc.Name, false) + ", " + pActiveUserID + ")", D => { });
+                ReservationsCorrespondenceLog.AddCorrospondenceLog(pReservationID, pActiveUserID, lDoc.Name, CorrespondenceMethod.Email, lDoc.HTMLText, new SdlContact(pContactID).EmailAddress);
+            }
+            if (lID <= 0)
+            {
+                return false;
+            }
+            string lColumn = pDocUpdateField == UpdateDocsFieldsEnums.Emailed ? "DateEmailed" : pDocUpdateField == UpdateDocsFieldsEnums.Opened ? "DateOpened" : "DateAccepted";
+            return PosDb.Execute("UPDATE SdEmailedHTMLDocs SET " + lColumn + " = GETDATE() WHERE EmailedDocID = " + lID) > 0;
+        }
+
         #endregion
 
         #region Private
@@ -296,6 +336,7 @@ namespace SdlUtils
             pDoc.HTMLDocID = SdlData.GetInt(pRow, "HTMLDocID");
             pDoc.Name = SdlData.GetString(pRow, "Name");
             pDoc.HTMLText = SdlData.GetString(pRow, "HTMLText");
+            pDoc.Subject = SdlData.GetString(pRow, "Subject");
             pDoc.HTMLDocType = (HTMLDocType)SdlData.GetInt(pRow, "HTMLDocType");
             pDoc.IsActive = SdlData.GetBool(pRow, "IsActive");
             return pDoc;
@@ -342,6 +383,8 @@ namespace SdlUtils
             {
                 SdlContact lContact = new SdlContact(lContactID);
                 mVariables["ContactName"] = SdlContact.GetTitleNameSurname(lContactID);
+                mVariables["FirstName"] = lContact.Firstname;
+                mVariables["LastName"] = lContact.Lastname;
                 mVariables["ContactEmail"] = lContact.EmailAddress;
                 mVariables["ContactAddress"] = lContact.AddressPostalAddress;
             }

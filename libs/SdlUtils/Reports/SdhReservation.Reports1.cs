@@ -247,6 +247,34 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>Marks the reservations as checked in on the web (SdReservations.WebChecked, with the time).</summary>
+        public static bool SetWebChecked(List<int> pResIDs, int pActiveUserID)
+        {
+            if (pResIDs == null || pResIDs.Count <= 0)
+            {
+                return false;
+            }
+            string lIDs = String.Join(",", pResIDs.Select(R => R.ToString()).ToArray());
+            bool lDone = PosDb.Execute("UPDATE SdReservations SET WebChecked = " + DatabaseHandler.SQLBoolean(true) + ", WebCheckedDate = GETDATE() WHERE ReservationID IN (" + lIDs + ")") > 0;
+            SdlActivityLog.AddActivity("Reservations " + lIDs + " checked in on the web", Enums.ActivityCategory.Reservation, pResIDs[0], pActiveUserID);
+            return lDone;
+        }
+
+        /// <summary>
+        /// Saves the contact's remarks (special requests, SdContacts.Comment); the reservations of the contact not departed yet
+        /// whose remarks were the old special request get the new one.
+        /// </summary>
+        public static bool UpdateContactRemarks(SdlContact pContact, string pOldSpecReq)
+        {
+            if (PosDb.Execute("UPDATE " + SdlCache.GetSharedTableName("SdContacts") + " SET Comment = " + Utils.SQLString(pContact.Comment, false) + " WHERE ContactID = " + pContact.ContactID) <= 0)
+            {
+                return false;
+            }
+            PosDb.Execute("UPDATE SdReservations SET Remarks = " + Utils.SQLString(pContact.Comment, false) + " WHERE ContactID = " + pContact.ContactID + " AND DateDepart >= " +
+                          Utils.SQLString(DateTime.Today.ToString("yyyy-MM-dd"), false) + " AND ISNULL(Remarks, '') = " + Utils.SQLString(pOldSpecReq ?? "", false));
+            return true;
+        }
+
         /// <summary>
         /// Cancels a reservation: it is closed with the cancelled status, the user who cancelled it and when (as a no-show where
         /// the venue keeps cancellations on the day of arrival so, SdVenue.SaveCancelAsNoShow). A reservation whose guest
