@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using SdlUtils;
+
 namespace StandalonePOS
 {
     /// <summary>The POS terminal as a charge names it.</summary>
@@ -8,6 +11,12 @@ namespace StandalonePOS
         {
             public int RateNameID;
             public string TerminalNo;
+        }
+
+        /// <summary>The venue's POS terminals with the categories each sells.</summary>
+        public static List<SdhTerminal> GetPOSTerminals()
+        {
+            return SdlCache.Terminals;
         }
     }
 }

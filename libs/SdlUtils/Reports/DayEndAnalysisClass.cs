@@ -259,6 +259,14 @@ namespace SdlUtils
             public decimal TotalCredit;
         }
 
+        /// <summary>A trial balance sent to print: the accounting summary it is of (day-end, month-end or close-and-post) and the trial balance as shown.</summary>
+        public class ExportTrailBalancePrintingData
+        {
+            public int ReconID;
+            public ReportAccountingType AccountingType;
+            public TrailBalanceModel itemData = new TrailBalanceModel();
+        }
+
         const string kTaxKind = "Tax";
         const string kDebtorsKind = "Debtors";
 
@@ -343,6 +351,25 @@ namespace SdlUtils
         public class DebtorLedgerModel : LedgerModel<DebtorLedgerRow> { }
         public class GuestLedgerModel : LedgerModel<GuestLedgerRow> { }
         public class DepositLedgerModel : LedgerModel<DepositLedgerRow> { }
+
+        /// <summary>A ledger sent to print: the day-end it is of and the ledger as shown.</summary>
+        public class DebtorLedgerPrintingData
+        {
+            public int ReconID;
+            public DebtorLedgerModel itemData = new DebtorLedgerModel();
+        }
+
+        public class GuestLedgerPrintingData
+        {
+            public int ReconID;
+            public GuestLedgerModel itemData = new GuestLedgerModel();
+        }
+
+        public class DepositLedgerPrintingData
+        {
+            public int ReconID;
+            public DepositLedgerModel itemData = new DepositLedgerModel();
+        }
 
         /// <summary>The debtors ledger: accounts and departed guests, and the casual sales.</summary>
         public static DebtorLedgerModel DebtorprintReport(AccountingReconStruct pLedger, int pReconID)
