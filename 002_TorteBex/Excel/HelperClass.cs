@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
@@ -30,6 +31,17 @@ namespace TorteBex
             return fill(pProcedure, pParameters, CommandType.StoredProcedure, "");
         }
 
+        /// <summary>
+        /// The room types that the income comparison reports may be run for (their active room and conference types), by name:
+        /// without the ghost rooms unless pInclGhostRooms, and without the types not let by the night (24 hours) unless pInclHourlyRooms,
+        /// as the reports pick their selected types.
+        /// </summary>
+        public static List<TypeStruct> GetIncomeCompReportRoomTypes(bool pInclGhostRooms, bool pInclHourlyRooms)
+        {
+            return Revenue.IncomeCompProduct.GetAllRoomProductTypes().Where(T => (pInclGhostRooms || !T.IsGhostRoom) && (pInclHourlyRooms || T.Is24Hours))
+                          .OrderBy(T => T.Name).Select(T => new TypeStruct() { TypeID = T.ProductTypeID, Name = T.Name }).ToList();
+        }
+
         /// <summary>The first table of a DataSet; an empty table where it has none.</summary>
         public static DataTable GetDataSetTable(DataSet pDataSet)
         {
@@ -38,6 +50,16 @@ namespace TorteBex
                 return new DataTable();
             }
             return pDataSet.Tables[0];
+        }
+
+        /// <summary>@StartDate and @EndDate of a period of whole days: from the start of pStartDate to the last second of pEndDate.</summary>
+        public static List<DBParam> PeriodParams(DateTime pStartDate, DateTime pEndDate)
+        {
+            return new List<DBParam>()
+            {
+                new DBParam() { Name = "@StartDate", DBType = DbType.DateTime, Value = pStartDate.Date },
+                new DBParam() { Name = "@EndDate", DBType = DbType.DateTime, Value = pEndDate.Date.AddDays(1).AddSeconds(-1) }
+            };
         }
 
         private static DataSet fill(string pSQL, List<DBParam> pParameters, CommandType pType, string pDatabaseName)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using SdlUtils.Enums;
+using SdlUtils.Controls;
 using SdlUtils.Structs;
 
 namespace SdlUtils
@@ -24,6 +25,47 @@ namespace SdlUtils
             return lProduct == null ? "" : lProduct.Description;
         }
 
+        /// <summary>The category of the product; -1 for an unknown product.</summary>
+        public static int GetProductTypeID(int pProductID)
+        {
+            return SdlCache.GetProductTypeID(pProductID);
+        }
+
+        /// <summary>The description of the product's category; "" for an unknown product.</summary>
+        public static string GetProductTypeDescription(int pProductID)
+        {
+            return SdhProductTypes.getDescription(SdlCache.GetProductTypeID(pProductID));
+        }
+
+        /// <summary>
+        /// The booking wizard's room types: the active room types that are not ghost rooms, let by the night (24 hours) where
+        /// p24HourRooms, else by the hour, each with its active rooms that no active reservation holds from pStartDate to
+        /// pEndDate; the types with a free room only, by name.
+        /// </summary>
+        public static List<WizardRoomTypeSelect> GetWizardAccommodationProducts(bool p24HourRooms, DateTime pStartDate, DateTime pEndDate)
+        {
+            List<int> lTaken = SdlData.GetTable("SELECT DISTINCT ProductID FROM SdReservations WITH (NOLOCK) WHERE IsActive = 1 AND ProductID IS NOT NULL AND ISNULL(ReservationStatusID, 0) NOT IN (" +
+                                                (int)ResStatus.CheckedOut + ", " + (int)ResStatus.Cancelled + ") AND DateArrival < '" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
+                                                "' AND DateDepart > '" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "'").Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ProductID")).ToList();
+            List<WizardRoomTypeSelect> lTypes = new List<WizardRoomTypeSelect>();
+            foreach (SdhProductType lType in SdlCache.ProductTypes.Where(T => T.IsActive && T.IsAccommodation && !T.IsGhostRoom && T.Is24Hours == p24HourRooms).OrderBy(T => T.Name))
+            {
+                List<int> lFree = SdlCache.Products.Where(P => P.ProductTypeID == lType.ProductTypeID && P.IsActive && !lTaken.Contains(P.ProductID)).OrderBy(P => P.Name).Select(P => P.ProductID).ToList();
+                if (lFree.Count > 0)
+                {
+                    lTypes.Add(new WizardRoomTypeSelect() { ProductTypeID = lType.ProductTypeID, Name = lType.Name, MaxPax = lType.MaxPax, FreeProductIDs = lFree });
+                }
+            }
+            return lTypes;
+        }
+
+        /// <summary>True where the venue has an active room that is not hidden of an active room type let by the hour (not 24 hours).</summary>
+        public static bool HasVisibleNon24HourRooms()
+        {
+            return SdlCache.ProductTypes.Where(T => T.IsActive && T.IsAccommodation && !T.Is24Hours)
+                                        .Any(T => SdlCache.Products.Any(P => P.ProductTypeID == T.ProductTypeID && P.IsActive && !P.IsHidden));
+        }
+
         /// <summary>What kind of product type (room, extra, conference, inventoried, …) a product type is.</summary>
         public static ProductTypeTypes GetProductTypesType(int pProductTypeID)
         {
@@ -36,6 +78,24 @@ namespace SdlUtils
         {
             DataTable lTable = SdlData.GetTable("SELECT SUM(BalanceAvail) FROM SdlGoodsOnHand WITH (NOLOCK) WHERE ProductID = " + pProductID);
             return lTable.Rows.Count == 0 || lTable.Rows[0][0] == DBNull.Value ? 0 : Convert.ToDecimal(lTable.Rows[0][0]);
+        }
+
+        /// <summary>
+        /// The product's stock in each active storage area, with the units of it that the GRV received into the area (only
+        /// its lines at pMatchUnitPrice where that is given).
+        /// </summary>
+        public static List<UnitsInStorageAreaStruct> GetGRVProductUnitsInAllStorageAreas(int pProductID, string pOrderNumber, decimal? pMatchUnitPrice)
+        {
+            DataTable lReceived = SdlData.GetTable("SELECT H.StorageAreaID, SUM(D.NumUnitsReceived) AS Units FROM SdlGoodsReceivedDetail D WITH (NOLOCK) INNER JOIN SdlGoodsReceivedHeader H WITH (NOLOCK) " +
+                "ON H.OrderNumber = D.OrderNumber WHERE D.OrderNumber = " + SBase.Utils.SQLString(pOrderNumber ?? "", false) + " AND D.ProductID = " + pProductID +
+                (pMatchUnitPrice.HasValue ? " AND D.UnitPrice = " + pMatchUnitPrice.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : "") + " GROUP BY H.StorageAreaID");
+            return SdlCache.StorageAreas.Where(A => A.IsActive).Select(A => new UnitsInStorageAreaStruct()
+            {
+                StorageAreaID = A.AreaID,
+                StorageAreaName = A.Name,
+                UnitsOnHand = GetCurrentBalanceInStorageArea(pProductID, A.AreaID),
+                UnitsReceived = lReceived.Rows.Cast<DataRow>().Where(R => SdlData.GetInt(R, "StorageAreaID") == A.AreaID).Sum(R => SdlData.GetDecimal(R, "Units"))
+            }).ToList();
         }
 
         /// <summary>

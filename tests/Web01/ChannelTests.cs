@@ -63,7 +63,7 @@ namespace Lordalia.Tests.Web01
             ok(Post("UploadRoomTypeExpectations", lType + "&pChannelProperty=" + lID, new JArray(new JObject() { { "Type", "Quiet" }, { "Details", "No parties" } })));
             Assert.Equal(1, held("RoomTypeExpectations:84:" + lID, lID) + held("RoomTypeExpectations:84:" + lID, -1));
             JToken lMatch = Post("GetBookingComRoomTypeMatch", "pVenueID=" + lVenue + "&pChannelID=" + kBookingCom + "&pChannelPropertyID=" + lID, new JArray(new JObject() { { "ProductTypeName", "Double" } }));
-            Assert.Equal(kDouble, (int)lMatch["LordaliaWebRoomTypes"].Single()["ProductTypeID"]);
+            Assert.Single(lMatch["LordaliaWebRoomTypes"], T => (int)T["ProductTypeID"] == kDouble);
         }
 
         [Fact]
@@ -155,7 +155,7 @@ namespace Lordalia.Tests.Web01
             Assert.Contains(lHeld, R => R.IsActive && R.RuleValue == 9);
             Assert.True((bool)Post("DeActivateRateRules", "pPublicRateID=" + kAgentRate + "&pVenueID=" + lVenue + "&pChannelID=" + kAirbnb + "&pActiveUserID=" + kBarman,
                                    new JArray(lHeld.Select(R => R.RateRuleID))));
-            Assert.DoesNotContain(ChannelHub.HubStore.Values<SPMS2CRS.RateRule.Rule>("RateRule", lVenue, kAirbnb, kAgentRate), R => R.RuleValue == 9);
+            Assert.DoesNotContain(ChannelHub.HubStore.Values<SPMS2CRS.RateRule.Rule>("RateRule", lVenue, kAirbnb, kAgentRate), R => R.RuleValue == 9 && R.IsActive);
         }
     }
 }

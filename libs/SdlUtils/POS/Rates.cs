@@ -19,6 +19,16 @@ namespace SdlUtils
         public bool IsActive;
         public bool IsPackage;
         public bool ShowInPOS;
+
+        /// <summary>The categories that the rate has prices for (SdRateValues: a category's own prices, or its products').</summary>
+        public List<int> ProductTypeIDs
+        {
+            get
+            {
+                return PosDb.Rows("SELECT DISTINCT ISNULL(V.ProductTypeID, P.ProductTypeID) FROM SdRateValues V WITH (NOLOCK) LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = V.ProductID " +
+                                  "WHERE V.RateNameID = " + RateNameID + " AND ISNULL(V.ProductTypeID, P.ProductTypeID) IS NOT NULL", (D, R) => D.SQLGetId(R, 0));
+            }
+        }
     }
 
     public partial class SdhRateNames
@@ -44,6 +54,55 @@ namespace SdlUtils
                                      .Select(N => N.RateNameID).ToList();
         }
 
+        public static bool IsPackage(int pRateNameID)
+        {
+            return SdlCache.GetRateIsPackage(pRateNameID);
+        }
+
+        /// <summary>The active rooms that the rate has prices for (their own, or their category's) on a day from pStartDate to pEndDate.</summary>
+        public static List<int> GetAccommodationProducts(int pRateNameID, DateTime pStartDate, DateTime pEndDate)
+        {
+            List<int> lPriced = PosDb.Rows("SELECT DISTINCT P.ProductID FROM SdRateValues V WITH (NOLOCK) INNER JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = V.ProductID OR (V.ProductID IS NULL AND P.ProductTypeID = V.ProductTypeID) " +
+                                           "WHERE V.RateNameID = " + pRateNameID + " AND V.RateDate >= '" + pStartDate.ToString("yyyy-MM-dd") + "' AND V.RateDate < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "'",
+                                           (D, R) => D.SQLGetId(R, 0));
+            return SdlCache.Products.Where(P => P.IsActive && lPriced.Contains(P.ProductID) && SdlCache.IsTypeAccommodation(P.ProductTypeID)).OrderBy(P => P.Name).Select(P => P.ProductID).ToList();
+        }
+
+        /// <summary>The rate names that may be charged for the product (any time).</summary>
+        public static List<PosRateNames> GetRateNames(int pProductID, int pAccountID, RateConsts pRateType, bool pAccomOnly, bool pForConference, ShAppTypes pCurrentApp)
+        {
+            return GetRateNames(pProductID, pAccountID, pRateType, pAccomOnly, pForConference, pCurrentApp, DateTime.MinValue, DateTime.MinValue);
+        }
+
+        /// <summary>
+        /// The active rate names of the kind (rates or packages) that have prices for the product or its category (for any product
+        /// where pProductID is 0 or less; for rooms where pAccomOnly), on a day of pStartDate to pEndDate where these are given;
+        /// not the rates of a device (a POS terminal's own rate), the conference-only rates only for a conference, and for the
+        /// point of sale only those it shows. pAccountID is the account charged, which does not narrow the rates.
+        /// </summary>
+        public static List<PosRateNames> GetRateNames(int pProductID, int pAccountID, RateConsts pRateType, bool pAccomOnly, bool pForConference, ShAppTypes pCurrentApp,
+                                                      DateTime pStartDate, DateTime pEndDate)
+        {
+            string lWhere = "WHERE 1 = 1";
+            if (pProductID > 0)
+            {
+                lWhere += " AND (V.ProductID = " + pProductID + " OR (V.ProductID IS NULL AND V.ProductTypeID = " + SdlCache.GetProductTypeID(pProductID) + "))";
+            }
+            if (pAccomOnly)
+            {
+                lWhere += " AND ISNULL(V.ProductTypeID, P.ProductTypeID) IN (SELECT ProductTypeID FROM SdlProductTypes WHERE IsAccommodation = " + DatabaseHandler.SQLBoolean(true) + ")";
+            }
+            if (pStartDate > DateTime.MinValue)
+            {
+                lWhere += " AND V.RateDate >= '" + pStartDate.ToString("yyyy-MM-dd") + "' AND V.RateDate < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "'";
+            }
+            List<int> lPriced = PosDb.Rows("SELECT DISTINCT V.RateNameID FROM SdRateValues V WITH (NOLOCK) LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = V.ProductID " + lWhere, (D, R) => D.SQLGetId(R, 0));
+            List<int> lDeviceRates = SdlCache.Terminals.Select(T => T.RateNameID).ToList();
+            return SdlCache.RateNames.Where(N => N.IsActive && N.IsPackage == (pRateType == RateConsts.Package) && lPriced.Contains(N.RateNameID) && !lDeviceRates.Contains(N.RateNameID)
+                                                && (pForConference || !N.ConfOnlyRate) && (pCurrentApp != ShAppTypes.POS || N.ShowInPOS))
+                                     .Select(N => new PosRateNames() { RateNameID = N.RateNameID, Name = N.Name, Description = N.Description, IsPackage = N.IsPackage }).ToList();
+        }
+
         public static bool IsPackageFromDB(int pRateNameID)
         {
             return PosDb.Rows("SELECT IsPackage FROM SdlRateNames WHERE RateNameID=" + pRateNameID.ToString(), (D, R) => D.SQLGetBoolean(R, 0)).FirstOrDefault();
@@ -64,6 +123,30 @@ namespace SdlUtils
             public List<decimal> mChild1pp = new List<decimal>(new decimal[31]);
             public List<decimal> mChild2pp = new List<decimal>(new decimal[31]);
             public List<decimal> mChild3pp = new List<decimal>(new decimal[31]);
+
+            // a JSON body fills the day lists afresh (Json.NET adds to a list that holds days already); a list it leaves out keeps 31 days
+            [System.Runtime.Serialization.OnDeserializing]
+            void clearDays(System.Runtime.Serialization.StreamingContext pContext)
+            {
+                dayLists().ForEach(L => L.Clear());
+            }
+
+            [System.Runtime.Serialization.OnDeserialized]
+            void fillDays(System.Runtime.Serialization.StreamingContext pContext)
+            {
+                foreach (System.Collections.IList lDays in dayLists())
+                {
+                    while (lDays.Count < 31)
+                    {
+                        lDays.Add(lDays is List<int> ? (object)0 : 0m);
+                    }
+                }
+            }
+
+            List<System.Collections.IList> dayLists()
+            {
+                return GetType().GetFields().Select(F => F.GetValue(this) as System.Collections.IList).Where(L => L != null).ToList();
+            }
         }
 
         public int RateNameID;
@@ -95,6 +178,13 @@ namespace SdlUtils
             return mRateVals.Count > 0;
         }
 
+        /// <summary>The month's prices of the product: its own, else its category's (prices without a product); null where it has none.</summary>
+        public kRateVals GetRateVals(int pProductID)
+        {
+            int lTypeID = SdlCache.GetProductTypeID(pProductID);
+            return mRateVals.FirstOrDefault(V => V.mProductID == pProductID) ?? mRateVals.FirstOrDefault(V => V.mProductID <= 0 && V.mProductTypeID == lTypeID);
+        }
+
         /// <summary>The product's price on a date under a rate name (per unit, or per adult where charged per person).</summary>
         public static decimal GetProductPriceForDate(int pRateNameID, int pProductID, DateTime pDate)
         {
@@ -114,12 +204,140 @@ namespace SdlUtils
             return lVals.mRateType == (int)RateTypeConsts.PER_PERSON ? lVals.mAdultpp[pDate.Day - 1] : lVals.mUnit[pDate.Day - 1];
         }
 
-        /// <summary>How the product is charged under a rate name on a date (per unit where it has no price).</summary>
+        #region Rate setup
+
+        /// <summary>
+        /// A child rate's prices worked out from its parent's (pRateVals, a product's month under the parent rate): each price
+        /// that the parent has is the parent's times the child's ParentPercentage / 100 plus its ParentAmount (SdlRateNames).
+        /// </summary>
+        public static kRateVals GetRateValsFromParent(int pChildRateNameID, kRateVals pRateVals)
+        {
+            var lRule = PosDb.Rows("SELECT ParentRateNameID, ParentPercentage, ParentAmount FROM SdlRateNames WITH (NOLOCK) WHERE RateNameID=" + pChildRateNameID,
+                                   (D, R) => new { ParentID = R.IsDBNull(0) ? -1 : D.SQLGetId(R, 0), Percentage = D.SQLGetDecimal(R, 1), Amount = D.SQLGetDecimal(R, 2) }).FirstOrDefault();
+            if (lRule == null || lRule.ParentID <= 0)
+            {
+                throw new ApplicationException("Rate " + pChildRateNameID + " is not worked out from another rate");
+            }
+            Func<decimal, decimal> lChildPrice = P => P == 0 ? 0 : Math.Round(P * lRule.Percentage / 100 + lRule.Amount, 2, MidpointRounding.AwayFromZero);
+            kRateVals lVals = new kRateVals();
+            foreach (System.Reflection.FieldInfo lField in typeof(kRateVals).GetFields())
+            {
+                object lValue = lField.GetValue(pRateVals);
+                lField.SetValue(lVals, lValue is List<decimal> ? ((List<decimal>)lValue).Select(lChildPrice).ToList() : lValue is List<int> ? new List<int>((List<int>)lValue) : lValue);
+            }
+            lVals.mRateNameID = pChildRateNameID;
+            return lVals;
+        }
+
+        /// <summary>
+        /// Saves the prices the rate calculator worked out: each product's prices on every day of its period under the rate
+        /// (its other prices of those days stay). False, with nothing saved, where the rate, a product or a period is wrong.
+        /// </summary>
+        public static bool SaveCalculateAllRatesData(List<CalculateProdRatesItem> pProducts, int pRateNameID, int pActiveUserID)
+        {
+            List<CalculateProdRatesItem> lItems = pProducts ?? new List<CalculateProdRatesItem>();
+            if (!SdlCache.RateNames.Any(N => N.RateNameID == pRateNameID) || lItems.Any(I => SdlCache.GetProduct(I.ProductID) == null || I.EndDate.Date < I.StartDate.Date))
+            {
+                return false;
+            }
+            Func<decimal, string> lSql = V => V.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            foreach (CalculateProdRatesItem lItem in lItems)
+            {
+                int lTypeID = lItem.ProductTypeID > 0 ? lItem.ProductTypeID : SdlCache.GetProduct(lItem.ProductID).ProductTypeID;
+                string lWhere = " WHERE RateNameID=" + pRateNameID + " AND ProductID=" + lItem.ProductID + " AND RateDate>='" + lItem.StartDate.ToString("yyyy-MM-dd") + "' AND RateDate<'" +
+                                lItem.EndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "'";
+                string lPrices = lItem.RateType + ", " + lSql(lItem.Unit) + ", " + lSql(lItem.Adultpp) + ", " + lSql(lItem.Child1pp) + ", " + lSql(lItem.Child2pp) + ", " + lSql(lItem.Child3pp);
+                List<DateTime> lStored = PosDb.Rows("SELECT RateDate FROM SdRateValues" + lWhere, (D, R) => D.SQLGetDateTime(R, 0).Date);
+                PosDb.Execute("UPDATE SdRateValues SET ProductTypeID=" + lTypeID + ", RateType=" + lItem.RateType + ", Unit=" + lSql(lItem.Unit) + ", Adultpp=" + lSql(lItem.Adultpp) + ", Child1pp=" +
+                              lSql(lItem.Child1pp) + ", Child2pp=" + lSql(lItem.Child2pp) + ", Child3pp=" + lSql(lItem.Child3pp) + lWhere);
+                List<string> lNew = new List<string>();
+                for (DateTime lDay = lItem.StartDate.Date; lDay <= lItem.EndDate.Date; lDay = lDay.AddDays(1))
+                {
+                    if (!lStored.Contains(lDay))
+                    {
+                        lNew.Add("(" + pRateNameID + ", " + lItem.ProductID + ", " + lTypeID + ", '" + lDay.ToString("yyyy-MM-dd") + "', " + lPrices + ")");
+                    }
+                }
+                if (lNew.Count > 0)
+                {
+                    PosDb.Execute("INSERT INTO SdRateValues (RateNameID, ProductID, ProductTypeID, RateDate, RateType, Unit, Adultpp, Child1pp, Child2pp, Child3pp) VALUES " + String.Join(", ", lNew.ToArray()));
+                }
+            }
+            SdlActivityLog.AddActivity("Calculated prices of " + lItems.Count + " products saved for rate " + pRateNameID, ActivityCategory.Rates, pRateNameID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>
+        /// Copies a month's prices of a rate (the month of pFromDate; rooms where pIsAccom, else the other products) to pMonths
+        /// months from pStartDate's. Each day takes the prices of the same day of the month, or with pRetainPattern of the
+        /// nearest day of the same weekday, so that weekends stay weekends.
+        /// </summary>
+        public static ResponseStruct CopyToOtherMonths(DateTime pFromDate, DateTime pStartDate, int pMonths, bool pRetainPattern, int pRateNameID, bool pIsAccom, int pActiveUserID)
+        {
+            ResponseStruct lResponse = new ResponseStruct() { ID = pRateNameID, CaptionText = "Copy rates", MessageText = "" };
+            DateTime lFrom = new DateTime(pFromDate.Year, pFromDate.Month, 1);
+            string lTypes = " AND ProductTypeID " + (pIsAccom ? "" : "NOT ") + "IN (SELECT T.ProductTypeID FROM SdlProductTypes T WHERE T.IsAccommodation=" + DatabaseHandler.SQLBoolean(true) + ")";
+            string lSource = " WHERE RateNameID=" + pRateNameID + lTypes;
+            if (pMonths < 1 || Utils.CountRows("SdRateValues", lSource + " AND RateDate>='" + lFrom.ToString("yyyy-MM-dd") + "' AND RateDate<'" + lFrom.AddMonths(1).ToString("yyyy-MM-dd") + "'") == 0)
+            {
+                lResponse.MessageText = "There are no prices in " + lFrom.ToString("MMMM yyyy") + " to copy";
+                return lResponse;
+            }
+            List<string> lColumns = PosDb.Rows("SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE LOWER(TABLE_NAME)='sdratevalues'", (D, R) => D.SQLGetString(R, 0))
+                                         .Where(C => !C.Equals("RateDate", StringComparison.OrdinalIgnoreCase)).ToList();
+            string lColumnList = String.Join(", ", lColumns.ToArray());
+            for (int lMonth = 0; lMonth < pMonths; lMonth++)
+            {
+                DateTime lTo = new DateTime(pStartDate.Year, pStartDate.Month, 1).AddMonths(lMonth);
+                PosDb.Execute("DELETE FROM SdRateValues" + lSource + " AND RateDate>='" + lTo.ToString("yyyy-MM-dd") + "' AND RateDate<'" + lTo.AddMonths(1).ToString("yyyy-MM-dd") + "'");
+                for (DateTime lDay = lTo; lDay < lTo.AddMonths(1); lDay = lDay.AddDays(1))
+                {
+                    DateTime lCopied = lFrom.AddDays(Math.Min(lDay.Day, DateTime.DaysInMonth(lFrom.Year, lFrom.Month)) - 1);
+                    if (pRetainPattern)
+                    {
+                        int lShift = ((int)lDay.DayOfWeek - (int)lCopied.DayOfWeek + 7) % 7;
+                        lCopied = lCopied.AddDays(lShift > 3 ? lShift - 7 : lShift);
+                        lCopied = lCopied < lFrom ? lCopied.AddDays(7) : lCopied >= lFrom.AddMonths(1) ? lCopied.AddDays(-7) : lCopied;
+                    }
+                    PosDb.Execute("INSERT INTO SdRateValues (" + lColumnList + ", RateDate) SELECT " + lColumnList + ", '" + lDay.ToString("yyyy-MM-dd") + "' FROM SdRateValues" + lSource +
+                                  " AND RateDate='" + lCopied.ToString("yyyy-MM-dd") + "'");
+                }
+            }
+            SdlActivityLog.AddActivity("Prices of rate " + pRateNameID + " for " + lFrom.ToString("MMMM yyyy") + " copied to " + pMonths + " months from " + pStartDate.ToString("MMMM yyyy"),
+                                       ActivityCategory.Rates, pRateNameID, pActiveUserID);
+            lResponse.Result = true;
+            lResponse.MessageText = "Prices copied to " + pMonths + " months";
+            return lResponse;
+        }
+
+        #endregion
+
+        /// <summary>The rate name's prices from pStartDate to pEndDate of the category's products (or of the category itself, named as the category, product 0), a product and day a line.</summary>
+        public static List<DateControls.RateDisplayDetails> GetRateDisplayDetails(int pRateNameID, int pProductTypeID, DateTime pStartDate, DateTime pEndDate)
+        {
+            return PosDb.Rows("SELECT V.RateDate, V.ProductID, ISNULL(P.Name, T.Name), V.RateType, V.Unit, V.Adultpp, V.Child1pp, V.Child2pp, V.Child3pp FROM SdRateValues V WITH (NOLOCK) " +
+                              "LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = V.ProductID LEFT JOIN SdlProductTypes T WITH (NOLOCK) ON T.ProductTypeID = V.ProductTypeID " +
+                              "WHERE V.RateNameID = " + pRateNameID + " AND ISNULL(V.ProductTypeID, P.ProductTypeID) = " + pProductTypeID + " AND V.RateDate >= '" + pStartDate.ToString("yyyy-MM-dd") +
+                              "' AND V.RateDate < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "' ORDER BY P.Name, V.RateDate",
+                (D, R) => new DateControls.RateDisplayDetails()
+                {
+                    RateDate = D.SQLGetDateTime(R, 0), ProductID = D.SQLGetId(R, 1), ProductName = D.SQLGetString(R, 2), RateType = D.SQLGetId(R, 3), Unit = D.SQLGetDecimal(R, 4),
+                    Adultpp = D.SQLGetDecimal(R, 5), Child1pp = D.SQLGetDecimal(R, 6), Child2pp = D.SQLGetDecimal(R, 7), Child3pp = D.SQLGetDecimal(R, 8)
+                });
+        }
+
+        /// <summary>True where the rate has prices for the product (its own, or its category's).</summary>
+        public static bool IsRateLinkedToProduct(int pProductID, int pRateNameID)
+        {
+            return Utils.CountRows("SdRateValues", "WHERE RateNameID = " + pRateNameID + " AND (ProductID = " + pProductID + " OR (ProductID IS NULL AND ProductTypeID = " + SdlCache.GetProductTypeID(pProductID) + "))") > 0;
+        }
+
+        /// <summary>How the product is charged under a rate name on a date: by its own prices, else its category's (per unit where it has none).</summary>
         public static RateTypeConsts GetRateType(int pProductID, int pRateNameID, DateTime pDate)
         {
             SdhMonthRates lRates = new SdhMonthRates();
             lRates.Load(pRateNameID, pDate.Month, pDate.Year);
-            kRateVals lVals = lRates.mRateVals.FirstOrDefault(V => V.mProductID == pProductID);
+            kRateVals lVals = lRates.GetRateVals(pProductID);
             return lVals == null ? RateTypeConsts.PER_UNIT : (RateTypeConsts)lVals.mRateType;
         }
     }
@@ -272,6 +490,41 @@ namespace SdlUtils
         public string ValueTo = "";
         public decimal ReplaceValueY;
         public bool IsActive;
+        /// <summary>The rule being worked on (its ModifierRuleLinkID once saved; -1 where saving failed).</summary>
+        public int ActiveRuleID = -1;
+
+        /// <summary>Saves the rule (a new one gets the next ModifierRuleLinkID); ActiveRuleID answers it. False where it names no product.</summary>
+        public bool Save(int pActiveUserID)
+        {
+            if (SdlCache.GetProduct(ProductID) == null)
+            {
+                return false;
+            }
+            bool lNew = ModifierRuleLinkID <= 0;
+            if (lNew)
+            {
+                ModifierRuleLinkID = PosDb.Rows("SELECT ISNULL(MAX(ModifierRuleLinkID), 0) + 1 FROM SdlModifierRules", (D, R) => D.SQLGetId(R, 0)).First();
+                PosDb.Execute("INSERT INTO SdlModifierRules (ModifierRuleLinkID, IsActive) VALUES (" + ModifierRuleLinkID + ", " + DatabaseHandler.SQLBoolean(false) + ")");
+            }
+            PosDb.Execute("UPDATE SdlModifierRules SET ModifierRuleID=" + ModifierRuleID + ", ProductID=" + ProductID + ", WeekDays=" + Utils.SQLString(WeekDays ?? "", false) +
+                          ", ValueFrom=" + Utils.SQLString(ValueFrom ?? "", false) + ", ValueTo=" + Utils.SQLString(ValueTo ?? "", false) + ", ReplaceValueY=" +
+                          ReplaceValueY.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", IsActive=" + DatabaseHandler.SQLBoolean(IsActive) + " WHERE ModifierRuleLinkID=" + ModifierRuleLinkID);
+            ActiveRuleID = ModifierRuleLinkID;
+            SdlActivityLog.AddActivity("Modifier rule " + ModifierRuleLinkID + (lNew ? " added" : " changed") + " for product " + ProductID, ActivityCategory.POS, ModifierRuleLinkID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>Whether another active rule of the same kind stands for the product on the same days and hours (ID answers it).</summary>
+        public ResponseStruct CheckRuleExists()
+        {
+            SdlModifierRules lSame = LoadAll(ModifierRuleID, false).FirstOrDefault(R => R.ModifierRuleLinkID != ModifierRuleLinkID && R.ProductID == ProductID &&
+                                                                                    R.WeekDays == (WeekDays ?? "") && R.ValueFrom == (ValueFrom ?? "") && R.ValueTo == (ValueTo ?? ""));
+            return new ResponseStruct()
+            {
+                Result = lSame != null, ID = lSame != null ? lSame.ModifierRuleLinkID : -1, CaptionText = "Modifier rule",
+                MessageText = lSame != null ? "Rule " + lSame.ModifierRuleLinkID + " does this already" : ""
+            };
+        }
 
         public static List<SdlModifierRules> LoadAll(int pModifierRuleID, bool pInclInActive)
         {

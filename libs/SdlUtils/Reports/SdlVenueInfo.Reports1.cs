@@ -21,6 +21,13 @@ namespace SdlUtils
             get { return SdlData.GetString(venueRow(), "ReservationText1"); }
         }
 
+        /// <summary>The captions of the venue's other free reservation texts and of its free contact texts (SdVenue).</summary>
+        public string ReservationText2 { get { return SdlData.GetString(venueRow(), "ReservationText2"); } }
+        public string ReservationText3 { get { return SdlData.GetString(venueRow(), "ReservationText3"); } }
+        public string ReservationText4 { get { return SdlData.GetString(venueRow(), "ReservationText4"); } }
+        public string ContactText1 { get { return SdlData.GetString(venueRow(), "ContactText1"); } }
+        public string ContactText2 { get { return SdlData.GetString(venueRow(), "ContactText2"); } }
+
         /// <summary>The title given to contacts without one (SdVenue.DefaultTitleID).</summary>
         public int DefaultTitleID
         {
@@ -54,6 +61,17 @@ namespace SdlUtils
                                                 " AND ReservationID <> " + pReservationID + " AND DateArrival < '" + lTo.ToString("yyyy-MM-dd HH:mm:ss") +
                                                 "' AND DateDepart > '" + lFrom.ToString("yyyy-MM-dd HH:mm:ss") + "'");
             return SdlData.GetInt(lTable.Rows[0], "Reservations");
+        }
+
+        /// <summary>The active reservations on each product that overlap the stay pArrival – pDeparture.</summary>
+        public Dictionary<int, int> CountReservationsOnProduct(List<int> pProductIDs, DateTime pArrival, DateTime pDeparture)
+        {
+            Dictionary<int, int> lCounts = new Dictionary<int, int>();
+            foreach (int lProductID in pProductIDs ?? new List<int>())
+            {
+                lCounts[lProductID] = CountReservationsOnProduct(pArrival, pDeparture, "", "", lProductID, -1);
+            }
+            return lCounts;
         }
 
         /// <summary>The venue's SdVenue row.</summary>
