@@ -98,6 +98,11 @@ namespace TSqlStandIn
                 {
                     lParameter.Value = Convert.ChangeType(lParameter.Value, Enum.GetUnderlyingType(lParameter.Value.GetType()));
                 }
+                // SqlClient sends a number given as a string parameter (DbType.String) and the server converts it; Npgsql types it by its value
+                else if (lParameter.DbType == DbType.String && lParameter.Value is int)
+                {
+                    lParameter.ResetDbType();
+                }
             }
             if (CommandType == CommandType.StoredProcedure)
             {

@@ -21,14 +21,14 @@ namespace Lordalia.Tests.Reports1
             Seed.Transaction(115m, lDay, "Dinner", "ProductID=93517", "Tax1=15", "Tax=15", "SalesReconID=" + lRecon, "ExcludeMonthEnds=0");
             Seed.Transaction(-230m, lDay, "Paid", "PaymentTypeID=2", "SalesReconID=" + lRecon, "ExcludeMonthEnds=0");
 
-            Report lReport = new DayEnd().doDayEnd(lRecon, true);
+            Report lReport = POS.Pos.Post("GenerateDayEndReport", "pReconID=" + lRecon + "&pSummarised=true", new object()).ToObject<Report>();
             Assert.Equal("Day-end No: " + lRecon, lReport.Title);
             List<string[]> lSheet = Xl.Rows(lReport);
             string[] lSales = lSheet.First(r => r[0].Contains("DIN35"));
             Assert.Equal(new[] { "2", "200", "30", "230" }, lSales.Skip(1).Take(4).ToArray());
             Assert.Contains(lSheet, r => r.Contains("-230"));
 
-            Assert.Empty(Xl.Rows(new DayEnd().doDayEnd(lRecon + 1000, true)).Where(r => r[0].Contains("DIN35")));
+            Assert.Empty(Web14.Web14Data.PostSheet("GenerateDayEndReport", "pReconID=" + (lRecon + 1000) + "&pSummarised=true", new object()).Where(r => r[0].Contains("DIN35")));
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Lordalia.Tests.Reports2
             Assert.Equal(100m, Sheet.Number(lSheet, "2034-02-01 00:00", 12));
             Assert.Equal(3m, Sheet.Number(lSheet, "2034-02-02 00:00", 17));
 
-            List<string[]> lByRoom = Sheet.Rows(new IncomeAnalByRoom().IncomeAnalByRoomReport(new DateTime(2034, 2, 1), true, true, false, false));
+            List<string[]> lByRoom = Web14.Web14Data.GetSheet("GetIncomeAnalRoomReport", "pStartDate=2034-02-01&pComplimentary=true&pGhostHouse=true&pHourly=false&pTaxInclusive=false");
             Assert.Equal(200m, Sheet.Number(lByRoom, "Accommodation", 2));
             Assert.NotNull(Sheet.Row(lByRoom, "6 Beds Booked"));
         }
@@ -57,7 +57,7 @@ namespace Lordalia.Tests.Reports2
             Db.Execute("INSERT INTO SdBudgets (POSRevenueID, BudgetYear, BudgetMonth, Amount) VALUES (9502, 2034, 5, 1000)");
             Db.Execute("INSERT INTO SdTransactions (TransactionID, ProductID, POSRevenueID, TerminalID, Amount, DateEffective) VALUES (950201, 1, 9502, 'SPA', 150, '2034-05-10'), (950202, 1, 9502, 'SPA', 50, '2034-05-02')");
 
-            List<string[]> lSheet = Sheet.Rows(new RevenueCompare().GetRevenueCompareReport(9502, new DateTime(2034, 5, 10)));
+            List<string[]> lSheet = Web14.Web14Data.GetSheet("GetRevenueCompareReport", "pRevenueID=9502&pStartDate=2034-05-10");
 
             string[] lRow = Sheet.Row(lSheet, "Spa 9502");
             Assert.Equal(new[] { "150", "200", "200" }, new[] { lRow[4], lRow[5], lRow[6] });
@@ -80,7 +80,7 @@ namespace Lordalia.Tests.Reports2
                 StartDate = new DateTime(2034, 8, 1), EndDate = new DateTime(2034, 8, 31), InclHourlyRooms = true, ShowAmountsVatIncl = true,
                 ProductTypes = new List<SdlUtils.Structs.TypeStruct>() { new SdlUtils.Structs.TypeStruct() { TypeID = 9701 } }
             };
-            List<string[]> lSheet = Sheet.Rows(new IncomeCompProduct().IncomeCompProductReport(lParams));
+            List<string[]> lSheet = Web14.Web14Data.PostSheet("GetIncomeCompProductReport", "", lParams);
 
             Assert.Equal(460m, Sheet.Number(lSheet, "L1 - Lodge one", 1));
             Assert.Equal(460m, Sheet.Number(lSheet, "Total Room income", 1));
@@ -105,7 +105,7 @@ namespace Lordalia.Tests.Reports2
                 StartDate = new DateTime(2034, 9, 1), EndDate = new DateTime(2034, 9, 30), InclHourlyRooms = true, ShowAmountsVatIncl = true,
                 ProductTypes = new List<SdlUtils.Structs.TypeStruct>() { new SdlUtils.Structs.TypeStruct() { TypeID = 9711 } }
             };
-            List<string[]> lSheet = Sheet.Rows(new IncomeCompProductType().IncomeCompProductTypeReport(lParams));
+            List<string[]> lSheet = Web14.Web14Data.PostSheet("GenerateIncomeCompProductTypeReport", "", lParams);
 
             Assert.Equal(345m, Sheet.Number(lSheet, "Chalet 9711 - Chalets", 1));
             Assert.Equal(345m, Sheet.Number(lSheet, "Total Room income", 1));
@@ -129,7 +129,7 @@ namespace Lordalia.Tests.Reports2
                 StartDate = new DateTime(2034, 10, 1), EndDate = new DateTime(2034, 10, 28), InclHourlyRooms = true, ShowAmountsVatIncl = true,
                 ProductTypes = new List<SdlUtils.Structs.TypeStruct>() { new SdlUtils.Structs.TypeStruct() { TypeID = 9721 } }
             };
-            List<string[]> lSheet = Sheet.Rows(new IncomeCompProductMonthly().IncomeCompProductMonthlyReport(lParams));
+            List<string[]> lSheet = Web14.Web14Data.PostSheet("GetIncomeCompProductMonthlyReport", "", lParams);
 
             Assert.Equal(345m, Sheet.Number(lSheet, "K9721 - Cabin one", 1));
             Assert.Equal(345m, Sheet.Number(lSheet, "Total Room income", 1));
@@ -151,7 +151,7 @@ namespace Lordalia.Tests.Reports2
                 StartDate = new DateTime(2034, 11, 1), EndDate = new DateTime(2034, 11, 28), InclHourlyRooms = true, ShowAmountsVatIncl = true,
                 ProductTypes = new List<SdlUtils.Structs.TypeStruct>() { new SdlUtils.Structs.TypeStruct() { TypeID = 9731 } }
             };
-            List<string[]> lSheet = Sheet.Rows(new IncomeCompProductTypeMonthly().IncomeCompProductTypeMonthlyReport(lParams));
+            List<string[]> lSheet = Web14.Web14Data.PostSheet("GenerateIncomeCompProductTypeMonthlyReport", "", lParams);
 
             Assert.Equal(345m, Sheet.Number(lSheet, "Cabin 9731 - Cabins", 1));
             Assert.Equal(345m, Sheet.Number(lSheet, "Total Room income", 1));

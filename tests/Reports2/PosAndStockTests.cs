@@ -98,7 +98,7 @@ namespace Lordalia.Tests.Reports2
                 new ExportStockPlanner.StockPlannerProductList() { ProductID = 1, ProductTypeName = "Bar", SubCategory = "Beer", ProductName = "Lager", ProductDescription = "Lager 330ml",
                     StorageAreas = "Bar", StockOnHand = "3", ReOrderLevel = 10, OrderQty = 7, Visible = true, ReOrderedStock = true }
             };
-            List<string[]> lSheet = Sheet.Rows(new ExportStockPlanner().GenerateStockPlanner(0, lList));
+            List<string[]> lSheet = Sheet.Rows(Convert.FromBase64String((string)POS.Pos.Post("ExportStockPlanner", "pActiveUserID=0", lList)));
             Assert.Equal(7m, Sheet.Number(lSheet, "Lager", 7));
         }
 
@@ -126,7 +126,7 @@ namespace Lordalia.Tests.Reports2
             Db.Execute("INSERT INTO SdlGoodsReceivedDetail (OrderNumber, ProductID, UnitPrice, NumUnitsReceived, NumUnitsReturned) VALUES ('GRV9309A', 9309, 40, 10, 0), ('GRV9309B', 9309, 50, 10, 0)");
             SdlCache.ResetAll();
 
-            List<string[]> lSheet = Sheet.Rows(new TorteBex.SystemReports.GRVComparison().GRVCompareReport("GRV9309B", new DateTime(2033, 7, 15), "Mill Co", true));
+            List<string[]> lSheet = Web14.Web14Data.PostSheet("GenerateGRVCompareReport", "pOrderNumber=GRV9309B&pDateReceived=2033-07-15&pSupplierName=Mill%20Co&pForSupplier=true", new object());
 
             string[] lRow = Sheet.Row(lSheet, "Flour");
             Assert.Contains("50", lRow);

@@ -34,7 +34,8 @@ namespace Lordalia.Tests.Reports2
             SdlCache.ResetAll();
 
             DailyRevenueVSBudget.DailyRevenueDetails lDetails = new DailyRevenueVSBudget.DailyRevenueDetails() { ReconID = lSecond };
-            List<string[]> lSheet = Sheet.Rows(new DailyRevenueVSBudget().printRevenueVSBudget(lDetails));
+            Assert.Contains(POS.Pos.Get("GetRevenueBudgetsDayEnds"), D => (int)D["ReconID"] == lSecond);
+            List<string[]> lSheet = Web14.Web14Data.PostSheet("GetRevenueVSBudget", "", lDetails);
 
             string[] lBar = Sheet.Row(lSheet, "4200/001");
             Assert.Equal(new[] { "100", "300", "300" }, new[] { lBar[1], lBar[2], lBar[3] });

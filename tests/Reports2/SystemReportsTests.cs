@@ -19,7 +19,7 @@ namespace Lordalia.Tests.Reports2
             SdlCache.ResetAll();
             SdlActivityLog.AddActivity("Stock of product 1 changed by 5", ActivityCategory.Stock, 9601, 9601);
 
-            List<string[]> lSheet = Sheet.Rows(new EmployeeActivityLog().EmployeeActivityLogReport(DateTime.Today, DateTime.Today, "", -1, true, 9601, ""));
+            List<string[]> lSheet = Web14.Web14Data.PostSheet("GenerateEmployeeActivityLogReport", "pStartDate=" + DateTime.Today.ToString("yyyy-MM-dd") + "&pEndDate=" + DateTime.Today.ToString("yyyy-MM-dd") + "&pResID=&pSelectedCategory=-1&pSearchDates=true&pUserID=9601", new object());
 
             string[] lRow = Sheet.Row(lSheet, "Stock of product 1 changed by 5");
             Assert.Equal("Cleo Clerk", lRow[0]);
@@ -32,7 +32,7 @@ namespace Lordalia.Tests.Reports2
             Db.Execute("INSERT INTO SdlAppSecurities (AppSecurityID, Name, Description) VALUES (9602, 'Void', 'Void a sale'), (9603, 'Refund', 'Refund a sale')");
             SdlCache.ResetAll();
 
-            List<string[]> lSheet = Sheet.Rows(new EmployeeSettingsReport().GetEmployeeReport(9601, new List<int>() { 9602 }));
+            List<string[]> lSheet = Web14.Web14Data.PostSheet("GenerateEmployeeSettingsReport", "pUserID=9601", new List<int>() { 9602 });
 
             Assert.Equal(new[] { "Yes", "9602", "Void", "Void a sale" }, Sheet.Row(lSheet, "Void"));
             Assert.Equal("No", Sheet.Row(lSheet, "Refund")[0]);

@@ -46,11 +46,11 @@ namespace Lordalia.Tests.Web06
             // what the cash-up reports read for the day: the same sales, payments and shortfall
             JToken lManaged = Post("LoadPerUserCashUp", "pUserID=-1&pUserDesc=&pDate=" + Today, new[] { 600001 }).Single();
             Assert.Equal(new[] { 100m, -60m, -40m, 55m, -5m }, new[] { "Sales", "Cash", "CreditCard", "cashupTotal", "Over" }.Select(F => (decimal)lManaged[F]).ToArray());
-            List<string[]> lReport = Xl.Rows(new CashUpNewReport().CashupReportNewView(600001, lCashUpID, false, Cashup.LoadCashUpTransNew(600001, lCashUpID, false), true));
+            List<string[]> lReport = Xl.Rows(Convert.FromBase64String((string)Post("DownloadNewCashupReport", "pUserID=600001&pCashUpID=" + lCashUpID + "&pIsConsolidated=false", new object())));
+            Assert.Equal(100m, Xl.Number(Web14.Web14Data.PostSheet("GetNewCashupReport", "pUserID=600001&pCashUpID=" + lCashUpID + "&pIsConsolidated=false", Cashup.LoadCashUpTransNew(600001, lCashUpID, false)), "W6 Cola", 2));
             Assert.Equal(100m, Xl.Number(lReport, "W6 Cola", 2));
             Assert.Equal(-5m, Xl.Number(lReport, "Short", 2));
-            List<CashupManagement.ManagementUsersData> lDay = CashupManagement.LoadPerUserCashUp(-1, "", DateTime.Today, new List<int>() { 600001 });
-            Assert.Equal(100m, Xl.Number(Xl.Rows(new CashupManagementSummaryReport().GetCashupManagementSummaryReport(lDay, DateTime.Today, false, DateTime.Today, DateTime.Today)), "Sales", 1));
+            Assert.Equal(100m, Xl.Number(Web14.Web14Data.PostSheet("GetCashupManagementSummaryReport", "pCashupDate=" + Today + "&pIsSummarizedCashup=false&pFromDate=" + Today + "&pToDate=" + Today, new JArray(lManaged)), "Sales", 1));
         }
 
         [Fact]

@@ -112,7 +112,7 @@ namespace Lordalia.Tests.Web14
             Assert.Equal(new[] { 1423002 }, folios(PostSheet("GenerateReservationByEmployeeReport", lJuly + "&pCreatedEmployee=false", mByArrival), 1423000));
         }
 
-        /// <summary>The selections that WEBController.15 calls, through the library until that file is built.</summary>
+        /// <summary>The selections that WEBController.15 calls.</summary>
         [Fact]
         public void ByRoomTypeTypeProvinceBookedByAndPayResponsibility()
         {
@@ -123,18 +123,16 @@ namespace Lordalia.Tests.Web14
             Reservation(1424001, kRoom, "Paying", lArrival, lArrival.AddDays(1), ", ReservationTypeID, Other_AccountID, Agent_AccountID", ", 1424001, 1424000, 1424000");
             Reservation(1424002, kRoom2, "Free", lArrival, lArrival.AddDays(1), ", ReservationTypeID", ", 1424000");
             Db.Execute("UPDATE SdContacts SET AddressPostalCntryID = 1424000, AddressPostalProv = 'North 14' WHERE ContactID = 1424001");
-            SdlCache.ResetAll();
-            ReservationByStruct lByArrival = new ReservationByStruct() { ByArrival = true };
-            ReservationBy lReports = new ReservationBy();
-            Func<TorteBex.Report, List<int>> lFolios = R => folios(Reports1.Xl.Rows(R), 1424000);
+            string lAugust = Period(lArrival, lArrival) + "&pUseRepServer=false";
+            Func<string, string, List<int>> lFolios = (A, Q) => folios(PostSheet(A, lAugust + Q, mByArrival), 1424000);
 
-            Assert.Equal(new[] { 1424001, 1424002 }, lFolios(lReports.ReservationByRoomTypeReport(lArrival, lArrival, kRoomType, false, lByArrival)));
-            Assert.Equal(new[] { 1424001 }, lFolios(lReports.ReservationByTypeReport(lArrival, lArrival, -1, false, false, lByArrival)));
-            Assert.Equal(new[] { 1424001 }, lFolios(lReports.ReservationByProvinceReport(lArrival, lArrival, 1424000, 1424000, false, lByArrival)));
-            Assert.Equal(new[] { 1424002 }, lFolios(lReports.ReservationByBookedByReport(lArrival, lArrival, -1, false, false, false, false, true, lByArrival)));
-            List<string[]> lBookedBy = Reports1.Xl.Rows(lReports.ReservationByBookedByReport(lArrival, lArrival, 1424000, false, false, false, true, false, lByArrival));
+            Assert.Equal(new[] { 1424001, 1424002 }, lFolios("GenerateReservationByRoomTypeReport", "&pRoomType=" + kRoomType));
+            Assert.Equal(new[] { 1424001 }, lFolios("GenerateReservationByTypeReport", "&pType=-1&pIncCompTypes=false"));
+            Assert.Equal(new[] { 1424001 }, lFolios("GenerateReservationByProvinceReport", "&pCountry=1424000&pProvince=1424000"));
+            Assert.Equal(new[] { 1424002 }, lFolios("GenerateReservationByBookedByReport", "&pBookedBy=-1&pAll=false&pAccount=false&pCompany=false&pGuest=true"));
+            List<string[]> lBookedBy = PostSheet("GenerateReservationByBookedByReport", lAugust + "&pBookedBy=1424000&pAll=false&pAccount=false&pCompany=true&pGuest=false", mByArrival);
             Assert.Equal(at(lBookedBy, "1424001") - 1, at(lBookedBy, "Agent 14"));
-            Assert.Equal(new[] { 1424001 }, lFolios(lReports.ReservationByPayResponsibilityReport(lArrival, lArrival, 1424000, false, false, true, false, lByArrival)));
+            Assert.Equal(new[] { 1424001 }, lFolios("GenerateReservationByPayResponsibilityReport", "&pBookedBy=1424000&pAll=false&pAccount=true&pCompany=false"));
         }
     }
 }

@@ -59,7 +59,7 @@ namespace TorteBex.Revenue
 
         static string centreName(int pRevenueID)
         {
-            SdlLookupItem lCentre = SdlCache.LuLookupPOSRevenueIDs.list.FirstOrDefault(C => C.ID == pRevenueID);
+            var lCentre = SdlCache.LuLookupPOSRevenueIDs.list.FirstOrDefault(C => C.ID == pRevenueID);
             return lCentre == null ? "No Revenue Centre" : lCentre.name;
         }
     }

@@ -34,6 +34,7 @@ namespace TorteBex.Revenue
             ClosedXML lExcelView = new ClosedXML("Income projections");
             lExcelView.setColumnHeaders(1, "Month", "Provisional Room Nights", "Provisional Bed Nights", "Provisional Pax", "Provisional Value", "Confirmed Room Nights", "Confirmed Bed Nights", "Confirmed Pax",
                                         "Confirmed Value", "Last Year Room Nights", "Last Year Income", "Budget", "Variance");
+            lExcelView.setColFormat(1, "MMM yyyy");
             foreach (int c in new[] { 5, 9, 11, 12, 13 })
             {
                 lExcelView.setColFormat(c, lExcelView.getCurrencyFormat());
@@ -41,7 +42,7 @@ namespace TorteBex.Revenue
             for (int m = 0; m < 12; m++)
             {
                 DateTime lMonth = lFirst.AddMonths(m), lNext = lMonth.AddMonths(1);
-                List<object> lValues = new List<object>() { lMonth.ToString("MMM yyyy") };
+                List<object> lValues = new List<object>() { lMonth };
                 decimal lBooked = 0;
                 foreach (bool lConfirmed in new[] { false, true })
                 {
