@@ -57,9 +57,9 @@ namespace TorteBex.Day_End
             foreach (var lDepartment in lRows.Where(R => UserSelected.Kind(R) < 3).GroupBy(Department).OrderBy(G => G.Key, StringComparer.Ordinal))
             {
                 var lLines = lDepartment.GroupBy(R => UserSelected.Kind(R) == 0 ? SdlCache.GetProductTypeNameFromProductTypeID(SdlData.GetInt(R, "CategoryID")) : SdlData.ItemName(R))
-                                        .OrderBy(G => G.Key, StringComparer.Ordinal).Select(G => new KeyValuePair<string, decimal[]>(G.Key, amounts(G))).ToList();
+                                        .OrderBy(G => G.Key, StringComparer.Ordinal).Select(G => new KeyValuePair<string, decimal[]>(G.Key, Amounts(G))).ToList();
                 lRow = UserSelected.Lines(lExcelView, lRow, lDepartment.Key, lLines, "Amount Excl", "Tax", "Amount Incl");
-                decimal[] lTotal = amounts(lDepartment);
+                decimal[] lTotal = Amounts(lDepartment);
                 for (int i = 0; i < 3; i++)
                 {
                     lAll[i] += lTotal[i];
@@ -67,7 +67,7 @@ namespace TorteBex.Day_End
             }
             lRow = UserSelected.Total(lExcelView, lRow, 2, "Total Departments", lAll) + 1;
             UserSelected.Lines(lExcelView, lRow, "Payments", lRows.Where(R => UserSelected.Kind(R) == 3).GroupBy(SdlData.ItemName).OrderBy(G => G.Key, StringComparer.Ordinal)
-                                                                  .Select(G => new KeyValuePair<string, decimal[]>(G.Key, amounts(G))), "Amount Excl", "Tax", "Amount Incl");
+                                                                  .Select(G => new KeyValuePair<string, decimal[]>(G.Key, Amounts(G))), "Amount Excl", "Tax", "Amount Incl");
             lExcelView.adjustToContents();
             return Converter.ConvertFromExcel(lExcelView, mTitle, new List<string>() { "All transactions of the selection split into accommodation, conference, POS (per terminal) and other departments, and the payments." },
                                               mStartDate, mEndDate);
@@ -98,7 +98,7 @@ namespace TorteBex.Day_End
         }
 
         /// <summary>The amounts less tax, the tax and the amounts of rows added together.</summary>
-        internal static decimal[] amounts(IEnumerable<DataRow> pRows)
+        internal static decimal[] Amounts(IEnumerable<DataRow> pRows)
         {
             return new[] { pRows.Sum(R => SdlData.GetDecimal(R, "Amount") - SdlData.GetDecimal(R, "Tax")), pRows.Sum(R => SdlData.GetDecimal(R, "Tax")), pRows.Sum(R => SdlData.GetDecimal(R, "Amount")) };
         }

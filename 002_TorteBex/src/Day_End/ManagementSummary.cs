@@ -29,7 +29,7 @@ namespace TorteBex.Day_End
                 lExcelView.setColFormat(c, lExcelView.getCurrencyFormat());
             }
             int lRow = UserSelected.Lines(lExcelView, 1, "Departments", lRows.Where(R => UserSelected.Kind(R) < 3).GroupBy(ManagementByDepartmentNew.Department).OrderBy(G => G.Key, StringComparer.Ordinal)
-                                                                           .Select(G => new KeyValuePair<string, decimal[]>(G.Key, ManagementByDepartmentNew.amounts(G))), "Amount Excl", "Tax", "Amount Incl");
+                                                                           .Select(G => new KeyValuePair<string, decimal[]>(G.Key, ManagementByDepartmentNew.Amounts(G))), "Amount Excl", "Tax", "Amount Incl");
             lRow = UserSelected.Lines(lExcelView, lRow, "Payments", lRows.Where(R => UserSelected.Kind(R) == 3).GroupBy(SdlData.ItemName).OrderBy(G => G.Key, StringComparer.Ordinal)
                                                                      .Select(G => new KeyValuePair<string, decimal[]>(G.Key, new[] { G.Sum(R => SdlData.GetDecimal(R, "Amount")) })), "Amount");
 

@@ -33,36 +33,36 @@ namespace TorteBex.Transactions
                           UserSelected.Period("R.DateArrival", lFrom, pEndDate) + "))";
             string[] lSections = { pByCategory ? "Categories" : "Products", "Levies", "Expenses", "Payments", "Deposits Received", "Deposits Applied" };
             List<Tuple<int, DateTime, string, DataRow>> lLines = new List<Tuple<int, DateTime, string, DataRow>>();
-            foreach (DataRow lRow in SdlData.GetTable(lSQL).Rows)
+            foreach (DataRow lLine in SdlData.GetTable(lSQL).Rows)
             {
-                DateTime lEffective = SdlData.GetDate(lRow, "DateEffective"), lArrival = SdlData.GetDate(lRow, "DateArrival");
-                int lKind = UserSelected.Kind(lRow);
+                DateTime lEffective = SdlData.GetDate(lLine, "DateEffective"), lArrival = SdlData.GetDate(lLine, "DateArrival");
+                int lKind = UserSelected.Kind(lLine);
                 bool lInPeriod = lEffective >= lFrom && lEffective < lTo;
-                string lName = SdlData.ItemName(lRow);
+                string lName = SdlData.ItemName(lLine);
                 if (lKind == 0 && pByCategory)
                 {
-                    int lCategoryID = pMainCategory || SdlData.GetInt(lRow, "CategoryID") <= 0 ? SdlData.GetInt(lRow, "ProductTypeID") : SdlData.GetInt(lRow, "CategoryID");
+                    int lCategoryID = pMainCategory || SdlData.GetInt(lLine, "CategoryID") <= 0 ? SdlData.GetInt(lLine, "ProductTypeID") : SdlData.GetInt(lLine, "CategoryID");
                     lName = SdlCache.GetProductTypeNameFromProductTypeID(lCategoryID);
                 }
-                if (lInPeriod && (lKind > 0 || pIncInactive || SdlData.GetBool(lRow, "IsActive")))
+                if (lInPeriod && (lKind > 0 || pIncInactive || SdlData.GetBool(lLine, "IsActive")))
                 {
-                    lLines.Add(Tuple.Create(lKind, lEffective.Date, lName, lRow));
+                    lLines.Add(Tuple.Create(lKind, lEffective.Date, lName, lLine));
                 }
                 if (lKind == 3 && lEffective < lArrival)
                 {
                     if (lInPeriod)
                     {
-                        lLines.Add(Tuple.Create(4, lEffective.Date, lName, lRow));
+                        lLines.Add(Tuple.Create(4, lEffective.Date, lName, lLine));
                     }
                     if (lArrival >= lFrom && lArrival < lTo)
                     {
-                        lLines.Add(Tuple.Create(5, lArrival.Date, lName, lRow));
+                        lLines.Add(Tuple.Create(5, lArrival.Date, lName, lLine));
                     }
                 }
             }
 
             ClosedXML lExcelView = new ClosedXML(pTitle);
-            int lRow1 = 1, lCol = pPerDay ? 2 : 1;
+            int lRow = 1, lCol = pPerDay ? 2 : 1;
             if (pPerDay)
             {
                 lExcelView.setColFormat(1, "dd/MM/yyyy");
@@ -78,7 +78,7 @@ namespace TorteBex.Transactions
                 {
                     lHeaders.Insert(0, "Date");
                 }
-                lExcelView.setColumnHeaders(lRow1++, lHeaders.ToArray());
+                lExcelView.setColumnHeaders(lRow++, lHeaders.ToArray());
                 decimal[] lTotal = new decimal[4];
                 foreach (var lGroup in lLines.Where(L => L.Item1 == s).GroupBy(L => new { Day = pPerDay ? L.Item2 : DateTime.MinValue, Name = L.Item3 }).OrderBy(G => G.Key.Day).ThenBy(G => G.Key.Name, StringComparer.Ordinal))
                 {
@@ -86,17 +86,17 @@ namespace TorteBex.Transactions
                                         lGroup.Sum(L => SdlData.GetDecimal(L.Item4, "Tax")), lGroup.Sum(L => SdlData.GetDecimal(L.Item4, "Amount")) };
                     if (pPerDay)
                     {
-                        lExcelView.setCellValue(lRow1, 1, lGroup.Key.Day);
+                        lExcelView.setCellValue(lRow, 1, lGroup.Key.Day);
                     }
-                    lExcelView.setCellValue(lRow1, lCol, lGroup.Key.Name);
+                    lExcelView.setCellValue(lRow, lCol, lGroup.Key.Name);
                     for (int i = 0; i < 4; i++)
                     {
-                        lExcelView.setCellValue(lRow1, lCol + 1 + i, lSums[i]);
+                        lExcelView.setCellValue(lRow, lCol + 1 + i, lSums[i]);
                         lTotal[i] += lSums[i];
                     }
-                    lRow1++;
+                    lRow++;
                 }
-                lRow1 = UserSelected.Total(lExcelView, lRow1, lCol + 1, "Total " + lSections[s], lTotal) + 1;
+                lRow = UserSelected.Total(lExcelView, lRow, lCol + 1, "Total " + lSections[s], lTotal) + 1;
             }
             lExcelView.adjustToContents();
             return Converter.ConvertFromExcel(lExcelView, pTitle, new List<string>() { "Departmental values of the transactions effective within the period selected (both dates inclusive)" +
