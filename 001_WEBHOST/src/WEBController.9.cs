@@ -11,7 +11,7 @@ using System.Web.Http.Description;
 using SBase;
 using SdlUtils;
 using SdlUtils.SHD;
-using SemperServer;
+using LordaliaServer;
 using SdlUtils.Structs;
 using WEBHOST.Attributes;
 #endregion

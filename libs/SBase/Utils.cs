@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
 
 namespace SBase
 {
@@ -109,6 +111,22 @@ namespace SBase
                 lCommand.Parameters.Add(lParameter);
                 return Convert.ToInt32(lCommand.ExecuteScalar());
             }
+        }
+
+        #endregion
+
+        #region Backups
+
+        /// <summary>
+        /// The backups kept of a venue's database: the files of its folder (named after the venue ID) in the backup store that
+        /// the setting BackupFolder names (the folder Backups beside the program where it is not set), the newest first.
+        /// </summary>
+        public static List<string> GetWebBackupList(int pVenueID)
+        {
+            string lStore = ConfigurationManager.AppSettings["BackupFolder"];
+            string lFolder = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, String.IsNullOrEmpty(lStore) ? "Backups" : lStore), pVenueID.ToString());
+            return !Directory.Exists(lFolder) ? new List<string>()
+                : new DirectoryInfo(lFolder).GetFiles().OrderByDescending(F => F.LastWriteTimeUtc).ThenByDescending(F => F.Name).Select(F => F.Name).ToList();
         }
 
         #endregion

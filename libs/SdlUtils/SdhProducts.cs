@@ -124,5 +124,51 @@ namespace SdlUtils
             }
             return lList;
         }
+
+        /// <summary>
+        /// The product's stock in all storage areas as it stands without the GRV pOrderNumber (its units of the product, less
+        /// those returned), in master units: what a changed GRV line is checked against.
+        /// </summary>
+        public static decimal GetGRVProductBalanceInAllStorageAreas(int pProductID, string pOrderNumber)
+        {
+            return GoodsOnHand.GetDbBalanceAsUnits(SdlCache.GetProduct(pProductID), GetCurrentBalanceInAllStorageAreas(pProductID)) - GoodsOnHand.grvUnits(pOrderNumber, pProductID);
+        }
+
+        /// <summary>The sub-category of the product; -1 for an unknown product or one without.</summary>
+        public static int GetProductSubCategory(int pProductID)
+        {
+            SdhProduct lProduct = SdlCache.GetProduct(pProductID);
+            return lProduct == null || lProduct.SubCategoryID <= 0 ? -1 : lProduct.SubCategoryID;
+        }
+
+        /// <summary>The products a recipe may use: the active stock items that are no recipes themselves, by name, with their measure and average cost a master unit.</summary>
+        public static List<RecipeProdListStruct> GetRecipeProductsList()
+        {
+            List<SdhProduct> lItems = SdlCache.Products.Where(P => P.IsActive && P.IsStockItem && !P.IsRecipe).OrderBy(P => P.Name).ToList();
+            Dictionary<int, ProductCostPrices> lCosts = GoodsOnHand.GetCostPricesForProducts(lItems.Select(P => P.ProductID).ToList(), -1);
+            return lItems.Select(P => new RecipeProdListStruct()
+            {
+                ProductID = P.ProductID, Name = P.Name, CategoryName = SdlCache.GetProductTypeNameFromProductTypeID(P.ProductTypeID), Measurement = SdlCache.GetProductMeasurementString(P),
+                CostPrice = lCosts[P.ProductID].AverageCostPrice
+            }).ToList();
+        }
+
+        /// <summary>The products of the rooms (pIsAccomodation) or of the other categories that may be merged into another, the inactive ones too, by name.</summary>
+        public static List<MergedProducts> GetMergableProducts(bool pIsAccomodation)
+        {
+            return mergable(pIsAccomodation, false);
+        }
+
+        /// <summary>The products that others may be merged into: the active ones of the rooms (pIsAccomodation) or of the other categories, by name.</summary>
+        public static List<MergedProducts> GetMainMergableProducts(bool pIsAccomodation)
+        {
+            return mergable(pIsAccomodation, true);
+        }
+
+        static List<MergedProducts> mergable(bool pIsAccomodation, bool pActiveOnly)
+        {
+            return SdlCache.Products.Where(P => SdlCache.IsAccommodation(P.ProductID) == pIsAccomodation && (P.IsActive || !pActiveOnly)).OrderBy(P => P.Name).ThenBy(P => P.ProductID)
+                                    .Select(P => new MergedProducts() { ProductID = P.ProductID, Name = P.Name }).ToList();
+        }
     }
 }

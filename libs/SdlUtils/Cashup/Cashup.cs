@@ -324,7 +324,8 @@ namespace SdlUtils
         {
             lock (mLock)
             {
-                PosDb.Execute("INSERT INTO SxConsCashup (ConsCashUpNumber, CashUpNumber, DateCashedUp) VALUES (" + pConsCashUpID + ", " + pCashUpID + ", " + DatabaseHandler.SQLDate(DateTime.Now) + ")");
+                PosDb.Execute("INSERT INTO SxConsCashup (ConsCashUpNumber, CashUpNumber, DateCashedUp, UserID) VALUES (" + pConsCashUpID + ", " + pCashUpID + ", " + DatabaseHandler.SQLDate(DateTime.Now) + ", " +
+                              SdlBase.SdlDB.SQLSetIdStr(pActiveUserID) + ")");
             }
             SdlActivityLog.AddActivity("Cash-up " + pCashUpID + " consolidated in cash-up " + pConsCashUpID, Enums.ActivityCategory.POS, pConsCashUpID, pActiveUserID);
         }
@@ -334,6 +335,29 @@ namespace SdlUtils
         {
             return SdlData.GetTable("SELECT CashUpNumber FROM SxConsCashup WITH (NOLOCK) WHERE ConsCashUpNumber=" + pConsCashUpID + " ORDER BY CashUpNumber").Rows
                           .Cast<DataRow>().Select(R => R[0].SQLObjectGetId()).ToList();
+        }
+
+        /// <summary>True where the number is a cash-up's (SxCashUps) or a consolidated cash-up's (SxConsCashup).</summary>
+        public static bool HasCashupNumber(int pCashupID)
+        {
+            return Utils.CountRows("SxCashUps", "WHERE CashUpNumber=" + pCashupID) > 0 || Utils.CountRows("SxConsCashup", "WHERE ConsCashUpNumber=" + pCashupID) > 0;
+        }
+
+        /// <summary>The consolidated cash-up that the cash-up is joined under; -1 where it is in none.</summary>
+        public static int GetConsCashUpID(int pCashUpID)
+        {
+            DataTable lTable = SdlData.GetTable("SELECT MAX(ConsCashUpNumber) AS ConsCashUpNumber FROM SxConsCashup WITH (NOLOCK) WHERE CashUpNumber=" + pCashUpID);
+            int lConsCashUpID = SdlData.GetInt(lTable.Rows[0], "ConsCashUpNumber");
+            return lConsCashUpID > 0 ? lConsCashUpID : -1;
+        }
+
+        /// <summary>The user who cashed up (or, for a consolidated cash-up, who consolidated it); -1 where the number is unknown.</summary>
+        public static int GetUserID(int pCashUpID, bool pConsolidated)
+        {
+            DataTable lTable = SdlData.GetTable(pConsolidated ? "SELECT MAX(UserID) AS UserID FROM SxConsCashup WITH (NOLOCK) WHERE ConsCashUpNumber=" + pCashUpID
+                                                              : "SELECT MAX(UserID) AS UserID FROM SxCashUps WITH (NOLOCK) WHERE CashUpNumber=" + pCashUpID);
+            int lUserID = SdlData.GetInt(lTable.Rows[0], "UserID");
+            return lUserID > 0 ? lUserID : -1;
         }
 
         #endregion

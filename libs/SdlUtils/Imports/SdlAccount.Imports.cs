@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
@@ -28,6 +29,8 @@ namespace SdlUtils
         public string AddressWorkCity = "";
         public string AddressWorkAddress = "";
         public string AddressWorkCode = "";
+        public bool IsActive;
+        public List<SdlContact> Contacts = new List<SdlContact>();
 
         #endregion
 

@@ -223,6 +223,45 @@ namespace SdlUtils
             return PosDb.Rows("SELECT AccountNumber FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE AccountNumber IS NOT NULL AND AccountNumber <> '' " +
                               "GROUP BY AccountNumber HAVING COUNT(*) > 1 ORDER BY AccountNumber", (D, R) => D.SQLGetString(R, 0));
         }
+
+        /// <summary>True where an account other than pAccountID holds the account number (a number is one account's).</summary>
+        public static bool CheckAccountExists(int pAccountID, string pAccountNumber)
+        {
+            return !String.IsNullOrEmpty((pAccountNumber ?? "").Trim()) && Utils.CountRows(SdlCache.GetSharedTableName("SdAccounts"),
+                   "WHERE AccountNumber = " + Utils.SQLString(pAccountNumber.Trim(), false) + " AND AccountID <> " + pAccountID) > 0;
+        }
+
+        /// <summary>The account's number; "" for an unknown account.</summary>
+        public static string GetAccountNumber(int pAccountID)
+        {
+            return PosDb.Rows("SELECT AccountNumber FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE AccountID = " + pAccountID, (D, R) => D.SQLGetString(R, 0)).FirstOrDefault() ?? "";
+        }
+
+        /// <summary>Makes the contact one of the account's (SdContacts.AccountID); false where the account or the contact is unknown.</summary>
+        public static bool AddContact(int pAccountID, int pContactID)
+        {
+            return Utils.CountRows(SdlCache.GetSharedTableName("SdAccounts"), "WHERE AccountID = " + pAccountID) > 0 &&
+                   PosDb.Execute("UPDATE " + SdlCache.GetSharedTableName("SdContacts") + " SET AccountID = " + pAccountID + " WHERE ContactID = " + pContactID) > 0;
+        }
+
+        /// <summary>Takes the contact off the account; false where the contact is not the account's.</summary>
+        public static bool RemoveContact(int pAccountID, int pContactID)
+        {
+            return PosDb.Execute("UPDATE " + SdlCache.GetSharedTableName("SdContacts") + " SET AccountID = NULL WHERE ContactID = " + pContactID + " AND AccountID = " + pAccountID) > 0;
+        }
+
+        /// <summary>The accounts that may be merged (the active ones only where pHideInactives), by name, each with its type and the transactions on it.</summary>
+        public static List<MergableAccounts> GetMergableAccounts(bool pHideInactives)
+        {
+            return PosDb.Rows("SELECT A.AccountID, A.AccountNumber, A.Name, T.Name, A.IsActive, (SELECT COUNT(*) FROM SdTransactions X WITH (NOLOCK) WHERE X.AccountID = A.AccountID) FROM " +
+                              SdlCache.GetSharedTableName("SdAccounts") + " A WITH (NOLOCK) LEFT JOIN SdlAccountTypes T WITH (NOLOCK) ON T.AccountTypeID = A.AccountTypeID" +
+                              (pHideInactives ? " WHERE A.IsActive = " + DatabaseHandler.SQLBoolean(true) : "") + " ORDER BY A.Name, A.AccountID",
+                (D, R) => new MergableAccounts()
+                {
+                    AccountID = D.SQLGetId(R, 0), AccountNumber = D.SQLGetString(R, 1), Name = D.SQLGetString(R, 2), AccountType = D.SQLGetString(R, 3), IsActive = D.SQLGetBoolean(R, 4),
+                    Transactions = D.SQLGetId(R, 5)
+                });
+        }
     }
 
     /// <summary>A contact (SdContacts).</summary>
@@ -376,6 +415,41 @@ namespace SdlUtils
                 return new List<TaxInfo>();
             }
             return LoadAll().Where(T => T.mTaxID == lType.TaxID).ToList();
+        }
+
+        /// <summary>
+        /// A change of tax rates from a date: the taxes at the old percentage go to the new one, those at the old long-stay
+        /// percentage to the new long-stay one (a pair that is empty or alike changes nothing), and the lines from the date on
+        /// with those taxes that no day-end or invoice holds yet (and that are no long stays) take their tax at the new
+        /// percentage. False where a percentage given is no number or no tax had an old percentage.
+        /// </summary>
+        public static bool UpdateTaxPercentages(DateTime pDate, string pOldTaxPercentage, string pNewTaxPercentage, string pOldLongTaxPercentage, string pNewLongTaxPercentage, int pActiveUserID)
+        {
+            List<TaxInfo> lChanged = new List<TaxInfo>();
+            foreach (string[] lPair in new[] { new[] { pOldTaxPercentage, pNewTaxPercentage }, new[] { pOldLongTaxPercentage, pNewLongTaxPercentage } })
+            {
+                decimal lOld, lNew;
+                if (String.IsNullOrEmpty(lPair[0]) && String.IsNullOrEmpty(lPair[1]))
+                {
+                    continue;
+                }
+                if (!Decimal.TryParse(lPair[0], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out lOld) ||
+                    !Decimal.TryParse(lPair[1], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out lNew) || lNew < 0)
+                {
+                    return false;
+                }
+                foreach (TaxInfo lTax in load().Where(T => (decimal)T.mPercentage == lOld && lOld != lNew))
+                {
+                    string lPercentage = lNew.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    PosDb.Execute("UPDATE SdlTaxes SET Percentage=" + lPercentage + " WHERE TaxID=" + lTax.mTaxID);
+                    PosDb.Execute("UPDATE SdTransactions SET Tax1=ROUND(Amount*" + lPercentage + "/(100+" + lPercentage + "),2), Tax1Perc=" + lPercentage + " WHERE Tax1ID=" + lTax.mTaxID +
+                                  " AND DateEffective>=" + DatabaseHandler.SQLDate(pDate.Date) + " AND Cancel_TransactionID IS NULL AND SalesReconID IS NULL AND InvoiceID IS NULL AND IsLongStay=" +
+                                  DatabaseHandler.SQLBoolean(false) + " AND Tax1 <> 0");
+                    SdlActivityLog.AddActivity("Tax " + lTax.mName + " changed from " + lOld + "% to " + lPercentage + "% from " + pDate.ToString("yyyy-MM-dd"), ActivityCategory.Rates, lTax.mTaxID, pActiveUserID);
+                    lChanged.Add(lTax);
+                }
+            }
+            return lChanged.Count > 0;
         }
     }
 

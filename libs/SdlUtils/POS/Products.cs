@@ -251,6 +251,12 @@ namespace SdlUtils
         {
             return Load(pRecipeID, pDate).Products.Where(P => P.ProductId == pProductID).Sum(P => P.Units);
         }
+
+        /// <summary>The recipe's product is no longer a recipe (its ingredients stay on record); false where it is no recipe.</summary>
+        public static bool DeactivateRecipe(int pRecipeID)
+        {
+            return PosDb.Execute("UPDATE SdlProducts SET IsRecipe=" + DatabaseHandler.SQLBoolean(false) + " WHERE ProductID=" + pRecipeID + " AND IsRecipe=" + DatabaseHandler.SQLBoolean(true)) > 0;
+        }
     }
 
     /// <summary>Stock written off (SdlStockLoss): sold lines whose stock does not come back.</summary>

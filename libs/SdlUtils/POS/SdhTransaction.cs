@@ -540,6 +540,16 @@ namespace SdlUtils
             return lTip.SaveNew(-1, -1, -1, -1, true, pPayment.UserID);
         }
 
+        /// <summary>
+        /// Marks the product's latest line on the tab that stands (not cancelled) as one that a POS rate rule has been applied
+        /// to (PosRateRuleApplied), so that the rule does not count it again; false where the tab has no such line.
+        /// </summary>
+        public static bool UpdateLastProductChargedRateRuleApplied(int pPosTabID, int pProductID)
+        {
+            return execute("UPDATE SdTransactions SET PosRateRuleApplied=" + DatabaseHandler.SQLBoolean(true) + " WHERE TransactionID=(SELECT MAX(TransactionID) FROM SdTransactions WHERE PosTabID=" +
+                           pPosTabID + " AND ProductID=" + pProductID + " AND Cancel_TransactionID IS NULL)") > 0;
+        }
+
         static string idList(List<int> pIDs)
         {
             return String.Join(",", pIDs.Select(I => I.ToString()).ToArray());

@@ -162,13 +162,7 @@ namespace SdlUtils
         /// </summary>
         public static List<AccountingSummaryDepositsModel> AccountingSummaryDeposits(AccountingExportStruct pData, AccountingSummaryDepositsReportType pReportType, ReportAccountingType pAccountingType, int pReconID)
         {
-            DateTime lHeldAt = pReportType == AccountingSummaryDepositsReportType.DepositsApplied ? pData.Balances.PrevCloseDate : pData.Balances.CloseDate;
-            string lSQL = "SELECT T.ReservationID, T.AccountID, T.PaymentTypeID, T.Amount, T.DateEffective, T.BankDate, T.DateCreated FROM SdTransactions T WITH (NOLOCK) " +
-                          "INNER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = T.ReservationID WHERE T.PaymentTypeID IS NOT NULL AND T.Cancel_TransactionID IS NULL " +
-                          "AND T.DateEffective <= " + DatabaseHandler.SQLDate(lHeldAt) + " AND R.DateArrival > " + DatabaseHandler.SQLDate(lHeldAt) +
-                          (pReportType == AccountingSummaryDepositsReportType.DepositsApplied ? " AND R.DateArrival <= " + DatabaseHandler.SQLDate(pData.Balances.CloseDate) : "") +
-                          " ORDER BY T.ReservationID, T.DateEffective, T.TransactionID";
-            List<DataRow> lRows = SdlData.GetTable(lSQL).Rows.Cast<DataRow>().ToList();
+            List<DataRow> lRows = depositRows(pData.Balances, pReportType);
             List<AccountingSummaryDepositsModel> lLines = new List<AccountingSummaryDepositsModel>();
             foreach (IGrouping<int, DataRow> lStay in lRows.GroupBy(R => SdlData.GetInt(R, "ReservationID")))
             {
@@ -191,6 +185,36 @@ namespace SdlUtils
             }
             lLines.Add(new AccountingSummaryDepositsModel() { Folio = "Total", Amount = money(lRows.Sum(R => SdlData.GetDecimal(R, "Amount"))) });
             return lLines;
+        }
+
+        /// <summary>The payments of the deposits of an accounting summary that were held at its close, or (DepositsApplied) that were applied since the close before it.</summary>
+        static List<DataRow> depositRows(AccountingExportBalances pBalances, AccountingSummaryDepositsReportType pReportType)
+        {
+            DateTime lHeldAt = pReportType == AccountingSummaryDepositsReportType.DepositsApplied ? pBalances.PrevCloseDate : pBalances.CloseDate;
+            string lSQL = "SELECT T.ReservationID, T.AccountID, T.PaymentTypeID, T.Amount, T.DateEffective, T.BankDate, T.DateCreated FROM SdTransactions T WITH (NOLOCK) " +
+                          "INNER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = T.ReservationID WHERE T.PaymentTypeID IS NOT NULL AND T.Cancel_TransactionID IS NULL " +
+                          "AND T.DateEffective <= " + DatabaseHandler.SQLDate(lHeldAt) + " AND R.DateArrival > " + DatabaseHandler.SQLDate(lHeldAt) +
+                          (pReportType == AccountingSummaryDepositsReportType.DepositsApplied ? " AND R.DateArrival <= " + DatabaseHandler.SQLDate(pBalances.CloseDate) : "") +
+                          " ORDER BY T.ReservationID, T.DateEffective, T.TransactionID";
+            return SdlData.GetTable(lSQL).Rows.Cast<DataRow>().ToList();
+        }
+
+        /// <summary>What of the deposits that a Xero export posts was applied to stays, and what is left outstanding.</summary>
+        public struct DepAppliedAndOutstandingStruct
+        {
+            public decimal DepositsApplied;
+            public decimal DepositsOutstanding;
+        }
+
+        /// <summary>
+        /// Splits the deposits pTotal (money received on stays still to begin) of an accounting summary for Xero: the deposits held at
+        /// the close before it on stays that began by its close are applied (allocated to their invoices), the rest of pTotal stays outstanding.
+        /// </summary>
+        public static DepAppliedAndOutstandingStruct GetXeroDepAllocatedAndOutstanding(ReportAccountingType pAccountingType, int pReconID, decimal pTotal)
+        {
+            AccountingExportStruct lData = SdlMonthEnds.GetAcountingSummaryData(pAccountingType, pReconID);
+            decimal lApplied = -depositRows(lData.Balances, AccountingSummaryDepositsReportType.DepositsApplied).Sum(R => SdlData.GetDecimal(R, "Amount"));
+            return new DepAppliedAndOutstandingStruct() { DepositsApplied = lApplied, DepositsOutstanding = pTotal - lApplied };
         }
 
         /// <summary>

@@ -78,7 +78,12 @@ namespace SdlUtils
         }
 
         /// <summary>The account of the ID as stored (an unsaved one where there is none).</summary>
-        public SdlAccount(int pAccountID)
+        public SdlAccount(int pAccountID) : this(pAccountID, false)
+        {
+        }
+
+        /// <summary>The account of the ID as stored with its details (an unsaved one where there is none), and its contacts where pLoadContacts.</summary>
+        public SdlAccount(int pAccountID, bool pLoadContacts)
         {
             if (pAccountID <= 0)
             {
@@ -87,9 +92,32 @@ namespace SdlUtils
             DataTable lTable = SdlData.GetTable("SELECT * FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE AccountID = " + pAccountID);
             if (lTable.Rows.Count > 0)
             {
+                DataRow lRow = lTable.Rows[0];
                 accountID = pAccountID;
-                accountTypeID = SdlData.GetInt(lTable.Rows[0], "AccountTypeID");
-                name = SdlData.GetString(lTable.Rows[0], "Name");
+                accountTypeID = SdlData.GetInt(lRow, "AccountTypeID");
+                name = SdlData.GetString(lRow, "Name");
+                AccountNumber = SdlData.GetString(lRow, "AccountNumber");
+                IsActive = SdlData.GetBool(lRow, "IsActive");
+                countryID = SdlData.GetInt(lRow, "CountryID");
+                VATRegNumber = SdlData.GetString(lRow, "VATRegNumber");
+                Taxed = SdlData.GetBool(lRow, "Taxed");
+                telNo = SdlData.GetString(lRow, "TelNo");
+                faxNo = SdlData.GetString(lRow, "FaxNo");
+                emailAddress = SdlData.GetString(lRow, "EmailAddress");
+                AddressPostalCntryID = SdlData.GetInt(lRow, "AddressPostalCntryID");
+                AddressPostalProv = SdlData.GetString(lRow, "AddressPostalProv");
+                AddressPostalCity = SdlData.GetString(lRow, "AddressPostalCity");
+                AddressPostalAddress = SdlData.GetString(lRow, "AddressPostalAddress");
+                AddressPostalCode = SdlData.GetString(lRow, "AddressPostalCode");
+                AddressWorkCntryID = SdlData.GetInt(lRow, "AddressWorkCntryID");
+                AddressWorkProv = SdlData.GetString(lRow, "AddressWorkProv");
+                AddressWorkCity = SdlData.GetString(lRow, "AddressWorkCity");
+                AddressWorkAddress = SdlData.GetString(lRow, "AddressWorkAddress");
+                AddressWorkCode = SdlData.GetString(lRow, "AddressWorkCode");
+                if (pLoadContacts)
+                {
+                    Contacts = GetContacts(pAccountID);
+                }
             }
         }
     }

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -149,6 +152,82 @@ namespace SdlUtils
         private static string join(string pFirst, string pSecond)
         {
             return (pFirst + " " + pSecond).Trim();
+        }
+
+        #endregion
+
+        #region Merging and cleaning
+
+        /// <summary>The contacts that share their name (first name and surname, case and spaces aside) or e-mail address with another, those alike together.</summary>
+        public static List<MergableContacts> GetMergableContacts()
+        {
+            List<MergableContacts> lContacts = loadMergable("");
+            Func<MergableContacts, string> lName = C => (C.Firstname.Trim() + " " + C.Lastname.Trim()).ToLowerInvariant();
+            Func<MergableContacts, string> lEmail = C => C.EmailAddress.Trim().ToLowerInvariant();
+            List<string> lNames = lContacts.Where(C => lName(C).Trim().Length > 0).GroupBy(lName).Where(G => G.Count() > 1).Select(G => G.Key).ToList();
+            List<string> lEmails = lContacts.Where(C => lEmail(C).Length > 0).GroupBy(lEmail).Where(G => G.Count() > 1).Select(G => G.Key).ToList();
+            return lContacts.Where(C => lNames.Contains(lName(C)) || lEmails.Contains(lEmail(C))).OrderBy(lName).ThenBy(lEmail).ThenBy(C => C.ContactID).ToList();
+        }
+
+        /// <summary>The contacts that nothing refers to (no reservation, transaction, invoice, tab, online account or account), which may be deleted.</summary>
+        public static List<MergableContacts> GetDeletableContacts()
+        {
+            string lNone = " AND NOT EXISTS (SELECT * FROM {0} X WITH (NOLOCK) WHERE X.{1} = C.ContactID)";
+            return loadMergable(" WHERE C.AccountID IS NULL" + String.Format(lNone, "SdReservations", "ContactID") + String.Format(lNone, "SdReservations", "Account_ContactID") +
+                                String.Format(lNone, "SxReservationContacts", "ContactID") + String.Format(lNone, "SdTransactions", "ContactID") + String.Format(lNone, "SdInvoices", "ContactID") +
+                                String.Format(lNone, "SdPosTabs", "ContactID") + String.Format(lNone, "SdGuestOnlineAccounts", "ContactID"))
+                   .OrderBy(C => C.Lastname).ThenBy(C => C.Firstname).ThenBy(C => C.ContactID).ToList();
+        }
+
+        /// <summary>
+        /// The contacts whose details want cleaning: a name or e-mail address with spaces around it, no name at all, or an e-mail
+        /// address that is not one; each with what is wrong.
+        /// </summary>
+        public static List<CleanableContacts> GetCleanableContacts()
+        {
+            List<CleanableContacts> lCleanable = new List<CleanableContacts>();
+            foreach (MergableContacts lContact in loadMergable(""))
+            {
+                List<string> lWrong = new List<string>();
+                if (lContact.Firstname != lContact.Firstname.Trim() || lContact.Lastname != lContact.Lastname.Trim() || lContact.EmailAddress != lContact.EmailAddress.Trim())
+                {
+                    lWrong.Add("spaces");
+                }
+                if ((lContact.Firstname + lContact.Lastname).Trim().Length == 0)
+                {
+                    lWrong.Add("no name");
+                }
+                if (lContact.EmailAddress.Trim().Length > 0 && !System.Text.RegularExpressions.Regex.IsMatch(lContact.EmailAddress.Trim(), @"^[^@\s]+@[^@\s]+\.[^@\s]+$"))
+                {
+                    lWrong.Add("e-mail address");
+                }
+                if (lWrong.Count > 0)
+                {
+                    lCleanable.Add(new CleanableContacts()
+                    {
+                        ContactID = lContact.ContactID, Firstname = lContact.Firstname, Lastname = lContact.Lastname, EmailAddress = lContact.EmailAddress, Reason = String.Join(", ", lWrong.ToArray())
+                    });
+                }
+            }
+            return lCleanable;
+        }
+
+        /// <summary>The contacts that pWhere (of SdContacts C) picks, with the reservations of each as guest; names and addresses as stored.</summary>
+        static List<MergableContacts> loadMergable(string pWhere)
+        {
+            List<MergableContacts> lContacts = new List<MergableContacts>();
+            foreach (DataRow lRow in SdlData.GetTable("SELECT C.ContactID, C.Firstname, C.Lastname, C.EmailAddress, C.TelNumberCell, C.DateCreated, C.IsActive, " +
+                                                      "(SELECT COUNT(*) FROM SdReservations R WITH (NOLOCK) WHERE R.ContactID = C.ContactID) AS Reservations FROM " +
+                                                      SdlCache.GetSharedTableName("SdContacts") + " C WITH (NOLOCK)" + pWhere).Rows)
+            {
+                lContacts.Add(new MergableContacts()
+                {
+                    ContactID = SdlData.GetInt(lRow, "ContactID"), Firstname = Convert.ToString(lRow["Firstname"]), Lastname = Convert.ToString(lRow["Lastname"]),
+                    EmailAddress = Convert.ToString(lRow["EmailAddress"]), TelNumberCell = SdlData.GetString(lRow, "TelNumberCell"), DateCreated = SdlData.GetDate(lRow, "DateCreated"),
+                    IsActive = SdlData.GetBool(lRow, "IsActive"), Reservations = SdlData.GetInt(lRow, "Reservations")
+                });
+            }
+            return lContacts;
         }
 
         #endregion

@@ -70,6 +70,70 @@ namespace SdlUtils
             return pSmallerUnits != 0 && lSmaller != null && lContent > 0 ? pUnits + pSmallerUnits * lSmaller.SalesQuantity / lContent : pUnits;
         }
 
+        /// <summary>The stock items that have stock on hand in the storage area (what can be moved out of it), by name.</summary>
+        public static List<TransferProductTableDisplay> GetStockProductsInStorageArea(int pStorageAreaID)
+        {
+            return productsInArea(pStorageAreaID).Where(P => P.UnitsOnHand > 0).ToList();
+        }
+
+        /// <summary>Every active stock item with what it has on hand in the storage area (0 where none), by name, as the web's transfer screen lists them.</summary>
+        public static List<TransferProductTableDisplay> GetStockProductsInWebStorageArea(int pStorageAreaID)
+        {
+            return productsInArea(pStorageAreaID);
+        }
+
+        static List<TransferProductTableDisplay> productsInArea(int pStorageAreaID)
+        {
+            List<SdhProduct> lItems = SdlCache.Products.Where(P => P.IsStockItem && P.IsActive).OrderBy(P => P.Name).ToList();
+            Dictionary<int, ProductCostPrices> lCosts = GetCostPricesForProducts(lItems.Select(P => P.ProductID).ToList(), pStorageAreaID);
+            return lItems.Select(P => new TransferProductTableDisplay()
+            {
+                ProductID = P.ProductID, ProductName = P.Name, CategoryName = SdlCache.GetProductTypeNameFromProductTypeID(P.ProductTypeID), Measurement = SdlCache.GetProductMeasurementString(P),
+                UnitsOnHand = GetDbBalanceAsUnits(P, getGoodsOnHandForProduct(P.ProductID, pStorageAreaID)), CostPrice = lCosts[P.ProductID].AverageCostPrice
+            }).ToList();
+        }
+
+        /// <summary>
+        /// What of the product that the GRV received (its units, less those returned) is still in stock in the storage area: at most
+        /// the area's balance, in master units.
+        /// </summary>
+        public static decimal GetRemainingGRVAmmount(string pOrderNumber, int pProductID, int pStorageAreaID)
+        {
+            decimal lOnHand = GetDbBalanceAsUnits(SdlCache.GetProduct(pProductID), getGoodsOnHandForProduct(pProductID, pStorageAreaID));
+            return Math.Max(0, Math.Min(grvUnits(pOrderNumber, pProductID), lOnHand));
+        }
+
+        /// <summary>The units of a product that a GRV received, less those returned (master units).</summary>
+        internal static decimal grvUnits(string pOrderNumber, int pProductID)
+        {
+            return SdlData.GetDecimal(SdlData.GetTable("SELECT SUM(NumUnitsReceived - ISNULL(NumUnitsReturned, 0)) AS Units FROM SdlGoodsReceivedDetail WITH (NOLOCK) WHERE OrderNumber = " +
+                                                       Utils.SQLString(pOrderNumber ?? "", false) + " AND ProductID = " + pProductID).Rows[0], "Units");
+        }
+
+        /// <summary>
+        /// Takes what the GRV received (its lines less what was returned) out of the stock of its storage area; false where the
+        /// order number names no GRV.
+        /// </summary>
+        public static bool DeleteGoodsOnHand(string pOrderNumber)
+        {
+            DataTable lHeader = SdlData.GetTable("SELECT StorageAreaID FROM SdlGoodsReceivedHeader WITH (NOLOCK) WHERE OrderNumber = " + Utils.SQLString(pOrderNumber ?? "", false));
+            if (lHeader.Rows.Count == 0)
+            {
+                return false;
+            }
+            int lAreaID = SdlData.GetInt(lHeader.Rows[0], "StorageAreaID");
+            foreach (DataRow lLine in SdlData.GetTable("SELECT DISTINCT ProductID FROM SdlGoodsReceivedDetail WITH (NOLOCK) WHERE OrderNumber = " + Utils.SQLString(pOrderNumber, false)).Rows)
+            {
+                int lProductID = SdlData.GetInt(lLine, "ProductID");
+                decimal lBalance = GetUnitsAsDbBalance(SdlCache.GetProduct(lProductID), grvUnits(pOrderNumber, lProductID));
+                if (lBalance != 0)
+                {
+                    SdhProduct.UpdateStockOnHand(lProductID, lAreaID, -lBalance, -lBalance, false, -1, 0, pOrderNumber, "GRV " + pOrderNumber + " deleted");
+                }
+            }
+            return true;
+        }
+
         #endregion
 
         #region Cost prices

@@ -29,5 +29,11 @@ namespace SdlUtils
                 throw new Exception("Could not load the stock recorded at the close", ex);
             }
         }
+
+        /// <summary>True where the stock was closed on or after the date (the stock of that day may no longer change).</summary>
+        public static bool StockIsClosedForDate(DateTime pDate)
+        {
+            return Utils.CountRows("SdClosingStockList", "WHERE CloseDate >= " + DatabaseHandlers.DatabaseHandler.SQLDate(pDate.Date)) > 0;
+        }
     }
 }
