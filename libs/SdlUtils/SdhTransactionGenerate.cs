@@ -47,6 +47,19 @@ namespace SdlUtils
         }
 
         /// <summary>
+        /// The price of pQty units of the product on a day (lines in mChargeTransactions, not saved): a unit at pRepeatPrice where it is
+        /// above 0 (a price repeated from an earlier line), else as the custom rate or the rate table prices it; one line of the units
+        /// where pSummarise, else a line a unit.
+        /// </summary>
+        public void GetPerUnitPrice(int pRateNameID, int pProductID, DateTime pDate, bool pSummarise, int pReservationID, int pCustomRateID, short pQty, decimal pRepeatPrice)
+        {
+            short lQty = pQty > 0 ? pQty : (short)1;
+            decimal lPrice = pRepeatPrice > 0 ? pRepeatPrice : price(pRateNameID, pProductID, pDate, pCustomRateID, RateTypeConsts.PER_UNIT, 0, 0, 0, 0);
+            mChargeTransactions = pSummarise ? new List<SdhTransaction>() { line(pProductID, pDate, lQty, lPrice, pRateNameID, pReservationID, 1) }
+                                             : Enumerable.Range(0, lQty).Select(I => line(pProductID, pDate, 1, lPrice, pRateNameID, pReservationID, 1)).ToList();
+        }
+
+        /// <summary>
         /// The price on a day: of pType (per unit or per person) where it is given, else as the custom rate or the rate
         /// table charges the product (PER_PACKAGE asks for that); 0 where neither has a price.
         /// </summary>
