@@ -137,6 +137,16 @@ namespace SdlUtils
             public string mPetsPolicy;
         }
 
+        /// <summary>An extra that the check-in app offers (SdCheckInAppProducts), and how many of it a guest chose.</summary>
+        public class CheckInAppProducts
+        {
+            public int ProductID;
+            public string Description = "";
+            public decimal Price;
+            public int DisplayOrder;
+            public int Quantity;
+        }
+
         /// <summary>The venue's terms, arrival and departure times and policies (SdVenue).</summary>
         public static CheckInTextsStruct GetCheckInTexts()
         {

@@ -543,6 +543,21 @@ namespace SdlUtils
         }
 
         /// <summary>
+        /// The extras that the desk's check-in app offers (SdCheckInAppProducts, not the e-guest form's), by display order, each with the
+        /// units of it that stand charged to the reservation.
+        /// </summary>
+        public static List<SdhReservationCheckIn.CheckInAppProducts> GetCheckInReservationExtras(int pResID)
+        {
+            return PosDb.Rows("SELECT A.ProductID, A.Description, A.Price, A.DisplayOrder, (SELECT SUM(T.Quantity) FROM SdTransactions T WITH (NOLOCK) WHERE T.ReservationID = " + pResID +
+                              " AND T.ProductID = A.ProductID AND T.Cancel_TransactionID IS NULL) FROM SdCheckInAppProducts A WITH (NOLOCK) WHERE A.IsEGuest = " + DatabaseHandler.SQLBoolean(false) +
+                              " ORDER BY A.DisplayOrder, A.ProductID",
+                (D, R) => new SdhReservationCheckIn.CheckInAppProducts()
+                {
+                    ProductID = D.SQLGetId(R, 0), Description = D.SQLGetString(R, 1), Price = D.SQLGetDecimal(R, 2), DisplayOrder = D.SQLGetId(R, 3), Quantity = D.SQLGetId(R, 4)
+                });
+        }
+
+        /// <summary>
         /// Marks the product's latest line on the tab that stands (not cancelled) as one that a POS rate rule has been applied
         /// to (PosRateRuleApplied), so that the rule does not count it again; false where the tab has no such line.
         /// </summary>

@@ -30,10 +30,10 @@ namespace SdlUtils
             }
         }
 
-        /// <summary>True where the stock was closed on or after the date (the stock of that day may no longer change).</summary>
+        /// <summary>True where the stock was closed at or after the date and time (the stock of then may no longer change).</summary>
         public static bool StockIsClosedForDate(DateTime pDate)
         {
-            return Utils.CountRows("SdClosingStockList", "WHERE CloseDate >= " + DatabaseHandlers.DatabaseHandler.SQLDate(pDate.Date)) > 0;
+            return Utils.CountRows("SdClosingStockList", "WHERE CloseDate >= " + DatabaseHandlers.DatabaseHandler.SQLDate(pDate)) > 0;
         }
     }
 }

@@ -1,0 +1,73 @@
+using System;
+using DatabaseHandlers;
+using SBase;
+
+namespace SdlUtils
+{
+    /// <summary>
+    /// The profile of contacts: classes (a sport, a diet; SdlProfileClasses), their instances (golf, vegetarian; SdlProfileInstances)
+    /// and the instances each contact has (SxContactProfileInstance). A multi class lets a contact hold more than one of its instances.
+    /// </summary>
+    public partial class SdlProfiles
+    {
+        /// <summary>Adds a class; false where the name is empty or a class has it.</summary>
+        public static bool InsertClass(string pName)
+        {
+            string lName = (pName ?? "").Trim();
+            return lName.Length > 0 && !nameTaken("SdlProfileClasses", lName, "") &&
+                   PosDb.Execute("INSERT INTO SdlProfileClasses (Name, IsMulti) VALUES (" + Utils.SQLString(lName, false) + ", " + DatabaseHandler.SQLBoolean(false) + ")") > 0;
+        }
+
+        /// <summary>Adds an instance to a class; false where the class is unknown, the name empty or an instance of the class has it.</summary>
+        public static bool InsertInstance(string pName, int pClassID)
+        {
+            string lName = (pName ?? "").Trim();
+            return lName.Length > 0 && Utils.CountRows("SdlProfileClasses", "WHERE ProfileClassID = " + pClassID) > 0 && !nameTaken("SdlProfileInstances", lName, " AND ProfileClassID = " + pClassID) &&
+                   PosDb.Execute("INSERT INTO SdlProfileInstances (ProfileClassID, Name) VALUES (" + pClassID + ", " + Utils.SQLString(lName, false) + ")") > 0;
+        }
+
+        /// <summary>Renames a class; false where it is unknown, the name empty or another class has it.</summary>
+        public static bool Class_Rename(int pClassID, string pName)
+        {
+            string lName = (pName ?? "").Trim();
+            return lName.Length > 0 && !nameTaken("SdlProfileClasses", lName, " AND ProfileClassID <> " + pClassID) &&
+                   PosDb.Execute("UPDATE SdlProfileClasses SET Name = " + Utils.SQLString(lName, false) + " WHERE ProfileClassID = " + pClassID) > 0;
+        }
+
+        /// <summary>Renames an instance; false where it is unknown, the name empty or another instance of its class has it.</summary>
+        public static bool Instance_Rename(int pInstanceID, string pName)
+        {
+            string lName = (pName ?? "").Trim();
+            return lName.Length > 0 && !nameTaken("SdlProfileInstances", lName, " AND ProfileInstanceID <> " + pInstanceID +
+                                                  " AND ProfileClassID = (SELECT ProfileClassID FROM SdlProfileInstances WHERE ProfileInstanceID = " + pInstanceID + ")") &&
+                   PosDb.Execute("UPDATE SdlProfileInstances SET Name = " + Utils.SQLString(lName, false) + " WHERE ProfileInstanceID = " + pInstanceID) > 0;
+        }
+
+        /// <summary>Lets a contact hold more than one instance of the class (pMulti) or one; false for an unknown class.</summary>
+        public static bool Class_ChangeMulti(int pClassID, bool pMulti)
+        {
+            return PosDb.Execute("UPDATE SdlProfileClasses SET IsMulti = " + DatabaseHandler.SQLBoolean(pMulti) + " WHERE ProfileClassID = " + pClassID) > 0;
+        }
+
+        /// <summary>Deletes a class with its instances, which the contacts that held them lose; false for an unknown class.</summary>
+        public static bool Class_Delete(int pClassID)
+        {
+            string lInstances = "SELECT ProfileInstanceID FROM SdlProfileInstances WHERE ProfileClassID = " + pClassID;
+            PosDb.Execute("DELETE FROM SxContactProfileInstance WHERE ProfileInstanceID IN (" + lInstances + ")");
+            PosDb.Execute("DELETE FROM SdlProfileInstances WHERE ProfileClassID = " + pClassID);
+            return PosDb.Execute("DELETE FROM SdlProfileClasses WHERE ProfileClassID = " + pClassID) > 0;
+        }
+
+        /// <summary>Deletes an instance, which the contacts that held it lose; false for an unknown instance.</summary>
+        public static bool Instance_Delete(int pInstanceID)
+        {
+            PosDb.Execute("DELETE FROM SxContactProfileInstance WHERE ProfileInstanceID = " + pInstanceID);
+            return PosDb.Execute("DELETE FROM SdlProfileInstances WHERE ProfileInstanceID = " + pInstanceID) > 0;
+        }
+
+        static bool nameTaken(string pTable, string pName, string pAndWhere)
+        {
+            return Utils.CountRows(pTable, "WHERE LOWER(Name) = " + Utils.SQLString(pName.ToLowerInvariant(), false) + pAndWhere) > 0;
+        }
+    }
+}
