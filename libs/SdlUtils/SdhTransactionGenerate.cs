@@ -13,7 +13,8 @@ namespace SdlUtils
     /// Makes the charges (sale lines) of products, stays and quotes from the rate table (SdRateValues: a rate name's
     /// price of a product, or of a room category, on a day) or from a custom rate. A price per unit is the row's Unit; a
     /// price per person is the price for the number of adults (Adult1 … Adult9p) where the row has one, else Adultpp an
-    /// adult, plus each child's price. The lines are kept in mChargeTransactions; the Charge… methods save them.
+    /// adult, plus each child's price. The lines are kept in mChargeTransactions; the Charge… methods save them. The
+    /// levies of a rate come on an accommodation amount, or are taken out of it where its price holds them.
     /// </summary>
     public partial class SdhTransactionGenerate
     {
@@ -255,6 +256,75 @@ namespace SdlUtils
                 lDays.Add(lDay);
             }
             return lDays;
+        }
+
+        #endregion
+
+        #region Stays and levies
+
+        /// <summary>
+        /// The levies on an accommodation amount, one line each. A levy that the rate's price holds (IsInclusive) is taken
+        /// out of pNewAccomAmount, which is left as the accommodation alone; the others come on top. The lines stand on
+        /// pSourceTran's line where given; they are saved where pActiveUserID is given (above 0).
+        /// </summary>
+        public static List<SdhTransaction> GenerateLevyTran(ref decimal pNewAccomAmount, int pQty, int pResID, int pProductID, DateTime pEffectiveDate,
+                                                            List<RateLevyInfo> pLevies, string pTerminalID, SdhTransaction pSourceTran, int pActiveUserID)
+        {
+            List<SdhTransaction> lLevies = new List<SdhTransaction>();
+            List<RateLevyInfo> lRateLevies = (pLevies ?? new List<RateLevyInfo>()).Where(L => L.LevyID > 0 && L.Percentage != 0).ToList();
+            decimal lBase = Math.Round(pNewAccomAmount * 100 / (100 + lRateLevies.Where(L => L.IsInclusive).Sum(L => L.Percentage)), 2, MidpointRounding.AwayFromZero);
+            foreach (RateLevyInfo lLevy in lRateLevies)
+            {
+                decimal lAmount = Math.Round(lBase * lLevy.Percentage / 100, 2, MidpointRounding.AwayFromZero);
+                if (lLevy.IsInclusive)
+                {
+                    pNewAccomAmount -= lAmount;
+                }
+                SdhTransaction lTran = new SdhTransaction(TransactionTypes.Sale)
+                {
+                    LevyID = lLevy.LevyID, ReservationID = pResID, Room_ProductID = pProductID, Quantity = (short)pQty, Amount = lAmount,
+                    UnitPrice = pQty != 0 ? Math.Round(lAmount / pQty, 2) : lAmount, DateEffective = pEffectiveDate, TerminalID = pTerminalID ?? "",
+                    Comments = String.IsNullOrEmpty(lLevy.Name) ? SdhLevies.GetLevyDescription(lLevy.LevyID) : lLevy.Name, RateNameID = lLevy.RateNameID > 0 ? lLevy.RateNameID : -1,
+                    LevySource_TransactionID = pSourceTran != null ? pSourceTran.TransactionID : -1, IsCashSale = false
+                };
+                if (pActiveUserID > 0)
+                {
+                    SdhTransaction.SaveReservationTransaction(ref lTran, pActiveUserID);
+                }
+                lLevies.Add(lTran);
+            }
+            return lLevies;
+        }
+
+        /// <summary>
+        /// Charges a reservation's stay under its rate (chargeNight's price, per unit or per adult and child): for each night
+        /// that the rate prices the room, a line of the price less the levies it holds, and the levies.
+        /// </summary>
+        public List<SdhTransaction> ChargeAccommodation(SdhReservation pRes, List<RateLevyInfo> pLevies, int pActiveUserID)
+        {
+            List<SdhTransaction> lCharged = new List<SdhTransaction>();
+            int lRateNameID = pRes.RateNameID > 0 ? pRes.RateNameID : SdlCache.ActiveVenue.DefaultReservationRateNameID;
+            for (DateTime lNight = pRes.DateArrival.Date; lNight < pRes.DateDeparture.Date; lNight = lNight.AddDays(1))
+            {
+                SdhTransaction lNightTran = chargeNight(pRes, lRateNameID, lNight);
+                if (lNightTran == null || lNightTran.Amount == 0)
+                {
+                    continue;
+                }
+                decimal lPrice = lNightTran.Amount;
+                List<SdhTransaction> lLevies = GenerateLevyTran(ref lPrice, 1, pRes.ReservationID, pRes.ProductID, lNight, pLevies, ActiveTerminalID, null, -1);
+                lNightTran.Amount = lNightTran.UnitPrice = lPrice;
+                SdhTransaction.SaveReservationTransaction(ref lNightTran, pActiveUserID);
+                lCharged.Add(lNightTran);
+                foreach (SdhTransaction lLevy in lLevies)
+                {
+                    SdhTransaction lSaved = lLevy;
+                    lSaved.LevySource_TransactionID = lNightTran.TransactionID;
+                    SdhTransaction.SaveReservationTransaction(ref lSaved, pActiveUserID);
+                    lCharged.Add(lSaved);
+                }
+            }
+            return lCharged;
         }
 
         #endregion

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
+using System.Linq;
 using SBase;
 using SdlUtils.Enums;
 using SdlUtils.PmsInvoice;
@@ -38,8 +39,13 @@ namespace SdlUtils
         public int GroupReservationID = -1;
         /// <summary>The rate that the stay is charged at (-1 for the venue's reservation rate).</summary>
         public int RateNameID = -1;
-        public bool IsActive;
         public string GroupName = "";
+        public bool IsActive = true;
+        public bool NoShow;
+        /// <summary>The guest's currency (SdlCurrencyCodes) and the rate of exchange the stay is quoted at, and when it was set.</summary>
+        public int CurrencyNumber = -1;
+        public decimal CurrencyRate = 1;
+        public DateTime CurrencyDateTime;
         /// <summary>The business source (SdlReferals).</summary>
         public int ReferalID = -1;
         public decimal DepositAmount;
@@ -91,6 +97,10 @@ namespace SdlUtils
             AgentAsked = SdlData.GetBool(lRow, "AgentAsked");
             IsTempStorage = SdlData.GetBool(lRow, "TempStorage");
             GroupName = SdlData.GetString(lRow, "GroupName");
+            NoShow = SdlData.GetBool(lRow, "NoShow");
+            CurrencyNumber = idOrNone(lRow, "CurrencyNumber");
+            CurrencyRate = SdlData.Column(lRow, "CurrencyRate") == DBNull.Value ? 1 : SdlData.GetDecimal(lRow, "CurrencyRate");
+            CurrencyDateTime = SdlData.GetDate(lRow, "CurrencyDateTime");
             ReferalID = idOrNone(lRow, "ReferalID");
             DepositAmount = SdlData.GetDecimal(lRow, "DepositAmount");
             DepositDueDate = SdlData.GetDate(lRow, "DepositDueDate");
@@ -165,6 +175,22 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>The guests added with whether each has an account of their own on the reservation (SxReservationContacts.HaveAccount).</summary>
+        private Dictionary<int, bool> mHaveAccount = new Dictionary<int, bool>();
+
+        /// <summary>Adds a guest to the reservation, with or without an account of their own on it.</summary>
+        public void AddContact(int pContactID, bool pHaveAccount)
+        {
+            AddContact(pContactID);
+            mHaveAccount[pContactID] = pHaveAccount;
+        }
+
+        /// <summary>True where the reservation is a conference booking (SdReservations.IsConference).</summary>
+        public static bool IsConferenceReservation(int pResID)
+        {
+            return Utils.CountRows("SdReservations", "WHERE IsConference = 1 AND ReservationID = " + pResID) > 0;
+        }
+
         /// <summary>Stores the reservation (a new one gets its ID) and its guests; the user is kept as who made it or who changed it last.</summary>
         public bool Save(int pUserID)
         {
@@ -176,9 +202,10 @@ namespace SdlUtils
                                      ", ReservationStatusID = " + SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", DateArrival = @DateArrival, DateDepart = @DateDepart" +
                                      ", Adults = " + Adults + ", Child1 = " + Child1 + ", Child2 = " + Child2 + ", Child3 = " + Child3 +
                                      ", Remarks = @Remarks, AgentAsked = " + DatabaseHandler.SQLBoolean(AgentAsked) + ", TempStorage = " + DatabaseHandler.SQLBoolean(IsTempStorage) +
-                                     ", Is24Hours = " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) +
-                                     ", Group_ReservationID = " + SdlBase.SdlDB.SQLSetIdStr(GroupReservationID) + ", GroupName = @GroupName, ReferalID = " + SdlBase.SdlDB.SQLSetIdStr(ReferalID) +
-                                     ", Agent_AccountID = " + SdlBase.SdlDB.SQLSetIdStr(AgentAccountID);
+                                     ", Is24Hours = " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", Agent_AccountID = " + SdlBase.SdlDB.SQLSetIdStr(AgentAccountID) +
+                                     ", RateNameID = " + SdlBase.SdlDB.SQLSetIdStr(RateNameID) + ", Group_ReservationID = " + SdlBase.SdlDB.SQLSetIdStr(GroupReservationID) + ", GroupName = @GroupName, ReferalID = " + SdlBase.SdlDB.SQLSetIdStr(ReferalID) +
+                                     ", IsActive = " + DatabaseHandler.SQLBoolean(IsActive) + ", NoShow = " + DatabaseHandler.SQLBoolean(NoShow) + ", CurrencyNumber = " + SdlBase.SdlDB.SQLSetIdStr(CurrencyNumber) +
+                                     ", CurrencyRate = @CurrencyRate, CurrencyDateTime = @CurrencyDateTime";
                     if (ReservationID > 0)
                     {
                         lDb.CreateCommand("UPDATE SdReservations SET " + lValues + ", ChangedUserID = " + pUserID + " WHERE ReservationID = " + ReservationID, null);
@@ -187,16 +214,20 @@ namespace SdlUtils
                     }
                     else
                     {
-                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, ProductID, ContactID, ReservationStatusID, DateArrival, DateDepart, Adults, Child1, Child2, Child3, Remarks, AgentAsked, TempStorage, Is24Hours, Group_ReservationID, GroupName, ReferalID, Agent_AccountID, IsActive, DateCreated, CreatedUserID) " +
-                                          "VALUES (" + SdlCache.ActiveVenue.VenueID + ", " + SdlBase.SdlDB.SQLSetIdStr(ProductID) + ", " + SdlBase.SdlDB.SQLSetIdStr(ContactID) + ", " +
-                                          SdlBase.SdlDB.SQLSetIdStr(ReservationStatusID) + ", @DateArrival, @DateDepart, " + Adults + ", " + Child1 + ", " + Child2 + ", " + Child3 +
-                                          ", @Remarks, " + DatabaseHandler.SQLBoolean(AgentAsked) + ", " + DatabaseHandler.SQLBoolean(IsTempStorage) + ", " + DatabaseHandler.SQLBoolean(SdlCache.Is24Hours(ProductID)) + ", " +
-                                          SdlBase.SdlDB.SQLSetIdStr(GroupReservationID) + ", @GroupName, " + SdlBase.SdlDB.SQLSetIdStr(ReferalID) + ", " + SdlBase.SdlDB.SQLSetIdStr(AgentAccountID) + ", 1, GETDATE(), " + pUserID + ")", addParameters);
+                        ReservationID = PosDb.InsertIdentity("INSERT INTO SdReservations (VenueID, DateCreated, CreatedUserID) VALUES (" + SdlCache.ActiveVenue.VenueID + ", GETDATE(), " + pUserID + ")", D => { });
+                        lDb.CreateCommand("UPDATE SdReservations SET " + lValues + " WHERE ReservationID = " + ReservationID, null);
+                        addParameters(lDb);
+                        lDb.ExecuteNonQuery();
                     }
                     foreach (int lContactID in mContactIDs)
                     {
                         lDb.CreateCommand("IF NOT EXISTS (SELECT * FROM SxReservationContacts WHERE ReservationID = " + ReservationID + " AND ContactID = " + lContactID + ") " +
                                           "INSERT INTO SxReservationContacts (ReservationID, ContactID) VALUES (" + ReservationID + ", " + lContactID + ")", null);
+                        lDb.ExecuteNonQuery();
+                    }
+                    foreach (KeyValuePair<int, bool> lContact in mHaveAccount)
+                    {
+                        lDb.CreateCommand("UPDATE SxReservationContacts SET HaveAccount = " + DatabaseHandler.SQLBoolean(lContact.Value) + " WHERE ReservationID = " + ReservationID + " AND ContactID = " + lContact.Key, null);
                         lDb.ExecuteNonQuery();
                     }
                 }
@@ -207,6 +238,94 @@ namespace SdlUtils
                 Utils.WriteLog(ex, Utils.LogType.Error);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Cancels a reservation: it is closed with the cancelled status, the user who cancelled it and when (as a no-show where
+        /// the venue keeps cancellations on the day of arrival so, SdVenue.SaveCancelAsNoShow). A reservation whose guest
+        /// has checked in or out cannot be cancelled.
+        /// </summary>
+        public static ResponseStruct SaveCancelledReservation(SdhReservation pRes, int pActiveUserID)
+        {
+            ResponseStruct lResponse = new ResponseStruct() { ID = pRes.ReservationID, MessageText = "", CaptionText = "Cancel reservation" };
+            SdhReservation lRes = new SdhReservation(pRes.ReservationID);
+            if (lRes.ReservationID <= 0 || lRes.ReservationStatusID == (int)ResStatus.CheckedIn || lRes.ReservationStatusID == (int)ResStatus.CheckedOut || lRes.ReservationStatusID == (int)ResStatus.Cancelled)
+            {
+                lResponse.MessageText = lRes.ReservationID <= 0 ? "Reservation " + pRes.ReservationID + " does not exist" : "Reservation " + lRes.ReservationID + " cannot be cancelled in its status";
+                return lResponse;
+            }
+            bool lNoShow = SdlData.GetBool(SdlData.GetTable("SELECT SaveCancelAsNoShow FROM SdVenue WITH (NOLOCK) WHERE VenueID = " + SdlCache.ActiveVenue.VenueID).Rows[0], "SaveCancelAsNoShow");
+            lRes.ReservationStatusID = (int)ResStatus.Cancelled;
+            lRes.IsActive = false;
+            lRes.NoShow = lNoShow && lRes.DateArrival.Date <= DateTime.Today;
+            lRes.Remarks = String.IsNullOrEmpty(pRes.Remarks) ? lRes.Remarks : pRes.Remarks;
+            lResponse.Result = lRes.Save(pActiveUserID) && PosDb.Execute("UPDATE SdReservations SET Cancel_UserID = " + pActiveUserID + ", CancelDate = GETDATE() WHERE ReservationID = " + lRes.ReservationID) > 0;
+            if (lResponse.Result)
+            {
+                SdlActivityLog.AddActivity("Reservation " + lRes.ReservationID + " cancelled" + (lRes.NoShow ? " as a no-show" : ""), ActivityCategory.Reservations, lRes.ReservationID, pActiveUserID);
+                lResponse.MessageText = "Reservation " + lRes.ReservationID + " cancelled";
+            }
+            return lResponse;
+        }
+
+        /// <summary>
+        /// Makes the reservation that the wizard gathered: the guest (a new contact where none is chosen), the payer, and
+        /// the room given, or else the first of pMasterProductID's rooms that is free for the stay. ID answers the new
+        /// reservation; a stay that ends before it starts, or a room that is taken, is refused with the reason.
+        /// </summary>
+        public static ResponseStruct CreateNewReservation(NewReservationWizardDetails pNewResDetails, int pMasterProductID, string pActiveTerminalID)
+        {
+            ResponseStruct lResponse = new ResponseStruct() { ID = -1, MessageText = "", CaptionText = "New reservation" };
+            if (pNewResDetails.DateDeparture.Date <= pNewResDetails.DateArrival.Date)
+            {
+                lResponse.MessageText = "The departure must be after the arrival";
+                return lResponse;
+            }
+            List<int> lRooms = pNewResDetails.ProductID > 0 ? new List<int>() { pNewResDetails.ProductID }
+                             : SdlCache.Products.Where(P => P.IsActive && (P.ProductID == pMasterProductID || P.MasterProductID == pMasterProductID)).Select(P => P.ProductID).ToList();
+            int lRoomID = lRooms.FirstOrDefault(P => SdlCache.ActiveVenue.CountReservationsOnProduct(pNewResDetails.DateArrival, pNewResDetails.DateDeparture, "", "", P, -1) == 0);
+            if (lRoomID <= 0)
+            {
+                lResponse.MessageText = "No room is free for the stay";
+                return lResponse;
+            }
+            SdlContact lContact = new SdlContact(pNewResDetails.ContactID);
+            if (lContact.ContactID <= 0)
+            {
+                lContact.Firstname = pNewResDetails.Firstname ?? "";
+                lContact.Lastname = pNewResDetails.Lastname ?? "";
+                lContact.EmailAddress = pNewResDetails.EmailAddress ?? "";
+                lContact.TelNumberCell = pNewResDetails.TelNumberCell ?? "";
+                lContact.TitleID = SdlCache.ActiveVenue.DefaultTitleID;
+                lContact.Save(pNewResDetails.ActiveUserID);
+            }
+            SdhReservation lRes = new SdhReservation()
+            {
+                ProductID = lRoomID, DateArrival = pNewResDetails.DateArrival, DateDeparture = pNewResDetails.DateDeparture, Adults = pNewResDetails.Adults,
+                Child1 = pNewResDetails.Child1, Child2 = pNewResDetails.Child2, Child3 = pNewResDetails.Child3, RateNameID = pNewResDetails.RateNameID,
+                ReservationStatusID = pNewResDetails.ReservationStatusID > 0 ? pNewResDetails.ReservationStatusID : (int)ResStatus.Provisional, Remarks = pNewResDetails.Remarks ?? "",
+                AgentAccountID = pNewResDetails.AgentAccountID > 0 ? pNewResDetails.AgentAccountID : pNewResDetails.AccountID, GroupReservationID = pNewResDetails.GroupReservationID,
+                GroupName = pNewResDetails.GroupName ?? ""
+            };
+            lRes.AddContact(lContact.ContactID);
+            if (!lRes.Save(pNewResDetails.ActiveUserID))
+            {
+                lResponse.MessageText = "The reservation could not be saved";
+                return lResponse;
+            }
+            SdlActivityLog.AddActivity("Reservation " + lRes.ReservationID + " made with the wizard" + (String.IsNullOrEmpty(pActiveTerminalID) ? "" : " at " + pActiveTerminalID),
+                                       ActivityCategory.Reservations, lRes.ReservationID, pNewResDetails.ActiveUserID);
+            lResponse.Result = true;
+            lResponse.ID = lRes.ReservationID;
+            lResponse.MessageText = "Reservation " + lRes.ReservationID + " saved";
+            return lResponse;
+        }
+
+        /// <summary>Charges the stay of a reservation made with the wizard at its rate, with the levies the wizard chose; false where no night has a price.</summary>
+        public static bool SaveWizardReservationTrans(int pResID, string pActiveTerminalID, NewReservationWizardDetails pResDetails)
+        {
+            SdhReservation lRes = new SdhReservation(pResID);
+            return lRes.ReservationID > 0 && new SdhTransactionGenerate(pActiveTerminalID).ChargeAccommodation(lRes, pResDetails.Levies, pResDetails.ActiveUserID).Count > 0;
         }
 
         /// <summary>
@@ -445,6 +564,8 @@ namespace SdlUtils
             pDb.AddParameter("@DateDepart", DbType.DateTime, DateDeparture, ParameterDirection.Input);
             pDb.AddParameter("@Remarks", DbType.String, Remarks ?? "", ParameterDirection.Input);
             pDb.AddParameter("@GroupName", DbType.String, GroupName ?? "", ParameterDirection.Input);
+            pDb.AddParameter("@CurrencyRate", DbType.Decimal, CurrencyRate, ParameterDirection.Input);
+            pDb.AddParameter("@CurrencyDateTime", DbType.DateTime, CurrencyDateTime < System.Data.SqlTypes.SqlDateTime.MinValue.Value ? (object)null : CurrencyDateTime, ParameterDirection.Input);
         }
 
         private static int idOrNone(DataRow pRow, string pColumn)
