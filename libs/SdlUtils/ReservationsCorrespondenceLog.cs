@@ -17,6 +17,16 @@ namespace SdlUtils
         public string SentToEmail = "";
         public DateTime DateSent;
 
+        /// <summary>Writes a sending to the reservation's correspondence log.</summary>
+        public static void AddCorrospondenceLog(int pReservationID, int pUserID, string pDocumentName, CorrespondenceMethod pMethod, string pEmailBody, string pSentToEmail)
+        {
+            PosDb.SaveRow("SdReservationCorrespondence", "LogID", -1, true, new Dictionary<string, object>()
+            {
+                { "ReservationID", pReservationID }, { "UserID", pUserID > 0 ? (object)pUserID : null }, { "DocumentName", pDocumentName ?? "" }, { "Method", (int)pMethod },
+                { "EmailBody", pEmailBody ?? "" }, { "SentToEmail", pSentToEmail ?? "" }, { "DateSent", DateTime.Now }
+            });
+        }
+
         /// <summary>The reservation's correspondence log, the latest first.</summary>
         public static List<ReservationsCorrespondenceLog> GetCorrespondenceLogList(int pReservationID)
         {

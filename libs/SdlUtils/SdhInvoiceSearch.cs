@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DatabaseHandlers;
+using SBase;
 using SdlUtils.Structs;
 
 namespace SdlUtils
@@ -9,6 +10,25 @@ namespace SdlUtils
     /// <summary>Finding invoices (SdInvoices) and listing them.</summary>
     public partial class SdhInvoiceSearch
     {
+        /// <summary>The invoices that the criteria pick, newest first, each with its transactions.</summary>
+        public static List<SdhInvoice> SearchInvoices(Criteria pCriteria)
+        {
+            Criteria lCriteria = pCriteria ?? new Criteria();
+            List<string> lWhere = new List<string>();
+            if (lCriteria.InvoiceID > 0) lWhere.Add("I.InvoiceID = " + lCriteria.InvoiceID);
+            if (lCriteria.AccountID > 0) lWhere.Add("I.AccountID = " + lCriteria.AccountID);
+            if (lCriteria.ContactID > 0) lWhere.Add("(I.ContactID = " + lCriteria.ContactID + " OR T.ContactID = " + lCriteria.ContactID + ")");
+            if (lCriteria.ReservationID > 0) lWhere.Add("(I.ReservationID = " + lCriteria.ReservationID + " OR T.ReservationID = " + lCriteria.ReservationID + ")");
+            if (lCriteria.DateFrom > DateTime.MinValue) lWhere.Add("I.DateCreated >= " + Utils.SQLString(lCriteria.DateFrom.ToString("yyyy-MM-dd"), false));
+            if (lCriteria.DateTo > DateTime.MinValue) lWhere.Add("I.DateCreated < " + Utils.SQLString(lCriteria.DateTo.Date.AddDays(1).ToString("yyyy-MM-dd"), false));
+            if (!lCriteria.IncludeCancelled) lWhere.Add("I.IsCancelled = " + DatabaseHandler.SQLBoolean(false));
+            List<int> lIDs = PosDb.Rows("SELECT DISTINCT I.InvoiceID FROM SdInvoices I WITH (NOLOCK) LEFT JOIN SxInvoiceTransaction X WITH (NOLOCK) ON X.InvoiceID = I.InvoiceID " +
+                                        "LEFT JOIN SdTransactions T WITH (NOLOCK) ON T.TransactionID = X.TransactionID" + (lWhere.Count > 0 ? " WHERE " + String.Join(" AND ", lWhere) : ""),
+                                        (D, R) => D.SQLGetId(R, 0));
+            List<SdhInvoice> lInvoices = lIDs.OrderByDescending(I => I).Select(I => new SdhInvoice(I)).ToList();
+            return String.IsNullOrEmpty(lCriteria.Name) ? lInvoices : lInvoices.Where(I => name(I).IndexOf(lCriteria.Name, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+        }
+
         /// <summary>
         /// The casual invoices (sales to walk-in guests: the invoice and its transactions are of neither an account nor a reservation)
         /// made from pStartDate to pEndDate (days), newest first.

@@ -250,6 +250,29 @@ namespace SdlUtils
                 }, new[] { L })).ToList();
         }
 
+        /// <summary>
+        /// The transactions of a line of the close-and-post's sales summary (pItem: its kind, GL code and revenue centre), of the
+        /// close-and-post pReconID or, where it is not made yet, of the one the dates and balances describe; of one debtor where
+        /// pDebtor is given. Each with its debtor, folio, dates, amounts and tax rate.
+        /// </summary>
+        public static List<AccountingSummaryExportRow> GetCloseAndPostAccountingSummarySubItems(AccountingSummaryExportRow pItem, int pReconID, DateTime pCloseDate, decimal pClosingBalance, string pDebtor,
+                                                                                              decimal pOpeningBalance, DateTime pPrevCloseDate, DateTime pDateExported, bool pDisplayRevCentres)
+        {
+            AccountingExportBalances lBalances = new AccountingExportBalances()
+            {
+                CloseDate = pCloseDate, PrevCloseDate = pPrevCloseDate, OpeningBalance = pOpeningBalance, ClosingBalance = pClosingBalance, ReportAccountingType = ReportAccountingType.Closure
+            };
+            return SdlAccountingExports.GetAccountingExportData(pReconID, lBalances, pDateExported).Lines
+                .Where(L => L.Kind == pItem.Kind && L.GLCode == (pItem.GLCode ?? "") && (!pDisplayRevCentres || L.RevenueCentre == (pItem.RevenueCentre ?? "")) &&
+                            (String.IsNullOrEmpty(pDebtor) || L.Debtor == pDebtor))
+                .Select(L => amounts(new AccountingSummaryExportRow()
+                {
+                    Debtor = L.Debtor, Kind = L.Kind, GLCode = L.GLCode, GLDescription = L.Description, RevenueCentre = L.RevenueCentre,
+                    Folio = L.ReservationID > 0 ? L.ReservationID.ToString() : "", EffectiveDate = shortDate(L.DateEffective), BankDate = shortDate(L.BankDate),
+                    CaptureDate = shortDate(L.DateCreated), TaxPercentage = L.TaxPercentage.ToString("0.##", CultureInfo.InvariantCulture) + "%"
+                }, new[] { L })).ToList();
+        }
+
         static AccountingSummaryExportRow amounts(AccountingSummaryExportRow pRow, IEnumerable<AccountingExportStruct.Line> pLines)
         {
             pRow.InclTax = pLines.Sum(L => L.Amount);
