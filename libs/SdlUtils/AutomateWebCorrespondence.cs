@@ -109,6 +109,33 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>The entries that go out the one way, by description.</summary>
+        public static List<AutomateWebCorrespondence> LoadAll(AutomatedCorrespondenceType pAutomatedType)
+        {
+            return load("WHERE AutomatedType = " + (int)pAutomatedType + " ORDER BY Description, EntryID");
+        }
+
+        /// <summary>Deletes an entry with its rates and excluded companies; false for an unknown entry.</summary>
+        public static bool DeleteAutomateCorrespondenceEntry(int pEntryID)
+        {
+            PosDb.Execute("DELETE FROM SxAutomateWebCorrRates WHERE EntryID = " + pEntryID);
+            PosDb.Execute("DELETE FROM SxAutomateWebCorrAccounts WHERE EntryID = " + pEntryID);
+            return PosDb.Execute("DELETE FROM SdAutomateWebCorrespondence WHERE EntryID = " + pEntryID) > 0;
+        }
+
+        /// <summary>The names of the companies the entry leaves out, by name.</summary>
+        public static List<string> GetEntryExcludedCompanies(int pEntryID)
+        {
+            return PosDb.Rows("SELECT AccountID FROM SxAutomateWebCorrAccounts WITH (NOLOCK) WHERE EntryID = " + pEntryID, (D, R) => SdlAccount.GetName(D.SQLGetId(R, 0))).OrderBy(N => N).ToList();
+        }
+
+        /// <summary>The names of the rates the entry is for (none: all rates), by name.</summary>
+        public static List<string> GetEntryAppliedRates(int pEntryID)
+        {
+            return PosDb.Rows("SELECT N.Name FROM SxAutomateWebCorrRates X WITH (NOLOCK) INNER JOIN SdlRateNames N WITH (NOLOCK) ON N.RateNameID = X.RateNameID WHERE X.EntryID = " + pEntryID + " ORDER BY N.Name",
+                              (D, R) => D.SQLGetString(R, 0));
+        }
+
         static List<AutomateWebCorrespondence> load(string pWhere)
         {
             List<AutomateWebCorrespondence> lEntries = PosDb.Rows("SELECT EntryID, Description, AutomatedType, TriggerType, ReservationStatusID, HTMLDocID, SendToGuest, SendTo, IsActive FROM SdAutomateWebCorrespondence WITH (NOLOCK) " + pWhere,

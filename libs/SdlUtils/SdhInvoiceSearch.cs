@@ -29,6 +29,18 @@ namespace SdlUtils
             return String.IsNullOrEmpty(lCriteria.Name) ? lInvoices : lInvoices.Where(I => name(I).IndexOf(lCriteria.Name, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
         }
 
+        /// <summary>
+        /// The casual invoices (sales to walk-in guests: the invoice and its transactions are of neither an account nor a reservation)
+        /// made from pStartDate to pEndDate (days), newest first.
+        /// </summary>
+        public static List<SdhInvoice> SearchCasualInvoices(DateTime pStartDate, DateTime pEndDate)
+        {
+            return PosDb.Rows("SELECT I.InvoiceID FROM SdInvoices I WITH (NOLOCK) WHERE I.AccountID IS NULL AND I.ReservationID IS NULL AND I.DateCreated >= " + DatabaseHandler.SQLDate(pStartDate.Date) +
+                              " AND I.DateCreated < " + DatabaseHandler.SQLDate(pEndDate.Date.AddDays(1)) + " AND NOT EXISTS (SELECT * FROM SxInvoiceTransaction X WITH (NOLOCK) INNER JOIN SdTransactions T " +
+                              "WITH (NOLOCK) ON T.TransactionID = X.TransactionID WHERE X.InvoiceID = I.InvoiceID AND (T.ReservationID IS NOT NULL OR T.AccountID IS NOT NULL)) ORDER BY I.InvoiceID DESC",
+                              (D, R) => new SdhInvoice(D.SQLGetId(R, 0)));
+        }
+
         /// <summary>The invoices as the search lists them.</summary>
         public static List<SearchInvoicesStruct> GetSearchInvoicesStruct(List<SdhInvoice> pInvoices)
         {

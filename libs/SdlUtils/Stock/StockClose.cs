@@ -32,6 +32,12 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>True where the stock was closed at or after the date and time (the stock of then may no longer change).</summary>
+        public static bool StockIsClosedForDate(DateTime pDate)
+        {
+            return Utils.CountRows("SdClosingStockList", "WHERE CloseDate >= " + DatabaseHandlers.DatabaseHandler.SQLDate(pDate)) > 0;
+        }
+
         /// <summary>
         /// Closes the stock: what each stock item has on hand in each storage area is recorded (SdClosingStockList and
         /// SdClosingStockOnHand, in master units) with its average and last cost and its selling price excl. tax at the venue's
