@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
 using System.Net.Configuration;
 using System.Net.Mail;
 
@@ -84,6 +86,16 @@ namespace SBase
 
         #endregion
 
+        #region Machine
+
+        /// <summary>The names of this machine's serial ports (a PABX or other interface is wired to one); none where it has none.</summary>
+        public static string[] GetSerialPortNames()
+        {
+            return System.IO.Ports.SerialPort.GetPortNames();
+        }
+
+        #endregion
+
         #region Database
 
         /// <summary>Counts the rows of a table that a WHERE clause (with its keyword) selects.</summary>
@@ -115,13 +127,29 @@ namespace SBase
 
         #endregion
 
+        #region Backups
+
+        /// <summary>
+        /// The backups kept of a venue's database: the files of its folder (named after the venue ID) in the backup store that
+        /// the setting BackupFolder names (the folder Backups beside the program where it is not set), the newest first.
+        /// </summary>
+        public static List<string> GetWebBackupList(int pVenueID)
+        {
+            string lStore = ConfigurationManager.AppSettings["BackupFolder"];
+            string lFolder = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, String.IsNullOrEmpty(lStore) ? "Backups" : lStore), pVenueID.ToString());
+            return !Directory.Exists(lFolder) ? new List<string>()
+                : new DirectoryInfo(lFolder).GetFiles().OrderByDescending(F => F.LastWriteTimeUtc).ThenByDescending(F => F.Name).Select(F => F.Name).ToList();
+        }
+
+        #endregion
+
         #region E-mail
 
         /// <summary>
         /// Sends an e-mail as system.net/mailSettings/smtp configures (read here, since Mono's SmtpClient does not read it):
         /// through its SMTP server, or into its pickup directory (a relative one lies beside the program).
         /// </summary>
-        public static void SendMail(string pTo, string pSubject, string pBody)
+        public static void SendMail(string pTo, string pSubject, string pBody, bool pIsBodyHtml = false)
         {
             SmtpSection lSettings = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
             using (SmtpClient lClient = new SmtpClient())
@@ -137,7 +165,7 @@ namespace SBase
                     lClient.Host = lSettings.Network.Host;
                     lClient.Port = lSettings.Network.Port;
                 }
-                lClient.Send(new MailMessage(lSettings.From, pTo, pSubject, pBody));
+                lClient.Send(new MailMessage(lSettings.From, pTo, pSubject, pBody) { IsBodyHtml = pIsBodyHtml });
             }
         }
 

@@ -39,5 +39,10 @@ namespace SdlUtils
             return true;
         }
 
+        /// <summary>True where the account's commission on the rate is deducted from what it pays (SxAccountRates.CommDeducted).</summary>
+        public static bool GetCommDeducted(int pAccountID, int pRateNameID)
+        {
+            return PosDb.Rows("SELECT CommDeducted FROM SxAccountRates WITH (NOLOCK) WHERE AccountID=" + pAccountID + " AND RateNameID=" + pRateNameID, (D, R) => D.SQLGetBoolean(R, 0)).FirstOrDefault();
+        }
     }
 }

@@ -168,5 +168,112 @@ namespace SdlUtils
             }
             return lList;
         }
+
+        /// <summary>
+        /// The active products that are not rooms, for the label scale's setup: whether the scale sells each, its PLU and its
+        /// price today under the venue's default rate.
+        /// </summary>
+        public static List<ScaleSetupListItem> LoadScaleSetupStruct()
+        {
+            SdhMonthRates lRates = new SdhMonthRates();
+            lRates.Load(SdlCache.ActiveVenue.DefaultRateNameID, DateTime.Today.Month, DateTime.Today.Year);
+            return SdlCache.Products.Where(P => P.IsActive && !SdlCache.IsAccommodation(P.ProductID)).OrderBy(P => P.Name).Select(P =>
+            {
+                SdhProductType lType = SdlCache.GetProductType(P.ProductTypeID);
+                SdhMonthRates.kRateVals lVals = lRates.mRateVals.FirstOrDefault(V => V.mProductID == P.ProductID);
+                return new ScaleSetupListItem()
+                {
+                    ProductID = P.ProductID,
+                    ProductName = P.Name,
+                    Description = P.Description,
+                    CategoryName = lType == null ? "" : lType.Name,
+                    SoldViaScale = P.SoldViaScale,
+                    PLU = P.ScaleProductID > 0 ? P.ScaleProductID : 0,
+                    Price = lVals == null ? 0 : lVals.mUnit[DateTime.Today.Day - 1]
+                };
+            }).ToList();
+        }
+
+        /// <summary>
+        /// The stock products' balances in a storage area (all for 0 or less), of a category and sub-category (all for 0 or
+        /// less) whose name or description holds pSearchStr; bulk products only where pShowBulkProduct.
+        /// </summary>
+        public static List<StockOnHandListItem> LoadStockOnHandListStruct(int pStorageAreaID, int pCategoryID, int pSubCategoryID, string pSearchStr, bool pShowBulkProduct)
+        {
+            List<StockOnHandListItem> lList = new List<StockOnHandListItem>();
+            foreach (SdhProduct lProduct in SdlCache.Products.Where(P => P.IsActive && P.IsStockItem && (pShowBulkProduct || !P.IsBulkProduct) &&
+                                                                        (pCategoryID <= 0 || P.ProductTypeID == pCategoryID) && (pSubCategoryID <= 0 || P.SubCategoryID == pSubCategoryID) &&
+                                                                        (String.IsNullOrEmpty(pSearchStr) || (P.Name + " " + P.Description).IndexOf(pSearchStr, StringComparison.OrdinalIgnoreCase) >= 0))
+                                                     .OrderBy(P => P.Name))
+            {
+                decimal lUnits = pStorageAreaID > 0 ? GetCurrentBalanceInStorageArea(lProduct.ProductID, pStorageAreaID) : GetCurrentBalanceInAllStorageAreas(lProduct.ProductID);
+                decimal lCost = SdhProduct.GetProductCurrentCostPrice(lProduct, lUnits, pStorageAreaID);
+                decimal lSmallerUnits = 0;
+                SdhProduct lSmaller = null;
+                SdlCache.doStockProductFractionUnits(lProduct, ref lUnits, ref lSmallerUnits, ref lSmaller);
+                SdhProductType lType = SdlCache.GetProductType(lProduct.ProductTypeID);
+                SubCategory lSub = SubCategory.GetSubCategory(lProduct.SubCategoryID);
+                lList.Add(new StockOnHandListItem()
+                {
+                    ProductID = lProduct.ProductID,
+                    ProductName = lProduct.Name,
+                    Description = lProduct.Description,
+                    CategoryName = lType == null ? "" : lType.Name,
+                    SubCategoryName = lSub == null ? "" : lSub.Name,
+                    Units = lUnits,
+                    SmallerUnits = lSmallerUnits,
+                    SmallerProductName = lSmaller == null ? "" : lSmaller.Name,
+                    ReOrderLevel = lProduct.ReOrderLevel,
+                    CostValue = Math.Round(lCost, 2)
+                });
+            }
+            return lList;
+        }
+
+        /// <summary>
+        /// The product's stock in all storage areas as it stands without the GRV pOrderNumber (its units of the product, less
+        /// those returned), in master units: what a changed GRV line is checked against.
+        /// </summary>
+        public static decimal GetGRVProductBalanceInAllStorageAreas(int pProductID, string pOrderNumber)
+        {
+            return GoodsOnHand.GetDbBalanceAsUnits(SdlCache.GetProduct(pProductID), GetCurrentBalanceInAllStorageAreas(pProductID)) - GoodsOnHand.grvUnits(pOrderNumber, pProductID);
+        }
+
+        /// <summary>The sub-category of the product; -1 for an unknown product or one without.</summary>
+        public static int GetProductSubCategory(int pProductID)
+        {
+            SdhProduct lProduct = SdlCache.GetProduct(pProductID);
+            return lProduct == null || lProduct.SubCategoryID <= 0 ? -1 : lProduct.SubCategoryID;
+        }
+
+        /// <summary>The products a recipe may use: the active stock items that are no recipes themselves, by name, with their measure and average cost a master unit.</summary>
+        public static List<RecipeProdListStruct> GetRecipeProductsList()
+        {
+            List<SdhProduct> lItems = SdlCache.Products.Where(P => P.IsActive && P.IsStockItem && !P.IsRecipe).OrderBy(P => P.Name).ToList();
+            Dictionary<int, ProductCostPrices> lCosts = GoodsOnHand.GetCostPricesForProducts(lItems.Select(P => P.ProductID).ToList(), -1);
+            return lItems.Select(P => new RecipeProdListStruct()
+            {
+                ProductID = P.ProductID, Name = P.Name, CategoryName = SdlCache.GetProductTypeNameFromProductTypeID(P.ProductTypeID), Measurement = SdlCache.GetProductMeasurementString(P),
+                CostPrice = lCosts[P.ProductID].AverageCostPrice
+            }).ToList();
+        }
+
+        /// <summary>The products of the rooms (pIsAccomodation) or of the other categories that may be merged into another, the inactive ones too, by name.</summary>
+        public static List<MergedProducts> GetMergableProducts(bool pIsAccomodation)
+        {
+            return mergable(pIsAccomodation, false);
+        }
+
+        /// <summary>The products that others may be merged into: the active ones of the rooms (pIsAccomodation) or of the other categories, by name.</summary>
+        public static List<MergedProducts> GetMainMergableProducts(bool pIsAccomodation)
+        {
+            return mergable(pIsAccomodation, true);
+        }
+
+        static List<MergedProducts> mergable(bool pIsAccomodation, bool pActiveOnly)
+        {
+            return SdlCache.Products.Where(P => SdlCache.IsAccommodation(P.ProductID) == pIsAccomodation && (P.IsActive || !pActiveOnly)).OrderBy(P => P.Name).ThenBy(P => P.ProductID)
+                                    .Select(P => new MergedProducts() { ProductID = P.ProductID, Name = P.Name }).ToList();
+        }
     }
 }

@@ -612,6 +612,137 @@ namespace SdlUtils
             return lTip.SaveNew(-1, -1, -1, -1, true, pPayment.UserID);
         }
 
+        /// <summary>
+        /// The extras that the desk's check-in app offers (SdCheckInAppProducts, not the e-guest form's), by display order, each with the
+        /// units of it that stand charged to the reservation.
+        /// </summary>
+        public static List<SdhReservationCheckIn.CheckInAppProducts> GetCheckInReservationExtras(int pResID)
+        {
+            return PosDb.Rows("SELECT A.ProductID, A.Description, A.Price, A.DisplayOrder, (SELECT SUM(T.Quantity) FROM SdTransactions T WITH (NOLOCK) WHERE T.ReservationID = " + pResID +
+                              " AND T.ProductID = A.ProductID AND T.Cancel_TransactionID IS NULL) FROM SdCheckInAppProducts A WITH (NOLOCK) WHERE A.IsEGuest = " + DatabaseHandler.SQLBoolean(false) +
+                              " ORDER BY A.DisplayOrder, A.ProductID",
+                (D, R) => new SdhReservationCheckIn.CheckInAppProducts()
+                {
+                    ProductID = D.SQLGetId(R, 0), Description = D.SQLGetString(R, 1), Price = D.SQLGetDecimal(R, 2), DisplayOrder = D.SQLGetId(R, 3), Quantity = D.SQLGetId(R, 4)
+                });
+        }
+
+        /// <summary>
+        /// Marks the product's latest line on the tab that stands (not cancelled) as one that a POS rate rule has been applied
+        /// to (PosRateRuleApplied), so that the rule does not count it again; false where the tab has no such line.
+        /// </summary>
+        public static bool UpdateLastProductChargedRateRuleApplied(int pPosTabID, int pProductID)
+        {
+            return execute("UPDATE SdTransactions SET PosRateRuleApplied=" + DatabaseHandler.SQLBoolean(true) + " WHERE TransactionID=(SELECT MAX(TransactionID) FROM SdTransactions WHERE PosTabID=" +
+                           pPosTabID + " AND ProductID=" + pProductID + " AND Cancel_TransactionID IS NULL)") > 0;
+        }
+
+        /// <summary>The lines of the IDs (in the order they were made).</summary>
+        public static List<SdhTransaction> GetTransactions(List<int> pTranIDs)
+        {
+            if (pTranIDs == null || pTranIDs.Count <= 0)
+            {
+                return new List<SdhTransaction>();
+            }
+            return new SdhTransaction().LoadTransactions(" WHERE TransactionID IN (" + idList(pTranIDs) + ") ORDER BY DateCreated, TransactionID");
+        }
+
+        /// <summary>
+        /// Moves lines (with the levies charged on them) to another reservation, noting the reservation they came from; a line
+        /// that is cancelled or on an invoice stays. False where none moved.
+        /// </summary>
+        static bool moveToReservation(List<int> pTranIDs, int pResID, int pActiveUserID)
+        {
+            List<int> lIDs = GetTransactions(pTranIDs).Where(T => T.Cancel_TransactionID <= 0 && !IsInvoiced(T.TransactionID) && T.ReservationID != pResID).Select(T => T.TransactionID).ToList();
+            if (pResID <= 0 || lIDs.Count <= 0)
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET TransferedFrom_ReservationID=ReservationID, ReservationID=" + pResID + ", IsTransferred=" + DatabaseHandler.SQLBoolean(true) +
+                    " WHERE Cancel_TransactionID IS NULL AND (TransactionID IN (" + idList(lIDs) + ") OR LevySource_TransactionID IN (" + idList(lIDs) + "))");
+            SdlActivityLog.AddActivity("Transactions " + idList(lIDs) + " transferred to reservation " + pResID, ActivityCategory.Transactions, pResID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>Moves a line (with its levies) to another reservation.</summary>
+        public static bool TransferTrans(int pTranID, int pResID, int pActiveUserID)
+        {
+            return moveToReservation(new List<int>() { pTranID }, pResID, pActiveUserID);
+        }
+
+        /// <summary>Moves the accommodation lines of a reservation (lines of products of an accommodation category) to its group's master reservation.</summary>
+        public static bool TransferAccommTransToGroup(SdhReservation pRes, int pActiveUserID)
+        {
+            int lGroupID = new SdhReservation(pRes.ReservationID).GroupReservationID;
+            if (lGroupID <= 0 || lGroupID == pRes.ReservationID)
+            {
+                return false;
+            }
+            List<int> lAccommodation = new SdhTransaction().LoadTransactions(" WHERE ReservationID=" + pRes.ReservationID + " AND LevyID IS NULL AND ProductID IN (SELECT P.ProductID FROM SdlProducts P " +
+                                                                             "INNER JOIN SdlProductTypes PT ON PT.ProductTypeID=P.ProductTypeID WHERE PT.IsAccommodation=" + DatabaseHandler.SQLBoolean(true) + ")")
+                                                        .Select(T => T.TransactionID).ToList();
+            return lAccommodation.Count > 0 && moveToReservation(lAccommodation, lGroupID, pActiveUserID);
+        }
+
+        /// <summary>
+        /// Moves folio lines to an open POS tab to be settled there: they leave their reservation (noted as where they came from)
+        /// and become cash sales of the tab. A cancelled or invoiced line stays; false where the tab is not open or none moved.
+        /// </summary>
+        public static bool TransferTransToPOS(List<int> pTransactionIDs, int pPosTabID, int pActiveUserID)
+        {
+            if (Utils.CountRows("SdPosTabs", "WHERE PosTabID=" + pPosTabID + " AND Closed=" + DatabaseHandler.SQLBoolean(false)) <= 0)
+            {
+                return false;
+            }
+            List<int> lIDs = GetTransactions(pTransactionIDs).Where(T => T.Cancel_TransactionID <= 0 && !IsInvoiced(T.TransactionID)).Select(T => T.TransactionID).ToList();
+            if (lIDs.Count <= 0)
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET PosTabID=" + pPosTabID + ", TransferedFrom_ReservationID=ReservationID, ReservationID=NULL, AccountID=NULL, IsCashSale=" + DatabaseHandler.SQLBoolean(true) +
+                    ", IsTransferred=" + DatabaseHandler.SQLBoolean(true) + ", IsPOSPrinted=" + DatabaseHandler.SQLBoolean(true) + " WHERE TransactionID IN (" + idList(lIDs) + ")");
+            SdlActivityLog.AddActivity("Transactions " + idList(lIDs) + " transferred to POS table " + pPosTabID, ActivityCategory.POS, pPosTabID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>
+        /// Allocates a debtor's payment to invoices as SdhInvoice.AllocatePaymentToInvoices does (the amounts for one invoice
+        /// taken together), the amounts coming to no more than pTranAmount; the payment goes on the reservation where pResID is set.
+        /// </summary>
+        public static bool DoDebtorInvoiceAllocation(int pTransactionID, int pTranAmount, int pResID, int pActiveUserID, List<PmsInvoice.Invoice> pInvoices)
+        {
+            List<Structs.AllocatePaymentToInvoiceStruct.InvoiceAllocation> lParts = (pInvoices ?? new List<PmsInvoice.Invoice>()).GroupBy(I => I.InvoiceID)
+                .Select(G => new Structs.AllocatePaymentToInvoiceStruct.InvoiceAllocation() { InvoiceID = G.Key, Amount = G.Sum(I => I.Amount) }).ToList();
+            if (lParts.Count == 0 || lParts.Sum(P => P.Amount) > Math.Abs(pTranAmount) ||
+                !SdhInvoice.AllocatePaymentToInvoices(new Structs.AllocatePaymentToInvoiceStruct() { PaymentTransactionID = pTransactionID, Invoices = lParts }, pActiveUserID).Result)
+            {
+                return false;
+            }
+            if (pResID > 0)
+            {
+                execute("UPDATE SdTransactions SET ReservationID=" + pResID + " WHERE TransactionID=" + pTransactionID);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Saves a revenue centre (a new one gets its ID); where pAllocateID names another centre, the centre's transactions
+        /// and terminals are allocated to that one.
+        /// </summary>
+        public static bool SaveRevenueDetails(Structs.RevenueDetails pRevenueCentre, int pAllocateID)
+        {
+            pRevenueCentre.POSRevenueID = PosDb.SaveRow("SdlPOSRevenueCentres", "POSRevenueID", pRevenueCentre.POSRevenueID, true, new Dictionary<string, object>()
+            {
+                { "Name", pRevenueCentre.Name ?? "" }, { "IsActive", pRevenueCentre.IsActive }
+            });
+            if (pAllocateID > 0 && pAllocateID != pRevenueCentre.POSRevenueID)
+            {
+                execute("UPDATE SdTransactions SET POSRevenueID=" + pAllocateID + " WHERE POSRevenueID=" + pRevenueCentre.POSRevenueID);
+                execute("UPDATE SdPosTerminals SET RevGroup=" + pAllocateID + " WHERE RevGroup=" + pRevenueCentre.POSRevenueID);
+            }
+            return pRevenueCentre.POSRevenueID > 0;
+        }
+
         static string idList(List<int> pIDs)
         {
             return String.Join(",", pIDs.Select(I => I.ToString()).ToArray());
@@ -624,6 +755,75 @@ namespace SdlUtils
                 lDb.CreateCommand(pSQL, null);
                 return lDb.ExecuteNonQuery();
             }
+        }
+
+        #endregion
+
+        #region Balances and folio changes
+
+        /// <summary>The balance of the reservation: its lines that stand.</summary>
+        public static decimal CalcReservationBalance(int pResID)
+        {
+            return CalcReservationBalances(pResID).OutstandingBalance;
+        }
+
+        /// <summary>The balance of a group: the lines that stand of the group's reservation and of its rooms.</summary>
+        public static decimal CalcBalanceOnGroup(int pResID)
+        {
+            return GetResGroupTrans(pResID, true).Sum(T => T.Amount);
+        }
+
+        /// <summary>The payments on the reservation (those that stand only, where pStandingOnly), with the refunds paid out where pInclRefunds.</summary>
+        public static decimal CalcPaymentsOnReservation(int pReservationID, bool pStandingOnly, bool pInclRefunds)
+        {
+            string lRefunds = pInclRefunds ? " OR ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")" : "";
+            return PosDb.Rows("SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE ReservationID=" + pReservationID + " AND (PaymentTypeID IS NOT NULL" + lRefunds + ")" +
+                              (pStandingOnly ? " AND Cancel_TransactionID IS NULL" : ""), (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// True where the reservation's payments (of its accounts where pForAccount, else of its guests) that stand are to be paid
+        /// back as they are: there are some, and none was made in a foreign currency (SdTransactions.ForexAmount).
+        /// </summary>
+        public static bool MustRefundReservation(int pResID, bool pForAccount)
+        {
+            List<decimal> lForex = PosDb.Rows("SELECT ForexAmount FROM SdTransactions WITH (NOLOCK) WHERE ReservationID=" + pResID + " AND PaymentTypeID IS NOT NULL AND Cancel_TransactionID IS NULL AND AccountID IS " +
+                                              (pForAccount ? "NOT NULL" : "NULL"), (D, R) => D.SQLGetDecimal(R, 0));
+            return lForex.Count > 0 && lForex.All(F => F == 0);
+        }
+
+        /// <summary>
+        /// Cancels the lines that stand on the reservation (with pIsGroup on the group's reservation and its rooms too), its
+        /// payments left where pNotPayments. Lines on an invoice that stands are left; the answer is false where any was left.
+        /// </summary>
+        public static bool CancelAllTransactions(int pResID, bool pIsGroup, string pReason, int pActiveUserID, bool pNotPayments)
+        {
+            bool lAll = true;
+            foreach (SdhTransaction lTran in GetResGroupTrans(pResID, pIsGroup).Where(T => !pNotPayments || T.PaymentTypeID <= 0))
+            {
+                if (IsInvoiced(lTran.TransactionID) || !lTran.CancelTransaction(pReason, pActiveUserID))
+                {
+                    lAll = false;
+                }
+            }
+            return lAll;
+        }
+
+        /// <summary>
+        /// Moves a line to a debtor's account (it is no longer paid in cash). False where the line does not stand, is on an
+        /// invoice that stands, or the account is not a debtor's.
+        /// </summary>
+        public static bool ReAllocateTransactionToDebtor(int pTransactionID, int pAccountID, int pActiveUserID)
+        {
+            SdhTransaction lTran = new SdhTransaction();
+            if (!lTran.Load(pTransactionID) || lTran.Cancel_TransactionID > 0 || IsInvoiced(pTransactionID) ||
+                Utils.CountRows(SdlCache.GetSharedTableName("SdAccounts"), "WHERE AccountID=" + pAccountID + " AND IsDebtor=" + DatabaseHandler.SQLBoolean(true)) == 0)
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET AccountID=" + pAccountID + ", IsCashSale=" + DatabaseHandler.SQLBoolean(false) + " WHERE TransactionID=" + pTransactionID);
+            SdlActivityLog.AddActivity("Transaction " + pTransactionID + " allocated to debtor " + SdlAccount.GetName(pAccountID), ActivityCategory.Transactions, pTransactionID, pActiveUserID);
+            return true;
         }
 
         #endregion
