@@ -37,8 +37,31 @@ namespace SdlUtils
             }, pContact.ContactID, pActiveUserID);
         }
 
+        /// <summary>
+        /// The register's entry of a guest that a venue reported (pContactID, the contact as that venue pContactVenueID knows it),
+        /// the latest where there are more; an empty entry (ContactID -1) where the register holds none or is not reached.
+        /// </summary>
+        public static DisplayUndesirableMoreInfo GetOnlineContactBilkerInfo(int pContactID, int pContactVenueID)
+        {
+            try
+            {
+                using (WebClient lClient = new WebClient() { Encoding = Encoding.UTF8 })
+                {
+                    string lAddress = (ConfigurationManager.AppSettings["UndesirablesRegisterAddress"] ?? "").TrimEnd('/') + "/Search?contactID=" + pContactID + "&venueID=" + pContactVenueID;
+                    JArray lEntries = JArray.Parse(lClient.DownloadString(lAddress));
+                    return lEntries.Count == 0 ? new DisplayUndesirableMoreInfo() : lEntries.Last.ToObject<DisplayUndesirableMoreInfo>();
+                }
+            }
+            catch (WebException ex)
+            {
+                Utils.WriteLog(ex, Utils.LogType.Error);
+                return new DisplayUndesirableMoreInfo();
+            }
+        }
+
         static int upload(DisplayUndesirableMoreInfo pBilker, int pContactID, int pActiveUserID)
         {
+            pBilker.VenueID = SdlCache.ActiveVenue.VenueID;
             pBilker.VenueName = SdlCache.ActiveVenue.Name;
             pBilker.DateReported = DateTime.Now;
             try

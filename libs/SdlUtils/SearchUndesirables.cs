@@ -41,6 +41,7 @@ namespace SdlUtils
         {
             public int RegisterID = -1;
             public int ContactID = -1;
+            public int VenueID = -1;
             public string VenueName = "";
             public DateTime DateReported;
             public string Firstname = "";

@@ -2,7 +2,8 @@
 // listener on loopback at the address it is given (the program's appSetting UndesirablesRegisterAddress).
 // POST <address>Upload {Firstname, Lastname, IDNo, PassportNo, Reason, VenueName, …} keeps the guest and answers its ID in
 // the register ({"ID": n}); a guest without a surname is refused. GET <address>Search?name=x answers the guests kept whose
-// surname, ID or passport number holds x. Run alone: mono UndesirablesRegisterStandIn.exe <address>
+// surname, ID or passport number holds x; GET <address>Search?contactID=c&venueID=v those that venue v reported as its contact c.
+// Run alone: mono UndesirablesRegisterStandIn.exe <address>
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +33,10 @@ namespace UndesirablesRegisterStandIn
 
         protected override JToken answer(HttpListenerRequest pRequest, JObject pGuest, ref int pStatus)
         {
+            if (pGuest == null && pRequest.QueryString["contactID"] != null)
+            {
+                return new JArray(Guests.Where(G => Convert.ToString(G["ContactID"]) == pRequest.QueryString["contactID"] && Convert.ToString(G["VenueID"]) == pRequest.QueryString["venueID"]));
+            }
             if (pGuest == null)
             {
                 string lName = (pRequest.QueryString["name"] ?? "").ToLowerInvariant();
