@@ -1,8 +1,9 @@
 // Stand-in for the undesirable-guest (bilker) register that venues share (the other end of SdlUtils.SdhBilkers): an HTTP
 // listener on loopback at the address it is given (the program's appSetting UndesirablesRegisterAddress).
 // POST <address>Upload {Firstname, Lastname, IDNo, PassportNo, Reason, VenueName, …} keeps the guest and answers its ID in
-// the register ({"ID": n}); a guest without a surname is refused. GET <address>Search?name=x answers the guests kept whose
-// surname, ID or passport number holds x; GET <address>Search?contactID=c&venueID=v those that venue v reported as its contact c.
+// the register ({"ID": n}; the entries it answers carry it as RegisterID); a guest without a surname is refused.
+// GET <address>Search?name=x answers the guests kept whose surname, ID or passport number holds x;
+// GET <address>Search?contactID=c&venueID=v those that venue v reported as its contact c.
 // Run alone: mono UndesirablesRegisterStandIn.exe <address>
 using System;
 using System.Collections.Generic;
@@ -48,6 +49,7 @@ namespace UndesirablesRegisterStandIn
                 return new JObject() { { "Message", "No surname" } };
             }
             pGuest["ID"] = Guests.Count + 1;
+            pGuest["RegisterID"] = Guests.Count + 1;
             Guests.Add(pGuest);
             return new JObject() { { "ID", pGuest["ID"] } };
         }

@@ -54,10 +54,10 @@ namespace Lordalia.Tests.Web10
             Data.Basics();
             using (UndesirablesRegister lRegister = new UndesirablesRegister(ConfigurationManager.AppSettings["UndesirablesRegisterAddress"]))
             {
-                Assert.True((int)Post("UploadContactBilkerInfo", "pActiveUserID=" + Data.kUser, new { ContactID = Data.kGuest2, Comment = "W10 Broke the bar" }) > 0);
+                int lID = (int)Post("UploadContactBilkerInfo", "pActiveUserID=" + Data.kUser, new { ContactID = Data.kGuest2, Comment = "W10 Broke the bar" });
                 string lContact = "pContactID=" + Data.kGuest2 + "&pContactVenueID=";
                 JToken lEntry = Get("GetOnlineContactBilkerInfo", lContact + SdlCache.ActiveVenue.VenueID);
-                Assert.Equal("Tenfriend/W10 Broke the bar", lEntry["Lastname"] + "/" + lEntry["Reason"]);
+                Assert.Equal(lID + "/Tenfriend/W10 Broke the bar", lEntry["RegisterID"] + "/" + lEntry["Lastname"] + "/" + lEntry["Reason"]);
                 Assert.Equal(-1, (int)Get("GetOnlineContactBilkerInfo", lContact + (SdlCache.ActiveVenue.VenueID + 1))["ContactID"]);
             }
             Db.Execute("UPDATE SdContacts SET RedFlag = 0 WHERE ContactID = " + Data.kGuest2);
