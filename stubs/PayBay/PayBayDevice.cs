@@ -35,7 +35,7 @@ namespace PayBayStandIn
                 {
                     lSocket = mListener.AcceptSocket();
                 }
-                catch (SocketException)
+                catch (Exception)
                 {
                     return;
                 }

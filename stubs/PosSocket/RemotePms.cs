@@ -57,7 +57,7 @@ namespace PosSocketStandIn
                 {
                     lClient = mListener.AcceptTcpClient();
                 }
-                catch (SocketException)
+                catch (Exception)
                 {
                     return;
                 }
