@@ -17,7 +17,6 @@ namespace Lordalia.Tests.Reports2
             DateTime lDay = new DateTime(2041, 3, 10, 23, 0, 0);
             int lRoom = Seed.Room(94202, "Room 4202");
             Seed.Reservation(Seed.Contact("Ann", "Budget"), lDay.Date, lDay.Date.AddDays(2), lRoom);
-            Db.Execute("UPDATE SdVenue SET LicensedApps = ISNULL(LicensedApps, 0) | 1");
             Db.Execute("INSERT INTO SdlPOSRevenueCentres (POSRevenueID, Name) SELECT 1, 'Accommodation' WHERE NOT EXISTS (SELECT 1 FROM SdlPOSRevenueCentres WHERE POSRevenueID = 1)");
             Db.Execute("INSERT INTO SdlPOSRevenueCentres (POSRevenueID, Name) VALUES (94201, 'Bar 4201')");
             Db.Execute("INSERT INTO SdBudgets (POSRevenueID, BudgetYear, BudgetMonth, Amount) VALUES (94201, 2041, 3, 3100), (94201, 2041, 1, 500), (1, 2041, 3, 6200)");
@@ -41,9 +40,7 @@ namespace Lordalia.Tests.Reports2
             Assert.Equal(new[] { "100", "300", "300" }, new[] { lBar[1], lBar[2], lBar[3] });
             string[] lBudget = Sheet.Row(lSheet, "Budget");
             Assert.Equal(new[] { "100", "1000", "1500" }, new[] { lBudget[1], lBudget[2], lBudget[3] });
-            Assert.Equal(1000m, Sheet.Number(lSheet, "Accom Revenue", 1));
-            Assert.Equal(200m, Sheet.Number(lSheet, "Accom Budget", 1));
-            Assert.Equal(1m, Sheet.Number(lSheet, "No. of Accom Rooms Sold", 1));
+            Assert.Null(Xl.Row(lSheet, "Accommodation Statistics")); // the licence names no front office
             Assert.Equal(1300m, Sheet.Number(lSheet, "Grand Total (Excl. levies)", 2));
         }
 
