@@ -10,14 +10,14 @@ using SPMS2CRS;
 using StockDisplaySequences;
 using WEBHOST.Attributes;
 using SdlUtils;
-using SemperServer;
-using APPGlobal;
+using LordaliaServer;
+//using APPGlobal;
 using System.Data;
 using TorteBex;
 using StandalonePOS;
 using ZapperInterface;
 using Newtonsoft.Json;
-using Base;
+//using Base;
 using SBase;
 using POSSlipBuilder;
 using SdlUtils.Structs;
@@ -791,7 +791,7 @@ namespace WEBHOST
 
         #region WebHost.Features.Settings.POSRevenue.Controller.cs
         [HttpGet]
-        public List<SubCategory> LoadAllSubCategories()
+        public List<SdlUtils.SubCategory> LoadAllSubCategories()
         {
             try
             {
@@ -1138,7 +1138,7 @@ namespace WEBHOST
         {
             try
             {
-                return Devices.MayExecuteApp(pAppEnumID);
+                return SdlUtils.Devices.MayExecuteApp(pAppEnumID);
             }
             catch (Exception ex)
             {

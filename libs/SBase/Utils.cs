@@ -142,5 +142,57 @@ namespace SBase
         }
 
         #endregion
+
+        #region Backups
+
+        /// <summary>
+        /// Backs up the program's database into the venue's folder of the backup store (the setting BackupFolder; the folder
+        /// Backups beside the program where it is not set), a file named after the database and the moment; pSource names the
+        /// database. A replication (SymmetricDS) slave is not backed up, its master holds its data: false, and pErrMsg says why.
+        /// </summary>
+        public static bool DataBaseBackup(int pVenueID, bool pIsSymDSSlave, out string pErrMsg, out string pSource)
+        {
+            pErrMsg = "";
+            pSource = "";
+            if (pIsSymDSSlave)
+            {
+                pErrMsg = "This database is a replication slave: its master is backed up.";
+                return false;
+            }
+            string lStore = ConfigurationManager.AppSettings["BackupFolder"];
+            string lFolder = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, String.IsNullOrEmpty(lStore) ? "Backups" : lStore), pVenueID.ToString());
+            try
+            {
+                Directory.CreateDirectory(lFolder);
+                using (DbConnection lConnection = Database.ConnectionFactory.Open())
+                using (DbCommand lCommand = lConnection.CreateCommand())
+                {
+                    pSource = lConnection.Database;
+                    string lFile = Path.Combine(lFolder, pSource + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".bak");
+                    lCommand.CommandText = "BACKUP DATABASE [" + pSource + "] TO DISK = N'" + lFile.Replace("'", "''") + "' WITH INIT";
+                    lCommand.CommandTimeout = 0;
+                    lCommand.ExecuteNonQuery();
+                    return File.Exists(lFile);
+                }
+            }
+            catch (Exception ex)
+            {
+                WriteLog(ex, LogType.Error);
+                pErrMsg = ex.Message;
+                return false;
+            }
+        }
+
+        #endregion
+
+        #region Network
+
+        /// <summary>True where the machine has a network connection that is up (other than its loopback).</summary>
+        public static bool IsConnectedToInternet()
+        {
+            return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
+        }
+
+        #endregion
     }
 }

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using SdlUtils.Enums;
+using SdlUtils.Structs;
 
 namespace SdlUtils
 {
@@ -14,6 +16,63 @@ namespace SdlUtils
     public partial class SdhProduct
     {
         DataRow mStockRow;
+
+        /// <summary>A product's place in the order the products are shown in, as the settings screen's list sets it.</summary>
+        public class MultiSelectSequenceModel
+        {
+            public int ID;
+            public int Sequence;
+        }
+
+        public SdhProduct()
+        {
+        }
+
+        /// <summary>The product of the ID as the cache holds it, or a new active product of the category pProductTypeID where there is none.</summary>
+        public SdhProduct(int pProductTypeID, int pProductID)
+        {
+            SdhProduct lProduct = SdlCache.GetProduct(pProductID);
+            if (lProduct == null)
+            {
+                ProductID = -1;
+                ProductTypeID = pProductTypeID;
+                IsActive = true;
+                return;
+            }
+            foreach (FieldInfo lField in typeof(SdhProduct).GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+            {
+                lField.SetValue(this, lField.GetValue(lProduct));
+            }
+        }
+
+        /// <summary>True where a product (an active one) is of the category.</summary>
+        public static bool CheckProductsOnProductType(int pProductTypeID)
+        {
+            return SdlCache.Products.Any(P => P.IsActive && P.ProductTypeID == pProductTypeID);
+        }
+
+        /// <summary>The active products in the order they are shown in (SdlProducts.DisplaySequence), by category.</summary>
+        public static List<ProductDisplaySequence> GetProductDisplaySequences()
+        {
+            return SdlData.GetTable("SELECT P.ProductID, P.Name, P.ProductTypeID, T.Name AS ProductType, P.DisplaySequence FROM SdlProducts P WITH (NOLOCK) " +
+                                    "LEFT JOIN SdlProductTypes T WITH (NOLOCK) ON T.ProductTypeID = P.ProductTypeID WHERE P.IsActive = 1 ORDER BY T.Name, P.DisplaySequence, P.Name").Rows.Cast<DataRow>()
+                          .Select(R => new ProductDisplaySequence()
+                          {
+                              ProductID = SdlData.GetInt(R, "ProductID"), Name = SdlData.GetString(R, "Name"), ProductTypeID = SdlData.GetInt(R, "ProductTypeID"),
+                              ProductType = SdlData.GetString(R, "ProductType"), DisplaySequence = SdlData.GetInt(R, "DisplaySequence")
+                          }).ToList();
+        }
+
+        /// <summary>Gives each product of the list its place (SdlProducts.DisplaySequence); false where one names no product.</summary>
+        public static bool SetProductSequence(List<MultiSelectSequenceModel> pParam)
+        {
+            bool lAll = pParam != null && pParam.Count > 0;
+            foreach (MultiSelectSequenceModel lItem in pParam ?? new List<MultiSelectSequenceModel>())
+            {
+                lAll = PosDb.Execute("UPDATE SdlProducts SET DisplaySequence = " + lItem.Sequence + " WHERE ProductID = " + lItem.ID) == 1 && lAll;
+            }
+            return lAll;
+        }
 
         /// <summary>The cost price captured on the product (SdlProducts.CostPrice).</summary>
         public decimal CostPrice

@@ -33,6 +33,12 @@ namespace SdlUtils
             get { return getItem("LuAccountTypes", SdlAccountType.LoadAll); }
         }
 
+        /// <summary>The kinds of contact (SdlContactTypes), by name.</summary>
+        public static List<SdlContactType> LuContactTypes
+        {
+            get { return getItem("LuContactTypes", SdlContactType.LoadAll); }
+        }
+
         public static List<SdlExpenseType> ExpenseTypes
         {
             get { return getItem("ExpenseTypes", SdlExpenseTypes.LoadAll); }
@@ -96,6 +102,12 @@ namespace SdlUtils
         {
             get { return getItem("PredefinedTables", SdlUtils.PredefinedTables.LoadAll); }
             set { setItem("PredefinedTables", value); }
+        }
+
+        /// <summary>The notes and coins counted at a cash-up (SdlCashDenominations), by value.</summary>
+        public static List<SdlCashDenominations> CashDenominations
+        {
+            get { return getItem("CashDenominations", SdlCashDenominations.LoadAll); }
         }
 
         public static SdlInterfaces Interfaces

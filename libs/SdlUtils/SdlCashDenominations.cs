@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
@@ -14,6 +16,14 @@ namespace SdlUtils
         public string Description = "";
         public decimal Value;
         public bool IsActive = true;
+
+        /// <summary>The denominations, the inactive ones too, by value.</summary>
+        public static List<SdlCashDenominations> LoadAll()
+        {
+            return SdlData.GetTable("SELECT DenominationID, Description, Value, IsActive FROM SdlCashDenominations WITH (NOLOCK) ORDER BY Value").Rows.Cast<DataRow>()
+                          .Select(R => new SdlCashDenominations() { DenominationID = SdlData.GetInt(R, "DenominationID"), Description = SdlData.GetString(R, "Description"),
+                                                                    Value = SdlData.GetDecimal(R, "Value"), IsActive = SdlData.GetBool(R, "IsActive") }).ToList();
+        }
 
         /// <summary>Stores the denomination (a new one gets its ID); false without a name, for a value of 0 or less, or a value another active one has.</summary>
         public bool Save(int pActiveUserID)

@@ -137,6 +137,12 @@ namespace SdlUtils
             return Utils.CountRows("SdReservations", "WHERE IsActive = 1 AND ProductID = " + pProductID + " AND ReservationStatusID = " + pResStatusID + " AND ReservationID <> " + pIgnoreResID);
         }
 
+        /// <summary>Asks the maker's licence server whether the venue's support agreement stands; pErrMsg holds its answer.</summary>
+        public bool CheckSupportAgreement(out string pErrMsg)
+        {
+            return SupportAgreement.LicenceServer.ConfirmSupportAgreement(VenueID, Name, out pErrMsg);
+        }
+
         #endregion
     }
 }

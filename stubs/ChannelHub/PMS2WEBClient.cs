@@ -17,7 +17,8 @@ namespace ChannelHub
                      GALLERY = "GalleryImage", ROOMTYPE = "RoomType", CHANNELROOMTYPE = "ChannelRoomType", ROOM = "Room", CHANNELROOM = "ChannelRoom",
                      POLICIES = "PolicySetups", PROMOTION = "BDCPromotion", OPPORTUNITY = "BDCOpportunity", DISCOUNT = "ChannelDiscount",
                      DESCRIPTIONS = "RoomTypeDescriptions", EXPECTATIONS = "RoomTypeExpectations", PUSH = "Push", RESERVATION = "Reservation",
-                     CANCELLATION = "Cancellation", RATEINFO = "ChannelRateInfo", FEEPOLICIES = "FeePolicies";
+                     CANCELLATION = "Cancellation", RATEINFO = "ChannelRateInfo", FEEPOLICIES = "FeePolicies",
+                     GUESTREVIEW = "GuestReview";
 
         #region Venue
 
@@ -635,6 +636,12 @@ namespace ChannelHub
             return true;
         }
 
+        /// <summary>True where the room (the venue's product) is linked to a channel, so that it is sold online.</summary>
+        public bool IsRoomOnline(int pVenueID, int pProductID)
+        {
+            return HubStore.Values<SdlRoom.ChannelRooms>(CHANNELROOM, pVenueID).Any(R => R.ProductID == pProductID);
+        }
+
         /// <summary>Has the channel's availability of the room's type sent again.</summary>
         public bool ResetAvailabilityNew(int pVenueID, int pChannelID, int pProductID)
         {
@@ -650,6 +657,17 @@ namespace ChannelHub
         #endregion
 
         #region Booking.com / Airbnb content
+
+        /// <summary>The guest reviews that the channel has sent the hub for the venue's property on it (kind GuestReview), the oldest first.</summary>
+        public bool GetGuestReviews(int pVenueID, int pChannelID, out byte[] pData, out string pMessage)
+        {
+            List<BDCGuestReview> lReviews = HubStore.Values<BDCGuestReview>(GUESTREVIEW, pVenueID, pChannelID).OrderBy(R => R.ReviewDate).ToList();
+            bool lOnChannel = HubStore.Rows<VenueChannelInfo>(VENUECHANNEL, pVenueID, pChannelID).Count > 0;
+            pData = HubStore.Serialize(lReviews);
+            pMessage = lOnChannel ? lReviews.Count + " reviews held" : "The venue is not on the channel";
+            return lOnChannel;
+        }
+
 
         public bool UploadBDCPromotions(byte[] pData, out string pMessage)
         {

@@ -116,7 +116,40 @@ namespace TSqlStandIn
             mInner.CommandType = CommandType.Text;
         }
 
-        public override int ExecuteNonQuery() { translate(); int lRows = mInner.ExecuteNonQuery(); advanceIdentity(); return lRows; }
+        public override int ExecuteNonQuery()
+        {
+            System.Text.RegularExpressions.Match lBackup = mBackup.Match(CommandText ?? "");
+            if (lBackup.Success)
+            {
+                return backup(lBackup.Groups[1].Value, lBackup.Groups[2].Value.Replace("''", "'"));
+            }
+            translate();
+            int lRows = mInner.ExecuteNonQuery();
+            advanceIdentity();
+            return lRows;
+        }
+
+        // BACKUP DATABASE [name] TO DISK = N'file': the database is dumped into the file by PostgreSQL's pg_dump (its plain SQL form)
+        static readonly System.Text.RegularExpressions.Regex mBackup = new System.Text.RegularExpressions.Regex(
+            @"^\s*BACKUP\s+DATABASE\s+\[?(\w+)\]?\s+TO\s+DISK\s*=\s*N?'((?:[^']|'')*)'", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+        int backup(string pDatabase, string pFile)
+        {
+            NpgsqlConnectionStringBuilder lServer = new NpgsqlConnectionStringBuilder(mConnection.ConnectionString);
+            System.Diagnostics.ProcessStartInfo lStart = new System.Diagnostics.ProcessStartInfo("pg_dump",
+                "-h " + lServer.Host + " -p " + lServer.Port + " -U " + lServer.Username + " -f \"" + pFile + "\" " + pDatabase)
+            { UseShellExecute = false, RedirectStandardError = true };
+            using (System.Diagnostics.Process lDump = System.Diagnostics.Process.Start(lStart))
+            {
+                string lError = lDump.StandardError.ReadToEnd();
+                lDump.WaitForExit();
+                if (lDump.ExitCode != 0)
+                {
+                    throw new InvalidOperationException("BACKUP DATABASE " + pDatabase + " failed: " + lError.Trim());
+                }
+            }
+            return -1;
+        }
 
         // point of sale: SQL Server moves a table's identity past a key inserted explicitly; PostgreSQL's identity sequence is
         // moved here the same way, so that later inserts that take the identity do not meet the explicit keys.

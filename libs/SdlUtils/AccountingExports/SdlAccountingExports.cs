@@ -295,6 +295,32 @@ namespace SdlUtils
 
         #endregion
 
+        #region Balances (support tools)
+
+        /// <summary>
+        /// Works the month-ends' balances out again from their transactions, the first to the last: each closing balance is its
+        /// opening balance and its movement, and the opening balance of the next (the first month-end's opening balance stays).
+        /// </summary>
+        public static bool RecalcBalances()
+        {
+            foreach (DataRow lRow in SdlData.GetTable("SELECT MonthEndID FROM SdlMonthEnds WITH (NOLOCK) ORDER BY MonthEndID").Rows)
+            {
+                MonthEndAnalysisClass.GenerateBalances(SdlData.GetInt(lRow, "MonthEndID"));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Clears the month-ends' balances (MBO): the closing balances, and the opening balances that the month-ends before carried
+        /// (the first month-end's opening balance, the balance taken on, stays), until RecalcBalances works them out again.
+        /// </summary>
+        public static void ClearMBO()
+        {
+            PosDb.Execute("UPDATE SdlMonthEnds SET ClosingBalance = NULL, OpenBalance = CASE WHEN MonthEndID = (SELECT MIN(M.MonthEndID) FROM SdlMonthEnds M) THEN OpenBalance ELSE 0 END");
+        }
+
+        #endregion
+
         #region Reading
 
         /// <summary>The expense type the program books a retained credit under (SClasses' ExpenseTypes.RetainedCredit).</summary>

@@ -174,6 +174,44 @@ namespace SdlUtils
         }
     }
 
+    public partial class SdlContact
+    {
+        /// <summary>
+        /// Takes the guest reviews that Booking.com holds on the hub for the venue onto the guests' reservations (by the channel's
+        /// reservation number) as online comments (SdGuestOnlineComments), each once; pErrMsg says how many were new. False where
+        /// the venue is not on Booking.com.
+        /// </summary>
+        public static bool RetrieveBDCGuestReviews(out string pErrMsg)
+        {
+            byte[] lData;
+            if (!SdlCache.PMS2WEB.GetGuestReviews(SdlCache.ActiveVenue.VenueID, Bookings_Manager.BOOKING_COM_ID, out lData, out pErrMsg))
+            {
+                return false;
+            }
+            int lNew = 0;
+            List<SPMS2CRS.BDCGuestReview> lReviews = (List<SPMS2CRS.BDCGuestReview>)ChannelHub.HubStore.Deserialize(lData);
+            foreach (SPMS2CRS.BDCGuestReview lReview in lReviews)
+            {
+                string lComment = "Booking.com " + lReview.Score.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) + ": " + lReview.Comment;
+                System.Data.DataRow lRes = SdlData.GetTable("SELECT ReservationID, ContactID FROM SdReservations WITH (NOLOCK) WHERE WebResNumber = " + Utils.SQLString(lReview.WebResNumber, false)).Rows
+                                                  .Cast<System.Data.DataRow>().FirstOrDefault();
+                if (lRes == null || Utils.CountRows("SdGuestOnlineComments", "WHERE ReservationID = " + SdlData.GetInt(lRes, "ReservationID") + " AND Comment = " + Utils.SQLString(lComment, false)) > 0)
+                {
+                    continue;
+                }
+                PosDb.InsertIdentity("INSERT INTO SdGuestOnlineComments (ReservationID, ContactID, Comment, IsActive, DateCreated) VALUES (" + SdlData.GetInt(lRes, "ReservationID") + ", " +
+                                     SdlBase.SdlDB.SQLSetIdStr(SdlData.GetInt(lRes, "ContactID")) + ", @Comment, 1, @Date)", D =>
+                {
+                    D.AddParameter("@Comment", System.Data.DbType.String, lComment, System.Data.ParameterDirection.Input);
+                    D.AddParameter("@Date", System.Data.DbType.DateTime, lReview.ReviewDate, System.Data.ParameterDirection.Input);
+                });
+                lNew++;
+            }
+            pErrMsg = lReviews.Count + " Booking.com reviews read, " + lNew + " new";
+            return true;
+        }
+    }
+
     public partial class SdhReservation
     {
         /// <summary>Clears the CRS (channel hub) IDs of the reservations (those a WHERE clause picks, all where it is empty).</summary>

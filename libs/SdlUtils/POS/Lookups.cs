@@ -389,6 +389,12 @@ namespace SdlUtils
             return PosDb.Rows("SELECT PaymentDeviceID, Name, DeviceType, IPAddress, IPPort FROM SdlPaymentDevices WITH (NOLOCK) WHERE IsActive=" + DatabaseHandler.SQLBoolean(true),
                 (D, R) => new SdlPaymentDevices() { PaymentDeviceID = D.SQLGetId(R, 0), Name = D.SQLGetString(R, 1), DeviceType = D.SQLGetId(R, 2), IPAddress = D.SQLGetString(R, 3), IPPort = D.SQLGetId(R, 4) });
         }
+
+        /// <summary>The active devices other than pPaymentDeviceID that listen on the port.</summary>
+        public static int CountDevicePort(int pPortNumber, int pPaymentDeviceID)
+        {
+            return Utils.CountRows("SdlPaymentDevices", "WHERE IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND IPPort = " + pPortNumber + " AND PaymentDeviceID <> " + pPaymentDeviceID);
+        }
     }
 
     /// <summary>Levies (SdlLevies).</summary>
@@ -404,6 +410,12 @@ namespace SdlUtils
     /// <summary>Taxes (SdlTaxes) and the taxes of a category.</summary>
     public partial class SdhTaxes
     {
+        /// <summary>The taxes that a levy is charged with (SxLevyTaxes).</summary>
+        public static List<int> GetLevyTaxIDs(int pLevyID)
+        {
+            return PosDb.Rows("SELECT TaxID FROM SxLevyTaxes WITH (NOLOCK) WHERE LevyID = " + pLevyID + " ORDER BY TaxID", (D, R) => D.SQLGetId(R, 0));
+        }
+
         public static List<TaxInfo> LoadAll()
         {
             return SdlCache.Taxes;

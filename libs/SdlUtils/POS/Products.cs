@@ -151,6 +151,19 @@ namespace SdlUtils
 
     public partial class SdhProductTypes
     {
+        /// <summary>The categories as the cache holds them.</summary>
+        public static List<SdhProductType> GetProductTypes()
+        {
+            return SdlCache.ProductTypes;
+        }
+
+        /// <summary>Reads the categories into the cache again.</summary>
+        public static bool Reload()
+        {
+            SdlCache.ProductTypes = LoadAll();
+            return true;
+        }
+
         public static List<SdhProductType> LoadAll()
         {
             return PosDb.Rows("SELECT ProductTypeID, Name, Description, IsActive, PlateControl, BlockPOS, IsReturnedCategory, IsAccommodation, TaxID FROM SdlProductTypes WITH (NOLOCK)",
@@ -221,6 +234,27 @@ namespace SdlUtils
         {
             return SdlCache.Terminals.FirstOrDefault(T => T.PosTerminalID == pPosTerminalID) ?? new SdhTerminal();
         }
+
+        /// <summary>The printers that the terminals and their categories print to (SdPosTerminals, SxPosTerminalCategories), by name.</summary>
+        public static List<string> loadTerminalPrinters()
+        {
+            return SdlData.GetTable("SELECT Printer FROM SdPosTerminals WITH (NOLOCK) UNION SELECT Printer FROM SxPosTerminalCategories WITH (NOLOCK)").Rows.Cast<DataRow>()
+                          .Select(R => SdlData.GetString(R, "Printer")).Where(P => P.Length > 0).Distinct().OrderBy(P => P).ToList();
+        }
+
+        /// <summary>
+        /// True where each terminal that took transactions of a close (a day-end, month-end or close-and-post numbered pReconID;
+        /// the one still to make where it is 0 or less) has a revenue centre (SdPosTerminals.RevGroup); pErrMsg names those without.
+        /// </summary>
+        public static bool TerminalsHasRevenueCentre(ReportAccountingType pReportType, int pReconID, out string pErrMsg)
+        {
+            string lColumn = pReportType == ReportAccountingType.MonthEnd ? "MonthEndID" : pReportType == ReportAccountingType.DayEnd ? "SalesReconID" : "Pastel_ExportID";
+            List<string> lTerminals = SdlData.GetTable("SELECT P.TerminalName FROM SdPosTerminals P WITH (NOLOCK) WHERE NOT EXISTS (SELECT RC.POSRevenueID FROM SdlPOSRevenueCentres RC WITH (NOLOCK) " +
+                                                       "WHERE RC.POSRevenueID = P.RevGroup) AND P.TerminalNo IN (SELECT T.POSTerminalIDs FROM SdTransactions T WITH (NOLOCK) WHERE T." + lColumn +
+                                                       (pReconID > 0 ? " = " + pReconID : " IS NULL") + ") ORDER BY P.TerminalName").Rows.Cast<DataRow>().Select(R => SdlData.GetString(R, "TerminalName")).ToList();
+            pErrMsg = lTerminals.Count == 0 ? "" : "These terminals have no revenue centre: " + String.Join(", ", lTerminals.ToArray());
+            return lTerminals.Count == 0;
+        }
     }
 
     /// <summary>A recipe: the ingredients that one unit of a product uses (SdRecipeProducts).</summary>
@@ -250,6 +284,13 @@ namespace SdlUtils
         public static decimal GetRecipeProductQty(int pRecipeID, int pProductID, DateTime pDate)
         {
             return Load(pRecipeID, pDate).Products.Where(P => P.ProductId == pProductID).Sum(P => P.Units);
+        }
+
+        /// <summary>The products whose recipe uses the product, by name (a recipe holds its ingredients as they stand, whatever pForDate).</summary>
+        public static List<SdhProduct> LoadRecipeProductsContainingProduct(int pProductID, DateTime pForDate)
+        {
+            return PosDb.Rows("SELECT DISTINCT RecipeID FROM SdRecipeProducts WITH (NOLOCK) WHERE ProductID = " + pProductID, (D, R) => SdlCache.GetProduct(D.SQLGetId(R, 0)))
+                        .Where(P => P != null).OrderBy(P => P.Name).ToList();
         }
 
         /// <summary>

@@ -514,6 +514,24 @@ namespace SdlUtils
 
         #region Static changes
 
+        // the lines to repair: a reversing line whose line does not name it back (so that line still counts), and a line without an effective date
+        const string kUnansweredReversal = "Cancel_TransactionID IS NULL AND EXISTS (SELECT R.TransactionID FROM SdTransactions R WHERE R.Cancel_TransactionID = SdTransactions.TransactionID)";
+
+        /// <summary>The lines to repair: cancelled lines that do not name their reversing line, and lines without an effective date.</summary>
+        public static int CountTransactionsToFix()
+        {
+            return Utils.CountRows("SdTransactions", "WHERE (" + kUnansweredReversal + ") OR DateEffective IS NULL");
+        }
+
+        /// <summary>Repairs the lines that CountTransactionsToFix counts: a cancelled line names its reversing line, a line without an effective date takes the day it was made.</summary>
+        public static bool FixTransactions(int pActiveUserID)
+        {
+            int lFixed = execute("UPDATE SdTransactions SET Cancel_TransactionID = (SELECT MIN(R.TransactionID) FROM SdTransactions R WHERE R.Cancel_TransactionID = SdTransactions.TransactionID) WHERE " + kUnansweredReversal) +
+                         execute("UPDATE SdTransactions SET DateEffective = DateCreated WHERE DateEffective IS NULL");
+            SdlActivityLog.AddActivity(lFixed + " transactions repaired", ActivityCategory.Transactions, -1, pActiveUserID);
+            return true;
+        }
+
         /// <summary>Marks the tab's lines as printed at the POS (only the lines without a product where pNonProductOnly).</summary>
         public static void UpdatePOSPrinted(int pPosTabID, bool pNonProductOnly)
         {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using SBase;
+using SdlUtils.Enums;
 using SdlUtils.Structs;
 
 namespace SdlUtils.Structs
@@ -64,6 +66,85 @@ namespace SdlUtils
                 });
             }
             return lRefunds;
+        }
+
+        /// <summary>The closed reservations to refund (or with pProcessed those refunded), of guests and accounts alike.</summary>
+        public static List<RefundReservations> GetRefundReservations(bool pProcessed)
+        {
+            return GetRefundReservations(pProcessed, false, false, false, -1);
+        }
+
+        /// <summary>True where a refund stands on the reservation (a line of a refund type that is not cancelled).</summary>
+        public static bool CheckRefund(int pResID)
+        {
+            return SdhTransaction.GetRefundTransactions(pResID).Count > 0;
+        }
+    }
+
+    public partial class SdhTransaction
+    {
+        /// <summary>
+        /// Pays pAmount back on the reservation (on the account where pAccountID is above 0): a line of the refund type
+        /// pRefundTypeID (an expense type that SdlExpenseTypes.ShowRefund marks). False for another type or an unknown reservation.
+        /// </summary>
+        public static bool createRefund(int pResID, int pAccountID, decimal pAmount, int pRefundTypeID, int pActiveUserID, string pTerminalID, int pConfID)
+        {
+            if (!SdlCache.IsRefund(pRefundTypeID) || Utils.CountRows("SdReservations", "WHERE ReservationID = " + pResID) == 0)
+            {
+                return false;
+            }
+            SdhTransaction lRefund = new SdhTransaction(TransactionTypes.Expense)
+            {
+                ExpenseTypeID = pRefundTypeID, Amount = pAmount, AmountInclLevies = pAmount, ConfResID = pConfID, TerminalID = pTerminalID ?? "",
+                Comments = SdlCache.GetExpenseTypeDescription(pRefundTypeID)
+            };
+            if (!lRefund.SaveNew(pAccountID, pResID, -1, -1, false, pActiveUserID))
+            {
+                return false;
+            }
+            SdlActivityLog.AddActivity("Refund of " + pAmount.ToString("0.00") + " on reservation # " + pResID, ActivityCategory.Transactions, lRefund.TransactionID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>Charges a cancellation fee of pAmount on the reservation (on the account where pAccountID is above 0).</summary>
+        public static void CreateCancellationFee(int pResID, int pAccountID, decimal pAmount, int pActiveUserID, string pTerminalID, int pConfID)
+        {
+            SdhTransaction lFee = new SdhTransaction(TransactionTypes.Sale)
+            {
+                Amount = pAmount, AmountInclLevies = pAmount, UnitPrice = pAmount, ConfResID = pConfID, TerminalID = pTerminalID ?? "", Comments = "Cancellation fee"
+            };
+            lFee.SaveNew(pAccountID, pResID, -1, -1, false, pActiveUserID);
+            SdlActivityLog.AddActivity("Cancellation fee of " + pAmount.ToString("0.00") + " on reservation # " + pResID, ActivityCategory.Transactions, lFee.TransactionID, pActiveUserID);
+        }
+
+        /// <summary>The refunds that stand on the reservation, the first first.</summary>
+        public static List<RefundTransactions> GetRefundTransactions(int pResID)
+        {
+            return SdlData.GetTable("SELECT T.TransactionID, T.ReservationID, T.AccountID, T.ExpenseTypeID, T.Amount, T.DateCreated, T.UserID, T.TerminalID, T.BPayRefundID " +
+                                    "FROM SdTransactions T WITH (NOLOCK) INNER JOIN SdlExpenseTypes E WITH (NOLOCK) ON E.ExpenseTypeID = T.ExpenseTypeID " +
+                                    "WHERE E.ShowRefund = 1 AND T.Cancel_TransactionID IS NULL AND T.ReservationID = " + pResID + " ORDER BY T.TransactionID").Rows.Cast<DataRow>()
+                          .Select(R => new RefundTransactions()
+                          {
+                              TransactionID = SdlData.GetInt(R, "TransactionID"), ReservationID = pResID, Amount = SdlData.GetDecimal(R, "Amount"), DateCreated = SdlData.GetDate(R, "DateCreated"),
+                              AccountID = SdlData.Column(R, "AccountID") == DBNull.Value ? -1 : SdlData.GetInt(R, "AccountID"), RefundType = SdlCache.GetExpenseTypeDescription(SdlData.GetInt(R, "ExpenseTypeID")),
+                              UserName = SdlCache.UserDisplayName(SdlData.GetInt(R, "UserID")), TerminalID = SdlData.GetString(R, "TerminalID"),
+                              BPayRefundID = SdlData.Column(R, "BPayRefundID") == DBNull.Value ? -1 : SdlData.GetInt(R, "BPayRefundID")
+                          }).ToList();
+        }
+
+        /// <summary>What the reservation owes (negative: what is owed to its guest) after its lines that stand.</summary>
+        public static decimal GetRefundReservationBalance(int pResID)
+        {
+            return CalcReservationBalances(pResID).OutstandingBalance;
+        }
+
+        /// <summary>Notes on a refund the card gateway's (BPay's) refund that paid it (SdTransactions.BPayRefundID).</summary>
+        public static void SetBPayRefundIDOnTrans(int pBPayTranID, int pTranID)
+        {
+            if (PosDb.Execute("UPDATE SdTransactions SET BPayRefundID = " + pBPayTranID + " WHERE TransactionID = " + pTranID) != 1)
+            {
+                throw new Exception("There is no transaction " + pTranID);
+            }
         }
     }
 

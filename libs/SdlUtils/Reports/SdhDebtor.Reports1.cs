@@ -9,6 +9,54 @@ namespace SdlUtils
 {
     public partial class SdhDebtor
     {
+        #region Web reservations
+
+        /// <summary>
+        /// The lines that stand of the web reservations (a channel's WebResNumber) that an account pays (Agent_AccountID), by
+        /// reservation; with pNotFixedOnly those not put on that account yet.
+        /// </summary>
+        public static List<AllResersTransactionsStruct> GetAllWebReservationTransactions(bool pNotFixedOnly)
+        {
+            return SdlData.GetTable("SELECT R.ReservationID, R.WebResNumber, R.Agent_AccountID, T.TransactionID, T.AccountID, T.Amount, T.DateEffective, T.ProductID, T.LevyID, T.PaymentTypeID, T.ExpenseTypeID " +
+                                    "FROM SdReservations R WITH (NOLOCK) INNER JOIN SdTransactions T WITH (NOLOCK) ON T.ReservationID = R.ReservationID WHERE ISNULL(R.WebResNumber, '') <> '' " +
+                                    "AND R.Agent_AccountID IS NOT NULL AND T.Cancel_TransactionID IS NULL" + (pNotFixedOnly ? " AND (T.AccountID IS NULL OR T.AccountID <> R.Agent_AccountID)" : "") +
+                                    " ORDER BY R.ReservationID, T.DateEffective, T.TransactionID").Rows.Cast<DataRow>()
+                          .Select(R => new AllResersTransactionsStruct()
+                          {
+                              ReservationID = SdlData.GetInt(R, "ReservationID"), WebResNumber = SdlData.GetString(R, "WebResNumber"), GuestName = SdhReservation.GetGuestName(SdlData.GetInt(R, "ReservationID")),
+                              AccountID = SdlData.GetInt(R, "Agent_AccountID"), AccountName = SdlCache.GetAccountName(SdlData.GetInt(R, "Agent_AccountID")), TransactionID = SdlData.GetInt(R, "TransactionID"),
+                              TransactionAccountID = SdlData.Column(R, "AccountID") == DBNull.Value ? -1 : SdlData.GetInt(R, "AccountID"), Description = SdlData.ItemName(R),
+                              Amount = SdlData.GetDecimal(R, "Amount"), DateEffective = SdlData.GetDate(R, "DateEffective")
+                          }).ToList();
+        }
+
+        /// <summary>
+        /// The web reservations arriving from pStartDate to pEndDate that an account pays (pAccountID, any where 0 or less), of
+        /// Booking.com unless pAllChannels, of a status (any where 0 or less); with pVerifyZeroValueAccom only those whose
+        /// accommodation comes to nothing. Each with its accommodation value and what stands on the account.
+        /// </summary>
+        public static List<DebtorReservationsByStatus> GetWebResDebtorsByResStatus(bool pAllChannels, bool pVerifyZeroValueAccom, int pReservationStatusID, int pAccountID, DateTime pStartDate, DateTime pEndDate)
+        {
+            string lLines = "SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE T.ReservationID = R.ReservationID AND T.Cancel_TransactionID IS NULL AND ";
+            return SdlData.GetTable("SELECT R.ReservationID, R.WebResNumber, R.Agent_AccountID, R.ReservationStatusID, R.DateArrival, R.DateDepart, (" + lLines +
+                                    "T.ProductID IN (SELECT P.ProductID FROM SdlProducts P INNER JOIN SdlProductTypes PT ON PT.ProductTypeID = P.ProductTypeID WHERE PT.IsAccommodation = 1)) AS Accommodation, (" +
+                                    lLines + "T.AccountID = R.Agent_AccountID) AS OnAccount FROM SdReservations R WITH (NOLOCK) WHERE ISNULL(R.WebResNumber, '') <> '' AND R.Agent_AccountID IS NOT NULL" +
+                                    (pAllChannels ? "" : " AND R.ChannelID = " + (int)Enums.ChannelID.BookingCom) + (pReservationStatusID > 0 ? " AND R.ReservationStatusID = " + pReservationStatusID : "") +
+                                    (pAccountID > 0 ? " AND R.Agent_AccountID = " + pAccountID : "") + " AND R.DateArrival >= '" + pStartDate.Date.ToString("yyyy-MM-dd") + "' AND R.DateArrival < '" +
+                                    pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") + "' ORDER BY R.DateArrival, R.ReservationID").Rows.Cast<DataRow>()
+                          .Where(R => !pVerifyZeroValueAccom || SdlCache.IsZero(SdlData.GetDecimal(R, "Accommodation")))
+                          .Select(R => new DebtorReservationsByStatus()
+                          {
+                              ReservationID = SdlData.GetInt(R, "ReservationID"), WebResNumber = SdlData.GetString(R, "WebResNumber"), GuestName = SdhReservation.GetGuestName(SdlData.GetInt(R, "ReservationID")),
+                              AccountID = SdlData.GetInt(R, "Agent_AccountID"), AccountName = SdlCache.GetAccountName(SdlData.GetInt(R, "Agent_AccountID")),
+                              ReservationStatus = (SdlCache.ReservationStatuses.FirstOrDefault(S => S.ReservationStatusID == SdlData.GetInt(R, "ReservationStatusID")) ?? new SdlReservationStatus()).Description,
+                              DateArrival = SdlData.GetDate(R, "DateArrival"), DateDepart = SdlData.GetDate(R, "DateDepart"), AccommodationValue = SdlData.GetDecimal(R, "Accommodation"),
+                              OnAccount = SdlData.GetDecimal(R, "OnAccount")
+                          }).ToList();
+        }
+
+        #endregion
+
         #region Ageing (reports I)
 
         /// <summary>

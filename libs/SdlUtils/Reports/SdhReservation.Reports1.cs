@@ -556,6 +556,102 @@ namespace SdlUtils
 
         #endregion
 
+        #region Front desk lists
+
+        /// <summary>
+        /// The guests that have not arrived: reservations not checked in (provisional or confirmed) due on pArrivalDate where
+        /// pByArrivalDate, else due on or before it; with pByBalance only those that hold a balance.
+        /// </summary>
+        public static IEnumerable<NoShowReservations> NoShowsReservations(bool pByArrivalDate, bool pByBalance, DateTime pArrivalDate)
+        {
+            return listWhere(notArrived() + " AND R.DateArrival < " + DatabaseHandler.SQLDate(pArrivalDate.Date.AddDays(1)) +
+                             (pByArrivalDate ? " AND R.DateArrival >= " + DatabaseHandler.SQLDate(pArrivalDate.Date) : ""))
+                .Where(R => !pByBalance || !SdlCache.IsZero(SdlData.GetDecimal(R, "Balance")))
+                .Select(R => new NoShowReservations()
+                {
+                    ReservationID = SdlData.GetInt(R, "ReservationID"), GuestName = SdlData.GetString(R, "GuestName"), RoomName = SdlData.GetString(R, "RoomName"),
+                    DateArrival = SdlData.GetDate(R, "DateArrival"), DateDepart = SdlData.GetDate(R, "DateDepart"), Balance = SdlData.GetDecimal(R, "Balance"),
+                    ReservationStatus = ((ResStatus)SdlData.GetInt(R, "ReservationStatusID")).ToString()
+                });
+        }
+
+        /// <summary>
+        /// The reservations due on pArrivalDate that may be checked in: not checked in yet, their room not held by a guest in
+        /// house, and the ID or passport number of their guest held (of each of their guests where pCheckAllGuests).
+        /// </summary>
+        public static IEnumerable<ReadyForCheckInReservations> loadReadyForCheckInReservations(DateTime pArrivalDate, bool pCheckAllGuests)
+        {
+            return listWhere(notArrived() + onDay("R.DateArrival", pArrivalDate) + " AND R.ContactID IS NOT NULL AND NOT EXISTS (SELECT O.ReservationID FROM SdReservations O WITH (NOLOCK) " +
+                             "WHERE O.ProductID = R.ProductID AND O.IsActive = 1 AND O.ReservationStatusID = " + (int)ResStatus.CheckedIn + " AND O.ReservationID <> R.ReservationID) " +
+                             "AND NOT EXISTS (SELECT G.ContactID FROM " + SdlCache.GetSharedTableName("SdContacts") + " G WITH (NOLOCK) WHERE (G.ContactID = R.ContactID" +
+                             (pCheckAllGuests ? " OR G.ContactID IN (SELECT X.ContactID FROM SxReservationContacts X WITH (NOLOCK) WHERE X.ReservationID = R.ReservationID)" : "") +
+                             ") AND ISNULL(G.IDNo, '') = '' AND ISNULL(G.PassportNo, '') = '')")
+                .Select(R => new ReadyForCheckInReservations()
+                {
+                    ReservationID = SdlData.GetInt(R, "ReservationID"), GuestName = SdlData.GetString(R, "GuestName"), RoomName = SdlData.GetString(R, "RoomName"),
+                    DateArrival = SdlData.GetDate(R, "DateArrival"), DateDepart = SdlData.GetDate(R, "DateDepart"), Guests = SdlData.GetInt(R, "Guests"), Balance = SdlData.GetDecimal(R, "Balance")
+                });
+        }
+
+        /// <summary>The guests in house that depart on pDepartureDate; with pZeroBalanceIsActive only those whose folio balances.</summary>
+        public static IEnumerable<ReadyForCheckOutReservations> loadReadyForCheckOutReservations(DateTime pDepartureDate, bool pZeroBalanceIsActive)
+        {
+            return listWhere("R.IsActive = 1 AND R.ReservationStatusID = " + (int)ResStatus.CheckedIn + onDay("R.DateDepart", pDepartureDate))
+                .Where(R => !pZeroBalanceIsActive || SdlCache.IsZero(SdlData.GetDecimal(R, "Balance")))
+                .Select(R => new ReadyForCheckOutReservations()
+                {
+                    ReservationID = SdlData.GetInt(R, "ReservationID"), GuestName = SdlData.GetString(R, "GuestName"), RoomName = SdlData.GetString(R, "RoomName"),
+                    DateArrival = SdlData.GetDate(R, "DateArrival"), DateDepart = SdlData.GetDate(R, "DateDepart"), Balance = SdlData.GetDecimal(R, "Balance")
+                });
+        }
+
+        /// <summary>The cancelled reservations not restored yet (SdReservations.RestoredID), of stays from today on where pFutureChecked.</summary>
+        public static List<CancelledReservations> GetCancelledReservationStruct(bool pFutureChecked)
+        {
+            return listWhere("R.ReservationStatusID = " + (int)ResStatus.Cancelled + " AND R.RestoredID IS NULL" + (pFutureChecked ? " AND R.DateArrival >= " + DatabaseHandler.SQLDate(DateTime.Today) : ""))
+                .Select(R => new CancelledReservations()
+                {
+                    ReservationID = SdlData.GetInt(R, "ReservationID"), GuestName = SdlData.GetString(R, "GuestName"), RoomName = SdlData.GetString(R, "RoomName"),
+                    DateArrival = SdlData.GetDate(R, "DateArrival"), DateDepart = SdlData.GetDate(R, "DateDepart"), CancelDate = SdlData.GetDate(R, "CancelDate"),
+                    CancelReason = SdlData.GetString(R, "CancelReason"), CancelledBy = SdlCache.UserDisplayName(SdlData.GetInt(R, "Cancel_UserID")), Balance = SdlData.GetDecimal(R, "Balance")
+                }).ToList();
+        }
+
+        /// <summary>Notes on a cancelled reservation the reservation that restores it (SdReservations.RestoredID).</summary>
+        public static void UpdateRestoredID(int pResID, int pRestoredID)
+        {
+            PosDb.Execute("UPDATE SdReservations SET RestoredID = " + pRestoredID + " WHERE ReservationID = " + pResID);
+        }
+
+        /// <summary>Takes the reservation off the automatic cancellation (pIsAutoCancel false) or puts it back on (SdReservations.AutoCancel); false for an unknown reservation.</summary>
+        public static bool CancelAutoCancelDate(int pResID, bool pIsAutoCancel)
+        {
+            return PosDb.Execute("UPDATE SdReservations SET AutoCancel = " + DatabaseHandler.SQLBoolean(pIsAutoCancel) + " WHERE ReservationID = " + pResID) == 1;
+        }
+
+        /// <summary>The active reservations not checked in yet (provisional or confirmed).</summary>
+        private static string notArrived()
+        {
+            return "R.IsActive = 1 AND R.ReservationStatusID IN (" + (int)ResStatus.Provisional + ", " + (int)ResStatus.Confirmed + ")";
+        }
+
+        private static string onDay(string pColumn, DateTime pDay)
+        {
+            return " AND " + pColumn + " >= " + DatabaseHandler.SQLDate(pDay.Date) + " AND " + pColumn + " < " + DatabaseHandler.SQLDate(pDay.Date.AddDays(1));
+        }
+
+        /// <summary>The reservations a condition on SdReservations R picks, by arrival, with their guest's (or group's) and room's names, guests and balance.</summary>
+        private static List<DataRow> listWhere(string pWhere)
+        {
+            return SdlData.GetTable("SELECT R.*, ISNULL(R.Adults, 0) + ISNULL(R.Child1, 0) + ISNULL(R.Child2, 0) + ISNULL(R.Child3, 0) AS Guests, P.Name AS RoomName, " +
+                                    "ISNULL(NULLIF(LTRIM(ISNULL(C.Firstname, '') + ' ' + ISNULL(C.Lastname, '')), ''), R.GroupName) AS GuestName, " +
+                                    "(SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE T.ReservationID = R.ReservationID AND T.Cancel_TransactionID IS NULL) AS Balance " +
+                                    "FROM SdReservations R WITH (NOLOCK) LEFT JOIN " + SdlCache.GetSharedTableName("SdContacts") + " C WITH (NOLOCK) ON C.ContactID = R.ContactID " +
+                                    "LEFT JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = R.ProductID WHERE " + pWhere + " ORDER BY R.DateArrival, R.ReservationID").Rows.Cast<DataRow>().ToList();
+        }
+
+        #endregion
+
         #region Private
 
         private void addParameters(IDatabase pDb)

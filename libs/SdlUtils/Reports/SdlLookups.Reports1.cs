@@ -151,6 +151,12 @@ namespace SdlUtils
             get { return lookupElements("Languages"); }
         }
 
+        /// <summary>The kinds of bank account (SlLookupElements of the list BankAccountTypes).</summary>
+        public static SdlLookupList LuLookupBankAccountTypes
+        {
+            get { return lookupElements("BankAccountTypes"); }
+        }
+
         /// <summary>The choices of the venue's first free contact text.</summary>
         public static List<SdlContactText1> ContactText1s
         {

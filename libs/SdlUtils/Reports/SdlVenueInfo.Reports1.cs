@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using SdlUtils.Structs;
 
 namespace SdlUtils
@@ -34,6 +35,12 @@ namespace SdlUtils
             get { return SdlData.GetInt(venueRow(), "DefaultTitleID"); }
         }
 
+        /// <summary>True where the database is a replication (SymmetricDS) slave of another venue's (SdVenue.IsSymDSSlave).</summary>
+        public bool IsSymDSSlave
+        {
+            get { return SdlData.GetBool(venueRow(), "IsSymDSSlave"); }
+        }
+
         /// <summary>The database that holds the venue's contacts: the shared database where the venue names one, else its own ("").</summary>
         public string ContactDatabaseName
         {
@@ -46,6 +53,21 @@ namespace SdlUtils
         /// </summary>
         public int CountReservationsOnProduct(DateTime pArrival, DateTime pDeparture, string pStartTime, string pEndTime, int pProductID, int pReservationID)
         {
+            DataTable lTable = SdlData.GetTable("SELECT COUNT(*) AS Reservations FROM SdReservations WITH (NOLOCK) WHERE IsActive = 1 AND ProductID = " + pProductID +
+                                                " AND ReservationID <> " + pReservationID + overlapping(pArrival, pDeparture, pStartTime, pEndTime));
+            return SdlData.GetInt(lTable.Rows[0], "Reservations");
+        }
+
+        /// <summary>The products that hold an active reservation (other than pIgnoreResID) overlapping the stay, read as CountReservationsOnProduct reads it.</summary>
+        public List<int> CountReservationsOnAllProducts(DateTime pArrival, DateTime pDeparture, string pStartTime, string pEndTime, int pIgnoreResID)
+        {
+            return SdlData.GetTable("SELECT DISTINCT ProductID FROM SdReservations WITH (NOLOCK) WHERE IsActive = 1 AND ProductID IS NOT NULL AND ReservationID <> " + pIgnoreResID +
+                                    overlapping(pArrival, pDeparture, pStartTime, pEndTime) + " ORDER BY ProductID").Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ProductID")).ToList();
+        }
+
+        /// <summary>The condition on SdReservations that a reservation overlaps the stay pArrival – pDeparture (from pStartTime to pEndTime, "HH:mm", where given).</summary>
+        private static string overlapping(DateTime pArrival, DateTime pDeparture, string pStartTime, string pEndTime)
+        {
             DateTime lFrom = pArrival.Date;
             DateTime lTo = pDeparture.Date;
             TimeSpan lTime;
@@ -57,10 +79,7 @@ namespace SdlUtils
             {
                 lTo = lTo.Add(lTime);
             }
-            DataTable lTable = SdlData.GetTable("SELECT COUNT(*) AS Reservations FROM SdReservations WITH (NOLOCK) WHERE IsActive = 1 AND ProductID = " + pProductID +
-                                                " AND ReservationID <> " + pReservationID + " AND DateArrival < '" + lTo.ToString("yyyy-MM-dd HH:mm:ss") +
-                                                "' AND DateDepart > '" + lFrom.ToString("yyyy-MM-dd HH:mm:ss") + "'");
-            return SdlData.GetInt(lTable.Rows[0], "Reservations");
+            return " AND DateArrival < '" + lTo.ToString("yyyy-MM-dd HH:mm:ss") + "' AND DateDepart > '" + lFrom.ToString("yyyy-MM-dd HH:mm:ss") + "'";
         }
 
         /// <summary>The active reservations on each product that overlap the stay pArrival – pDeparture.</summary>
