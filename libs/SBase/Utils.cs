@@ -121,7 +121,7 @@ namespace SBase
         /// Sends an e-mail as system.net/mailSettings/smtp configures (read here, since Mono's SmtpClient does not read it):
         /// through its SMTP server, or into its pickup directory (a relative one lies beside the program).
         /// </summary>
-        public static void SendMail(string pTo, string pSubject, string pBody)
+        public static void SendMail(string pTo, string pSubject, string pBody, bool pIsBodyHtml = false)
         {
             SmtpSection lSettings = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
             using (SmtpClient lClient = new SmtpClient())
@@ -137,7 +137,7 @@ namespace SBase
                     lClient.Host = lSettings.Network.Host;
                     lClient.Port = lSettings.Network.Port;
                 }
-                lClient.Send(new MailMessage(lSettings.From, pTo, pSubject, pBody));
+                lClient.Send(new MailMessage(lSettings.From, pTo, pSubject, pBody) { IsBodyHtml = pIsBodyHtml });
             }
         }
 

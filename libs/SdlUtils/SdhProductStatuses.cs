@@ -25,7 +25,7 @@ namespace SdlUtils
         /// <summary>A room's status and the guest checked in to it now; mProductID -1 for an unknown product.</summary>
         public static RoomStatusStruct LoadRoomStatus(int pProductID)
         {
-            DataRow lRow = SdlData.GetTable("SELECT P.ProductID, P.Name, P.ProductStatusID, S.Name AS Status, (SELECT TOP 1 R.ReservationID FROM SdReservations R WITH (NOLOCK) WHERE R.IsActive = 1 AND R.ProductID = P.ProductID " +
+            DataRow lRow = SdlData.GetTable("SELECT P.ProductID, P.Name, P.ProductStatusID, S.Description AS Status, (SELECT TOP 1 R.ReservationID FROM SdReservations R WITH (NOLOCK) WHERE R.IsActive = 1 AND R.ProductID = P.ProductID " +
                                             "AND R.ReservationStatusID = " + (int)ResStatus.CheckedIn + " ORDER BY R.DateArrival DESC) AS ReservationID FROM SdlProducts P WITH (NOLOCK) LEFT JOIN SdlProductStatuses S WITH (NOLOCK) " +
                                             "ON S.ProductStatusID = P.ProductStatusID WHERE P.ProductID = " + pProductID).Rows.Cast<DataRow>().FirstOrDefault();
             if (lRow == null)

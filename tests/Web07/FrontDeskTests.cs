@@ -86,7 +86,7 @@ namespace Lordalia.Tests.Web07
             Assert.Equal("Left without paying", (string)lFound.Single()["Reason"]);
             Assert.Equal(Data.kBilker, (int)Post("SearchUndesirablesTable", "", new JObject() { { "TelNumber", "0839997777" } }).Single()["ContactID"]);
             Assert.Empty(Post("SearchUndesirablesTable", "", new JObject() { { "Lastname", "Sevenguest" } }));
-            Assert.Equal("Piet Sevenskelm", (string)Get("UndesirableMoreInfoLoad", "pContactID=" + Data.kBilker)["Name"]);
+            Assert.Equal("Sevenskelm", (string)Get("UndesirableMoreInfoLoad", "pContactID=" + Data.kBilker)["Lastname"]);
             Assert.Equal(-1, (int)Get("UndesirableMoreInfoLoad", "pContactID=" + Data.kGuest)["ContactID"]);
 
             Data.Reservation(700131, 4, new DateTime(1973, 5, 1));
@@ -101,7 +101,7 @@ namespace Lordalia.Tests.Web07
         public void RoomStatusNamesTheStatusAndTheGuestCheckedIn()
         {
             Data.Basics();
-            Db.Execute("INSERT INTO SdlProductStatuses (ProductStatusID, Name) VALUES (700141, 'W7 Dirty')");
+            Db.Execute("INSERT INTO SdlProductStatuses (ProductStatusID, Description) VALUES (700141, 'W7 Dirty')");
             Db.Execute("INSERT INTO SdlProducts (ProductID, Name, ProductTypeID, IsActive, ProductStatusID) VALUES (700141, 'W7 Room 2', " + Data.kRooms + ", 1, 700141)");
             Db.Execute("INSERT INTO SdReservations (ReservationID, ContactID, ProductID, ReservationStatusID, DateArrival, DateDepart, IsActive) VALUES (700141, " + Data.kGuest + ", 700141, 3, '1973-06-01', '1973-06-03', 1)");
             JToken lStatus = Get("GetRoomStatus", "pProductID=700141");

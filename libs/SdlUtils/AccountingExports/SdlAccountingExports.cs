@@ -221,6 +221,33 @@ namespace SdlUtils
         #region Accounting summary
 
         /// <summary>
+        /// Makes a close-and-post: the transactions not yet exported, effective up to pData.CloseDate and captured up to
+        /// pData.DateExported, and the goods received up to the close, get the new export's number (Pastel_ExportID), which
+        /// SdAccountingExports keeps with its dates and balances. False (with the reason) where there is nothing to post.
+        /// </summary>
+        public static bool PostToSummary(AccountingPostData pData, ref string pError, out string pMessage)
+        {
+            DateTime lPrevClose = SdlData.GetDate(SdlData.GetTable("SELECT MAX(CloseDate) AS PrevClose FROM SdAccountingExports WITH (NOLOCK)").Rows[0], "PrevClose");
+            AccountingExportStruct lData = GetAccountingExportData(-1, new AccountingExportBalances() { CloseDate = pData.CloseDate, PrevCloseDate = lPrevClose }, pData.DateExported);
+            if (lData.Lines.Count == 0)
+            {
+                pError = pMessage = "There is nothing to post up to " + pData.CloseDate.ToString("yyyy-MM-dd");
+                return false;
+            }
+            int lExportID = PosDb.Rows("SELECT ISNULL(MAX(X.ID), 0) + 1 FROM (SELECT MAX(ExportID) AS ID FROM SdAccountingExports UNION ALL SELECT MAX(Pastel_ExportID) FROM SdTransactions) X", (D, R) => D.SQLGetId(R, 0)).First();
+            PosDb.SaveRow("SdAccountingExports", "ExportID", lExportID, false, new Dictionary<string, object>()
+            {
+                { "ReportAccountingType", (int)ReportAccountingType.ClosePost }, { "CloseDate", pData.CloseDate }, { "DateExported", pData.DateExported }, { "UserID", pData.ActiveUserID },
+                { "OpeningBalance", lData.Balances.OpeningBalance }, { "ClosingBalance", lData.Balances.ClosingBalance }, { "DateCreated", DateTime.Now }
+            });
+            PosDb.Execute("UPDATE SdTransactions SET Pastel_ExportID = " + lExportID + " WHERE TransactionID IN (" + String.Join(",", lData.Lines.Select(L => L.TransactionID.ToString()).ToArray()) + ")");
+            PosDb.Execute("UPDATE SdlGoodsReceivedHeader SET Pastel_ExportID = " + lExportID + " WHERE Pastel_ExportID IS NULL AND DateTimeReceived <= " + DatabaseHandler.SQLDate(pData.CloseDate));
+            pMessage = "Close-and-post " + lExportID + ": " + lData.Lines.Count + " transactions posted, closing balance " + lData.Balances.ClosingBalance.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+            SdlActivityLog.AddActivity(pMessage, ActivityCategory.Accounts, lExportID, pData.ActiveUserID);
+            return true;
+        }
+
+        /// <summary>
         /// The accounting summary of the close-and-post pReconID (its transactions, SdTransactions.Pastel_ExportID), or where
         /// pReconID is 0 or less of the one still to make: the transactions not yet exported, effective up to pBalances.CloseDate and
         /// captured up to pDateExported. The debtors' opening balance is what the earlier exports took.

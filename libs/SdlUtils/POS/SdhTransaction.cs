@@ -630,6 +630,112 @@ namespace SdlUtils
             return lTip.SaveNew(-1, -1, -1, -1, true, pPayment.UserID);
         }
 
+        /// <summary>The lines of the IDs (in the order they were made).</summary>
+        public static List<SdhTransaction> GetTransactions(List<int> pTranIDs)
+        {
+            if (pTranIDs == null || pTranIDs.Count <= 0)
+            {
+                return new List<SdhTransaction>();
+            }
+            return new SdhTransaction().LoadTransactions(" WHERE TransactionID IN (" + idList(pTranIDs) + ") ORDER BY DateCreated, TransactionID");
+        }
+
+        /// <summary>
+        /// Moves lines (with the levies charged on them) to another reservation, noting the reservation they came from; a line
+        /// that is cancelled or on an invoice stays. False where none moved.
+        /// </summary>
+        static bool moveToReservation(List<int> pTranIDs, int pResID, int pActiveUserID)
+        {
+            List<int> lIDs = GetTransactions(pTranIDs).Where(T => T.Cancel_TransactionID <= 0 && !IsInvoiced(T.TransactionID) && T.ReservationID != pResID).Select(T => T.TransactionID).ToList();
+            if (pResID <= 0 || lIDs.Count <= 0)
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET TransferedFrom_ReservationID=ReservationID, ReservationID=" + pResID + ", IsTransferred=" + DatabaseHandler.SQLBoolean(true) +
+                    " WHERE Cancel_TransactionID IS NULL AND (TransactionID IN (" + idList(lIDs) + ") OR LevySource_TransactionID IN (" + idList(lIDs) + "))");
+            SdlActivityLog.AddActivity("Transactions " + idList(lIDs) + " transferred to reservation " + pResID, ActivityCategory.Transactions, pResID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>Moves a line (with its levies) to another reservation.</summary>
+        public static bool TransferTrans(int pTranID, int pResID, int pActiveUserID)
+        {
+            return moveToReservation(new List<int>() { pTranID }, pResID, pActiveUserID);
+        }
+
+        /// <summary>Moves the accommodation lines of a reservation (lines of products of an accommodation category) to its group's master reservation.</summary>
+        public static bool TransferAccommTransToGroup(SdhReservation pRes, int pActiveUserID)
+        {
+            int lGroupID = new SdhReservation(pRes.ReservationID).GroupReservationID;
+            if (lGroupID <= 0 || lGroupID == pRes.ReservationID)
+            {
+                return false;
+            }
+            List<int> lAccommodation = new SdhTransaction().LoadTransactions(" WHERE ReservationID=" + pRes.ReservationID + " AND LevyID IS NULL AND ProductID IN (SELECT P.ProductID FROM SdlProducts P " +
+                                                                             "INNER JOIN SdlProductTypes PT ON PT.ProductTypeID=P.ProductTypeID WHERE PT.IsAccommodation=" + DatabaseHandler.SQLBoolean(true) + ")")
+                                                        .Select(T => T.TransactionID).ToList();
+            return lAccommodation.Count > 0 && moveToReservation(lAccommodation, lGroupID, pActiveUserID);
+        }
+
+        /// <summary>
+        /// Moves folio lines to an open POS tab to be settled there: they leave their reservation (noted as where they came from)
+        /// and become cash sales of the tab. A cancelled or invoiced line stays; false where the tab is not open or none moved.
+        /// </summary>
+        public static bool TransferTransToPOS(List<int> pTransactionIDs, int pPosTabID, int pActiveUserID)
+        {
+            if (Utils.CountRows("SdPosTabs", "WHERE PosTabID=" + pPosTabID + " AND Closed=" + DatabaseHandler.SQLBoolean(false)) <= 0)
+            {
+                return false;
+            }
+            List<int> lIDs = GetTransactions(pTransactionIDs).Where(T => T.Cancel_TransactionID <= 0 && !IsInvoiced(T.TransactionID)).Select(T => T.TransactionID).ToList();
+            if (lIDs.Count <= 0)
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET PosTabID=" + pPosTabID + ", TransferedFrom_ReservationID=ReservationID, ReservationID=NULL, AccountID=NULL, IsCashSale=" + DatabaseHandler.SQLBoolean(true) +
+                    ", IsTransferred=" + DatabaseHandler.SQLBoolean(true) + ", IsPOSPrinted=" + DatabaseHandler.SQLBoolean(true) + " WHERE TransactionID IN (" + idList(lIDs) + ")");
+            SdlActivityLog.AddActivity("Transactions " + idList(lIDs) + " transferred to POS table " + pPosTabID, ActivityCategory.POS, pPosTabID, pActiveUserID);
+            return true;
+        }
+
+        /// <summary>
+        /// Allocates a debtor's payment to invoices as SdhInvoice.AllocatePaymentToInvoices does (the amounts for one invoice
+        /// taken together), the amounts coming to no more than pTranAmount; the payment goes on the reservation where pResID is set.
+        /// </summary>
+        public static bool DoDebtorInvoiceAllocation(int pTransactionID, int pTranAmount, int pResID, int pActiveUserID, List<PmsInvoice.Invoice> pInvoices)
+        {
+            List<Structs.AllocatePaymentToInvoiceStruct.InvoiceAllocation> lParts = (pInvoices ?? new List<PmsInvoice.Invoice>()).GroupBy(I => I.InvoiceID)
+                .Select(G => new Structs.AllocatePaymentToInvoiceStruct.InvoiceAllocation() { InvoiceID = G.Key, Amount = G.Sum(I => I.Amount) }).ToList();
+            if (lParts.Count == 0 || lParts.Sum(P => P.Amount) > Math.Abs(pTranAmount) ||
+                !SdhInvoice.AllocatePaymentToInvoices(new Structs.AllocatePaymentToInvoiceStruct() { PaymentTransactionID = pTransactionID, Invoices = lParts }, pActiveUserID).Result)
+            {
+                return false;
+            }
+            if (pResID > 0)
+            {
+                execute("UPDATE SdTransactions SET ReservationID=" + pResID + " WHERE TransactionID=" + pTransactionID);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Saves a revenue centre (a new one gets its ID); where pAllocateID names another centre, the centre's transactions
+        /// and terminals are allocated to that one.
+        /// </summary>
+        public static bool SaveRevenueDetails(Structs.RevenueDetails pRevenueCentre, int pAllocateID)
+        {
+            pRevenueCentre.POSRevenueID = PosDb.SaveRow("SdlPOSRevenueCentres", "POSRevenueID", pRevenueCentre.POSRevenueID, true, new Dictionary<string, object>()
+            {
+                { "Name", pRevenueCentre.Name ?? "" }, { "IsActive", pRevenueCentre.IsActive }
+            });
+            if (pAllocateID > 0 && pAllocateID != pRevenueCentre.POSRevenueID)
+            {
+                execute("UPDATE SdTransactions SET POSRevenueID=" + pAllocateID + " WHERE POSRevenueID=" + pRevenueCentre.POSRevenueID);
+                execute("UPDATE SdPosTerminals SET RevGroup=" + pAllocateID + " WHERE RevGroup=" + pRevenueCentre.POSRevenueID);
+            }
+            return pRevenueCentre.POSRevenueID > 0;
+        }
+
         static string idList(List<int> pIDs)
         {
             return String.Join(",", pIDs.Select(I => I.ToString()).ToArray());
