@@ -26,5 +26,17 @@ namespace SdlUtils
                 { "EmailBody", pEmailBody ?? "" }, { "SentToEmail", pSentToEmail ?? "" }, { "DateSent", DateTime.Now }
             });
         }
+
+        /// <summary>The reservation's correspondence log, the latest first.</summary>
+        public static List<ReservationsCorrespondenceLog> GetCorrespondenceLogList(int pReservationID)
+        {
+            return PosDb.Rows("SELECT LogID, ReservationID, UserID, DocumentName, Method, EmailBody, SentToEmail, DateSent FROM SdReservationCorrespondence WITH (NOLOCK) WHERE ReservationID = " + pReservationID +
+                              " ORDER BY DateSent DESC, LogID DESC",
+                (D, R) => new ReservationsCorrespondenceLog()
+                {
+                    LogID = D.SQLGetId(R, 0), ReservationID = D.SQLGetId(R, 1), UserID = D.SQLGetId(R, 2), DocumentName = D.SQLGetString(R, 3), Method = D.SQLGetId(R, 4),
+                    EmailBody = D.SQLGetString(R, 5), SentToEmail = D.SQLGetString(R, 6), DateSent = D.SQLGetDateTime(R, 7)
+                });
+        }
     }
 }

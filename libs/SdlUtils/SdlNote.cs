@@ -6,6 +6,40 @@ namespace SdlUtils
     /// <summary>Notes kept on reservations, groups, contacts and accounts (SdNotes), with reminders for users.</summary>
     public class SdlNote
     {
+        public int NoteID = -1;
+        public NoteEntity NoteEntity;
+        public int EntityID = -1;
+        public int UserID = -1;
+        public string Note = "";
+        public bool IsComplete;
+        public DateTime ReminderDate;
+        public bool IsDailyReminder;
+        public DateTime DateCreated;
+
+        public SdlNote()
+        {
+        }
+
+        /// <summary>The note of the ID as stored (NoteID -1 where there is none).</summary>
+        public SdlNote(int pNoteID)
+        {
+            System.Data.DataTable lTable = SdlData.GetTable("SELECT * FROM SdNotes WITH (NOLOCK) WHERE NoteID = " + pNoteID);
+            if (lTable.Rows.Count == 0)
+            {
+                return;
+            }
+            System.Data.DataRow lRow = lTable.Rows[0];
+            NoteID = pNoteID;
+            NoteEntity = (NoteEntity)SdlData.GetInt(lRow, "NoteEntity");
+            EntityID = SdlData.GetInt(lRow, "EntityID");
+            UserID = SdlData.Column(lRow, "UserID") == DBNull.Value ? -1 : SdlData.GetInt(lRow, "UserID");
+            Note = SdlData.GetString(lRow, "Note");
+            IsComplete = SdlData.GetBool(lRow, "IsComplete");
+            ReminderDate = SdlData.GetDate(lRow, "ReminderDate");
+            IsDailyReminder = SdlData.GetBool(lRow, "IsDailyReminder");
+            DateCreated = SdlData.GetDate(lRow, "DateCreated");
+        }
+
         /// <summary>
         /// The open (not completed) notes on the item. With pReminded only the user's reminders that are due by pDate (now where
         /// it is null), and with pDailyReminder also the user's daily reminders.
