@@ -7,6 +7,15 @@ namespace SdlUtils
     /// <summary>The documents sent to guests by the days from their arrival (SdAutomateEntries).</summary>
     public partial class AutomateCorrespondence
     {
+        /// <summary>The entries by the days from arrival.</summary>
+        public static List<AutomateEntry> LoadAutomateEntries()
+        {
+            return PosDb.Rows("SELECT EntryID, Description, HTMLDocID, DaysFromArrival, IsActive FROM SdAutomateEntries WITH (NOLOCK) ORDER BY DaysFromArrival, EntryID", (D, R) => new AutomateEntry()
+            {
+                EntryID = D.SQLGetId(R, 0), Description = D.SQLGetString(R, 1), HTMLDocID = D.SQLGetId(R, 2), DaysFromArrival = R.GetInt32(3), IsActive = D.SQLGetBoolean(R, 4)
+            });
+        }
+
         /// <summary>Puts the entries in place of those there were (each new one gets its ID); false where an entry names no document.</summary>
         public static bool SaveAutomateEntries(List<AutomateEntry> pAutomateEntries)
         {

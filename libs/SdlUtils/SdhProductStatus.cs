@@ -19,5 +19,11 @@ namespace SdlUtils
             });
             return ProductStatusID > 0;
         }
+
+        /// <summary>True where the status may be made inactive: no active product (room) has it.</summary>
+        public static bool MayDeactivate(int pProductStatusID)
+        {
+            return SBase.Utils.CountRows("SdlProducts", "WHERE IsActive = 1 AND ProductStatusID = " + pProductStatusID) == 0;
+        }
     }
 }

@@ -22,7 +22,7 @@ namespace SdlUtils
             {
                 lDatabase = lConnection.Database;
             }
-            int lScriptID = PosDb.Rows("SELECT MAX(ScriptID) FROM SsScriptsRun WITH (NOLOCK) WHERE VenueID = " + lVenue.VenueID, (D, R) => R.IsDBNull(0) ? 0 : D.SQLGetId(R, 0))[0];
+            int lScriptID = PosDb.Rows("SELECT MAX(ScriptID) FROM SsScriptsRun WITH (NOLOCK)", (D, R) => R.IsDBNull(0) ? 0 : D.SQLGetId(R, 0))[0];
             string lTable = SdlCache.GetSharedTableName("SdSharedDatabases");
             PosDb.Execute("DELETE FROM " + lTable + " WHERE VenueID = " + lVenue.VenueID);
             PosDb.Execute("INSERT INTO " + lTable + " (VenueID, VenueName, DatabaseName, LastScriptID, DateSynced) VALUES (" + lVenue.VenueID + ", " + Utils.SQLString(lVenue.Name, false) + ", " +

@@ -261,6 +261,23 @@ namespace SdlUtils
         }
 
         /// <summary>
+        /// Reverses the last close-and-post: its transactions and goods received are no longer exported (Pastel_ExportID), and its
+        /// record goes. Returns its number; 0 where none was made.
+        /// </summary>
+        public static int ClearLastExport()
+        {
+            int lExportID = PosDb.Rows("SELECT ISNULL(MAX(ExportID), 0) FROM SdAccountingExports WITH (NOLOCK)", (D, R) => D.SQLGetId(R, 0)).First();
+            if (lExportID > 0)
+            {
+                int lReleased = PosDb.Execute("UPDATE SdTransactions SET Pastel_ExportID = NULL WHERE Pastel_ExportID = " + lExportID);
+                PosDb.Execute("UPDATE SdlGoodsReceivedHeader SET Pastel_ExportID = NULL WHERE Pastel_ExportID = " + lExportID);
+                PosDb.Execute("DELETE FROM SdAccountingExports WHERE ExportID = " + lExportID);
+                SdlActivityLog.AddActivity("Close-and-post " + lExportID + " reversed: " + lReleased + " transactions released", ActivityCategory.Accounts, lExportID, -1);
+            }
+            return lExportID;
+        }
+
+        /// <summary>
         /// The accounting summary of the close-and-post pReconID (its transactions, SdTransactions.Pastel_ExportID), or where
         /// pReconID is 0 or less of the one still to make: the transactions not yet exported, effective up to pBalances.CloseDate and
         /// captured up to pDateExported. The debtors' opening balance is what the earlier exports took.

@@ -743,6 +743,13 @@ namespace SdlUtils
             return true;
         }
 
+        /// <summary>The revenue centre (SdlPOSRevenueCentres) of the ID; a new one where there is none.</summary>
+        public static Structs.RevenueDetails GetRevenueDetails(int pRevenueID)
+        {
+            return PosDb.Rows("SELECT POSRevenueID, Name, IsActive FROM SdlPOSRevenueCentres WITH (NOLOCK) WHERE POSRevenueID = " + pRevenueID,
+                              (D, R) => new Structs.RevenueDetails() { POSRevenueID = D.SQLGetId(R, 0), Name = D.SQLGetString(R, 1), IsActive = D.SQLGetBoolean(R, 2) }).FirstOrDefault() ?? new Structs.RevenueDetails();
+        }
+
         /// <summary>
         /// Saves a revenue centre (a new one gets its ID); where pAllocateID names another centre, the centre's transactions
         /// and terminals are allocated to that one.

@@ -49,7 +49,7 @@ namespace SdlUtils
                           {
                               ReservationID = SdlData.GetInt(R, "ReservationID"), WebResNumber = SdlData.GetString(R, "WebResNumber"), GuestName = SdhReservation.GetGuestName(SdlData.GetInt(R, "ReservationID")),
                               AccountID = SdlData.GetInt(R, "Agent_AccountID"), AccountName = SdlCache.GetAccountName(SdlData.GetInt(R, "Agent_AccountID")),
-                              ReservationStatus = (SdlCache.ReservationStatuses.FirstOrDefault(S => S.ReservationStatusID == SdlData.GetInt(R, "ReservationStatusID")) ?? new SdlReservationStatus()).Description,
+                              ReservationStatus = SdhReservation.StatusName(SdlData.GetInt(R, "ReservationStatusID")),
                               DateArrival = SdlData.GetDate(R, "DateArrival"), DateDepart = SdlData.GetDate(R, "DateDepart"), AccommodationValue = SdlData.GetDecimal(R, "Accommodation"),
                               OnAccount = SdlData.GetDecimal(R, "OnAccount")
                           }).ToList();

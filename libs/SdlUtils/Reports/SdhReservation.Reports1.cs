@@ -814,7 +814,7 @@ namespace SdlUtils
                 {
                     ReservationID = SdlData.GetInt(R, "ReservationID"), GuestName = SdlData.GetString(R, "GuestName"), RoomName = SdlData.GetString(R, "RoomName"),
                     DateArrival = SdlData.GetDate(R, "DateArrival"), DateDepart = SdlData.GetDate(R, "DateDepart"), Balance = SdlData.GetDecimal(R, "Balance"),
-                    ReservationStatus = ((ResStatus)SdlData.GetInt(R, "ReservationStatusID")).ToString()
+                    ReservationStatus = StatusName(SdlData.GetInt(R, "ReservationStatusID"))
                 });
         }
 
@@ -870,6 +870,12 @@ namespace SdlUtils
         public static bool CancelAutoCancelDate(int pResID, bool pIsAutoCancel)
         {
             return PosDb.Execute("UPDATE SdReservations SET AutoCancel = " + DatabaseHandler.SQLBoolean(pIsAutoCancel) + " WHERE ReservationID = " + pResID) == 1;
+        }
+
+        /// <summary>The name of a reservation status (SdlReservationStatuses); "" for an unknown one.</summary>
+        internal static string StatusName(int pReservationStatusID)
+        {
+            return (SdlCache.ReservationStatuses.FirstOrDefault(S => S.ReservationStatusID == pReservationStatusID) ?? new SdlReservationStatus()).Description;
         }
 
         /// <summary>The active reservations not checked in yet (provisional or confirmed).</summary>
