@@ -17,7 +17,7 @@ using TorteBex;
 using StandalonePOS;
 using ZapperInterface;
 using Newtonsoft.Json;
-//using Base;
+using Base;
 using SBase;
 using POSSlipBuilder;
 using SdlUtils.Structs;
