@@ -76,7 +76,7 @@ namespace Lordalia.Tests.Web10
                 lProperties = HubStore.Values<SPMS2CRS.ChannelProperty>("ChannelProperty", lVenueID, 84);
             }
             int lProperty = lProperties[0].ChannelPropertyID;
-            List<decimal> lScores = HubStore.Values<SPMS2CRS.BDCGuestReview>("BDCGuestReview", lVenueID, -1, lProperty).Select(R => R.Score).ToList();
+            List<decimal> lScores = HubStore.Values<SPMS2CRS.BDCGuestReview>("GuestReview", lVenueID).Where(R => R.ChannelPropertyID == lProperty).Select(R => R.Score).ToList();
             if (lScores.Count == 0)
             {
                 Assert.False((bool)Get("RetrieveBDCGRPropertyScores")["Result"]);
@@ -84,15 +84,15 @@ namespace Lordalia.Tests.Web10
             foreach (int lKey in new[] { 1000152, 1000153 })
             {
                 decimal lScore = lKey == 1000152 ? 9 : 7.5m;
-                HubStore.Save("BDCGuestReview", lVenueID, 84, lProperty, lKey, new SPMS2CRS.BDCGuestReview() { ReviewID = "W10-" + lKey, ChannelPropertyID = lProperty, ReviewDate = new DateTime(1901, 9, 1), Score = lScore });
+                HubStore.Save("GuestReview", lVenueID, 84, lProperty, lKey, new SPMS2CRS.BDCGuestReview() { WebResNumber = "W10-" + lKey, ChannelPropertyID = lProperty, ReviewDate = new DateTime(1901, 9, 1), Score = lScore });
                 lScores.Add(lScore);
             }
             JToken lAnswer = Get("RetrieveBDCGRPropertyScores");
             Assert.True((bool)lAnswer["Result"]);
             Assert.Equal("Booking.com review score " + Math.Round(lScores.Average(), 1).ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + " from " + lScores.Count + " reviews",
                          (string)lAnswer["MessageText"]);
-            HubStore.Delete("BDCGuestReview", lVenueID, -1, lProperty, 1000152);
-            HubStore.Delete("BDCGuestReview", lVenueID, -1, lProperty, 1000153);
+            HubStore.Delete("GuestReview", lVenueID, -1, lProperty, 1000152);
+            HubStore.Delete("GuestReview", lVenueID, -1, lProperty, 1000153);
             HubStore.Delete("ChannelProperty", lVenueID, -1, 1000151);
         }
     }
