@@ -9,8 +9,13 @@ namespace Lordalia.Tests.Web10
 {
     /// <summary>WEBController.10's accounting export: the checks of a close before it goes to the package, and a close-and-post made, written for Sage and closed.</summary>
     [Collection("Program")]
-    public class AccountingExportTests
+    public class AccountingExportTests : IDisposable
     {
+        public void Dispose()
+        {
+            Data.Tidy();
+        }
+
         static JToken check(string pAction, string pQuery = "")
         {
             return Get(pAction, pQuery);

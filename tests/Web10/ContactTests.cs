@@ -13,8 +13,13 @@ namespace Lordalia.Tests.Web10
 {
     /// <summary>WEBController.10's guest contact jobs: stays, surveys, profile classes and instances, and the Booking.com review score.</summary>
     [Collection("Program")]
-    public class ContactTests
+    public class ContactTests : IDisposable
     {
+        public void Dispose()
+        {
+            Data.Tidy();
+        }
+
         [Fact]
         public void AGuestsStaysNewestFirstAndTheSurveysOfAPeriod()
         {

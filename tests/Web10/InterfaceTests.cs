@@ -9,8 +9,13 @@ namespace Lordalia.Tests.Web10
 {
     /// <summary>WEBController.10's POS and telephone interfaces: files read from their folders, lines listed, posted to a guest or an account, cleared.</summary>
     [Collection("Program")]
-    public class InterfaceTests
+    public class InterfaceTests : IDisposable
     {
+        public void Dispose()
+        {
+            Data.Tidy();
+        }
+
         static void file(string pInterface, string pName, params string[] pLines)
         {
             string lFolder = Path.Combine(ProgramFixture.Folder, "interface", pInterface);

@@ -8,8 +8,13 @@ namespace Lordalia.Tests.Web10
 {
     /// <summary>WEBController.10's month rates of a product, the price of a reservation's stay, and the self check-in app's extras and pre-check-in mails.</summary>
     [Collection("Program")]
-    public class RateAndCheckInTests
+    public class RateAndCheckInTests : IDisposable
     {
+        public void Dispose()
+        {
+            Data.Tidy();
+        }
+
         [Fact]
         public void AMonthOfAProductsOrACategorysPricesAndWhatAStayComesTo()
         {

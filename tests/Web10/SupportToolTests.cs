@@ -8,8 +8,13 @@ namespace Lordalia.Tests.Web10
 {
     /// <summary>WEBController.10's support tools: reversing the last closes, invoicing the history, checking commissions, clearing history, stock history and deleted products.</summary>
     [Collection("Program")]
-    public class SupportToolTests
+    public class SupportToolTests : IDisposable
     {
+        public void Dispose()
+        {
+            Data.Tidy();
+        }
+
         static object column(string pColumn, int pTransactionID)
         {
             return Data.Scalar("SELECT " + pColumn + " FROM SdTransactions WHERE TransactionID = " + pTransactionID);

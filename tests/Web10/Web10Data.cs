@@ -33,6 +33,18 @@ namespace Lordalia.Tests.Web10
             Db.Execute("INSERT INTO SdAccounts (AccountID, Name, AccountNumber, IsActive, BlockPOS) VALUES (" + kAccount + ", 'W10 Acme', 'W10ACME', 1, 0)");
         }
 
+        /// <summary>
+        /// Puts the tests' stays and lines out of the other tests' way (all tests share one database): the reservations go
+        /// inactive and the lines on them, on the accounts or of the products of the range go, so that no day-end check or
+        /// month-end of another test takes them.
+        /// </summary>
+        public static void Tidy()
+        {
+            string lRange = " BETWEEN 1000000 AND 1099999";
+            Db.Execute("DELETE FROM SdTransactions WHERE ReservationID" + lRange + " OR AccountID" + lRange + " OR ProductID" + lRange);
+            Db.Execute("UPDATE SdReservations SET IsActive = 0 WHERE ReservationID" + lRange);
+        }
+
         public static string Sql(DateTime pDate)
         {
             return "'" + pDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
