@@ -25,6 +25,8 @@ namespace Lordalia.Tests.Web11
                 Assert.True((bool)lAnswer["Result"], (string)lAnswer["MessageText"]);
                 Assert.True((bool)Get("RetrieveBDCGuestReviews")["Result"]);
                 Assert.Equal("Booking.com 8.5: W19 lovely garden", Assert.Single(Db.Rows("SELECT Comment FROM SdGuestOnlineComments WHERE ReservationID = " + kWebRes))[0]);
+                JToken lSurvey = Assert.Single(Get("GetGuestSurveysList", "pContactID=" + kSam + "&pFrom=2041-05-04&pTo=2041-05-04"));
+                Assert.Equal("Booking.com/8.5/W19 lovely garden", lSurvey["Source"] + "/" + (decimal)lSurvey["Score"] + "/" + lSurvey["Positive"]);
             }
             finally
             {
