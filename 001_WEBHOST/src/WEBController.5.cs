@@ -102,8 +102,8 @@ namespace WEBHOST
 				if(pData.HasValues == false && pData.Count == 2)
 					return false;
 
-				int _userID = Convert.ToInt32(pData["pUserID"]);
-				bool _superUser = Convert.ToBoolean(pData["pSuperUser"]);
+				int _userID = Convert.ToInt32((int?)pData["pUserID"]);
+				bool _superUser = Convert.ToBoolean((bool?)pData["pSuperUser"]);
 
 				bool _success = SdlUsers.SetSuperUser(_userID, _superUser, pActiveUserID);
 

@@ -20,6 +20,37 @@ namespace SdlUtils
             DataTable lTable = SdlData.GetTable("SELECT AmountType FROM SdlLevies WITH (NOLOCK) WHERE LevyID = " + pLevyID);
             return lTable.Rows.Count == 0 ? Enums.LevyAmountTypes.Percentage : (Enums.LevyAmountTypes)SdlData.GetInt(lTable.Rows[0], "AmountType");
         }
+
+        /// <summary>
+        /// The levies charged with a rate (SxRateLevies) in place of those it had, each at its percentage (the levy's own
+        /// where none is given) and held in the rate's price or not. False for an unknown rate or levy.
+        /// </summary>
+        public static bool PutLevies(int pRateNameID, System.Collections.Generic.List<RateLevyInfo> pLevyInfos)
+        {
+            System.Collections.Generic.List<RateLevyInfo> lLevies = pLevyInfos ?? new System.Collections.Generic.List<RateLevyInfo>();
+            if (!SdlCache.RateNames.Any(R => R.RateNameID == pRateNameID) || lLevies.Any(L => !SdlCache.Levies.Any(C => C.mLevyID == L.LevyID)) || lLevies.Select(L => L.LevyID).Distinct().Count() < lLevies.Count)
+            {
+                return false;
+            }
+            PosDb.Execute("DELETE FROM SxRateLevies WHERE RateNameID = " + pRateNameID);
+            foreach (RateLevyInfo lLevy in lLevies)
+            {
+                decimal lPercentage = lLevy.Percentage != 0 ? lLevy.Percentage : SdlCache.Levies.First(C => C.mLevyID == lLevy.LevyID).mPercentage;
+                PosDb.Execute("INSERT INTO SxRateLevies (RateNameID, LevyID, Percentage, IsInclusive) VALUES (" + pRateNameID + ", " + lLevy.LevyID + ", " +
+                              lPercentage.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + DatabaseHandlers.DatabaseHandler.SQLBoolean(lLevy.IsInclusive) + ")");
+            }
+            return true;
+        }
+
+        /// <summary>The levies charged with a rate (SxRateLevies), with their names.</summary>
+        internal static System.Collections.Generic.List<RateLevyInfo> getRateLevies(int pRateNameID)
+        {
+            return SdlData.GetTable("SELECT R.LevyID, R.Percentage, R.IsInclusive, L.Name FROM SxRateLevies R WITH (NOLOCK) INNER JOIN SdlLevies L WITH (NOLOCK) ON L.LevyID = R.LevyID WHERE R.RateNameID = " + pRateNameID)
+                          .Rows.Cast<DataRow>().Select(R => new RateLevyInfo()
+                          {
+                              LevyID = SdlData.GetInt(R, "LevyID"), RateNameID = pRateNameID, Name = SdlData.GetString(R, "Name"), Percentage = SdlData.GetDecimal(R, "Percentage"), IsInclusive = SdlData.GetBool(R, "IsInclusive")
+                          }).ToList();
+        }
     }
 
     /// <summary>Names and descriptions of payment types (the cache's SdlPaymentTypes).</summary>

@@ -39,5 +39,25 @@ namespace SdlUtils
             return true;
         }
 
+        /// <summary>
+        /// The accounts that book at a rate (the rate's rows of SxAccountRates), in place of those it had; refused (an
+        /// ApplicationException, nothing saved) where the rate or an account is not known.
+        /// </summary>
+        public static void SaveAccountRatesList(List<AccountRateVals> pAccountRates, int pRateNameID, int pActiveUserID)
+        {
+            List<AccountRateVals> lRates = (pAccountRates ?? new List<AccountRateVals>()).GroupBy(R => R.AccountID).Select(G => G.Last()).ToList();
+            AccountRateVals lUnknown = lRates.FirstOrDefault(R => String.IsNullOrEmpty(SdlAccount.GetName(R.AccountID)));
+            if (!SdlCache.RateNames.Any(N => N.RateNameID == pRateNameID) || lUnknown != null)
+            {
+                throw new ApplicationException(lUnknown != null ? "Account " + lUnknown.AccountID + " does not exist" : "Rate " + pRateNameID + " does not exist");
+            }
+            PosDb.Execute("DELETE FROM SxAccountRates WHERE RateNameID=" + pRateNameID);
+            foreach (AccountRateVals lRate in lRates)
+            {
+                PosDb.Execute("INSERT INTO SxAccountRates (AccountID, RateNameID, CommPerc, CommDeducted) VALUES (" + lRate.AccountID + ", " + pRateNameID + ", " +
+                              lRate.CommPerc.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + DatabaseHandlers.DatabaseHandler.SQLBoolean(lRate.CommDeducted) + ")");
+            }
+            SdlActivityLog.AddActivity("The accounts of rate " + pRateNameID + " saved (" + lRates.Count + ")", Enums.ActivityCategory.Rates, pRateNameID, pActiveUserID);
+        }
     }
 }

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using DatabaseHandlers;
 using SBase;
 using SdlUtils.Enums;
+using SdlUtils.Structs;
 using SdlUtils.Structs;
 
 namespace SdlUtils
@@ -62,6 +65,67 @@ namespace SdlUtils
                 SdhReservation.SaveWizardReservationTrans(lMade.ID, pActiveTerminalID, pNewResDetails);
             }
             return lMade.Result;
+        }
+
+        /// <summary>
+        /// Saves a group's rooming list: each member reservation takes its room (where one is given) and its guest (a contact,
+        /// or a new contact of the names given). Result is false where an item was not saved; Messages say why.
+        /// </summary>
+        public static MessagesResponseStruct SaveRoomingListData(RoomingListSaveData pRoomingListData)
+        {
+            MessagesResponseStruct lResponse = new MessagesResponseStruct() { Result = true, Messages = new List<string>() };
+            foreach (RoomingListSaveData.RoomingListItem lItem in pRoomingListData.Items ?? new List<RoomingListSaveData.RoomingListItem>())
+            {
+                SdhReservation lRes = new SdhReservation(lItem.ReservationID);
+                string lProblem = lRes.ReservationID <= 0 || (lRes.GroupReservationID != pRoomingListData.GroupReservationID && lRes.ReservationID != pRoomingListData.GroupReservationID)
+                                  ? "Reservation " + lItem.ReservationID + " is not in the group"
+                                  : lItem.ContactID <= 0 && (lItem.Firstname + lItem.Lastname).Trim().Length == 0 ? "Reservation " + lItem.ReservationID + " has no guest"
+                                  : lItem.ProductID > 0 && lItem.ProductID != lRes.ProductID && SdlCache.ActiveVenue.CountReservationsOnProduct(lRes.DateArrival, lRes.DateDeparture, "", "", lItem.ProductID, lRes.ReservationID) > 0
+                                  ? SdhProducts.GetProductName(lItem.ProductID) + " is booked for the dates of reservation " + lItem.ReservationID : "";
+                if (lProblem.Length == 0)
+                {
+                    lRes.ProductID = lItem.ProductID > 0 ? lItem.ProductID : lRes.ProductID;
+                    int lContactID = lItem.ContactID > 0 ? lItem.ContactID : PosDb.InsertIdentity("INSERT INTO " + SdlCache.GetSharedTableName("SdContacts") + " (Firstname, Lastname, IsActive, DateCreated) VALUES (" +
+                                                                                               Utils.SQLString((lItem.Firstname ?? "").Trim(), false) + ", " + Utils.SQLString((lItem.Lastname ?? "").Trim(), false) + ", 1, GETDATE())", D => { });
+                    lRes.ContactID = -1;
+                    lRes.AddContact(lContactID);
+                    ResponseStruct lSaved = SdhReservation.Save(lRes, pRoomingListData.ActiveUserID, false, false);
+                    lProblem = lSaved.Result ? "" : "Reservation " + lItem.ReservationID + ": " + lSaved.MessageText;
+                }
+                if (lProblem.Length > 0)
+                {
+                    lResponse.Result = false;
+                    lResponse.Messages.Add(lProblem);
+                }
+            }
+            return lResponse;
+        }
+
+        /// <summary>
+        /// Passes the group's details (those given: a name, IDs above 0) on to the group's reservation and its active members;
+        /// false where pGroupResID is no group's reservation.
+        /// </summary>
+        public static bool SaveGroupDetailsToMembers(int pGroupResID, int pActiveUserID, GroupDetailsSaveData pGroupDetails)
+        {
+            GroupDetailsSaveData lDetails = pGroupDetails ?? new GroupDetailsSaveData();
+            List<string> lValues = new List<string>();
+            if (!String.IsNullOrEmpty((lDetails.GroupName ?? "").Trim()))
+            {
+                lValues.Add("GroupName = " + Utils.SQLString(lDetails.GroupName.Trim(), false));
+            }
+            foreach (var lID in new[] { new { Column = "RateNameID", ID = lDetails.RateNameID }, new { Column = "ReferalID", ID = lDetails.ReferalID }, new { Column = "Agent_AccountID", ID = lDetails.AgentAccountID },
+                                        new { Column = "MarketCategoryID", ID = lDetails.MarketCategoryID }, new { Column = "ReservationTypeID", ID = lDetails.ReservationTypeID } }.Where(I => I.ID > 0))
+            {
+                lValues.Add(lID.Column + " = " + lID.ID);
+            }
+            if (Utils.CountRows("SdReservations", "WHERE Group_ReservationID = " + pGroupResID + " AND ReservationID <> " + pGroupResID) == 0 || lValues.Count == 0)
+            {
+                return false;
+            }
+            int lSaved = PosDb.Execute("UPDATE SdReservations SET " + String.Join(", ", lValues.ToArray()) + ", ChangedUserID = " + pActiveUserID + " WHERE ReservationID = " + pGroupResID +
+                                       " OR (Group_ReservationID = " + pGroupResID + " AND IsActive = 1)");
+            SdlActivityLog.AddGroupActivity("Group details passed on to the members (" + String.Join(", ", lValues.ToArray()) + ")", ActivityCategory.Reservations, pGroupResID, pActiveUserID);
+            return lSaved > 0;
         }
 
         /// <summary>True where a member of the group (not the master) has checked out.</summary>

@@ -142,5 +142,21 @@ namespace SdlUtils
             }
             return lList;
         }
+
+        /// <summary>The products a product selection offers (ProductSelectParamStruct), by category and name.</summary>
+        public static List<ProductInfo> GetProductsForProductSelect(ProductSelectParamStruct pData)
+        {
+            ProductSelectParamStruct lData = pData ?? new ProductSelectParamStruct();
+            List<int> lTypes = lData.ProductTypeIDs ?? new List<int>();
+            return SdlCache.Products.Where(P => (lTypes.Count == 0 || lTypes.Contains(P.ProductTypeID)) && (lData.IncludeInactive || P.IsActive) && (!lData.StockItemsOnly || P.IsStockItem)
+                                                && (!lData.AccommodationOnly || SdlCache.IsTypeAccommodation(P.ProductTypeID))
+                                                && (String.IsNullOrEmpty(lData.SearchText) || (P.Name + " " + P.Description).IndexOf(lData.SearchText, StringComparison.OrdinalIgnoreCase) >= 0))
+                                    .Select(P => new ProductInfo()
+                                    {
+                                        ProductID = P.ProductID, Name = P.Name, Description = P.Description, ProductTypeID = P.ProductTypeID,
+                                        ProductTypeName = SdlCache.GetProductTypeNameFromProductTypeID(P.ProductTypeID), IsActive = P.IsActive
+                                    })
+                                    .OrderBy(P => P.ProductTypeName).ThenBy(P => P.Name).ToList();
+        }
     }
 }

@@ -164,6 +164,33 @@ namespace SdlUtils
         }
 
         /// <summary>
+        /// Charges a reservation's stay under pRateNameID (else its own rate, else the venue's reservation rate), the rate's
+        /// levies (SxRateLevies) with each night: the stay as stored, its lines saved, where pDoSave; else the stay as the
+        /// booking screen holds it (pRes, saved or not), only priced. Nights charged already are left where
+        /// pCheckTranExist; a long stay is free of tax unless pNoLongStay. Nothing is charged to a cancelled reservation.
+        /// </summary>
+        public List<SdhTransaction> ChargeReservation(SdhReservation pRes, bool pDoSave, int pRateNameID, int pActiveUserID, bool pCheckTranExist, bool pNoLongStay)
+        {
+            mChargeTransactions = new List<SdhTransaction>();
+            SdhReservation lStay = pDoSave && pRes != null ? new SdhReservation(pRes.ReservationID) : pRes;
+            if (lStay == null || (pDoSave && lStay.ReservationID <= 0) || lStay.ReservationStatusID == (int)ResStatus.Cancelled || lStay.DateArrival == DateTime.MinValue)
+            {
+                return mChargeTransactions;
+            }
+            int lRateNameID = pRateNameID > 0 ? pRateNameID : lStay.RateNameID > 0 ? lStay.RateNameID : SdlCache.ActiveVenue.DefaultReservationRateNameID;
+            mPriceOnly = !pDoSave;
+            try
+            {
+                chargeStay(lStay, lStay.ProductID, lRateNameID, -1, lStay.ContactID, -1, pActiveUserID, pCheckTranExist && pDoSave, pNoLongStay, -1, SdhLevies.getRateLevies(lRateNameID));
+            }
+            finally
+            {
+                mPriceOnly = false;
+            }
+            return mChargeTransactions;
+        }
+
+        /// <summary>
         /// Charges the nights of a stay not yet charged to a billing account of the reservation, for its invoice; the room's
         /// lines from pOriginalDateArrival that fall outside the stay now (its dates moved) are cancelled.
         /// </summary>
@@ -204,8 +231,12 @@ namespace SdlUtils
             return mChargeTransactions;
         }
 
-        /// <summary>Charges the room for each night of the stay (of a reservation, or of a quote where pQuoteID is given).</summary>
-        private void chargeStay(SdhReservation pStay, int pRoomID, int pRateNameID, int pCustomRateID, int pContactID, int pAccountID, int pActiveUserID, bool pCheckTranExist, bool pNoLongStay, int pQuoteID)
+        /// <summary>
+        /// Charges the room for each night of the stay (of a reservation, or of a quote where pQuoteID is given), with the
+        /// levies given on each night (those its price holds taken out of it).
+        /// </summary>
+        private void chargeStay(SdhReservation pStay, int pRoomID, int pRateNameID, int pCustomRateID, int pContactID, int pAccountID, int pActiveUserID, bool pCheckTranExist, bool pNoLongStay, int pQuoteID,
+                                List<RateLevyInfo> pLevies = null)
         {
             int lRateNameID = pRateNameID > 0 ? pRateNameID : SdlCache.ActiveVenue.DefaultReservationRateNameID;
             List<DateTime> lNights = days(pStay.DateArrival, pStay.DateDeparture);
@@ -221,14 +252,29 @@ namespace SdlUtils
                 SdhTransaction lTran = line(pRoomID, lNight, 1, lPrice, lRateNameID, pStay.ReservationID, pNoLongStay ? 1 : lNights.Count);
                 lTran.Room_ProductID = pRoomID;
                 lTran.QuoteID = pQuoteID;
+                List<SdhTransaction> lLevies = GenerateLevyTran(ref lPrice, 1, pStay.ReservationID, pRoomID, lNight, pLevies, ActiveTerminalID, null, -1);
+                lTran.Amount = lTran.UnitPrice = lPrice;
+                lTran.AmountInclLevies = lPrice + lLevies.Sum(L => L.Amount);
                 save(lTran, pAccountID, pContactID, pActiveUserID);
+                foreach (SdhTransaction lLevy in lLevies)
+                {
+                    lLevy.LevySource_TransactionID = lTran.TransactionID;
+                    save(lLevy, pAccountID, pContactID, pActiveUserID);
+                }
             }
         }
+
+        /// <summary>While set, the Charge… methods price the lines without saving them.</summary>
+        bool mPriceOnly;
 
         private void save(SdhTransaction pTran, int pAccountID, int pContactID, int pActiveUserID)
         {
             pTran.ContactID = pContactID;
-            if (pTran.SaveNew(pAccountID, pTran.ReservationID, pTran.ProductID, -1, pTran.ReservationID <= 0 && pAccountID <= 0 && pContactID <= 0 && pTran.QuoteID <= 0, pActiveUserID))
+            if (mPriceOnly)
+            {
+                mChargeTransactions.Add(pTran);
+            }
+            else if (pTran.SaveNew(pAccountID, pTran.ReservationID, pTran.ProductID, -1, pTran.ReservationID <= 0 && pAccountID <= 0 && pContactID <= 0 && pTran.QuoteID <= 0, pActiveUserID))
             {
                 mChargeTransactions.Add(pTran);
             }

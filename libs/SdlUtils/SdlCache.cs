@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 using SBase;
 using SdlUtils.Enums;
 using SdlUtils.Structs;
@@ -62,6 +64,29 @@ namespace SdlUtils
                 CurrencySymbol = ActiveVenue.CurrencySymbol,
                 DefaultRateNameID = pTerminal == ShAppTypes.POS ? ActiveVenue.DefaultRateNameID : ActiveVenue.DefaultReservationRateNameID
             };
+        }
+
+        /// <summary>
+        /// The extras of a custom rate: the products that are not rooms priced by custom rates of the same agreement (the
+        /// same description) over days of its period, by name.
+        /// </summary>
+        public static List<CustomRateExtraProductDisplay> GetExtraCustomRateProducts(int pCustomRateID)
+        {
+            SdhCustomRate lRate = new SdhCustomRate(pCustomRateID);
+            if (lRate.CustomRateID <= 0)
+            {
+                return new List<CustomRateExtraProductDisplay>();
+            }
+            return SdlData.GetTable("SELECT C.CustomRateID, C.ProductID, P.Name, C.RateType, C.Unit, C.Adultpp, C.Child1pp, C.Child2pp, C.Child3pp FROM SdCustomRates C WITH (NOLOCK) " +
+                                    "INNER JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = C.ProductID INNER JOIN SdlProductTypes T WITH (NOLOCK) ON T.ProductTypeID = P.ProductTypeID WHERE T.IsAccommodation = 0 " +
+                                    "AND C.CustomRateID <> " + pCustomRateID + " AND C.Description = " + Utils.SQLString(lRate.Description ?? "", false) + " AND C.DateFrom <= '" + lRate.DateTo.ToString("yyyy-MM-dd") +
+                                    "' AND C.DateTo >= '" + lRate.DateFrom.ToString("yyyy-MM-dd") + "' ORDER BY P.Name")
+                          .Rows.Cast<DataRow>().Select(R => new CustomRateExtraProductDisplay()
+                          {
+                              CustomRateID = SdlData.GetInt(R, "CustomRateID"), ProductID = SdlData.GetInt(R, "ProductID"), ProductName = SdlData.GetString(R, "Name"), RateType = SdlData.GetInt(R, "RateType"),
+                              Unit = SdlData.GetDecimal(R, "Unit"), Adultpp = SdlData.GetDecimal(R, "Adultpp"), Child1pp = SdlData.GetDecimal(R, "Child1pp"), Child2pp = SdlData.GetDecimal(R, "Child2pp"),
+                              Child3pp = SdlData.GetDecimal(R, "Child3pp")
+                          }).ToList();
         }
 
         /// <summary>The cached item under pKey, loaded by pLoader when it is not held.</summary>

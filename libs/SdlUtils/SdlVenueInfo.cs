@@ -131,6 +131,28 @@ namespace SdlUtils
                           }).ToList();
         }
 
+        /// <summary>The reasons a POS void may be given (SdlPOSVoidReasons), the active ones, by name.</summary>
+        public static List<string> LoadAllVoidReasons()
+        {
+            return SdlData.GetTable("SELECT POSVoidReason FROM SdlPOSVoidReasons WITH (NOLOCK) WHERE IsActive = 1 ORDER BY POSVoidReason").Rows.Cast<DataRow>().Select(R => SdlData.GetString(R, "POSVoidReason")).ToList();
+        }
+
+        /// <summary>
+        /// The venue's automatic transactions for a reservation that was saved: where the venue has them on
+        /// (SdVenue.AutomateTransactions) the stay's nights not charged yet are charged (with its rate's levies).
+        /// </summary>
+        public static Enums.AutomateTransConsts AutomateTransactions(SdhReservation pRes, int pVenueID)
+        {
+            DataRow lVenue = SdlData.GetTable("SELECT AutomateTransactions FROM SdVenue WITH (NOLOCK) WHERE VenueID = " + pVenueID).Rows.Cast<DataRow>().FirstOrDefault();
+            if (lVenue == null || !SdlData.GetBool(lVenue, "AutomateTransactions") || pRes == null)
+            {
+                return Enums.AutomateTransConsts.NotAutomated;
+            }
+            SdhReservation lRes = new SdhReservation(pRes.ReservationID);
+            return new SdhTransactionGenerate().ChargeReservation(lRes, true, lRes.RateNameID, SdlCache.ActiveVenue.InterfaceUserID, true, false).Count > 0
+                   ? Enums.AutomateTransConsts.Charged : Enums.AutomateTransConsts.NothingToCharge;
+        }
+
         /// <summary>The active reservations of a status on a product, other than pIgnoreResID.</summary>
         public int CountReservationStatusOnProduct(int pProductID, int pResStatusID, int pIgnoreResID)
         {

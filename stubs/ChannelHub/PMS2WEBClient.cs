@@ -17,7 +17,7 @@ namespace ChannelHub
                      GALLERY = "GalleryImage", ROOMTYPE = "RoomType", CHANNELROOMTYPE = "ChannelRoomType", ROOM = "Room", CHANNELROOM = "ChannelRoom",
                      POLICIES = "PolicySetups", PROMOTION = "BDCPromotion", OPPORTUNITY = "BDCOpportunity", DISCOUNT = "ChannelDiscount",
                      DESCRIPTIONS = "RoomTypeDescriptions", EXPECTATIONS = "RoomTypeExpectations", PUSH = "Push", RESERVATION = "Reservation",
-                     CANCELLATION = "Cancellation", RATEINFO = "ChannelRateInfo", FEEPOLICIES = "FeePolicies";
+                     CANCELLATION = "Cancellation", RATEINFO = "ChannelRateInfo", FEEPOLICIES = "FeePolicies", REVIEW = "BDCGuestReview";
 
         #region Venue
 
@@ -713,6 +713,22 @@ namespace ChannelHub
             List<SdlFeePolicy> lPolicies = (List<SdlFeePolicy>)HubStore.Deserialize(pData);
             HubStore.Save(FEEPOLICIES, lProperty.VenueID, pChannelID, pChannelPropertyID, pChannelPropertyID, lPolicies);
             push(lProperty, "FeePolicies", String.Join(", ", lPolicies.Select(P => P.Code)));
+            return true;
+        }
+
+        /// <summary>Keeps the venue's reply to a Booking.com guest review that the hub holds, and records its push; Booking.com takes one reply a review.</summary>
+        public bool ReplyToBDCGuestReview(int pVenueID, string pReviewID, string pReply, out string pMessage)
+        {
+            HubRecord<BDCGuestReview> lHeld = HubStore.Rows<BDCGuestReview>(REVIEW, pVenueID).FirstOrDefault(R => R.Value.ReviewID == pReviewID);
+            pMessage = lHeld == null ? "Review '" + pReviewID + "' not found on Booking.com" : !String.IsNullOrEmpty(lHeld.Value.Reply) ? "The review has been replied to" : string.Empty;
+            if (pMessage.Length > 0)
+            {
+                return false;
+            }
+            lHeld.Value.Reply = pReply;
+            lHeld.Value.ReplyDate = DateTime.Now;
+            HubStore.Save(REVIEW, lHeld.VenueID, lHeld.ChannelID, lHeld.PropertyID, lHeld.KeyID, lHeld.Value);
+            HubStore.Save(PUSH, lHeld.VenueID, lHeld.ChannelID, lHeld.PropertyID, HubStore.NextKey(PUSH), "ReviewReply: " + pReviewID);
             return true;
         }
 

@@ -220,6 +220,12 @@ namespace SdlUtils
 
         #region Accounting summary
 
+        /// <summary>The accounting summary of a close as JSON (pAccountingType a ReportAccountingType: a month-end, day-end or close-and-post numbered pExportID).</summary>
+        public static JObject GetAccountingData(int pAccountingType, int pExportID)
+        {
+            return JObject.FromObject(SdlMonthEnds.GetAcountingSummaryData((ReportAccountingType)pAccountingType, pExportID));
+        }
+
         /// <summary>
         /// The accounting summary of the close-and-post pReconID (its transactions, SdTransactions.Pastel_ExportID), or where
         /// pReconID is 0 or less of the one still to make: the transactions not yet exported, effective up to pBalances.CloseDate and

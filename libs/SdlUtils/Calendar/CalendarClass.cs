@@ -44,6 +44,84 @@ namespace SdlUtils
             public bool ShowTempStorage = true;
         }
 
+        /// <summary>A room (an active product of an accommodation category) as the calendar lists it.</summary>
+        public class CalendarRoom
+        {
+            public int ProductID;
+            public string Name = "";
+            public int ProductTypeID;
+            public string ProductTypeName = "";
+            public int MaxPax;
+        }
+
+        /// <summary>A stay waiting for a room (a quote on the wait-list, SdQuotes.IsWaitlist).</summary>
+        public class CalendarWaitlist
+        {
+            public int QuoteID;
+            public string GuestName = "";
+            public DateTime DateArrival;
+            public DateTime DateDeparture;
+            public int Adults;
+            public int Children;
+            public List<int> ProductIDs = new List<int>();
+            public string Remarks = "";
+        }
+
+        /// <summary>A room's housekeeping status (SdlProducts.ProductStatusID, named in SdlProductStatuses; -1 and "" where it has none).</summary>
+        public class CalendarRoomStatus
+        {
+            public int ProductID;
+            public int ProductStatusID;
+            public string Status = "";
+        }
+
+        /// <summary>The rooms, by category and name.</summary>
+        public static List<CalendarRoom> LoadAllRooms()
+        {
+            return SdlCache.Products.Where(P => P.IsActive && SdlCache.IsTypeAccommodation(P.ProductTypeID))
+                           .Select(P => new CalendarRoom() { ProductID = P.ProductID, Name = P.Name, ProductTypeID = P.ProductTypeID, ProductTypeName = SdlCache.GetProductTypeNameFromProductTypeID(P.ProductTypeID),
+                                                             MaxPax = SdlCache.GetMaxPax(P.ProductTypeID) })
+                           .OrderBy(R => R.ProductTypeName).ThenBy(R => R.Name).ToList();
+        }
+
+        /// <summary>The active accommodation categories, by name.</summary>
+        public static List<Structs.TypeStruct> LoadAllRoomTypes()
+        {
+            return SdlCache.ProductTypes.Where(T => T.IsActive && T.IsAccommodation).OrderBy(T => T.Name).Select(T => new Structs.TypeStruct() { TypeID = T.ProductTypeID, Name = T.Name }).ToList();
+        }
+
+        /// <summary>The allotments of rooms to accounts (SdAllocations) that overlap pStartDate – pEndDate, by room and start.</summary>
+        public static List<Allocation> LoadAllAllocations(DateTime pStartDate, DateTime pEndDate)
+        {
+            return SdlData.GetTable("SELECT AllocationID, ProductID, AccountID, DateFrom, DateTo FROM SdAllocations WITH (NOLOCK) WHERE DateFrom < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") +
+                                    "' AND DateTo > '" + pStartDate.Date.ToString("yyyy-MM-dd") + "' ORDER BY ProductID, DateFrom").Rows.Cast<DataRow>()
+                          .Select(R => new Allocation()
+                          {
+                              AllocationID = SdlData.GetInt(R, "AllocationID"), ProductID = SdlData.GetInt(R, "ProductID"), AccountID = SdlData.GetInt(R, "AccountID"),
+                              DateFrom = SdlData.GetDate(R, "DateFrom"), DateTo = SdlData.GetDate(R, "DateTo")
+                          }).ToList();
+        }
+
+        /// <summary>The quotes on the wait-list (active, not yet a reservation) whose stay overlaps pStartDate – pEndDate, by arrival.</summary>
+        public static List<CalendarWaitlist> LoadAllWaitlists(DateTime pStartDate, DateTime pEndDate)
+        {
+            return SdlData.GetTable("SELECT QuoteID FROM SdQuotes WITH (NOLOCK) WHERE IsWaitlist = 1 AND IsActive = 1 AND ReservationID IS NULL AND DateArrival < '" + pEndDate.Date.AddDays(1).ToString("yyyy-MM-dd") +
+                                    "' AND DateDepart > '" + pStartDate.Date.ToString("yyyy-MM-dd") + "' ORDER BY DateArrival, QuoteID").Rows.Cast<DataRow>()
+                          .Select(R => new SdhQuote(SdlData.GetInt(R, "QuoteID")))
+                          .Select(Q => new CalendarWaitlist()
+                          {
+                              QuoteID = Q.QuoteID, GuestName = Q.ContactID > 0 ? SdlContact.GetNameSurname(Q.ContactID) : Q.GroupName, DateArrival = Q.DateArrival, DateDeparture = Q.DateDeparture,
+                              Adults = Q.Adults, Children = Q.Child1 + Q.Child2 + Q.Child3, ProductIDs = Q.ProductIDs, Remarks = Q.Remarks
+                          }).ToList();
+        }
+
+        /// <summary>The housekeeping status of each room.</summary>
+        public static List<CalendarRoomStatus> GetRoomStatuses()
+        {
+            return LoadAllRooms().Select(R => SdhProductStatuses.LoadRoomStatus(R.ProductID))
+                                 .Select(S => new CalendarRoomStatus() { ProductID = S.mProductID, ProductStatusID = S.mProductStatusID, Status = S.mStatus }).ToList();
+        }
+
         /// <summary>The active stays of the kind that overlap pStartDate – pEndDate, on the products given (all where none are), by room and arrival.</summary>
         public static List<CalendarReservation> LoadAllReservations(DateTime pStartDate, DateTime pEndDate, CalendarType pCalendarType, List<int> pProductIDs)
         {

@@ -155,25 +155,6 @@ namespace SdlUtils
         }
     }
 
-    /// <summary>The user texts of the program, by key.</summary>
-    public static partial class SdlResources
-    {
-        static readonly Dictionary<string, string> mChannelTexts = new Dictionary<string, string>()
-        {
-            { "strResult", "Result" },
-            { "strResUpdateSucc", "Reservations updated successfully." },
-            { "strNotRemVen", "Venue information was not removed from the internet." },
-            { "strVenInfoRem", "Venue information removed from the internet." },
-            { "strRestartServ", "Please restart the Lordalia service." }
-        };
-
-        public static string getValue(string pKey)
-        {
-            string lText;
-            return mChannelTexts.TryGetValue(pKey, out lText) ? lText : pKey;
-        }
-    }
-
     public partial class SdhReservation
     {
         /// <summary>Clears the CRS (channel hub) IDs of the reservations (those a WHERE clause picks, all where it is empty).</summary>

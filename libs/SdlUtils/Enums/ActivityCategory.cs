@@ -26,6 +26,8 @@ namespace SdlUtils.Enums
         Document = 17,
         Product = 18,
         StockTakes = 19,
-        DAYEND = 20
+        DAYEND = 20,
+        RateLevies = 21,
+        Invoicing = Invoice
     }
 }

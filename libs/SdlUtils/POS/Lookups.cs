@@ -196,6 +196,17 @@ namespace SdlUtils
         {
             return SdlCache.UserDisplayName(pUserID);
         }
+
+        /// <summary>Makes the user a super user (one with every right) or an ordinary one, logged as done by the active user; false where there is no such user.</summary>
+        public static bool SetSuperUser(int pUserID, bool pSuperUser, int pActiveUserID)
+        {
+            if (PosDb.Execute("UPDATE SdUsers SET IsSuperUser=" + DatabaseHandler.SQLBoolean(pSuperUser) + " WHERE UserID=" + pUserID) <= 0)
+            {
+                return false;
+            }
+            SdlActivityLog.AddActivity("User " + getUserFirstLastName(pUserID) + (pSuperUser ? " made a super user" : " no longer a super user"), ActivityCategory.Admin, pUserID, pActiveUserID);
+            return true;
+        }
     }
 
     #endregion
@@ -415,7 +426,10 @@ namespace SdlUtils
                 (D, R) => new TaxInfo() { mTaxID = D.SQLGetId(R, 0), mName = D.SQLGetString(R, 1), mPercentage = (double)D.SQLGetDecimal(R, 2), mIsActive = D.SQLGetBoolean(R, 3) });
         }
 
-        /// <summary>The taxes on a category (SdlProductTypes.TaxID); pReservationID is the reservation the line is for, if any.</summary>
+        /// <summary>
+        /// The taxes on a category (SdlProductTypes.TaxID); on a taxed category the taxes of the reservation the line is for
+        /// (pReservationID, SxReservationTaxes) where it has its own.
+        /// </summary>
         public static List<TaxInfo> GetTaxInfos(int pProductTypeID, int pReservationID)
         {
             SdhProductType lType = SdlCache.GetProductType(pProductTypeID);
@@ -423,7 +437,72 @@ namespace SdlUtils
             {
                 return new List<TaxInfo>();
             }
-            return LoadAll().Where(T => T.mTaxID == lType.TaxID).ToList();
+            List<int> lOwn = pReservationID > 0 ? PosDb.Rows("SELECT TaxID FROM SxReservationTaxes WITH (NOLOCK) WHERE ReservationID=" + pReservationID, (D, R) => D.SQLGetId(R, 0)) : new List<int>();
+            return LoadAll().Where(T => lOwn.Count > 0 ? lOwn.Contains(T.mTaxID) : T.mTaxID == lType.TaxID).ToList();
+        }
+
+        /// <summary>
+        /// The taxes a category is charged (SxProductTypeTax); its first is the tax its lines take (SdlProductTypes.TaxID, none
+        /// where none is given). False for an unknown category or tax.
+        /// </summary>
+        public static bool PutTaxes(int pProductTypeID, List<int> pTaxIDs)
+        {
+            List<int> lTaxIDs = (pTaxIDs ?? new List<int>()).Distinct().ToList();
+            if (SdlCache.GetProductType(pProductTypeID) == null || !knownTaxes(lTaxIDs))
+            {
+                return false;
+            }
+            PosDb.Execute("DELETE FROM SxProductTypeTax WHERE ProductTypeID=" + pProductTypeID);
+            lTaxIDs.ForEach(T => PosDb.Execute("INSERT INTO SxProductTypeTax (ProductTypeID, TaxID) VALUES (" + pProductTypeID + ", " + T + ")"));
+            PosDb.Execute("UPDATE SdlProductTypes SET TaxID=" + (lTaxIDs.Count > 0 ? lTaxIDs[0].ToString() : "NULL") + " WHERE ProductTypeID=" + pProductTypeID);
+            return true;
+        }
+
+        /// <summary>
+        /// The reservation's own taxes (SxReservationTaxes), which its taxed lines take in place of their category's; with
+        /// pIsGroup those of every reservation of its group. None given: its categories' again. False for an unknown reservation or tax.
+        /// </summary>
+        public static bool SaveReservationTaxes(int pResID, List<int> pTaxIDs, bool pIsGroup)
+        {
+            List<int> lTaxIDs = (pTaxIDs ?? new List<int>()).Distinct().ToList();
+            int lGroupID = PosDb.Rows("SELECT ISNULL(Group_ReservationID, ReservationID) FROM SdReservations WHERE ReservationID=" + pResID, (D, R) => D.SQLGetId(R, 0)).FirstOrDefault();
+            if (lGroupID <= 0 || !knownTaxes(lTaxIDs))
+            {
+                return false;
+            }
+            List<int> lReservations = pIsGroup ? PosDb.Rows("SELECT ReservationID FROM SdReservations WHERE ReservationID=" + lGroupID + " OR Group_ReservationID=" + lGroupID, (D, R) => D.SQLGetId(R, 0))
+                                               : new List<int>() { pResID };
+            foreach (int lReservationID in lReservations)
+            {
+                PosDb.Execute("DELETE FROM SxReservationTaxes WHERE ReservationID=" + lReservationID);
+                lTaxIDs.ForEach(T => PosDb.Execute("INSERT INTO SxReservationTaxes (ReservationID, TaxID) VALUES (" + lReservationID + ", " + T + ")"));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The taxes a product of a quote is charged (SxQuoteTaxes), with pSaveForGroup for every product of the quote. False
+        /// for an unknown quote, a product not on it, or an unknown tax.
+        /// </summary>
+        public static bool SaveQuoteTaxes(int pQuoteID, int pProdID, List<int> pTaxIDs, bool pSaveForGroup)
+        {
+            SdhQuote lQuote = new SdhQuote(pQuoteID);
+            List<int> lTaxIDs = (pTaxIDs ?? new List<int>()).Distinct().ToList();
+            if (lQuote.QuoteID <= 0 || (!pSaveForGroup && !lQuote.ProductIDs.Contains(pProdID)) || !knownTaxes(lTaxIDs))
+            {
+                return false;
+            }
+            foreach (int lProductID in pSaveForGroup ? lQuote.ProductIDs : new List<int>() { pProdID })
+            {
+                PosDb.Execute("DELETE FROM SxQuoteTaxes WHERE QuoteID=" + pQuoteID + " AND ProductID=" + lProductID);
+                lTaxIDs.ForEach(T => PosDb.Execute("INSERT INTO SxQuoteTaxes (QuoteID, ProductID, TaxID) VALUES (" + pQuoteID + ", " + lProductID + ", " + T + ")"));
+            }
+            return true;
+        }
+
+        static bool knownTaxes(List<int> pTaxIDs)
+        {
+            return pTaxIDs.All(T => LoadAll().Any(L => L.mTaxID == T));
         }
     }
 
@@ -562,6 +641,25 @@ namespace SdlUtils
     /// <summary>The activity log (SdActivityLog).</summary>
     public partial class SdlActivityLog
     {
+        /// <summary>An activity a screen logs: what was done, its category, the item it was done to (a reservation's ID, …) and by whom.</summary>
+        public class AddActivityData
+        {
+            public string Description = "";
+            public ActivityCategory Category;
+            public int Tag = -1;
+            public int ActiveUserID = -1;
+        }
+
+        /// <summary>Logs an activity on a group: once on the group's reservation (pLinkID, a member's names its group) and once on each of its members.</summary>
+        public static void AddGroupActivity(string pActivity, ActivityCategory pCategory, int pLinkID, int pUserID)
+        {
+            int lGroupID = PosDb.Rows("SELECT ISNULL(Group_ReservationID, ReservationID) FROM SdReservations WHERE ReservationID=" + pLinkID, (D, R) => D.SQLGetId(R, 0)).FirstOrDefault();
+            foreach (int lReservationID in PosDb.Rows("SELECT ReservationID FROM SdReservations WHERE ReservationID=" + lGroupID + " OR Group_ReservationID=" + lGroupID, (D, R) => D.SQLGetId(R, 0)))
+            {
+                AddActivity(pActivity, pCategory, lReservationID, pUserID);
+            }
+        }
+
         public static void AddActivity(string pActivity, ActivityCategory pCategory, int pLinkID, int pUserID)
         {
             try

@@ -310,6 +310,154 @@ namespace SdlUtils
             return lResponse;
         }
 
+        int mMonth;
+        int mYear;
+
+        /// <summary>The price columns of SdRateValues, in the order that dayPrices gives a day's prices.</summary>
+        static readonly string[] kPriceColumns = { "Unit", "Adultpp", "Child1pp", "Child2pp", "Child3pp", "Adult1", "Adult2", "Adult3", "Adult4", "Adult5", "Adult6", "Adult7", "Adult8", "Adult9p",
+                                                   "Child1", "Child2", "Child3" };
+
+        static decimal[] dayPrices(kRateVals pVals, int pDay)
+        {
+            return new[] { pVals.mUnit, pVals.mAdultpp, pVals.mChild1pp, pVals.mChild2pp, pVals.mChild3pp, pVals.mAdult1, pVals.mAdult2, pVals.mAdult3, pVals.mAdult4, pVals.mAdult5, pVals.mAdult6,
+                           pVals.mAdult7, pVals.mAdult8, pVals.mAdult9p, pVals.mChild1, pVals.mChild2, pVals.mChild3 }.Select(L => L[pDay]).ToArray();
+        }
+
+        /// <summary>
+        /// Readies the prices a screen sent for saving: each list of a product's prices keeps the 31 days last sent (Json.NET
+        /// adds the days it reads to those a new kRateVals holds), and the month, year and rate name are its first product's.
+        /// </summary>
+        public static void SetPrivateVarsForSave(ref SdhMonthRates pMonthRates)
+        {
+            pMonthRates.mRateVals = pMonthRates.mRateVals ?? new List<kRateVals>();
+            foreach (kRateVals lVals in pMonthRates.mRateVals)
+            {
+                foreach (System.Reflection.FieldInfo lField in typeof(kRateVals).GetFields())
+                {
+                    List<decimal> lPrices = lField.GetValue(lVals) as List<decimal>;
+                    List<int> lNumbers = lField.GetValue(lVals) as List<int>;
+                    if (lPrices != null)
+                    {
+                        lField.SetValue(lVals, lPrices.Skip(Math.Max(0, lPrices.Count - 31)).Concat(new decimal[31]).Take(31).ToList());
+                    }
+                    else if (lNumbers != null)
+                    {
+                        lField.SetValue(lVals, lNumbers.Skip(Math.Max(0, lNumbers.Count - 31)).Concat(new int[31]).Take(31).ToList());
+                    }
+                }
+            }
+            kRateVals lFirst = pMonthRates.mRateVals.FirstOrDefault();
+            if (lFirst != null)
+            {
+                pMonthRates.mMonth = lFirst.mMonth;
+                pMonthRates.mYear = lFirst.mYear;
+                pMonthRates.RateNameID = pMonthRates.RateNameID > 0 ? pMonthRates.RateNameID : lFirst.mRateNameID;
+            }
+        }
+
+        /// <summary>
+        /// Saves the month's prices under the rate name: those of pProductID where it is given, else those of the room
+        /// categories where pIsAccom (prices without a product) or of the products; each day's prices replace the day's
+        /// stored ones. Logged where pLog. False where the rate name, the month or a product is not known.
+        /// </summary>
+        public bool Save(bool pIsAccom, int pProductID, bool pLog)
+        {
+            List<kRateVals> lSaved = (mRateVals ?? new List<kRateVals>()).Where(V => pProductID > 0 ? V.mProductID == pProductID : pIsAccom == (V.mProductID <= 0)).ToList();
+            if (!SdlCache.RateNames.Any(N => N.RateNameID == RateNameID) || mMonth < 1 || mMonth > 12 || mYear < 2000 || lSaved.Count == 0 ||
+                lSaved.Any(V => V.mProductID > 0 ? SdlCache.GetProduct(V.mProductID) == null : SdlCache.GetProductType(V.mProductTypeID) == null))
+            {
+                return false;
+            }
+            DateTime lFrom = new DateTime(mYear, mMonth, 1);
+            foreach (kRateVals lVals in lSaved)
+            {
+                for (DateTime lDay = lFrom; lDay < lFrom.AddMonths(1); lDay = lDay.AddDays(1))
+                {
+                    saveDay(RateNameID, lVals.mProductID, lVals.mProductID > 0 ? SdlCache.GetProductTypeID(lVals.mProductID) : lVals.mProductTypeID, lVals.mRateType, lDay,
+                            dayPrices(lVals, lDay.Day - 1), lVals.mQuantity[lDay.Day - 1]);
+                }
+            }
+            if (pLog)
+            {
+                SdlActivityLog.AddActivity("Prices of rate " + RateNameID + " for " + lFrom.ToString("MMMM yyyy") + " saved", ActivityCategory.Rates, RateNameID, -1);
+            }
+            return true;
+        }
+
+        /// <summary>Writes a day's prices (in the order of kPriceColumns) of a product, or of a category where pProductID is none, under a rate name, in place of those it had.</summary>
+        internal static void saveDay(int pRateNameID, int pProductID, int pProductTypeID, int pRateType, DateTime pDay, decimal[] pPrices, int pQuantity)
+        {
+            PosDb.Execute("DELETE FROM SdRateValues WHERE RateNameID=" + pRateNameID + " AND " + (pProductID > 0 ? "ProductID=" + pProductID : "ProductID IS NULL AND ProductTypeID=" + pProductTypeID) +
+                          " AND RateDate='" + pDay.ToString("yyyy-MM-dd") + "'");
+            PosDb.Execute("INSERT INTO SdRateValues (RateNameID, ProductID, ProductTypeID, RateType, RateDate, Quantity, " + String.Join(", ", kPriceColumns) + ") VALUES (" + pRateNameID + ", " +
+                          SdlBase.SdlDB.SQLSetIdStr(pProductID) + ", " + pProductTypeID + ", " + pRateType + ", '" + pDay.ToString("yyyy-MM-dd") + "', " + pQuantity + ", " +
+                          String.Join(", ", pPrices.Select(P => P.ToString(System.Globalization.CultureInfo.InvariantCulture)).ToArray()) + ")");
+        }
+
+        #endregion
+
+        #region Rate API
+
+        /// <summary>A day's prices of a rate name for a room category (or a product), and the units it offers, as the rate API reads and writes them.</summary>
+        public class APIRateValues
+        {
+            public int RateNameID;
+            public int ProductTypeID;
+            public int ProductID = -1;
+            public DateTime RateDate;
+            public int RateType;
+            public decimal Unit;
+            public decimal Adultpp;
+            public decimal Child1pp;
+            public decimal Child2pp;
+            public decimal Child3pp;
+            public int Quantity;
+        }
+
+        /// <summary>The prices of the rate names in the month, a category (or product) and day a line.</summary>
+        public static List<APIRateValues> GetAPIRateValues(int pMonth, int pYear, List<int> pRateNameIDs)
+        {
+            DateTime lFrom = new DateTime(pYear, pMonth, 1);
+            List<int> lRates = (pRateNameIDs ?? new List<int>()).DefaultIfEmpty(-1).ToList();
+            return PosDb.Rows("SELECT RateNameID, ProductTypeID, ProductID, RateDate, RateType, Unit, Adultpp, Child1pp, Child2pp, Child3pp, Quantity FROM SdRateValues WITH (NOLOCK) WHERE RateNameID IN (" +
+                              String.Join(",", lRates) + ") AND RateDate >= '" + lFrom.ToString("yyyy-MM-dd") + "' AND RateDate < '" + lFrom.AddMonths(1).ToString("yyyy-MM-dd") + "' ORDER BY RateNameID, ProductTypeID, ProductID, RateDate",
+                (D, R) => new APIRateValues()
+                {
+                    RateNameID = D.SQLGetId(R, 0), ProductTypeID = D.SQLGetId(R, 1), ProductID = R.IsDBNull(2) ? -1 : D.SQLGetId(R, 2), RateDate = D.SQLGetDateTime(R, 3), RateType = D.SQLGetId(R, 4),
+                    Unit = D.SQLGetDecimal(R, 5), Adultpp = D.SQLGetDecimal(R, 6), Child1pp = D.SQLGetDecimal(R, 7), Child2pp = D.SQLGetDecimal(R, 8), Child3pp = D.SQLGetDecimal(R, 9), Quantity = D.SQLGetId(R, 10)
+                });
+        }
+
+        /// <summary>
+        /// Saves prices that a channel of the venue sent (its prices per number of guests stay); false, with nothing saved,
+        /// where the channel is not one of the venue's on the hub, or a rate name or category is not known.
+        /// </summary>
+        public static bool SaveAPIRates(List<APIRateValues> pRates, int pChannelID)
+        {
+            List<APIRateValues> lRates = pRates ?? new List<APIRateValues>();
+            if (!(SdlCache.IsOnlineChannel(pChannelID) || SdlCache.IsOwnWebsiteChannel(pChannelID)) ||
+                lRates.Any(V => !SdlCache.RateNames.Any(N => N.RateNameID == V.RateNameID) || (V.ProductID > 0 ? SdlCache.GetProduct(V.ProductID) == null : SdlCache.GetProductType(V.ProductTypeID) == null)))
+            {
+                return false;
+            }
+            Func<decimal, string> lSql = V => V.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            foreach (APIRateValues lValue in lRates)
+            {
+                int lTypeID = lValue.ProductID > 0 ? SdlCache.GetProductTypeID(lValue.ProductID) : lValue.ProductTypeID;
+                string lWhere = " WHERE RateNameID=" + lValue.RateNameID + " AND " + (lValue.ProductID > 0 ? "ProductID=" + lValue.ProductID : "ProductID IS NULL AND ProductTypeID=" + lTypeID) +
+                                " AND RateDate='" + lValue.RateDate.ToString("yyyy-MM-dd") + "'";
+                string lPrices = "RateType=" + lValue.RateType + ", Unit=" + lSql(lValue.Unit) + ", Adultpp=" + lSql(lValue.Adultpp) + ", Child1pp=" + lSql(lValue.Child1pp) + ", Child2pp=" +
+                                 lSql(lValue.Child2pp) + ", Child3pp=" + lSql(lValue.Child3pp) + ", Quantity=" + lValue.Quantity;
+                if (PosDb.Execute("UPDATE SdRateValues SET " + lPrices + lWhere) == 0)
+                {
+                    saveDay(lValue.RateNameID, lValue.ProductID, lTypeID, lValue.RateType, lValue.RateDate.Date,
+                            new[] { lValue.Unit, lValue.Adultpp, lValue.Child1pp, lValue.Child2pp, lValue.Child3pp }.Concat(new decimal[kPriceColumns.Length - 5]).ToArray(), lValue.Quantity);
+                }
+            }
+            SdlActivityLog.AddActivity(lRates.Count + " prices saved from channel " + pChannelID, ActivityCategory.Rates, pChannelID, -1);
+            return true;
+        }
+
         #endregion
 
         /// <summary>The rate name's prices from pStartDate to pEndDate of the category's products (or of the category itself, named as the category, product 0), a product and day a line.</summary>

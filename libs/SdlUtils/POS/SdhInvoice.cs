@@ -25,6 +25,10 @@ namespace SdlUtils
         public string BuyerTaxAccName = "";
         public string BuyerTPIN = "";
         public List<SdhTransaction> Transactions = new List<SdhTransaction>();
+        /// <summary>The day the invoice is issued on (SdInvoices.IssueDate; its creation where none is set).</summary>
+        public DateTime IssueDate;
+        /// <summary>The IDs of the transactions a screen puts on a new invoice.</summary>
+        public List<int> TransIDs;
 
         public SdhInvoice()
         {
@@ -56,6 +60,7 @@ namespace SdlUtils
             BuyerRegName = (string)lRow[8];
             BuyerTaxAccName = (string)lRow[9];
             BuyerTPIN = (string)lRow[10];
+            IssueDate = PosDb.Rows("SELECT ISNULL(IssueDate, DateCreated) FROM SdInvoices WHERE InvoiceID=" + InvoiceID, (D, R) => D.SQLGetDateTime(R, 0)).First();
             Transactions = new SdhTransaction().LoadTransactions(" WHERE TransactionID IN (SELECT X.TransactionID FROM SxInvoiceTransaction X WHERE X.InvoiceID=" + InvoiceID.ToString() +
                                                                  " AND X.IsCancelled=" + DatabaseHandler.SQLBoolean(false) + ") ORDER BY DateCreated");
             return true;
@@ -78,6 +83,32 @@ namespace SdlUtils
             }
         }
 
+        /// <summary>The transactions of the IDs that stand (not cancelled) and are on no invoice that stands, in the order they were made.</summary>
+        public static List<SdhTransaction> GetTransactionList(List<int> pTranIDs)
+        {
+            SdhInvoice lInvoice = new SdhInvoice();
+            lInvoice.AddTransactions(pTranIDs ?? new List<int>());
+            return lInvoice.Transactions.OrderBy(T => T.DateCreated).ThenBy(T => T.TransactionID).ToList();
+        }
+
+        /// <summary>Writes the issue day, comments and buyer's details of an invoice that stands; false where it is cancelled or none.</summary>
+        public bool UpdateInvoice()
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("UPDATE SdInvoices SET IssueDate=@IssueDate, Comments=@Comments, BuyerAddress=@BuyerAddress, BuyerLPONumber=@BuyerLPONumber, BuyerRegName=@BuyerRegName, " +
+                                  "BuyerTaxAccName=@BuyerTaxAccName, BuyerTPIN=@BuyerTPIN WHERE InvoiceID=" + InvoiceID + " AND IsCancelled=" + DatabaseHandler.SQLBoolean(false), null);
+                lDb.AddParameter("@IssueDate", DbType.DateTime, IssueDate > DateTime.MinValue ? (object)IssueDate.Date : DBNull.Value, ParameterDirection.Input);
+                lDb.AddParameter("@Comments", DbType.String, Comments ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@BuyerAddress", DbType.String, BuyerAddress ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@BuyerLPONumber", DbType.String, BuyerLPONumber ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@BuyerRegName", DbType.String, BuyerRegName ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@BuyerTaxAccName", DbType.String, BuyerTaxAccName ?? "", ParameterDirection.Input);
+                lDb.AddParameter("@BuyerTPIN", DbType.String, BuyerTPIN ?? "", ParameterDirection.Input);
+                return lDb.ExecuteNonQuery() > 0;
+            }
+        }
+
         /// <summary>Saves a new invoice for its transactions; false (with the reason) where there is nothing to invoice.</summary>
         public bool SaveInvoice(int pActiveUserID, out string pMessage)
         {
@@ -96,8 +127,9 @@ namespace SdlUtils
             {
                 Amount = Transactions.Sum(T => T.Amount);
                 DateCreated = DateTime.Now;
-                InvoiceID = PosDb.InsertIdentity("INSERT INTO SdInvoices (AccountID, Comments, Amount, IsCancelled, DateCreated, UserID, BuyerAddress, BuyerLPONumber, BuyerRegName, BuyerTaxAccName, BuyerTPIN) " +
-                                                 "VALUES (@AccountID, @Comments, @Amount, @IsCancelled, @DateCreated, @UserID, @BuyerAddress, @BuyerLPONumber, @BuyerRegName, @BuyerTaxAccName, @BuyerTPIN)",
+                IssueDate = IssueDate > DateTime.MinValue ? IssueDate.Date : DateCreated;
+                InvoiceID = PosDb.InsertIdentity("INSERT INTO SdInvoices (AccountID, Comments, Amount, IsCancelled, DateCreated, IssueDate, UserID, BuyerAddress, BuyerLPONumber, BuyerRegName, BuyerTaxAccName, BuyerTPIN) " +
+                                                 "VALUES (@AccountID, @Comments, @Amount, @IsCancelled, @DateCreated, @IssueDate, @UserID, @BuyerAddress, @BuyerLPONumber, @BuyerRegName, @BuyerTaxAccName, @BuyerTPIN)",
                     lDb =>
                     {
                         lDb.AddParameter("@AccountID", DbType.Int32, AccountID > 0 ? (object)AccountID : null, ParameterDirection.Input);
@@ -105,6 +137,7 @@ namespace SdlUtils
                         lDb.AddParameter("@Amount", DbType.Decimal, Amount, ParameterDirection.Input);
                         lDb.AddParameter("@IsCancelled", DbType.Boolean, false, ParameterDirection.Input);
                         lDb.AddParameter("@DateCreated", DbType.DateTime, DateCreated, ParameterDirection.Input);
+                        lDb.AddParameter("@IssueDate", DbType.DateTime, IssueDate, ParameterDirection.Input);
                         lDb.AddParameter("@UserID", DbType.Int32, pActiveUserID, ParameterDirection.Input);
                         lDb.AddParameter("@BuyerAddress", DbType.String, BuyerAddress ?? "", ParameterDirection.Input);
                         lDb.AddParameter("@BuyerLPONumber", DbType.String, BuyerLPONumber ?? "", ParameterDirection.Input);

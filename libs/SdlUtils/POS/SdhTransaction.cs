@@ -972,6 +972,131 @@ namespace SdlUtils
 
         #endregion
 
+        #region Accommodation charges and who pays them
+
+        /// <summary>The reservation's accommodation charges (room nights) that stand, oldest first.</summary>
+        static List<SdhTransaction> accomCharges(int pReservationID)
+        {
+            return new SdhTransaction().LoadTransactions(" " + accomChargeWhere("ReservationID", pReservationID) + " ORDER BY DateEffective, TransactionID");
+        }
+
+        /// <summary>Cancels a charge and the levies that stand on it.</summary>
+        static void cancelWithLevies(SdhTransaction pCharge, string pReason, int pActiveUserID)
+        {
+            foreach (SdhTransaction lLevy in new SdhTransaction().LoadTransactions(" WHERE Cancel_TransactionID IS NULL AND LevySource_TransactionID = " + pCharge.TransactionID))
+            {
+                lLevy.CancelTransaction(pReason, pActiveUserID);
+            }
+            pCharge.CancelTransaction(pReason, pActiveUserID);
+        }
+
+        /// <summary>True where a reservation of pRes's group (its group's reservation or a member; pRes alone where it is in none) has an accommodation charge that stands.</summary>
+        public static bool GroupAccomChargeExist(SdhReservation pRes)
+        {
+            int lGroupID = PosDb.Rows("SELECT ISNULL(Group_ReservationID, ReservationID) FROM SdReservations WHERE ReservationID=" + pRes.ReservationID, (D, R) => D.SQLGetId(R, 0)).FirstOrDefault();
+            return PosDb.Rows("SELECT ReservationID FROM SdReservations WHERE ReservationID=" + lGroupID + " OR Group_ReservationID=" + lGroupID, (D, R) => D.SQLGetId(R, 0)).Any(AccomChargeExist);
+        }
+
+        /// <summary>Reverses (cancels) the reservation's accommodation charges that stand and are on no invoice, with their levies; false where no reason is given or nothing was reversed.</summary>
+        public static bool ReverseAccom(SdhReservation pReservation, string pReason, int pActiveUserID)
+        {
+            if (pReservation == null || String.IsNullOrEmpty((pReason ?? "").Trim()))
+            {
+                return false;
+            }
+            List<SdhTransaction> lCharges = accomCharges(pReservation.ReservationID).Where(T => !IsInvoiced(T.TransactionID)).ToList();
+            lCharges.ForEach(T => cancelWithLevies(T, "Accommodation reversed: " + pReason, pActiveUserID));
+            if (lCharges.Count > 0)
+            {
+                SdlActivityLog.AddActivity("Accommodation of reservation # " + pReservation.ReservationID + " reversed (" + lCharges.Count + " nights): " + pReason, ActivityCategory.Reservations,
+                                           pReservation.ReservationID, pActiveUserID);
+            }
+            return lCharges.Count > 0;
+        }
+
+        /// <summary>
+        /// Brings a reservation's accommodation charges in line with its dates after they changed (pReservation holds the new
+        /// ones, pOriginalArrivalDate the arrival it had): a night outside the stay now moves by as many days as the arrival
+        /// did where that lands on a night of the stay not charged yet, else it is cancelled; a night on an invoice stays
+        /// where it is. pMessages says what was done with each. False where an invoiced night stays outside the stay.
+        /// </summary>
+        public static bool CheckTransactionDates(SdhReservation pReservation, out List<string> pMessages, int pActiveUserID, DateTime pOriginalArrivalDate)
+        {
+            pMessages = new List<string>();
+            if (pReservation == null || Utils.CountRows("SdReservations", "WHERE ReservationID = " + pReservation.ReservationID) == 0)
+            {
+                pMessages.Add("The reservation could not be found");
+                return false;
+            }
+            List<DateTime> lStay = SdhTransactionGenerate.days(pReservation.DateArrival, pReservation.DateDeparture);
+            List<SdhTransaction> lCharges = accomCharges(pReservation.ReservationID);
+            List<DateTime> lCharged = lCharges.Select(T => T.DateEffective.Date).Where(lStay.Contains).ToList();
+            int lShift = (pReservation.DateArrival.Date - pOriginalArrivalDate.Date).Days;
+            bool lResult = true;
+            foreach (SdhTransaction lCharge in lCharges.Where(T => !lStay.Contains(T.DateEffective.Date)))
+            {
+                string lNight = lCharge.DateEffective.ToString("dd MMM yyyy");
+                DateTime lMoved = lCharge.DateEffective.Date.AddDays(lShift);
+                if (IsInvoiced(lCharge.TransactionID))
+                {
+                    pMessages.Add("The charge of " + lNight + " is invoiced and stays");
+                    lResult = false;
+                }
+                else if (lShift != 0 && lStay.Contains(lMoved) && !lCharged.Contains(lMoved))
+                {
+                    lCharge.DateEffective = lMoved;
+                    lCharge.EditTransaction(" - moved from " + lNight, pActiveUserID);
+                    execute("UPDATE SdTransactions SET DateEffective = " + sqlDate(lMoved) + " WHERE Cancel_TransactionID IS NULL AND LevySource_TransactionID = " + lCharge.TransactionID);
+                    lCharged.Add(lMoved);
+                    pMessages.Add("The charge of " + lNight + " moved to " + lMoved.ToString("dd MMM yyyy"));
+                }
+                else
+                {
+                    cancelWithLevies(lCharge, "not a night of the stay", pActiveUserID);
+                    pMessages.Add("The charge of " + lNight + " cancelled");
+                }
+            }
+            return lResult;
+        }
+
+        /// <summary>Moves a reservation's lines billed to an account that stand and are on no invoice to another account; an ApplicationException where that account is not known.</summary>
+        public static void TransferAccountTransactions(int pResID, int pOldAccountID, int pNewAccountID, int pActiveUserID)
+        {
+            if (String.IsNullOrEmpty(SdlAccount.GetName(pNewAccountID)))
+            {
+                throw new ApplicationException("Account " + pNewAccountID + " does not exist");
+            }
+            int lMoved = execute("UPDATE SdTransactions SET AccountID = " + pNewAccountID + ", Change_UserID = " + pActiveUserID + ", DateChanged = GETDATE() " +
+                                 billedTo(pResID, pOldAccountID, -1) + " AND NOT " + mOnInvoice);
+            SdlActivityLog.AddActivity(lMoved + " transactions of reservation # " + pResID + " moved from " + SdlAccount.GetName(pOldAccountID) + " to " + SdlAccount.GetName(pNewAccountID),
+                                       ActivityCategory.Transactions, pResID, pActiveUserID);
+        }
+
+        /// <summary>
+        /// Makes another payer responsible for a reservation's lines: those billed to pOldAccountID (to its guest where none
+        /// is given) that stand go to pNewAccountID (to its guest where none), which becomes one of its billing accounts.
+        /// False, with nothing moved, where one of them is invoiced or the reservation or the new account is not known.
+        /// </summary>
+        public static bool ChangeTransResponsable(int pOldAccountID, int pNewAccountID, SdhReservation pRes, int pActiveUserID)
+        {
+            SdhReservation lRes = new SdhReservation(pRes == null ? -1 : pRes.ReservationID);
+            if (lRes.ReservationID <= 0 || (pNewAccountID > 0 && String.IsNullOrEmpty(SdlAccount.GetName(pNewAccountID))) || TranInvoicedOnBillAccount(lRes.ReservationID, pOldAccountID, lRes.ContactID))
+            {
+                return false;
+            }
+            execute("UPDATE SdTransactions SET AccountID = " + SdlBase.SdlDB.SQLSetIdStr(pNewAccountID) + ", ContactID = " + (pNewAccountID > 0 ? "ContactID" : SdlBase.SdlDB.SQLSetIdStr(lRes.ContactID)) +
+                    ", Change_UserID = " + pActiveUserID + ", DateChanged = GETDATE() " + billedTo(lRes.ReservationID, pOldAccountID, lRes.ContactID));
+            if (pNewAccountID > 0 && Utils.CountRows("SxReservationBillAccounts", "WHERE ReservationID = " + lRes.ReservationID + " AND AccountID = " + pNewAccountID) == 0)
+            {
+                execute("INSERT INTO SxReservationBillAccounts (ReservationID, AccountID) VALUES (" + lRes.ReservationID + ", " + pNewAccountID + ")");
+            }
+            SdlActivityLog.AddActivity("Transactions of reservation # " + lRes.ReservationID + " now paid by " + (pNewAccountID > 0 ? SdlAccount.GetName(pNewAccountID) : SdlContact.GetNameSurname(lRes.ContactID)),
+                                       ActivityCategory.Transactions, lRes.ReservationID, pActiveUserID);
+            return true;
+        }
+
+        #endregion
+
         #region Folio
 
         /// <summary>A line of a folio as the screens lay it out: one transaction, or several packed or summed into one.</summary>

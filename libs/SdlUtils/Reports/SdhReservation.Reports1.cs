@@ -519,6 +519,166 @@ namespace SdlUtils
             return true;
         }
 
+        /// <summary>
+        /// Moves a reservation (pMoveRes, with the dates it moves to) to the room pProductID, as MoveReservationTo does; where
+        /// pDoRate its nights not charged yet are charged (with its rate's levies), and with pApplyTargetRate its nights not
+        /// invoiced are first taken off so that all are charged at the new room's price. pErrMsg says why it did not move; pMoveRes is read again.
+        /// </summary>
+        public static bool MoveReservationTo(ref SdhReservation pMoveRes, int pProductID, bool pDoRate, out string pErrMsg, out string pCaptionMsg, bool pApplyTargetRate, int pActiveUserID)
+        {
+            ResponseStruct lMoved = MoveReservationTo(new MoveReservationStruct() { ReservationID = pMoveRes.ReservationID, NewProductID = pProductID, NewDateArrival = pMoveRes.DateArrival,
+                                                                                   NewDateDeparture = pMoveRes.DateDeparture }, pActiveUserID);
+            pErrMsg = lMoved.Result ? "" : lMoved.MessageText;
+            pCaptionMsg = lMoved.CaptionText;
+            if (lMoved.Result && pDoRate)
+            {
+                if (pApplyTargetRate)
+                {
+                    SdhTransaction.ReverseAccom(new SdhReservation(pMoveRes.ReservationID), "moved to " + SdhProducts.GetProductName(pProductID), pActiveUserID);
+                }
+                new SdhTransactionGenerate().ChargeReservation(new SdhReservation(pMoveRes.ReservationID), true, -1, pActiveUserID, true, false);
+            }
+            pMoveRes = new SdhReservation(pMoveRes.ReservationID);
+            return lMoved.Result;
+        }
+
+        /// <summary>
+        /// Sets the price of nights of a stay (a night and its price each): the night's room charge that stands takes the
+        /// price, and a night not charged is charged it. Refused, with nothing changed, for an unknown or cancelled
+        /// reservation, a night outside the stay, or one whose charge is invoiced. ID holds the number of nights priced.
+        /// </summary>
+        public static ResponseStruct DoResDayRates(int pReservationID, List<ReservationRates> pDayRates, string pActiveTerminalNo, int pActiveUserID)
+        {
+            SdhReservation lRes = new SdhReservation(pReservationID);
+            List<ReservationRates> lRates = pDayRates ?? new List<ReservationRates>();
+            if (lRes.ReservationID <= 0 || lRes.ReservationStatusID == (int)ResStatus.Cancelled)
+            {
+                return refused("The reservation cannot be priced.");
+            }
+            List<DateTime> lStay = SdhTransactionGenerate.days(lRes.DateArrival, lRes.DateDeparture);
+            List<SdhTransaction> lCharges = new SdhTransaction().LoadTransactions(" WHERE ReservationID = " + lRes.ReservationID + " AND ProductID = " + lRes.ProductID +
+                                                                                  " AND Cancel_TransactionID IS NULL AND PaymentTypeID IS NULL AND ExpenseTypeID IS NULL ORDER BY TransactionID");
+            foreach (ReservationRates lRate in lRates)
+            {
+                SdhTransaction lCharge = lCharges.FirstOrDefault(T => T.DateEffective.Date == lRate.RateDate.Date);
+                if (!lStay.Contains(lRate.RateDate.Date) || (lCharge != null && SdhTransaction.IsInvoiced(lCharge.TransactionID)))
+                {
+                    return refused(lRate.RateDate.ToString("dd MMM yyyy") + (lStay.Contains(lRate.RateDate.Date) ? " is invoiced and cannot be priced again." : " is not a night of the stay."));
+                }
+            }
+            foreach (ReservationRates lRate in lRates)
+            {
+                SdhTransaction lCharge = lCharges.FirstOrDefault(T => T.DateEffective.Date == lRate.RateDate.Date) ?? new SdhTransaction(TransactionTypes.Sale)
+                {
+                    ReservationID = lRes.ReservationID, ProductID = lRes.ProductID, Room_ProductID = lRes.ProductID, DateEffective = lRate.RateDate.Date,
+                    Comments = SdhProducts.GetProductDescription(lRes.ProductID), IsCashSale = false
+                };
+                lCharge.UnitPrice = lCharge.Quantity != 0 ? lRate.Amount / lCharge.Quantity : lRate.Amount;
+                lCharge.Amount = lCharge.AmountInclLevies = lRate.Amount;
+                lCharge.RateNameID = lRate.RateNameID > 0 ? lRate.RateNameID : lCharge.RateNameID;
+                lCharge.TerminalID = pActiveTerminalNo ?? "";
+                SdhTransaction.SaveReservationTransaction(ref lCharge, pActiveUserID);
+            }
+            SdlActivityLog.AddActivity("User priced " + lRates.Count + " nights of reservation # " + lRes.ReservationID, ActivityCategory.Reservation, lRes.ReservationID, pActiveUserID);
+            return new ResponseStruct() { ID = lRates.Count, Result = true, MessageText = lRates.Count + " nights priced", CaptionText = "Reservation" };
+        }
+
+        /// <summary>True where a POS tab that is open (not closed or deleted) holds a line of the reservation.</summary>
+        public static bool ReservationHasInHouseTables(SdhReservation pReservation)
+        {
+            return Utils.CountRows("SdPosTabs", "WHERE Closed = 0 AND IsDeleted = 0 AND PosTabID IN (SELECT T.PosTabID FROM SdTransactions T WHERE T.Cancel_TransactionID IS NULL AND T.ReservationID = " +
+                                                (pReservation == null ? -1 : pReservation.ReservationID) + ")") > 0;
+        }
+
+        /// <summary>
+        /// Changes a reservation's status (ResStatus), with pEntireGroup that of every active reservation of its group, where
+        /// the user's rights (pAllowedStatus) and each stay allow it: a check-in on the day of arrival or after, to a room no
+        /// other guest is checked in to; a check-out of a stay checked in, its balance settled unless the user may check out
+        /// with one outstanding (pActiveUserMayCheckout), and with pCheckGroup a group's reservation after its members; no
+        /// cancellation of a stay checked in or out. None is changed where one may not be; pErrMsg then holds the reasons
+        /// (resource keys, "," between them). pReservation is read again.
+        /// </summary>
+        public static bool ChangeReservationStatus(ref SdhReservation pReservation, int pChangeToStatus, bool pCheckGroup, bool pActiveUserMayCheckout, out string pErrMsg,
+                                                   bool pEntireGroup, StatusChangeAllowed pAllowedStatus, int pActiveUserID)
+        {
+            SdhReservation lRes = new SdhReservation(pReservation == null ? -1 : pReservation.ReservationID);
+            List<string> lErrors = new List<string>();
+            List<SdhReservation> lChanged = new List<SdhReservation>() { lRes };
+            if (lRes.ReservationID <= 0)
+            {
+                lErrors.Add("strResNotFound");
+            }
+            else if (pEntireGroup)
+            {
+                int lGroupID = lRes.GroupReservationID > 0 ? lRes.GroupReservationID : lRes.ReservationID;
+                lChanged = loadWhere("R.IsActive = 1 AND (R.ReservationID = " + lGroupID + " OR R.Group_ReservationID = " + lGroupID + ")");
+            }
+            foreach (SdhReservation lStay in lRes.ReservationID > 0 ? lChanged : new List<SdhReservation>())
+            {
+                lErrors.AddRange(statusErrors(lStay, pChangeToStatus, pCheckGroup, pActiveUserMayCheckout, pAllowedStatus, lChanged.Select(R => R.ReservationID).ToList()));
+            }
+            lErrors = lErrors.Distinct().ToList();
+            if (lErrors.Count == 0)
+            {
+                foreach (SdhReservation lStay in lChanged)
+                {
+                    DateTime lDeparture = pChangeToStatus == (int)ResStatus.CheckedOut && DateTime.Today < lStay.DateDeparture.Date ? DateTime.Today : lStay.DateDeparture.Date;
+                    bool lCloses = pChangeToStatus == (int)ResStatus.CheckedOut || pChangeToStatus == (int)ResStatus.Cancelled;
+                    PosDb.Execute("UPDATE SdReservations SET ReservationStatusID = " + pChangeToStatus + (lCloses ? ", IsActive = 0, DateDepart = '" + lDeparture.ToString("yyyy-MM-dd") + "'" : "") +
+                                  (pChangeToStatus == (int)ResStatus.Cancelled ? ", Cancel_UserID = " + pActiveUserID + ", CancelDate = GETDATE()" : "") + " WHERE ReservationID = " + lStay.ReservationID);
+                    SdlActivityLog.AddActivity("User changed the status of reservation # " + lStay.ReservationID + " to " + (ResStatus)pChangeToStatus, ActivityCategory.Reservation, lStay.ReservationID, pActiveUserID);
+                }
+            }
+            pErrMsg = String.Join(",", lErrors.ToArray());
+            pReservation = lRes.ReservationID > 0 ? new SdhReservation(lRes.ReservationID) : pReservation;
+            return lErrors.Count == 0;
+        }
+
+        /// <summary>Why the stay may not take the status (resource keys; none where it may); pChanging are the reservations changed together.</summary>
+        static List<string> statusErrors(SdhReservation pStay, int pStatus, bool pCheckGroup, bool pMayCheckout, StatusChangeAllowed pAllowed, List<int> pChanging)
+        {
+            Dictionary<int, StatusChangeAllowed> lRights = new Dictionary<int, StatusChangeAllowed>()
+            {
+                { (int)ResStatus.Provisional, StatusChangeAllowed.Provisional }, { (int)ResStatus.Confirmed, StatusChangeAllowed.Confirmed }, { (int)ResStatus.CheckedIn, StatusChangeAllowed.CheckIn },
+                { (int)ResStatus.CheckedOut, StatusChangeAllowed.CheckOut }, { (int)ResStatus.Cancelled, StatusChangeAllowed.Cancel }
+            };
+            List<string> lErrors = new List<string>();
+            bool lBooked = pStay.ReservationStatusID == (int)ResStatus.Provisional || pStay.ReservationStatusID == (int)ResStatus.Confirmed;
+            if (!lRights.ContainsKey(pStatus) || (pStatus == (int)ResStatus.CheckedOut ? pStay.ReservationStatusID != (int)ResStatus.CheckedIn : !lBooked))
+            {
+                lErrors.Add("strErrStatusChange");
+            }
+            else if ((pAllowed & lRights[pStatus]) == 0)
+            {
+                lErrors.Add("strReqCorrectAuthority");
+            }
+            else if (pStatus == (int)ResStatus.CheckedIn)
+            {
+                if (pStay.DateArrival.Date > DateTime.Today)
+                {
+                    lErrors.Add("strErrCheckInBeforeArrival");
+                }
+                if (SdlCache.ActiveVenue.CountReservationStatusOnProduct(pStay.ProductID, (int)ResStatus.CheckedIn, pStay.ReservationID) > 0)
+                {
+                    lErrors.Add("strErrRoomOccupied");
+                }
+            }
+            else if (pStatus == (int)ResStatus.CheckedOut)
+            {
+                if (!pMayCheckout && !SdlCache.IsZero(SdhTransaction.CalcReservationBalances(pStay.ReservationID).OutstandingBalance))
+                {
+                    lErrors.Add("strErrNoCheckOutBalOuts");
+                    lErrors.Add("strReqCorrectAuthority");
+                }
+                if (pCheckGroup && Utils.CountRows("SdReservations", "WHERE Group_ReservationID = " + pStay.ReservationID + " AND ReservationID <> " + pStay.ReservationID + " AND ReservationStatusID = " +
+                                                                      (int)ResStatus.CheckedIn + " AND ReservationID NOT IN (" + String.Join(",", pChanging) + ")") > 0)
+                {
+                    lErrors.Add("strErrGroupInHouse");
+                }
+            }
+            return lErrors;
+        }
+
         /// <summary>The stay's own checks: its dates, its room, its guests within the room's maximum, the room free for the stay.</summary>
         private ResponseStruct checkStay()
         {

@@ -159,6 +159,26 @@ namespace SdlUtils
 
         #endregion
 
+        #region Reviews
+
+        /// <summary>Sends the venue's reply to a guest's Booking.com review through the channel hub; false (with Booking.com's reason) where it is not taken.</summary>
+        public static bool ReplyToBDCReview(Survey pSurvey, int pActiveUserID, out string pErrorText)
+        {
+            if (pSurvey == null || String.IsNullOrEmpty((pSurvey.Reply ?? "").Trim()))
+            {
+                pErrorText = "Please type the reply to the review";
+                return false;
+            }
+            if (!SdlCache.PMS2WEB.ReplyToBDCGuestReview(SdlCache.ActiveVenue.VenueID, pSurvey.ReviewID, pSurvey.Reply.Trim(), out pErrorText))
+            {
+                return false;
+            }
+            SdlActivityLog.AddActivity("User replied to Booking.com review " + pSurvey.ReviewID, Enums.ActivityCategory.Reviews, pSurvey.ReservationID, pActiveUserID);
+            return true;
+        }
+
+        #endregion
+
         #region Marketing
 
         /// <summary>

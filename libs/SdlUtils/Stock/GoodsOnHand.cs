@@ -123,6 +123,12 @@ namespace SdlUtils
             return "";
         }
 
+        /// <summary>Moves units of a product from its storage area to ToStorageAreaID now, as SaveStockTransferInfoList moves a list; false where none moved.</summary>
+        public static bool SaveStockTransferInfo(StockTransferInfo pTransferInfo)
+        {
+            return SaveStockTransferInfoList(new List<StockTransferInfo>() { pTransferInfo }, pTransferInfo.ToStorageAreaID, DateTime.Now, pTransferInfo.ActiveUserID) == "";
+        }
+
         /// <summary>Master units of a product as SdlGoodsOnHand keeps them (the inverse of GetDbBalanceAsUnits).</summary>
         public static decimal GetUnitsAsDbBalance(SdhProduct pProduct, decimal pUnits)
         {
