@@ -33,12 +33,18 @@ namespace SdlUtils
             public string Reason = "";
         }
 
-        /// <summary>An undesirable guest in full: who, where from, why, and the stays and balance the venue had of them.</summary>
+        /// <summary>
+        /// An undesirable guest in full: who, where from, why, and the stays and balance the venue had of them; as reported to
+        /// the register that venues share, by which venue and when, with RegisterID the register's ID of the entry.
+        /// </summary>
         public class DisplayUndesirableMoreInfo
         {
+            public int RegisterID = -1;
             public int ContactID = -1;
             public string VenueName = "";
-            public string Name = "";
+            public DateTime DateReported;
+            public string Firstname = "";
+            public string Lastname = "";
             public string IDNo = "";
             public string PassportNo = "";
             public string TelNumberCell = "";
@@ -85,7 +91,8 @@ namespace SdlUtils
             {
                 ContactID = pContactID,
                 VenueName = SdlCache.ActiveVenue.Name,
-                Name = SdlContact.GetTitleNameSurname(pContactID),
+                Firstname = SdlData.GetString(lRow, "Firstname"),
+                Lastname = SdlData.GetString(lRow, "Lastname"),
                 IDNo = SdlData.GetString(lRow, "IDNo"),
                 PassportNo = SdlData.GetString(lRow, "PassportNo"),
                 TelNumberCell = SdlData.GetString(lRow, "TelNumberCell"),

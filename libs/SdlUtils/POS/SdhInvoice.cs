@@ -83,36 +83,11 @@ namespace SdlUtils
             }
         }
 
-        /// <summary>The transactions of the IDs that stand (not cancelled) and are on no invoice that stands, in the order they were made.</summary>
-        public static List<SdhTransaction> GetTransactionList(List<int> pTranIDs)
-        {
-            SdhInvoice lInvoice = new SdhInvoice();
-            lInvoice.AddTransactions(pTranIDs ?? new List<int>());
-            return lInvoice.Transactions.OrderBy(T => T.DateCreated).ThenBy(T => T.TransactionID).ToList();
-        }
-
-        /// <summary>Writes the issue day, comments and buyer's details of an invoice that stands; false where it is cancelled or none.</summary>
-        public bool UpdateInvoice()
-        {
-            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
-            {
-                lDb.CreateCommand("UPDATE SdInvoices SET IssueDate=@IssueDate, Comments=@Comments, BuyerAddress=@BuyerAddress, BuyerLPONumber=@BuyerLPONumber, BuyerRegName=@BuyerRegName, " +
-                                  "BuyerTaxAccName=@BuyerTaxAccName, BuyerTPIN=@BuyerTPIN WHERE InvoiceID=" + InvoiceID + " AND IsCancelled=" + DatabaseHandler.SQLBoolean(false), null);
-                lDb.AddParameter("@IssueDate", DbType.DateTime, IssueDate > DateTime.MinValue ? (object)IssueDate.Date : DBNull.Value, ParameterDirection.Input);
-                lDb.AddParameter("@Comments", DbType.String, Comments ?? "", ParameterDirection.Input);
-                lDb.AddParameter("@BuyerAddress", DbType.String, BuyerAddress ?? "", ParameterDirection.Input);
-                lDb.AddParameter("@BuyerLPONumber", DbType.String, BuyerLPONumber ?? "", ParameterDirection.Input);
-                lDb.AddParameter("@BuyerRegName", DbType.String, BuyerRegName ?? "", ParameterDirection.Input);
-                lDb.AddParameter("@BuyerTaxAccName", DbType.String, BuyerTaxAccName ?? "", ParameterDirection.Input);
-                lDb.AddParameter("@BuyerTPIN", DbType.String, BuyerTPIN ?? "", ParameterDirection.Input);
-                return lDb.ExecuteNonQuery() > 0;
-            }
-        }
-
         /// <summary>Saves a new invoice for its transactions; false (with the reason) where there is nothing to invoice.</summary>
         public bool SaveInvoice(int pActiveUserID, out string pMessage)
         {
             pMessage = "";
+            Transactions = Transactions.Where(T => !SdhTransaction.IsInvoiced(T.TransactionID)).ToList();
             if (Transactions.Count <= 0)
             {
                 pMessage = "There are no transactions to invoice";
@@ -163,22 +138,55 @@ namespace SdlUtils
             }
         }
 
-        /// <summary>Cancels an invoice: its transactions are free to invoice again (logged unless pSilent).</summary>
-        public bool VoidInvoice(int pInvoiceID, string pReason, int pActiveUserID, bool pSilent)
+        /// <summary>
+        /// Cancels an invoice: its transactions are free to invoice again; where pCancelPosTrans, those of them that came from a
+        /// POS tab are cancelled too. Logged.
+        /// </summary>
+        public bool VoidInvoice(int pInvoiceID, string pReason, int pActiveUserID, bool pCancelPosTrans)
         {
             if (pInvoiceID <= 0)
             {
                 return false;
             }
+            if (pCancelPosTrans)
+            {
+                foreach (SdhTransaction lTran in new SdhInvoice(pInvoiceID).Transactions.Where(T => T.PosTabID > 0))
+                {
+                    lTran.CancelTransaction("Invoice " + pInvoiceID + " voided: " + pReason, pActiveUserID);
+                }
+            }
             PosDb.Execute("UPDATE SxInvoiceTransaction SET IsCancelled=" + DatabaseHandler.SQLBoolean(true) + " WHERE InvoiceID=" + pInvoiceID);
             PosDb.Execute("UPDATE SdTransactions SET InvoiceID=NULL WHERE InvoiceID=" + pInvoiceID);
             bool lDone = PosDb.Execute("UPDATE SdInvoices SET IsCancelled=" + DatabaseHandler.SQLBoolean(true) + ", CancelReason=" + Utils.SQLString(pReason, false) + " WHERE InvoiceID=" + pInvoiceID) > 0;
-            if (!pSilent)
-            {
-                SdlActivityLog.AddActivity("Invoice " + pInvoiceID + " cancelled : " + pReason, ActivityCategory.Transactions, pInvoiceID, pActiveUserID);
-            }
+            SdlActivityLog.AddActivity("Invoice " + pInvoiceID + " cancelled : " + pReason, ActivityCategory.Transactions, pInvoiceID, pActiveUserID);
             IsCancelled = lDone || IsCancelled;
             return lDone;
+        }
+
+        /// <summary>Saves the comments, buyer's details and issue day (where set) of a standing invoice; false where it is cancelled or none.</summary>
+        public bool UpdateInvoice()
+        {
+            if (Utils.CountRows("SdInvoices", "WHERE InvoiceID=" + InvoiceID + " AND IsCancelled=" + DatabaseHandler.SQLBoolean(false)) <= 0)
+            {
+                return false;
+            }
+            Dictionary<string, object> lValues = new Dictionary<string, object>()
+            {
+                { "Comments", Comments ?? "" }, { "BuyerAddress", BuyerAddress ?? "" }, { "BuyerLPONumber", BuyerLPONumber ?? "" }, { "BuyerRegName", BuyerRegName ?? "" },
+                { "BuyerTaxAccName", BuyerTaxAccName ?? "" }, { "BuyerTPIN", BuyerTPIN ?? "" }
+            };
+            if (IssueDate > DateTime.MinValue)
+            {
+                lValues["IssueDate"] = IssueDate.Date;
+            }
+            PosDb.SaveRow("SdInvoices", "InvoiceID", InvoiceID, true, lValues);
+            return true;
+        }
+
+        /// <summary>The transactions of the IDs that stand (not cancelled), in the order they were made.</summary>
+        public static List<SdhTransaction> GetTransactionList(List<int> pTranIDs)
+        {
+            return SdhTransaction.GetTransactions(pTranIDs).Where(T => T.Cancel_TransactionID <= 0).ToList();
         }
 
         /// <summary>
