@@ -28,7 +28,7 @@ namespace SdlUtils.Enums
         Product = 18,
         StockTakes = 19,
         DAYEND = 20,
-        RateLevies = 21,
+        RateLevies = Rates,
         Invoicing = Invoice
     }
 }

@@ -53,6 +53,24 @@ namespace SdlUtils
             return -1;
         }
 
+        /// <summary>
+        /// Stores a row of a list (pTable, keyed by the identity pIDColumn) whose name is given and not another row's: its
+        /// name and pValues (more columns' SET text) on the row of pID, else on a new row that gives pID its key.
+        /// </summary>
+        public static bool SaveNamedRow(string pTable, string pIDColumn, ref int pID, string pName, string pValues)
+        {
+            string lName = Utils.SQLString((pName ?? "").Trim(), false);
+            if (lName == "''" || Utils.CountRows(pTable, "WHERE LOWER(Name) = LOWER(" + lName + ") AND " + pIDColumn + " <> " + pID) > 0)
+            {
+                return false;
+            }
+            if (pID <= 0)
+            {
+                pID = InsertIdentity("INSERT INTO " + pTable + " (Name) VALUES (" + lName + ")", D => { });
+            }
+            return pID > 0 && Execute("UPDATE " + pTable + " SET Name = " + lName + ", " + pValues + " WHERE " + pIDColumn + " = " + pID) > 0;
+        }
+
         public static int Execute(string pSQL)
         {
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())

@@ -15,25 +15,7 @@ namespace SdlUtils
         /// <summary>Stores the business source (a new one gets its ID); false for one without a name or with another's name.</summary>
         public bool Save()
         {
-            return saveLookup("SdlReferals", "ReferalID", ref ReferalID, Name, "IsActive = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(IsActive));
-        }
-
-        /// <summary>
-        /// Stores a row of a list (pTable, keyed by the identity pIDColumn) whose name is given and not another row's: its
-        /// name and pValues (more columns' SET text) on the row of pID, else on a new row that gives pID its key.
-        /// </summary>
-        internal static bool saveLookup(string pTable, string pIDColumn, ref int pID, string pName, string pValues)
-        {
-            string lName = SBase.Utils.SQLString((pName ?? "").Trim(), false);
-            if (lName == "''" || SBase.Utils.CountRows(pTable, "WHERE LOWER(Name) = LOWER(" + lName + ") AND " + pIDColumn + " <> " + pID) > 0)
-            {
-                return false;
-            }
-            if (pID <= 0)
-            {
-                pID = PosDb.InsertIdentity("INSERT INTO " + pTable + " (Name) VALUES (" + lName + ")", D => { });
-            }
-            return pID > 0 && PosDb.Execute("UPDATE " + pTable + " SET Name = " + lName + ", " + pValues + " WHERE " + pIDColumn + " = " + pID) > 0;
+            return PosDb.SaveNamedRow("SdlReferals", "ReferalID", ref ReferalID, Name, "IsActive = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(IsActive));
         }
     }
 
@@ -49,8 +31,8 @@ namespace SdlUtils
         /// <summary>Stores the kind of reservation (a new one gets its ID); false for one without a name or with another's name.</summary>
         public bool Save()
         {
-            return SdlReferal.saveLookup("SdlReservationTypes", "ReservationTypeID", ref ReservationTypeID, Name, "Code = " + SBase.Utils.SQLString(Code ?? "", false) +
-                                         ", IsComplimentary = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(IsComplimentary) + ", IsActive = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(IsActive));
+            return PosDb.SaveNamedRow("SdlReservationTypes", "ReservationTypeID", ref ReservationTypeID, Name, "Code = " + SBase.Utils.SQLString(Code ?? "", false) +
+                                      ", IsComplimentary = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(IsComplimentary) + ", IsActive = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(IsActive));
         }
     }
 
