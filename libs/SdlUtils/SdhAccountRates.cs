@@ -59,5 +59,11 @@ namespace SdlUtils
             }
             SdlActivityLog.AddActivity("The accounts of rate " + pRateNameID + " saved (" + lRates.Count + ")", Enums.ActivityCategory.Rates, pRateNameID, pActiveUserID);
         }
+
+        /// <summary>True where the account's commission on the rate is deducted from what it pays (SxAccountRates.CommDeducted).</summary>
+        public static bool GetCommDeducted(int pAccountID, int pRateNameID)
+        {
+            return PosDb.Rows("SELECT CommDeducted FROM SxAccountRates WITH (NOLOCK) WHERE AccountID=" + pAccountID + " AND RateNameID=" + pRateNameID, (D, R) => D.SQLGetBoolean(R, 0)).FirstOrDefault();
+        }
     }
 }

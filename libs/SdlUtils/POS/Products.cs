@@ -208,6 +208,17 @@ namespace SdlUtils
                 });
         }
 
+        /// <summary>
+        /// The active room types (accommodation let as rooms) by name: only those with an active room where hasActiveRooms, and
+        /// without the ghost-room types (bookings held without a room) where excludeNoRoomTypes.
+        /// </summary>
+        public static List<SdhProductType> GetProductTypes(bool hasActiveRooms, bool excludeNoRoomTypes)
+        {
+            return SdlCache.ProductTypes.Where(T => T.IsActive && T.IsAccommodation && T.ProductTypeType == ProductTypeTypes.Room && (!excludeNoRoomTypes || !T.IsGhostRoom) &&
+                                                    (!hasActiveRooms || SdlCache.Products.Any(P => P.IsActive && P.ProductTypeID == T.ProductTypeID)))
+                                        .OrderBy(T => T.Name).ToList();
+        }
+
         /// <summary>The category (an empty one where there is none).</summary>
         public static SdhProductType getProductType(int pProductTypeID)
         {
@@ -415,6 +426,12 @@ namespace SdlUtils
                 lResults.Add(new RecipeCostingsResult() { RecipeID = lCosting.RecipeID, Updated = true, Message = "" });
             }
             return lResults;
+        }
+
+        /// <summary>The recipe's product is no longer a recipe (its ingredients stay on record); false where it is no recipe.</summary>
+        public static bool DeactivateRecipe(int pRecipeID)
+        {
+            return PosDb.Execute("UPDATE SdlProducts SET IsRecipe=" + DatabaseHandler.SQLBoolean(false) + " WHERE ProductID=" + pRecipeID + " AND IsRecipe=" + DatabaseHandler.SQLBoolean(true)) > 0;
         }
     }
 
