@@ -25,6 +25,7 @@ namespace Lordalia.Tests.Web05
             JToken lSaved = Post("SaveInvoice", kBy, Obj("AccountID", kAcme, "Comments", "W05 stay", "TransIDs", new JArray(lNights)));
             int lInvoice = (int)lSaved["Invoice"]["InvoiceID"];
             Assert.Equal(2020m, (decimal)lSaved["Invoice"]["Amount"]);
+            Assert.Equal(DateTime.Today, new SdhInvoice(lInvoice).IssueDate);
             Assert.Equal("There are no transactions to invoice", (string)Post("SaveInvoice", kBy, Obj("AccountID", kAcme, "TransIDs", new JArray(lNights)))["ErrorMessage"]);
 
             Assert.True((bool)Post("UpdateInvoiceDate", kBy, Obj("InvoiceID", lInvoice, "NewIssueDate", "2053-04-30")));

@@ -102,7 +102,7 @@ namespace SdlUtils
             {
                 Amount = Transactions.Sum(T => T.Amount);
                 DateCreated = DateTime.Now;
-                IssueDate = IssueDate > DateTime.MinValue ? IssueDate.Date : DateCreated;
+                IssueDate = (IssueDate > DateTime.MinValue ? IssueDate : DateCreated).Date;
                 InvoiceID = PosDb.InsertIdentity("INSERT INTO SdInvoices (AccountID, Comments, Amount, IsCancelled, DateCreated, IssueDate, UserID, BuyerAddress, BuyerLPONumber, BuyerRegName, BuyerTaxAccName, BuyerTPIN) " +
                                                  "VALUES (@AccountID, @Comments, @Amount, @IsCancelled, @DateCreated, @IssueDate, @UserID, @BuyerAddress, @BuyerLPONumber, @BuyerRegName, @BuyerTaxAccName, @BuyerTPIN)",
                     lDb =>
