@@ -17,7 +17,8 @@ namespace ChannelHub
                      GALLERY = "GalleryImage", ROOMTYPE = "RoomType", CHANNELROOMTYPE = "ChannelRoomType", ROOM = "Room", CHANNELROOM = "ChannelRoom",
                      POLICIES = "PolicySetups", PROMOTION = "BDCPromotion", OPPORTUNITY = "BDCOpportunity", DISCOUNT = "ChannelDiscount",
                      DESCRIPTIONS = "RoomTypeDescriptions", EXPECTATIONS = "RoomTypeExpectations", PUSH = "Push", RESERVATION = "Reservation",
-                     CANCELLATION = "Cancellation", RATEINFO = "ChannelRateInfo", FEEPOLICIES = "FeePolicies", REVIEW = "BDCGuestReview";
+                     CANCELLATION = "Cancellation", RATEINFO = "ChannelRateInfo", FEEPOLICIES = "FeePolicies",
+                     GUESTREVIEW = "GuestReview";
 
         #region Venue
 
@@ -635,6 +636,12 @@ namespace ChannelHub
             return true;
         }
 
+        /// <summary>True where the room (the venue's product) is linked to a channel, so that it is sold online.</summary>
+        public bool IsRoomOnline(int pVenueID, int pProductID)
+        {
+            return HubStore.Values<SdlRoom.ChannelRooms>(CHANNELROOM, pVenueID).Any(R => R.ProductID == pProductID);
+        }
+
         /// <summary>Has the channel's availability of the room's type sent again.</summary>
         public bool ResetAvailabilityNew(int pVenueID, int pChannelID, int pProductID)
         {
@@ -650,6 +657,17 @@ namespace ChannelHub
         #endregion
 
         #region Booking.com / Airbnb content
+
+        /// <summary>The guest reviews that the channel has sent the hub for the venue's property on it (kind GuestReview), the oldest first.</summary>
+        public bool GetGuestReviews(int pVenueID, int pChannelID, out byte[] pData, out string pMessage)
+        {
+            List<BDCGuestReview> lReviews = HubStore.Values<BDCGuestReview>(GUESTREVIEW, pVenueID, pChannelID).OrderBy(R => R.ReviewDate).ToList();
+            bool lOnChannel = HubStore.Rows<VenueChannelInfo>(VENUECHANNEL, pVenueID, pChannelID).Count > 0;
+            pData = HubStore.Serialize(lReviews);
+            pMessage = lOnChannel ? lReviews.Count + " reviews held" : "The venue is not on the channel";
+            return lOnChannel;
+        }
+
 
         public bool UploadBDCPromotions(byte[] pData, out string pMessage)
         {
@@ -719,7 +737,7 @@ namespace ChannelHub
         /// <summary>Keeps the venue's reply to a Booking.com guest review that the hub holds, and records its push; Booking.com takes one reply a review.</summary>
         public bool ReplyToBDCGuestReview(int pVenueID, string pReviewID, string pReply, out string pMessage)
         {
-            HubRecord<BDCGuestReview> lHeld = HubStore.Rows<BDCGuestReview>(REVIEW, pVenueID).FirstOrDefault(R => R.Value.ReviewID == pReviewID);
+            HubRecord<BDCGuestReview> lHeld = HubStore.Rows<BDCGuestReview>(GUESTREVIEW, pVenueID).FirstOrDefault(R => R.Value.ReviewID == pReviewID);
             pMessage = lHeld == null ? "Review '" + pReviewID + "' not found on Booking.com" : !String.IsNullOrEmpty(lHeld.Value.Reply) ? "The review has been replied to" : string.Empty;
             if (pMessage.Length > 0)
             {
@@ -727,7 +745,7 @@ namespace ChannelHub
             }
             lHeld.Value.Reply = pReply;
             lHeld.Value.ReplyDate = DateTime.Now;
-            HubStore.Save(REVIEW, lHeld.VenueID, lHeld.ChannelID, lHeld.PropertyID, lHeld.KeyID, lHeld.Value);
+            HubStore.Save(GUESTREVIEW, lHeld.VenueID, lHeld.ChannelID, lHeld.PropertyID, lHeld.KeyID, lHeld.Value);
             HubStore.Save(PUSH, lHeld.VenueID, lHeld.ChannelID, lHeld.PropertyID, HubStore.NextKey(PUSH), "ReviewReply: " + pReviewID);
             return true;
         }

@@ -29,9 +29,9 @@ namespace Lordalia.Tests.Web05
             Assert.False((bool)Post("SaveNote", kBy, Obj("NoteEntity", 3, "EntityID", kAnn, "Note", " ")));
 
             // a review that Booking.com holds for the venue, as the hub keeps it
-            HubStore.Save("BDCGuestReview", SdlCache.ActiveVenue.VenueID, 84, -1, 500090, new SPMS2CRS.BDCGuestReview() { ReviewID = "W05R1", VenueID = SdlCache.ActiveVenue.VenueID, Comment = "Lovely" });
+            HubStore.Save("GuestReview", SdlCache.ActiveVenue.VenueID, 84, -1, 500090, new SPMS2CRS.BDCGuestReview() { ReviewID = "W05R1", VenueID = SdlCache.ActiveVenue.VenueID, WebResNumber = "W05-BDC-1", Comment = "Lovely" });
             Assert.True((bool)Post("ReplyToBDCReview", kBy, Obj("ReviewID", "W05R1", "Reply", "Thank you!"))["Result"]);
-            Assert.Equal("Thank you!", HubStore.Values<SPMS2CRS.BDCGuestReview>("BDCGuestReview", -1, -1, -1, 500090).Single().Reply);
+            Assert.Equal("Thank you!", HubStore.Values<SPMS2CRS.BDCGuestReview>("GuestReview", -1, -1, -1, 500090).Single().Reply);
             Assert.Equal("The review has been replied to", (string)Post("ReplyToBDCReview", kBy, Obj("ReviewID", "W05R1", "Reply", "Again"))["MessageText"]);
             Assert.Equal("Review 'W05R9' not found on Booking.com", (string)Post("ReplyToBDCReview", kBy, Obj("ReviewID", "W05R9", "Reply", "Hi"))["MessageText"]);
         }
