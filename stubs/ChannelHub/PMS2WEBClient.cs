@@ -734,6 +734,22 @@ namespace ChannelHub
             return true;
         }
 
+        /// <summary>Keeps the venue's reply to a Booking.com guest review that the hub holds, and records its push; Booking.com takes one reply a review.</summary>
+        public bool ReplyToBDCGuestReview(int pVenueID, string pReviewID, string pReply, out string pMessage)
+        {
+            HubRecord<BDCGuestReview> lHeld = HubStore.Rows<BDCGuestReview>(GUESTREVIEW, pVenueID).FirstOrDefault(R => R.Value.ReviewID == pReviewID);
+            pMessage = lHeld == null ? "Review '" + pReviewID + "' not found on Booking.com" : !String.IsNullOrEmpty(lHeld.Value.Reply) ? "The review has been replied to" : string.Empty;
+            if (pMessage.Length > 0)
+            {
+                return false;
+            }
+            lHeld.Value.Reply = pReply;
+            lHeld.Value.ReplyDate = DateTime.Now;
+            HubStore.Save(GUESTREVIEW, lHeld.VenueID, lHeld.ChannelID, lHeld.PropertyID, lHeld.KeyID, lHeld.Value);
+            HubStore.Save(PUSH, lHeld.VenueID, lHeld.ChannelID, lHeld.PropertyID, HubStore.NextKey(PUSH), "ReviewReply: " + pReviewID);
+            return true;
+        }
+
         public bool UploadChannelDiscounts(byte[] pData, int pChannelPropertyID, int pVenueID, int pChannelID, out string pMessage)
         {
             pMessage = string.Empty;

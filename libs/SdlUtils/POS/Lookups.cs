@@ -53,6 +53,24 @@ namespace SdlUtils
             return -1;
         }
 
+        /// <summary>
+        /// Stores a row of a list (pTable, keyed by the identity pIDColumn) whose name is given and not another row's: its
+        /// name and pValues (more columns' SET text) on the row of pID, else on a new row that gives pID its key.
+        /// </summary>
+        public static bool SaveNamedRow(string pTable, string pIDColumn, ref int pID, string pName, string pValues)
+        {
+            string lName = Utils.SQLString((pName ?? "").Trim(), false);
+            if (lName == "''" || Utils.CountRows(pTable, "WHERE LOWER(Name) = LOWER(" + lName + ") AND " + pIDColumn + " <> " + pID) > 0)
+            {
+                return false;
+            }
+            if (pID <= 0)
+            {
+                pID = InsertIdentity("INSERT INTO " + pTable + " (Name) VALUES (" + lName + ")", D => { });
+            }
+            return pID > 0 && Execute("UPDATE " + pTable + " SET Name = " + lName + ", " + pValues + " WHERE " + pIDColumn + " = " + pID) > 0;
+        }
+
         public static int Execute(string pSQL)
         {
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
@@ -256,6 +274,17 @@ namespace SdlUtils
         public static string getUserFirstLastName(int pUserID)
         {
             return SdlCache.UserDisplayName(pUserID);
+        }
+
+        /// <summary>Makes the user a super user (one with every right) or an ordinary one, logged as done by the active user; false where there is no such user.</summary>
+        public static bool SetSuperUser(int pUserID, bool pSuperUser, int pActiveUserID)
+        {
+            if (PosDb.Execute("UPDATE SdUsers SET IsSuperUser=" + DatabaseHandler.SQLBoolean(pSuperUser) + " WHERE UserID=" + pUserID) <= 0)
+            {
+                return false;
+            }
+            SdlActivityLog.AddActivity("User " + getUserFirstLastName(pUserID) + (pSuperUser ? " made a super user" : " no longer a super user"), ActivityCategory.Admin, pUserID, pActiveUserID);
+            return true;
         }
     }
 
@@ -648,7 +677,10 @@ namespace SdlUtils
             return SdlCache.GetExpenseTaxInfos(pExpenseTypeID);
         }
 
-        /// <summary>The taxes on a category (SdlProductTypes.TaxID); pReservationID is the reservation the line is for, if any.</summary>
+        /// <summary>
+        /// The taxes on a category (SdlProductTypes.TaxID); on a taxed category the taxes of the reservation the line is for
+        /// (pReservationID, SxReservationTaxes) where it has its own.
+        /// </summary>
         public static List<TaxInfo> GetTaxInfos(int pProductTypeID, int pReservationID)
         {
             SdhProductType lType = SdlCache.GetProductType(pProductTypeID);
@@ -656,7 +688,72 @@ namespace SdlUtils
             {
                 return new List<TaxInfo>();
             }
-            return LoadAll().Where(T => T.mTaxID == lType.TaxID).ToList();
+            List<int> lOwn = pReservationID > 0 ? PosDb.Rows("SELECT TaxID FROM SxReservationTaxes WITH (NOLOCK) WHERE ReservationID=" + pReservationID, (D, R) => D.SQLGetId(R, 0)) : new List<int>();
+            return LoadAll().Where(T => lOwn.Count > 0 ? lOwn.Contains(T.mTaxID) : T.mTaxID == lType.TaxID).ToList();
+        }
+
+        /// <summary>
+        /// The taxes a category is charged (SxProductTypeTax); its first is the tax its lines take (SdlProductTypes.TaxID, none
+        /// where none is given). False for an unknown category or tax.
+        /// </summary>
+        public static bool PutTaxes(int pProductTypeID, List<int> pTaxIDs)
+        {
+            List<int> lTaxIDs = (pTaxIDs ?? new List<int>()).Distinct().ToList();
+            if (SdlCache.GetProductType(pProductTypeID) == null || !knownTaxes(lTaxIDs))
+            {
+                return false;
+            }
+            PosDb.Execute("DELETE FROM SxProductTypeTax WHERE ProductTypeID=" + pProductTypeID);
+            lTaxIDs.ForEach(T => PosDb.Execute("INSERT INTO SxProductTypeTax (ProductTypeID, TaxID) VALUES (" + pProductTypeID + ", " + T + ")"));
+            PosDb.Execute("UPDATE SdlProductTypes SET TaxID=" + (lTaxIDs.Count > 0 ? lTaxIDs[0].ToString() : "NULL") + " WHERE ProductTypeID=" + pProductTypeID);
+            return true;
+        }
+
+        /// <summary>
+        /// The reservation's own taxes (SxReservationTaxes), which its taxed lines take in place of their category's; with
+        /// pIsGroup those of every reservation of its group. None given: its categories' again. False for an unknown reservation or tax.
+        /// </summary>
+        public static bool SaveReservationTaxes(int pResID, List<int> pTaxIDs, bool pIsGroup)
+        {
+            List<int> lTaxIDs = (pTaxIDs ?? new List<int>()).Distinct().ToList();
+            int lGroupID = PosDb.Rows("SELECT ISNULL(Group_ReservationID, ReservationID) FROM SdReservations WHERE ReservationID=" + pResID, (D, R) => D.SQLGetId(R, 0)).FirstOrDefault();
+            if (lGroupID <= 0 || !knownTaxes(lTaxIDs))
+            {
+                return false;
+            }
+            List<int> lReservations = pIsGroup ? PosDb.Rows("SELECT ReservationID FROM SdReservations WHERE ReservationID=" + lGroupID + " OR Group_ReservationID=" + lGroupID, (D, R) => D.SQLGetId(R, 0))
+                                               : new List<int>() { pResID };
+            foreach (int lReservationID in lReservations)
+            {
+                PosDb.Execute("DELETE FROM SxReservationTaxes WHERE ReservationID=" + lReservationID);
+                lTaxIDs.ForEach(T => PosDb.Execute("INSERT INTO SxReservationTaxes (ReservationID, TaxID) VALUES (" + lReservationID + ", " + T + ")"));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The taxes a product of a quote is charged (SxQuoteTaxes), with pSaveForGroup for every product of the quote. False
+        /// for an unknown quote, a product not on it, or an unknown tax.
+        /// </summary>
+        public static bool SaveQuoteTaxes(int pQuoteID, int pProdID, List<int> pTaxIDs, bool pSaveForGroup)
+        {
+            SdhQuote lQuote = new SdhQuote(pQuoteID);
+            List<int> lTaxIDs = (pTaxIDs ?? new List<int>()).Distinct().ToList();
+            if (lQuote.QuoteID <= 0 || (!pSaveForGroup && !lQuote.ProductIDs.Contains(pProdID)) || !knownTaxes(lTaxIDs))
+            {
+                return false;
+            }
+            foreach (int lProductID in pSaveForGroup ? lQuote.ProductIDs : new List<int>() { pProdID })
+            {
+                PosDb.Execute("DELETE FROM SxQuoteTaxes WHERE QuoteID=" + pQuoteID + " AND ProductID=" + lProductID);
+                lTaxIDs.ForEach(T => PosDb.Execute("INSERT INTO SxQuoteTaxes (QuoteID, ProductID, TaxID) VALUES (" + pQuoteID + ", " + lProductID + ", " + T + ")"));
+            }
+            return true;
+        }
+
+        static bool knownTaxes(List<int> pTaxIDs)
+        {
+            return pTaxIDs.All(T => LoadAll().Any(L => L.mTaxID == T));
         }
 
         /// <summary>
@@ -837,6 +934,25 @@ namespace SdlUtils
     /// <summary>The activity log (SdActivityLog).</summary>
     public partial class SdlActivityLog
     {
+        /// <summary>An activity a screen logs: what was done, its category, the item it was done to (a reservation's ID, …) and by whom.</summary>
+        public class AddActivityData
+        {
+            public string Description = "";
+            public ActivityCategory Category;
+            public int Tag = -1;
+            public int ActiveUserID = -1;
+        }
+
+        /// <summary>Logs an activity on a group: once on the group's reservation (pLinkID, a member's names its group) and once on each of its members.</summary>
+        public static void AddGroupActivity(string pActivity, ActivityCategory pCategory, int pLinkID, int pUserID)
+        {
+            int lGroupID = PosDb.Rows("SELECT ISNULL(Group_ReservationID, ReservationID) FROM SdReservations WHERE ReservationID=" + pLinkID, (D, R) => D.SQLGetId(R, 0)).FirstOrDefault();
+            foreach (int lReservationID in PosDb.Rows("SELECT ReservationID FROM SdReservations WHERE ReservationID=" + lGroupID + " OR Group_ReservationID=" + lGroupID, (D, R) => D.SQLGetId(R, 0)))
+            {
+                AddActivity(pActivity, pCategory, lReservationID, pUserID);
+            }
+        }
+
         public static void AddActivity(string pActivity, ActivityCategory pCategory, int pLinkID, int pUserID)
         {
             try

@@ -25,6 +25,10 @@ namespace SdlUtils
         public string BuyerTaxAccName = "";
         public string BuyerTPIN = "";
         public List<SdhTransaction> Transactions = new List<SdhTransaction>();
+        /// <summary>The day the invoice is issued on (SdInvoices.IssueDate; its creation where none is set).</summary>
+        public DateTime IssueDate;
+        /// <summary>The IDs of the transactions a screen puts on a new invoice.</summary>
+        public List<int> TransIDs;
 
         public SdhInvoice()
         {
@@ -56,6 +60,7 @@ namespace SdlUtils
             BuyerRegName = (string)lRow[8];
             BuyerTaxAccName = (string)lRow[9];
             BuyerTPIN = (string)lRow[10];
+            IssueDate = PosDb.Rows("SELECT ISNULL(IssueDate, DateCreated) FROM SdInvoices WHERE InvoiceID=" + InvoiceID, (D, R) => D.SQLGetDateTime(R, 0)).First();
             Transactions = new SdhTransaction().LoadTransactions(" WHERE TransactionID IN (SELECT X.TransactionID FROM SxInvoiceTransaction X WHERE X.InvoiceID=" + InvoiceID.ToString() +
                                                                  " AND X.IsCancelled=" + DatabaseHandler.SQLBoolean(false) + ") ORDER BY DateCreated");
             return true;
@@ -82,6 +87,7 @@ namespace SdlUtils
         public bool SaveInvoice(int pActiveUserID, out string pMessage)
         {
             pMessage = "";
+            Transactions = Transactions.Where(T => !SdhTransaction.IsInvoiced(T.TransactionID)).ToList();
             if (Transactions.Count <= 0)
             {
                 pMessage = "There are no transactions to invoice";
@@ -96,8 +102,9 @@ namespace SdlUtils
             {
                 Amount = Transactions.Sum(T => T.Amount);
                 DateCreated = DateTime.Now;
-                InvoiceID = PosDb.InsertIdentity("INSERT INTO SdInvoices (AccountID, Comments, Amount, IsCancelled, DateCreated, UserID, BuyerAddress, BuyerLPONumber, BuyerRegName, BuyerTaxAccName, BuyerTPIN) " +
-                                                 "VALUES (@AccountID, @Comments, @Amount, @IsCancelled, @DateCreated, @UserID, @BuyerAddress, @BuyerLPONumber, @BuyerRegName, @BuyerTaxAccName, @BuyerTPIN)",
+                IssueDate = (IssueDate > DateTime.MinValue ? IssueDate : DateCreated).Date;
+                InvoiceID = PosDb.InsertIdentity("INSERT INTO SdInvoices (AccountID, Comments, Amount, IsCancelled, DateCreated, IssueDate, UserID, BuyerAddress, BuyerLPONumber, BuyerRegName, BuyerTaxAccName, BuyerTPIN) " +
+                                                 "VALUES (@AccountID, @Comments, @Amount, @IsCancelled, @DateCreated, @IssueDate, @UserID, @BuyerAddress, @BuyerLPONumber, @BuyerRegName, @BuyerTaxAccName, @BuyerTPIN)",
                     lDb =>
                     {
                         lDb.AddParameter("@AccountID", DbType.Int32, AccountID > 0 ? (object)AccountID : null, ParameterDirection.Input);
@@ -105,6 +112,7 @@ namespace SdlUtils
                         lDb.AddParameter("@Amount", DbType.Decimal, Amount, ParameterDirection.Input);
                         lDb.AddParameter("@IsCancelled", DbType.Boolean, false, ParameterDirection.Input);
                         lDb.AddParameter("@DateCreated", DbType.DateTime, DateCreated, ParameterDirection.Input);
+                        lDb.AddParameter("@IssueDate", DbType.DateTime, IssueDate, ParameterDirection.Input);
                         lDb.AddParameter("@UserID", DbType.Int32, pActiveUserID, ParameterDirection.Input);
                         lDb.AddParameter("@BuyerAddress", DbType.String, BuyerAddress ?? "", ParameterDirection.Input);
                         lDb.AddParameter("@BuyerLPONumber", DbType.String, BuyerLPONumber ?? "", ParameterDirection.Input);
@@ -217,11 +225,16 @@ namespace SdlUtils
             {
                 return false;
             }
-            PosDb.SaveRow("SdInvoices", "InvoiceID", InvoiceID, true, new Dictionary<string, object>()
+            Dictionary<string, object> lValues = new Dictionary<string, object>()
             {
                 { "Comments", Comments ?? "" }, { "BuyerAddress", BuyerAddress ?? "" }, { "BuyerLPONumber", BuyerLPONumber ?? "" }, { "BuyerRegName", BuyerRegName ?? "" },
                 { "BuyerTaxAccName", BuyerTaxAccName ?? "" }, { "BuyerTPIN", BuyerTPIN ?? "" }
-            });
+            };
+            if (IssueDate > DateTime.MinValue)
+            {
+                lValues["IssueDate"] = IssueDate.Date;
+            }
+            PosDb.SaveRow("SdInvoices", "InvoiceID", InvoiceID, true, lValues);
             return true;
         }
 
