@@ -155,25 +155,6 @@ namespace SdlUtils
         }
     }
 
-    /// <summary>The user texts of the program, by key.</summary>
-    public static partial class SdlResources
-    {
-        static readonly Dictionary<string, string> mChannelTexts = new Dictionary<string, string>()
-        {
-            { "strResult", "Result" },
-            { "strResUpdateSucc", "Reservations updated successfully." },
-            { "strNotRemVen", "Venue information was not removed from the internet." },
-            { "strVenInfoRem", "Venue information removed from the internet." },
-            { "strRestartServ", "Please restart the Lordalia service." }
-        };
-
-        public static string getValue(string pKey)
-        {
-            string lText;
-            return mChannelTexts.TryGetValue(pKey, out lText) ? lText : pKey;
-        }
-    }
-
     public partial class SdlContact
     {
         /// <summary>
@@ -205,8 +186,8 @@ namespace SdlUtils
                     D.AddParameter("@Comment", System.Data.DbType.String, lComment, System.Data.ParameterDirection.Input);
                     D.AddParameter("@Date", System.Data.DbType.DateTime, lReview.ReviewDate, System.Data.ParameterDirection.Input);
                 });
-                PosDb.Execute("INSERT INTO SdGuestSurveys (ReservationID, ContactID, ChannelID, SurveyDate, Score, Positive) VALUES (" + SdlData.GetInt(lRes, "ReservationID") + ", " +
-                              SdlBase.SdlDB.SQLSetIdStr(SdlData.GetInt(lRes, "ContactID")) + ", " + Bookings_Manager.BOOKING_COM_ID + ", " + DatabaseHandler.SQLDate(lReview.ReviewDate) + ", " +
+                PosDb.Execute("INSERT INTO SdGuestSurveys (ReservationID, ContactID, ChannelID, ExternalReviewID, SurveyDate, Score, Positive) VALUES (" + SdlData.GetInt(lRes, "ReservationID") + ", " +
+                              SdlBase.SdlDB.SQLSetIdStr(SdlData.GetInt(lRes, "ContactID")) + ", " + Bookings_Manager.BOOKING_COM_ID + ", " + Utils.SQLString(lReview.ReviewID, false) + ", " + DatabaseHandler.SQLDate(lReview.ReviewDate) + ", " +
                               lReview.Score.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + Utils.SQLString(lReview.Comment, false) + ")");
                 lNew++;
             }

@@ -27,6 +27,8 @@ namespace SdlUtils.Enums
         Document = 17,
         Product = 18,
         StockTakes = 19,
-        DAYEND = 20
+        DAYEND = 20,
+        RateLevies = Rates,
+        Invoicing = Invoice
     }
 }

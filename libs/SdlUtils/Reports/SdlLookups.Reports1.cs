@@ -10,6 +10,13 @@ namespace SdlUtils
     {
         public int ReferalID;
         public string Name = "";
+        public bool IsActive = true;
+
+        /// <summary>Stores the business source (a new one gets its ID); false for one without a name or with another's name.</summary>
+        public bool Save()
+        {
+            return PosDb.SaveNamedRow("SdlReferals", "ReferalID", ref ReferalID, Name, "IsActive = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(IsActive));
+        }
     }
 
     /// <summary>A kind of reservation (SdlReservationTypes).</summary>
@@ -17,7 +24,16 @@ namespace SdlUtils
     {
         public int ReservationTypeID;
         public string Code = "";
+        public string Name = "";
         public bool IsComplimentary;
+        public bool IsActive = true;
+
+        /// <summary>Stores the kind of reservation (a new one gets its ID); false for one without a name or with another's name.</summary>
+        public bool Save()
+        {
+            return PosDb.SaveNamedRow("SdlReservationTypes", "ReservationTypeID", ref ReservationTypeID, Name, "Code = " + SBase.Utils.SQLString(Code ?? "", false) +
+                                      ", IsComplimentary = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(IsComplimentary) + ", IsActive = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(IsActive));
+        }
     }
 
     /// <summary>A market category (SdlMarketCategories).</summary>
