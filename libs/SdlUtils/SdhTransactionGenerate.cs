@@ -256,8 +256,9 @@ namespace SdlUtils
             List<DateTime> lCharged = new List<DateTime>();
             if (pCheckTranExist)
             {
-                lCharged = new SdhTransaction().LoadTransactions(" WHERE ProductID = " + pRoomID + " AND Cancel_TransactionID IS NULL AND " +
-                    (pQuoteID > 0 ? "QuoteID = " + pQuoteID : "ReservationID = " + pStay.ReservationID)).Select(T => T.DateEffective.Date).ToList();
+                // a reservation's own room: a night stands charged by its room line of any room (an invoiced night stays on the room it left)
+                lCharged = new SdhTransaction().LoadTransactions(" WHERE Cancel_TransactionID IS NULL AND " +
+                    (pQuoteID > 0 ? "ProductID = " + pRoomID + " AND QuoteID = " + pQuoteID : "(ProductID = " + pRoomID + (pRoomID == pStay.ProductID ? " OR ProductID = Room_ProductID" : "") + ") AND ReservationID = " + pStay.ReservationID)).Select(T => T.DateEffective.Date).ToList();
             }
             foreach (DateTime lNight in lNights.Where(N => !lCharged.Contains(N)))
             {

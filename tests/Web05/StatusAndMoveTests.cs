@@ -60,15 +60,16 @@ namespace Lordalia.Tests.Web05
         public void StayMovedToARoomAndChargedAtItsPrice()
         {
             int lRes = Stay(Room(1), Day(20), Day(22));
-            Charge(lRes);
+            Post("SaveInvoice", kBy, Obj("AccountID", kAcme, "TransIDs", new JArray((int)Charge(lRes)[0]["TransactionID"])));
             for (int i = 20; i < 22; i++)
             {
                 Db.Execute("INSERT INTO SdRateValues (RateNameID, ProductID, ProductTypeID, RateType, RateDate, Unit) VALUES (" + kRack + ", " + Room(2) + ", " + kDouble + ", 0, '" + Day(i) + "', 1400)");
             }
             JToken lMoved = Post("MoveReservationTo", "pProductID=" + Room(2) + "&pDoRate=true&pApplyTargetRate=true&" + kBy, Obj("ReservationID", lRes, "DateArrival", Day(20), "DateDeparture", Day(22)));
             Assert.True((bool)lMoved["Result"], (string)lMoved["MessageText"]);
-            Assert.Equal(new[] { 1400m, 14m, 1400m, 14m }, Lines("ReservationID = " + lRes).Select(L => Convert.ToDecimal(L[4])));
-            Assert.Equal(Room(2), (int)Lines("LevyID IS NULL AND ReservationID = " + lRes)[0][1]);
+            // the invoiced first night stays on room 1 and is not charged again
+            Assert.Equal(new[] { 1000m, 10m, 1400m, 14m }, Lines("ReservationID = " + lRes).Select(L => Convert.ToDecimal(L[4])));
+            Assert.Equal(new[] { Room(1), Room(2) }, Lines("LevyID IS NULL AND ReservationID = " + lRes).Select(L => (int)L[1]));
 
             Stay(Room(1), Day(20), Day(22), kBob);
             Assert.Equal("W05 Room 1 is booked for these dates.", (string)Post("MoveReservationTo", "pProductID=" + Room(1) + "&pDoRate=false&pApplyTargetRate=false&" + kBy,
