@@ -188,6 +188,17 @@ namespace SdlUtils
             public int Quantity;
         }
 
+        /// <summary>The extras that the app offers (the e-guest form's where pIsEGuest, else the desk app's) of active products, in their order.</summary>
+        public static List<CheckInAppProducts> GetCheckInAppProducts(bool pIsEGuest)
+        {
+            return PosDb.Rows("SELECT A.ProductID, A.Description, A.Price, A.DisplayOrder, P.Name FROM SdCheckInAppProducts A WITH (NOLOCK) INNER JOIN SdlProducts P WITH (NOLOCK) ON P.ProductID = A.ProductID " +
+                              "WHERE A.IsEGuest = " + DatabaseHandler.SQLBoolean(pIsEGuest) + " AND P.IsActive = " + DatabaseHandler.SQLBoolean(true) + " ORDER BY A.DisplayOrder, P.Name",
+                (D, R) => new CheckInAppProducts()
+                {
+                    ProductID = D.SQLGetId(R, 0), Description = D.SQLGetString(R, 1) == "" ? D.SQLGetString(R, 4) : D.SQLGetString(R, 1), Price = D.SQLGetDecimal(R, 2), DisplayOrder = D.SQLGetId(R, 3)
+                });
+        }
+
         /// <summary>Puts the extras that the app offers (the e-guest form's where pIsEGuest, else the desk app's) in place of those it offered.</summary>
         public static bool SaveCheckInAppProducts(List<CheckInAppProducts> pCheckInAppProducts, bool pIsEGuest)
         {

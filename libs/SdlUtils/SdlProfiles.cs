@@ -11,6 +11,40 @@ namespace SdlUtils
     /// </summary>
     public partial class SdlProfiles
     {
+        public class profileClass
+        {
+            public int ClassID;
+            public string Name = "";
+            public bool IsMulti;
+        }
+
+        public class profileInstance
+        {
+            public int InstanceID;
+            public int ClassID;
+            public string Name = "";
+        }
+
+        /// <summary>The classes by name.</summary>
+        public static void LoadClasses(ref List<profileClass> pClasses)
+        {
+            pClasses.AddRange(PosDb.Rows("SELECT ProfileClassID, Name, IsMulti FROM SdlProfileClasses WITH (NOLOCK) ORDER BY Name",
+                                         (D, R) => new profileClass() { ClassID = D.SQLGetId(R, 0), Name = D.SQLGetString(R, 1), IsMulti = D.SQLGetBoolean(R, 2) }));
+        }
+
+        /// <summary>The instances of a class by name.</summary>
+        public static void LoadInstances(int pClassID, ref List<profileInstance> pInstances)
+        {
+            pInstances.AddRange(PosDb.Rows("SELECT ProfileInstanceID, ProfileClassID, Name FROM SdlProfileInstances WITH (NOLOCK) WHERE ProfileClassID = " + pClassID + " ORDER BY Name",
+                                           (D, R) => new profileInstance() { InstanceID = D.SQLGetId(R, 0), ClassID = D.SQLGetId(R, 1), Name = D.SQLGetString(R, 2) }));
+        }
+
+        /// <summary>The instances the contact has.</summary>
+        public static void LoadInstanceValues(int pContactID, ref List<int> pInstances)
+        {
+            pInstances.AddRange(PosDb.Rows("SELECT ProfileInstanceID FROM SxContactProfileInstance WITH (NOLOCK) WHERE ContactID = " + pContactID + " ORDER BY ProfileInstanceID", (D, R) => D.SQLGetId(R, 0)));
+        }
+
         /// <summary>Gives the contact the new instances in place of the old: an old one not among the new goes, a new one not held is added.</summary>
         public static bool SaveInstanceValues(int pContactID, List<int> pOldInstances, List<int> pNewInstances)
         {

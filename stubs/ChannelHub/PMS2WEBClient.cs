@@ -696,6 +696,19 @@ namespace ChannelHub
             return true;
         }
 
+        /// <summary>
+        /// The review score of a Booking.com property: the average score of the guests' reviews that Booking.com passed on
+        /// (kind GuestReview) and how many there are; false where the property is unknown or has no reviews.
+        /// </summary>
+        public bool GetBDCGRPropertyScores(int pVenueID, int pChannelPropertyID, out decimal pReviewScore, out int pNumberOfReviews, out string pMessage)
+        {
+            List<BDCGuestReview> lReviews = HubStore.Values<BDCGuestReview>(GUESTREVIEW, pVenueID).Where(R => R.ChannelPropertyID == pChannelPropertyID).ToList();
+            pNumberOfReviews = lReviews.Count;
+            pReviewScore = lReviews.Count == 0 ? 0 : Math.Round(lReviews.Average(R => R.Score), 1);
+            pMessage = property(pChannelPropertyID) == null ? "Channel property " + pChannelPropertyID + " not found" : lReviews.Count == 0 ? "The property has no guest reviews yet" : "";
+            return pMessage == "";
+        }
+
         public bool GetBDCOpportunities1(int pVenueID, int pChannelPropertyID, out byte[] pData)
         {
             pData = HubStore.Serialize(HubStore.Values<BDCOpportunity>(OPPORTUNITY, pVenueID, -1, pChannelPropertyID));

@@ -159,8 +159,8 @@ namespace SdlUtils
     {
         /// <summary>
         /// Takes the guest reviews that Booking.com holds on the hub for the venue onto the guests' reservations (by the channel's
-        /// reservation number) as online comments (SdGuestOnlineComments), each once; pErrMsg says how many were new. False where
-        /// the venue is not on Booking.com.
+        /// reservation number) as online comments (SdGuestOnlineComments) and guest surveys (SdGuestSurveys), each once; pErrMsg
+        /// says how many were new. False where the venue is not on Booking.com.
         /// </summary>
         public static bool RetrieveBDCGuestReviews(out string pErrMsg)
         {
@@ -186,6 +186,9 @@ namespace SdlUtils
                     D.AddParameter("@Comment", System.Data.DbType.String, lComment, System.Data.ParameterDirection.Input);
                     D.AddParameter("@Date", System.Data.DbType.DateTime, lReview.ReviewDate, System.Data.ParameterDirection.Input);
                 });
+                PosDb.Execute("INSERT INTO SdGuestSurveys (ReservationID, ContactID, ChannelID, ExternalReviewID, SurveyDate, Score, Positive) VALUES (" + SdlData.GetInt(lRes, "ReservationID") + ", " +
+                              SdlBase.SdlDB.SQLSetIdStr(SdlData.GetInt(lRes, "ContactID")) + ", " + Bookings_Manager.BOOKING_COM_ID + ", " + Utils.SQLString(lReview.ReviewID, false) + ", " + DatabaseHandler.SQLDate(lReview.ReviewDate) + ", " +
+                              lReview.Score.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + Utils.SQLString(lReview.Comment, false) + ")");
                 lNew++;
             }
             pErrMsg = lReviews.Count + " Booking.com reviews read, " + lNew + " new";
