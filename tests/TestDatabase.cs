@@ -79,6 +79,15 @@ namespace Lordalia.Tests
 
     public static class Db
     {
+        /// <summary>A venue where the database has none yet.</summary>
+        public static void EnsureVenue()
+        {
+            if (Rows("SELECT VenueID FROM SdVenue").Count == 0)
+            {
+                Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
+            }
+        }
+
         public static int Execute(string pSQL)
         {
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())

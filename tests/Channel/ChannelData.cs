@@ -25,10 +25,7 @@ namespace Lordalia.Tests.Channel
                 return;
             }
             mReady = true;
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname, IsActive) VALUES (" + kUser + ", 'ivan', 'Ivan', 'Interface', 1), (" + kUserNoSurname + ", 'nina', 'Nina', '', 1)");
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, IsActive, IsAccommodation, ProductTypeType, Is24Hours, MaxPax) VALUES (" + kRoomType + ", 'Double Room', 'Double room with garden view', 1, 1, 0, 1, 2)");
             Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive) VALUES (" + kRoom1 + ", 'Room 1', 'Room 1', " + kRoomType + ", 1), (" + kRoom2 + ", 'Room 2', 'Room 2', " + kRoomType + ", 1)");

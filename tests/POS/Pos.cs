@@ -49,10 +49,7 @@ namespace Lordalia.Tests.POS
             {
                 return;
             }
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname, IsActive, AuthApps, FloatAmount) VALUES (" + kUser + ", 'anna', 'Anna', 'Waiter', 1, 2, 100)");
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, IsActive, PlateControl) VALUES (" + kDrinks + ", 'Drinks', 'Drinks', 1, 0)");
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, IsActive, PlateControl) VALUES (" + kFood + ", 'Food', 'Food', 1, 1)");

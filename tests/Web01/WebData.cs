@@ -15,10 +15,7 @@ namespace Lordalia.Tests.Web01
                 return;
             }
             mReady = true;
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname, IsActive) VALUES (" + kBarman + ", 'ben', 'Ben', 'Barman', 1), (" + kChef + ", 'cleo', 'Cleo', 'Chef', 1)");
             Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) VALUES (" + kBar + ", 'Main bar', 1)");
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, IsActive) VALUES (" + kSpirits + ", 'Spirits', 'Spirits', 1)");

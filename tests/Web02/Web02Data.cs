@@ -28,10 +28,7 @@ namespace Lordalia.Tests.Web02
                 return;
             }
             mReady = true;
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             // the identity of SdTransactions moves past a key inserted (the stand-in does as SQL Server does): the lines these
             // tests' actions make then keep clear of the keys that Reports I's Seed takes from SdSequences
             Db.Execute("INSERT INTO SdTransactions (TransactionID, Amount) VALUES (210000, 0)");

@@ -17,10 +17,7 @@ namespace Lordalia.Tests.Web03
 
         static Data()
         {
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             // a row of our range first in each table that the actions add to, so that the rows they add take keys of our range
             Db.Execute("INSERT INTO SdlPaymentTypes (PaymentTypeID, Name, Description, IsActive) VALUES (300001, 'W3 Cheque', 'W3 Cheque', 1)");
             Db.Execute("INSERT INTO SdlExpenseTypes (ExpenseTypeID, Name, Description, IsActive) VALUES (300001, 'W3 Fee', 'W3 Fee', 1)");

@@ -19,10 +19,7 @@ namespace Lordalia.Tests.Web04
                 return;
             }
             mReady = true;
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname, IsActive, LoginPassword, AuthApps, FloatAmount) VALUES (" + kAda + ", 'w4ada', 'Ada', 'Admin', 1, 'w4secret', 1, 0), (" +
                        kClerk + ", 'w4bob', 'Bob', 'Clerk', 1, 'w4other', 1, 0)");
             Db.Execute("INSERT INTO SdlTaxes (TaxID, Name, Percentage, IsActive) VALUES (" + kTax + ", 'VAT w4', 15, 1)");

@@ -26,10 +26,7 @@ namespace Lordalia.Tests.Web05
                 return;
             }
             mReady = true;
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname, IsActive) VALUES (500001, 'dora', 'Dora', 'Desk', 1), (500002, 'sam', 'Sam', 'Staff', 1)");
             Db.Execute("INSERT INTO SdlTaxes (TaxID, Name, Percentage, IsActive) VALUES (500010, 'W05 VAT', 15, 1), (500011, 'W05 Tourism', 1, 1)");
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, IsActive, IsAccommodation, ProductTypeType, MaxPax, TaxID) VALUES " +

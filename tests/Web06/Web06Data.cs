@@ -11,10 +11,7 @@ namespace Lordalia.Tests.Web06
 
         static Data()
         {
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, IsActive, ProductTypeType, IsMiniBar) VALUES (" + kBar + ", 'W6 Bar', 'W6 Bar', 1, 3, 0)");
             Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem) VALUES (" + kCola + ", 'W6 Cola', 'W6 Cola', " + kBar + ", 1, 1)");
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, IsActive, ProductTypeType, IsAccommodation) VALUES (" + kRoomType + ", 'W6 Rooms', 'W6 Rooms', 1, 0, 1)");

@@ -16,10 +16,7 @@ namespace Lordalia.Tests.Web07
                 return;
             }
             mReady = true;
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname, IsActive) VALUES (" + kUser + ", 'nomsa', 'Nomsa', 'Seven', 1)");
             Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) VALUES (" + kArea + ", 'W7 Bar', 1)");
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, IsActive, IsAccommodation, Is24Hours) VALUES (" + kRooms + ", 'W7 Rooms', 'W7 Rooms', 1, 1, 1), (" +

@@ -18,10 +18,7 @@ namespace Lordalia.Tests.Web10
                 return;
             }
             mReady = true;
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname, IsActive) VALUES (" + kUser + ", 'tumi', 'Tumi', 'Ten', 1)");
             Db.Execute("INSERT INTO SdlTaxes (TaxID, Name, Percentage, IsActive) VALUES (" + kTax + ", 'W10 VAT', 15, 1)");
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, Description, IsActive, IsAccommodation, TaxID) VALUES (" + kRooms + ", 'W10 Rooms', 'W10 Rooms', 1, 1, " + kTax + "), (" +

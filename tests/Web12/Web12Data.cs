@@ -23,10 +23,7 @@ namespace Lordalia.Tests.Web12
 
         static Data()
         {
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname, IsActive) VALUES (" + kClerk + ", 'w12', 'Wanda', 'Twelve', 1)");
             Db.Execute("INSERT INTO SdContacts (ContactID, Firstname, Lastname) VALUES (" + kGuest + ", 'Tom', 'Dozen'), (" + kGuest2 + ", 'Tess', 'Dozen')");
             Db.Execute("INSERT INTO SdlRateNames (RateNameID, Name, Description, IsActive, IsPackage) VALUES (" + kRate + ", 'W12 Corporate', 'W12 Corporate', 1, 0)");

@@ -21,10 +21,7 @@ namespace Lordalia.Tests.Web14
                 return;
             }
             mBasics = true;
-            if (Db.Rows("SELECT VenueID FROM SdVenue").Count == 0)
-            {
-                Db.Execute("INSERT INTO SdVenue (Name) VALUES ('Test Venue')");
-            }
+            Db.EnsureVenue();
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, IsActive, IsAccommodation, ProductTypeType, Is24Hours) VALUES (" + kRoomType + ", 'Suite 14', 1, 1, 0, 0), (" + kCategory + ", 'Cellar 14', 1, 0, 3, 0)");
             Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive) VALUES (" + kRoom + ", 'Suite 14A', 'Suite', " + kRoomType + ", 1), (" + kRoom2 + ", 'Suite 14B', 'Suite', " + kRoomType + ", 1)");
             Db.Execute("INSERT INTO SdlStorageAreas (AreaID, Name, IsActive) VALUES (" + kArea + ", 'Store 14', 1)");
