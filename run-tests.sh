@@ -10,6 +10,7 @@ sed -i -e "s/Database=[A-Za-z0-9_]*;Pooling/Database=${LORDALIA_TEST_DB:-lordali
   -e "s#localhost:[0-9]*/LordaliaServer#localhost:$((LORDALIA_TEST_PORT + 1))/LordaliaServer#" \
   -e "s#localhost:[0-9]*/SMSGateway#localhost:$((LORDALIA_TEST_PORT + 3))/SMSGateway#" \
   -e "s#localhost:[0-9]*/Undesirables#localhost:$((LORDALIA_TEST_PORT + 4))/Undesirables#" tests/bin/Debug/Lordalia.Tests.dll.config
+echo $((LORDALIA_TEST_PORT + 1)) > tests/bin/Debug/old.host
 RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 rm -f tests/bin/Debug/results.xml
 ( cd tests/bin/Debug && mono "$RUNNER" Lordalia.Tests.dll -noshadow -xml results.xml "$@" )

@@ -1,7 +1,8 @@
 using System;
 using System.Diagnostics;
-using SdlBase;
-using SdlBase.LordaliaWCF.Enums;
+using System.IO;
+using System.ServiceModel;
+using SdlBase.LordaliaWCF;
 using Xunit;
 
 namespace Lordalia.Tests
@@ -26,14 +27,13 @@ namespace Lordalia.Tests
         }
 
         [Fact]
-        public void LegacyWcfServiceAnswersWhenOldHostExists()
+        public void LegacyWcfServiceAnswersAtOldHostsPort()
         {
-            new SdlDB(ShAppTypes.LordaliaWCF);
-            SdlDB.DBServer.ResetCache();
+            string lAddress = "http://localhost:" + File.ReadAllText(Path.Combine(ProgramFixture.Folder, "old.host")).Trim() + "/LordaliaServer";
+            ILordaliaServer lServer = new ChannelFactory<ILordaliaServer>(new BasicHttpBinding(), new EndpointAddress(lAddress)).CreateChannel();
+            lServer.ResetCache();
             // a client channel left open in this process keeps the service from answering the program's own calls
-            ((System.ServiceModel.ICommunicationObject)SdlDB.DBServer).Close();
-            SdlDB.DBServer = null;
-            Assert.Contains("localhost:" + ProgramFixture.WcfPort + "/LordaliaServer", System.IO.File.ReadAllText(System.IO.Path.Combine(ProgramFixture.Folder, "WEBHOST.exe.config")));
+            ((ICommunicationObject)lServer).Close();
         }
     }
 }

@@ -11,13 +11,12 @@ namespace Lordalia.Tests
 {
     /// <summary>
     /// One fresh database (lordalia_test) for the whole run, given its schema by the program's own start: WEBHOST.exe runs
-    /// under Mono from a folder of its own, with this run's config and old.host (so it hosts the legacy WCF service too).
+    /// under Mono from a folder of its own, with this run's config and the old.host it ships (so it hosts the legacy WCF service too).
     /// </summary>
     public class ProgramFixture : IDisposable
     {
         public static readonly int Port = Int32.Parse(Environment.GetEnvironmentVariable("LORDALIA_TEST_PORT") ?? "18523");
         public static readonly string Address = "http://localhost:" + Port;
-        public static readonly int WcfPort = Port + 1;
         public static readonly string Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "program");
         readonly Process mProgram;
 
@@ -37,7 +36,6 @@ namespace Lordalia.Tests
                 File.Copy(lFile, Path.Combine(Folder, Path.GetFileName(lFile)), true);
             }
             File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, Path.Combine(Folder, "WEBHOST.exe.config"), true);
-            File.WriteAllText(Path.Combine(Folder, "old.host"), WcfPort + Environment.NewLine);
             File.Delete(Path.Combine(Folder, "Lordalia.log"));
             mProgram = StartProgram(Address);
             string lLine;
