@@ -82,6 +82,7 @@ namespace Lordalia.Tests.Web05
             JToken lPriced = Post("DoResDayRates", lArgs, new JArray(Obj("RateDate", Day(2), "Amount", 850), Obj("RateDate", Day(3), "Amount", 900)));
             Assert.Equal(2, (int)lPriced["ID"]);
             Assert.Equal("1=1000,2=850,3=900", nights(lRes));
+            Assert.Equal(new[] { 10m, 8.5m, 9m }, Lines("LevyID IS NOT NULL AND ReservationID = " + lRes).Select(L => Convert.ToDecimal(L[4])));
             Assert.Equal(117.39m, Convert.ToDecimal(Scalar("SELECT Tax1 FROM SdTransactions WHERE Amount = 900 AND ReservationID = " + lRes)));
             Assert.Equal("08 Apr 2053 is not a night of the stay.", (string)Post("DoResDayRates", lArgs, new JArray(Obj("RateDate", Day(8), "Amount", 1)))["MessageText"]);
         }

@@ -787,7 +787,7 @@ namespace SdlUtils
 
         /// <summary>
         /// Sets the price of nights of a stay (a night and its price each): the night's room charge that stands takes the
-        /// price, and a night not charged is charged it. Refused, with nothing changed, for an unknown or cancelled
+        /// price, and a night not charged is charged it, with the levies of its rate on the price as a charged night has them. Refused, with nothing changed, for an unknown or cancelled
         /// reservation, a night outside the stay, or one whose charge is invoiced. ID holds the number of nights priced.
         /// </summary>
         public static ResponseStruct DoResDayRates(int pReservationID, List<ReservationRates> pDayRates, string pActiveTerminalNo, int pActiveUserID)
@@ -816,11 +816,17 @@ namespace SdlUtils
                     ReservationID = lRes.ReservationID, ProductID = lRes.ProductID, Room_ProductID = lRes.ProductID, DateEffective = lRate.RateDate.Date,
                     Comments = SdhProducts.GetProductDescription(lRes.ProductID), IsCashSale = false
                 };
-                lCharge.UnitPrice = lCharge.Quantity != 0 ? lRate.Amount / lCharge.Quantity : lRate.Amount;
-                lCharge.Amount = lCharge.AmountInclLevies = lRate.Amount;
                 lCharge.RateNameID = lRate.RateNameID > 0 ? lRate.RateNameID : lCharge.RateNameID;
+                decimal lPrice = lRate.Amount;
+                List<SdhTransaction> lLevies = SdhTransactionGenerate.GenerateLevyTran(ref lPrice, 1, lRes.ReservationID, lRes.ProductID, lCharge.DateEffective,
+                                                                                       SdhLevies.getRateLevies(lCharge.RateNameID > 0 ? lCharge.RateNameID : lRes.RateNameID), pActiveTerminalNo, null, -1);
+                lCharge.UnitPrice = lCharge.Quantity != 0 ? lPrice / lCharge.Quantity : lPrice;
+                lCharge.Amount = lPrice;
+                lCharge.AmountInclLevies = lPrice + lLevies.Sum(L => L.Amount);
                 lCharge.TerminalID = pActiveTerminalNo ?? "";
                 SdhTransaction.SaveReservationTransaction(ref lCharge, pActiveUserID);
+                new SdhTransaction().LoadTransactions(" WHERE Cancel_TransactionID IS NULL AND LevySource_TransactionID = " + lCharge.TransactionID).ForEach(L => L.CancelTransaction("Night repriced", pActiveUserID));
+                lLevies.ForEach(L => { L.LevySource_TransactionID = lCharge.TransactionID; SdhTransaction.SaveReservationTransaction(ref L, pActiveUserID); });
             }
             SdlActivityLog.AddActivity("User priced " + lRates.Count + " nights of reservation # " + lRes.ReservationID, ActivityCategory.Reservation, lRes.ReservationID, pActiveUserID);
             return new ResponseStruct() { ID = lRates.Count, Result = true, MessageText = lRates.Count + " nights priced", CaptionText = "Reservation" };
