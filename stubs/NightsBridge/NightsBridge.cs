@@ -1,5 +1,7 @@
 // Stand-in for the NightsBridge booking system's POS API (the other end of SdlUtils.NightsBridgePosAPI): an HTTP listener on
 // loopback for one property (its BBID) that answers the rooms in house it holds and keeps the postings it receives.
+// Run alone: mono NightsBridgeStandIn.exe <port> <BBID> [file.json] (its URL: http://127.0.0.1:<port>/), the file holding
+// the property's rooms in house: {"Rooms": [{"BookingID", "RoomName", "GuestName"}]}
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,10 +30,10 @@ namespace NightsBridgeStandIn
         public readonly string Url;
         readonly HttpListener mListener = new HttpListener();
 
-        public NightsBridge(string pBBID)
+        public NightsBridge(string pBBID, int pPort = 0)
         {
             BBID = pBBID;
-            TcpListener lFree = new TcpListener(IPAddress.Loopback, 0);
+            TcpListener lFree = new TcpListener(IPAddress.Loopback, pPort);
             lFree.Start();
             int lPort = ((IPEndPoint)lFree.LocalEndpoint).Port;
             lFree.Stop();
@@ -39,6 +41,19 @@ namespace NightsBridgeStandIn
             mListener.Prefixes.Add(Url);
             mListener.Start();
             new Thread(serve) { IsBackground = true }.Start();
+        }
+
+        static void Main(string[] args)
+        {
+            using (NightsBridge lNightsBridge = new NightsBridge(args[1], Int32.Parse(args[0])))
+            {
+                if (args.Length > 2)
+                {
+                    JsonConvert.PopulateObject(File.ReadAllText(args[2]), lNightsBridge);
+                }
+                Console.WriteLine("NightsBridge stand-in for " + lNightsBridge.BBID + " on " + lNightsBridge.Url + ": " + lNightsBridge.Rooms.Count + " rooms in house");
+                Thread.Sleep(Timeout.Infinite);
+            }
         }
 
         void serve()

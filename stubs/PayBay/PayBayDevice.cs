@@ -1,6 +1,7 @@
 // Stand-in for a PayBay card terminal (the device that SdlUtils.PayBayInterface and SuhPayBayInterface drive): a TCP
 // listener on loopback that takes "SALE|amount|reference" lines, approves amounts up to its card limit with a card
 // reference of its own ("APPROVED|ref|amount|0"), declines the rest, and keeps every transaction it approved.
+// Run alone: mono PayBayStandIn.exe <port>
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,11 +20,20 @@ namespace PayBayStandIn
 
         public int Port { get { return ((IPEndPoint)mListener.LocalEndpoint).Port; } }
 
-        public PayBayDevice()
+        public PayBayDevice(int pPort = 0)
         {
-            mListener = new TcpListener(IPAddress.Loopback, 0);
+            mListener = new TcpListener(IPAddress.Loopback, pPort);
             mListener.Start();
             new Thread(serve) { IsBackground = true }.Start();
+        }
+
+        static void Main(string[] args)
+        {
+            using (PayBayDevice lDevice = new PayBayDevice(Int32.Parse(args[0])))
+            {
+                Console.WriteLine("PayBay card terminal stand-in on 127.0.0.1:" + lDevice.Port + ", card limit " + lDevice.CardLimit);
+                Thread.Sleep(Timeout.Infinite);
+            }
         }
 
         void serve()

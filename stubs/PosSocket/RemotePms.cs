@@ -1,6 +1,8 @@
 // Stand-in for the remote Lordalia PMS that a POS posts tabs to over its POS socket (the other end of SdlUtils.PosSocketAPI):
 // a TCP listener on loopback that answers one JSON line per connection from the guests and accounts it holds, and keeps
 // the postings it receives (a reversed batch is kept, marked reversed).
+// Run alone: mono PosSocketStandIn.exe <port> [file.json], the file holding what it has in house and its accounts:
+// {"Guests": [{"ReservationID", "ContactID", "AccountID", "RoomName", "GuestName"}], "Accounts": [{"AccountNumber", "AccountName", "OpeningBalance"}]}
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,12 +42,25 @@ namespace PosSocketStandIn
 
         public int Port { get { return ((IPEndPoint)mListener.LocalEndpoint).Port; } }
 
-        public RemotePms()
+        public RemotePms(int pPort = 0)
         {
-            mListener = new TcpListener(IPAddress.Loopback, 0);
+            mListener = new TcpListener(IPAddress.Loopback, pPort);
             mListener.Start();
             mThread = new Thread(serve) { IsBackground = true };
             mThread.Start();
+        }
+
+        static void Main(string[] args)
+        {
+            using (RemotePms lPms = new RemotePms(Int32.Parse(args[0])))
+            {
+                if (args.Length > 1)
+                {
+                    JsonConvert.PopulateObject(File.ReadAllText(args[1]), lPms);
+                }
+                Console.WriteLine("Remote PMS stand-in on 127.0.0.1:" + lPms.Port + ": " + lPms.Guests.Count + " guests in house, " + lPms.Accounts.Count + " accounts");
+                Thread.Sleep(Timeout.Infinite);
+            }
         }
 
         void serve()
