@@ -4,9 +4,12 @@
 // is recorded as a push (kind "Push") and answered from what the hub holds for that channel property.
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using SPMS2CRS;
 
 namespace ChannelHub
@@ -657,6 +660,47 @@ namespace ChannelHub
         #endregion
 
         #region Booking.com / Airbnb content
+
+        static bool mBookingComTakenIn;
+        static readonly object mBookingComLock = new object();
+
+        public PMS2WEBClient()
+        {
+            takeInBookingCom();
+        }
+
+        /// <summary>
+        /// Takes in, once the file is there, what Booking.com sends the hub: the guest reviews and opportunities of the JSON file that the
+        /// appSetting BookingComFile names beside the program ({"Reviews": [BDCGuestReview…], "Opportunities": [BDCOpportunity…]}, each
+        /// with its VenueID and ChannelPropertyID). One the hub holds already (same venue and ID) stays as it is, with its reply or action.
+        /// </summary>
+        static void takeInBookingCom()
+        {
+            string lFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["BookingComFile"] ?? "");
+            lock (mBookingComLock)
+            {
+                if (mBookingComTakenIn || !File.Exists(lFile))
+                {
+                    return;
+                }
+                mBookingComTakenIn = true;
+                JObject lSent = JObject.Parse(File.ReadAllText(lFile));
+                foreach (BDCGuestReview lReview in (lSent["Reviews"] ?? new JArray()).ToObject<List<BDCGuestReview>>())
+                {
+                    if (!HubStore.Values<BDCGuestReview>(GUESTREVIEW, lReview.VenueID).Any(R => R.ReviewID == lReview.ReviewID))
+                    {
+                        HubStore.Save(GUESTREVIEW, lReview.VenueID, 84, lReview.ChannelPropertyID, HubStore.NextKey(GUESTREVIEW), lReview);
+                    }
+                }
+                foreach (BDCOpportunity lOpportunity in (lSent["Opportunities"] ?? new JArray()).ToObject<List<BDCOpportunity>>())
+                {
+                    if (!HubStore.Values<BDCOpportunity>(OPPORTUNITY, lOpportunity.VenueID).Any(O => O.OpportunityID == lOpportunity.OpportunityID))
+                    {
+                        HubStore.Save(OPPORTUNITY, lOpportunity.VenueID, 84, lOpportunity.ChannelPropertyID, HubStore.NextKey(OPPORTUNITY), lOpportunity);
+                    }
+                }
+            }
+        }
 
         /// <summary>The guest reviews that the channel has sent the hub for the venue's property on it (kind GuestReview), the oldest first.</summary>
         public bool GetGuestReviews(int pVenueID, int pChannelID, out byte[] pData, out string pMessage)
