@@ -138,6 +138,7 @@ namespace TorteBex
 
         #region Values and formulas
 
+        /// <summary>A text that the package would read as a date, time or true/false stays the text written; one of a number is a number.</summary>
         public void setCellValue(int pRow, int pCol, object pValue)
         {
             JValue lJValue = pValue as JValue;
@@ -149,7 +150,12 @@ namespace TorteBex
             {
                 pValue = pValue.ToString();
             }
-            mSheet.Cell(pRow, pCol).Value = pValue ?? "";
+            IXLCell lCell = mSheet.Cell(pRow, pCol);
+            lCell.Value = pValue ?? "";
+            if (pValue is string && lCell.DataType != XLDataType.Number && lCell.DataType != XLDataType.Text)
+            {
+                lCell.SetValue((string)pValue);
+            }
         }
 
         /// <summary>The cell's shown text ("" for an empty cell).</summary>

@@ -145,7 +145,9 @@ namespace Lordalia.Tests.Web14
             gin();
             Db.Execute("INSERT INTO SdlIssuedStock (ReceivingUserID, ProductID, Quantity, StorageAreaID, DateIssued, CostPrice, Reason) VALUES (" + kClerk + ", " + kGin + ", 2, " + kArea + ", '2044-07-02 10:00', 40, 'Staff 14')");
             string lJuly = Period(new DateTime(2044, 7, 1), new DateTime(2044, 7, 31));
-            Assert.Equal(80m, Sheet.Number(GetSheet("GetIssuedStockReport", lJuly + "&pEmployee=" + kClerk), "Gin 14", 7));
+            List<string[]> lIssued = GetSheet("GetIssuedStockReport", lJuly + "&pEmployee=" + kClerk);
+            Assert.Equal(80m, Sheet.Number(lIssued, "Gin 14", 7));
+            Assert.Equal("02/07/2044  10:00", Sheet.Row(lIssued, "Gin 14")[6]);
             Assert.Equal(80m, Sheet.Number(GetSheet("GetIssuedStockUserReport", lJuly), "Gin 14", 7));
             Assert.Equal(80m, Sheet.Number(GetSheet("GetIssuedStockStorageAreaReport", lJuly + "&pStorageAreaID=" + kArea), "Gin 14", 7));
             Assert.NotNull(Sheet.Row(GetSheet("GetIssuedStockReasonReport", lJuly + "&pReason=Staff 14"), "Gin 14"));

@@ -60,7 +60,7 @@ namespace Lordalia.Tests.Web15
             Assert.Equal(new[] { "1900", "1150", "0", "0", "0", "-500" }, Cells(lForecast, "1500010", 6));
             Assert.Null(Reports1.Xl.Row(lForecast, "1500011"));
             Assert.NotNull(Reports1.Xl.Row(Sheet("GenerateRevenueForecastReport", lNovember + "&pComplimentary=true", "[]"), "1500011"));
-            Assert.Equal(new[] { "2", "1900", "500", "1400" }, Cells(Sheet("GetCashFlowForecastReport", lNovember), "2067-11-10 00:00"));
+            Assert.Equal(new[] { "2", "1900", "500", "1400" }, Cells(Sheet("GetCashFlowForecastReport", lNovember), "2067-11-10"));
             Assert.Equal(new[] { "1", "2", "2", "0", "2", "4", "2", "1900", "0", "0", "5000", "-3100" }, Cells(Sheet("GenerateRevenueProjectionsReport", "pStartDate=2067-11-05"), "2067-11-01 00:00"));
         }
     }
