@@ -1218,11 +1218,17 @@ namespace SdlUtils
         /// <summary>Cancels a charge and the levies that stand on it.</summary>
         static void cancelWithLevies(SdhTransaction pCharge, string pReason, int pActiveUserID)
         {
+            CancelLevies(pCharge, pReason, pActiveUserID);
+            pCharge.CancelTransaction(pReason, pActiveUserID);
+        }
+
+        /// <summary>Cancels the levies that stand on a charge.</summary>
+        internal static void CancelLevies(SdhTransaction pCharge, string pReason, int pActiveUserID)
+        {
             foreach (SdhTransaction lLevy in new SdhTransaction().LoadTransactions(" WHERE Cancel_TransactionID IS NULL AND LevySource_TransactionID = " + pCharge.TransactionID))
             {
                 lLevy.CancelTransaction(pReason, pActiveUserID);
             }
-            pCharge.CancelTransaction(pReason, pActiveUserID);
         }
 
         /// <summary>True where a reservation of pRes's group (its group's reservation or a member; pRes alone where it is in none) has an accommodation charge that stands.</summary>

@@ -825,7 +825,7 @@ namespace SdlUtils
                 lCharge.AmountInclLevies = lPrice + lLevies.Sum(L => L.Amount);
                 lCharge.TerminalID = pActiveTerminalNo ?? "";
                 SdhTransaction.SaveReservationTransaction(ref lCharge, pActiveUserID);
-                new SdhTransaction().LoadTransactions(" WHERE Cancel_TransactionID IS NULL AND LevySource_TransactionID = " + lCharge.TransactionID).ForEach(L => L.CancelTransaction("Night repriced", pActiveUserID));
+                SdhTransaction.CancelLevies(lCharge, "Night repriced", pActiveUserID);
                 lLevies.ForEach(L => { L.LevySource_TransactionID = lCharge.TransactionID; SdhTransaction.SaveReservationTransaction(ref L, pActiveUserID); });
             }
             SdlActivityLog.AddActivity("User priced " + lRates.Count + " nights of reservation # " + lRes.ReservationID, ActivityCategory.Reservation, lRes.ReservationID, pActiveUserID);
