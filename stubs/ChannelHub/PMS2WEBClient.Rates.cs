@@ -15,7 +15,7 @@ namespace ChannelHub
 
         #region Rates
 
-        /// <summary>Links a rate of the venue to a channel (property).</summary>
+        /// <summary>Links a rate of the venue to a channel (property); the channel's rates then list it.</summary>
         public bool UpdateChannelManagerRateInfo2(byte[] pData)
         {
             SdlVenueChannel.ChannelManagerRateInfo lRate = (SdlVenueChannel.ChannelManagerRateInfo)HubStore.Deserialize(pData);
@@ -24,6 +24,7 @@ namespace ChannelHub
                 return false;
             }
             HubStore.Save(RATEINFO, lRate.VenueID, lRate.ChannelID, Math.Max(lRate.ChannelPropertyID, 0), lRate.RateNameID, lRate, true);
+            RemoveChannelManagementRateCodes(lRate.ChannelID, lRate.VenueID);
             return true;
         }
 

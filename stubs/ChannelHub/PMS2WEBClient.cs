@@ -460,7 +460,7 @@ namespace ChannelHub
                     ChannelID = pChannelID, ChannelPropertyID = pChannelPropertyID, ProductTypeID = lRoomType.ProductTypeID, MaxPax = lRoomType.MaxPax,
                     MaxPaxAdult = lRoomType.MaxPaxAdults, MaxPaxChildren = lRoomType.MaxPaxChildren, MaxPaxChild1 = lRoomType.MaxPaxChild1, MaxPaxChild2 = lRoomType.MaxPaxChild2,
                     MaxPaxChild3 = lRoomType.MaxPaxChild3, ChannelFullSync = lRoomType.ChannelFullSync, OnlineRoomType = lRoomType.OnlineRoomType, ChannelName = lRoomType.ChannelName
-                });
+                }, true);
             }
             return true;
         }
@@ -611,7 +611,7 @@ namespace ChannelHub
             HubStore.Save(CHANNELROOM, pVenueID, pChannelID, Math.Max(pChannelPropertyID, 0), lRoom.RoomID, new SdlRoom.ChannelRooms()
             {
                 ChannelID = pChannelID, ChannelPropertyID = pChannelPropertyID, RoomID = lRoom.RoomID, ProductID = lRoom.ProductID, ProductTypeID = lRoom.ProductTypeID
-            });
+            }, true);
             return true;
         }
 
