@@ -1,14 +1,26 @@
 // An example of the caller's part for the library calls that no action of the web host makes, reading the program's
 // App.config (its connection string and settings):
-//   report                                            lists the reports (ReportsList.GetReportsList)
-//   report <ClassName> <its dates or IDs> <file.xlsx> writes that report's workbook (dates as yyyy-MM-dd)
-//   channels <venueID> <channelID>:<name> …           puts those channels of the venue on the channel hub (VenueChannels.UploadVenueChannels)
+//   report [<appType>]                                lists the reports (ReportsList.GetReportsList), those the app type shows (FilterOutReports)
+//   report <ClassName> <its dates or IDs> <file.xlsx> writes that report's workbook (dates as yyyy-MM-dd), e.g. Contacts
+//   reversals                                         sets to 0 the lines that would make a day-end count an edit twice (DayEnd.CheckReversals)
+//   channels <venueID> <channelID>:<name>[:website] … puts those channels of the venue (its own website's marked) on the channel hub
+//                                                     (VenueChannels.UploadVenueChannels)
+//   channels show <venueID>                           what the hub holds for the venue, read as the channel-management screen reads it
+//   channels bookingcom <venueID> <propertyID> [open | rates | hotelcode <hotelCode> <userID> | remove <userID>]
+//                                                     a Booking.com property pulled by its hotel code and checked; its rooms opened, rate plans
+//                                                     sent, hotel code changed, or the property removed
+//   channels gallery <venueID> <propertyID> <picture file> …   uploads the property's gallery images (ChannelProperty.UploadGalleryImages)
+//   channels gallery <venueID> image <imageID>        reads one back (ChannelProperty.LoadGalleryImage)
+//   channels reservations <venueID> <userID>          resends the venue's reservations to the hub (Venue.UploadReservations)
+//   channels offline <venueID> <userID>               takes the venue off the internet (Venue.DeleteVenueInfoFromInternet)
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using ChannelManagement;
+using ChannelManagement.Channels;
 using ChannelManagement.Classes;
 using SBase;
 using SdlUtils;
@@ -16,6 +28,8 @@ using SdlUtils.Enums;
 using SdlUtils.Structs;
 using TorteBex;
 using TorteBex.Accounting_Close_and_Post;
+using TorteBex.Contact_And_Accounts;
+using TorteBex.Day_End;
 using TorteBex.Debtors;
 using TorteBex.Deposits;
 using TorteBex.ReportConverter;
@@ -47,7 +61,8 @@ namespace Example
             ["RefundsReport"] = ("<start> <end> <processed> <unprocessed> <all> <accounts> <companies> <guests> <payByAccountID|-1> <refundExpenseTypeID|-1>",
                                  A => xl(new RefundsReport().GetRefundsReport(D(A[0]), D(A[1]), B(A[2]), B(A[3]), B(A[4]), B(A[5]), B(A[6]), B(A[7]), I(A[8]), I(A[9])))),
             ["RetainedCredits"] = ("", A => xl(new RetainedCredits().GetRetainedCreditsReport())),
-            ["DepositsHeld"] = ("<date>", A => xl(new DepositsHeld().DepositsHeldReport(D(A[0]))))
+            ["DepositsHeld"] = ("<date>", A => xl(new DepositsHeld().DepositsHeldReport(D(A[0])))),
+            ["Contacts"] = ("<start> <end> <Arrival|Departure|All>", A => xl(new Contacts().GetContactsReport(D(A[0]), D(A[1]), new Contacts.ContactReportModel() { ArrivalRadioButton = A[2] == "Arrival", DepartureRadioButton = A[2] == "Departure" })))
         };
 
         static byte[] xl(Report pReport)
@@ -72,12 +87,14 @@ namespace Example
         static decimal M(string pText) { return Decimal.Parse(pText, CultureInfo.InvariantCulture); }
         static DateTime D(string pText) { return DateTime.ParseExact(pText, "yyyy-MM-dd", CultureInfo.InvariantCulture); }
 
-        /// <summary>Writes the report pArgs[0]'s workbook into the file that ends pArgs; lists the reports where no report is named.</summary>
+        /// <summary>Writes the report pArgs[0]'s workbook into the file that ends pArgs; lists the reports (those an app type shows) where no report is named.</summary>
         static int report(string[] pArgs)
         {
-            if (pArgs.Length == 0)
+            ShAppTypes lAppType = ShAppTypes.LordaliaWCF;
+            if (pArgs.Length == 0 || pArgs.Length == 1 && Enum.TryParse(pArgs[0], true, out lAppType) && Enum.IsDefined(typeof(ShAppTypes), lAppType))
             {
-                foreach (ReportInfo lInfo in ReportsList.GetReportsList(true))
+                List<ReportInfo> lReports = ReportsList.GetReportsList(true);
+                foreach (ReportInfo lInfo in pArgs.Length == 0 ? lReports : ReportsList.FilterOutReports(lAppType, lReports))
                 {
                     Console.WriteLine(lInfo.mReportID + "\t" + lInfo.mHeader + "\t" + lInfo.mName);
                 }
@@ -99,13 +116,62 @@ namespace Example
 
         #region Channels
 
-        /// <summary>Puts the channels "channelID:name" of pArgs (after the venue's ID) on the channel hub for the venue.</summary>
+        const string kUsage = "Usage: report [<appType> | <ClassName> <its dates or IDs> <file.xlsx>] | reversals | channels <venueID> <channelID>:<name>[:website] … | channels show <venueID>\n" +
+                              "     | channels bookingcom <venueID> <propertyID> [open | rates | hotelcode <hotelCode> <userID> | remove <userID>]\n" +
+                              "     | channels gallery <venueID> <propertyID> <picture file> … | channels gallery <venueID> image <imageID> | channels reservations|offline <venueID> <userID>";
+
+        static int usage()
+        {
+            Console.Error.WriteLine(kUsage);
+            return 2;
+        }
+
+        /// <summary>Prints what a call answered: its name, how many and each.</summary>
+        static void print<T>(string pCall, IEnumerable<T> pItems, Func<T, string> pText)
+        {
+            List<string> lTexts = pItems.Select(pText).ToList();
+            Console.WriteLine(pCall + ": " + lTexts.Count + (lTexts.Count == 0 ? "" : " (" + String.Join("; ", lTexts) + ")"));
+        }
+
+        /// <summary>Prints the message a call answered; a refusal on the error stream, giving 1.</summary>
+        static int answer(string pCall, bool pResult, string pMessage)
+        {
+            (pResult ? Console.Out : Console.Error).WriteLine(pCall + (pResult ? ": " : " refused: ") + pMessage);
+            return pResult ? 0 : 1;
+        }
+
+        /// <summary>The channel-management jobs (pArgs[0]: show, bookingcom, gallery, reservations, offline); else puts the channels "channelID:name[:website]" of pArgs (after the venue's ID) on the channel hub for the venue.</summary>
         static int channels(string[] pArgs)
         {
-            int lVenueID = I(pArgs[0]);
-            ChannelManagementStructs.VenueChannelInfo[] lChannels = pArgs.Skip(1).Select(A => A.Split(new[] { ':' }, 2)).Select(C => new ChannelManagementStructs.VenueChannelInfo()
+            switch (pArgs[0])
             {
-                mChannel = new SdlChannel() { ChannelID = I(C[0]), Name = C[1] },
+                case "show" when pArgs.Length == 2:
+                    return show(I(pArgs[1]));
+                case "bookingcom" when pArgs.Length >= 3:
+                    return bookingcom(I(pArgs[1]), I(pArgs[2]), pArgs.Skip(3).ToArray());
+                case "gallery" when pArgs.Length == 4 && pArgs[2] == "image":
+                    SdlImage lImage = ChannelManagement.ChannelProperty.LoadGalleryImage(I(pArgs[1]), I(pArgs[3]));
+                    return answer("LoadGalleryImage", lImage.Image != null, lImage.Image == null ? "no image " + pArgs[3] + " on the hub" : image(lImage));
+                case "gallery" when pArgs.Length >= 4:
+                    List<SdlImage> lImages = pArgs.Skip(3).Select(F => new SdlImage() { Image = new Bitmap(F), Caption = Path.GetFileNameWithoutExtension(F), IsMain = F == pArgs[3] }).ToList();
+                    int lResult = answer("UploadGalleryImages", ChannelManagement.ChannelProperty.UploadGalleryImages(lImages, I(pArgs[1]), I(pArgs[2])), lImages.Count + " images");
+                    print("LoadGalleryImages", ChannelManagement.ChannelProperty.LoadGalleryImages(I(pArgs[1]), I(pArgs[2])), image);
+                    return lResult;
+                case "reservations" when pArgs.Length == 3:
+                    ResponseStruct lUploaded = new Venue(I(pArgs[1]), -1).UploadReservations(I(pArgs[2]));
+                    return answer("UploadReservations", lUploaded.Result, lUploaded.MessageText);
+                case "offline" when pArgs.Length == 3:
+                    ResponseStruct lDeleted = new Venue(I(pArgs[1]), -1).DeleteVenueInfoFromInternet(I(pArgs[2]));
+                    return answer("DeleteVenueInfoFromInternet", lDeleted.Result, lDeleted.MessageText);
+            }
+            if (pArgs.Length < 2 || !pArgs.Skip(1).All(A => A.Contains(":")))
+            {
+                return usage();
+            }
+            int lVenueID = I(pArgs[0]);
+            ChannelManagementStructs.VenueChannelInfo[] lChannels = pArgs.Skip(1).Select(A => A.Split(new[] { ':' }, 3)).Select(C => new ChannelManagementStructs.VenueChannelInfo()
+            {
+                mChannel = new SdlChannel() { ChannelID = I(C[0]), Name = C[1], OwnWebsiteChannel = C.Length > 2 && C[2] == "website" },
                 mVenueChannel = new SdlVenueChannel() { ChannelID = I(C[0]), VenueID = lVenueID, Rates = new List<SdlVenueChannel.VenueChannelRatesStruct>() },
                 ProductIDs = new List<int>()
             }).ToArray();
@@ -118,6 +184,92 @@ namespace Example
             return 0;
         }
 
+        static string image(SdlImage pImage)
+        {
+            return pImage.ImageID + " " + pImage.Caption + " " + pImage.Image.Width + "x" + pImage.Image.Height + (pImage.IsMain ? " main" : "");
+        }
+
+        /// <summary>
+        /// What the hub holds for the venue, read as the channel-management screen reads it: its channels and Booking.com properties, the rates
+        /// linked to channels; each channel's currency, contract, rooms (of each property), rates and their restrictions on each room type; the own
+        /// website's agents and room types; the venue's specials, extras, images and the room types' details on the internet.
+        /// </summary>
+        static int show(int pVenueID)
+        {
+            List<int> lRoomTypes = SdlCache.ProductTypes.Where(T => T.IsActive && T.ProductTypeType == ProductTypeTypes.Room).Select(T => T.ProductTypeID).ToList();
+            ChannelManagementStructs.VenueChannelInfos lInfos = VenueChannels.GetVenueChannelInfos(pVenueID);
+            print("GetVenueChannelInfos", lInfos.Channels, C => C.mChannel.ChannelID + ":" + C.mChannel.Name);
+            print("GetVenueChannelInfos properties", lInfos.ChannelProperties, P => P.ChannelPropertyID + ":" + P.PropertyName + " " + P.HotelCode);
+            print("GetVenueChannelsRates", new Venue(pVenueID, -1).GetVenueChannelsRates(), R => R.RateName + " on " + R.Channels + (R.Display ? ", on the calendar" : ""));
+            foreach (ChannelManagementStructs.VenueChannelInfo lChannel in lInfos.Channels)
+            {
+                int lChannelID = lChannel.mChannel.ChannelID, lCurrency = VenueChannels.GetVenueChannelCurrencyNumber(lChannelID, pVenueID);
+                Console.WriteLine(lChannelID + ":" + lChannel.mChannel.Name + " GetVenueChannelCurrencyNumber: " + lCurrency + ", GetVenueChannelsIsCurrencyInUse: " +
+                                  VenueChannels.GetVenueChannelsIsCurrencyInUse(pVenueID, lCurrency) + ", GetChannelContractURL: " + VenueChannels.GetChannelContractURL(lChannelID));
+                foreach (int lPropertyID in lInfos.ChannelProperties.Where(P => P.ChannelID == lChannelID).Select(P => P.ChannelPropertyID).DefaultIfEmpty(-1))
+                {
+                    print("  GetVenueChannelRooms uploaded" + (lPropertyID > 0 ? " to property " + lPropertyID : ""), new Rooms(pVenueID, lChannelID, lPropertyID).GetVenueChannelRooms().Where(R => R.Uploaded), R => R.ProductName + " (" + R.ProductTypeName + ")");
+                }
+                Rates lRates = new Rates(pVenueID, lChannelID);
+                print("  GetChannelRateSelection", lRates.GetChannelRateSelection().Where(R => R.ID > 0), R => R.ID + ":" + R.Text);
+                List<RatesSetup> lLinked = lRates.GetVenueChannelRates();
+                print("  GetVenueChannelRates", lLinked, R => R.RateName + ": " + R.PublictRateID + " " + R.IncludedPriceText);
+                print("  GetUploadedRateRules", lLinked.Where(R => R.PublictRateID > 0).SelectMany(R => lRoomTypes.SelectMany(T => Rates.GetUploadedRateRules(T, R.PublictRateID, pVenueID, lChannelID))),
+                      R => R.RuleText + " " + R.Value + " " + R.FromDate.ToString("yyyy-MM-dd") + " to " + R.ToDate.ToString("yyyy-MM-dd") + " " + String.Join(",", R.WeekDays));
+                if (lChannel.mChannel.OwnWebsiteChannel)
+                {
+                    print("  GetAgents", new Semper(pVenueID, lChannelID).GetAgents(), A => A.Name);
+                    print("  GetRoomTypes", Semper.GetRoomTypes(pVenueID, lChannelID), T => T.Name + ": " + T.Description + ", " + T.MaxGuests + " guests" + (T.Facilities.Count > 0 ? ", " + String.Join(", ", T.Facilities.Select(F => F.Description)) : ""));
+                }
+            }
+            print("GetActiveSpecials", Semper.GetActiveSpecials(pVenueID), S => S.Description + " " + S.StartDate.ToString("yyyy-MM-dd") + " to " + S.EndDate.ToString("yyyy-MM-dd"));
+            print("GetAllSpecials", Semper.GetAllSpecials(pVenueID), S => S.SpecialID + ":" + S.Description);
+            print("GetWebSpecials", Semper.GetWebSpecials(pVenueID), S => S.SpecialID + ":" + S.Description);
+            print("GetExtraProducts", Semper.GetExtraProducts(pVenueID), E => E.Name + " " + E.UnitPrice.ToString(CultureInfo.InvariantCulture) + (String.IsNullOrEmpty(E.Description) ? "" : ": " + E.Description));
+            Semper.SemperChannelImages lImages = Semper.GetImages(pVenueID);
+            print("GetImages", lImages.GalleryImages.Prepend(lImages.LogoImage).Where(P => !String.IsNullOrEmpty(P.Base64Image)), P => (P.ImageID == lImages.LogoImage.ImageID ? "logo " : "gallery ") + P.ImageID);
+            print("GetInternetRoomTypeDetails", lRoomTypes.Select(T => Rooms.GetInternetRoomTypeDetails(pVenueID, T)).Where(D => D.ProductTypeID > 0), D => D.Name + ": " + D.Description);
+            return 0;
+        }
+
+        /// <summary>
+        /// A Booking.com property (pArgs empty): its hotel code, the hotel pulled by that code, its room types and rate plans, what Booking.com
+        /// still needs of it; or (pArgs) its rooms opened, its rate plans sent to its channel, its hotel code changed, the property removed.
+        /// </summary>
+        static int bookingcom(int pVenueID, int pPropertyID, string[] pArgs)
+        {
+            ChannelManagement.Classes.ChannelProperty lProperty = ChannelManagement.ChannelProperty.LoadChannelProperty(pPropertyID);
+            string lHotelCode = BookingsCom.GetHotelCode(pPropertyID), lMessage;
+            switch (pArgs.Length == 0 ? "" : pArgs[0] + pArgs.Length)
+            {
+                case "":
+                    ChannelManagementStructs.ChannelsStruct lHotel = ChannelManagement.ChannelProperty.PullBookingComHotel(pVenueID, pPropertyID, lHotelCode, out lMessage);
+                    if (lMessage != "")
+                    {
+                        return answer("PullBookingComHotel", false, lMessage);
+                    }
+                    Console.WriteLine("GetHotelCode: " + lHotelCode);
+                    Console.WriteLine("PullBookingComHotel: " + lHotel.ChannelProperty.PropertyName + " on " + lHotel.Channel.mChannel.Name + ", restaurant " + lHotel.Restaurant.Name);
+                    print("PullBookingComHotel room types", lHotel.OnlineRoomTypes, T => T.ProductTypeName);
+                    print("PullBookingComHotel cancel policies", lHotel.CancelPolicies, P => P.RateNameID + "/" + P.ProductTypeID + " " + P.PolicyCode);
+                    print("GetRoomTypes", BookingsCom.GetRoomTypes(pVenueID, lProperty.ChannelID, pPropertyID), T => T.Name + " as " + T.ChannelTypeName + ", " + T.MaxGuests + " guests");
+                    print("GetPolicySetups", BookingsCom.GetPolicySetups(pVenueID, pPropertyID), P => P.RateName + " / " + P.ProductTypeName + " " + P.PolicyCode);
+                    Console.WriteLine("CheckBookingComVenueStatus: " + BookingsCom.CheckBookingComVenueStatus(pPropertyID, "", out lMessage) + ", " + lMessage);
+                    return 0;
+                case "open1":
+                    return answer("OpenChannelRooms", BookingsCom.OpenChannelRooms(pVenueID, pPropertyID, lProperty.ChannelID, out lMessage), lMessage);
+                case "rates1":
+                    return lProperty.ChannelID == 84 ? answer("UploadBookingComRateInfo", BookingsCom.UploadBookingComRateInfo(pPropertyID, out lMessage), lMessage)
+                                                     : answer("UploadChannelRateInfo", BookingsCom.UploadChannelRateInfo(lProperty.ChannelID, pPropertyID, out lMessage), lMessage);
+                case "hotelcode3":
+                    return answer("UpdatePropertyHotelcode", ChannelManagement.ChannelProperty.UpdatePropertyHotelcode(pPropertyID, pVenueID, lProperty.PropertyName, lHotelCode, pArgs[1], I(pArgs[2])),
+                                  "hotel code " + lHotelCode + ", GetHotelCode now: " + BookingsCom.GetHotelCode(pPropertyID));
+                case "remove2":
+                    return answer("RemoveChannelProperty", ChannelManagement.ChannelProperty.RemoveChannelProperty(pPropertyID, pVenueID, lProperty.PropertyName, I(pArgs[1])), ("property " + pPropertyID + " " + lProperty.PropertyName).Trim());
+            }
+            return usage();
+        }
+
         #endregion
 
         static int Main(string[] args)
@@ -128,12 +280,17 @@ namespace Example
                 {
                     return report(args.Skip(1).ToArray());
                 }
-                if (args.Length > 2 && args[0] == "channels" && args.Skip(2).All(A => A.Contains(":")))
+                if (args.Length == 1 && args[0] == "reversals")
+                {
+                    DayEnd.CheckReversals();
+                    Console.WriteLine("CheckReversals: done");
+                    return 0;
+                }
+                if (args.Length > 2 && args[0] == "channels")
                 {
                     return channels(args.Skip(1).ToArray());
                 }
-                Console.Error.WriteLine("Usage: report [<ClassName> <its dates or IDs> <file.xlsx>] | channels <venueID> <channelID>:<name> …");
-                return 2;
+                return usage();
             }
             catch (Exception ex)
             {
