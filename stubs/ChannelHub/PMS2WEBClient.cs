@@ -48,14 +48,14 @@ namespace ChannelHub
             return UploadVenueInfo(pData);
         }
 
-        /// <summary>Takes the venue off the hub: its profile, rooms and room types, links and images.</summary>
+        /// <summary>Takes the venue off the hub: its profile, rooms and room types, links, images, specials, agents, extras and rates (its channels and properties stay).</summary>
         public bool DeleteVenueInfo(int pVenueID)
         {
             if (HubStore.Delete(VENUE, pVenueID) == 0)
             {
                 return false;
             }
-            foreach (string lKind in new[] { ROOM, ROOMTYPE, CHANNELROOM, CHANNELROOMTYPE, GALLERY, RESTAURANT, ATTRACTIONS })
+            foreach (string lKind in new[] { ROOM, ROOMTYPE, CHANNELROOM, CHANNELROOMTYPE, GALLERY, RESTAURANT, ATTRACTIONS, VENUESPECIAL, AGENTS, PRODUCT, PRODUCTTYPE, RATENAME, RATEVALUES, RATEINFO, RATERULE, POLICIES })
             {
                 HubStore.Delete(lKind, pVenueID);
             }
