@@ -38,6 +38,9 @@ CREATE OR REPLACE FUNCTION year(p_date timestamp) RETURNS integer LANGUAGE sql I
 CREATE OR REPLACE FUNCTION month(p_date timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$ SELECT extract(month FROM p_date)::int $$;
 CREATE OR REPLACE FUNCTION day(p_date timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$ SELECT extract(day FROM p_date)::int $$;
 CREATE OR REPLACE FUNCTION len(p text) RETURNS integer LANGUAGE sql IMMUTABLE AS $$ SELECT length(rtrim(p)) $$;
+-- ISNUMERIC: 1 where the text reads as a number (0 for NULL); REPLICATE: the text repeated.
+CREATE OR REPLACE FUNCTION isnumeric(p text) RETURNS integer LANGUAGE sql IMMUTABLE AS $$ SELECT CASE WHEN p ~ '^\s*[-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?\s*$' THEN 1 ELSE 0 END $$;
+CREATE OR REPLACE FUNCTION replicate(p text, p_n integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT repeat(p, p_n) $$;
 
 -- COL_LENGTH: the column's size in bytes, NULL where table or column is missing.
 CREATE OR REPLACE FUNCTION col_length(p_table text, p_column text) RETURNS integer LANGUAGE sql STABLE AS $$
