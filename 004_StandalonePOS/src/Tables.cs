@@ -336,7 +336,7 @@ namespace StandalonePOS
                 {
                     sql = "UPDATE SdPosTabs SET Covers=" + pCovers + " WHERE PosTabID=" + pPosTabID;
                     iDb.CreateCommand(sql, null);
-                    if (iDb.ExecuteNonQuery() > 0)
+                    if (res = iDb.ExecuteNonQuery() > 0)
                     {
                         ActivityLog.AddPosActivity(" - Change Covers", pPosTabID, pActiveUserID);
                     }

@@ -358,7 +358,7 @@ namespace StandalonePOS
                     if (mAmount < mTran.Amount)
                     { mGratuity = (mAmount - mTran.Amount) * -1; }
                     else
-                    { mTran.Amount = mAmount; }
+                    { mTran.Amount = -mAmount; }
                     mTran.CreditCardReference = mCCRef;
                 }
                 else
