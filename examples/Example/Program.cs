@@ -23,7 +23,7 @@ using static SdlUtils.DayEndAnalysisClass;
 
 namespace Example
 {
-    class Program
+    partial class Program
     {
         #region Reports
 
@@ -124,6 +124,7 @@ namespace Example
         {
             try
             {
+                if (args.Length > 0 && args[0] == "pos") { return pos(args.Skip(1).ToArray()); }
                 if (args.Length > 0 && (args[0] == "report" || args[0] == "reports"))
                 {
                     return report(args.Skip(1).ToArray());
@@ -132,7 +133,7 @@ namespace Example
                 {
                     return channels(args.Skip(1).ToArray());
                 }
-                Console.Error.WriteLine("Usage: report [<ClassName> <its dates or IDs> <file.xlsx>] | channels <venueID> <channelID>:<name> …");
+                Console.Error.WriteLine("Usage: report [<ClassName> <its dates or IDs> <file.xlsx>] | channels <venueID> <channelID>:<name> … | pos …");
                 return 2;
             }
             catch (Exception ex)
