@@ -13,6 +13,7 @@
 //   channels gallery <venueID> image <imageID>        reads one back (ChannelProperty.LoadGalleryImage)
 //   channels reservations <venueID> <userID>          resends the venue's reservations to the hub (Venue.UploadReservations)
 //   channels offline <venueID> <userID>               takes the venue off the internet (Venue.DeleteVenueInfoFromInternet)
+//   pos <job> …                                       a POS terminal's part for 004_StandalonePOS's tab jobs (Pos.cs)
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -37,7 +38,7 @@ using static SdlUtils.DayEndAnalysisClass;
 
 namespace Example
 {
-    class Program
+    partial class Program
     {
         #region Reports
 
@@ -118,7 +119,7 @@ namespace Example
 
         const string kUsage = "Usage: report [<appType> | <ClassName> <its dates or IDs> <file.xlsx>] | reversals | channels <venueID> <channelID>:<name>[:website] … | channels show <venueID>\n" +
                               "     | channels bookingcom <venueID> <propertyID> [open | rates | hotelcode <hotelCode> <userID> | remove <userID>]\n" +
-                              "     | channels gallery <venueID> <propertyID> <picture file> … | channels gallery <venueID> image <imageID> | channels reservations|offline <venueID> <userID>";
+                              "     | channels gallery <venueID> <propertyID> <picture file> … | channels gallery <venueID> image <imageID> | channels reservations|offline <venueID> <userID> | pos …";
 
         static int usage()
         {
@@ -276,6 +277,7 @@ namespace Example
         {
             try
             {
+                if (args.Length > 0 && args[0] == "pos") { return pos(args.Skip(1).ToArray()); }
                 if (args.Length > 0 && (args[0] == "report" || args[0] == "reports"))
                 {
                     return report(args.Skip(1).ToArray());
