@@ -50,7 +50,7 @@ namespace Lordalia.Tests.POS
                 Db.Execute("INSERT INTO SdlPaymentDevices (PaymentDeviceID, Name, DeviceType, IPAddress, IPPort, IsActive) VALUES (" + (900 + lDevice.Port % 50) + ", 'Till PayBay', 1, '127.0.0.1', " + lDevice.Port + ", 1)");
                 SdlCache.ResetAll();
                 Assert.True(Transactions.AddPOSPayment(new POSPaymentStruct() { PosTabID = lTab, PosTabUserID = kUser, PosTerminalID = "T1", PaymentTypeID = 2, PaymentDeviceID = 900 + lDevice.Port % 50, Tendered = 95 }, kUser).Result);
-                Assert.Equal("PB000001", Scalar("SELECT CreditCardReference FROM SdTransactions WHERE PosTabID=" + lTab + " AND PaymentTypeID=2"));
+                Assert.Equal("PB000001", Scalar("SELECT CreditCardReference FROM SdTransactions WHERE PosTabID=" + lTab + " AND Amount=-95"));
                 lDevice.CardLimit = 10;
                 int lSecond = Tab("Card declined");
                 Charge(lSecond, kBurger, 1, 95);
