@@ -59,6 +59,10 @@ namespace ChannelHub
             {
                 HubStore.Delete(lKind, pVenueID);
             }
+            foreach (VenueChannelInfo lChannel in HubStore.Values<VenueChannelInfo>(VENUECHANNEL, pVenueID))
+            {
+                RemoveChannelManagementRateCodes(lChannel.mChannel.ChannelID, pVenueID);
+            }
             return true;
         }
 
