@@ -193,7 +193,7 @@ namespace Example
         /// <summary>
         /// What the hub holds for the venue, read as the channel-management screen reads it: its channels and Booking.com properties, the rates
         /// linked to channels; each channel's currency, contract, rooms (of each property), rates and their restrictions on each room type; the own
-        /// website's agents and room types; the venue's specials, extras, images and the room types' details on the internet.
+        /// website's agents and room types; the venue's specials, extras, images and the room types' details on the internet; the hub's room-type facilities.
         /// </summary>
         static int show(int pVenueID)
         {
@@ -230,6 +230,8 @@ namespace Example
             Semper.SemperChannelImages lImages = Semper.GetImages(pVenueID);
             print("GetImages", lImages.GalleryImages.Prepend(lImages.LogoImage).Where(P => !String.IsNullOrEmpty(P.Base64Image)), P => (P.ImageID == lImages.LogoImage.ImageID ? "logo " : "gallery ") + P.ImageID);
             print("GetInternetRoomTypeDetails", lRoomTypes.Select(T => Rooms.GetInternetRoomTypeDetails(pVenueID, T)).Where(D => D.ProductTypeID > 0), D => D.Name + ": " + D.Description);
+            print("GetAllRoomTypeFacilities", Rooms.GetAllRoomTypeFacilities(), F => F.FacilityID + ":" + F.Description);
+            print("Semper.GetAllRoomTypeFacilities", Semper.GetAllRoomTypeFacilities(), F => F.FacilityID + ":" + F.Description);
             return 0;
         }
 
