@@ -712,7 +712,7 @@ namespace WEBHOST.Attributes
                         {
                             Utils.WriteLog("PATH - " + lHeader, Utils.LogType.Debug);
                         }
-                        var lPath = pRequest.RequestUri.AbsoluteUri;
+                        var lPath = pRequest.Headers.GetValues("Origin").FirstOrDefault();
                         if (String.IsNullOrEmpty(lPath))
                         {
                             return false;
@@ -723,9 +723,10 @@ namespace WEBHOST.Attributes
                             List<String> lAllowedURLs = new List<String>();
                             foreach (String lAllow in lAllowed)
                             {
-                                lAllowedURLs.Add(lAllow.ToLower());
+                                lAllowedURLs.Add(lAllow.Split('/')[0].ToLower());
                             }
-                            return lAllowedURLs.Contains(lPath.ToLower());
+                            Uri lOrigin;
+                            return Uri.TryCreate(lPath, UriKind.Absolute, out lOrigin) && lAllowedURLs.Contains(lOrigin.Authority.ToLower());
                         }
                     }
                     Utils.WriteLog("No Origin", Utils.LogType.Debug);
