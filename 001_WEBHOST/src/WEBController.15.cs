@@ -881,6 +881,7 @@ using System.Web.Http;
             catch (Exception ex)
             {
                 SBase.Utils.WriteLog(ex, SBase.Utils.LogType.Error);
+                throw ex;
             }
 
             return lReturnValue;
