@@ -51,8 +51,9 @@ namespace WEBHOST
                 if (SdlUtils.IssueStock.StockIssue(pUserID, pIssueStockDetails.Stock, pActiveUserID, pReason, true))
                 {
                     SdlUtils.IssueStock.CreateIssueStockActivityLog(pUserID, pActiveUserID, pReason, pIssueStockDetails.NoStock);
+                    return true;
                 }
-                return true;
+                return false;
             }
             catch (Exception ex)
             {

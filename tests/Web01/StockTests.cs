@@ -22,6 +22,7 @@ namespace Lordalia.Tests.Web01
             Assert.Equal(lLemon, (int)lList["NoStock"].Single()["ProductID"]);
 
             Assert.True((bool)Post("IssueStock", "pUserID=" + kChef + "&pActiveUserID=" + kBarman + "&pReason=Kitchen", lList));
+            Assert.False((bool)Post("IssueStock", "pUserID=" + kChef + "&pActiveUserID=" + kBarman + "&pReason=Kitchen", new JObject() { { "Stock", new JArray() }, { "NoStock", lList["NoStock"] } }));
 
             Assert.Equal(2250m, OnHand(lGin));
             Assert.Equal(10m, OnHand(lLemon));
