@@ -150,7 +150,7 @@ namespace TorteBex.ReportConverter
             {
                 pValue = lJValue.Value;
             }
-            if (pValue == null)
+            if (pValue == null || pValue is DBNull)
             {
                 return;
             }
@@ -170,7 +170,7 @@ namespace TorteBex.ReportConverter
             {
                 pCell.SetValue((TimeSpan)pValue);
             }
-            else if (pValue is IConvertible)
+            else if (pValue is IConvertible && !(pValue is char))
             {
                 pCell.SetValue(Convert.ToDouble(pValue));
             }
