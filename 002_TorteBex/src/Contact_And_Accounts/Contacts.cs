@@ -175,7 +175,7 @@ namespace TorteBex.Contact_And_Accounts
                                + "MAX(Comment),"
                                + "(SELECT TOP 1 Name FROM " + SdlCache.GetSharedTableName("SdAccounts") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountID=MAX(" + SdlCache.GetSharedTableName("SdContacts") + ".AccountID)),"
                                + "(SELECT TOP 1 Name FROM " + SdlCache.GetSharedTableName("SdlContactTypes") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdlContactTypes") + ".ContactTypeID=MAX(" + SdlCache.GetSharedTableName("SdContacts") + ".ContactTypeID)),"
-                               + "(SELECT TOP 1 " + SdlCache.GetSharedTableName("SlCountries") + ".Name FROM " + SdlCache.GetSharedTableName("SlCountries") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SlCountries") + (pParams.CountryCheckBox && pParams.CountryID >= 0 ? ".CountryID=" + pParams.CountryID.ToString() + ")" : ".CountryID = SdContacts.CountryID)")
+                               + "(SELECT TOP 1 " + SdlCache.GetSharedTableName("SlCountries") + ".Name FROM " + SdlCache.GetSharedTableName("SlCountries") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SlCountries") + ".CountryID = SdContacts.CountryID)"
 
                                + ",MAX(" + SdlCache.GetSharedTableName("SdContacts") + ".DateCreated),"
                                + "MAX(AddressHomeCity),"
