@@ -120,6 +120,9 @@ namespace Lordalia.Tests.Reports1
             Assert.Equal(new object[] { "4000", "Sales snacks", "Revenue", 2 }, new object[] { lNuts.GLAccount, lNuts.GLAccountDescription, lNuts.GLAccountType, lNuts.RowFilter });
             Assert.Equal("8400", Assert.Single(lCodes.TableData, G => G.ID == lCard && G.GLType == 3).GLAccount);
             Assert.DoesNotContain(lCodes.TableData, G => G.GLAccount == "4001");
+            SdlGLCodesWeb lNone = ImportDatabaseActivities.ImportGLCodes(file(new object[] { "Lordalia Code", "GL Account", "GL Description", "GL Account Type", "GL Type" },
+                                                                             new object[] { "No such product 94803", "4001", "", "", 1 }));
+            Assert.Equal("8400", Assert.Single(lNone.TableData, G => G.ID == lCard && G.GLType == 3).GLAccount);
         }
     }
 }

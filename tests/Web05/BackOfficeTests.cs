@@ -38,7 +38,7 @@ namespace Lordalia.Tests.Web05
             JToken lRow = lRead["TableData"].Single(R => (int)R["ID"] == kBreakfast);
             Assert.Equal("4005", (string)lRow["GLAccount"]);
             Assert.Equal("W05 Meals", (string)lRow["ProductTypeName"]);
-            Assert.Empty(Post("ImportGLCodes", "", Obj("FileName", "gl.xlsx", "Data", "AAAA"))["TableData"]);
+            Assert.Equal(Post("LoadGLCodesData", "", new JArray())["TableData"].Count(), Post("ImportGLCodes", "", Obj("FileName", "gl.xlsx", "Data", "AAAA"))["TableData"].Count());
         }
 
         [Fact]

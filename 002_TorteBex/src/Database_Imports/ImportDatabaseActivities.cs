@@ -517,7 +517,7 @@ namespace TorteBex.Database_Imports
                                                     vSdlSubCat.SubCategoryID = vProdSubCategory.SubCategoryID;
                                                     break;
                                                 }
-                                                else { vSdlSubCat.SubCategoryID = -1; break; }
+                                                else { vSdlSubCat.SubCategoryID = -1; }
                                             }
                                         }
                                     }
@@ -1011,7 +1011,7 @@ namespace TorteBex.Database_Imports
                     }
                 }
 
-                if (!SdlCache.ListIsNullOrEmpty(vRows))
+                if (!SdlCache.ListIsNullOrEmpty(vRows) || !SdlCache.ListIsNullOrEmpty(vCodesWeb.TableData))
                 {
                     foreach (SdlGLCodesWeb.GLCodesTableRow vExistingRow in vCodesWeb.TableData)
                     {
@@ -1023,6 +1023,7 @@ namespace TorteBex.Database_Imports
             catch (Exception ex)
             {
                 Utils.WriteLog(ex, Utils.LogType.Error);
+                vRows = vCodesWeb.TableData;
             }
 
             vCodesWeb.TableData = vRows;
