@@ -883,9 +883,9 @@ namespace TorteBex.Day_End
                                 (!pIsSupplierPayment ?
                                 " AND  ((SdTransactions.PaymentTypeID <> " + 20.ToString() + ") OR " + "((SdTransactions.PaymentTypeID = " + 20.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NOT NULL)))"
                                 : " AND  ((SdTransactions.PaymentTypeID = " + 20.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NULL))") + 
-                                ") OR (" +
+                                ")" + (!pIsSupplierPayment ? " OR (" +
                                 "(" + this.mExport.GetExpensesSQLWhere().Replace("WHERE", string.Empty) + ") AND " +
-                                "(SdTransactions.ExpenseTypeID <> " + 13.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID <> " + 24.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + "))) " +
+                                "(SdTransactions.ExpenseTypeID <> " + 13.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID <> " + 24.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))" : "") + " " +
                                 "GROUP BY SdTransactions.PaymentTypeID,SdTransactions.ExpenseTypeID " +
                                 " ORDER BY " +
                                 " CASE WHEN (SdTransactions.PaymentTypeID=" + 1.ToString() + " OR SdTransactions.PaymentTypeID=" + 20.ToString() + ") THEN 0 ELSE 1 END,SdTransactions.ExpenseTypeID,SdTransactions.PaymentTypeID";
