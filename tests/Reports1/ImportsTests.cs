@@ -34,6 +34,12 @@ namespace Lordalia.Tests.Reports1
             lRows[7] = new object[] { "No such product", "", "", 5, "", "", "" };
             Assert.False(StockTakeImport.ImportStockTake(new SdlAttachment.PostedFile() { FileName = "count.xlsx", Data = Xl.Workbook(lRows.ToArray()) }, lSchedule, -1, 1, out lError));
             Assert.Contains("No such product (Could not find product)", lError);
+
+            Db.Execute("INSERT INTO SdlStockSchedule (StockListCreatedDateTime) VALUES (GETDATE())");
+            int lCsvSchedule = Convert.ToInt32(Db.Rows("SELECT MAX(ScheduleID) FROM SdlStockSchedule")[0][0]);
+            lRows[7] = new object[] { "Tonic 94711", "Storeroom, , 12, , ," };
+            Assert.True(StockTakeImport.ImportStockTake(new SdlAttachment.PostedFile() { FileName = "count.csv", Data = Xl.Workbook(lRows.ToArray()) }, lCsvSchedule, -1, 1, out lError), lError);
+            Assert.Equal(12m, Convert.ToDecimal(Db.Rows("SELECT UnitsRecorded FROM SdlStockTake WHERE ScheduleID = " + lCsvSchedule + " AND ProductID = 94711")[0][0]));
         }
     }
 }

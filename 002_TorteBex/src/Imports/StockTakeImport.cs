@@ -28,9 +28,9 @@ namespace TorteBex.Imports
             for (var i=0; i<lData.Rows.Count; i++)
             {
               string[] lSplitRow = lData.Rows[i].ItemArray[1].ToString().Split(',');
-              for (var j = 0; j < lSplitRow.Count(); j++)
+              for (var j = 0; j < lSplitRow.Count() && j + 1 < lData.Columns.Count; j++)
               {
-                lData.Rows[i].ItemArray[j + 1] = lSplitRow[j].Trim();
+                lData.Rows[i][j + 1] = lSplitRow[j].Trim();
               }
             }
           }
