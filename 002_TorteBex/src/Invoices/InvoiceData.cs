@@ -106,10 +106,10 @@ namespace TorteBex.Invoices
                 {
                     pExcel.setCellValue(pRow++, 1, "Cancelled on " + SdlData.GetDate(lFirst, "CancelDate").ToString("dd/MM/yyyy") + " - By: " + SdlData.GetString(lFirst, "CancelUser") + " - Reason: " + SdlData.GetString(lFirst, "CancelReason"));
                 }
-                foreach (var lItem in lInvoice.GroupBy(L => SdlData.GetString(L, pGroupBy)))
+                foreach (var lItem in lInvoice.GroupBy(L => new { Group = SdlData.GetString(L, pGroupBy), Kind = SdlData.GetString(L, pGroupBy) == "" ? SdlData.GetString(L, "Kind") : "", Item = SdlData.GetString(L, pGroupBy) == "" ? SdlData.GetString(L, "Item") : "" }))
                 {
                     DataRow lLine = lItem.First();
-                    pRow = pExcel.setRowValues(pRow, pGroupBy == "ProductType" && lItem.Key != "" ? lItem.Key : SdlData.GetString(lLine, "Item"), lItem.Count() == 1 ? SdlData.GetString(lLine, "Comments") : "",
+                    pRow = pExcel.setRowValues(pRow, pGroupBy == "ProductType" && lItem.Key.Group != "" ? lItem.Key.Group : SdlData.GetString(lLine, "Item"), lItem.Count() == 1 ? SdlData.GetString(lLine, "Comments") : "",
                         lItem.Sum(L => SdlData.GetInt(L, "Quantity")), lItem.Sum(L => SdlData.GetDecimal(L, "Tax")), lItem.Sum(L => SdlData.GetDecimal(L, "Amount")));
                 }
                 pExcel.setRowValues(pRow, "Total", "", "", lInvoice.Sum(L => SdlData.GetDecimal(L, "Tax")), lInvoice.Sum(L => SdlData.GetDecimal(L, "Amount")));
