@@ -629,8 +629,12 @@ namespace TorteBex.Key_Statistics
                       " AND R.DateDepart > @DateArrival" +
                       " AND R.DateArrival <= @DateDepart " + pWhere.Replace("SdReservations.", "R.");
 
-      whereSQL = "SELECT COUNT(*) FROM SxReservationContacts RC WITH (NOLOCK) INNER JOIN SdReservations R ON R.ReservationID = RC.ReservationID " +
-                 subWhereSQL + " AND ((SELECT COUNT(*) FROM SxReservationContacts WHERE SxReservationContacts.ContactID=RC.ContactID) > 1)";
+      whereSQL = "SELECT ISNULL(SUM((R.Adults + R.Child1 + R.Child2 + R.Child3) * DATEDIFF(day, CASE WHEN R.DateArrival > @DateArrival THEN R.DateArrival ELSE @DateArrival END, " +
+                 "CASE WHEN R.DateDepart < DATEADD(day, 1, @DateDepart) THEN R.DateDepart ELSE DATEADD(day, 1, @DateDepart) END)), 0) FROM SdReservations R WITH (NOLOCK) " +
+                 subWhereSQL + " AND EXISTS (SELECT 1 FROM SxReservationContacts RC WITH (NOLOCK) INNER JOIN SdReservations R2 ON R2.ReservationID = RC.ReservationID" +
+                 " WHERE RC.ContactID = R.ContactID AND R2.ReservationID <> R.ReservationID AND R2.DateArrival < R.DateArrival" +
+                 " AND R2.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R2.ReservationStatusID <> " + ((int)Enums.ResStatus.Cancelled).ToString() +
+                 " AND R2.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() + ")";
 
       try
       {
