@@ -91,8 +91,8 @@ namespace TorteBex.Key_Statistics
         /// <returns>The filters with the calculated occupancy totals</returns>
         public OccGraphStruct CalcOccupancyGraph(DateTime pStartDate, DateTime pEndDate, OccGraphStruct pOccGraphStruct)
         {
-            mStartDate = pStartDate;
-            mEndDate = pEndDate.AddDays(1).AddSeconds(-1);
+            mStartDate = pStartDate.Date;
+            mEndDate = pEndDate.Date.AddDays(1).AddSeconds(-1);
             mViewOnly = true;
             mRefreshCalculateViewData = pOccGraphStruct;
             printOccInfo(pOccGraphStruct.ProductTypes, pOccGraphStruct);
