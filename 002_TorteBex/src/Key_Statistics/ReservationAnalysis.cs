@@ -6,6 +6,7 @@ using TorteBex.ReportConverter;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using SdlUtils.Enums;
 //using SdlUtils.DBReports;
 using SdlUtils;
@@ -163,7 +164,7 @@ namespace TorteBex.Key_Statistics
                 mExcelView.setColFormat(mCol, mExcelView.getCurrencyFormat());
                 mExcelView.setCellValue(mRow, mCol++, R.NetAmount);
                 mExcelView.setColFormat(mCol, "0.00%");
-                mExcelView.setCellFormula1(mRow, mCol, "=" + mExcelView.getCellName(mRow, mCol - 1) + "/" + (mGrandTotalNetAmount <= 0 ? 1 : mGrandTotalNetAmount));
+                mExcelView.setCellFormula1(mRow, mCol, "=" + mExcelView.getCellName(mRow, mCol - 1) + "/" + (mGrandTotalNetAmount <= 0 ? 1 : mGrandTotalNetAmount).ToString(CultureInfo.InvariantCulture));
                 mCol++;
                 mCol++;
                 mCol++;
@@ -361,6 +362,7 @@ namespace TorteBex.Key_Statistics
                                                               "\t\t\t\t\t\tWHERE ((Year1Res.DateDepart > @compareYear1Start) AND (Year1Res.DateArrival <= @compareYear1End))\r\n"+
                                                               "\t\t\t\t\t\tAND (Year1Res.IsConference = 0)\r\n"+
                                                               "\t\t\t\t\t\tAND (Year1Res.IsActive = 1) \r\n"+
+                                                              "\t\t\t\t\t\tAND (Year1Res.NoShow = " + DatabaseHandler.SQLBoolean(false) + ") AND (Year1Res.TempStorage = " + DatabaseHandler.SQLBoolean(false) + ") AND (Year1Res.VenueID = " + SdlCache.ActiveVenue.VenueID.ToString() + ")\r\n"+
                                                               "\t\t\t\t\t\tAND (Year1Res.ReservationStatusID <> 5" +
                                                               ") AND (Year1Res.IsConfRoom = 0)";
 
@@ -400,6 +402,7 @@ namespace TorteBex.Key_Statistics
                                                             "\t\t\t\t\t\t\tWHERE ((Year2Res.DateDepart > @compareYear2Start) AND (Year2Res.DateArrival <= @compareYear2End))\r\n" +
                                                             "\t\t\t\t\t\t\tAND (Year2Res.IsConference = 0)\r\n" +
                                                             "\t\t\t\t\t\t\tAND (Year2Res.IsActive = 1) \r\n" +
+                                                            "\t\t\t\t\t\t\tAND (Year2Res.NoShow = " + DatabaseHandler.SQLBoolean(false) + ") AND (Year2Res.TempStorage = " + DatabaseHandler.SQLBoolean(false) + ") AND (Year2Res.VenueID = " + SdlCache.ActiveVenue.VenueID.ToString() + ")\r\n" +
                                                             "\t\t\t\t\t\tAND (Year2Res.ReservationStatusID <> 5" +
                                                             ") AND (Year2Res.IsConfRoom = 0)";
 
@@ -639,7 +642,7 @@ namespace TorteBex.Key_Statistics
                 mExcelView.setColFormat(mCol, mExcelView.getCurrencyFormat());
                 mExcelView.setCellValue(mRow, mCol++, mGrandTotalNetAmount);
                 mExcelView.setColFormat(mCol, "0.00%");
-                mExcelView.setCellFormula1(mRow, mCol, "=" + mExcelView.getCellName(mRow, mCol - 1) + "/" + (mGrandTotalNetAmount <= 0 ? 1 : mGrandTotalNetAmount));
+                mExcelView.setCellFormula1(mRow, mCol, "=" + mExcelView.getCellName(mRow, mCol - 1) + "/" + (mGrandTotalNetAmount <= 0 ? 1 : mGrandTotalNetAmount).ToString(CultureInfo.InvariantCulture));
                 mCol++;
             }
             else
