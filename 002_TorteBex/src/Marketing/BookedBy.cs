@@ -51,8 +51,8 @@ namespace TorteBex.Marketing
                 for (int i = 0; pDetailed && i < lStays.Count; i++)
                 {
                     DataRow lStay = lStays[i];
-                    lRow = lExcelView.setRowValues(lRow, "", "Folio " + SdlData.GetInt(lStay, "ReservationID") + " " + SdlData.GetString(lStay, "Guest") + " " + SdlData.GetDate(lStay, "DateArrival").ToString("dd/MM/yyyy") +
-                        " - " + SdlData.GetDate(lStay, "DateDepart").ToString("dd/MM/yyyy"), "", lGroup.Where(S => SdlData.GetInt(S, "ReservationID") == SdlData.GetInt(lStay, "ReservationID")).Sum(S => SdlData.GetDecimal(S, "Amount")));
+                    lRow = lExcelView.setRowValues(lRow, (lByCountry ? new object[] { "" } : new object[0]).Concat(new object[] { "", "Folio " + SdlData.GetInt(lStay, "ReservationID") + " " + SdlData.GetString(lStay, "Guest") + " " + SdlData.GetDate(lStay, "DateArrival").ToString("dd/MM/yyyy") +
+                        " - " + SdlData.GetDate(lStay, "DateDepart").ToString("dd/MM/yyyy"), "", lGroup.Where(S => SdlData.GetInt(S, "ReservationID") == SdlData.GetInt(lStay, "ReservationID")).Sum(S => SdlData.GetDecimal(S, "Amount")) }).ToArray());
                 }
             }
             lExcelView.setRowValues(lRow, lByCountry ? new object[] { "Total", "", "", "", lTotal } : new object[] { "Total", "", "", lTotal });
