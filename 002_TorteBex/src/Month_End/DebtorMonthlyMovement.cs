@@ -176,20 +176,20 @@ WHERE tcr.ProductID IS NOT NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQLBo
 												OR(t.AccountID IS NOT NULL AND t.ReservationID IS NOT NULL AND tcr.ReservationID = t.ReservationID AND tcr.AccountID = t.AccountID)) ) as ReversedCharges
 ,(SELECT TOP 1 SUM(lr.Amount*-1) 
 FROM SdTransactions lr(NOLOCK)  
-WHERE lr.LevyID IS NOT NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) + @" AND lr.Reversed_MonthEndID >= " + pMonthEndID + @" AND lr.MonthEndID <= " + pMonthEndID + @" AND((t.AccountID IS NULL AND t.ReservationID IS NULL AND lr.ReservationID IS NULL AND lr.AccountID IS NULL)
+WHERE lr.LevyID IS NOT NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) + @" AND lr.Reversed_MonthEndID >= " + pMonthEndID + @" AND lr.Reversed_MonthEndID <= " + pMonthEndID + @" AND((t.AccountID IS NULL AND t.ReservationID IS NULL AND lr.ReservationID IS NULL AND lr.AccountID IS NULL)
 												OR(t.AccountID IS NULL AND t.ReservationID IS NOT NULL AND lr.ReservationID = t.ReservationID AND lr.AccountID IS NULL)  
 												OR(t.AccountID IS NOT NULL AND t.ReservationID IS NULL AND lr.ReservationID IS NULL AND lr.AccountID = t.AccountID)    
 												OR(t.AccountID IS NOT NULL AND t.ReservationID IS NOT NULL AND lr.ReservationID = t.ReservationID AND lr.AccountID = t.AccountID)) ) as ReversedLevies
 ,(SELECT TOP 1 SUM(er.Amount*-1) 
 FROM SdTransactions er(NOLOCK)  
-WHERE er.ExpenseTypeID IS NOT NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) + @" AND er.Reversed_MonthEndID >= " + pMonthEndID + @" AND er.MonthEndID <= " + pMonthEndID + @" AND((t.AccountID IS NULL AND t.ReservationID IS NULL AND er.ReservationID IS NULL AND er.AccountID IS NULL)
+WHERE er.ExpenseTypeID IS NOT NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) + @" AND er.Reversed_MonthEndID >= " + pMonthEndID + @" AND er.Reversed_MonthEndID <= " + pMonthEndID + @" AND((t.AccountID IS NULL AND t.ReservationID IS NULL AND er.ReservationID IS NULL AND er.AccountID IS NULL)
 												OR(t.AccountID IS NULL AND t.ReservationID IS NOT NULL AND er.ReservationID = t.ReservationID AND er.AccountID IS NULL)  
 												OR(t.AccountID IS NOT NULL AND t.ReservationID IS NULL AND er.ReservationID IS NULL AND er.AccountID = t.AccountID)    
 												OR(t.AccountID IS NOT NULL AND t.ReservationID IS NOT NULL AND er.ReservationID = t.ReservationID AND er.AccountID = t.AccountID)) ) as ReversedExpenses
 
 ,(SELECT TOP 1 SUM(pr.Amount*-1) 
 FROM SdTransactions pr(NOLOCK)  
-WHERE pr.PaymentTypeID IS NOT NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) + @" AND pr.Reversed_MonthEndID >= " + pMonthEndID + @" AND pr.MonthEndID <= " + pMonthEndID + @" AND((t.AccountID IS NULL AND t.ReservationID IS NULL AND pr.ReservationID IS NULL AND pr.AccountID IS NULL)
+WHERE pr.PaymentTypeID IS NOT NULL AND ExcludeMonthEnds = " + DatabaseHandler.SQLBoolean(false) + @" AND pr.Reversed_MonthEndID >= " + pMonthEndID + @" AND pr.Reversed_MonthEndID <= " + pMonthEndID + @" AND((t.AccountID IS NULL AND t.ReservationID IS NULL AND pr.ReservationID IS NULL AND pr.AccountID IS NULL)
 												OR(t.AccountID IS NULL AND t.ReservationID IS NOT NULL AND pr.ReservationID = t.ReservationID AND pr.AccountID IS NULL)  
 												OR(t.AccountID IS NOT NULL AND t.ReservationID IS NULL AND pr.ReservationID IS NULL AND pr.AccountID = t.AccountID)    
 												OR(t.AccountID IS NOT NULL AND t.ReservationID IS NOT NULL AND pr.ReservationID = t.ReservationID AND pr.AccountID = t.AccountID)) ) as ReversedPayments
