@@ -35,10 +35,10 @@ namespace TorteBex.Month_End
                 return new object[] { lSales, lSum(lCharges, "Tax"), lSum(pRows.Where(R => SdlData.GetString(R, "Kind") == "Expenses"), "Amount"), lSum(lCharges, "Cost"), lSales - lSum(lCharges, "Cost") };
             };
             int lRow = lExcelView.setColumnHeaders(1, "Folio", "Guest", "Status", "Sales (excl. tax)", "Tax", "Expenses", "Cost of Sales", "Gross Profit");
-            foreach (var lFolio in lIncome.GroupBy(R => SdlData.GetInt(R, "ReservationID")))
+            foreach (var lFolio in lIncome.GroupBy(R => new { Res = SdlData.GetInt(R, "ReservationID"), Acc = SdlData.GetInt(R, "ReservationID") > 0 ? 0 : SdlData.GetInt(R, "AccountID") }))
             {
                 DataRow lFirst = lFolio.First();
-                lRow = lExcelView.setRowValues(lRow, new object[] { lFolio.Key > 0 ? (object)lFolio.Key : SdlData.GetInt(lFirst, "AccountID") > 0 ? SdlCache.GetAccountName(SdlData.GetInt(lFirst, "AccountID")) : "Casual Sales",
+                lRow = lExcelView.setRowValues(lRow, new object[] { lFolio.Key.Res > 0 ? (object)lFolio.Key.Res : lFolio.Key.Acc > 0 ? SdlCache.GetAccountName(lFolio.Key.Acc) : "Casual Sales",
                     lFirst["Guest"], SdlData.GetInt(lFirst, "ReservationStatusID") == (int)ResStatus.Cancelled ? "Cancelled" : "" }.Concat(lFigures(lFolio)).ToArray());
             }
             lExcelView.setRowValues(lRow, new object[] { "Total", "", "" }.Concat(lFigures(lIncome)).ToArray());
