@@ -95,6 +95,10 @@ namespace Lordalia.Tests.Reports2
             Assert.Equal(30m, Sheet.Number(lMovement, "Brown", 13));
             Assert.Equal(230m, Sheet.Number(lPosted, "1100/000", 6));
             Assert.Equal(230m, Sheet.Number(lPosted, "Total Sales (Charges)", 6));
+
+            Db.Execute("INSERT INTO SdlGLCodes (GLAccount, LevyID) VALUES ('2100/000', 9105), ('2100/001', 9105)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, MonthEndID, LevyID, Amount, DateEffective, DateCreated) VALUES (910503, 9105, 9105, 20, '2032-09-10', '2032-09-10')");
+            Assert.Equal(20m, Sheet.Number(Sheet.Rows(new ViewSelected().ViewSelectedReport(9105, false, false, (int)SdlUtils.Enums.ReportingFilter.Levies, false)), "Total Levies", 12));
         }
     }
 }
