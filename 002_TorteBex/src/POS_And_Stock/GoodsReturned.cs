@@ -55,7 +55,7 @@ namespace TorteBex.POS_And_Stock
             }
             else
             {
-                strSQL += " ORDER BY " + TABLE_NAME_ACCOUNTS + ".Name";
+                strSQL += " ORDER BY " + TABLE_NAME_ACCOUNTS + ".Name, grd.DateReturned, grd.OrderNumber";
             }
             DBParam = new DBParam();
             DBParam.Name = "@StartDate";
