@@ -151,8 +151,8 @@ SUM(Quantity),
 StockUpdated,
 SdTransactions.CostPrice,
 (SELECT SUM(TotUnitsReceived) FROM SdlGoodsReceivedDetail INNER JOIN SdlGoodsReceivedHeader ON SdlGoodsReceivedDetail.OrderNumber=SdlGoodsReceivedHeader.OrderNumber WHERE SdlGoodsReceivedDetail.ProductID=SdlProducts.MasterProductID AND SdlGoodsReceivedheader.DateTimeReceived>=@StartDate AND SdlGoodsReceivedheader.DateTimeReceived<=@EndDate),
-(SELECT SUM(Amount)/SUM(Quantity) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL AND SdlProducts.ProductTypeID = T.CategoryID),
-(SELECT (SUM(Amount) - SUM(Tax1))/SUM(Quantity) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL AND SdlProducts.ProductTypeID = T.CategoryID),
+(SELECT SUM(Amount)/NULLIF(SUM(Quantity),0) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL AND SdlProducts.ProductTypeID = T.CategoryID),
+(SELECT (SUM(Amount) - SUM(Tax1))/NULLIF(SUM(Quantity),0) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL AND SdlProducts.ProductTypeID = T.CategoryID),
 SdlProducts.Name,
 isnull((select name from sdlproducttypes where sdlproducttypes.producttypeid=SdTransactions.CategoryID), SdlProductTypes.Name),
 (SELECT ISNULL(SUM(Quantity),0) FROM SdlIssuedStock WHERE ProductID=(SELECT ISNULL(MasterProductID,ProductID) from SdlProducts where ProductID = SdTransactions.ProductID) AND DateIssued>=@StartDate AND DateIssued <= @EndDate),
@@ -338,7 +338,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlP
                     excelView.setCellValue(row, 2, qtyTotal.ToString() + " x " + SdlUtils.SdlCache.GetProductMeasurementString(sdhProduct) );
                     excelView.setCellValue(row, 3, ffv > 0 ? ffv.ToString() + (pm != null ? " x " + SdlUtils.SdlCache.GetProductMeasurementString(pm) : "") : "");
                     
-                    price = qtyTotal2 / qtyTotal;
+                    price = qtyTotal != 0 ? qtyTotal2 / qtyTotal : 0;
                     var cSalesPrice = price;
                     SdlUtils.SdlCache.doStockProductFractionUnits(sdhProduct, ref stockItemAvgCostPrice, ref ffv, ref pm); // use ff var as dummy
                     excelView.setCellValue(row, 4, price); // price
