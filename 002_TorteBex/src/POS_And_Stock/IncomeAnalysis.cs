@@ -424,7 +424,7 @@ namespace TorteBex.POS_And_Stock {
             this.excelView.setCellAlignment(this.row, 2, HorizontalAlignment.Left);
             this.excelView.setCellAlignment(this.row, 3, HorizontalAlignment.Right);
             this.excelView.setCellValue(this.row, 2, "Net Profit(Excl):");
-            excelView.setCellSumFormula1(this.row, 3, "=(" + this.excelView.getCellName(this.row - 9, 12) + "-" + this.excelView.getCellName(this.row - 9, 8) + ")-" + DiscountsIncl.ToString("0.00"));
+            excelView.setCellSumFormula1(this.row, 3, "=(" + this.excelView.getCellName(this.row - 9, 12) + "-" + this.excelView.getCellName(this.row - 9, 8) + ")-" + this.RemoveTax(DiscountsIncl, TaxPercent).ToString("0.00"));
             this.row++;
             excelView.setRowFontBold(this.row);
             this.excelView.setCellFormat(this.row, 3, this.excelView.getCurrencyFormat());
