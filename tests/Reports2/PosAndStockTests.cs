@@ -209,6 +209,8 @@ namespace Lordalia.Tests.Reports2
         public void IssuedStockAndIssuedByReasonTotalTheCost()
         {
             product(9314, "Eggs");
+            product(9320, "Tray 9320", 0, 0, 9314);
+            Db.Execute("INSERT INTO SdlIssuedStock (ReceivingUserID, ProductID, Quantity, StorageAreaID, DateIssued, CostPrice, Reason) VALUES (9314, 9320, 2, 1, '2033-12-03 09:00', 3, 'Breakfast')");
             Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname) VALUES (9314, 'chef', 'Cara', 'Chef')");
             Db.Execute("INSERT INTO SdlIssuedStock (ReceivingUserID, ProductID, Quantity, StorageAreaID, DateIssued, CostPrice, Reason) VALUES (9314, 9314, 30, 1, '2033-12-03 08:00', 2, 'Breakfast')");
 
@@ -217,6 +219,8 @@ namespace Lordalia.Tests.Reports2
 
             Assert.Equal(60m, Sheet.Number(lIssued, "Eggs", 7));
             Assert.Equal(60m, Sheet.Number(lByReason, "Eggs", 7));
+            Assert.Equal(6m, Sheet.Number(lIssued, "Tray 9320", 7));
+            Assert.Equal(6m, Sheet.Number(lByReason, "Tray 9320", 7));
         }
 
         [Fact]

@@ -151,19 +151,10 @@ namespace TorteBex.POS_And_Stock
                     priceTotal = priceTotal + (costPrice > 0 && nSp != null ? (costPrice * (costSmallUnitsChild * blank)) : 0);
                 }
                 else
-                    priceTotal = priceTotal + (costPrice > 0 && nSp != null ? (costPrice * (nSp.SalesQuantity * blank / sP.SalesQuantity)) : 0);
+                    priceTotal = priceTotal + (costPrice > 0 && nSp != null ? (costPrice * (nSp.SalesQuantity * blank / (sP.SalesQuantity > 0 ? sP.SalesQuantity : 1))) : 0);
                 grandTotal += priceTotal; subTotal += priceTotal;
                 excelView.setCellValue(row, 8, priceTotal);
                 excelView.setCellValue(row, 9, reason);
-
-                decimal measurementfactor = SdhProducts.GetCurrentBalanceInStorageArea(sP.ProductID, tStoreID);
-                if (!sP.IsBulkProduct)
-                    measurementfactor = measurementfactor / (sP.SalesQuantity > 0 ? sP.SalesQuantity : 1);
-                else if (sP.MeasurementTypeID == 1)
-                    measurementfactor = measurementfactor / 1000m;
-                else if (sP.MeasurementTypeID == 2)
-                    measurementfactor = measurementfactor / 1000000m;
-                SdlCache.doStockProductFractionUnits(sP, ref measurementfactor, ref blank, ref nSp);
 
                 excelView.setCellValue(row, 5, blank > 0 ? blank.ToString("0.####") + (nSp != null ? " x " + SdlCache.GetProductMeasurementString(nSp) : "") : "");
 
