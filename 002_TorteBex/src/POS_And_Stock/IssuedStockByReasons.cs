@@ -169,7 +169,7 @@ namespace TorteBex.POS_And_Stock
                     priceTotal = priceTotal + (costPrice > 0 && nSp != null ? (costPrice * (costSmallUnitsChild * blank)) : 0);
                 }
                 else
-                    priceTotal = priceTotal + (costPrice > 0 && nSp != null ? (costPrice * (nSp.SalesQuantity * blank / sP.SalesQuantity)) : 0);
+                    priceTotal = priceTotal + (costPrice > 0 && nSp != null ? (costPrice * (nSp.SalesQuantity * blank / (sP.SalesQuantity > 0 ? sP.SalesQuantity : 1))) : 0);
                 subTotal += priceTotal;
                 grandTotal += priceTotal;
                 excelView.setCellValue(row, 8, priceTotal);
