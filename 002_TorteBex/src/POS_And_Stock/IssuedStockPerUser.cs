@@ -90,7 +90,7 @@ namespace TorteBex.POS_And_Stock
             row++;
 
             string strSQL = "SELECT stock.ReceivingUserID,stock.ProductID,stock.Quantity,stock.StorageAreaID,stock.DateIssued,stock.ProductName,stock.Measurement,stock.CostPrice,stock.Reason,stock.RecipeID FROM SdlIssuedStock as stock WHERE stock.DateIssued>=@StartDate AND stock.DateIssued<=@EndDate" +
-                            " ORDER BY (SELECT FirstName FROM SdUsers WHERE UserID = stock.ReceivingUserID)";
+                            " ORDER BY (SELECT FirstName FROM SdUsers WHERE UserID = stock.ReceivingUserID), stock.ReceivingUserID";
 
             var sqlParams = new List<SdlUtils.Structs.DBParam>();
             var param = new SdlUtils.Structs.DBParam
