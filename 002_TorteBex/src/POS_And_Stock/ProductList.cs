@@ -124,9 +124,9 @@ namespace TorteBex.POS_And_Stock
                     var masterItem = SdhProducts.GetProduct(masterProductID);
                     mExcelView.setCellValue(mRow, 5, SdlCache.GetProductMeasurementType(productID).ToString());
                     mExcelView.setCellValue(mRow, 6, SdlCache.GetProductMeasurementString(productID));
-                    mExcelView.setCellValue(mRow, 7, (i.Sell == false ? "X" : ""));
+                    mExcelView.setCellValue(mRow, 7, (i.Sell == true ? "X" : ""));
                     mExcelView.setCellValue(mRow, 8, (i.Purchase == true ? "X" : ""));
-                    mExcelView.setCellValue(mRow, 9, (i.Issue == false ? "X" : ""));
+                    mExcelView.setCellValue(mRow, 9, (i.Issue == true ? "X" : ""));
                     if (masterProductID > 0)
                     {
                         if (masterItem.IsStockItem == true)
