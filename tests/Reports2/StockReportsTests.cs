@@ -73,6 +73,9 @@ namespace Lordalia.Tests.Reports2
             lAll.GenerateExcel(9370, 0, 0, 0, 1, false);
             string[] lRow = Sheet.Row(Sheet.Rows(lAll.ToReport()), "Stout");
             Assert.Equal(new[] { "20", "12", "5", "2", "3", "Bar 9371", "1", "21" }, new[] { lRow[2], lRow[3], lRow[4], lRow[6], lRow[7], lRow[8], lRow[11], lRow[12] }.Select(c => c.Trim()));
+            decimal lCost = decimal.Parse(lRow[17], System.Globalization.CultureInfo.InvariantCulture), lSell = decimal.Parse(lRow[18], System.Globalization.CultureInfo.InvariantCulture);
+            Assert.True(lSell <= 50m);
+            Assert.InRange(decimal.Parse(lRow[20], System.Globalization.CultureInfo.InvariantCulture) - 5 * (lSell - lCost), -0.1m, 0.1m);
         }
 
         [Fact]

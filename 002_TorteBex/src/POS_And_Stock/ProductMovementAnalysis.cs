@@ -1189,7 +1189,7 @@ namespace TorteBex.POS_And_Stock
                             {
                                 decimal units = Math.Abs(sales.Units);
                                 prodMovement.AverageCostPriceExcl += (Math.Abs(sales.CostPrice) * units);
-                                prodMovement.AverageSellingPriceExcl += Math.Abs(sales.SalesPrice);
+                                prodMovement.AverageSellingPriceExcl += (Math.Abs(sales.SalesPrice) * units);
                                 noOfSalesExclSmallerUnit += Math.Abs(sales.Units);
                             }
                         }
@@ -1198,7 +1198,7 @@ namespace TorteBex.POS_And_Stock
                         decimal salesPrice = prodMovement.AverageSellingPriceExcl;
                         decimal profitMade = salesPrice - prodMovement.AverageCostPriceExcl;
                         prodMovement.AverageGPPercentage = profitMade / (salesPrice == 0 ? 1 : salesPrice);
-                        prodMovement.GPAmount = profitMade;
+                        prodMovement.GPAmount = profitMade * noOfSalesExclSmallerUnit;
 
                         //Smaller Unit Prod GP
                         decimal noOfSalesSmallerUnit = 0;
@@ -1208,7 +1208,7 @@ namespace TorteBex.POS_And_Stock
                             {
                                 decimal units = Math.Abs(sales.Units);
                                 prodMovement.AverageCostPriceSmallerExcl += (Math.Abs(sales.CostPrice) * units);
-                                prodMovement.AverageSellingPriceSmallerExcl += Math.Abs(sales.SalesPrice);
+                                prodMovement.AverageSellingPriceSmallerExcl += (Math.Abs(sales.SalesPrice) * units);
                                 noOfSalesSmallerUnit += Math.Abs(sales.Units);
                             }
                         }
@@ -1217,7 +1217,7 @@ namespace TorteBex.POS_And_Stock
                         decimal salesPriceSmaller = prodMovement.AverageSellingPriceSmallerExcl;
                         decimal profitMadeSmaller = salesPriceSmaller - prodMovement.AverageCostPriceSmallerExcl;
                         prodMovement.AverageGPPercentageSmaller = profitMadeSmaller / (salesPriceSmaller == 0 ? 1 : salesPriceSmaller);
-                        prodMovement.GPAmountSmaller = profitMadeSmaller;
+                        prodMovement.GPAmountSmaller = profitMadeSmaller * noOfSalesSmallerUnit;
 
                         MovementByStorageArea.Products.Add(prodMovement);
                     }

@@ -27,7 +27,7 @@ namespace SdlUtils
             public decimal CostPrice;
         }
 
-        /// <summary>A sale: Units in master units, CostPrice a unit sold, SalesPrice the line's amount excl. tax.</summary>
+        /// <summary>A sale: Units in master units, CostPrice and SalesPrice (excl. tax) a unit sold.</summary>
         public struct SalesStruct
         {
             public int TransactionID;
@@ -149,7 +149,7 @@ namespace SdlUtils
                     lMovement.Sales.Add(new SalesStruct()
                     {
                         TransactionID = SdlData.GetInt(lRow, "TransactionID"), ProductID = lSoldID, DateCreated = SdlData.GetDate(lRow, "DateCreated"),
-                        Units = toMasterUnits(lProduct, lSoldID, SdlData.GetDecimal(lRow, "Quantity")), CostPrice = SdlData.GetDecimal(lRow, "CostPrice"), SalesPrice = SdlData.GetDecimal(lRow, "AmountExcl")
+                        Units = toMasterUnits(lProduct, lSoldID, SdlData.GetDecimal(lRow, "Quantity")), CostPrice = SdlData.GetDecimal(lRow, "CostPrice"), SalesPrice = SdlData.GetDecimal(lRow, "AmountExcl") / Math.Abs(SdlData.GetDecimal(lRow, "Quantity"))
                     });
                 }
 
