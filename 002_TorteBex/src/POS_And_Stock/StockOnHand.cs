@@ -527,8 +527,8 @@ namespace TorteBex.POS_And_Stock
                         excelView.setCellValue(row, col++, gross.mGpPercentage.ToString("0.00") + "%");
 
                         ttlCst = ttlCst + costSummary.TotalCostPrice + smallsTotalCost;
-                        ttlSale = ttlSale + (fullBalance * prodSalesPrice) + (newFullBalance * smallUnitSales);
-                        gpTotal += gross.mGpAmount * fullBalance;
+                        ttlSale = ttlSale + (smallUnitSales > 0 ? (newFullBalance * smallUnitSales) : (fullBalance * prodSalesPrice));
+                        gpTotal += (smallUnitSales > 0 ? 0 : gross.mGpAmount * fullBalance);
                         #endregion "Gross Profit Calcs"
 
                         row = row + 1;
