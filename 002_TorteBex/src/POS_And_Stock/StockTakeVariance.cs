@@ -218,7 +218,8 @@ namespace TorteBex.POS_And_Stock
                                                                                     "(CASE WHEN VarianceCost IS NULL THEN CostPrice ELSE VarianceCost END)," +
                                                                                     "IsTransCreated,StorageAreaID " +
                                                                                     "FROM SdlStockTake " +
-                                                                                   "WHERE ScheduleID=" + Utils.SQLSetIdStr(mScheduleID), ""));
+                                                                                   "WHERE ScheduleID=" + Utils.SQLSetIdStr(mScheduleID) +
+                                                                                   (mStorageAreaID > 0 ? " AND StorageAreaID=" + Utils.SQLSetIdStr(mStorageAreaID) : ""), ""));
         }
 
         private void packReportHeadder()
