@@ -110,11 +110,16 @@ namespace Lordalia.Tests.Reports2
             Db.Execute("INSERT INTO SdClosingStockList (ClosingStockListID, CloseDate) VALUES (9307, '2033-06-01'), (9308, '2033-06-30')");
             Db.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, ProductID, CategoryID, Quantity, UnitPrice, Amount, StockUpdated, DateCreated) " +
                        "VALUES (930701, 9307, 9307, 9300, 3, 20, 60, 0, '2033-06-10')");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, ProductID, CategoryID, Quantity, UnitPrice, Amount, StockUpdated, DateCreated) " +
+                       "VALUES (930702, 9309, 9307, NULL, 1, 20, 20, 0, '2033-06-12')");
 
             UnProcessedSales.CloseDetails lCloses = new UnProcessedSales.CloseDetails() { FirstStockCloseID = 9307, LastStockCloseID = 9308 };
             List<string[]> lSheet = Sheet.Rows(new UnProcessedSales(lCloses).GetBytes());
 
             Assert.Equal(new[] { "9307", "", "Cider", "Cider desc", "Bar 9300", "20", "3", "60" }, Sheet.Row(lSheet, "Cider"));
+            Assert.Equal("Reservations/Conference", Sheet.Row(lSheet, "9309")[4]);
+            List<string[]> lOne = Sheet.Rows(new UnProcessedSales(new UnProcessedSales.CloseDetails() { FirstStockCloseID = 9308, LastStockCloseID = 9308 }).GetBytes());
+            Assert.Equal("60", Sheet.Row(lOne, "Cider")[7]);
         }
 
         [Fact]

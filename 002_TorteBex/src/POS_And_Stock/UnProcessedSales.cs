@@ -58,7 +58,7 @@ namespace TorteBex.POS_And_Stock
             mStockCloseDetails.LastStockCloseDate = getCloseDate(mStockCloseDetails.LastStockCloseID);
 
             // retrieve the previous close date if first close id is minimum or if summary is run for stock close
-            if (mStockCloseDetails.FirstStockCloseDate == SqlDateTime.MinValue.Value)
+            if (mStockCloseDetails.FirstStockCloseDate == SqlDateTime.MinValue.Value || mStockCloseDetails.FirstStockCloseID == mStockCloseDetails.LastStockCloseID)
             {
                 if (mStockCloseDetails.LastStockCloseID <= 1)
                 {
@@ -152,7 +152,7 @@ namespace TorteBex.POS_And_Stock
         {
 
             string lSqlStatement = "SELECT T.ReservationID,T.AccountID,P.Name,P.Description,ISNULL((SELECT SdlProductTypes.Name FROM SdlProductTypes WHERE SdlProductTypes.ProductTypeID=T.CategoryID), 'Reservations/Conference') AS Category,AVG(T.UnitPrice) AS AvgUnitAmount,SUM(T.Quantity) AS Quantity,SUM(T.Amount) FROM SdTransactions T LEFT JOIN SdlProducts P ON T.ProductID = P.ProductID WHERE T.StockUpdated=" +
-            DatabaseHandler.SQLBoolean(false) + " AND T.ProductID IS NOT NULL AND (SELECT SdlProductTypes.IsMiniBar FROM SdlProductTypes WHERE SdlProductTypes.ProductTypeID=T.CategoryID)=" + DatabaseHandler.SQLBoolean(false) +
+            DatabaseHandler.SQLBoolean(false) + " AND T.ProductID IS NOT NULL AND ISNULL((SELECT CAST(SdlProductTypes.IsMiniBar AS INT) FROM SdlProductTypes WHERE SdlProductTypes.ProductTypeID=T.CategoryID), " + DatabaseHandler.SQLBoolean(false) + ")=" + DatabaseHandler.SQLBoolean(false) +
             " AND T.DateCreated > @StartDate AND T.DateCreated <= @EndDate AND T.Cancel_TransactionID IS NULL AND P.ProductTypeID IN (SELECT SdlProductTypes.ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.ProductTypeType=" + (int)StockControlDB.ProductTypeTypesEnum.NormalProduct + ") " +
             "AND CAST((CASE WHEN P.IsSmallProduct=" + DatabaseHandler.SQLBoolean(true) +
             " THEN " + DatabaseHandler.SQLBoolean(true) +
