@@ -244,7 +244,13 @@ namespace TorteBex.Reservations
                 }
                 if (pSelection.Transactions)
                 {
-                    lRow = transactions(lExcelView, lRow, lAmountCol, lReservationID);
+                    IEnumerable<int> lRooms = pSelection.GroupMasters ? HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT ReservationID FROM SdReservations WITH (NOLOCK) WHERE ReservationID = " + lReservationID +
+                                                                                                                           " OR Group_ReservationID = " + lReservationID + " ORDER BY ReservationID", "")).Rows.Cast<DataRow>().Select(R => SdlData.GetInt(R, "ReservationID"))
+                                                                      : new[] { lReservationID };
+                    foreach (int lRoomID in lRooms)
+                    {
+                        lRow = transactions(lExcelView, lRow, lAmountCol, lRoomID);
+                    }
                 }
             }
             if (lGroupName != null)
