@@ -220,7 +220,7 @@ namespace TorteBex.Revenue
                 // Month to Date
                 lParameter11 = new DBParam { Name = "@StartDate", DBType = DbType.DateTime, Value = new DateTime(SelectedDayEnd.CloseDate.Year, SelectedDayEnd.CloseDate.Month, 1) };
                 lParameters11.Add(lParameter11);
-                DataTable lDataTableStartMonth = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate", lParameters11));
+                DataTable lDataTableStartMonth = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate ORDER BY SalesReconDate ASC, SalesReconID ASC", lParameters11));
                 Int32 lFirstMonthReconID = SelectedDayEnd.ReconID;
                 if (lDataTableStartMonth.Rows.Count > 0)
                     lFirstMonthReconID = Convert.ToInt32(lDataTableStartMonth.Rows[0].ItemArray[0]);
@@ -243,7 +243,7 @@ namespace TorteBex.Revenue
                 // Year to Date
                 lParameter11 = new DBParam { Name = "@StartDate", DBType = DbType.DateTime, Value = new DateTime(lYear, lYearEnd, 1) };
                 lParameters11.Add(lParameter11);
-                DataTable lDataTableStartYear = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate", lParameters11));
+                DataTable lDataTableStartYear = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate ORDER BY SalesReconDate ASC, SalesReconID ASC", lParameters11));
                 Int32 lFirstYearReconID = SelectedDayEnd.ReconID;
                 if (lDataTableStartYear.Rows.Count > 0)
                     lFirstYearReconID = Convert.ToInt32(lDataTableStartYear.Rows[0].ItemArray[0]);
@@ -398,7 +398,7 @@ namespace TorteBex.Revenue
                                         // Month to Date
                                         lParameter11 = new DBParam { Name = "@StartDate", DBType = DbType.DateTime, Value = new DateTime(SelectedDayEnd.CloseDate.Year, SelectedDayEnd.CloseDate.Month, 1) };
                                         lParametersOtherAccom.Add(lParameter11);
-                                        lDataTableStartMonth = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate", lParametersOtherAccom));
+                                        lDataTableStartMonth = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate ORDER BY SalesReconDate ASC, SalesReconID ASC", lParametersOtherAccom));
                                         lFirstMonthReconID = SelectedDayEnd.ReconID;
                                         if (lDataTableStartMonth.Rows.Count > 0)
                                             lFirstMonthReconID = Convert.ToInt32(lDataTableStartMonth.Rows[0].ItemArray[0]);
@@ -423,7 +423,7 @@ namespace TorteBex.Revenue
                                         // Year to Date
                                         lParameter11 = new DBParam { Name = "@StartDate", DBType = DbType.DateTime, Value = new DateTime(lYear, lYearEnd, 1) };
                                         lParametersOtherAccom.Add(lParameter11);
-                                        lDataTableStartYear = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate", lParametersOtherAccom));
+                                        lDataTableStartYear = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate ORDER BY SalesReconDate ASC, SalesReconID ASC", lParametersOtherAccom));
                                         lFirstMonthReconID = SelectedDayEnd.ReconID;
                                         if (lDataTableStartYear.Rows.Count > 0)
                                             lFirstMonthReconID = Convert.ToInt32(lDataTableStartYear.Rows[0].ItemArray[0]);
@@ -525,7 +525,7 @@ namespace TorteBex.Revenue
                                 // Month to Date
                                 lParameter11 = new DBParam { Name = "@StartDate", DBType = DbType.DateTime, Value = new DateTime(SelectedDayEnd.CloseDate.Year, SelectedDayEnd.CloseDate.Month, 1) };
                                 lParametersOtherAccom.Add(lParameter11);
-                                lDataTableStartMonth = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate", lParametersOtherAccom));
+                                lDataTableStartMonth = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate ORDER BY SalesReconDate ASC, SalesReconID ASC", lParametersOtherAccom));
                                 lFirstMonthReconID = SelectedDayEnd.ReconID;
                                 if (lDataTableStartMonth.Rows.Count > 0)
                                     lFirstMonthReconID = Convert.ToInt32(lDataTableStartMonth.Rows[0].ItemArray[0]);
@@ -547,7 +547,7 @@ namespace TorteBex.Revenue
                                 // Year to Date
                                 lParameter11 = new DBParam { Name = "@StartDate", DBType = DbType.DateTime, Value = new DateTime(lYear, lYearEnd, 1) };
                                 lParametersOtherAccom.Add(lParameter11);
-                                lDataTableStartYear = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate", lParametersOtherAccom));
+                                lDataTableStartYear = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate ORDER BY SalesReconDate ASC, SalesReconID ASC", lParametersOtherAccom));
                                 lFirstMonthReconID = SelectedDayEnd.ReconID;
                                 if (lDataTableStartYear.Rows.Count > 0)
                                     lFirstMonthReconID = Convert.ToInt32(lDataTableStartYear.Rows[0].ItemArray[0]);
@@ -732,7 +732,7 @@ namespace TorteBex.Revenue
                     // Month to Date
                     lParameter16 = new DBParam { Name = "@StartDate", DBType = DbType.DateTime, Value = new DateTime(SelectedDayEnd.CloseDate.Year, SelectedDayEnd.CloseDate.Month, 1) };
                     lParameters16.Add(lParameter16);
-                    lDataTableStartMonth = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate", lParameters16));
+                    lDataTableStartMonth = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate ORDER BY SalesReconDate ASC, SalesReconID ASC", lParameters16));
                     lFirstMonthReconID = SelectedDayEnd.ReconID;
                     if (lDataTableStartMonth.Rows.Count > 0)
                         lFirstMonthReconID = Convert.ToInt32(lDataTableStartMonth.Rows[0].ItemArray[0]);
@@ -752,7 +752,7 @@ namespace TorteBex.Revenue
                     // Year to Date
                     lParameter16 = new DBParam { Name = "@StartDate", DBType = DbType.DateTime, Value = new DateTime(lYear, lYearEnd, 1) };
                     lParameters16.Add(lParameter16);
-                    lDataTableStartYear = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate", lParameters16));
+                    lDataTableStartYear = HelperClass.GetDataSetTable(HelperClass.GetDataSet2("SELECT TOP 1 SalesReconID FROM SdSalesRecon WHERE SalesReconDate >= @StartDate ORDER BY SalesReconDate ASC, SalesReconID ASC", lParameters16));
                     lFirstMonthReconID = SelectedDayEnd.ReconID;
                     if (lDataTableStartYear.Rows.Count > 0)
                         lFirstMonthReconID = Convert.ToInt32(lDataTableStartYear.Rows[0].ItemArray[0]);
@@ -1475,7 +1475,7 @@ namespace TorteBex.Revenue
 
         private void packDataPeriod(reportInfo pReportInfo, DailyRevenueDetails pDailyRevenueDetails)
         {
-            mRow = 3;
+            mRow = Devices.MayExecuteApp(AppExecutable.Front) ? 3 : 2;
             mCol = pReportInfo.Col;
 
             decimal lAccomToDate = 0;
