@@ -739,6 +739,10 @@ namespace TorteBex.Revenue
             outTotalBlockedBeds = 0;
 
             string lProductTypeIDs = String.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            if (string.IsNullOrEmpty(lProductTypeIDs))
+            {
+                return;
+            }
             //using prod typeid IN sql saves us from doing millions of queries of sqlcache when orgs have a lot of products and a bit of memory when they dont
             string lSql = "SELECT ProductID FROM SdReservations  WITH (NOLOCK) WHERE " +
                             " IsActive=" + DatabaseHandler.SQLBoolean(true)
@@ -783,6 +787,10 @@ namespace TorteBex.Revenue
             outTotalUnSoldBeds = 0;
 
             string lProductTypeIDs = String.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            if (string.IsNullOrEmpty(lProductTypeIDs))
+            {
+                return;
+            }
             //using prod typeid IN sql saves us from doing millions of queries of sqlcache when orgs have a lot of products and a bit of memory when they dont
             string lSql = "SELECT ProductID, (Adults+Child1+Child2+Child3)  FROM SdReservations  WITH (NOLOCK) WHERE " +
                             " IsActive=" + DatabaseHandler.SQLBoolean(true)
@@ -829,6 +837,10 @@ namespace TorteBex.Revenue
             outTotalSoldComplBeds = 0;
 
             string lProductTypeIDs = String.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            if (string.IsNullOrEmpty(lProductTypeIDs))
+            {
+                return;
+            }
             //using prod typeid IN sql saves us from doing millions of queries of sqlcache when orgs have a lot of products and a bit of memory when they dont
             string lSql = "SELECT ProductID, (Adults+Child1+Child2+Child3)  FROM SdReservations  WITH (NOLOCK) WHERE " +
                             " IsActive=" + DatabaseHandler.SQLBoolean(true)
@@ -874,6 +886,10 @@ namespace TorteBex.Revenue
             outTotalSoldGhostBeds = 0;
 
             string lProductTypeIDs = String.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            if (string.IsNullOrEmpty(lProductTypeIDs))
+            {
+                return;
+            }
             //using prod typeid IN sql saves us from doing millions of queries of sqlcache when orgs have a lot of products and a bit of memory when they dont
             string lSql = "SELECT ProductID, (Adults+Child1+Child2+Child3)  FROM SdReservations  WITH (NOLOCK) WHERE " +
                             " IsActive=" + DatabaseHandler.SQLBoolean(true)
@@ -921,6 +937,10 @@ namespace TorteBex.Revenue
             outTotalSoldHourlyBeds = 0;
 
             string lProductTypeIDs = String.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            if (string.IsNullOrEmpty(lProductTypeIDs))
+            {
+                return;
+            }
             //using prod typeid IN sql saves us from doing millions of queries of sqlcache when orgs have a lot of products and a bit of memory when they dont
             string lSql = "SELECT ProductID, (Adults+Child1+Child2+Child3)  FROM SdReservations  WITH (NOLOCK) WHERE " +
                             " IsActive=" + DatabaseHandler.SQLBoolean(true)
@@ -1032,7 +1052,7 @@ namespace TorteBex.Revenue
                     sql += " AND (SdTransactions_1.ReservationID IS NULL OR (SdTransactions_1.ReservationID IS NOT NULL AND SdTransactions_1.ReservationID IN " +
                             "(SELECT R.ReservationID FROM SdReservations R WITH (NOLOCK) WHERE R.IsConference=" + DatabaseHandler.SQLBoolean(true) +
                             " OR " +
-                            " (R.ReservationID = SdTransactions_1.ReservationID OR " +
+                            " (R.ReservationID = SdTransactions_1.ReservationID AND SdTransactions_1.ProductID IS NULL OR " +
                             "SdTransactions_1.PaymentTypeID IS NOT NULL OR SdTransactions_1.ExpenseTypeID IS NOT NULL) OR " +
                             lProductsCond + ")))";
                 }
