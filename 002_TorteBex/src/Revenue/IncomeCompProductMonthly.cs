@@ -636,7 +636,7 @@ namespace TorteBex.Revenue
                     mExcelView.setCellValue(mRow, mCol, getSafeDivisionResult(rTotalAmount, rDivider));
                     mExcelView.setCellSumFormula1(mRow, rNumCols,
                                                   "=SUM(" + mExcelView.getCellName(mRow, 2) +
-                                                  ":" + mExcelView.getCellName(mRow, rNumCols - 1) + ")");
+                                                  ":" + mExcelView.getCellName(mRow, rNumCols - 1) + ")/" + t.ToString());
                 }
 
                 mRow = getNextRow(i == 0);
@@ -647,7 +647,7 @@ namespace TorteBex.Revenue
                 mExcelView.setCellValue(mRow, mCol, getSafeDivisionResult(rInclome, rDivider));
                 mExcelView.setCellSumFormula1(mRow, rNumCols,
                                                   "=SUM(" + mExcelView.getCellName(mRow, 2) +
-                                                  ":" + mExcelView.getCellName(mRow, rNumCols - 1) + ")");
+                                                  ":" + mExcelView.getCellName(mRow, rNumCols - 1) + ")/" + t.ToString());
 
 
                 mRow = getNextRow(i == 0);
@@ -933,7 +933,7 @@ namespace TorteBex.Revenue
         {
             outTotalBlockedRooms = 0;
             outTotalBlockedBeds = 0;
-            string ProductType = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            string ProductType = mSelectedProductTypes.Count > 0 ? string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',') : "NULL";
             string rSql = "SELECT ProductID " +
                           "FROM SdReservations  WITH (NOLOCK) WHERE " +
                             " IsActive=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) +
@@ -991,7 +991,7 @@ namespace TorteBex.Revenue
             outTotalSoldRooms = 0;
             outTotalSoldBeds = 0;
             outTotalUnSoldBeds = 0;
-            string ProductType = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            string ProductType = mSelectedProductTypes.Count > 0 ? string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',') : "NULL";
 
             string rSql = "SELECT ProductID, (Adults+Child1+Child2+Child3)  " +
                            "FROM SdReservations  WITH (NOLOCK) WHERE " +
@@ -1053,7 +1053,7 @@ namespace TorteBex.Revenue
         {
             outTotalSoldComplRooms = 0;
             outTotalSoldComplBeds = 0;
-            string ProductType = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            string ProductType = mSelectedProductTypes.Count > 0 ? string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',') : "NULL";
 
             string rSql = "SELECT ProductID, (Adults+Child1+Child2+Child3)  " +
                           "FROM SdReservations  WITH (NOLOCK) WHERE " +
@@ -1113,7 +1113,7 @@ namespace TorteBex.Revenue
         {
             outTotalSoldGhostRooms = 0;
             outTotalSoldGhostBeds = 0;
-            string ProductType = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            string ProductType = mSelectedProductTypes.Count > 0 ? string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',') : "NULL";
 
             string rSql = "SELECT ProductID, (Adults+Child1+Child2+Child3)  " +
                           "FROM SdReservations  WITH (NOLOCK) WHERE " +
@@ -1168,7 +1168,7 @@ namespace TorteBex.Revenue
         {
             outTotalSoldHourlyRooms = 0;
             outTotalSoldHourlyBeds = 0;
-            string ProductType = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            string ProductType = mSelectedProductTypes.Count > 0 ? string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',') : "NULL";
 
             string rSql = "SELECT ProductID, (Adults+Child1+Child2+Child3)  " +
                           "FROM SdReservations  WITH (NOLOCK) WHERE " +
