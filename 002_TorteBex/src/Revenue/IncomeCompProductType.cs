@@ -735,6 +735,11 @@ namespace TorteBex.Revenue
             outTotalBlockedRooms = 0;
             outTotalBlockedBeds = 0;
 
+            if (mSelectedProductTypes.Count == 0)
+            {
+                return;
+            }
+
             // Get Productypeids
             string selectedProductTypesIDsStr = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID));
             selectedProductTypesIDsStr = selectedProductTypesIDsStr.TrimEnd(','); //Remove trailing ","
@@ -809,6 +814,11 @@ namespace TorteBex.Revenue
             outTotalSoldRooms = 0;
             outTotalSoldBeds = 0;
             outTotalUnSoldBeds = 0;
+
+            if (mSelectedProductTypes.Count == 0)
+            {
+                return;
+            }
 
             // get productypeids
             var selectedProductTypesIDsStr = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID));
@@ -887,6 +897,11 @@ namespace TorteBex.Revenue
             outTotalSoldComplRooms = 0;
             outTotalSoldComplBeds = 0;
 
+            if (mSelectedProductTypes.Count == 0)
+            {
+                return;
+            }
+
             // get productypeids
             var selectedProductTypesIDsStr = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID));
             selectedProductTypesIDsStr = selectedProductTypesIDsStr.TrimEnd(','); //Remove trailing ","
@@ -962,6 +977,11 @@ namespace TorteBex.Revenue
             outTotalSoldGhostRooms = 0;
             outTotalSoldGhostBeds = 0;
 
+            if (mSelectedProductTypes.Count == 0)
+            {
+                return;
+            }
+
             // get productypeids
             var selectedProductTypesIDsStr = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID));
             selectedProductTypesIDsStr = selectedProductTypesIDsStr.TrimEnd(','); //Remove trailing ","
@@ -1033,6 +1053,11 @@ namespace TorteBex.Revenue
         {
             outTotalSoldHourlyRooms = 0;
             outTotalSoldHourlyBeds = 0;
+
+            if (mSelectedProductTypes.Count == 0)
+            {
+                return;
+            }
 
             // get productypeids
             var selectedProductTypesIDsStr = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID));
