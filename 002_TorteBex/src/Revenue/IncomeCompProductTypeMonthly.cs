@@ -1018,6 +1018,7 @@ namespace TorteBex.Revenue
             outTotalBlockedRooms = 0;
             outTotalBlockedBeds = 0;
             var selectedIDs = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            if (string.IsNullOrEmpty(selectedIDs)) selectedIDs = "NULL";
 
             string Query = "SELECT ProductID FROM SdReservations  WITH (NOLOCK) WHERE " +
                                                 " IsActive=" + DatabaseHandler.SQLBoolean(true) +
@@ -1068,6 +1069,7 @@ namespace TorteBex.Revenue
             outTotalUnSoldBeds = 0;
 
             var selectedIDs = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            if (string.IsNullOrEmpty(selectedIDs)) selectedIDs = "NULL";
 
             string Query = "SELECT ProductID, (Adults+Child1+Child2+Child3)  FROM SdReservations  WITH (NOLOCK) WHERE " +
                                                 " IsActive=" + DatabaseHandler.SQLBoolean(true) +
@@ -1118,6 +1120,7 @@ namespace TorteBex.Revenue
             outTotalSoldComplBeds = 0;
 
             var selectedIDs = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            if (string.IsNullOrEmpty(selectedIDs)) selectedIDs = "NULL";
 
             string Query = "SELECT ProductID, (Adults+Child1+Child2+Child3)  FROM SdReservations  WITH (NOLOCK) WHERE " +
                                                 " IsActive=" + DatabaseHandler.SQLBoolean(true) +
@@ -1168,6 +1171,7 @@ namespace TorteBex.Revenue
             outTotalSoldGhostBeds = 0;
 
             var selectedIDs = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            if (string.IsNullOrEmpty(selectedIDs)) selectedIDs = "NULL";
 
             string Query = "SELECT ProductID, (Adults+Child1+Child2+Child3)  FROM SdReservations  WITH (NOLOCK) WHERE " +
                                                 " IsActive=" + DatabaseHandler.SQLBoolean(true) +
@@ -1221,6 +1225,7 @@ namespace TorteBex.Revenue
             outTotalSoldHourlyBeds = 0;
 
             var selectedIDs = string.Join(",", mSelectedProductTypes.Select(x => x.ProductTypeID)).TrimEnd(',');
+            if (string.IsNullOrEmpty(selectedIDs)) selectedIDs = "NULL";
 
             string Query = "SELECT ProductID, (Adults+Child1+Child2+Child3)  FROM SdReservations  WITH (NOLOCK) WHERE " +
                                                 " IsActive=" + DatabaseHandler.SQLBoolean(true) +
@@ -1324,7 +1329,7 @@ namespace TorteBex.Revenue
                     Query += " AND (SdTransactions_1.ReservationID IS NULL" +
                              " OR (SdTransactions_1.ReservationID IS NOT NULL" +
                              " AND SdTransactions_1.ReservationID IN (SELECT R.ReservationID FROM SdReservations R WITH (NOLOCK) WHERE R.IsConference=" + DatabaseHandler.SQLBoolean(true) + " OR " +
-                             " (R.ReservationID = SdTransactions_1.ReservationID OR SdTransactions_1.PaymentTypeID IS NOT NULL OR SdTransactions_1.ExpenseTypeID IS NOT NULL) OR " + selParams + ")))";
+                             " (R.ReservationID = SdTransactions_1.ReservationID AND SdTransactions_1.ProductID IS NULL OR SdTransactions_1.PaymentTypeID IS NOT NULL OR SdTransactions_1.ExpenseTypeID IS NOT NULL) OR " + selParams + ")))";
                 }
 
 
