@@ -18,12 +18,16 @@ namespace Lordalia.Tests.Reports2
             Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname) VALUES (9601, 'clerk', 'Cleo', 'Clerk')");
             SdlCache.ResetAll();
             SdlActivityLog.AddActivity("Stock of product 1 changed by 5", ActivityCategory.Stock, 9601, 9601);
+            SdlActivityLog.AddActivity("Stock take 9601 listed", ActivityCategory.StockTakes, 9601, 9601);
+            SdlActivityLog.AddActivity("Day end 9601 run", ActivityCategory.DAYEND, 9601, 9601);
 
             List<string[]> lSheet = Web14.Web14Data.PostSheet("GenerateEmployeeActivityLogReport", "pStartDate=" + DateTime.Today.ToString("yyyy-MM-dd") + "&pEndDate=" + DateTime.Today.ToString("yyyy-MM-dd") + "&pResID=&pSelectedCategory=-1&pSearchDates=true&pUserID=9601", new object());
 
             string[] lRow = Sheet.Row(lSheet, "Stock of product 1 changed by 5");
             Assert.Equal("Cleo Clerk", lRow[0]);
             Assert.Contains("9601", lRow);
+            Assert.NotNull(Sheet.Row(lSheet, "Stock take 9601 listed"));
+            Assert.NotNull(Sheet.Row(lSheet, "Day end 9601 run"));
         }
 
         [Fact]

@@ -213,7 +213,7 @@ namespace TorteBex.SystemReports
                 }
                 if (!subHeaders.ContainsValue(activity.Category))
                 {
-                    subHeaders.Add(category,activity.Category);
+                    subHeaders.Add(subHeaders.ContainsKey(category) ? category + " (" + activity.Category + ")" : category,activity.Category);
                 }
 
             }
