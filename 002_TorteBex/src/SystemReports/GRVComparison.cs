@@ -142,8 +142,9 @@ namespace TorteBex.SystemReports
                         foreach (DataRow previousGRVRow in previousGRVProducts.Rows)
                         {
                             // If product found use the product
-                            if (previousGRVRow.ItemArray[0].SQLObjectGetId() == productID && selectedGRVItem.ItemArray[1].SQLObjectGetDecimal() != previousGRVRow.ItemArray[1].SQLObjectGetDecimal() && previousGRVRow.ItemArray[1].SQLObjectGetDecimal() > 0M)
+                            if (previousGRVRow.ItemArray[0].SQLObjectGetId() == productID && previousGRVRow.ItemArray[1].SQLObjectGetDecimal() > 0M)
                             {
+                                if (selectedGRVItem.ItemArray[1].SQLObjectGetDecimal() != previousGRVRow.ItemArray[1].SQLObjectGetDecimal())
                                 mReportRows.Add(new ProductDetails
                                 {
                                     ProductID = productID,
