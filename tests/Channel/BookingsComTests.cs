@@ -98,10 +98,11 @@ namespace Lordalia.Tests.Channel
             int lID = Property("Gallery Lodge", "BDC-800");
             string lMessage;
             string lPicture = new Bitmap(2, 2).ToBase64String();
-            Assert.True(BookingsCom.UploadGalleryImages(new List<ChannelManagementStructs.ImageStruct>() { new ChannelManagementStructs.ImageStruct() { Base64Image = lPicture, BDCTagID = 5, IsMain = true } }, VenueID, lID, kUser, false, out lMessage), lMessage);
+            Assert.True(BookingsCom.UploadGalleryImages(new List<ChannelManagementStructs.ImageStruct>() { new ChannelManagementStructs.ImageStruct() { Base64Image = lPicture, BDCTagID = 5, IsMain = true, Caption = "Pool" } }, VenueID, lID, kUser, false, out lMessage), lMessage);
             List<ChannelManagementStructs.ImageStruct> lImages = BookingsCom.GetGalleryImages(VenueID, lID);
             Assert.Equal(16, lImages.Count);
             Assert.Equal(5, lImages[0].BDCTagID);
+            Assert.Equal("Pool", lImages[0].Caption);
             Assert.Equal(ChannelManagement.ChannelProperty.LoadGalleryImages(VenueID, lID).Single().ImageID, lImages[0].ImageID);
             Assert.Equal(-1, lImages[1].BDCTagID);
         }

@@ -1056,7 +1056,9 @@ namespace ChannelManagement.Channels
                             ImageID = pImages[i].ImageID,
                             BDCTagID = pImages[i].BDCTagID,
                             IsGalleryImage = true,
-                            IsMain = pImages[i].IsMain
+                            IsMain = pImages[i].IsMain,
+                            Amenity = pImages[i].Amenity,
+                            Caption = pImages[i].Caption
                         }, pVenueID, pChannelPropertyID))
                         {
                             return false;
