@@ -457,6 +457,10 @@ namespace ChannelManagement.Channels
                         }
                     }
                 }
+                else
+                {
+                    O = new ResponseStruct { Result = false, MessageText = "Could not upload extra products, please try again !" };
+                }
 
                 // Log
 
@@ -762,6 +766,10 @@ namespace ChannelManagement.Channels
                         crsVenue = (SdlVenue)binForm.Deserialize(ms);
                     }
                 }
+                else
+                {
+                    return O;
+                }
                 crsVenue.EnforceModeOfTravel = pData.EnforceModeOfTravel;
                 crsVenue.EnforceBusinessSource = pData.EnforceBusinessSource;
                 crsVenue.EnforceTelNo = pData.EnforceTelNo;
@@ -846,6 +854,10 @@ namespace ChannelManagement.Channels
                             O = new ResponseStruct { Result = false, MessageText = "Could not upload Agent details." };
                         }
                     }
+                }
+                else
+                {
+                    O = new ResponseStruct { Result = false, MessageText = "Could not upload Agent details." };
                 }
             }
             catch (Exception e)
