@@ -55,6 +55,10 @@ namespace ChannelManagement
                         df3 = (SPMS2CRS.SdlVenue)dfs.Deserialize(lkn);
                     }
                 }
+                else
+                {
+                    return df;
+                }
 
                 df3.GoogleHotelPropertyName = pData.GoogleHotelPropertyName;
                 df3.GoogleHotelActivated = pData.GoogleHotelActivated;
