@@ -590,6 +590,7 @@ namespace ChannelManagement
                     {
                         foreach (ImageStruct itm in vImages)
                         {
+                            if (vList.Any(L => L.ProductTypeID == itm.TagID)) continue;
                             SdlUtils.SdlImage vImage1 = null, vImage2 = null, vImage3 = null, vImage4 = null;
 
                             foreach (ImageStruct img in vImages)
