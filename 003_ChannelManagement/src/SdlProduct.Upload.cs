@@ -40,7 +40,14 @@ namespace ChannelManagement
 
                 string lProductName = SdlCache.GetProductTypeNameFromProductID(pmsProductID);
                 //Load OWN Products Categories
-                getCRSCategories(lProductName, ref lCRSProductTypeID, ref lCRSProductTypeTaxedID, pChannelID);
+                lCRSProductTypeID = -1;
+                lCRSProductTypeTaxedID = -1;
+                Structs.ResponseStruct lCategoryResult = getCRSCategories(lProductName, ref lCRSProductTypeID, ref lCRSProductTypeTaxedID, pChannelID);
+                if (!lCategoryResult.Result)
+                {
+                    lReturnStruct = lCategoryResult;
+                    continue;
+                }
 
                 pmsProduct = SdhProducts.GetProduct(pmsProductID);
                 if (pmsProduct != null && SdlCache.IsNonAccommodation(pmsProduct.ProductID) && pmsProduct.IsActive && pmsProduct.ProductID == pmsProductID)
