@@ -50,7 +50,7 @@ namespace StandalonePOS
                                     lNewCategory.StorageAreaID = CSP.StorageAreaID;
                                 }
 
-                                if (!lList.Contains(lNewCategory))
+                                if (!lList.Any(c => c.ProductTypeID == lNewCategory.ProductTypeID && c.StorageAreaID == lNewCategory.StorageAreaID))
                                 {
                                     lList.Add(lNewCategory);
                                 }
@@ -103,7 +103,7 @@ namespace StandalonePOS
                                     lNewCategory.StorageAreaID = CSP.StorageAreaID;
                                 }
 
-                                if (!lList.Contains(lNewCategory))
+                                if (!lList.Any(c => c.ProductTypeID == lNewCategory.ProductTypeID && c.StorageAreaID == lNewCategory.StorageAreaID))
                                 {
                                     lList.Add(lNewCategory);
                                 }
