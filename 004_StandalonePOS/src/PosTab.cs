@@ -146,7 +146,7 @@ namespace StandalonePOS
 											addInfo.AccountID = -1;
 											addInfo.Name = db.SQLGetString(reader, 11).Trim() + " " + db.SQLGetString(reader, 12).Trim();
 											if (!String.IsNullOrEmpty(pCountProductsString))
-												addInfo.ProductCount = db.SQLGetId(reader, 17);
+												addInfo.ProductCount = db.SQLGetId(reader, 18);
 											returnValues.Add(addInfo);
 										}
 									}
