@@ -331,6 +331,9 @@ namespace StandalonePOS.RemoteReservations
                     return false;
                 }
             }
+            else if (pPosTab.ExternalReservationID > 0 || pPosTab.ExternalAccountID > 0) {
+                return false;
+            }
 
             pPosTab.ExternalAccountID = -1;
             pPosTab.ExternalReservationID = -1;

@@ -151,6 +151,11 @@ namespace Lordalia.Tests.POS
                     Assert.True((bool)Post("RemoteResPostLordaliaTable", "pPosTabID=" + lAccTab + "&pExternalReservationID=0&pName=Remote%20account&pReservationID=0&pAccNumber=4001" +
                                            "&pRemoteResContID=-1&pRemoteResAccID=-1&pActiveUserID=" + kUser, new Dictionary<int, int>())["Result"]);
                     Assert.Equal(125m, (decimal)Get("GetPosRemoteAccountBalance", "pAccID=4001"));
+
+                    lPms.Dispose();
+                    SdlUtils.SdlCache.ResetAll();
+                    Assert.False(StandalonePOS.Tables.ReinstateClosedTable(lTab, kUser).Result);
+                    Assert.True(StandalonePOS.Tables.IsTableClosed(lTab));
                 }
                 finally
                 {
