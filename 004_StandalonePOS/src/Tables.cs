@@ -390,7 +390,7 @@ namespace StandalonePOS
                                 ToTrans.TransactionID = -1; //create new transaction
                                 ToTrans.Quantity = toQty;
                                 ToTrans.PosTabID = posTabID;
-                                ToTrans.Amount = (unitPriceInclTax > 0 ? unitPriceInclTax * toQty : (T.Amount/toQty));
+                                ToTrans.Amount = (unitPriceInclTax > 0 ? unitPriceInclTax * toQty : Convert.ToDecimal(To.Amount));
                                 ToTrans.AmountInclLevies = 0;
                                 ToTrans.Tax1 = SdlCache.CalculateTax(ToTrans.Amount, ToTrans.Tax1ID);
 
@@ -750,7 +750,7 @@ namespace StandalonePOS
                     pTable.Closed_Date = SqlDateTime.MinValue.Value;
                 }
 
-                bool lRes = Convert.ToBoolean(pTable.Save()[0]);
+                bool lRes = Convert.ToBoolean(pTable.Save()[0]) && RetStruct.Result;
                 if (lRes)
                 {
                     ActivityLog.AddPosActivity("- re-instated", pTable.PosTabID, pActiveUserID);
