@@ -164,7 +164,7 @@ namespace StandalonePOS
                     " ,(CASE WHEN SdTransactions.AccountID IS NOT NULL " +
                     " OR (((SELECT SdPosTabs.ExternalAccountID FROM SdPosTabs WHERE SdPosTabs.PosTabID=@PosTabID) IS NOT NULL))" +
                     " THEN (SELECT A.Name FROM " + mSharedAccounts + " A (NOLOCK) WHERE A.AccountID=SdTransactions.AccountID " +
-                    " OR ((SELECT SdPosTabs.ExternalAccountID FROM SdPosTabs WHERE SdPosTabs.PosTabID=@PosTabID) IS NOT NULL))" +
+                    " )" +
                     " END) AS AccountName " +
                     " ,(SELECT Name FROM SdPosTabs WHERE SdPosTabs.PosTabID=@PosTabID)  AS PosTabName" +
                     " FROM SdTransactions (NOLOCK) " +
@@ -297,7 +297,7 @@ namespace StandalonePOS
                                     if (mRemoteAccounts != null && mRemoteAccounts.Count > 0)
                                     {
                                         var mAccount = mRemoteAccounts.FirstOrDefault(A => A.AccountNumber == mExternalAccountID.ToString());
-                                        if (!string.IsNullOrEmpty(mAccount.AccountNumber.Trim()))
+                                        if (!string.IsNullOrEmpty(mAccount.AccountNumber?.Trim()))
                                             mDescription = "Allocated To : " + mAccount.AccountName;
                                     }
                                 }
@@ -1026,6 +1026,7 @@ namespace StandalonePOS
                     { SdlUtils.StockLoss.Save(mTran.TransactionID, mTran.ProductID, mTran.StorageAreaID, mTran.SalesDepartmentID, mTran.PosTabID, mTran.Quantity, "Returned"); }
                     SdlCache.GetDataSet("UPDATE SdTransactions SET StockUpdated=" + DatabaseHandler.SQLBoolean(true) + ", IsStockProcessed=" + DatabaseHandler.SQLBoolean(true) + " WHERE TransactionID=" + mTran.TransactionID.ToString());
                 }
+                mReturned = true;
             }
             catch (Exception Ex)
             {
@@ -1281,7 +1282,7 @@ namespace StandalonePOS
                             mResponse.Transactions.Add(_commentLine);/*add comments*/
                         }
                     }
-                    if (pProductChargeStruct.ModifierList.Count > 0)
+                    if (pProductChargeStruct.ModifierList != null && pProductChargeStruct.ModifierList.Count > 0)
                         mResponse.ModifierList = pProductChargeStruct.ModifierList;
                     if (pProductChargeStruct.Trans != null && pProductChargeStruct.Trans.Count > 0)
                     {

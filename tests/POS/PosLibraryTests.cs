@@ -26,6 +26,12 @@ namespace Lordalia.Tests.POS
             Assert.True(StandalonePOS.Tables.IsTableClosed(lTab));
             Assert.True(StandalonePOS.Tables.ReinstateClosedTable(lTab, kUser).Result);
             Assert.False(StandalonePOS.Tables.IsTableClosed(lTab));
+
+            Assert.True(Transactions.ChargePOSTransactionProduct(new Transactions.POSProductChargeStruct()
+            {
+                PosTabID = lTab, ProductID = kCola, CategoryID = kDrinks, Product = SdlCache.GetProduct(kCola), Qty = 1, Price = 30, ActiveUserID = kUser, StorageAreaID = 1,
+                TranComment = "", Terminal = new Terminal.POSTerminal() { RateNameID = -1, TerminalNo = "T1" }
+            }).Saved);
         }
 
         [Fact]
