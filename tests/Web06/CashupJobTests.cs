@@ -73,6 +73,10 @@ namespace Lordalia.Tests.Web06
             JToken lJoined = Get("LoadHistoryCashups", "pIgnore=true&pCashUpSearchID=" + lConsolidated + "&pUserIDSearch=0&pFromDate=" + Today + "&pToDate=" + Today);
             Assert.Equal(new[] { lConsolidated, lConsolidated }, lJoined.Select(C => (int)C["ConsCashUpID"]).ToArray());
             Assert.Contains(Get("loadCashupSearchUserComboBox"), U => (string)U["UserName"] == "Sam Bar");
+
+            int lHanded = (int)Get("getNewConsolidatedCashupNumber");
+            sell(600002, 600161);
+            Assert.NotEqual(lHanded, (int)Get("doCashUp", "pUserID=600002")["ID"]);
         }
 
         [Fact]

@@ -24,6 +24,7 @@ namespace SdlUtils
         public const int kPayoutID = 20;
 
         static readonly object mLock = new object();
+        static int mLastNumber;
 
         #endregion
 
@@ -195,7 +196,8 @@ namespace SdlUtils
         {
             DataTable lLast = SdlData.GetTable("SELECT (SELECT MAX(CashUpNumber) FROM SdTransactions WITH (NOLOCK)) AS A, (SELECT MAX(CashUpNumber) FROM SXCashUps WITH (NOLOCK)) AS B, " +
                                                "(SELECT MAX(ConsCashUpNumber) FROM SxConsCashup WITH (NOLOCK)) AS C");
-            return Math.Max(lLast.Rows[0].ItemArray.Select(V => V.SQLObjectGetId()).Max(), 0) + 1;
+            mLastNumber = Math.Max(Math.Max(lLast.Rows[0].ItemArray.Select(V => V.SQLObjectGetId()).Max(), 0), mLastNumber) + 1;
+            return mLastNumber;
         }
 
 
