@@ -52,6 +52,7 @@ namespace SdlUtils
                 {
                     PosDb.Execute("UPDATE SdlGoodsReceivedHeader SET OrderNumber = " + Utils.SQLString(lNumber, false) + " WHERE OrderNumber = " + Utils.SQLString(lOld, false));
                     PosDb.Execute("UPDATE SdlGoodsReceivedDetail SET OrderNumber = " + Utils.SQLString(lNumber, false) + " WHERE OrderNumber = " + Utils.SQLString(lOld, false));
+                    PosDb.Execute("UPDATE SdlGoodsReturnedDetail SET OrderNumber = " + Utils.SQLString(lNumber, false) + " WHERE OrderNumber = " + Utils.SQLString(lOld, false));
                 }
                 string lValues = "DateTimeReceived = @Received, InvoiceNumber = @Invoice, InvoiceAmount = @InvoiceAmount, DiscountAmount = @Discount, DiscountIncTax = " + DatabaseHandler.SQLBoolean(DiscountIncTax) +
                                  ", DeliveryCost = @Delivery, DeliveryCostInclTax = " + DatabaseHandler.SQLBoolean(DeliveryCostInclTax) + ", SupplierID = " + SdlBase.SdlDB.SQLSetIdStr(SupplierID) +
@@ -246,6 +247,13 @@ namespace SdlUtils
                     PosDb.Execute("INSERT INTO SdlGoodsReceivedDetail (OrderNumber, ProductID, UnitPrice, NumUnitsReceived, TotUnitsReceived, NumUnitsReturned, TaxPerc) VALUES (" + Utils.SQLString(lLine.OrderNumber, false) +
                                   ", " + lLine.ProductID + ", " + sql(lLine.UnitPrice) + ", " + sql(lLine.NumUnitsReceived) + ", " + sql(lLine.TotUnitsReceived > 0 ? lLine.TotUnitsReceived : lLine.NumUnitsReceived) +
                                   ", 0, " + sql(lLine.TaxPerc) + ")");
+                }
+                foreach (string lOrder in pDetails.Select(D => D.OrderNumber).Distinct())
+                {
+                    string lNum = Utils.SQLString(lOrder, false);
+                    PosDb.Execute("UPDATE SdlGoodsReceivedDetail SET NumUnitsReturned = ISNULL((SELECT SUM(R.NumUnitsReturned) FROM SdlGoodsReturnedDetail R WHERE R.OrderNumber = " + lNum +
+                                  " AND R.ProductID = SdlGoodsReceivedDetail.ProductID), 0) WHERE OrderNumber = " + lNum + " AND GoodsReceivedDetailID IN (SELECT MIN(D.GoodsReceivedDetailID) FROM SdlGoodsReceivedDetail D WHERE D.OrderNumber = " +
+                                  lNum + " GROUP BY D.ProductID)");
                 }
                 return true;
             }

@@ -61,6 +61,9 @@ namespace Lordalia.Tests.Web02
             Assert.False(Bool("SaveGoodsReturnedDetails", kBy, lReturn));
             Assert.Equal(8m, onHand(kStore));
             Assert.Equal(2m, Dec("SELECT NumUnitsReturned FROM SdlGoodsReceivedDetail WHERE OrderNumber = 'GRV-210'"));
+            lLines[0]["OrderNumber"] = "GRV-210";
+            Assert.True(Bool("SaveGoodsReceivedDetails", "pSaveProdCostPrice=false", lLines));
+            Assert.Equal(2m, Dec("SELECT NumUnitsReturned FROM SdlGoodsReceivedDetail WHERE OrderNumber = 'GRV-210'"));
             JToken lCost = Post("GetCostPricesForProductInStorageArea", "pStorageAreaID=" + kStore, new[] { kWine })[kWine.ToString()];
             Assert.Equal(50m, (decimal)lCost["AverageCostPrice"]);
             Assert.Equal(400m, (decimal)lCost["TotalCostPrice"]);
