@@ -91,7 +91,7 @@ namespace SdlUtils
 
         /// <summary>
         /// Opens the order as a POS table named after it, each item a sale line at its price (taxed as its category is), and
-        /// returns the table's name; an order opened before gives its table again; "" where there is no such order.
+        /// returns the table's name; an order opened before gives its table again; "" where there is no such order or one of its products is gone.
         /// </summary>
         public string ConvertToPOSTable()
         {
@@ -102,6 +102,10 @@ namespace SdlUtils
             if (PosTabID > 0)
             {
                 return SdhPosTab.GetName(PosTabID);
+            }
+            if (Items.Any(I => SdlCache.GetProduct(I.ProductID) == null))
+            {
+                return "";
             }
             SdhPosTab lTab = new SdhPosTab() { Name = "Online #" + OrderID + (String.IsNullOrEmpty(CustomerName) ? "" : " " + CustomerName) };
             lTab.Save();
