@@ -54,6 +54,8 @@ namespace Lordalia.Tests.Web04
             Assert.True((bool)Post("CopyToOtherMonths", "pFromDate=2047-10-01&" + lCopy, null)["Result"]);
             Assert.Equal(61, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM SdRateValues WHERE Unit=1010 AND RateNameID=" + kRack + " AND ProductID=" + kRoom1 + " AND RateDate>='2047-11-01' AND RateDate<'2048-01-01'")));
             Assert.False((bool)Post("CopyToOtherMonths", "pFromDate=2046-01-01&" + lCopy, null)["Result"]);
+            Assert.True((bool)Post("CopyToOtherMonths", "pFromDate=2047-10-01&pStartDate=2047-10-01&pMonths=2&pRetainPattern=false&pRateNameID=" + kRack + "&pIsAccom=true&pActiveUserID=" + kAda, null)["Result"]);
+            Assert.Equal(31, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM SdRateValues WHERE Unit=1010 AND RateNameID=" + kRack + " AND ProductID=" + kRoom1 + " AND RateDate>='2047-10-01' AND RateDate<'2047-11-01'")));
 
             JObject lRates = new JObject() { { "AccountID", kAgent }, { "Rates", new JArray(new JObject() { { "RateNameID", kRack }, { "CommPerc", 10 } }, new JObject() { { "RateNameID", kMember }, { "CommPerc", 5 } }) } };
             Assert.True((bool)Post("SaveAccountRates", "pActiveUserID=" + kAda, lRates));

@@ -196,7 +196,7 @@ namespace SdlUtils
         /// <summary>The product's price on a day of the loaded month (per unit, or per adult where charged per person); 0 where it has none.</summary>
         public decimal GetProductPrice(int pProductID, DateTime pDate)
         {
-            kRateVals lVals = mRateVals.FirstOrDefault(V => V.mProductID == pProductID);
+            kRateVals lVals = GetRateVals(pProductID);
             if (lVals == null)
             {
                 return 0;
@@ -289,6 +289,10 @@ namespace SdlUtils
             for (int lMonth = 0; lMonth < pMonths; lMonth++)
             {
                 DateTime lTo = new DateTime(pStartDate.Year, pStartDate.Month, 1).AddMonths(lMonth);
+                if (lTo == lFrom)
+                {
+                    continue;
+                }
                 PosDb.Execute("DELETE FROM SdRateValues" + lSource + " AND RateDate>='" + lTo.ToString("yyyy-MM-dd") + "' AND RateDate<'" + lTo.AddMonths(1).ToString("yyyy-MM-dd") + "'");
                 for (DateTime lDay = lTo; lDay < lTo.AddMonths(1); lDay = lDay.AddDays(1))
                 {
