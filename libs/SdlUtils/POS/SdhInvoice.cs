@@ -311,7 +311,8 @@ namespace SdlUtils
             foreach (int lID in lPutOn)
             {
                 PosDb.Execute("INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, IsCancelled, DateCreated) VALUES (" + lStored.InvoiceID + ", " + lID + ", " + DatabaseHandler.SQLBoolean(false) + ", GETDATE())");
-                PosDb.Execute("UPDATE SdTransactions SET InvoiceID=" + lStored.InvoiceID + " WHERE TransactionID=" + lID);
+                PosDb.Execute("UPDATE SdTransactions SET InvoiceID=" + lStored.InvoiceID + (lStored.AccountID > 0 ? ", AccountID=" + lStored.AccountID + ", IsCashSale=" + DatabaseHandler.SQLBoolean(false) : "") +
+                              " WHERE TransactionID=" + lID);
             }
             PosDb.Execute("UPDATE SdInvoices SET Amount=ISNULL((SELECT SUM(T.Amount) FROM SdTransactions T WHERE T.InvoiceID=" + lStored.InvoiceID + "), 0) WHERE InvoiceID=" + lStored.InvoiceID);
             SdlActivityLog.AddActivity("Invoice " + lStored.InvoiceID + " re-allocated: " + lPutOn.Count + " lines put on, " + lTakenOff.Count + " taken off", ActivityCategory.Invoice, lStored.InvoiceID, pActiveUserID);
