@@ -1410,7 +1410,8 @@ namespace SdlUtils
         /// <summary>True where a line of the reservation (or with pInclGroup of its group) has been exported to the accounting package.</summary>
         public static bool ReservationHasExportedTransactions(int pReservationID, bool pInclGroup)
         {
-            string lReservations = pInclGroup ? "SELECT ReservationID FROM SdReservations WHERE ReservationID = " + pReservationID + " OR Group_ReservationID = " + pReservationID : pReservationID.ToString();
+            int lGroupID = pInclGroup ? PosDb.Rows("SELECT ISNULL(Group_ReservationID, ReservationID) FROM SdReservations WHERE ReservationID=" + pReservationID, (D, R) => D.SQLGetId(R, 0)).FirstOrDefault() : pReservationID;
+            string lReservations = pInclGroup ? "SELECT ReservationID FROM SdReservations WHERE ReservationID = " + lGroupID + " OR Group_ReservationID = " + lGroupID : pReservationID.ToString();
             return Utils.CountRows("SdTransactions", "WHERE Pastel_ExportID > 0 AND ReservationID IN (" + lReservations + ")") > 0;
         }
 
