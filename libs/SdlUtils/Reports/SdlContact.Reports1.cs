@@ -299,7 +299,7 @@ namespace SdlUtils
                             (pSearchOptions.OnlyWithEmail ? " AND ISNULL(C.EmailAddress, '') <> ''" : "") + (pSearchOptions.OnlyConsented ? " AND C.GuestConsent = 1" : "");
             DataTable lTable = SdlData.GetTable("SELECT C.ContactID, MAX(T.Name) AS TitleName, MAX(C.Firstname) AS Firstname, MAX(C.Lastname) AS Lastname, MAX(C.EmailAddress) AS EmailAddress, " +
                 "MAX(C.TelNumberCell) AS TelNumberCell, MAX(N.Name) AS Country, MAX(C.AddressPostalProv) AS Province, MAX(C.AddressPostalCity) AS City, MAX(C.AddressPostalCode) AS PostalCode, COUNT(DISTINCT R.ReservationID) AS Visits " +
-                "FROM " + SdlCache.GetSharedTableName("SdContacts") + " C INNER JOIN SxReservationContacts X ON X.ContactID = C.ContactID INNER JOIN SdReservations R ON R.ReservationID = X.ReservationID AND " + lStays +
+                "FROM " + SdlCache.GetSharedTableName("SdContacts") + " C INNER JOIN SdReservations R ON (R.ContactID = C.ContactID OR R.ReservationID IN (SELECT X.ReservationID FROM SxReservationContacts X WHERE X.ContactID = C.ContactID)) AND " + lStays +
                 " LEFT JOIN " + SdlCache.GetSharedTableName("SdlTitles") + " T ON T.TitleID = C.TitleID LEFT JOIN SlCountries N ON N.CountryID = C.CountryID WHERE " + lWhere +
                 " GROUP BY C.ContactID HAVING COUNT(DISTINCT R.ReservationID) >= " + Math.Max(1, pSearchOptions.MinNumberOfVisits) + " ORDER BY MAX(C.Lastname), MAX(C.Firstname)");
             System.Collections.Generic.List<Structs.MarketingContact> lContacts = new System.Collections.Generic.List<Structs.MarketingContact>();
