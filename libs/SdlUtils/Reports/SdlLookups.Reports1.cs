@@ -75,6 +75,7 @@ namespace SdlUtils
                     {
                         ReservationTypeID = SdlData.GetInt(R, "ReservationTypeID"),
                         Code = SdlData.GetString(R, "Code").Length > 0 ? SdlData.GetString(R, "Code") : SdlData.GetString(R, "Name"),
+                        Name = SdlData.GetString(R, "Name"),
                         IsComplimentary = SdlData.GetBool(R, "IsComplimentary")
                     }));
             }
