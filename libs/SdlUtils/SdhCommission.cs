@@ -24,7 +24,7 @@ namespace SdlUtils
             {
                 return;
             }
-            decimal lDue = commissionDue(pTrans, pRes.AgentAccountID, -1);
+            decimal lDue = commissionDue(pTrans, pRes.AgentAccountID, pRes.RateNameID);
             List<SdhTransaction> lBooked = new SdhTransaction().LoadTransactions(" WHERE ReservationID = " + pRes.ReservationID + " AND ExpenseTypeID = " + (int)ExpenseTypes.Commission +
                                                                                  " AND AccountID = " + pRes.AgentAccountID + " AND Cancel_TransactionID IS NULL");
             if (lBooked.Sum(T => -T.Amount) == lDue)

@@ -92,7 +92,7 @@ namespace Lordalia.Tests.Web01
         {
             int lRoom = Room(100251);
             Db.Execute("INSERT INTO SxAccountRates (AccountID, RateNameID, CommPerc) VALUES (" + kAgent + ", " + kAgentRate + ", 10)");
-            Reservation(100252, lRoom, "2031-06-01", "2031-06-04", ", Agent_AccountID", ", " + kAgent);
+            Reservation(100252, lRoom, "2031-06-01", "2031-06-04", ", Agent_AccountID, RateNameID", ", " + kAgent + ", " + kAgentRate);
             JObject lSale = new JObject() { { "TransactionID", 100253 }, { "ReservationID", 100252 }, { "ProductID", lRoom }, { "RateNameID", kAgentRate }, { "Amount", 3000 }, { "Quantity", 3 } };
             string lQuery = "pResID=100252&pActiveUserID=" + kBarman;
             string lCommission = "SELECT Amount, AccountID, DateEffective FROM SdTransactions WHERE ReservationID = 100252 AND ExpenseTypeID = 6 AND Cancel_TransactionID IS NULL";
@@ -104,6 +104,10 @@ namespace Lordalia.Tests.Web01
             Assert.Equal(kAgent + "/2031-06-04", lLine[1] + "/" + ((System.DateTime)lLine[2]).ToString("yyyy-MM-dd"));
 
             lSale["Amount"] = 3600;
+            Assert.True((bool)Post("CheckCommissionForReservation", lQuery, new JArray(lSale)));
+            Assert.Equal(-360m, System.Convert.ToDecimal(Db.Rows(lCommission).Single()[0]));
+
+            lSale.Remove("RateNameID");
             Assert.True((bool)Post("CheckCommissionForReservation", lQuery, new JArray(lSale)));
             Assert.Equal(-360m, System.Convert.ToDecimal(Db.Rows(lCommission).Single()[0]));
         }
