@@ -351,6 +351,7 @@ namespace SdlUtils
                 HTMLDocID = lTemplate.HTMLDocID;
                 Name = lTemplate.Name;
                 HTMLText = lTemplate.HTMLText;
+                Subject = lTemplate.Subject;
                 HTMLDocType = lTemplate.HTMLDocType;
             }
             mVariables["VenueName"] = SdlCache.ActiveVenue.Name;
@@ -439,8 +440,10 @@ namespace SdlUtils
             foreach (KeyValuePair<string, string> lVariable in mVariables)
             {
                 HTMLText = HTMLText.Replace("[[" + lVariable.Key + "]]", lVariable.Key == "Transactions" ? lVariable.Value : WebUtility.HtmlEncode(lVariable.Value ?? ""));
+                Subject = (Subject ?? "").Replace("[[" + lVariable.Key + "]]", lVariable.Value ?? "");
             }
             HTMLText = System.Text.RegularExpressions.Regex.Replace(HTMLText, @"\[\[[A-Za-z]+\]\]", "");
+            Subject = System.Text.RegularExpressions.Regex.Replace(Subject ?? "", @"\[\[[A-Za-z]+\]\]", "");
             if (pEmail)
             {
                 SdlActivityLog.AddActivity(pHTMLDocType + " document " + Name + " e-mailed", ActivityCategory.Document, pReservationID, pActiveUserID);
