@@ -258,7 +258,7 @@ namespace SdlUtils
             {
                 if (mValues == null)
                 {
-                    mValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                    Dictionary<string, object> lValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                     using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
                     {
                         lDb.CreateCommand("SELECT * FROM " + mTable + " WITH (NOLOCK) WHERE " + mKeyColumn + "=" + mKey, null);
@@ -268,11 +268,12 @@ namespace SdlUtils
                             {
                                 for (int i = 0; i < lReader.FieldCount; i++)
                                 {
-                                    mValues[lReader.GetName(i)] = lReader.IsDBNull(i) ? null : lReader.GetValue(i);
+                                    lValues[lReader.GetName(i)] = lReader.IsDBNull(i) ? null : lReader.GetValue(i);
                                 }
                             }
                         }
                     }
+                    mValues = lValues;
                 }
                 mValues.TryGetValue(pColumn, out lValue);
             }
@@ -302,7 +303,7 @@ namespace SdlUtils
                     foreach (KeyValuePair<string, object> lColumn in mChanged)
                     {
                         bool lNoDate = lColumn.Value is DateTime && (DateTime)lColumn.Value == DateTime.MinValue;
-                        lDb.AddParameter("@" + lColumn.Key, lColumn.Value is int ? DbType.Int32 : lColumn.Value is bool ? DbType.Boolean : lColumn.Value is DateTime ? DbType.DateTime : DbType.String,
+                        lDb.AddParameter("@" + lColumn.Key, lColumn.Value is int ? DbType.Int32 : lColumn.Value is bool ? DbType.Boolean : lColumn.Value is DateTime ? DbType.DateTime : lColumn.Value is decimal ? DbType.Decimal : DbType.String,
                                          lNoDate ? null : lColumn.Value, ParameterDirection.Input);
                     }
                     lDb.ExecuteNonQuery();
