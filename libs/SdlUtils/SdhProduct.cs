@@ -335,7 +335,8 @@ namespace SdlUtils
             int lSaved = 0;
             foreach (StockTakeVarianceProduct lItem in pProducts ?? new List<StockTakeVarianceProduct>())
             {
-                lSaved += PosDb.Execute("UPDATE SdlStockTake SET Reason = " + Tables.SQLString("SdlStockTake", "Reason", lItem.Reason, true) + " WHERE ScheduleID = " + pScheduleID + " AND ProductID = " + lItem.ProductID);
+                lSaved += PosDb.Execute("UPDATE SdlStockTake SET Reason = " + Tables.SQLString("SdlStockTake", "Reason", lItem.Reason, true) + " WHERE ScheduleID = " + pScheduleID + " AND ProductID = " + lItem.ProductID +
+                                        (lItem.StorageAreaID > 0 ? " AND StorageAreaID = " + lItem.StorageAreaID : ""));
             }
             return lSaved > 0;
         }
