@@ -210,7 +210,7 @@ namespace SdlUtils
             {
                 return;
             }
-            mChannelValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, object> lValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
             {
                 lDb.CreateCommand("SELECT * FROM SdVenue WITH (NOLOCK) WHERE VenueID=" + VenueID, null);
@@ -220,11 +220,12 @@ namespace SdlUtils
                     {
                         for (int i = 0; i < lReader.FieldCount; i++)
                         {
-                            mChannelValues[lReader.GetName(i)] = lReader.IsDBNull(i) ? null : lReader.GetValue(i);
+                            lValues[lReader.GetName(i)] = lReader.IsDBNull(i) ? null : lReader.GetValue(i);
                         }
                     }
                 }
             }
+            mChannelValues = lValues;
         }
 
         static List<string> splitList(string pValue)
