@@ -69,7 +69,10 @@ namespace SdlUtils
             int lRoomBefore = lRes.ProductID;
             lRes.ProductID = lParts[0].ProductID;
             lRes.DateDeparture = lParts[0].DateTo.Date;
-            lRes.Save(pActiveUserID);
+            if (!lRes.Save(pActiveUserID))
+            {
+                return answer(false, lFirstNew, "Could not save the reservation up to " + lParts[0].DateTo.ToString("dd MMM yyyy") + ", please try again !");
+            }
             moveRoom(lRes, lRoomBefore, pApplyTargetRate, pUseLongStay, pActiveUserID, pActiveTerminalNo);
             SdlActivityLog.AddGroupActivity("User split reservation # " + lRes.ReservationID + " over " + lParts.Count + " rooms", ActivityCategory.Reservation, lRes.ReservationID, pActiveUserID);
             return answer(true, lFirstNew, "Reservation split over " + lParts.Count + " rooms");
