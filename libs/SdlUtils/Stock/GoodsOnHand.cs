@@ -72,7 +72,8 @@ namespace SdlUtils
             }
             foreach (GoodsOnHand lGoods in pGoodsOnHand.Where(G => G.BalanceAvail != pOldNumUnits))
             {
-                SdhProduct.UpdateStockOnHand(lGoods.ProductID, lGoods.StorageAreaID, lGoods.BalanceAvail - pOldNumUnits, lGoods.BalanceAvail - pOldNumUnits, false, -1, 0, "", "GRV line changed from " + pOldNumUnits + " units");
+                decimal lBalance = GetUnitsAsDbBalance(SdlCache.GetProduct(lGoods.ProductID), lGoods.BalanceAvail - pOldNumUnits);
+                SdhProduct.UpdateStockOnHand(lGoods.ProductID, lGoods.StorageAreaID, lBalance, lBalance, false, -1, 0, "", "GRV line changed from " + pOldNumUnits + " units");
             }
             return true;
         }
@@ -86,7 +87,8 @@ namespace SdlUtils
             }
             foreach (GoodsOnHand lGoods in pData)
             {
-                SdhProduct.UpdateStockOnHand(lGoods.ProductID, lGoods.StorageAreaID, lGoods.BalanceAvail, lGoods.BalanceAvail, false, pActiveUserID, 0, pOrderNumber, "received on GRV " + pOrderNumber);
+                decimal lBalance = GetUnitsAsDbBalance(SdlCache.GetProduct(lGoods.ProductID), lGoods.BalanceAvail);
+                SdhProduct.UpdateStockOnHand(lGoods.ProductID, lGoods.StorageAreaID, lBalance, lBalance, false, pActiveUserID, 0, pOrderNumber, "received on GRV " + pOrderNumber);
             }
             return true;
         }
