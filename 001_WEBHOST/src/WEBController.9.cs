@@ -669,6 +669,7 @@ namespace WEBHOST
             catch (Exception X)
             {
                 Utils.WriteLog(X, Utils.LogType.Exception);
+                throw X;
             }
 
             return new List<SdhTransaction>();
