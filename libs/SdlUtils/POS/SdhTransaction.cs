@@ -1469,7 +1469,7 @@ namespace SdlUtils
 
         static string sqlDate(DateTime pDate)
         {
-            return "'" + pDate.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+            return "'" + pDate.ToString("yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
         }
 
         #endregion

@@ -114,7 +114,7 @@ namespace SdlUtils
             try
             {
                 string lDateColumn = pGroupByDateCreated ? "DateCreated" : "DateEffective";
-                string lAsAt = "'" + pDate.Date.AddDays(1).AddSeconds(-1).ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                string lAsAt = "'" + pDate.Date.AddDays(1).AddSeconds(-1).ToString("yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
                 List<DebtorAgeing> lDebtors = new List<DebtorAgeing>();
                 if (pAccounts)
                 {
