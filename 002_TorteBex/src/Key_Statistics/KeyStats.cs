@@ -775,8 +775,10 @@ namespace TorteBex.Key_Statistics
                    " AND R.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " AND R.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
                    " AND R.DateDepart > @DateArrival AND R.DateArrival <= @DateDepart " + pWhere.Replace("SdReservations.", "R.");
 
-            string ReturnBNSQL = "SELECT COUNT(*) FROM SxReservationContacts RC WITH (NOLOCK) INNER JOIN SdReservations R ON R.ReservationID = RC.ReservationID" + temp +
-            " AND ((SELECT COUNT(*) FROM SxReservationContacts WHERE SxReservationContacts.ContactID=RC.ContactID) > 1)";
+            string ReturnBNSQL = "SELECT ISNULL(SUM((R.Adults + R.Child1 + R.Child2 + R.Child3) * DATEDIFF(day, CASE WHEN R.DateArrival > @DateArrival THEN R.DateArrival ELSE @DateArrival END, " +
+            "CASE WHEN R.DateDepart < DATEADD(day, 1, @DateDepart) THEN R.DateDepart ELSE DATEADD(day, 1, @DateDepart) END)), 0) FROM SdReservations R WITH (NOLOCK)" + temp +
+            " AND EXISTS (SELECT 1 FROM SxReservationContacts RC WITH (NOLOCK) INNER JOIN SdReservations R2 ON R2.ReservationID = RC.ReservationID WHERE RC.ContactID = R.ContactID AND R2.ReservationID <> R.ReservationID" +
+            " AND R2.DateArrival < R.DateArrival AND R2.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R2.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + " AND R2.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() + ")";
             return ReturnBNSQL;
         }
 
