@@ -146,9 +146,9 @@ namespace TorteBex.POS_And_Stock {
                             "(SELECT SUM(TotUnitsReceived) " +
                             "FROM SdlGoodsReceivedDetail INNER JOIN SdlGoodsReceivedHeader ON SdlGoodsReceivedDetail.OrderNumber=SdlGoodsReceivedHeader.OrderNumber " +
                             "WHERE SdlGoodsReceivedDetail.ProductID=SdlProducts.MasterProductID AND SdlGoodsReceivedheader.DateTimeReceived>=@StartDate AND SdlGoodsReceivedheader.DateTimeReceived<=@EndDate)," +//(1) NumUnitsReceived -- OLD (3)
-                            "(SELECT SUM(Amount)/SUM(Quantity) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL"
+                            "(SELECT SUM(Amount)/NULLIF(SUM(Quantity),0) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL"
                         + ((pCategoryID> 0) ? " AND CategoryID = " + pCategoryID : "") +") ," +//(1) AvgSalesPrice -- OLD (5)
-                            "(SELECT (SUM(Amount) - SUM(Tax1))/SUM(Quantity) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL"
+                            "(SELECT (SUM(Amount) - SUM(Tax1))/NULLIF(SUM(Quantity),0) FROM SdTransactions T WHERE T.ProductID=SdTransactions.ProductID AND T.DateEffective>=@StartDate AND T.DateEffective<=@EndDate AND Cancel_TransactionID IS NULL"
                         + ((pCategoryID> 0) ? " AND CategoryID = " + pCategoryID : "") +") ," +//(1) NonInclAvgSalesPrice -- OLD (5)
                         "(SELECT ISNULL(SUM(Quantity),0) FROM SdlIssuedStock WHERE ProductID=(SELECT ISNULL(MasterProductID,ProductID) from SdlProducts where ProductID = SdTransactions.ProductID) AND DateIssued>=@StartDate AND DateIssued <= @EndDate)," +//(6) NumUnitsIssued
                         "(SELECT Percentage FROM SdlTaxes sdt INNER JOIN SxProductTypeTax sxt ON sdt.TaxID = sxt.TaxID WHERE sxt.ProductTypeID = (SELECT SdlProducts.ProductTypeID FROM SdlProducts WHERE SdlProducts.ProductID = SdTransactions.ProductID))," +
@@ -284,7 +284,7 @@ namespace TorteBex.POS_And_Stock {
                     this.excelView.setCellValue(this.row, 4, Counter.ToString() + " x " + SdlUtils.SdlCache.GetProductMeasurementString(product));
                     this.excelView.setCellValue(this.row, 5, (numUnitsIssued > 0 ? numUnitsIssued.ToString() + (masterSdhProduct != null ? " x " + SdlUtils.SdlCache.GetProductMeasurementString(masterSdhProduct) : "") : ""));
 
-                    AverageCost = RefundIncl / Counter;
+                    AverageCost = Counter != 0 ? RefundIncl / Counter : 0;
                     AverageCostIncl = AverageCost;
 
                     SdlUtils.SdlCache.doStockProductFractionUnits(product, ref NumUnitsInStock, ref numUnitsIssued, ref masterSdhProduct);
