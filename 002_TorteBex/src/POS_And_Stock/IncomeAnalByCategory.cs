@@ -453,7 +453,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlP
             excelView.setCellAlignment(row, 1, HorizontalAlignment.Left);
             excelView.setCellAlignment(row, 2, HorizontalAlignment.Right);
             excelView.setCellValue(row, 1, "Net Profit(Excl):");
-            excelView.setCellSumFormula1(row, 2, gpValue + "-" + (gpTotalVoided).ToString("0.00"));
+            excelView.setCellSumFormula1(row, 2, gpValue + "-" + removeTax(gpTotalVoided, taxPercent).ToString("0.00"));
 
             row++;
             excelView.setRowFontBold(row);
