@@ -196,7 +196,7 @@ namespace TorteBex.POS_And_Stock
                 }
                 else
                 {
-                    totalQty_SmallUnits += ((costPrice > 0 && fractionProduct != null) ? (costPrice * (fractionProduct.SalesQuantity * qty_SmallUnits / sdhProduct.SalesQuantity)) : 0);
+                    totalQty_SmallUnits += ((costPrice > 0 && fractionProduct != null) ? (costPrice * (fractionProduct.SalesQuantity * qty_SmallUnits / (sdhProduct.SalesQuantity > 0 ? sdhProduct.SalesQuantity : 1))) : 0);
                 }
                 userTotal += totalQty_SmallUnits;
                 totalCost += totalQty_SmallUnits;

@@ -199,7 +199,7 @@ namespace TorteBex.POS_And_Stock
                 }
                 else
                 {
-                    totalQty_SmallUnits += ((costPrice > 0 && fractionProduct != null) ? (costPrice * (fractionProduct.SalesQuantity * qty_SmallUnits / sdhProduct.SalesQuantity)) : 0);
+                    totalQty_SmallUnits += ((costPrice > 0 && fractionProduct != null) ? (costPrice * (fractionProduct.SalesQuantity * qty_SmallUnits / (sdhProduct.SalesQuantity > 0 ? sdhProduct.SalesQuantity : 1))) : 0);
                 }
 
                 storageAreaTotal += totalQty_SmallUnits;
