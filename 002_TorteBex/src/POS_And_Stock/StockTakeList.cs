@@ -140,7 +140,7 @@ namespace TorteBex.POS_And_Stock
             string pSubCategoryOrder = "(SELECT Name FROM SdlSubCategories SC WITH (NOLOCK) WHERE SC.SubCategoryId=SdlStockTake.SubCategoryId),";
 
             return HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT ProductID " +
-                                                                       "FROM SdlStockTake WHERE ScheduleID=" + Utils.SQLSetIdStr(mScheduleID) +
+                                                                       "FROM SdlStockTake WHERE ScheduleID=" + Utils.SQLSetIdStr(mScheduleID) + (mStorageAreaID > 0 ? " AND StorageAreaID=" + Utils.SQLSetIdStr(mStorageAreaID) : "") +
                                                                        " ORDER BY " +
                                                                        (mOrderBy == OrderByType.Category ? pCategoryOrder :
                                                                        (mOrderBy == OrderByType.CategorySubCategory ? pCategoryOrder + pSubCategoryOrder : "")) +
