@@ -1206,7 +1206,7 @@ namespace TorteBex.Revenue
                             " AND (SdTransactions_1.ReservationID IS NULL OR" +
                             " (SdTransactions_1.ReservationID IS NOT NULL AND SdTransactions_1.ReservationID IN (SELECT R.ReservationID FROM SdReservations R WITH (NOLOCK)" +
                             " WHERE R.IsConference=" + DatabaseHandler.SQLBoolean(true) + " OR" +
-                            " (R.ReservationID = SdTransactions_1.ReservationID OR" +
+                            " (R.ReservationID = SdTransactions_1.ReservationID AND SdTransactions_1.ProductID IS NULL OR" +
                             " SdTransactions_1.PaymentTypeID IS NOT NULL OR SdTransactions_1.ExpenseTypeID IS NOT NULL) OR " + strParamsByPt + ")))";
                 }
 
