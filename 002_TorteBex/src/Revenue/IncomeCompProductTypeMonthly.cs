@@ -721,7 +721,7 @@ namespace TorteBex.Revenue
                 {
                     mExcelView.setCellValue(mRow, mCol, getSafeDivisionResult(salesAcc, numSoldRoomsTotal));
 
-                    mExcelView.setCellSumFormula1(mRow, totalMonthsColumns, "=SUM(" + mExcelView.getCellName(mRow, 2) + ":" + mExcelView.getCellName(mRow, totalMonthsColumns - 1) + ")");
+                    mExcelView.setCellSumFormula1(mRow, totalMonthsColumns, "=SUM(" + mExcelView.getCellName(mRow, 2) + ":" + mExcelView.getCellName(mRow, totalMonthsColumns - 1) + ")/" + numMonth);
                 }
 
                 mRow = getNextRow(i == 0);
@@ -735,7 +735,7 @@ namespace TorteBex.Revenue
                 mExcelView.setCellValue(mRow, 1, "RevPAR (Revenue per available room) – All Income");
                 mExcelView.setCellValue(mRow, mCol, getSafeDivisionResult(sales, numSoldRoomsTotal));
 
-                mExcelView.setCellSumFormula1(mRow, totalMonthsColumns, "=SUM(" + mExcelView.getCellName(mRow, 2) + ":" + mExcelView.getCellName(mRow, totalMonthsColumns - 1) + ")");
+                mExcelView.setCellSumFormula1(mRow, totalMonthsColumns, "=SUM(" + mExcelView.getCellName(mRow, 2) + ":" + mExcelView.getCellName(mRow, totalMonthsColumns - 1) + ")/" + numMonth);
 
                 mRow = getNextRow(i == 0);
 
