@@ -4,8 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 ./stubs/sqlserver/start.sh
-for p in 001_WEBHOST/WEBHOST stubs/SmsGateway/SmsGateway stubs/UndesirablesRegister/UndesirablesRegister; do dotnet build $p.csproj -nologo -v q; done
-cd 001_WEBHOST/bin/Debug
+for p in WEBHOST/WEBHOST stubs/SmsGateway/SmsGateway stubs/UndesirablesRegister/UndesirablesRegister; do dotnet build $p.csproj -nologo -v q; done
+cd WEBHOST/bin/Debug
 setting() { sed -n "s|.*key=\"$1\" value=\"\([^\"]*\)\".*|\1|p" WEBHOST.exe.config; }
 mono ../../../stubs/SmsGateway/bin/Debug/SmsGatewayStandIn.exe "$(setting SMSGatewayAddress)" &
 mono ../../../stubs/UndesirablesRegister/bin/Debug/UndesirablesRegisterStandIn.exe "$(setting UndesirablesRegisterAddress)" &

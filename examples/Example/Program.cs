@@ -13,7 +13,7 @@
 //   channels gallery <venueID> image <imageID>        reads one back (ChannelProperty.LoadGalleryImage)
 //   channels reservations <venueID> <userID>          resends the venue's reservations to the hub (Venue.UploadReservations)
 //   channels offline <venueID> <userID>               takes the venue off the internet (Venue.DeleteVenueInfoFromInternet)
-//   pos <job> …                                       a POS terminal's part for 004_StandalonePOS's tab jobs (Pos.cs)
+//   pos <job> …                                       a POS terminal's part for StandalonePOS's tab jobs (Pos.cs)
 using System;
 using System.Collections.Generic;
 using System.Drawing;
