@@ -9,7 +9,7 @@ using static Lordalia.Tests.POS.Pos;
 namespace Lordalia.Tests.Web02
 {
     /// <summary>
-    /// The rows of issue 10's tests that no action of WEBController.2.cs makes: a user, a tax, twin rooms, extras, a rate
+    /// The rows of issue 10's tests that no action of WEBController.Reservations.cs makes: a user, a tax, twin rooms, extras, a rate
     /// for March 2041 (a twin 1000 a night, 800 for one adult; breakfast 120 an adult, 60 a child), guests (Ann and Bob
     /// with every detail a venue may enforce, Cal with none), an account and two storage areas.
     /// </summary>

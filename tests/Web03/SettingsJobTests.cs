@@ -8,7 +8,7 @@ using static Lordalia.Tests.Web03.Data;
 
 namespace Lordalia.Tests.Web03
 {
-    /// <summary>The settings screens of WEBController.3: payment, expense, tax, levy, revenue centre and currency; reservation settings; the product catalogue; terminals and card devices.</summary>
+    /// <summary>The settings screens of WEBController.SettingsAndImports: payment, expense, tax, levy, revenue centre and currency; reservation settings; the product catalogue; terminals and card devices.</summary>
     [Collection("Program")]
     public class SettingsJobTests
     {

@@ -5,7 +5,7 @@ using System.Linq;
 namespace Lordalia.Tests.Web03
 {
     /// <summary>
-    /// Rows that no action of WEBController.3 makes, put in by SQL once (IDs 300000–399999): a user, guests, two companies,
+    /// Rows that no action of WEBController.SettingsAndImports makes, put in by SQL once (IDs 300000–399999): a user, guests, two companies,
     /// drinks and rooms, reservations (a group of two), a POS tab open and one closed, invoices and transactions.
     /// </summary>
     public static class Data

@@ -6,7 +6,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.Web06
 {
-    /// <summary>The front desk's jobs of WEBController.6: group tentative status, invoice credit notes and allocations, venue, online hours, sequences.</summary>
+    /// <summary>The front desk's jobs of WEBController.DayEndAndMonthEnd: group tentative status, invoice credit notes and allocations, venue, online hours, sequences.</summary>
     [Collection("Program")]
     public class FrontDeskJobTests
     {

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Lordalia.Tests.Web06
 {
-    /// <summary>Rows that no action of WEBController.6 makes, put in by SQL (IDs 600000–699999), and the venue the program reads.</summary>
+    /// <summary>Rows that no action of WEBController.DayEndAndMonthEnd makes, put in by SQL (IDs 600000–699999), and the venue the program reads.</summary>
     public static class Data
     {
         public const int kBar = 600010, kCola = 600011, kRoomType = 600020, kRoom = 600021, kGuest = 600030;

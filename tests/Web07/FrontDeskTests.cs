@@ -6,7 +6,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.Web07
 {
-    /// <summary>WEBController.7's front-desk jobs: a reservation's guests, accounts and contacts, bill-to checks, search, room status, calendar settings, PayGenius.</summary>
+    /// <summary>WEBController.ContactsAndLists's front-desk jobs: a reservation's guests, accounts and contacts, bill-to checks, search, room status, calendar settings, PayGenius.</summary>
     [Collection("Program")]
     public class FrontDeskTests
     {

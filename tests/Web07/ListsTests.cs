@@ -6,7 +6,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.Web07
 {
-    /// <summary>WEBController.7's reference lists, venue captions, app securities, the activity log's categories and the small helpers.</summary>
+    /// <summary>WEBController.ContactsAndLists's reference lists, venue captions, app securities, the activity log's categories and the small helpers.</summary>
     [Collection("Program")]
     public class ListsTests
     {

@@ -6,7 +6,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.Web07
 {
-    /// <summary>WEBController.7's stock jobs: what may be issued and why, and a stock take's list, counts, variances and latest date.</summary>
+    /// <summary>WEBController.ContactsAndLists's stock jobs: what may be issued and why, and a stock take's list, counts, variances and latest date.</summary>
     [Collection("Program")]
     public class StockTests
     {

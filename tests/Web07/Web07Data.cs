@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace Lordalia.Tests.Web07
 {
-    /// <summary>The rows of WEBController.7's tests that no action of the file makes, put in by SQL (IDs 700000–799999).</summary>
+    /// <summary>The rows of WEBController.ContactsAndLists's tests that no action of the file makes, put in by SQL (IDs 700000–799999).</summary>
     public static class Data
     {
         public const int kUser = 700001, kArea = 700002, kRooms = 700003, kRoom = 700004, kDrinks = 700005, kGuest = 700006, kBilker = 700007, kAgent = 700008, kShady = 700009, kEFT = 700010;

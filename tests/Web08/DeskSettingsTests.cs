@@ -8,7 +8,7 @@ using static Lordalia.Tests.Web08.Data;
 
 namespace Lordalia.Tests.Web08
 {
-    /// <summary>Open-reservation locking, venue and terminal info, the day-end picker, stock and levy settings (WEBController.8).</summary>
+    /// <summary>Open-reservation locking, venue and terminal info, the day-end picker, stock and levy settings (WEBController.FrontDeskLookups).</summary>
     [Collection("Program")]
     public class DeskSettingsTests
     {

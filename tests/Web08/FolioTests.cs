@@ -7,7 +7,7 @@ using static Lordalia.Tests.Web08.Data;
 
 namespace Lordalia.Tests.Web08
 {
-    /// <summary>The reservation folio: group charging, its lines laid out, balances and the checks on them (WEBController.8).</summary>
+    /// <summary>The reservation folio: group charging, its lines laid out, balances and the checks on them (WEBController.FrontDeskLookups).</summary>
     [Collection("Program")]
     public class FolioTests
     {

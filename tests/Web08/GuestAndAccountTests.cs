@@ -6,7 +6,7 @@ using static Lordalia.Tests.Web08.Data;
 
 namespace Lordalia.Tests.Web08
 {
-    /// <summary>The self check-in and check-out app, and the debtor and company accounts with their contacts (WEBController.8).</summary>
+    /// <summary>The self check-in and check-out app, and the debtor and company accounts with their contacts (WEBController.FrontDeskLookups).</summary>
     [Collection("Program")]
     public class GuestAndAccountTests
     {

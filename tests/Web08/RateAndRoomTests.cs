@@ -6,7 +6,7 @@ using static Lordalia.Tests.Web08.Data;
 
 namespace Lordalia.Tests.Web08
 {
-    /// <summary>Rate lookups and pricing, and the product and room-type lookups of the booking screens (WEBController.8).</summary>
+    /// <summary>Rate lookups and pricing, and the product and room-type lookups of the booking screens (WEBController.FrontDeskLookups).</summary>
     [Collection("Program")]
     public class RateAndRoomTests
     {

@@ -6,7 +6,7 @@ using static Lordalia.Tests.Web09.Data;
 
 namespace Lordalia.Tests.Web09
 {
-    /// <summary>Debtor and company accounts with their contacts, and the lists of the merge and clean-up tool (WEBController.9).</summary>
+    /// <summary>Debtor and company accounts with their contacts, and the lists of the merge and clean-up tool (WEBController.AccountsAndPurchasing).</summary>
     [Collection("Program")]
     public class AccountTests
     {

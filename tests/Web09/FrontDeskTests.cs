@@ -9,7 +9,7 @@ namespace Lordalia.Tests.Web09
 {
     /// <summary>
     /// Guest profiles, automated correspondence, casual invoices, agents' commission, the check-in app's extras, month rates and
-    /// unit prices, and the Xero deposits of a day-end (WEBController.9).
+    /// unit prices, and the Xero deposits of a day-end (WEBController.AccountsAndPurchasing).
     /// </summary>
     [Collection("Program")]
     public class FrontDeskTests

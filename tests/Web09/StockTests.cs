@@ -6,7 +6,7 @@ using static Lordalia.Tests.Web09.Data;
 
 namespace Lordalia.Tests.Web09
 {
-    /// <summary>Stock in storage areas, stock closes, product measures and recipes (WEBController.9).</summary>
+    /// <summary>Stock in storage areas, stock closes, product measures and recipes (WEBController.AccountsAndPurchasing).</summary>
     [Collection("Program")]
     public class StockTests
     {
@@ -70,7 +70,7 @@ namespace Lordalia.Tests.Web09
             return (decimal)Db.Rows("SELECT ISNULL(SUM(BalanceAvail), 0) FROM SdlGoodsOnHand WHERE ProductID = " + pProductID + " AND StorageAreaID = " + kStore)[0][0];
         }
 
-        /// <summary>A GRV from the supplier into the store, saved with its lines and stock through the program's actions of WEBController.2.</summary>
+        /// <summary>A GRV from the supplier into the store, saved with its lines and stock through the program's actions of WEBController.Reservations.</summary>
         static void receive(string pOrderNumber, decimal pJuice, decimal pSyrup)
         {
             Assert.True(post("SaveGoodsReceivedHeaderDetails", "pOldGRVNumber=", JObject.FromObject(new { OrderNumber = pOrderNumber, InvoiceNumber = "INV-" + pOrderNumber, SupplierID = kSupplier, StorageAreaID = kStore })));

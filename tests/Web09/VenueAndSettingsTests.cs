@@ -8,7 +8,7 @@ using static Lordalia.Tests.Web09.Data;
 
 namespace Lordalia.Tests.Web09
 {
-    /// <summary>Server and venue information, payment settings, cash-up numbers, tax changes and POS rate rules (WEBController.9).</summary>
+    /// <summary>Server and venue information, payment settings, cash-up numbers, tax changes and POS rate rules (WEBController.AccountsAndPurchasing).</summary>
     [Collection("Program")]
     public class VenueAndSettingsTests
     {

@@ -7,7 +7,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.Web10
 {
-    /// <summary>WEBController.10's accounting export: the checks of a close before it goes to the package, and a close-and-post made, written for Sage and closed.</summary>
+    /// <summary>WEBController.CheckInAndInterfaces's accounting export: the checks of a close before it goes to the package, and a close-and-post made, written for Sage and closed.</summary>
     [Collection("Program")]
     public class AccountingExportTests : IDisposable
     {

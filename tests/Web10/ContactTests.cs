@@ -11,7 +11,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.Web10
 {
-    /// <summary>WEBController.10's guest contact jobs: stays, surveys, profile classes and instances, and the Booking.com review score.</summary>
+    /// <summary>WEBController.CheckInAndInterfaces's guest contact jobs: stays, surveys, profile classes and instances, and the Booking.com review score.</summary>
     [Collection("Program")]
     public class ContactTests : IDisposable
     {

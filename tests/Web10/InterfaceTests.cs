@@ -7,7 +7,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.Web10
 {
-    /// <summary>WEBController.10's POS and telephone interfaces: files read from their folders, lines listed, posted to a guest or an account, cleared.</summary>
+    /// <summary>WEBController.CheckInAndInterfaces's POS and telephone interfaces: files read from their folders, lines listed, posted to a guest or an account, cleared.</summary>
     [Collection("Program")]
     public class InterfaceTests : IDisposable
     {

@@ -6,7 +6,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.Web10
 {
-    /// <summary>WEBController.10's month rates of a product, the price of a reservation's stay, and the self check-in app's extras and pre-check-in mails.</summary>
+    /// <summary>WEBController.CheckInAndInterfaces's month rates of a product, the price of a reservation's stay, and the self check-in app's extras and pre-check-in mails.</summary>
     [Collection("Program")]
     public class RateAndCheckInTests : IDisposable
     {

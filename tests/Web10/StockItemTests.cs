@@ -6,7 +6,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.Web10
 {
-    /// <summary>WEBController.10's stock item maintenance: smaller units and masters, scale numbers, categories and measures, prices and rates, stock, recipes.</summary>
+    /// <summary>WEBController.CheckInAndInterfaces's stock item maintenance: smaller units and masters, scale numbers, categories and measures, prices and rates, stock, recipes.</summary>
     [Collection("Program")]
     public class StockItemTests
     {

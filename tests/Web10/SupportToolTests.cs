@@ -6,7 +6,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.Web10
 {
-    /// <summary>WEBController.10's support tools: reversing the last closes, invoicing the history, checking commissions, clearing history, stock history and deleted products.</summary>
+    /// <summary>WEBController.CheckInAndInterfaces's support tools: reversing the last closes, invoicing the history, checking commissions, clearing history, stock history and deleted products.</summary>
     [Collection("Program")]
     public class SupportToolTests : IDisposable
     {

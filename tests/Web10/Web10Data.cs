@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace Lordalia.Tests.Web10
 {
-    /// <summary>The rows of WEBController.10's tests that no action of the file makes, put in by SQL (IDs 1000000–1099999).</summary>
+    /// <summary>The rows of WEBController.CheckInAndInterfaces's tests that no action of the file makes, put in by SQL (IDs 1000000–1099999).</summary>
     public static class Data
     {
         public const int kUser = 1000001, kRooms = 1000002, kRoom = 1000003, kRoom2 = 1000004, kBar = 1000005, kTax = 1000006, kRate = 1000007, kGuest = 1000008, kGuest2 = 1000009,

@@ -6,7 +6,7 @@ using static Lordalia.Tests.Web11.Data;
 
 namespace Lordalia.Tests.Web11
 {
-    /// <summary>WEBController.11's front-desk lists: no-shows, ready to check in and out, birthdays and anniversaries, rooms taken, web-reservation debtors.</summary>
+    /// <summary>WEBController.MaintenanceAndSettings's front-desk lists: no-shows, ready to check in and out, birthdays and anniversaries, rooms taken, web-reservation debtors.</summary>
     [Collection("Program")]
     public class FrontDeskListTests
     {

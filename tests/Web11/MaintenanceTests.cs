@@ -7,7 +7,7 @@ using static Lordalia.Tests.Web11.Data;
 
 namespace Lordalia.Tests.Web11
 {
-    /// <summary>WEBController.11's maintenance tools: the support agreement, refunds, restoring, repairs, the automatic cancellation, the accounting close.</summary>
+    /// <summary>WEBController.MaintenanceAndSettings's maintenance tools: the support agreement, refunds, restoring, repairs, the automatic cancellation, the accounting close.</summary>
     [Collection("Program")]
     public class MaintenanceTests
     {

@@ -6,7 +6,7 @@ using static Lordalia.Tests.Web11.Data;
 
 namespace Lordalia.Tests.Web11
 {
-    /// <summary>WEBController.11's settings: the generic table set-up, product types, statuses and display order, POS terminals and revenue centres, payment and reference lists.</summary>
+    /// <summary>WEBController.MaintenanceAndSettings's settings: the generic table set-up, product types, statuses and display order, POS terminals and revenue centres, payment and reference lists.</summary>
     [Collection("Program")]
     public class SettingsTests
     {

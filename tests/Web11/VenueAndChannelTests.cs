@@ -8,7 +8,7 @@ using static Lordalia.Tests.Web11.Data;
 
 namespace Lordalia.Tests.Web11
 {
-    /// <summary>WEBController.11's venue and channel jobs: Booking.com reviews, rooms online, the shared-database register and backup, recipes, the apps' licences.</summary>
+    /// <summary>WEBController.MaintenanceAndSettings's venue and channel jobs: Booking.com reviews, rooms online, the shared-database register and backup, recipes, the apps' licences.</summary>
     [Collection("Program")]
     public class VenueAndChannelTests
     {

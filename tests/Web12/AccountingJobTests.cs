@@ -7,7 +7,7 @@ using static Lordalia.Tests.Web12.Data;
 
 namespace Lordalia.Tests.Web12
 {
-    /// <summary>WEBController.12's day-end lists, accounting data and mappings, and the key statistics graphs.</summary>
+    /// <summary>WEBController.MastersAndBilling's day-end lists, accounting data and mappings, and the key statistics graphs.</summary>
     [Collection("Program")]
     public class AccountingJobTests
     {

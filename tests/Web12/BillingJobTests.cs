@@ -6,7 +6,7 @@ using static Lordalia.Tests.Web12.Data;
 
 namespace Lordalia.Tests.Web12
 {
-    /// <summary>WEBController.12's billing: invoices on reservations, commission, cancelling and refunding, re-allocation, balances and the folio tabs.</summary>
+    /// <summary>WEBController.MastersAndBilling's billing: invoices on reservations, commission, cancelling and refunding, re-allocation, balances and the folio tabs.</summary>
     [Collection("Program")]
     public class BillingJobTests
     {

@@ -7,7 +7,7 @@ using static Lordalia.Tests.Web12.Data;
 
 namespace Lordalia.Tests.Web12
 {
-    /// <summary>WEBController.12's channel management reads, through channel management to the hub stand-in.</summary>
+    /// <summary>WEBController.MastersAndBilling's channel management reads, through channel management to the hub stand-in.</summary>
     [Collection("Program")]
     public class ChannelJobTests
     {

@@ -7,7 +7,7 @@ using static Lordalia.Tests.Web12.Data;
 
 namespace Lordalia.Tests.Web12
 {
-    /// <summary>WEBController.12's masters, cached lists and small lookups: discount reasons, expense taxes, account rates, contacts, notes, allocations, serial ports.</summary>
+    /// <summary>WEBController.MastersAndBilling's masters, cached lists and small lookups: discount reasons, expense taxes, account rates, contacts, notes, allocations, serial ports.</summary>
     [Collection("Program")]
     public class MastersAndLookupsTests
     {

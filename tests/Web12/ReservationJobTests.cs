@@ -7,7 +7,7 @@ using static Lordalia.Tests.Web12.Data;
 
 namespace Lordalia.Tests.Web12
 {
-    /// <summary>WEBController.12's reservation jobs: group values, conference rooms, cancelling, month-end lists, availability, interface feeds, the bill.</summary>
+    /// <summary>WEBController.MastersAndBilling's reservation jobs: group values, conference rooms, cancelling, month-end lists, availability, interface feeds, the bill.</summary>
     [Collection("Program")]
     public class ReservationJobTests
     {

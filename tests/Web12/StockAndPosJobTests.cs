@@ -8,7 +8,7 @@ using static Lordalia.Tests.Web12.Data;
 
 namespace Lordalia.Tests.Web12
 {
-    /// <summary>WEBController.12's stock and POS screens: the stock planner, stock on hand, the HL scale export and the POS rate rules.</summary>
+    /// <summary>WEBController.MastersAndBilling's stock and POS screens: the stock planner, stock on hand, the HL scale export and the POS rate rules.</summary>
     [Collection("Program")]
     public class StockAndPosJobTests
     {

@@ -6,7 +6,7 @@ using SdlUtils;
 namespace Lordalia.Tests.Web12
 {
     /// <summary>
-    /// The rows that no action of WEBController.12 makes, put in by SQL (IDs 1200000–1299999) all at once, before the identities
+    /// The rows that no action of WEBController.MastersAndBilling makes, put in by SQL (IDs 1200000–1299999) all at once, before the identities
     /// that other tests take climb past them; the stays are in 1983.
     /// </summary>
     public static class Data

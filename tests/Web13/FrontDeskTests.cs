@@ -6,7 +6,7 @@ using static Lordalia.Tests.Web13.Web13Data;
 
 namespace Lordalia.Tests.Web13
 {
-    /// <summary>The front-desk reports of WEBController.13.cs over HTTP, read back from the workbook the program makes of them.</summary>
+    /// <summary>The front-desk reports of WEBController.FrontDeskReports.cs over HTTP, read back from the workbook the program makes of them.</summary>
     [Collection("Program")]
     public class FrontDeskTests
     {

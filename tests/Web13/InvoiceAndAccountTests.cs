@@ -5,7 +5,7 @@ using static Lordalia.Tests.Web13.Web13Data;
 
 namespace Lordalia.Tests.Web13
 {
-    /// <summary>The invoice and patron-account reports of WEBController.13.cs over HTTP.</summary>
+    /// <summary>The invoice and patron-account reports of WEBController.FrontDeskReports.cs over HTTP.</summary>
     [Collection("Program")]
     public class InvoiceAndAccountTests
     {

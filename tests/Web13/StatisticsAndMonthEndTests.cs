@@ -7,7 +7,7 @@ using static Lordalia.Tests.Web13.Web13Data;
 
 namespace Lordalia.Tests.Web13
 {
-    /// <summary>The key-statistics, marketing and month-end reports of WEBController.13.cs over HTTP.</summary>
+    /// <summary>The key-statistics, marketing and month-end reports of WEBController.FrontDeskReports.cs over HTTP.</summary>
     [Collection("Program")]
     public class StatisticsAndMonthEndTests
     {

@@ -6,7 +6,7 @@ using TorteBex;
 namespace Lordalia.Tests.Web13
 {
     /// <summary>
-    /// The rows that the report actions of WEBController.13.cs read, in March 2047 (day 10 the housekeeping day): a room
+    /// The rows that the report actions of WEBController.FrontDeskReports.cs read, in March 2047 (day 10 the housekeeping day): a room
     /// type of three rooms, four stays (one cancelled), charges, a meal plan, payments, invoices (one cancelled), a
     /// month-end, the lines of day-end 1300001 (no SdSalesRecon row: it would be the newest day-end of other tests),
     /// quotes, a comment, an SMS, a patron and a booking company.

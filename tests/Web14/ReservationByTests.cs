@@ -112,7 +112,7 @@ namespace Lordalia.Tests.Web14
             Assert.Equal(new[] { 1423002 }, folios(PostSheet("GenerateReservationByEmployeeReport", lJuly + "&pCreatedEmployee=false", mByArrival), 1423000));
         }
 
-        /// <summary>The selections that WEBController.15 calls.</summary>
+        /// <summary>The selections that WEBController.RevenueReports calls.</summary>
         [Fact]
         public void ByRoomTypeTypeProvinceBookedByAndPayResponsibility()
         {

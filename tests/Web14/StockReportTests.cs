@@ -9,7 +9,7 @@ using static Lordalia.Tests.Web14.Web14Data;
 
 namespace Lordalia.Tests.Web14
 {
-    /// <summary>The POS and stock reports of WEBController.14, each through its action over HTTP.</summary>
+    /// <summary>The POS and stock reports of WEBController.StockReports, each through its action over HTTP.</summary>
     [Collection("Program")]
     public class StockReportTests
     {

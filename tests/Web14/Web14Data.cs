@@ -7,7 +7,7 @@ using TorteBex;
 
 namespace Lordalia.Tests.Web14
 {
-    /// <summary>The rows the reports of WEBController.14 read (IDs from 1400000), and the sheets of the reports the program answers.</summary>
+    /// <summary>The rows the reports of WEBController.StockReports read (IDs from 1400000), and the sheets of the reports the program answers.</summary>
     public static class Web14Data
     {
         public const int kRoomType = 1400001, kRoom = 1400002, kRoom2 = 1400003, kCategory = 1400004, kArea = 1400005, kClerk = 1400006, kPayment = 1400007;

@@ -5,7 +5,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.Web15
 {
-    /// <summary>What a POS terminal loads from WEBController.15.cs, and the messages it keeps on lines.</summary>
+    /// <summary>What a POS terminal loads from WEBController.RevenueReports.cs, and the messages it keeps on lines.</summary>
     [Collection("Program")]
     public class PosMasterDataTests
     {

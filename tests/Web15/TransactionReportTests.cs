@@ -6,7 +6,7 @@ using static Lordalia.Tests.Web15.Web15Data;
 
 namespace Lordalia.Tests.Web15
 {
-    /// <summary>The transaction reports of WEBController.15.cs over HTTP.</summary>
+    /// <summary>The transaction reports of WEBController.RevenueReports.cs over HTTP.</summary>
     [Collection("Program")]
     public class TransactionReportTests
     {

@@ -7,7 +7,7 @@ using TorteBex;
 namespace Lordalia.Tests.Web15
 {
     /// <summary>
-    /// The rows that the reports of WEBController.15.cs read (IDs from 1500001, a month of 2067 or 2068 a report): a user and a
+    /// The rows that the reports of WEBController.RevenueReports.cs read (IDs from 1500001, a month of 2067 or 2068 a report): a user and a
     /// cashier, suites, a bar with beer and an inactive wine, a card, a tip expense, a firm, a revenue centre with its till,
     /// a rate with prices, a complimentary type, a budget, twelve stays and their lines (day-end 1500001's lines have no
     /// SdSalesRecon row: it would be the newest day-end of other tests).
