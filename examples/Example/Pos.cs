@@ -1,4 +1,4 @@
-// The POS terminal's part for StandalonePOS's tab jobs, which no action of the web host makes (issue 34): a command a job.
+// The POS terminal's part for StandalonePOS's tab jobs, which no action of the web host makes: a command a job.
 // A job on a tab acts as the tab's waiter at the terminal the tab was opened on. Each prints what the library answered and
 // the tab's lines and balance after; a refusal prints the library's message and exits 1; wrong arguments print the usage and exit 2.
 using System;

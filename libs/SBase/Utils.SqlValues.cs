@@ -18,7 +18,7 @@ namespace SBase
 
         #endregion
 
-        #region SQL values read and written (reports II)
+        #region SQL values read and written
 
         /// <summary>An ID or count read from a query's field: 0 where it is NULL.</summary>
         public static int SQLGetObjectZeroId(object pValue)

@@ -12,7 +12,7 @@ using SdlUtils.Structs;
 namespace SdlUtils
 {
     /// <summary>
-    /// The stock side of a product (reports II). A stock product is counted in master units (a bottle, a case, or for a
+    /// The stock side of a product. A stock product is counted in master units (a bottle, a case, or for a
     /// bulk product a litre or kilogram); SalesQuantity is the master unit's content in its measure (units, ml or mg),
     /// and SmallUnitsProductID names the smaller product (a tot, a slice) that it is sold in.
     /// </summary>

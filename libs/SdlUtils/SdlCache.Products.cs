@@ -8,7 +8,7 @@ using SdlUtils.Enums;
 
 namespace SdlUtils
 {
-    /// <summary>The cache's products, stock measures, storage areas and users (reports II).</summary>
+    /// <summary>The cache's products, stock measures, storage areas and users.</summary>
     public partial class SdlCache
     {
         #region Stock measures

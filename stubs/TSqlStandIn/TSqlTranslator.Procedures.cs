@@ -139,7 +139,7 @@ namespace TSqlStandIn
             return pStatement;
         }
 
-        #region Batches with variables (Reports I)
+        #region Batches with variables
 
         /// <summary>A batch that DECLAREs variables (and may loop with WHILE).</summary>
         static bool isDeclareBatch(List<Token> pTokens)

@@ -137,7 +137,7 @@ namespace TSqlStandIn
                 {
                     while (i < pSql.Length && (Char.IsDigit(pSql[i]) || pSql[i] == '.')) i++;
                     lTokens.Add(new Token(Kind.Number, pSql.Substring(lStart, i - lStart)));
-                    // Reports I (cash-up): T-SQL reads "=2AND" as "=2 AND"; PostgreSQL needs the space
+                    // Cash-up: T-SQL reads "=2AND" as "=2 AND"; PostgreSQL needs the space
                     bool lExponent = i + 1 < pSql.Length && (pSql[i] == 'e' || pSql[i] == 'E') && (Char.IsDigit(pSql[i + 1]) || pSql[i + 1] == '-' || pSql[i + 1] == '+');
                     if (i < pSql.Length && Char.IsLetter(pSql[i]) && !lExponent) lTokens.Add(new Token(Kind.Space, " "));
                 }

@@ -82,18 +82,18 @@ END $$;
 CREATE OR REPLACE FUNCTION object_id(p_name text, p_type text DEFAULT NULL) RETURNS oid LANGUAGE sql STABLE AS $$
   SELECT to_regclass(lower(replace(replace(regexp_replace(p_name, '^.*\.', ''), '[', ''), ']', '')))::oid $$;
 
--- Reports I: a number given as a date counts days from 1900-01-01, as SQL Server reads it (DATEADD(dd, DATEDIFF(dd, 0, x), 0)).
+-- a number given as a date counts days from 1900-01-01, as SQL Server reads it (DATEADD(dd, DATEDIFF(dd, 0, x), 0)).
 CREATE OR REPLACE FUNCTION datediff(p_unit text, p_start integer, p_end timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
   SELECT datediff(p_unit, timestamp '1900-01-01' + p_start * interval '1 day', p_end) $$;
 CREATE OR REPLACE FUNCTION datediff(p_unit text, p_start timestamp, p_end integer) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
   SELECT datediff(p_unit, p_start, timestamp '1900-01-01' + p_end * interval '1 day') $$;
 CREATE OR REPLACE FUNCTION dateadd(p_unit text, p_n numeric, p_date integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$
   SELECT dateadd(p_unit, p_n, timestamp '1900-01-01' + p_date * interval '1 day') $$;
--- Reports I: DATETIME as a type name (CAST, DECLARE), and datetime + n days.
+-- DATETIME as a type name (CAST, DECLARE), and datetime + n days.
 DO $$ BEGIN CREATE DOMAIN datetime AS timestamp; EXCEPTION WHEN duplicate_object THEN NULL; END $$;
 CREATE OR REPLACE FUNCTION tsql_adddays(p_date timestamp, p_days integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$ SELECT p_date + p_days * interval '1 day' $$;
 DO $$ BEGIN CREATE OPERATOR + (LEFTARG = timestamp, RIGHTARG = integer, FUNCTION = tsql_adddays); EXCEPTION WHEN duplicate_function THEN NULL; END $$;
--- Key statistics (Reports I): COUNT gives int, and SUM of whole numbers gives int (of bigint, bigint), as in SQL Server;
+-- Key statistics: COUNT gives int, and SUM of whole numbers gives int (of bigint, bigint), as in SQL Server;
 -- PostgreSQL's count and sum give bigint. The translator calls these for COUNT( and SUM(.
 CREATE OR REPLACE FUNCTION tsql_count_value(p_count integer, p_value anyelement) RETURNS integer LANGUAGE sql IMMUTABLE STRICT AS $$ SELECT p_count + 1 $$;
 CREATE OR REPLACE FUNCTION tsql_sum_smallint(p_sum integer, p_value smallint) RETURNS integer LANGUAGE sql IMMUTABLE AS $$

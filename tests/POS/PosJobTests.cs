@@ -7,7 +7,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.POS
 {
-    /// <summary>The jobs of issue 3, each through the program's own action over HTTP.</summary>
+    /// <summary>The POS jobs, each through the program's own action over HTTP.</summary>
     [Collection("Program")]
     public class PosJobTests
     {

@@ -4,7 +4,7 @@ using SdlUtils;
 namespace Lordalia.Tests.WebAccountsAndPurchasing
 {
     /// <summary>
-    /// The rows of WEBController.AccountsAndPurchasing's tests (issue 17, IDs 900000–999999) that no action of the file makes, by plain inserts: a clerk,
+    /// The rows of WEBController.AccountsAndPurchasing's tests (IDs 900000–999999) that no action of the file makes, by plain inserts: a clerk,
     /// accounts and contacts (two alike, one with a bad e-mail address, one on a stay), two storage areas, stock items, a recipe,
     /// rooms, a tax of its own. Transactions take their keys from the table's identity.
     /// </summary>

@@ -4,7 +4,7 @@ using SdlUtils;
 namespace Lordalia.Tests.WebFrontDeskLookups
 {
     /// <summary>
-    /// The front desk's rows (issue 16), by plain inserts: room types (by the night, by the hour, ghost) and an extra, rooms,
+    /// The front desk's rows, by plain inserts: room types (by the night, by the hour, ghost) and an extra, rooms,
     /// rates with prices in March 2033, accounts and contacts, and a guest's stay, a group (master and member) and a stay to
     /// check out. Transactions take their keys from the table's identity, which the first one (800000) puts in this range; the
     /// venue's own settings are set by the tests that read them and put back.

@@ -84,7 +84,7 @@ UPDATE SdTransactions SET VenueID = (SELECT MIN(VenueID) FROM SdVenue) WHERE Tra
 
         /// <summary>
         /// Calls a report action on the seeded rows (a GET without pBody, else a POST of it) and answers the cells of the
-        /// workbook that the program makes of the report (Reports I's reader: numbers and dates invariant).
+        /// workbook that the program makes of the report (FinanceReports' reader: numbers and dates invariant).
         /// </summary>
         public static List<string[]> Sheet(string pAction, string pQuery, string pBody = null, string pSheet = null)
         {

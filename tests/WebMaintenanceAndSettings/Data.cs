@@ -4,7 +4,7 @@ using SdlUtils;
 namespace Lordalia.Tests.WebMaintenanceAndSettings
 {
     /// <summary>
-    /// The rows of WEBController.MaintenanceAndSettings's tests (issue 19, IDs 1100000–1199999; small columns 25500–25999) that no action of the file
+    /// The rows of WEBController.MaintenanceAndSettings's tests (IDs 1100000–1199999; small columns 25500–25999) that no action of the file
     /// makes, by plain inserts: a clerk, a room type with two rooms and an empty one, guests with dates and papers, refund types,
     /// an agent, and stays in 2041. Transactions take their keys from the table's identity.
     /// </summary>

@@ -9,7 +9,7 @@ using static Lordalia.Tests.WebRatesAndCharging.WebRatesAndChargingData;
 
 namespace Lordalia.Tests.WebRatesAndCharging
 {
-    /// <summary>Issue 13: a stock transfer, the G/L codes to and from Excel, a month-end's accounting data and Booking.com content.</summary>
+    /// <summary>a stock transfer, the G/L codes to and from Excel, a month-end's accounting data and Booking.com content.</summary>
     [Collection("Program")]
     public class BackOfficeTests
     {

@@ -8,7 +8,7 @@ using static Lordalia.Tests.WebRatesAndCharging.WebRatesAndChargingData;
 
 namespace Lordalia.Tests.WebRatesAndCharging
 {
-    /// <summary>Issue 13: invoices and their issue day, who pays a stay's lines, and the taxes of categories, reservations and quotes.</summary>
+    /// <summary>invoices and their issue day, who pays a stay's lines, and the taxes of categories, reservations and quotes.</summary>
     [Collection("Program")]
     public class BillingTests
     {

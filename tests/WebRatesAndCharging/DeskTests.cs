@@ -9,7 +9,7 @@ using static Lordalia.Tests.WebRatesAndCharging.WebRatesAndChargingData;
 
 namespace Lordalia.Tests.WebRatesAndCharging
 {
-    /// <summary>Issue 13: notes and review replies, users and their rights, the activity log, the desk's lists, search and calendar.</summary>
+    /// <summary>notes and review replies, users and their rights, the activity log, the desk's lists, search and calendar.</summary>
     [Collection("Program")]
     public class DeskTests
     {

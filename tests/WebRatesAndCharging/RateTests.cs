@@ -11,7 +11,7 @@ using ChannelData = Lordalia.Tests.Channel.ChannelData;
 
 namespace Lordalia.Tests.WebRatesAndCharging
 {
-    /// <summary>Issue 13: month rates, the rate API, overrides, levies and accounts of a rate, the rates wizard and product selection.</summary>
+    /// <summary>month rates, the rate API, overrides, levies and accounts of a rate, the rates wizard and product selection.</summary>
     [Collection("Program")]
     public class RateTests
     {

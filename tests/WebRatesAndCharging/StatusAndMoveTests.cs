@@ -7,7 +7,7 @@ using static Lordalia.Tests.WebRatesAndCharging.WebRatesAndChargingData;
 
 namespace Lordalia.Tests.WebRatesAndCharging
 {
-    /// <summary>Issue 13: status changes with their rules, open POS tables, room moves and splits, groups' rooming lists and details.</summary>
+    /// <summary>status changes with their rules, open POS tables, room moves and splits, groups' rooming lists and details.</summary>
     [Collection("Program")]
     public class StatusAndMoveTests
     {

@@ -7,7 +7,7 @@ using static Lordalia.Tests.WebRatesAndCharging.WebRatesAndChargingData;
 
 namespace Lordalia.Tests.WebRatesAndCharging
 {
-    /// <summary>Issue 13: a stay's charges made by the venue's automation, moved with its dates, reversed and priced night by night.</summary>
+    /// <summary>a stay's charges made by the venue's automation, moved with its dates, reversed and priced night by night.</summary>
     [Collection("Program")]
     public class StayChargeTests
     {

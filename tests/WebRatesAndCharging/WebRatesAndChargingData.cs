@@ -8,7 +8,7 @@ using static Lordalia.Tests.POS.Pos;
 namespace Lordalia.Tests.WebRatesAndCharging
 {
     /// <summary>
-    /// The rows of issue 13's tests that no action of WEBController.RatesAndCharging.cs makes: users, taxes, a room category and six rooms,
+    /// The rows of the tests that no action of WEBController.RatesAndCharging.cs makes: users, taxes, a room category and six rooms,
     /// meals, a rate priced each night of April 2053 (a room 1000, breakfast 120 an adult) with a levy of 1%, guests, accounts,
     /// storage areas and security items. Reservations are made through SaveReservation, their lines by the program.
     /// </summary>

@@ -10,7 +10,7 @@ using static Lordalia.Tests.WebReservationWizard.WebReservationWizardData;
 
 namespace Lordalia.Tests.WebReservationWizard
 {
-    /// <summary>Issue 12: the ad-hoc reports, the accounting package's files, GL codes and tax mappings, and marketing contacts, over HTTP.</summary>
+    /// <summary>the ad-hoc reports, the accounting package's files, GL codes and tax mappings, and marketing contacts, over HTTP.</summary>
     [Collection("Program")]
     public class AccountingAndReportTests
     {

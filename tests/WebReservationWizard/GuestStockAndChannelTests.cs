@@ -9,7 +9,7 @@ using static Lordalia.Tests.WebReservationWizard.WebReservationWizardData;
 
 namespace Lordalia.Tests.WebReservationWizard
 {
-    /// <summary>Issue 12: guests' online accounts and the eGuest app, the stock close, and the channel hub, over HTTP.</summary>
+    /// <summary>guests' online accounts and the eGuest app, the stock close, and the channel hub, over HTTP.</summary>
     [Collection("Program")]
     public class GuestStockAndChannelTests
     {

@@ -7,7 +7,7 @@ using static Lordalia.Tests.WebReservationWizard.WebReservationWizardData;
 
 namespace Lordalia.Tests.WebReservationWizard
 {
-    /// <summary>Issue 12: the wizard, a stay's charges and levies, groups, cancellation, the exchange rate, Activitar and gratuities, over HTTP.</summary>
+    /// <summary>the wizard, a stay's charges and levies, groups, cancellation, the exchange rate, Activitar and gratuities, over HTTP.</summary>
     [Collection("Program")]
     public class ReservationTests
     {

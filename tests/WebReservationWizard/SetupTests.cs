@@ -7,7 +7,7 @@ using static Lordalia.Tests.WebReservationWizard.WebReservationWizardData;
 
 namespace Lordalia.Tests.WebReservationWizard
 {
-    /// <summary>Issue 12: quotes and commission, users, rates, invoices, modifier rules, budgets and housekeeping, over HTTP.</summary>
+    /// <summary>quotes and commission, users, rates, invoices, modifier rules, budgets and housekeeping, over HTTP.</summary>
     [Collection("Program")]
     public class SetupTests
     {

@@ -5,7 +5,7 @@ using static Lordalia.Tests.POS.Pos;
 
 namespace Lordalia.Tests.WebReservationWizard
 {
-    /// <summary>The rows of issue 12's tests that no action here makes: users, a tax and levy, rooms and bar products, rates, an agent.</summary>
+    /// <summary>The rows of the tests that no action here makes: users, a tax and levy, rooms and bar products, rates, an agent.</summary>
     public static class WebReservationWizardData
     {
         public const int kAda = 400001, kClerk = 400002, kRooms = 400010, kBar = 400011, kRack = 400020, kMember = 400021, kTax = 400030, kLevy = 400040, kAgent = 400050,

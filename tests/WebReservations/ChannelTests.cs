@@ -15,7 +15,7 @@ using ChannelData = Lordalia.Tests.Channel.ChannelData;
 
 namespace Lordalia.Tests.WebReservations
 {
-    /// <summary>Issue 10: the channel actions over HTTP, to the hub stand-in.</summary>
+    /// <summary>the channel actions over HTTP, to the hub stand-in.</summary>
     [Collection("Program")]
     public class ChannelTests
     {

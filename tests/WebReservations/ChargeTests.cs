@@ -7,7 +7,7 @@ using static Lordalia.Tests.WebReservations.WebReservationsData;
 
 namespace Lordalia.Tests.WebReservations
 {
-    /// <summary>Issue 10: prices and charges from the rate table and custom rates; posting, splitting and moving folio lines; the accounting package's IDs.</summary>
+    /// <summary>prices and charges from the rate table and custom rates; posting, splitting and moving folio lines; the accounting package's IDs.</summary>
     [Collection("Program")]
     public class ChargeTests
     {

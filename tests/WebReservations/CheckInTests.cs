@@ -10,7 +10,7 @@ using static Lordalia.Tests.WebReservations.WebReservationsData;
 
 namespace Lordalia.Tests.WebReservations
 {
-    /// <summary>Issue 10: check-in (desk, e-guest form, guest document), check-out, attachments, devices and table names.</summary>
+    /// <summary>check-in (desk, e-guest form, guest document), check-out, attachments, devices and table names.</summary>
     [Collection("Program")]
     public class CheckInTests
     {

@@ -7,7 +7,7 @@ using static Lordalia.Tests.WebReservations.WebReservationsData;
 
 namespace Lordalia.Tests.WebReservations
 {
-    /// <summary>Issue 10: purchase orders, goods received and returned, stock on hand and transfers, recipes, measures and cash denominations.</summary>
+    /// <summary>purchase orders, goods received and returned, stock on hand and transfers, recipes, measures and cash denominations.</summary>
     [Collection("Program")]
     public class InventoryTests
     {

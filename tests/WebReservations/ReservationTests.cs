@@ -7,7 +7,7 @@ using static Lordalia.Tests.WebReservations.WebReservationsData;
 
 namespace Lordalia.Tests.WebReservations
 {
-    /// <summary>Issue 10: reservations, their checks, moves, deposits and cancelling; quotes and groups; the calendar.</summary>
+    /// <summary>reservations, their checks, moves, deposits and cancelling; quotes and groups; the calendar.</summary>
     [Collection("Program")]
     public class ReservationTests
     {

@@ -9,7 +9,7 @@ using static Lordalia.Tests.POS.Pos;
 namespace Lordalia.Tests.WebReservations
 {
     /// <summary>
-    /// The rows of issue 10's tests that no action of WEBController.Reservations.cs makes: a user, a tax, twin rooms, extras, a rate
+    /// The rows of the tests that no action of WEBController.Reservations.cs makes: a user, a tax, twin rooms, extras, a rate
     /// for March 2041 (a twin 1000 a night, 800 for one adult; breakfast 120 an adult, 60 a child), guests (Ann and Bob
     /// with every detail a venue may enforce, Cal with none), an account and two storage areas.
     /// </summary>
@@ -30,7 +30,7 @@ namespace Lordalia.Tests.WebReservations
             mReady = true;
             Db.EnsureVenue();
             // the identity of SdTransactions moves past a key inserted (the stand-in does as SQL Server does): the lines these
-            // tests' actions make then keep clear of the keys that Reports I's Seed takes from SdSequences
+            // tests' actions make then keep clear of the keys that FinanceReports' Seed takes from SdSequences
             Db.Execute("INSERT INTO SdTransactions (TransactionID, Amount) VALUES (210000, 0)");
             Db.Execute("DELETE FROM SdTransactions WHERE TransactionID = 210000");
             Db.Execute("INSERT INTO SdUsers (UserID, Username, Firstname, Lastname, IsActive) VALUES (210001, 'tess', 'Tess', 'Desk', 1)");

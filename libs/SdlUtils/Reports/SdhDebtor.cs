@@ -101,7 +101,7 @@ namespace SdlUtils
 
         #endregion
 
-        #region Ageing (reports I)
+        #region Ageing
 
         /// <summary>
         /// What each debtor owes on pDate, aged by the transactions' effective dates: current (under 30 days, of which

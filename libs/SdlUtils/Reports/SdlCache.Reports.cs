@@ -5,7 +5,7 @@ namespace SdlUtils
 {
     public partial class SdlCache
     {
-        #region Reports I
+        #region Amounts and names
 
         /// <summary>True where an amount is nil to the cent.</summary>
         public static bool IsZero(decimal pAmount)

@@ -13,7 +13,7 @@ namespace SdlUtils
 {
     public partial class SdlContact
     {
-        #region Saving (reports I: the contact import)
+        #region Saving (the contact import)
 
         public int TitleID = -1;
         public string TelNumberCell = "";
@@ -129,7 +129,7 @@ namespace SdlUtils
                 });
         }
 
-        #region Names (reports I)
+        #region Names
 
         /// <summary>"Title Surname" of a contact, e.g. "Mr Smith".</summary>
         public static string GetTitleSurname(int pContactID)

@@ -53,7 +53,7 @@ namespace SdlUtils
 
     public partial class SdlCache
     {
-        #region Reports I lookups
+        #region Lookups
 
         /// <summary>The active business sources.</summary>
         public static List<SdlReferal> Referals
@@ -244,7 +244,7 @@ namespace SdlUtils
 
     public partial class SdhProducts
     {
-        #region Reports I
+        #region Conference products
 
         /// <summary>True where the product's type is a conference venue.</summary>
         public static bool IsConference(int pProductID)

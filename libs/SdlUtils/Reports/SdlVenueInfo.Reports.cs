@@ -8,7 +8,7 @@ namespace SdlUtils
 {
     public partial class SdlVenueInfo
     {
-        #region Reports I
+        #region Venue settings
 
         /// <summary>The venue's own account, which holds the credits retained from guests (SdVenue.AccountID).</summary>
         public int AccountID

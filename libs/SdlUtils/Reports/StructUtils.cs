@@ -1,6 +1,6 @@
 namespace SdlUtils
 {
-    /// <summary>Constants of the data (reports I).</summary>
+    /// <summary>Constants of the data.</summary>
     public partial class StructUtils
     {
         /// <summary>Kinds of account (SdAccounts.AccountTypeID), as Enums.AccountTypes numbers them.</summary>
