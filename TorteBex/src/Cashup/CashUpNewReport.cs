@@ -10,7 +10,7 @@ namespace TorteBex.Cashup
     /// <summary>
     /// The new cash-up report: a cash-up's sales, expenses and payments (the content the web host loads with
     /// SdlUtils.Cashup.LoadCashUpTransNew), their balance, and the cash control (what the user declared against what the
-    /// computer holds). The helper half is CashUpNewReport_NEW.cs.
+    /// computer holds). The helper half is CashUpNewReport.Helpers.cs.
     /// </summary>
     public partial class CashUpNewReport
     {
