@@ -272,12 +272,12 @@ namespace StandalonePOS
                                 }
                                 else
                                 {
-                                    SdhProduct.UpdateStockOnHand(Trans[i].ProductID, Trans[i].StorageAreaID, (decimal)Trans[i].Quantity, (decimal)Trans[i].Quantity, false, pActiveUserID, Trans[i].CostPrice, "", "", -1);
+                                    SdhProduct.UpdateStockOnHand(Trans[i].ProductID, Trans[i].StorageAreaID, Trans[i].Quantity, Trans[i].Quantity, false, pActiveUserID, Trans[i].CostPrice, "", "", -1);
                                 }
                             }
                             else
                             {
-                                StockLoss.Save(Trans[i].TransactionID, Trans[i].ProductID, Trans[i].StorageAreaID, Trans[i].SalesDepartmentID, Trans[i].PosTabID, (decimal)Trans[i].Quantity, "Special no longer applies");
+                                StockLoss.Save(Trans[i].TransactionID, Trans[i].ProductID, Trans[i].StorageAreaID, Trans[i].SalesDepartmentID, Trans[i].PosTabID, Trans[i].Quantity, "Special no longer applies");
                             }
                         }
 

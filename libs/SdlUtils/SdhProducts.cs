@@ -70,7 +70,7 @@ namespace SdlUtils
         public static ProductTypeTypes GetProductTypesType(int pProductTypeID)
         {
             SdhProductType lType = SdlCache.GetProductType(pProductTypeID);
-            return lType == null ? ProductTypeTypes.Dummy : (ProductTypeTypes)lType.ProductTypeType;
+            return lType == null ? ProductTypeTypes.Dummy : lType.ProductTypeType;
         }
 
         /// <summary>The stock of a product on hand in all storage areas (SdlGoodsOnHand, as GetCurrentBalanceInStorageArea reads it).</summary>

@@ -393,7 +393,7 @@ namespace TorteBex.Key_Statistics
             {
               //Product type needs to be 24H and not confernece rm and also nteither spaces nor day bookings to avoid
               //incorrect stat calculation.
-              if (lProductType.Is24Hours && !lProductType.IsConferenceRoom && (Enums.ProductTypeTypes)lProductType.ProductTypeType != Enums.ProductTypeTypes.DayBooking)
+              if (lProductType.Is24Hours && !lProductType.IsConferenceRoom && lProductType.ProductTypeType != Enums.ProductTypeTypes.DayBooking)
               {
                 //dont evaluate ghost rooms...
                 if (mShowGhostRooms)

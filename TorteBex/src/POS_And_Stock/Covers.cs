@@ -221,7 +221,7 @@ namespace TorteBex.POS_And_Stock
         {
             for (int i = 1; i <= 6; i++)
             {
-                mExcelView.setColFontSize(i, (int)8);
+                mExcelView.setColFontSize(i, 8);
             }
             mCol = 1;
             mExcelView.addRowToColumnHeadersRange(mRow);

@@ -807,7 +807,7 @@ namespace TorteBex.POS_And_Stock
                         endID = endID + 1;
                     }
                     stockCloseDate = SdlUtils.StockClose.GetStockCloseDate(endID);
-                    if (stockCloseDate > DateTime.MinValue && (DateTime)stockCloseDate > SqlDateTime.MinValue.Value)
+                    if (stockCloseDate > DateTime.MinValue && stockCloseDate > SqlDateTime.MinValue.Value)
                     {
                         toDate = stockCloseDate;
                     }

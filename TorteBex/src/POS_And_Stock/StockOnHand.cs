@@ -330,20 +330,20 @@ namespace TorteBex.POS_And_Stock
                         {
                             if (prod.IsBulkProduct == true)
                             {
-                                excelView.setCellValue(row, col++, ((decimal)(newFullBalance / 1000m)).ToString("0.####"));
+                                excelView.setCellValue(row, col++, (newFullBalance / 1000m).ToString("0.####"));
                                 excelView.setCellValue(row, col++, "1 litre");
                             }
                             else
                             {
-                                excelView.setCellValue(row, col++, ((decimal)(newFullBalance)).ToString("0.####"));
+                                excelView.setCellValue(row, col++, newFullBalance.ToString("0.####"));
 
                                 if (prod.SalesQuantity < 1000)
                                 {
-                                    excelView.setCellValue(row, col++, ((decimal)prod.SalesQuantity).ToString() + " " + "ml");
+                                    excelView.setCellValue(row, col++, prod.SalesQuantity.ToString() + " " + "ml");
                                 }
                                 else
                                 {
-                                    excelView.setCellValue(row, col++, (((decimal)prod.SalesQuantity) / 1000m).ToString() + " " + "litre");
+                                    excelView.setCellValue(row, col++, (prod.SalesQuantity / 1000m).ToString() + " " + "litre");
                                 }
 
                             }
@@ -352,25 +352,25 @@ namespace TorteBex.POS_And_Stock
                         {
                             if (prod.IsBulkProduct == true)
                             {
-                                excelView.setCellValue(row, col++, ((decimal)(newFullBalance / 1000000m)).ToString("0.####"));
+                                excelView.setCellValue(row, col++, (newFullBalance / 1000000m).ToString("0.####"));
                                 excelView.setCellValue(row, col++, "1 kg");
 
                             }
                             else
                             {
-                                excelView.setCellValue(row, col++, ((decimal)(newFullBalance)).ToString("0.####"));
+                                excelView.setCellValue(row, col++, newFullBalance.ToString("0.####"));
 
                                 if (prod.SalesQuantity >= 1000000)
                                 {
-                                    excelView.setCellValue(row, col++, (((decimal)prod.SalesQuantity) / 1000000m).ToString() + " " + "kg");
+                                    excelView.setCellValue(row, col++, (prod.SalesQuantity / 1000000m).ToString() + " " + "kg");
                                 }
                                 else if (prod.SalesQuantity ==   999 || prod.SalesQuantity < 999)
                                 {
-                                    excelView.setCellValue(row, col++, ((decimal)prod.SalesQuantity).ToString() + " " + "mg");
+                                    excelView.setCellValue(row, col++, prod.SalesQuantity.ToString() + " " + "mg");
                                 }
                                 else
                                 {
-                                    excelView.setCellValue(row, col++, (((decimal)prod.SalesQuantity) / 1000m).ToString() + " " + "g");
+                                    excelView.setCellValue(row, col++, (prod.SalesQuantity / 1000m).ToString() + " " + "g");
                                 }
 
                             }
@@ -390,7 +390,7 @@ namespace TorteBex.POS_And_Stock
 
                                 if (vals[1].Length == 1)
                                 {
-                                    excelView.setCellValue(row, col++, ((decimal)newFullBalance).ToString("0.####"));
+                                    excelView.setCellValue(row, col++, newFullBalance.ToString("0.####"));
                                     excelView.setCellValue(row, col++, ms);
                                 }
                                 else
@@ -424,7 +424,7 @@ namespace TorteBex.POS_And_Stock
                             else
                             {
 
-                                excelView.setCellValue(row, col++, ((decimal)newFullBalance).ToString("0.####"));
+                                excelView.setCellValue(row, col++, newFullBalance.ToString("0.####"));
                                 excelView.setCellValue(row, col++, ms);
                             }
                         }

@@ -195,7 +195,7 @@ namespace TorteBex.POS_And_Stock
                         {
                             foreach (ProductVolume pdv in SdlCache.ProductVolumes)
                             {
-                                if (pdhProduct.SalesQuantity == (decimal)pdv.AmountInML)
+                                if (pdhProduct.SalesQuantity == pdv.AmountInML)
                                 {
                                     mExcelView.setCellValue(mRow, 3, pdv.Name);
                                     break;
@@ -210,7 +210,7 @@ namespace TorteBex.POS_And_Stock
                         } else {
                             foreach (ProductWeight pw in SdlCache.ProductWeights)
                             {
-                                if (pdhProduct.SalesQuantity == (decimal)pw.AmountInMG)
+                                if (pdhProduct.SalesQuantity == pw.AmountInMG)
                                 {
                                     mExcelView.setCellValue(mRow, 3, pw.Name);
                                     break;

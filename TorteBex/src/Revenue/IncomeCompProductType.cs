@@ -613,7 +613,7 @@ namespace TorteBex.Revenue
                     continue;
                 }
 
-                if ((ProductTypeTypes)pt.ProductTypeType != ProductTypeTypes.Accomodation)
+                if (pt.ProductTypeType != ProductTypeTypes.Accomodation)
                 {
                     continue;
                 }
@@ -663,7 +663,7 @@ namespace TorteBex.Revenue
                     continue;
                 }
 
-                if ((ProductTypeTypes)pt.ProductTypeType != ProductTypeTypes.Accomodation)
+                if (pt.ProductTypeType != ProductTypeTypes.Accomodation)
                 {
                     continue;
                 }
@@ -712,7 +712,7 @@ namespace TorteBex.Revenue
                     continue;
                 }
 
-                if ((ProductTypeTypes)pt.ProductTypeType != ProductTypeTypes.Accomodation)
+                if (pt.ProductTypeType != ProductTypeTypes.Accomodation)
                 {
                     continue;
                 }
@@ -785,7 +785,7 @@ namespace TorteBex.Revenue
                         continue;
                     }
 
-                    if ((ProductTypeTypes)pt.ProductTypeType != ProductTypeTypes.Accomodation)
+                    if (pt.ProductTypeType != ProductTypeTypes.Accomodation)
                     {
                         continue;
                     }
@@ -867,7 +867,7 @@ namespace TorteBex.Revenue
                         continue;
                     }
 
-                    if ((ProductTypeTypes)pt.ProductTypeType != ProductTypeTypes.Accomodation)
+                    if (pt.ProductTypeType != ProductTypeTypes.Accomodation)
                     {
                         continue;
                     }
@@ -948,7 +948,7 @@ namespace TorteBex.Revenue
                         continue;
                     }
 
-                    if ((ProductTypeTypes)pt.ProductTypeType != ProductTypeTypes.Accomodation)
+                    if (pt.ProductTypeType != ProductTypeTypes.Accomodation)
                     {
                         continue;
                     }
@@ -1028,7 +1028,7 @@ namespace TorteBex.Revenue
                         continue;
                     }
 
-                    if ((ProductTypeTypes)pt.ProductTypeType != ProductTypeTypes.Accomodation)
+                    if (pt.ProductTypeType != ProductTypeTypes.Accomodation)
                     {
                         continue;
                     }
@@ -1105,7 +1105,7 @@ namespace TorteBex.Revenue
                         continue;
                     }
 
-                    if ((ProductTypeTypes)pt.ProductTypeType != ProductTypeTypes.Accomodation)
+                    if (pt.ProductTypeType != ProductTypeTypes.Accomodation)
                     {
                         continue;
                     }
@@ -1385,8 +1385,8 @@ namespace TorteBex.Revenue
 
                         if (PType != null)
                         {
-                            if ((ProductTypeTypes)PType.ProductTypeType == ProductTypeTypes.Accomodation ||
-                                            (ProductTypeTypes)PType.ProductTypeType == ProductTypeTypes.Conference)
+                            if (PType.ProductTypeType == ProductTypeTypes.Accomodation ||
+                                            PType.ProductTypeType == ProductTypeTypes.Conference)
                             {
                                 if (mIncludeConf || !PType.IsConferenceRoom)
                                 {

@@ -587,7 +587,7 @@ namespace SdlUtils
             return new PosRulesTabDetails()
             {
                 TransactionID = lSpecials.Count > 0 ? lSpecials[0].TransactionID : -1,
-                CountChargedProducts = lSales.Where(T => T.CategoryID == pRule.ProductTypeID || SdlCache.GetProductTypeID(T.ProductID) == pRule.ProductTypeID).Sum(T => (int)T.Quantity),
+                CountChargedProducts = lSales.Where(T => T.CategoryID == pRule.ProductTypeID || SdlCache.GetProductTypeID(T.ProductID) == pRule.ProductTypeID).Sum(T => T.Quantity),
                 Amount = lSales.Sum(T => T.Amount),
                 DiscountsApplied = lSpecials.Select(T => T.TransactionID).ToList()
             };

@@ -1028,7 +1028,7 @@ namespace SdlUtils
             {
                 TaxInfo lTax = SdlCache.GetTaxInfo(lType.TaxID);
                 Tax1ID = lType.TaxID;
-                Tax1Perc = (double)lTax.mPercentage;
+                Tax1Perc = lTax.mPercentage;
                 Tax1 = SdlCache.CalculateTax(Amount, lType.TaxID);
             }
         }
