@@ -40,12 +40,12 @@ namespace ChannelManagement
                         int l;
                         
                         df.ChannelProperty = Classes.ChannelProperty.Map(dr.ChannelProperty);
-                        df.ChannelProperty.CAPIAuthorised = BookingsCom.GetCAPIAuthorised(pVenueID, 84, -1);
+                        df.ChannelProperty.CAPIAuthorised = BookingsCom.GetCAPIAuthorised(pVenueID, Bookings_Manager.BOOKING_COM_ID, -1);
                         df.ChannelProperty.ChannelPropertyID = pChannelPropertyID;
                         df.ChannelProperty.HotelCode = pHotelCode;
                         
                         df.HotelCode = pHotelCode;
-                        df.Channel = VenueChannels.GetVenueChannel(pVenueID, 84);
+                        df.Channel = VenueChannels.GetVenueChannel(pVenueID, Bookings_Manager.BOOKING_COM_ID);
                         df.VenueInfo = new SdlVenueInfo(pVenueID);
                         
                         df.CancelPolicies = new List<WebRoomType.PolicySetup>();
@@ -56,7 +56,7 @@ namespace ChannelManagement
                                 df.CancelPolicies.Add(WebRoomType.PolicySetup.Map(dr.RoomRateSetups[l]));
                             }
                         }
-                        df.WebRoomTypes = Rooms.GetWebRoomTypes(pVenueID, 84);
+                        df.WebRoomTypes = Rooms.GetWebRoomTypes(pVenueID, Bookings_Manager.BOOKING_COM_ID);
                         
                         df.OnlineRoomTypes = new List<WebRoomType>();
                         if (dr.Rooms != null)

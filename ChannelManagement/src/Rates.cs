@@ -597,7 +597,7 @@ namespace ChannelManagement
                 {
                     if (rateVal.mProductID >= 0)
                     {
-                        if (rateVal.mRateType == 0)
+                        if (rateVal.mRateType == (int)RateTypeConsts.PER_UNIT)
                         {
                             resp = new ResponseStruct { Result = false, MessageText = "Package rate selected has an invalid rate for the Extra product, " + SdhProducts.GetProductDescription(rateVal.mProductID) + ".\nRates for the extras must be a Per Person or Sliding rate." };
                             return;
@@ -1070,7 +1070,7 @@ namespace ChannelManagement
                     pRateRule.RateRuleID = rule.RateRuleID;
                     pRateRule.RuleText = getRuleType(rule.RuleType);
                     string value = string.Empty;
-                    if (rule.RuleType == 0 || rule.RuleType == 3 || rule.RuleType == 4)
+                    if (rule.RuleType == (int)SPMS2CRS.SdlDB.RateRuleType.CloseRoom || rule.RuleType == (int)SPMS2CRS.SdlDB.RateRuleType.ClosedOnArrival || rule.RuleType == (int)SPMS2CRS.SdlDB.RateRuleType.ClosedOnDeparture)
                     {
                         value = rule.RuleValue == 1 ? "Yes" : "No";
                     }
@@ -1283,19 +1283,19 @@ namespace ChannelManagement
         {
             switch (pRuleTypeID)
             {
-                case 0:
+                case (int)SPMS2CRS.SdlDB.RateRuleType.CloseRoom:
                     return "Closed";
-                case 3:
+                case (int)SPMS2CRS.SdlDB.RateRuleType.ClosedOnArrival:
                     return "Closed On Arrival";
-                case 4:
+                case (int)SPMS2CRS.SdlDB.RateRuleType.ClosedOnDeparture:
                     return "Closed On Departure";
-                case 2:
+                case (int)SPMS2CRS.SdlDB.RateRuleType.MaxLengthOfStay:
                     return "Max LOS";
-                case 1:
+                case (int)SPMS2CRS.SdlDB.RateRuleType.MinLengthOfStay:
                     return "Min LOS";
-                case 6:
+                case (int)SPMS2CRS.SdlDB.RateRuleType.MaxAdvance:
                     return "Max Advance";
-                case 5:
+                case (int)SPMS2CRS.SdlDB.RateRuleType.MinAdvance:
                     return "Min Advance";
                 default:
                     return string.Empty;

@@ -52,7 +52,7 @@ namespace ChannelManagement
                     mWebRoomTypes = GetRoomTypesFromWeb(mVenueID, mVenueChannelInfo.mChannel.ChannelID);
                     List<SdlRoom.ChannelRooms>  channelRoomInfoList = GetChannelRoomsLinkedToChannel();
 
-                    bool checkPropertyID = mVenueChannelInfo.mChannel.ChannelID == 545 || mVenueChannelInfo.mChannel.ChannelID == 549 || mVenueChannelInfo.mChannel.ChannelID == 84;
+                    bool checkPropertyID = mVenueChannelInfo.mChannel.ChannelID == Bookings_Manager.AIRBNB_ID || mVenueChannelInfo.mChannel.ChannelID == 549 || mVenueChannelInfo.mChannel.ChannelID == Bookings_Manager.BOOKING_COM_ID;
 
                     if (SdlCache.ProductTypes != null && SdlCache.Products != null)
                     {
@@ -159,7 +159,7 @@ namespace ChannelManagement
 
                             if (vData.ProductID == vAccomm.ProductID)
                             {
-                                if (mChannelID <= 0 || !(mVenueChannelInfo.mChannel.OwnWebsiteChannel || mChannelID == 84 || mChannelID == 545 || mChannelID == 549))
+                                if (mChannelID <= 0 || !(mVenueChannelInfo.mChannel.OwnWebsiteChannel || mChannelID == Bookings_Manager.BOOKING_COM_ID || mChannelID == Bookings_Manager.AIRBNB_ID || mChannelID == 549))
                                 {
                                     if (!vProductTypeIDs.Contains(vAccomm.ProductTypeID))
                                     {
@@ -330,7 +330,7 @@ namespace ChannelManagement
                 {
                     SdlActivityLog.AddActivity("User successfully uploaded Venue Room details (Internet)", Enums.ActivityCategory.Channel, -1, pActiveUserID);
 
-                    if (mChannelID <= 0 || !(mVenueChannelInfo.mChannel.OwnWebsiteChannel || mVenueChannelInfo.mChannel.ChannelID == 84))
+                    if (mChannelID <= 0 || !(mVenueChannelInfo.mChannel.OwnWebsiteChannel || mVenueChannelInfo.mChannel.ChannelID == Bookings_Manager.BOOKING_COM_ID))
                         vResponse = new ResponseStruct
                         {
                             Result = true,
@@ -702,7 +702,7 @@ namespace ChannelManagement
 
         private bool isRoomOnOtherProperty(int pProdTypeID)
         {
-            if (!(mVenueChannelInfo.mChannel.ChannelID == 545 || mVenueChannelInfo.mChannel.ChannelID == 549 || mVenueChannelInfo.mChannel.ChannelID == 84)) return false;
+            if (!(mVenueChannelInfo.mChannel.ChannelID == Bookings_Manager.AIRBNB_ID || mVenueChannelInfo.mChannel.ChannelID == 549 || mVenueChannelInfo.mChannel.ChannelID == Bookings_Manager.BOOKING_COM_ID)) return false;
 
             if (mWebRoomTypes != null)
             {

@@ -133,7 +133,7 @@ namespace ChannelManagement
                 {
                     foreach (ChannelManagementStructs.VenueChannelInfo c in lChannelProperties.Channels)
                     {
-                        if (c.mChannel.ChannelID == 84)
+                        if (c.mChannel.ChannelID == Bookings_Manager.BOOKING_COM_ID)
                         {
                             lHasBookingsChannels = true;
                             break;

@@ -23,7 +23,7 @@ namespace StandalonePOS
                 sql += " AND IsActive=" + DatabaseHandler.SQLBoolean(true);
                 if (pStaffOnly)
                 {
-                    sql += " AND AccountTypeID=" + 7.ToString();
+                    sql += " AND AccountTypeID=" + ((int)SdlUtils.Enums.AccountTypes.Employee).ToString();
                 }
                 else
                 {
@@ -32,7 +32,7 @@ namespace StandalonePOS
                         sql += " AND AccountTypeID=" + pAccTypeFilter.ToString();
                     }
 
-                    sql += " AND AccountTypeID <> " + 11.ToString();
+                    sql += " AND AccountTypeID <> " + ((int)SdlUtils.Enums.AccountTypes.Internal).ToString();
                 }
 
                 if (pSearchVals != null && pSearchVals.Count > 0)

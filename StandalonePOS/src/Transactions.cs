@@ -344,7 +344,7 @@ namespace StandalonePOS
             mTran.IsPOSPrinted = true;
             mTran.POSTerminalID = pPayment.PosTerminalID;
             var mPaymentDevice = new PaymentDevice();
-            if (pPayment.PaymentTypeID == 2 && pPayment.PaymentDeviceID > 0)
+            if (pPayment.PaymentTypeID == (int)PaymentTypes.CreditCard && pPayment.PaymentDeviceID > 0)
             {
                 mPaymentDevice.DeviceID = pPayment.PaymentDeviceID;
             }
@@ -1652,9 +1652,9 @@ namespace StandalonePOS
                 { mRecipeProdQty = mRecipeProdQty / recipeProduct.SalesQuantity; }
                 else if (recipeProduct.IsBulkProduct)
                 {
-                    if (recipeProduct.MeasurementTypeID == 1)
+                    if (recipeProduct.MeasurementTypeID == (int)MeasurementTypes.Volume)
                     { mRecipeProdQty = mRecipeProdQty / 1000; }
-                    else if (recipeProduct.MeasurementTypeID == 2)
+                    else if (recipeProduct.MeasurementTypeID == (int)MeasurementTypes.Weight)
                     { mRecipeProdQty = mRecipeProdQty / 1000000; }
                 }
                 if (recipeProduct != null)

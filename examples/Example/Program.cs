@@ -262,7 +262,7 @@ namespace Example
                 case "open1":
                     return answer("OpenChannelRooms", BookingsCom.OpenChannelRooms(pVenueID, pPropertyID, lProperty.ChannelID, out lMessage), lMessage);
                 case "rates1":
-                    return lProperty.ChannelID == 84 ? answer("UploadBookingComRateInfo", BookingsCom.UploadBookingComRateInfo(pPropertyID, out lMessage), lMessage)
+                    return lProperty.ChannelID == Bookings_Manager.BOOKING_COM_ID ? answer("UploadBookingComRateInfo", BookingsCom.UploadBookingComRateInfo(pPropertyID, out lMessage), lMessage)
                                                      : answer("UploadChannelRateInfo", BookingsCom.UploadChannelRateInfo(lProperty.ChannelID, pPropertyID, out lMessage), lMessage);
                 case "hotelcode3":
                     return answer("UpdatePropertyHotelcode", ChannelManagement.ChannelProperty.UpdatePropertyHotelcode(pPropertyID, pVenueID, lProperty.PropertyName, lHotelCode, pArgs[1], I(pArgs[2])),

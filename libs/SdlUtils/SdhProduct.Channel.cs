@@ -170,7 +170,7 @@ namespace SdlUtils
             SdhMonthRates lRates = new SdhMonthRates();
             lRates.Load(pRateNameID, DateTime.Now.Month, DateTime.Now.Year);
             List<SdhMonthRates.kRateVals> lExtras = lRates.mRateVals.Where(V => V.mProductID > 0).ToList();
-            return lExtras.All(V => V.mRateType != 0) && lExtras.Count <= (pOwnWebsite ? 10 : 4);
+            return lExtras.All(V => V.mRateType != (int)RateTypeConsts.PER_UNIT) && lExtras.Count <= (pOwnWebsite ? 10 : 4);
         }
     }
 

@@ -842,12 +842,12 @@ namespace ChannelManagement.Channels
 
                                 switch (pChannelID)
                                 {
-                                    case 84:
+                                    case Bookings_Manager.BOOKING_COM_ID:
                                         tRoomType.RoomType = room.BookingComRoomTypeID;
                                         tRoomType.ChannelTypeName = string.IsNullOrEmpty(room.BookingComName) ? room.ProductTypeName : room.BookingComName;
 
                                         break;
-                                    case 545:
+                                    case Bookings_Manager.AIRBNB_ID:
                                         tRoomType.ChannelTypeDescription = room.AirBNBCategory;
                                         tRoomType.ChannelTypeName = string.IsNullOrEmpty(room.AirBNBName) ? room.ProductTypeName : room.AirBNBName;
                                         tRoomType.PropertyTypeDescription = room.AirBNBPropertyGroup;

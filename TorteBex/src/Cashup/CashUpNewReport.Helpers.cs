@@ -23,13 +23,13 @@ namespace TorteBex.Cashup
 
             if (userPayments != null) 
             {
-                userCashAmount = userPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == 1 ? p.Amount : decimal.Zero);
-                userPayoutAmount = userPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == 20 /*Payout ID*/ ? p.Amount : decimal.Zero);
+                userCashAmount = userPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == SdlUtils.Cashup.kCashID ? p.Amount : decimal.Zero);
+                userPayoutAmount = userPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == SdlUtils.Cashup.kPayoutID ? p.Amount : decimal.Zero);
 
-                computerCashAmount = getPaymentAmount(1 /*Cash ID*/, Convert.ToInt32(pCashUpID), pIsConsolidated);
+                computerCashAmount = getPaymentAmount(SdlUtils.Cashup.kCashID, Convert.ToInt32(pCashUpID), pIsConsolidated);
 
                 // Get payout
-                computerPayoutAmount = getPaymentAmount(20 /*Payout ID*/, Convert.ToInt32(pCashUpID), pIsConsolidated);
+                computerPayoutAmount = getPaymentAmount(SdlUtils.Cashup.kPayoutID, Convert.ToInt32(pCashUpID), pIsConsolidated);
             }
         }
 

@@ -706,10 +706,10 @@ namespace TorteBex.Cashup
 
             if (userEnteredPayments != null)
             {
-                userCashAmount = userEnteredPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == 1 ? p.Amount : 0);
-                userPayoutAmount = userEnteredPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == 20 ? p.Amount : 0);
-                computerCashAmount = getPaymentAmount(1, Convert.ToInt32(pCashUpID));
-                computerPayoutAmount = getPaymentAmount(20, Convert.ToInt32(pCashUpID));
+                userCashAmount = userEnteredPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == SdlUtils.Cashup.kCashID ? p.Amount : 0);
+                userPayoutAmount = userEnteredPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == SdlUtils.Cashup.kPayoutID ? p.Amount : 0);
+                computerCashAmount = getPaymentAmount(SdlUtils.Cashup.kCashID, Convert.ToInt32(pCashUpID));
+                computerPayoutAmount = getPaymentAmount(SdlUtils.Cashup.kPayoutID, Convert.ToInt32(pCashUpID));
             }
         }
 
@@ -791,7 +791,7 @@ namespace TorteBex.Cashup
 
             if (amount > 0)
             {
-                if (payTypeID != 20)
+                if (payTypeID != SdlUtils.Cashup.kPayoutID)
                     amount *= -1;
             }
 
@@ -810,7 +810,7 @@ namespace TorteBex.Cashup
 
             if (amount > 0)
             {
-                if (payTypeID != 20)
+                if (payTypeID != SdlUtils.Cashup.kPayoutID)
                     amount *= -1;
             }
 

@@ -633,7 +633,7 @@ namespace TorteBex.Database_Imports
                                             int vMultiplyBy = 0;
                                             if (vMeasureType.Contains("V"))
                                             {
-                                                vMeasureTypeID = 1;
+                                                vMeasureTypeID = (int)MeasurementTypes.Volume;
                                                 foreach (var vVol in SdlCache.ProductVolumes)
                                                 {
                                                     if (vIsBulk && vVol.Name == "Unspecified")
@@ -661,7 +661,7 @@ namespace TorteBex.Database_Imports
                                             }
                                             else if (vMeasureType.Contains("W"))
                                             {
-                                                vMeasureTypeID = 2;
+                                                vMeasureTypeID = (int)MeasurementTypes.Weight;
                                                 foreach (var vVol in SdlCache.ProductWeights)
                                                 {
                                                     if (vIsBulk && vVol.Name == "Unspecified")

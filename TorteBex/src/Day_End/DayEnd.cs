@@ -753,7 +753,7 @@ namespace TorteBex.Day_End
                         sQL = sQL + ", SUM(SdTransactions.Amount - SdTransactions.Tax1), SUM(SdTransactions.Tax1), SUM(SdTransactions.Amount) FROM SdTransactions";
                         sQL = sQL + this.mExport.GetExpensesSQLWhere();
                     }
-                    sQL = ((sQL + " AND ((SdTransactions.ExpenseTypeID = " + 13.ToString()) + ") OR (SdTransactions.ExpenseTypeID = " + 24.ToString()) + ") OR (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(false) + ")))";
+                    sQL = ((sQL + " AND ((SdTransactions.ExpenseTypeID = " + 13.ToString()) + ") OR (SdTransactions.ExpenseTypeID = " + ((int)ExpenseTypeTypes.Levy_Refund).ToString()) + ") OR (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(false) + ")))";
                     sQL = sQL + " GROUP BY SdTransactions.ExpenseTypeID ORDER BY SdTransactions.ExpenseTypeID";
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
@@ -791,7 +791,7 @@ namespace TorteBex.Day_End
                         sQL = (((sQL + " WHERE ((" + this.mExport.GetExpensesSQLWhere().Replace("WHERE", "")) + ") OR ") + "(SdTransactions.ExpenseTypeID IS NOT NULL AND " + this.mExport.GetReversalsSQLWhere().Replace("WHERE", "") + "))");
                     else
                         sQL = sQL + this.mExport.GetExpensesSQLWhere();
-                    sQL = ((sQL + " AND ((SdTransactions.ExpenseTypeID = " + 13.ToString()) + ") OR (SdTransactions.ExpenseTypeID = " + 24.ToString()) + ") OR (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(false) + ")))";
+                    sQL = ((sQL + " AND ((SdTransactions.ExpenseTypeID = " + 13.ToString()) + ") OR (SdTransactions.ExpenseTypeID = " + ((int)ExpenseTypeTypes.Levy_Refund).ToString()) + ") OR (SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(false) + ")))";
 
                     sQL = sQL + " ORDER BY SdTransactions.ExpenseTypeID";
                     this.mRow++;
@@ -881,14 +881,14 @@ namespace TorteBex.Day_End
                     sQL = "SELECT  (SELECT CASE WHEN (SdTransactions.PaymentTypeID IS NOT NULL) THEN (SELECT SdlPaymentTypes.Name FROM SdlPaymentTypes WHERE SdlPaymentTypes.PaymentTypeID = SdTransactions.PaymentTypeID AND SdTransactions.PaymentTypeID IS NOT NULL) ELSE (SELECT SdlExpenseTypes.Name FROM SdlExpenseTypes WHERE SdlExpenseTypes.ExpenseTypeID = SdTransactions.ExpenseTypeID AND SdTransactions.ExpenseTypeID IS NOT NULL) END) AS Payment,ISNULL(SUM(SdTransactions.Quantity), 0),SUM(SdTransactions.Amount),(SELECT (SUM(T.Amount) * -1) FROM SdTransactions T" + mExport.GetReversalsSQLWhere().Replace("SdTransactions", "T") + " AND T.PaymentTypeID IS NOT NULL AND T.PaymentTypeID=SdTransactions.PaymentTypeID),SdTransactions.PaymentTypeID ,SdTransactions.ExpenseTypeID " +
                                 " FROM SdTransactions WHERE (" + this.mExport.GetPaymentsSQLWhere().Replace("WHERE", string.Empty) + 
                                 (!pIsSupplierPayment ?
-                                " AND  ((SdTransactions.PaymentTypeID <> " + 20.ToString() + ") OR " + "((SdTransactions.PaymentTypeID = " + 20.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NOT NULL)))"
-                                : " AND  ((SdTransactions.PaymentTypeID = " + 20.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NULL))") + 
+                                " AND  ((SdTransactions.PaymentTypeID <> " + SdlUtils.Cashup.kPayoutID.ToString() + ") OR " + "((SdTransactions.PaymentTypeID = " + SdlUtils.Cashup.kPayoutID.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NOT NULL)))"
+                                : " AND  ((SdTransactions.PaymentTypeID = " + SdlUtils.Cashup.kPayoutID.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NULL))") + 
                                 ")" + (!pIsSupplierPayment ? " OR (" +
                                 "(" + this.mExport.GetExpensesSQLWhere().Replace("WHERE", string.Empty) + ") AND " +
-                                "(SdTransactions.ExpenseTypeID <> " + 13.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID <> " + 24.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))" : "") + " " +
+                                "(SdTransactions.ExpenseTypeID <> " + 13.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID <> " + ((int)ExpenseTypeTypes.Levy_Refund).ToString() + ") AND " + "(SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))" : "") + " " +
                                 "GROUP BY SdTransactions.PaymentTypeID,SdTransactions.ExpenseTypeID " +
                                 " ORDER BY " +
-                                " CASE WHEN (SdTransactions.PaymentTypeID=" + 1.ToString() + " OR SdTransactions.PaymentTypeID=" + 20.ToString() + ") THEN 0 ELSE 1 END,SdTransactions.ExpenseTypeID,SdTransactions.PaymentTypeID";
+                                " CASE WHEN (SdTransactions.PaymentTypeID=" + SdlUtils.Cashup.kCashID.ToString() + " OR SdTransactions.PaymentTypeID=" + SdlUtils.Cashup.kPayoutID.ToString() + ") THEN 0 ELSE 1 END,SdTransactions.ExpenseTypeID,SdTransactions.PaymentTypeID";
                     this.mRow++;
 
                     mExcelView.setRowFontBold(mRow);
@@ -902,11 +902,11 @@ namespace TorteBex.Day_End
 
                         int expenseType = Utils.SQLObjectGetId(aRow[5]);
 
-                        if (paymentType == 20)
+                        if (paymentType == SdlUtils.Cashup.kPayoutID)
                         {
                             payoutTotal += currentRowTotal;
                         }
-                        else if(paymentType == 1)
+                        else if(paymentType == SdlUtils.Cashup.kCashID)
                         {
                             cashTotal += currentRowTotal;
                         }
@@ -943,7 +943,7 @@ namespace TorteBex.Day_End
                 {
                     sQL = " SELECT ";
                     sQL = sQL + " SdTransactions.TransactionID,SdTransactions.DateCreated,SdTransactions.BankDate," +
-                                    "(SELECT CASE WHEN (SdTransactions.PaymentTypeID IS NOT NULL) THEN (SELECT SdlPaymentTypes.Name FROM SdlPaymentTypes WHERE SdlPaymentTypes.PaymentTypeID = SdTransactions.PaymentTypeID AND SdTransactions.PaymentTypeID IS NOT NULL) ELSE (SELECT SdlExpenseTypes.Name FROM SdlExpenseTypes WHERE SdlExpenseTypes.ExpenseTypeID = SdTransactions.ExpenseTypeID AND SdTransactions.ExpenseTypeID IS NOT NULL) END) AS Payment,CASE WHEN (SdTransactions.PaymentTypeID=" + 20.ToString() + ") THEN SdTransactions.PayoutReason ELSE SdTransactions.Comments END," +
+                                    "(SELECT CASE WHEN (SdTransactions.PaymentTypeID IS NOT NULL) THEN (SELECT SdlPaymentTypes.Name FROM SdlPaymentTypes WHERE SdlPaymentTypes.PaymentTypeID = SdTransactions.PaymentTypeID AND SdTransactions.PaymentTypeID IS NOT NULL) ELSE (SELECT SdlExpenseTypes.Name FROM SdlExpenseTypes WHERE SdlExpenseTypes.ExpenseTypeID = SdTransactions.ExpenseTypeID AND SdTransactions.ExpenseTypeID IS NOT NULL) END) AS Payment,CASE WHEN (SdTransactions.PaymentTypeID=" + SdlUtils.Cashup.kPayoutID.ToString() + ") THEN SdTransactions.PayoutReason ELSE SdTransactions.Comments END," +
                                     "SdTransactions.ReservationID,(SELECT (C.Lastname + ' ' + C.Firstname) FROM " + SdlCache.GetSharedTableName("SdContacts") + " C INNER JOIN SdReservations ON C.ContactID = SdReservations.ContactID " +
                                     "WHERE SdReservations.ReservationID = SdTransactions.ReservationID AND SdTransactions.ReservationID IS NOT NULL) AS Guest,(SELECT GroupName FROM SdReservations WHERE SdReservations.ReservationID = SdTransactions.ReservationID AND SdTransactions.ReservationID IS NOT NULL) AS Grp," +
                                     "(SELECT A.Name FROM " + SdlCache.GetSharedTableName("SdAccounts") + " A WHERE A.AccountID = SdTransactions.AccountID AND SdTransactions.AccountID IS NOT NULL ) AS Account,SdTransactions.Tax1,SdTransactions.Amount,SdTransactions.ForexAmount,SdTransactions.ForexSymbol,(SELECT (SdUsers.Lastname + ' ' + SdUsers.Firstname) FROM SdUsers WHERE SdUsers.UserID = SdTransactions.UserID) AS UserName,(SELECT (SdUsers.Lastname + ' ' + SdUsers.Firstname) FROM SdUsers WHERE SdUsers.UserID = SdTransactions.Change_UserID AND SdTransactions.Change_UserID IS NOT NULL) AS EditUser,SdTransactions.ChangeReason,SdTransactions.Cancel_TransactionID,SdTransactions.PaymentTypeID," +
@@ -962,13 +962,13 @@ namespace TorteBex.Day_End
                     query = sQL;
                     if (!pIsSupplierPayment)
                     {
-                        query = query + " AND  ((SdTransactions.PaymentTypeID <> " + 20.ToString() + ") OR " + "((SdTransactions.PaymentTypeID = " + 20.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NOT NULL)))) OR ((" + 
+                        query = query + " AND  ((SdTransactions.PaymentTypeID <> " + SdlUtils.Cashup.kPayoutID.ToString() + ") OR " + "((SdTransactions.PaymentTypeID = " + SdlUtils.Cashup.kPayoutID.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NOT NULL)))) OR ((" + 
                             this.mExport.GetExpensesSQLWhere().Replace("WHERE", string.Empty) + ") AND " + 
-                            "(SdTransactions.ExpenseTypeID <> " + 13.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID <> " + 24.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
+                            "(SdTransactions.ExpenseTypeID <> " + 13.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID <> " + ((int)ExpenseTypeTypes.Levy_Refund).ToString() + ") AND " + "(SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))";
                     }
                     else 
                     {
-                        query = query + " AND  ((SdTransactions.PaymentTypeID = " + 20.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NULL)))";
+                        query = query + " AND  ((SdTransactions.PaymentTypeID = " + SdlUtils.Cashup.kPayoutID.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NULL)))";
                     }
 
                     query = query + " ORDER BY SdTransactions.UserID, SdTransactions.ExpenseTypeID, SdTransactions.PaymentTypeID, SdTransactions.ReservationID";
@@ -979,13 +979,13 @@ namespace TorteBex.Day_End
                                 "ELSE (SELECT SdlExpenseTypes.Name FROM SdlExpenseTypes WHERE SdlExpenseTypes.ExpenseTypeID = SdTransactions.ExpenseTypeID AND SdTransactions.ExpenseTypeID IS NOT NULL) END) AS Payment,SUM(SdTransactions.Amount) " +
                                 " FROM SdTransactions WHERE (" + this.mExport.GetPaymentsSQLWhere().Replace("WHERE", "") +
                                 (!pIsSupplierPayment ? 
-                                " AND  ((SdTransactions.PaymentTypeID <> " + 20.ToString() + ") OR " + "((SdTransactions.PaymentTypeID = " + 20.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NOT NULL)))) OR ((" +
+                                " AND  ((SdTransactions.PaymentTypeID <> " + SdlUtils.Cashup.kPayoutID.ToString() + ") OR " + "((SdTransactions.PaymentTypeID = " + SdlUtils.Cashup.kPayoutID.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NOT NULL)))) OR ((" +
                                 this.mExport.GetExpensesSQLWhere().Replace("WHERE", string.Empty) + ") AND " +
-                                "(SdTransactions.ExpenseTypeID <> " + 13.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID <> " + 24.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))"
-                                : " AND  ((SdTransactions.PaymentTypeID = " + 20.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NULL)))") +
+                                "(SdTransactions.ExpenseTypeID <> " + 13.ToString() + ") AND " + "(SdTransactions.ExpenseTypeID <> " + ((int)ExpenseTypeTypes.Levy_Refund).ToString() + ") AND " + "(SdTransactions.ExpenseTypeID IN (SELECT E.ExpenseTypeID FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ShowRefund=" + DatabaseHandler.SQLBoolean(true) + ")))"
+                                : " AND  ((SdTransactions.PaymentTypeID = " + SdlUtils.Cashup.kPayoutID.ToString() + ") AND ((SELECT TOP 1 X.InvoiceID FROM SxInvoiceTransaction X WHERE X.TransactionID = SdTransactions.TransactionID) IS NULL)))") +
                            " GROUP BY SdTransactions.PaymentTypeID, SdTransactions.ExpenseTypeID " +
                            " ORDER BY " +
-                           " CASE WHEN (SdTransactions.PaymentTypeID=" + 1.ToString() + " OR SdTransactions.PaymentTypeID=" + 20.ToString() + ") THEN 0 ELSE 1 END, SdTransactions.ExpenseTypeID,SdTransactions.PaymentTypeID";
+                           " CASE WHEN (SdTransactions.PaymentTypeID=" + SdlUtils.Cashup.kCashID.ToString() + " OR SdTransactions.PaymentTypeID=" + SdlUtils.Cashup.kPayoutID.ToString() + ") THEN 0 ELSE 1 END, SdTransactions.ExpenseTypeID,SdTransactions.PaymentTypeID";
 
 
                     this.mRow++;

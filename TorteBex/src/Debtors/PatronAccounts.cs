@@ -115,7 +115,7 @@ namespace TorteBex.Debtors
                         {
                             if (SdlCache.Accounts[indexAccount].mAccountID == clientData.accountID)
                             {
-                                if (SdlCache.Accounts[indexAccount].mAccountTypeID != 2)
+                                if (SdlCache.Accounts[indexAccount].mAccountTypeID != (int)StructUtils.eAccountType.Patron)
                                 {
                                     break;
                                 }

@@ -259,7 +259,7 @@ namespace TorteBex.Debtors
                             lAccount = new SdlAccount(lReserv.AccountID);
                             if (pProcessed && (pCompany || pAccount))
                             {
-                                if ((pCompany && (lAccount.accountTypeID == 2 || lAccount.accountTypeID == 7)) || (pAccount && lAccount.accountTypeID != 2 && lAccount.accountTypeID != 7))
+                                if ((pCompany && (lAccount.accountTypeID == (int)StructUtils.eAccountType.Patron || lAccount.accountTypeID == (int)StructUtils.eAccountType.Staff)) || (pAccount && lAccount.accountTypeID != (int)StructUtils.eAccountType.Patron && lAccount.accountTypeID != (int)StructUtils.eAccountType.Staff))
                                 {
                                     continue;
                                 }

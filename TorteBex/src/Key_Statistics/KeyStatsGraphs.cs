@@ -418,7 +418,7 @@ namespace TorteBex.Key_Statistics
 
       // Reservation Type
       if (!mCheckBoxInclCompTypesChecked && !pTableAlias.Contains("SdTransactions"))
-        lRetStr += " AND " + pTableAlias + "ReservationTypeID <>" + 1.ToString();
+        lRetStr += " AND " + pTableAlias + "ReservationTypeID <>" + ((int)SdlUtils.Enums.ReservationTypes.Complimentary).ToString();
 
 
       return lRetStr;

@@ -339,8 +339,8 @@ namespace TorteBex.Key_Statistics
                                   "(y.DateDepart >= @startDate) AND (y.DateArrival <= @endDate)) \r\n    THEN SdTrans.Amount " +
                                   " WHEN(SdTrans.ReservationID in " +
                                   "(SELECT R.Group_ReservationID FROM SdReservations R)) THEN SdTrans.Amount ELSE 0 end " +
-                                  " AS transAmount FROM SdTransactions AS SdTrans \r\n\t\tWHERE SdTrans.Cancel_TransactionID IS NULL AND ProductID IS NOT NULL AND ProductID IN(SELECT ProductID FROM SdlProducts (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes (NOLOCK) WHERE ProductTypeType = 0)) AND SdTrans.ReservationID = y.ReservationID) AS innerTrans) AS Accom";
-            lGetData = lGetData + ",(SELECT SUM(transAmount) FROM (SELECT CASE WHEN((SdTrans.DateEffective >= @startDate) AND (SdTrans.DateEffective <= @endDate)) \r\n\t\tTHEN SdTrans.Amount\tELSE 0 end AS transAmount FROM SdTransactions AS SdTrans \r\n\t\tWHERE SdTrans.Cancel_TransactionID IS NULL AND ProductID IS NOT NULL AND ProductID IN(SELECT ProductID FROM SdlProducts (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes (NOLOCK) WHERE ProductTypeType = 2)) AND SdTrans.ReservationID = y.ReservationID) AS innerTrans) AS Conf";
+                                  " AS transAmount FROM SdTransactions AS SdTrans \r\n\t\tWHERE SdTrans.Cancel_TransactionID IS NULL AND ProductID IS NOT NULL AND ProductID IN(SELECT ProductID FROM SdlProducts (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes (NOLOCK) WHERE ProductTypeType = " + ((int)ProductTypeTypes.Room).ToString() + ")) AND SdTrans.ReservationID = y.ReservationID) AS innerTrans) AS Accom";
+            lGetData = lGetData + ",(SELECT SUM(transAmount) FROM (SELECT CASE WHEN((SdTrans.DateEffective >= @startDate) AND (SdTrans.DateEffective <= @endDate)) \r\n\t\tTHEN SdTrans.Amount\tELSE 0 end AS transAmount FROM SdTransactions AS SdTrans \r\n\t\tWHERE SdTrans.Cancel_TransactionID IS NULL AND ProductID IS NOT NULL AND ProductID IN(SELECT ProductID FROM SdlProducts (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes (NOLOCK) WHERE ProductTypeType = " + ((int)ProductTypeTypes.Conference).ToString() + ")) AND SdTrans.ReservationID = y.ReservationID) AS innerTrans) AS Conf";
             lGetData = lGetData + ",(SELECT SUM(transAmount) FROM "+
                                   "(SELECT CASE WHEN((SdTrans.DateEffective >= @startDate) AND (SdTrans.DateEffective <= @endDate)) \r\n"+
                                   "\t\t\t\t\tTHEN SdTrans.Amount\tELSE 0 end AS transAmount FROM SdTransactions AS SdTrans (NOLOCK)"+
@@ -363,7 +363,7 @@ namespace TorteBex.Key_Statistics
                                                               "\t\t\t\t\t\tAND (Year1Res.IsConference = 0)\r\n"+
                                                               "\t\t\t\t\t\tAND (Year1Res.IsActive = 1) \r\n"+
                                                               "\t\t\t\t\t\tAND (Year1Res.NoShow = " + DatabaseHandler.SQLBoolean(false) + ") AND (Year1Res.TempStorage = " + DatabaseHandler.SQLBoolean(false) + ") AND (Year1Res.VenueID = " + SdlCache.ActiveVenue.VenueID.ToString() + ")\r\n"+
-                                                              "\t\t\t\t\t\tAND (Year1Res.ReservationStatusID <> 5" +
+                                                              "\t\t\t\t\t\tAND (Year1Res.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() +
                                                               ") AND (Year1Res.IsConfRoom = 0)";
 
             if (pType == SuReservationAnalysisReportType.ReservationAnalysisNationality)
@@ -403,7 +403,7 @@ namespace TorteBex.Key_Statistics
                                                             "\t\t\t\t\t\t\tAND (Year2Res.IsConference = 0)\r\n" +
                                                             "\t\t\t\t\t\t\tAND (Year2Res.IsActive = 1) \r\n" +
                                                             "\t\t\t\t\t\t\tAND (Year2Res.NoShow = " + DatabaseHandler.SQLBoolean(false) + ") AND (Year2Res.TempStorage = " + DatabaseHandler.SQLBoolean(false) + ") AND (Year2Res.VenueID = " + SdlCache.ActiveVenue.VenueID.ToString() + ")\r\n" +
-                                                            "\t\t\t\t\t\tAND (Year2Res.ReservationStatusID <> 5" +
+                                                            "\t\t\t\t\t\tAND (Year2Res.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() +
                                                             ") AND (Year2Res.IsConfRoom = 0)";
 
             if (pType == SuReservationAnalysisReportType.ReservationAnalysisNationality)
@@ -433,7 +433,7 @@ namespace TorteBex.Key_Statistics
             lGetData = lGetData + " FROM SdReservations AS y (NOLOCK) WHERE \r\n\t\t\t\t\t\t" +
                                   "((y.DateDepart > @startDate) AND (y.DateArrival <= @endDate)) AND y.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND y.IsConference=" 
                                   + DatabaseHandler.SQLBoolean(false) + " AND y.IsConfRoom=" + 
-                                  DatabaseHandler.SQLBoolean(false) + " AND y.Conf_ReservationID IS NULL AND y.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND y.TempStorage=" + DatabaseHandler.SQLBoolean(false) + " AND y.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() + " AND y.ReservationStatusID <> 5" + getSelectedParametersString("y", pProductTypes) + " GROUP BY y.ReservationID, y.ProductID, y.DateArrival, y.DateDepart,";
+                                  DatabaseHandler.SQLBoolean(false) + " AND y.Conf_ReservationID IS NULL AND y.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND y.TempStorage=" + DatabaseHandler.SQLBoolean(false) + " AND y.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() + " AND y.ReservationStatusID <> " + ((int)ResStatus.Cancelled).ToString() + getSelectedParametersString("y", pProductTypes) + " GROUP BY y.ReservationID, y.ProductID, y.DateArrival, y.DateDepart,";
 
             if (pType == SuReservationAnalysisReportType.ReservationAnalysisNationality)
             {
@@ -583,7 +583,7 @@ namespace TorteBex.Key_Statistics
 
             if (!checkBoxInclCompTypes)
             {
-                lRetval += " AND " + pTableAlias + ".ReservationTypeID <>1";
+                lRetval += " AND " + pTableAlias + ".ReservationTypeID <>" + ((int)ReservationTypes.Complimentary).ToString();
             }
             return lRetval;
         }

@@ -51,7 +51,7 @@ namespace TorteBex.Other
                     }
                     else
                     {
-                        mExcelView.setCellValue(mRow, mCol++, ((pData.TableData[i].GLType == 6) ? "          " : "") + pData.TableData[i].Name);        
+                        mExcelView.setCellValue(mRow, mCol++, ((pData.TableData[i].GLType == (int)SdlUtils.Enums.Enums.GlCodeType.ProductsBySubCategory) ? "          " : "") + pData.TableData[i].Name);        
                     }
 
                     if (isAllNumbers(pData.TableData[i].GLAccount))

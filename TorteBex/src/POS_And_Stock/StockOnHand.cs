@@ -275,11 +275,11 @@ namespace TorteBex.POS_And_Stock
                         }
 
 
-                        if (prod.IsBulkProduct == true && prod.MeasurementTypeID == 1)
+                        if (prod.IsBulkProduct == true && prod.MeasurementTypeID == (int)MeasurementTypes.VOLUMETRIC)
                         {
                             fullBalance = fullBalance / 1000;
                         }
-                        else if (prod.IsBulkProduct == true && prod.MeasurementTypeID == 2)
+                        else if (prod.IsBulkProduct == true && prod.MeasurementTypeID == (int)MeasurementTypes.MASS)
                         {
                             fullBalance = fullBalance / 1000000;
                         }
@@ -326,7 +326,7 @@ namespace TorteBex.POS_And_Stock
                         string ms = (smallProduct == null ? " " : smallProduct.SalesQuantity.ToString("0.####")) +
                                             SdlCache.GetProductMeasurementTypeString(prod.ProductID);
 
-                        if (prod.MeasurementTypeID == 1 && prod.SmallUnitsProductID < 0)
+                        if (prod.MeasurementTypeID == (int)MeasurementTypes.VOLUMETRIC && prod.SmallUnitsProductID < 0)
                         {
                             if (prod.IsBulkProduct == true)
                             {
@@ -348,7 +348,7 @@ namespace TorteBex.POS_And_Stock
 
                             }
                         }
-                        else if (prod.MeasurementTypeID == 2 && prod.SmallUnitsProductID < 0)
+                        else if (prod.MeasurementTypeID == (int)MeasurementTypes.MASS && prod.SmallUnitsProductID < 0)
                         {
                             if (prod.IsBulkProduct == true)
                             {
@@ -375,7 +375,7 @@ namespace TorteBex.POS_And_Stock
 
                             }
                         }
-                        else if (prod.MeasurementTypeID == 0)
+                        else if (prod.MeasurementTypeID == (int)MeasurementTypes.INDIVIDUAL)
                         {
                             excelView.setCellValue(row, col++, "");
                             excelView.setCellValue(row, col++, "");

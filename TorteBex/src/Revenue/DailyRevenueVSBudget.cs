@@ -347,13 +347,13 @@ namespace TorteBex.Revenue
                                         "ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID " +
                                         "WHERE T.TerminalID ='Acc' AND T.ProductID IN (SELECT G.ProductID FROM SdlGLCodes G WHERE G.GLAccount = @GlCode AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
                                         "AND T.SalesReconID >= @PreviousDayEndID AND T.SalesReconID <= @SelectedDayEndID AND T.SalesReconID > 0 AND T.ProductID IS NOT NULL " +
-                                        "AND SdlProductTypes.ProductTypeType=" + 1 + ")";
+                                        "AND SdlProductTypes.ProductTypeType=" + (int)SdlUtils.Enums.ProductTypeTypes.Extras + ")";
                     string lSQLOtherAccomReversed = " ,(SELECT (SELECT (SUM(CASE WHEN (@IncludeTax = 0) THEN (T.Amount - T.Tax1) ELSE T.Amount END) * -1) AS Revenue " +
                                                       "from SdTransactions T (NOLOCK) INNER JOIN SdlProducts (NOLOCK) ON T.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes (NOLOCK) " +
                                                       "ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID " +
                                                       "WHERE T.TerminalID ='Acc' AND T.ProductID IN (SELECT G.ProductID FROM SdlGLCodes G WHERE G.GLAccount = @GlCode AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
                                                       "AND T.Reversed_SalesReconID >= @PreviousDayEndID AND T.Reversed_SalesReconID <= @SelectedDayEndID AND T.Reversed_SalesReconID > 0 AND T.ProductID IS NOT NULL " +
-                                                      "AND SdlProductTypes.ProductTypeType=" + 1 + "))";
+                                                      "AND SdlProductTypes.ProductTypeType=" + (int)SdlUtils.Enums.ProductTypeTypes.Extras + "))";
                     lSQLOtherAccom = lSQLOtherAccom + lSQLOtherAccomReversed;
                     List<GlCodes> lGlCodes = getAllGLCodes(pDailyRevenueDetails.ReconID);
 
@@ -487,13 +487,13 @@ namespace TorteBex.Revenue
                                         "ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID " +
                                         "WHERE T.TerminalID = 'Acc' AND T.ProductID NOT IN (SELECT G.ProductID FROM SdlGLCodes G WHERE G.GLAccount IS NOT NULL AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
                                         "AND T.SalesReconID >= @PreviousDayEndID AND T.SalesReconID <= @SelectedDayEndID AND T.SalesReconID > 0 AND T.ProductID IS NOT NULL " +
-                                        "AND SdlProductTypes.ProductTypeType=" + 1 + ")";
+                                        "AND SdlProductTypes.ProductTypeType=" + (int)SdlUtils.Enums.ProductTypeTypes.Extras + ")";
                     string lSQLOtherAccReversed = " ,(SELECT (SELECT (SUM(CASE WHEN (@IncludeTax = 0) THEN (T.Amount - T.Tax1) ELSE T.Amount END) * -1) AS Revenue " +
                                                       "from SdTransactions T (NOLOCK) INNER JOIN SdlProducts (NOLOCK) ON T.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes (NOLOCK) " +
                                                       "ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID " +
                                                       "WHERE T.TerminalID = 'Acc' AND T.ProductID NOT IN (SELECT G.ProductID FROM SdlGLCodes G WHERE G.GLAccount IS NOT NULL AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
                                                       "AND T.Reversed_SalesReconID >= @PreviousDayEndID AND T.Reversed_SalesReconID <= @SelectedDayEndID AND T.Reversed_SalesReconID > 0 AND T.ProductID IS NOT NULL " +
-                                                      "AND SdlProductTypes.ProductTypeType=" + 1 + "))";
+                                                      "AND SdlProductTypes.ProductTypeType=" + (int)SdlUtils.Enums.ProductTypeTypes.Extras + "))";
                     lSQLOtherAcc = lSQLOtherAcc + lSQLOtherAccReversed;
 
                     for (int c = 0; c < 3; c++)
@@ -1826,7 +1826,7 @@ namespace TorteBex.Revenue
                 string lSql22 = "SELECT G.GLAccount, G.GLAccountDescription FROM SdTransactions AS T  " +
                                 "LEFT JOIN SdlGLCodes AS G ON G.ProductID=T.ProductID " +
                                 "WHERE T.ProductID IS NOT NULL AND T.ProductID IN (SELECT ProductID FROM SdlProducts (NOLOCK) WHERE ProductTypeID IN " +
-                                "(SELECT PT.ProductTypeID FROM SdlProductTypes PT WHERE PT.ProductTypeType=" + 1.ToString() + ")) " +
+                                "(SELECT PT.ProductTypeID FROM SdlProductTypes PT WHERE PT.ProductTypeType=" + ((int)SdlUtils.Enums.ProductTypeTypes.Extras).ToString() + ")) " +
                                 "AND DateEffective >= @PreviousDayEndDate AND DateEffective <= @SelectedDayEndDate AND G.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString()
                                 + lSql22WHERE
                                  + " GROUP BY G.GLAccount, G.GLAccountDescription  ORDER BY G.GLAccount ASC";

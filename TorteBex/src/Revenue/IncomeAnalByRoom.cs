@@ -52,7 +52,7 @@ namespace TorteBex.Revenue
 			if(!pComplimentary)
 			{
 				lSQL+=
-			  	" and (select R.ReservationTypeID from SdReservations R (NOLOCK) where R.ReservationTypeID <>"+1+" and R.ReservationID=TransferedFrom_ReservationID)="+DatabaseHandlers.DatabaseHandler.SQLBoolean(false);
+			  	" and (select R.ReservationTypeID from SdReservations R (NOLOCK) where R.ReservationTypeID <>"+(int)SdlUtils.Enums.ReservationTypes.Complimentary+" and R.ReservationID=TransferedFrom_ReservationID)="+DatabaseHandlers.DatabaseHandler.SQLBoolean(false);
 			}
 			if(!pGhostHouse)
 			{
@@ -64,12 +64,12 @@ namespace TorteBex.Revenue
 				if (pGhostHouse)
 				{
 					lSQL+=
-					" and (SdTransactions.ProductID IN (SELECT ProductID FROM SdlProducts WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes WHERE (SdlProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" OR (SdlProductTypes.IsGhostRoom = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" AND SdlProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+")) AND ProductTypeType = "+0+")))";
+					" and (SdTransactions.ProductID IN (SELECT ProductID FROM SdlProducts WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes WHERE (SdlProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" OR (SdlProductTypes.IsGhostRoom = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" AND SdlProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(false)+")) AND ProductTypeType = "+(int)SdlUtils.Enums.ProductTypeTypes.Room+")))";
 				}
 				else
 				{
 					lSQL+=
-					" and (SdTransactions.ProductID IN (SELECT ProductID FROM SdlProducts WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" AND ProductTypeType = "+0+")))";
+					" and (SdTransactions.ProductID IN (SELECT ProductID FROM SdlProducts WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.Is24Hours = "+DatabaseHandlers.DatabaseHandler.SQLBoolean(true)+" AND ProductTypeType = "+(int)SdlUtils.Enums.ProductTypeTypes.Room+")))";
 				}
 			}
 			lSQL+=
