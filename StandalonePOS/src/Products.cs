@@ -73,9 +73,7 @@ namespace StandalonePOS
 
         private static string getProductPriceText(SdhProduct pProduct, int pRateNameID)
         {
-            string price = string.Empty;
-            DateTime day = DateTime.Now;
-            return SdhMonthRates.GetProductPriceForDate(pRateNameID, pProduct.ProductID, day).CurrenceyFormat();
+            return SdhMonthRates.GetProductPriceForDate(pRateNameID, pProduct.ProductID, DateTime.Now).CurrenceyFormat();
         }
 
         private static decimal getStockUnits(SdhProduct pProduct, int pStorageAreaID)

@@ -378,8 +378,7 @@ namespace WEBHOST
         {
             try
             {
-                string name = SdlCache.GetUserFirstLastName(pUserID);
-                return name;
+                return SdlCache.GetUserFirstLastName(pUserID);
             }
             catch (Exception e)
             {

@@ -569,8 +569,7 @@ namespace WEBHOST
             {
                 string aErrMsg = "";
                 bool aResult = SdhTerminals.TerminalsHasRevenueCentre(pReportType, pReconID, out aErrMsg);
-                var aResponseStruct = new ResponseStruct { CaptionText = "", ID = -1, MessageText = aErrMsg, Result = aResult };
-                return aResponseStruct;
+                return new ResponseStruct { CaptionText = "", ID = -1, MessageText = aErrMsg, Result = aResult };
             }
             catch (Exception ex)
             {

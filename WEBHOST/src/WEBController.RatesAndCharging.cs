@@ -853,8 +853,7 @@ namespace WEBHOST
 		{
 			try
 			{
-				var _data = TorteBex.Database_Imports.ImportDatabaseActivities.ImportGLCodes(pFile);
-				return _data;
+				return TorteBex.Database_Imports.ImportDatabaseActivities.ImportGLCodes(pFile);
 			}
 			catch (Exception e)
 			{
@@ -868,8 +867,7 @@ namespace WEBHOST
 		{
 			try
 			{
-				var _data = new TorteBex.Other.ExportGLCodes(pData).GetBytes();
-				return _data;
+				return new TorteBex.Other.ExportGLCodes(pData).GetBytes();
 			}
 			catch (Exception e)
 			{

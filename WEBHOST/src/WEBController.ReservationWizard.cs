@@ -411,9 +411,8 @@ namespace WEBHOST
     {
       try
       {
-        var iViewer = new TorteBex.Transactions.POSPostings(pStartDate, pEndDate, pSummariseBy, pPrintReservations, pPrintAccounts,
-                                                              pPrintCasualSales).GetViewer();
-        return iViewer;
+        return new TorteBex.Transactions.POSPostings(pStartDate, pEndDate, pSummariseBy, pPrintReservations, pPrintAccounts,
+                                                       pPrintCasualSales).GetViewer();
       }
       catch (Exception ex)
       {
@@ -427,8 +426,7 @@ namespace WEBHOST
     {
       try
       {
-        var iViewer = new TorteBex.POS_And_Stock.POSReturns(pStartDate, pEndDate).GetViewer();
-        return iViewer;
+        return new TorteBex.POS_And_Stock.POSReturns(pStartDate, pEndDate).GetViewer();
       }
       catch (Exception ex)
       {

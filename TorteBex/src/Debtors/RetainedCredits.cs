@@ -195,8 +195,7 @@ namespace TorteBex.Debtors
                 mRow++;
             }
 
-            Report toReturn = Converter.ConvertFromExcel(mExcelView, reportName, null, description, DateTime.Now, DateTime.Now, true);
-            return toReturn;
+            return Converter.ConvertFromExcel(mExcelView, reportName, null, description, DateTime.Now, DateTime.Now, true);
         }
 
         private string getGuest(int retainedCreditSrcID)

@@ -13,8 +13,7 @@ namespace TorteBex.Imports
       var lStream = new MemoryStream();
       lStream.Write(pFileData.Data, 0, pFileData.Data.Length);
       lStream.Seek(0, SeekOrigin.Begin);
-      var lWorkbook = new XLWorkbook(lStream);
-      return lWorkbook;
+      return new XLWorkbook(lStream);
     }
 
     public static DataTable ReadFileToDataTable(IXLRange pRange)

@@ -784,8 +784,7 @@ namespace TorteBex.Key_Statistics
 
         private string getPaxAllSQLStr(string pWhereStr)
         {
-            string paxAllSQLStr = "SELECT SUM(Adults),SUM(Child1),SUM(Child2),SUM(Child3) FROM SdReservations WITH (NOLOCK) " + pWhereStr;
-            return paxAllSQLStr;
+            return "SELECT SUM(Adults),SUM(Child1),SUM(Child2),SUM(Child3) FROM SdReservations WITH (NOLOCK) " + pWhereStr;
         }
 
         private void returnAmountExclVat(ref decimal pAmountInclVat)

@@ -1509,8 +1509,7 @@ namespace TorteBex.POS_And_Stock
                 }
             }
 
-            Report report = Converter.ConvertFromExcel(mExcelView, mHeader, mDescription, reportGeneratedToDate, printedTime);
-            return report;
+            return Converter.ConvertFromExcel(mExcelView, mHeader, mDescription, reportGeneratedToDate, printedTime);
         }
 
         #endregion Converters
