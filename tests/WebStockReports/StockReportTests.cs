@@ -138,7 +138,7 @@ namespace Lordalia.Tests.WebStockReports
             Assert.Equal(new[] { "0.25", "7.5" }, Sheet.Row(lRecipes, "Wine 14").Skip(2).Take(2));
         }
 
-        /// <summary>The reports of 002 that the file calls: each answers its report through its action, the issued stock with the gin issued.</summary>
+        /// <summary>The TorteBex reports that the file calls: each answers its report through its action, the issued stock with the gin issued.</summary>
         [Fact]
         public void TheBuiltPosAndStockReportsAnswerThroughTheirActions()
         {

@@ -26,10 +26,10 @@ namespace TorteBex.Cashup
                 userCashAmount = userPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == SdlUtils.Cashup.kCashID ? p.Amount : decimal.Zero);
                 userPayoutAmount = userPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == SdlUtils.Cashup.kPayoutID ? p.Amount : decimal.Zero);
 
-                computerCashAmount = getPaymentAmount(SdlUtils.Cashup.kCashID, Convert.ToInt32(pCashUpID), pIsConsolidated);
+                computerCashAmount = getPaymentAmount(SdlUtils.Cashup.kCashID, pCashUpID, pIsConsolidated);
 
                 // Get payout
-                computerPayoutAmount = getPaymentAmount(SdlUtils.Cashup.kPayoutID, Convert.ToInt32(pCashUpID), pIsConsolidated);
+                computerPayoutAmount = getPaymentAmount(SdlUtils.Cashup.kPayoutID, pCashUpID, pIsConsolidated);
             }
         }
 

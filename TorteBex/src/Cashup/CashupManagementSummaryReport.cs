@@ -708,8 +708,8 @@ namespace TorteBex.Cashup
             {
                 userCashAmount = userEnteredPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == SdlUtils.Cashup.kCashID ? p.Amount : 0);
                 userPayoutAmount = userEnteredPayments.Sum(p => p.PaymentTypeID > 0 && p.PaymentTypeID == SdlUtils.Cashup.kPayoutID ? p.Amount : 0);
-                computerCashAmount = getPaymentAmount(SdlUtils.Cashup.kCashID, Convert.ToInt32(pCashUpID));
-                computerPayoutAmount = getPaymentAmount(SdlUtils.Cashup.kPayoutID, Convert.ToInt32(pCashUpID));
+                computerCashAmount = getPaymentAmount(SdlUtils.Cashup.kCashID, pCashUpID);
+                computerPayoutAmount = getPaymentAmount(SdlUtils.Cashup.kPayoutID, pCashUpID);
             }
         }
 
