@@ -41,10 +41,10 @@ namespace TorteBex.POS_And_Stock
             const int gpPerColWidth = quantityColWidth;
 
             const int detailsNameFontSize = 8;
-            const int bigsntsnsnFontSize = 8;
-            HorizontalAlignment bigsntsnsnalignment = HorizontalAlignment.Right;
+            const int bigNumFontSize = 8;
+            HorizontalAlignment bigNumAlignment = HorizontalAlignment.Right;
             const int smallNumFontSize = 8;
-            HorizontalAlignment smallNumSnsnlignment = HorizontalAlignment.Right;
+            HorizontalAlignment smallNumAlignment = HorizontalAlignment.Right;
 
             row = 1;
             col = 1;
@@ -57,12 +57,12 @@ namespace TorteBex.POS_And_Stock
             excelView.setCellValue(row, col++, "Product");
 
             excelView.setColWidth(col, dateColWidth);
-            excelView.setColFontSize(col, bigsntsnsnFontSize);
+            excelView.setColFontSize(col, bigNumFontSize);
             excelView.setColAlignment(col, HorizontalAlignment.Left);
             excelView.setCellValue(row, col++, "Sales");
 
             excelView.setColWidth(col, dateColWidth);
-            excelView.setColFontSize(col, bigsntsnsnFontSize);
+            excelView.setColFontSize(col, bigNumFontSize);
             excelView.setCellValue(row, col++, "");
 
             excelView.setColWidth(col, amountColWidth);
@@ -91,43 +91,43 @@ namespace TorteBex.POS_And_Stock
 
             excelView.setColWidth(col, amountColWidth + 3);
             excelView.setColFontSize(col, smallNumFontSize);
-            excelView.setColAlignment(col, smallNumSnsnlignment);
+            excelView.setColAlignment(col, smallNumAlignment);
             excelView.setColFormat(col, excelView.getCurrencyFormat());
             excelView.setCellValue(row, col++, "Average Sales Price / Unit (Excl.)");
 
             excelView.setColWidth(col, amountColWidth + 3);
             excelView.setColFontSize(col, smallNumFontSize);
-            excelView.setColAlignment(col, smallNumSnsnlignment);
+            excelView.setColAlignment(col, smallNumAlignment);
             excelView.setColFormat(col, excelView.getCurrencyFormat());
             excelView.setCellValue(row, col++, "Average Sales Price / Unit (Incl.)");
 
             excelView.setColWidth(col, quantityColWidth);
-            excelView.setColFontSize(col, bigsntsnsnFontSize);
-            excelView.setColAlignment(col, smallNumSnsnlignment);
+            excelView.setColFontSize(col, bigNumFontSize);
+            excelView.setColAlignment(col, smallNumAlignment);
             excelView.setColFormat(col, excelView.getCurrencyFormat());
             excelView.setCellValue(row, col++, "Total Sales (Excl.)");
 
             excelView.setColWidth(col, quantityColWidth);
-            excelView.setColFontSize(col, bigsntsnsnFontSize);
-            excelView.setColAlignment(col, smallNumSnsnlignment);
+            excelView.setColFontSize(col, bigNumFontSize);
+            excelView.setColAlignment(col, smallNumAlignment);
             excelView.setColFormat(col, excelView.getCurrencyFormat());
             excelView.setCellValue(row, col++, "Total Sales (Incl.)");
 
             excelView.setColWidth(col, quantityColWidth);
-            excelView.setColFontSize(col, bigsntsnsnFontSize);
-            excelView.setColAlignment(col, smallNumSnsnlignment);
+            excelView.setColFontSize(col, bigNumFontSize);
+            excelView.setColAlignment(col, smallNumAlignment);
             excelView.setColFormat(col, excelView.getCurrencyFormat());
             excelView.setCellValue(row, col++, "Gross Profit (Excl.)");
 
             excelView.setColWidth(col, gpColWidth);
-            excelView.setColFontSize(col, bigsntsnsnFontSize);
-            excelView.setColAlignment(col, bigsntsnsnalignment);
+            excelView.setColFontSize(col, bigNumFontSize);
+            excelView.setColAlignment(col, bigNumAlignment);
             excelView.setColFormat(col, excelView.getCurrencyFormat());
             excelView.setCellValue(row, col++, "Gross Profit (Incl.)");
 
             excelView.setColWidth(col, gpPerColWidth);
-            excelView.setColFontSize(col, bigsntsnsnFontSize);
-            excelView.setColAlignment(col, bigsntsnsnalignment);
+            excelView.setColFontSize(col, bigNumFontSize);
+            excelView.setColAlignment(col, bigNumAlignment);
             excelView.setCellValue(row, col++, "Gross Profit%");
 
             /************************************************************/
@@ -137,7 +137,7 @@ namespace TorteBex.POS_And_Stock
 
             int dealerProductTypeID = -1;
             int categoryID = -1;
-            const int voidedExpenseTypeID = 5;
+            const int discountExpenseTypeID = 5;
             var qparameters = new List<DBParam>();
             string sql =
 @"SELECT SdTransactions.ProductID,
@@ -146,7 +146,7 @@ SUM(Quantity),
 (SELECT ISNULL(SUM(NumUnitsReceived),0) FROM SdlGoodsReceivedDetail INNER JOIN SdlGoodsReceivedheader ON SdlGoodsReceivedDetail.OrderNumber = SdlGoodsReceivedheader.Ordernumber WHERE SdlGoodsReceivedDetail.ProductID=SdTransactions.ProductID AND SdlGoodsReceivedheader.DateTimeReceived >=@StartDate AND SdlGoodsReceivedheader.DateTimeReceived <=@EndDate),
 (SELECT ISNULL(SUM(NumUnitsReceived*UnitPrice),0) FROM SdlGoodsReceivedDetail inner join SdlGoodsReceivedheader on SdlGoodsReceivedDetail.OrderNumber=SdlGoodsReceivedheader.Ordernumber WHERE SdlGoodsReceivedDetail.ProductID=SdTransactions.ProductID and SdlGoodsReceivedheader.DateTimeReceived >=@StartDate AND SdlGoodsReceivedheader.DateTimeReceived <=@EndDate),
 (SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE trans1.TransactionID = SdTransactions.TransactionID AND Cancel_TransactionID IS NULL),
-(SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE ExpenseTypeID=" + voidedExpenseTypeID + @" AND DateEffective >= @StartDate AND DateEffective <= @EndDate AND PosTabID IS NOT NULL),
+(SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE ExpenseTypeID=" + discountExpenseTypeID + @" AND DateEffective >= @StartDate AND DateEffective <= @EndDate AND PosTabID IS NOT NULL),
 (SELECT ISNULL(SUM(Amount),0) FROM SdTransactions AS trans1 WHERE TransactionID IN (SELECT TransactionID FROM SdlStockLoss WHERE DateCreated>=@StartDate AND DateCreated<=@EndDate)) ,
 StockUpdated,
 SdTransactions.CostPrice,
@@ -181,14 +181,14 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlP
             decimal amtTotalIncl = 0;
             decimal amtTotalExcl = 0;
             string gpValue = "";
-            int alh = -2;
+            int previousProductID = -2;
             int idx = 0;
 
-            decimal gpTotalVoided = 0;
+            decimal totalDiscounts = 0;
             decimal discountsValue = 0;
             decimal taxPercent = 0;
             decimal productPrice = 0;
-            decimal gppv, gpvvValue2 = 0, gpCategoryTotal = 0;
+            decimal productGP, gpvvValue2 = 0, gpCategoryTotal = 0;
             string selectedProductType = "";
             string currentPrtName = "";
             string gpValue2 = "";
@@ -220,7 +220,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlP
                 // reset price
                 price = 0;
                 SdlUtils.SdhProduct sdhProduct = SdlUtils.SdlCache.GetProduct(SBase.Utils.SQLObjectGetId(product[0]));
-                gpTotalVoided = Convert.ToDecimal(product[6]);
+                totalDiscounts = Convert.ToDecimal(product[6]);
                 if (sdhProduct != null)
                 {
                     selectedProductType = SBase.Utils.SQLObjectGetString(product[14]);
@@ -262,7 +262,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlP
                     taxPercent = getTaxPercent(sdhProduct.ProductTypeID);
 
                     productPrice = System.Convert.ToDecimal(product[7]);
-                    if ((selectedProductType == currentPrtName && sdhProduct.ProductID == alh) || alh == -2)
+                    if ((selectedProductType == currentPrtName && sdhProduct.ProductID == previousProductID) || previousProductID == -2)
                     {
                         qtyTotal = qtyTotal + Convert.ToInt32(product[1]);
                         qtyTotal2 = qtyTotal2 + (product[9] != DBNull.Value ? Convert.ToDecimal(product[9]) * Convert.ToInt32(product[1]) : 0);
@@ -318,15 +318,15 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlP
                         nRows = SBase.Utils.SQLObjectGetDecimal(product[10]) / sdhProduct.SalesQuantity; // this is done to calculate how many small product packets are in one big product packet
                     }
 
-                    var temp2 = qtyTotal;    // the actual db quantity column
-                    var temp3 = stockItemAvgCostPrice - nRows + qtyTotal + avgCostPrice; // amount in stock - amount in issue = amount there is - amount reversed + amount of product deviated.
+                    var quantitySold = qtyTotal;    // the actual db quantity column
+                    var stockBalance = stockItemAvgCostPrice - nRows + qtyTotal + avgCostPrice; // amount in stock - amount in issue = amount there is - amount reversed + amount of product deviated.
                     
                     var isexcludedfromcosting = sdhProduct.IsRecipe || (!sdhProduct.IsStockItem && !sdhProduct.IsSmallProduct); // rare case when unit cost price is not long to the sdlproducts table but is tagged as a stock product in the productrelatives table.
 
-                    decimal ffv;
-                    ffv = 0;
-                    SdlUtils.SdhProduct pm = null;
-                    SdlUtils.SdlCache.doStockProductFractionUnits(sdhProduct, ref temp3, ref ffv, ref pm);
+                    decimal smallerUnits;
+                    smallerUnits = 0;
+                    SdlUtils.SdhProduct smallerProduct = null;
+                    SdlUtils.SdlCache.doStockProductFractionUnits(sdhProduct, ref stockBalance, ref smallerUnits, ref smallerProduct);
                     excelView.setCellValue(row, 1,
                         sdhProduct.IsRecipe ? sdhProduct.Name + "(R)" : 
                         sdhProduct.IsSmallProduct ? "---" + sdhProduct.Name : 
@@ -334,41 +334,41 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlP
                     // add the product cost price now since if small packets the final would be sold on a full bulkproduct write off.
                     amtSalesTotal = amtSalesTotal + Convert.ToDecimal(product[5]);
 
-                    SdlUtils.SdlCache.doStockProductFractionUnits(sdhProduct, ref qtyTotal, ref ffv, ref pm);
+                    SdlUtils.SdlCache.doStockProductFractionUnits(sdhProduct, ref qtyTotal, ref smallerUnits, ref smallerProduct);
                     excelView.setCellValue(row, 2, qtyTotal.ToString() + " x " + SdlUtils.SdlCache.GetProductMeasurementString(sdhProduct) );
-                    excelView.setCellValue(row, 3, ffv > 0 ? ffv.ToString() + (pm != null ? " x " + SdlUtils.SdlCache.GetProductMeasurementString(pm) : "") : "");
+                    excelView.setCellValue(row, 3, smallerUnits > 0 ? smallerUnits.ToString() + (smallerProduct != null ? " x " + SdlUtils.SdlCache.GetProductMeasurementString(smallerProduct) : "") : "");
                     
                     price = qtyTotal != 0 ? qtyTotal2 / qtyTotal : 0;
                     var cSalesPrice = price;
-                    SdlUtils.SdlCache.doStockProductFractionUnits(sdhProduct, ref stockItemAvgCostPrice, ref ffv, ref pm); // use ff var as dummy
+                    SdlUtils.SdlCache.doStockProductFractionUnits(sdhProduct, ref stockItemAvgCostPrice, ref smallerUnits, ref smallerProduct); // use smallerUnits as dummy
                     excelView.setCellValue(row, 4, price); // price
                     cSalesPrice = addTax(price, taxPercent);
                     excelView.setCellFormat(row, 5, excelView.getCurrencyFormat());
                     excelView.setCellAlignment(row, 5, HorizontalAlignment.Right);
                     excelView.setCellValue(row, 5, cSalesPrice); // price incl.
-                    excelView.setCellValue(row, 6, sdhProduct.IsRecipe ? (object)(temp2 * price) : isexcludedfromcosting ? "0.00" : (object)(qtyTotal * price)); // amount
-                    excelView.setCellValue(row, 7, sdhProduct.IsRecipe ? (object)(temp2 * cSalesPrice) : isexcludedfromcosting ? "0.00" : (object)(qtyTotal * cSalesPrice)); // amount incl.
+                    excelView.setCellValue(row, 6, sdhProduct.IsRecipe ? (object)(quantitySold * price) : isexcludedfromcosting ? "0.00" : (object)(qtyTotal * price)); // amount
+                    excelView.setCellValue(row, 7, sdhProduct.IsRecipe ? (object)(quantitySold * cSalesPrice) : isexcludedfromcosting ? "0.00" : (object)(qtyTotal * cSalesPrice)); // amount incl.
                     amtTotalIncl += 0; // dummy var.
                     excelView.setCellValue(row, 8, SBase.Utils.SQLObjectGetDecimal(product[12])); // sales price excl.
                     excelView.setCellValue(row, 9, SBase.Utils.SQLObjectGetDecimal(product[11])); // sales price incl.
                     // set gross profit
                     var prof = SdlUtils.SdlCache.CalculateAmountsFromPriceIncl(SBase.Utils.SQLObjectGetDecimal(product[12]), price, 0, false);
-                    gppv = prof.mGpAmount;
-                    if (sdhProduct.ProductID == alh || alh == -2)
-                        gpvvValue2 += gppv;
+                    productGP = prof.mGpAmount;
+                    if (sdhProduct.ProductID == previousProductID || previousProductID == -2)
+                        gpvvValue2 += productGP;
                     else
-                        gpvvValue2 = gppv;
+                        gpvvValue2 = productGP;
 
-                    gpTotal = gpTotal + gppv;
-                    gpCategoryTotal += gppv;
+                    gpTotal = gpTotal + productGP;
+                    gpCategoryTotal += productGP;
                     amtTotalIncl += gpCategoryTotal - price;
-                    alh = sdhProduct.ProductID;
+                    previousProductID = sdhProduct.ProductID;
                     idx++;
                     var uph = SBase.Utils.SQLObjectGetDecimal(product[1]);
-                    amtTotalExcl = amtTotalExcl + temp2 * SBase.Utils.SQLObjectGetDecimal(product[12]);
-                    excelView.setCellValue(row, 10, temp2 * SBase.Utils.SQLObjectGetDecimal(product[12])); // total sales excl.
-                    amtTotal1 = amtTotal1 + temp2 * SBase.Utils.SQLObjectGetDecimal(product[11]);
-                    excelView.setCellValue(row, 11, temp2 * SBase.Utils.SQLObjectGetDecimal(product[11])); // total sales incl.
+                    amtTotalExcl = amtTotalExcl + quantitySold * SBase.Utils.SQLObjectGetDecimal(product[12]);
+                    excelView.setCellValue(row, 10, quantitySold * SBase.Utils.SQLObjectGetDecimal(product[12])); // total sales excl.
+                    amtTotal1 = amtTotal1 + quantitySold * SBase.Utils.SQLObjectGetDecimal(product[11]);
+                    excelView.setCellValue(row, 11, quantitySold * SBase.Utils.SQLObjectGetDecimal(product[11])); // total sales incl.
                     excelView.setCellSumFormula1(row, 12, "=" + excelView.getCellName(row, 10) + "-" + excelView.getCellName(row, 6));
                     excelView.setCellSumFormula1(row, 13, "=" + excelView.getCellName(row, 11) + "-" + excelView.getCellName(row, 7));
                     excelView.setCellValue(row, 14, prof.mGpPercentage.ToString("0.00") + "%"); 
@@ -420,7 +420,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlP
             excelView.setCellAlignment(row, 1, HorizontalAlignment.Left);
             excelView.setCellAlignment(row, 2, HorizontalAlignment.Right);
             excelView.setCellValue(row, 1, "Total Discounts (Excl.):");
-            excelView.setCellValue(row, 2, gpTotalVoided - (gpTotalVoided - removeTax(gpTotalVoided, taxPercent)));
+            excelView.setCellValue(row, 2, totalDiscounts - (totalDiscounts - removeTax(totalDiscounts, taxPercent)));
 
             row++;
             excelView.setRowFontBold(row);
@@ -428,7 +428,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlP
             excelView.setCellAlignment(row, 1, HorizontalAlignment.Left);
             excelView.setCellAlignment(row, 2, HorizontalAlignment.Right);
             excelView.setCellValue(row, 1, "Total Discounts (Incl.):");
-            excelView.setCellValue(row, 2, gpTotalVoided); 
+            excelView.setCellValue(row, 2, totalDiscounts); 
 
             row++;
             excelView.setRowFontBold(row);
@@ -453,7 +453,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlP
             excelView.setCellAlignment(row, 1, HorizontalAlignment.Left);
             excelView.setCellAlignment(row, 2, HorizontalAlignment.Right);
             excelView.setCellValue(row, 1, "Net Profit(Excl):");
-            excelView.setCellSumFormula1(row, 2, gpValue + "-" + removeTax(gpTotalVoided, taxPercent).ToString("0.00"));
+            excelView.setCellSumFormula1(row, 2, gpValue + "-" + removeTax(totalDiscounts, taxPercent).ToString("0.00"));
 
             row++;
             excelView.setRowFontBold(row);
@@ -461,7 +461,7 @@ GROUP BY SdTransactions.ProductID,SdTransactions.UnitPrice,SdlProducts.Name,SdlP
             excelView.setCellAlignment(row, 1, HorizontalAlignment.Left);
             excelView.setCellAlignment(row, 2, HorizontalAlignment.Right);
             excelView.setCellValue(row, 1, "Net Profit(Incl):");
-            excelView.setCellSumFormula1(row, 2, gpValue2 + "-" + (gpTotalVoided).ToString("0.00"));
+            excelView.setCellSumFormula1(row, 2, gpValue2 + "-" + (totalDiscounts).ToString("0.00"));
 
             return TorteBex.ReportConverter.Converter.ConvertFromExcel(excelView, reportName, reportDetails, reportNotes, pStartDate, pEndDate, true);
         }
