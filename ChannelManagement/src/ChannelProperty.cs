@@ -25,73 +25,73 @@ namespace ChannelManagement
         public static ChannelManagementStructs.ChannelsStruct PullBookingComHotel(int pVenueID, int pChannelPropertyID, string pHotelCode, out string pMessage)
         {
             pMessage = string.Empty;
-            ChannelManagementStructs.ChannelsStruct df;
+            ChannelManagementStructs.ChannelsStruct hotel;
 
-            df = new ChannelManagementStructs.ChannelsStruct();
+            hotel = new ChannelManagementStructs.ChannelsStruct();
             try
             {
-                SPMS2CRS.SdlDB.PropertyInfoStruct dr;
+                SPMS2CRS.SdlDB.PropertyInfoStruct propertyInfo;
 
-                dr = BookingsCom.PullHotel(pVenueID, pChannelPropertyID, pHotelCode, out pMessage);
-                if (dr.ChannelProperty != null)
+                propertyInfo = BookingsCom.PullHotel(pVenueID, pChannelPropertyID, pHotelCode, out pMessage);
+                if (propertyInfo.ChannelProperty != null)
                 {
-                    if (!string.IsNullOrEmpty(dr.ChannelProperty.PropertyName) && string.IsNullOrEmpty(pMessage))
+                    if (!string.IsNullOrEmpty(propertyInfo.ChannelProperty.PropertyName) && string.IsNullOrEmpty(pMessage))
                     {
                         int l;
                         
-                        df.ChannelProperty = Classes.ChannelProperty.Map(dr.ChannelProperty);
-                        df.ChannelProperty.CAPIAuthorised = BookingsCom.GetCAPIAuthorised(pVenueID, Bookings_Manager.BOOKING_COM_ID, -1);
-                        df.ChannelProperty.ChannelPropertyID = pChannelPropertyID;
-                        df.ChannelProperty.HotelCode = pHotelCode;
+                        hotel.ChannelProperty = Classes.ChannelProperty.Map(propertyInfo.ChannelProperty);
+                        hotel.ChannelProperty.CAPIAuthorised = BookingsCom.GetCAPIAuthorised(pVenueID, Bookings_Manager.BOOKING_COM_ID, -1);
+                        hotel.ChannelProperty.ChannelPropertyID = pChannelPropertyID;
+                        hotel.ChannelProperty.HotelCode = pHotelCode;
                         
-                        df.HotelCode = pHotelCode;
-                        df.Channel = VenueChannels.GetVenueChannel(pVenueID, Bookings_Manager.BOOKING_COM_ID);
-                        df.VenueInfo = new SdlVenueInfo(pVenueID);
+                        hotel.HotelCode = pHotelCode;
+                        hotel.Channel = VenueChannels.GetVenueChannel(pVenueID, Bookings_Manager.BOOKING_COM_ID);
+                        hotel.VenueInfo = new SdlVenueInfo(pVenueID);
                         
-                        df.CancelPolicies = new List<WebRoomType.PolicySetup>();
-                        if (dr.RoomRateSetups != null)
+                        hotel.CancelPolicies = new List<WebRoomType.PolicySetup>();
+                        if (propertyInfo.RoomRateSetups != null)
                         {
-                            for (l = 0; l < dr.RoomRateSetups.Count; l++)
+                            for (l = 0; l < propertyInfo.RoomRateSetups.Count; l++)
                             {
-                                df.CancelPolicies.Add(WebRoomType.PolicySetup.Map(dr.RoomRateSetups[l]));
+                                hotel.CancelPolicies.Add(WebRoomType.PolicySetup.Map(propertyInfo.RoomRateSetups[l]));
                             }
                         }
-                        df.WebRoomTypes = Rooms.GetWebRoomTypes(pVenueID, Bookings_Manager.BOOKING_COM_ID);
+                        hotel.WebRoomTypes = Rooms.GetWebRoomTypes(pVenueID, Bookings_Manager.BOOKING_COM_ID);
                         
-                        df.OnlineRoomTypes = new List<WebRoomType>();
-                        if (dr.Rooms != null)
+                        hotel.OnlineRoomTypes = new List<WebRoomType>();
+                        if (propertyInfo.Rooms != null)
                         {
-                            for (l = 0; l < dr.Rooms.Count; l++)
+                            for (l = 0; l < propertyInfo.Rooms.Count; l++)
                             {
-                                df.OnlineRoomTypes.Add(WebRoomType.Map(dr.Rooms[l]));
+                                hotel.OnlineRoomTypes.Add(WebRoomType.Map(propertyInfo.Rooms[l]));
                             }
                         }
-                        df.Restaurant = dr.Restaurant != null ? SdlRestaurant.Map(dr.Restaurant) : new SdlRestaurant();
-                        df.FeePolicies = SdlFeePolicies.LoadAll(pChannelPropertyID);
-                        if (!SdlCache.ListIsNullOrEmpty(df.FeePolicies))
+                        hotel.Restaurant = propertyInfo.Restaurant != null ? SdlRestaurant.Map(propertyInfo.Restaurant) : new SdlRestaurant();
+                        hotel.FeePolicies = SdlFeePolicies.LoadAll(pChannelPropertyID);
+                        if (!SdlCache.ListIsNullOrEmpty(hotel.FeePolicies))
                         {
-                            for (l = 0; l < df.FeePolicies.Count; l++)
+                            for (l = 0; l < hotel.FeePolicies.Count; l++)
                             {
-                                df.FeePolicies[l].Amount = 0;
-                                df.FeePolicies[l].ChargeFrequency = string.Empty;
-                                df.FeePolicies[l].Condition = string.Empty;
-                                df.FeePolicies[l].Coverage = string.Empty;
-                                df.FeePolicies[l].PolicyType = string.Empty;
-                                df.FeePolicies[l].Reserve = string.Empty;
-                                df.FeePolicies[l].Type = string.Empty;
-                                if (!SdlCache.ListIsNullOrEmpty(dr.FeePolicies))
+                                hotel.FeePolicies[l].Amount = 0;
+                                hotel.FeePolicies[l].ChargeFrequency = string.Empty;
+                                hotel.FeePolicies[l].Condition = string.Empty;
+                                hotel.FeePolicies[l].Coverage = string.Empty;
+                                hotel.FeePolicies[l].PolicyType = string.Empty;
+                                hotel.FeePolicies[l].Reserve = string.Empty;
+                                hotel.FeePolicies[l].Type = string.Empty;
+                                if (!SdlCache.ListIsNullOrEmpty(propertyInfo.FeePolicies))
                                 {
-                                    for (int lo = 0; lo < dr.FeePolicies.Count; lo++)
+                                    for (int lo = 0; lo < propertyInfo.FeePolicies.Count; lo++)
                                     {
-                                        if (df.FeePolicies[l].Code == dr.FeePolicies[lo].Code)
+                                        if (hotel.FeePolicies[l].Code == propertyInfo.FeePolicies[lo].Code)
                                         {
-                                            df.FeePolicies[l].Amount = dr.FeePolicies[lo].Amount;
-                                            df.FeePolicies[l].ChargeFrequency = dr.FeePolicies[lo].ChargeFrequency;
-                                            df.FeePolicies[l].Condition = dr.FeePolicies[lo].Condition;
-                                            df.FeePolicies[l].Coverage = dr.FeePolicies[lo].Coverage;
-                                            df.FeePolicies[l].PolicyType = dr.FeePolicies[lo].PolicyType;
-                                            df.FeePolicies[l].Reserve = dr.FeePolicies[lo].Reserve;
-                                            df.FeePolicies[l].Type = dr.FeePolicies[lo].Type;
+                                            hotel.FeePolicies[l].Amount = propertyInfo.FeePolicies[lo].Amount;
+                                            hotel.FeePolicies[l].ChargeFrequency = propertyInfo.FeePolicies[lo].ChargeFrequency;
+                                            hotel.FeePolicies[l].Condition = propertyInfo.FeePolicies[lo].Condition;
+                                            hotel.FeePolicies[l].Coverage = propertyInfo.FeePolicies[lo].Coverage;
+                                            hotel.FeePolicies[l].PolicyType = propertyInfo.FeePolicies[lo].PolicyType;
+                                            hotel.FeePolicies[l].Reserve = propertyInfo.FeePolicies[lo].Reserve;
+                                            hotel.FeePolicies[l].Type = propertyInfo.FeePolicies[lo].Type;
                                             break;
                                         }
                                     }
@@ -110,7 +110,7 @@ namespace ChannelManagement
                 pMessage = e.Message;
                 Utils.WriteLog(e, Utils.LogType.Crs);
             }
-            return df;
+            return hotel;
         }
         /// <summary>
         /// Load the details of the ChannelProperty from the DB
@@ -119,27 +119,27 @@ namespace ChannelManagement
         /// <returns> </returns>
         public static ChannelManagement.Classes.ChannelProperty LoadChannelProperty(int pChannelPropertyID)
         {
-            ChannelManagement.Classes.ChannelProperty dsf;
-            dsf = new Classes.ChannelProperty();
+            ChannelManagement.Classes.ChannelProperty channelProperty;
+            channelProperty = new Classes.ChannelProperty();
             try
             {
-                byte[] df;
-                if (SdlCache.PMS2WEB.DownloadChannelPropertyInfo1(pChannelPropertyID, out df))
+                byte[] data;
+                if (SdlCache.PMS2WEB.DownloadChannelPropertyInfo1(pChannelPropertyID, out data))
                 {
-                    SPMS2CRS.ChannelProperty df2;
-                    using (MemoryStream lkn = new MemoryStream(df))
+                    SPMS2CRS.ChannelProperty hubProperty;
+                    using (MemoryStream stream = new MemoryStream(data))
                     {
-                        BinaryFormatter dfs = new BinaryFormatter();
-                        df2 = (SPMS2CRS.ChannelProperty)dfs.Deserialize(lkn);
+                        BinaryFormatter formatter = new BinaryFormatter();
+                        hubProperty = (SPMS2CRS.ChannelProperty)formatter.Deserialize(stream);
                     }
-                    dsf = ChannelManagement.Classes.ChannelProperty.Map(df2);
+                    channelProperty = ChannelManagement.Classes.ChannelProperty.Map(hubProperty);
                 }
             }
             catch (Exception e)
             {
                 Utils.WriteLog(e, Utils.LogType.Crs);
             }
-            return dsf;
+            return channelProperty;
         }
         /// <summary>
         /// Upload the datafrom Step 3 (Booking.com venue info) to SPMS
@@ -157,17 +157,17 @@ namespace ChannelManagement
             if (pPaymentTypes == null)
             {
                 pPaymentTypes = new List<string>();
-                foreach (SdlPaymentType ela in SdlCache.PaymentTypes)
+                foreach (SdlPaymentType paymentType in SdlCache.PaymentTypes)
                 {
-                    if (ela.IsActive && ela.DispSelection)
+                    if (paymentType.IsActive && paymentType.DispSelection)
                     {
-                        pPaymentTypes.Add(ela.Name);
+                        pPaymentTypes.Add(paymentType.Name);
                     }
                 }
             }
-            SPMS2CRS.SdlDB.BDCUploadStruct ds;
+            SPMS2CRS.SdlDB.BDCUploadStruct upload;
 
-            ds = new SPMS2CRS.SdlDB.BDCUploadStruct
+            upload = new SPMS2CRS.SdlDB.BDCUploadStruct
             {
                 VenueID = pChannelProperty.VenueID,
                 GeneralFirstname = pGeneralFirstname,
@@ -175,25 +175,25 @@ namespace ChannelManagement
                 PaymentTypes = pPaymentTypes,
                 ChannelProperty = Classes.ChannelProperty.Map(pChannelProperty)
             };
-            byte[] df = null;
-            using (MemoryStream lkn = new MemoryStream())
+            byte[] data = null;
+            using (MemoryStream stream = new MemoryStream())
             {
-                BinaryFormatter dfs = new BinaryFormatter();
-                dfs.Serialize(lkn, ds);
-                df = lkn.ToArray();
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Serialize(stream, upload);
+                data = stream.ToArray();
             }
-            bool df2 = SdlCache.PMS2WEB.UploadBookingComVenueInfo1(ref df, out pMessage);
-            if (df2)
+            bool uploaded = SdlCache.PMS2WEB.UploadBookingComVenueInfo1(ref data, out pMessage);
+            if (uploaded)
             {
                 SdlActivityLog.AddActivity("User successfully uploaded Booking.Com details.", ActivityCategory.ChannelManagement, -1, pActiveUserID);
-                using (MemoryStream lkn = new MemoryStream(df))
+                using (MemoryStream stream = new MemoryStream(data))
                 {
-                    BinaryFormatter dfs = new BinaryFormatter();
-                    ds = (SPMS2CRS.SdlDB.BDCUploadStruct)dfs.Deserialize(lkn);
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    upload = (SPMS2CRS.SdlDB.BDCUploadStruct)formatter.Deserialize(stream);
                 }
-                pChannelProperty = Classes.ChannelProperty.Map(ds.ChannelProperty);
+                pChannelProperty = Classes.ChannelProperty.Map(upload.ChannelProperty);
             }
-            return df2;
+            return uploaded;
         }
         /// <summary>
         /// Upload all gallery images items to SPMS. Ones with Image specified as NULL will removed in SPMS.
@@ -204,12 +204,12 @@ namespace ChannelManagement
         /// <returns> </returns>
         public static bool UploadGalleryImages(List<SdlImage> pImages, int pVenueID, int pChannelPropertyID)
         {
-            List<SPMS2CRS.SdlImage.ImageStruct> dsf;
+            List<SPMS2CRS.SdlImage.ImageStruct> images;
 
-            dsf = new List<SPMS2CRS.SdlImage.ImageStruct>();
+            images = new List<SPMS2CRS.SdlImage.ImageStruct>();
             for (int i = 0; i < pImages.Count; i++)
             {
-                dsf.Add(new SPMS2CRS.SdlImage.ImageStruct
+                images.Add(new SPMS2CRS.SdlImage.ImageStruct
                 {
                     Image = pImages[i].Image,
                     Tag2ID = pImages[i].BDCTagID,
@@ -220,15 +220,15 @@ namespace ChannelManagement
                     Caption = pImages[i].Caption
                 });
             }
-            byte[] df;
-            df = null;
-            using (MemoryStream asfd = new MemoryStream())
+            byte[] data;
+            data = null;
+            using (MemoryStream stream = new MemoryStream())
             {
-                BinaryFormatter asfd2 = new BinaryFormatter();
-                asfd2.Serialize(asfd, dsf);
-                df = asfd.ToArray();
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Serialize(stream, images);
+                data = stream.ToArray();
             }
-            return SdlCache.PMS2WEB.UploadGalleryImages(df, pChannelPropertyID);
+            return SdlCache.PMS2WEB.UploadGalleryImages(data, pChannelPropertyID);
         }
         /// <summary>
         /// Attempts to upload all images from Sliced/SPMS to the channel
@@ -274,10 +274,10 @@ namespace ChannelManagement
         /// <returns></returns>
         public static bool UploadGalleryImage(SdlImage pImage, int pVenueID, int pChannelPropertyID)
         {
-            SPMS2CRS.SdlImage.ImageStruct df;
-            byte[] rrt;
+            SPMS2CRS.SdlImage.ImageStruct image;
+            byte[] data;
 
-            df = new SPMS2CRS.SdlImage.ImageStruct
+            image = new SPMS2CRS.SdlImage.ImageStruct
             {
                 Image = pImage.Image,
                 Tag2ID = pImage.BDCTagID,
@@ -287,22 +287,22 @@ namespace ChannelManagement
                 Amenity = pImage.Amenity,
                 Caption = pImage.Caption
             };
-            rrt = null;
-            using (MemoryStream lkn = new MemoryStream())
+            data = null;
+            using (MemoryStream stream = new MemoryStream())
             {
-                BinaryFormatter dfs = new BinaryFormatter();
-                dfs.Serialize(lkn, df);
-                rrt = lkn.ToArray();
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Serialize(stream, image);
+                data = stream.ToArray();
             }
-            return SdlCache.PMS2WEB.UploadGalleryImageInfo1(rrt, pChannelPropertyID);
+            return SdlCache.PMS2WEB.UploadGalleryImageInfo1(data, pChannelPropertyID);
         }
         public static bool UploadRoomTypeImage(SdlImage pImage, int pVenueID, int pChannelID, int pProductTypeID, int pNumber)
         {
             if (pImage != null && pImage.Image != null)
             {
-                SPMS2CRS.SdlImage.ImageStruct df;
+                SPMS2CRS.SdlImage.ImageStruct image;
 
-                df = new SPMS2CRS.SdlImage.ImageStruct
+                image = new SPMS2CRS.SdlImage.ImageStruct
                 {
                     Image = pImage.Image,
                     TableName = "SxChannelRoomTypes",
@@ -316,14 +316,14 @@ namespace ChannelManagement
                     IsMain = pImage.IsMain,
                     ChannelID = pChannelID
                 };
-                byte[] rrt;
-                using (MemoryStream lkn = new MemoryStream())
+                byte[] data;
+                using (MemoryStream stream = new MemoryStream())
                 {
-                    BinaryFormatter dfs = new BinaryFormatter();
-                    dfs.Serialize(lkn, df);
-                    rrt = lkn.ToArray();
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Serialize(stream, image);
+                    data = stream.ToArray();
                 }
-                return SdlCache.PMS2WEB.UploadImageInfoNew(rrt);
+                return SdlCache.PMS2WEB.UploadImageInfoNew(data);
             }
             else
             {
@@ -338,26 +338,26 @@ namespace ChannelManagement
         /// <returns></returns>
         public static List<SdlImage> LoadGalleryImages(int pVenueID, int pChannelPropertyID)
         {
-            List<SdlImage> dsf = new List<SdlImage>();
+            List<SdlImage> images = new List<SdlImage>();
 
-            List<SPMS2CRS.SdlImage.ImageStruct> dsf2 = new List<SPMS2CRS.SdlImage.ImageStruct>();
-            byte[] df = null;
-            if (SdlCache.PMS2WEB.GetGalleryImages(pVenueID, pChannelPropertyID, out df))
+            List<SPMS2CRS.SdlImage.ImageStruct> hubImages = new List<SPMS2CRS.SdlImage.ImageStruct>();
+            byte[] data = null;
+            if (SdlCache.PMS2WEB.GetGalleryImages(pVenueID, pChannelPropertyID, out data))
             {
-                using (MemoryStream lkn = new MemoryStream(df))
+                using (MemoryStream stream = new MemoryStream(data))
                 {
-                    BinaryFormatter dfs = new BinaryFormatter();
-                    dsf2 = ((SPMS2CRS.SdlImage.ImageStruct[])dfs.Deserialize(lkn)).ToList();
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    hubImages = ((SPMS2CRS.SdlImage.ImageStruct[])formatter.Deserialize(stream)).ToList();
                 }
-                if (!SdlCache.ListIsNullOrEmpty(dsf2))
+                if (!SdlCache.ListIsNullOrEmpty(hubImages))
                 {
-                    for (int i = 0; i < dsf2.Count; i++)
+                    for (int i = 0; i < hubImages.Count; i++)
                     {
-                        dsf.Add(SdlImage.Map(dsf2[i]));
+                        images.Add(SdlImage.Map(hubImages[i]));
                     }
                 }
             }
-            return dsf;
+            return images;
         }
         /// <summary>
         /// Binary serialize a single gallery image and load from SPMS
@@ -367,20 +367,20 @@ namespace ChannelManagement
         /// <returns></returns>
         public static SdlImage LoadGalleryImage(int pVenueID, int pImageID)
         {
-            SPMS2CRS.SdlImage.ImageStruct df;
-            df = new SPMS2CRS.SdlImage.ImageStruct();
+            SPMS2CRS.SdlImage.ImageStruct image;
+            image = new SPMS2CRS.SdlImage.ImageStruct();
 
-            byte[] df2 = null;
-            if (SdlCache.PMS2WEB.GetGalleryImage(pVenueID, pImageID, out df2))
+            byte[] data = null;
+            if (SdlCache.PMS2WEB.GetGalleryImage(pVenueID, pImageID, out data))
             {
-                using (MemoryStream lkn = new MemoryStream(df2))
+                using (MemoryStream stream = new MemoryStream(data))
                 {
-                    BinaryFormatter dfs = new BinaryFormatter();
+                    BinaryFormatter formatter = new BinaryFormatter();
 
-                    df = (SPMS2CRS.SdlImage.ImageStruct)dfs.Deserialize(lkn);
+                    image = (SPMS2CRS.SdlImage.ImageStruct)formatter.Deserialize(stream);
                 }
 
-                return SdlImage.Map(df);
+                return SdlImage.Map(image);
             }
             return new SdlImage();
         }
@@ -396,21 +396,21 @@ namespace ChannelManagement
         {
             pChannelPropertyID = -1;
             pMessage = string.Empty;
-            SPMS2CRS.SdlDB.PropertyInfoStruct df;
+            SPMS2CRS.SdlDB.PropertyInfoStruct propertyInfo;
 
-            df = new SPMS2CRS.SdlDB.PropertyInfoStruct
+            propertyInfo = new SPMS2CRS.SdlDB.PropertyInfoStruct
             {
                 ChannelProperty = Classes.ChannelProperty.Map(pChannelProperty)
             };
-            df.ChannelProperty.TaxRegNo = SdlCache.ActiveVenue.VATRegNo;
-            byte[] df2 = null;
-            using (MemoryStream lkn = new MemoryStream())
+            propertyInfo.ChannelProperty.TaxRegNo = SdlCache.ActiveVenue.VATRegNo;
+            byte[] data = null;
+            using (MemoryStream stream = new MemoryStream())
             {
-                BinaryFormatter dfs = new BinaryFormatter();
-                dfs.Serialize(lkn, df);
-                df2 = lkn.ToArray();
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Serialize(stream, propertyInfo);
+                data = stream.ToArray();
             }
-            return SdlCache.PMS2WEB.UploadChannelPropertyInfo(df2, out pMessage, out pChannelPropertyID);
+            return SdlCache.PMS2WEB.UploadChannelPropertyInfo(data, out pMessage, out pChannelPropertyID);
         }
         public static bool SaveVenueAttractions(List<SdlAttractions> pAttractions)
         {
@@ -418,19 +418,19 @@ namespace ChannelManagement
             {
                 if (!SdlCache.ListIsNullOrEmpty(pAttractions))
                 {
-                    List<SPMS2CRS.SdlAttractions> df = new List<SPMS2CRS.SdlAttractions>();
+                    List<SPMS2CRS.SdlAttractions> attractions = new List<SPMS2CRS.SdlAttractions>();
                     for (int i = 0; i < pAttractions.Count; i++)
                     {
-                        df.Add(SdlAttractions.Map(pAttractions[i]));
+                        attractions.Add(SdlAttractions.Map(pAttractions[i]));
                     }
-                    byte[] df2 = null;
-                    using (MemoryStream lkn = new MemoryStream())
+                    byte[] data = null;
+                    using (MemoryStream stream = new MemoryStream())
                     {
-                        BinaryFormatter dfs = new BinaryFormatter();
-                        dfs.Serialize(lkn, df);
-                        df2 = lkn.ToArray();
+                        BinaryFormatter formatter = new BinaryFormatter();
+                        formatter.Serialize(stream, attractions);
+                        data = stream.ToArray();
                     }
-                    return SdlCache.PMS2WEB.SaveVenueAttractions(df2);
+                    return SdlCache.PMS2WEB.SaveVenueAttractions(data);
                 }
             }
             catch (Exception ex)
@@ -444,15 +444,15 @@ namespace ChannelManagement
         {
             try
             {
-                byte[] df = null;
-                SPMS2CRS.SdlRestaurant df2 = SdlRestaurant.Map(pRestaurant, pVenueID);
-                using (MemoryStream lkn = new MemoryStream())
+                byte[] data = null;
+                SPMS2CRS.SdlRestaurant restaurant = SdlRestaurant.Map(pRestaurant, pVenueID);
+                using (MemoryStream stream = new MemoryStream())
                 {
-                    BinaryFormatter dfs = new BinaryFormatter();
-                    dfs.Serialize(lkn, df2);
-                    df = lkn.ToArray();
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Serialize(stream, restaurant);
+                    data = stream.ToArray();
                 }
-                return SdlCache.PMS2WEB.UploadVenueRestaurant1(df);
+                return SdlCache.PMS2WEB.UploadVenueRestaurant1(data);
             }
             catch (Exception e)
             {
@@ -489,16 +489,16 @@ namespace ChannelManagement
             pMessage = String.Empty;
             try
             {
-                byte[] df = null;
-                SPMS2CRS.SdlRoomType df2 = WebRoomType.Map(pWebRoomType);
+                byte[] data = null;
+                SPMS2CRS.SdlRoomType roomType = WebRoomType.Map(pWebRoomType);
 
-                using (MemoryStream lkn = new MemoryStream())
+                using (MemoryStream stream = new MemoryStream())
                 {
-                    BinaryFormatter dfs = new BinaryFormatter();
-                    dfs.Serialize(lkn, df2);
-                    df = lkn.ToArray();
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Serialize(stream, roomType);
+                    data = stream.ToArray();
                 }
-                if (!SdlCache.PMS2WEB.UploadRoomTypeInfo1(df, pChannelID, pChannelPropertyID))
+                if (!SdlCache.PMS2WEB.UploadRoomTypeInfo1(data, pChannelID, pChannelPropertyID))
                 {
                     pMessage = "Error uploading roomtype";
                     return false;
@@ -515,13 +515,13 @@ namespace ChannelManagement
 
 		public static bool RemoveChannelProperty(int pChannelPropertyID, int pVenueID, string pPropertyName, int pActiveUserID)
 		{
-			bool df;
+			bool removed;
 
-			df = false;
+			removed = false;
 			try
 			{
-				df = SdlCache.PMS2WEB.RemoveChannelProperty(pChannelPropertyID, pVenueID);
-				if (df)
+				removed = SdlCache.PMS2WEB.RemoveChannelProperty(pChannelPropertyID, pVenueID);
+				if (removed)
 				{
 					SdlActivityLog.AddActivity("User removed channel property: '" + pPropertyName + "'", ActivityCategory.ChannelManagement, -1, pActiveUserID);
 				}
@@ -530,18 +530,18 @@ namespace ChannelManagement
 			{
 				Utils.WriteLog(e, Utils.LogType.Crs);
 			}
-			return df;
+			return removed;
 		}
 
 		public static bool UpdatePropertyHotelcode(int pChannelPropertyID, int pVenueID, string pPropertyName, string pOldHotelCode, string pHotelCode, int pActiveUserID)
 		{
-			bool df;
+			bool updated;
 
-			df = false;
+			updated = false;
 			try
 			{
-				df = SdlCache.PMS2WEB.UpdatePropertyHotelcode(pChannelPropertyID, pVenueID, pHotelCode);
-				if (df)
+				updated = SdlCache.PMS2WEB.UpdatePropertyHotelcode(pChannelPropertyID, pVenueID, pHotelCode);
+				if (updated)
 				{
 					SdlActivityLog.AddActivity("User updated channel property hotelcode for '" + pPropertyName + "' from '" + pOldHotelCode + "' to '" + pHotelCode + "'", ActivityCategory.ChannelManagement, -1, pActiveUserID);
 				}
@@ -550,7 +550,7 @@ namespace ChannelManagement
 			{
 				Utils.WriteLog(e, Utils.LogType.Crs);
 			}
-			return df;
+			return updated;
 		}
     }
 }

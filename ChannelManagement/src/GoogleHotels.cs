@@ -30,51 +30,51 @@ namespace ChannelManagement
         /// <returns></returns>
         public static ResponseStruct UploadLordaliaGoogleHotelSettings(LordaliaGoogleHotelSettings pData, int pActiveUserID)
         {
-            ResponseStruct df;
-            df = new ResponseStruct
+            ResponseStruct response;
+            response = new ResponseStruct
             {
                 Result = false,
                 MessageText = "Could not upload Google Hotel Settings, please try again !"
             };
             try
             {
-                SdlVenueInfo df2 = SdlCache.ActiveVenueFromDB;
-                df2.GoogleHotelPropertyName = pData.GoogleHotelPropertyName;
-                df2.GoogleHotelActivated = pData.GoogleHotelActivated;
-                df2.GoogleHotelLinked = pData.GoogleHotelActivated ? pData.GoogleHotelLinked : false;
-                df2.Save();
+                SdlVenueInfo venue = SdlCache.ActiveVenueFromDB;
+                venue.GoogleHotelPropertyName = pData.GoogleHotelPropertyName;
+                venue.GoogleHotelActivated = pData.GoogleHotelActivated;
+                venue.GoogleHotelLinked = pData.GoogleHotelActivated ? pData.GoogleHotelLinked : false;
+                venue.Save();
 
-                byte[] rrt = null;
-                SPMS2CRS.SdlVenue df3 = new SPMS2CRS.SdlVenue();
+                byte[] downloadedData = null;
+                SPMS2CRS.SdlVenue hubVenue = new SPMS2CRS.SdlVenue();
 
-                if (SdlCache.PMS2WEB.DownloadVenue(df2.VenueID, out rrt))
+                if (SdlCache.PMS2WEB.DownloadVenue(venue.VenueID, out downloadedData))
                 {
-                    using (MemoryStream lkn = new MemoryStream(rrt))
+                    using (MemoryStream stream = new MemoryStream(downloadedData))
                     {
-                        BinaryFormatter dfs = new BinaryFormatter();
-                        df3 = (SPMS2CRS.SdlVenue)dfs.Deserialize(lkn);
+                        BinaryFormatter formatter = new BinaryFormatter();
+                        hubVenue = (SPMS2CRS.SdlVenue)formatter.Deserialize(stream);
                     }
                 }
                 else
                 {
-                    return df;
+                    return response;
                 }
 
-                df3.GoogleHotelPropertyName = pData.GoogleHotelPropertyName;
-                df3.GoogleHotelActivated = pData.GoogleHotelActivated;
-                df3.GoogleHotelLinked = pData.GoogleHotelActivated ? pData.GoogleHotelLinked : false;
+                hubVenue.GoogleHotelPropertyName = pData.GoogleHotelPropertyName;
+                hubVenue.GoogleHotelActivated = pData.GoogleHotelActivated;
+                hubVenue.GoogleHotelLinked = pData.GoogleHotelActivated ? pData.GoogleHotelLinked : false;
 
-                byte[] rte;
-                using (MemoryStream lkn = new MemoryStream())
+                byte[] uploadData;
+                using (MemoryStream stream = new MemoryStream())
                 {
-                    BinaryFormatter dfs = new BinaryFormatter();
-                    dfs.Serialize(lkn, df3);
-                    rte = lkn.ToArray();
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Serialize(stream, hubVenue);
+                    uploadData = stream.ToArray();
                 }
-                if (SdlCache.PMS2WEB.UploadVenueInfoNew(rte))
+                if (SdlCache.PMS2WEB.UploadVenueInfoNew(uploadData))
                 {
-                    df2.UpdateCRSActive(true);
-                    df = new ResponseStruct
+                    venue.UpdateCRSActive(true);
+                    response = new ResponseStruct
                     {
                         Result = true,
                         MessageText = ""
@@ -86,7 +86,7 @@ namespace ChannelManagement
                 Utils.WriteLog(e, Utils.LogType.Crs);
                 throw new Exception("Could not upload Google Hotel Settings", e);
             }
-            return df;
+            return response;
         }
     }
 }
