@@ -300,10 +300,10 @@ namespace TorteBex.Day_End
 
         private void getCharges(bool pSummarised, bool pInclReversals)
         {
-            int num = 0;
-            Decimal num2 = 0;
-            Decimal num3 = 0;
-            Decimal num4 = 0;
+            int totalQty = 0;
+            Decimal totalExcl = 0;
+            Decimal totalTax = 0;
+            Decimal totalAmount = 0;
 
             try
             {
@@ -350,22 +350,22 @@ namespace TorteBex.Day_End
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, excl);
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, tax);
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, tot);
-                        num += qty;
-                        num2 += excl;
-                        num3 += tax;
-                        num4 += tot;
+                        totalQty += qty;
+                        totalExcl += excl;
+                        totalTax += tax;
+                        totalAmount += tot;
                     }
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
                     this.mExcelView.setCellValue(this.mRow, 1, "Total Sales (Charges)");
-                    this.mExcelView.setCellValue(this.mRow, 2, num);
-                    this.mExcelView.setCellValue(this.mRow, 3, num2);
-                    this.mExcelView.setCellValue(this.mRow, 4, num3);
-                    this.mExcelView.setCellValue(this.mRow, 5, num4);
-                    this.mTotalQty += num;
-                    this.mTotalExcl += num2;
-                    this.mTotalTax += num3;
-                    this.mTotal += num4;
+                    this.mExcelView.setCellValue(this.mRow, 2, totalQty);
+                    this.mExcelView.setCellValue(this.mRow, 3, totalExcl);
+                    this.mExcelView.setCellValue(this.mRow, 4, totalTax);
+                    this.mExcelView.setCellValue(this.mRow, 5, totalAmount);
+                    this.mTotalQty += totalQty;
+                    this.mTotalExcl += totalExcl;
+                    this.mTotalTax += totalTax;
+                    this.mTotal += totalAmount;
                 }
                 else
                 {
@@ -384,16 +384,16 @@ namespace TorteBex.Day_End
                     {
                         this.mRow++;
                         this.mCol = 1;
-                        Decimal num5 = Utils.SQLObjectGetDecimal(row[15]);
-                        Decimal num6 = Utils.SQLObjectGetDecimal(row[9]);
-                        Decimal num7 = Utils.SQLObjectGetDecimal(row[10]);
-                        int num8 = Utils.SQLObjectGetId(row[14]);
-                        int num9 = Utils.SQLObjectGetId(row[18]);
-                        if (num9 == mExport.RecondID)
+                        Decimal rowExcl = Utils.SQLObjectGetDecimal(row[15]);
+                        Decimal rowTax = Utils.SQLObjectGetDecimal(row[9]);
+                        Decimal rowAmount = Utils.SQLObjectGetDecimal(row[10]);
+                        int cancelTransactionID = Utils.SQLObjectGetId(row[14]);
+                        int reversedReconID = Utils.SQLObjectGetId(row[18]);
+                        if (reversedReconID == mExport.RecondID)
                         {
-                            num5 *= -1;
-                            num6 *= -1;
-                            num7 *= -1;
+                            rowExcl *= -1;
+                            rowTax *= -1;
+                            rowAmount *= -1;
                         }
 
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetId(row[0]));
@@ -405,36 +405,36 @@ namespace TorteBex.Day_End
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[6]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[7]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[8]).Trim());
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num5);
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num6);
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num7);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowExcl);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowTax);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowAmount);
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[11]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[12]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[13]).Trim());
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, ((num8 != -1) ? num8.ToString() : ""));
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, ((cancelTransactionID != -1) ? cancelTransactionID.ToString() : ""));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, ((Utils.SQLObjectGetId(row[16]) != -1) ? Utils.SQLObjectGetId(row[16]).ToString() : ""));
 
-                        if (pInclReversals && (num9 == mExport.RecondID))
+                        if (pInclReversals && (reversedReconID == mExport.RecondID))
                         {
                             this.mExcelView.setCellFormat(this.mRow, this.mCol, "dd/MM/yyyy hh:mm");
                             this.mExcelView.setCellValue(this.mRow, this.mCol++, ((Utils.SQLObjectGetDateTime(row[17]) == System.Data.SqlTypes.SqlDateTime.MinValue) ? "" : Utils.SQLObjectGetDateTime(row[17]).ToString()));
                         }
-                        if (num8 > 0)
+                        if (cancelTransactionID > 0)
                             this.mExcelView.setRowFontColor(this.mRow, Color.Red);
-                        num2 += num5;
-                        num3 += num6;
-                        num4 += num7;
+                        totalExcl += rowExcl;
+                        totalTax += rowTax;
+                        totalAmount += rowAmount;
                     }
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
                     this.mExcelView.setCellValue(this.mRow, 9, "Total Sales (Charges)");
-                    this.mExcelView.setCellValue(this.mRow, 10, num2);
-                    this.mExcelView.setCellValue(this.mRow, 11, num3);
-                    this.mExcelView.setCellValue(this.mRow, 12, num4);
-                    this.mTotalQty += num;
-                    this.mTotalExcl += num2;
-                    this.mTotalTax += num3;
-                    this.mTotal += num4;
+                    this.mExcelView.setCellValue(this.mRow, 10, totalExcl);
+                    this.mExcelView.setCellValue(this.mRow, 11, totalTax);
+                    this.mExcelView.setCellValue(this.mRow, 12, totalAmount);
+                    this.mTotalQty += totalQty;
+                    this.mTotalExcl += totalExcl;
+                    this.mTotalTax += totalTax;
+                    this.mTotal += totalAmount;
                 }
             }
             catch (Exception exception)
@@ -445,10 +445,10 @@ namespace TorteBex.Day_End
 
         private void getLevies(bool pSummarised, bool pInclReversals)
         {
-            int num = 0;
-            Decimal num2 = 0;
-            Decimal num3 = 0;
-            Decimal num4 = 0;
+            int totalQty = 0;
+            Decimal totalExcl = 0;
+            Decimal totalTax = 0;
+            Decimal totalAmount = 0;
             try
             {
                 if (pSummarised)
@@ -488,22 +488,22 @@ namespace TorteBex.Day_End
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDecimal(row[2]));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDecimal(row[3]));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDecimal(row[4]));
-                        num += Utils.SQLObjectGetId(row[1]);
-                        num2 += Utils.SQLObjectGetDecimal(row[2]);
-                        num3 += Utils.SQLObjectGetDecimal(row[3]);
-                        num4 += Utils.SQLObjectGetDecimal(row[4]);
+                        totalQty += Utils.SQLObjectGetId(row[1]);
+                        totalExcl += Utils.SQLObjectGetDecimal(row[2]);
+                        totalTax += Utils.SQLObjectGetDecimal(row[3]);
+                        totalAmount += Utils.SQLObjectGetDecimal(row[4]);
                     }
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
                     this.mExcelView.setCellValue(this.mRow, 1, "Total Levies");
-                    this.mExcelView.setCellValue(this.mRow, 2, num);
-                    this.mExcelView.setCellValue(this.mRow, 3, num2);
-                    this.mExcelView.setCellValue(this.mRow, 4, num3);
-                    this.mExcelView.setCellValue(this.mRow, 5, num4);
-                    this.mTotalQty += num;
-                    this.mTotalExcl += num2;
-                    this.mTotalTax += num3;
-                    this.mTotal += num4;
+                    this.mExcelView.setCellValue(this.mRow, 2, totalQty);
+                    this.mExcelView.setCellValue(this.mRow, 3, totalExcl);
+                    this.mExcelView.setCellValue(this.mRow, 4, totalTax);
+                    this.mExcelView.setCellValue(this.mRow, 5, totalAmount);
+                    this.mTotalQty += totalQty;
+                    this.mTotalExcl += totalExcl;
+                    this.mTotalTax += totalTax;
+                    this.mTotal += totalAmount;
                 }
                 else
                 {
@@ -521,16 +521,16 @@ namespace TorteBex.Day_End
                     {
                         this.mRow++;
                         this.mCol = 1;
-                        Decimal num5 = Utils.SQLObjectGetDecimal(row[15]);
-                        Decimal num6 = Utils.SQLObjectGetDecimal(row[9]);
-                        Decimal num7 = Utils.SQLObjectGetDecimal(row[10]);
-                        int num8 = Utils.SQLObjectGetId(row[14]);
-                        int num9 = Utils.SQLObjectGetId(row[18]);
-                        if (num9 == mExport.RecondID)
+                        Decimal rowExcl = Utils.SQLObjectGetDecimal(row[15]);
+                        Decimal rowTax = Utils.SQLObjectGetDecimal(row[9]);
+                        Decimal rowAmount = Utils.SQLObjectGetDecimal(row[10]);
+                        int cancelTransactionID = Utils.SQLObjectGetId(row[14]);
+                        int reversedReconID = Utils.SQLObjectGetId(row[18]);
+                        if (reversedReconID == mExport.RecondID)
                         {
-                            num5 *= -1;
-                            num6 *= -1;
-                            num7 *= -1;
+                            rowExcl *= -1;
+                            rowTax *= -1;
+                            rowAmount *= -1;
                         }
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetId(row[0]));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDateTime(row[1]).ToString());
@@ -541,36 +541,36 @@ namespace TorteBex.Day_End
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[6]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[7]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[8]).Trim());
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num5);
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num6);
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num7);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowExcl);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowTax);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowAmount);
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[11]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[12]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[13]).Trim());
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, ((num8 != -1) ? num8.ToString() : ""));
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, ((cancelTransactionID != -1) ? cancelTransactionID.ToString() : ""));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, ((Utils.SQLObjectGetId(row[16]) != -1) ? Utils.SQLObjectGetId(row[16]).ToString() : ""));
 
-                        if (pInclReversals && (num9 == mExport.RecondID))
+                        if (pInclReversals && (reversedReconID == mExport.RecondID))
                         {
                             this.mExcelView.setCellFormat(this.mRow, this.mCol, "dd/MM/yyyy hh:mm");
                             this.mExcelView.setCellValue(this.mRow, this.mCol++, ((Utils.SQLObjectGetDateTime(row[17]) == System.Data.SqlTypes.SqlDateTime.MinValue) ? "" : Utils.SQLObjectGetDateTime(row[17]).ToString()));
                         }
-                        if (num8 > 0)
+                        if (cancelTransactionID > 0)
                             this.mExcelView.setRowFontColor(this.mRow, Color.Red);
-                        num2 += num5;
-                        num3 += num6;
-                        num4 += num7;
+                        totalExcl += rowExcl;
+                        totalTax += rowTax;
+                        totalAmount += rowAmount;
                     }
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
                     this.mExcelView.setCellValue(this.mRow, 9, "Total Levies");
-                    this.mExcelView.setCellValue(this.mRow, 10, num2);
-                    this.mExcelView.setCellValue(this.mRow, 11, num3);
-                    this.mExcelView.setCellValue(this.mRow, 12, num4);
-                    this.mTotalQty += num;
-                    this.mTotalExcl += num2;
-                    this.mTotalTax += num3;
-                    this.mTotal += num4;
+                    this.mExcelView.setCellValue(this.mRow, 10, totalExcl);
+                    this.mExcelView.setCellValue(this.mRow, 11, totalTax);
+                    this.mExcelView.setCellValue(this.mRow, 12, totalAmount);
+                    this.mTotalQty += totalQty;
+                    this.mTotalExcl += totalExcl;
+                    this.mTotalTax += totalTax;
+                    this.mTotal += totalAmount;
                 }
             }
             catch (Exception exception)
@@ -581,10 +581,10 @@ namespace TorteBex.Day_End
 
         private void getReturns(bool pSummarised, bool pInclReversals)
         {
-            int num = 0;
-            Decimal num2 = 0;
-            Decimal num3 = 0;
-            Decimal num4 = 0;
+            int totalQty = 0;
+            Decimal totalExcl = 0;
+            Decimal totalTax = 0;
+            Decimal totalAmount = 0;
             try
             {
                 if (pSummarised)
@@ -630,22 +630,22 @@ namespace TorteBex.Day_End
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, excl);
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, tax);
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, tot);
-                        num += qty;
-                        num2 += excl;
-                        num3 += tax;
-                        num4 += tot;
+                        totalQty += qty;
+                        totalExcl += excl;
+                        totalTax += tax;
+                        totalAmount += tot;
                     }
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
                     this.mExcelView.setCellValue(this.mRow, 1, "Total Returns (Charges)");
-                    this.mExcelView.setCellValue(this.mRow, 2, num);
-                    this.mExcelView.setCellValue(this.mRow, 3, num2);
-                    this.mExcelView.setCellValue(this.mRow, 4, num3);
-                    this.mExcelView.setCellValue(this.mRow, 5, num4);
-                    this.mTotalQty += num;
-                    this.mTotalExcl += num2;
-                    this.mTotalTax += num3;
-                    this.mTotal += num4;
+                    this.mExcelView.setCellValue(this.mRow, 2, totalQty);
+                    this.mExcelView.setCellValue(this.mRow, 3, totalExcl);
+                    this.mExcelView.setCellValue(this.mRow, 4, totalTax);
+                    this.mExcelView.setCellValue(this.mRow, 5, totalAmount);
+                    this.mTotalQty += totalQty;
+                    this.mTotalExcl += totalExcl;
+                    this.mTotalTax += totalTax;
+                    this.mTotal += totalAmount;
                 }
                 else
                 {
@@ -664,16 +664,16 @@ namespace TorteBex.Day_End
                     {
                         this.mRow++;
                         this.mCol = 1;
-                        Decimal num5 = Utils.SQLObjectGetDecimal(row[15]);
-                        Decimal num6 = Utils.SQLObjectGetDecimal(row[9]);
-                        Decimal num7 = Utils.SQLObjectGetDecimal(row[10]);
-                        int num8 = Utils.SQLObjectGetId(row[14]);
-                        int num9 = Utils.SQLObjectGetId(row[18]);
-                        if (num9 == mExport.RecondID)
+                        Decimal rowExcl = Utils.SQLObjectGetDecimal(row[15]);
+                        Decimal rowTax = Utils.SQLObjectGetDecimal(row[9]);
+                        Decimal rowAmount = Utils.SQLObjectGetDecimal(row[10]);
+                        int cancelTransactionID = Utils.SQLObjectGetId(row[14]);
+                        int reversedReconID = Utils.SQLObjectGetId(row[18]);
+                        if (reversedReconID == mExport.RecondID)
                         {
-                            num5 *= -1;
-                            num6 *= -1;
-                            num7 *= -1;
+                            rowExcl *= -1;
+                            rowTax *= -1;
+                            rowAmount *= -1;
                         }
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetId(row[0]));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDateTime(row[1]).ToString());
@@ -684,35 +684,35 @@ namespace TorteBex.Day_End
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[6]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[7]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[8]).Trim());
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num5);
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num6);
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num7);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowExcl);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowTax);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowAmount);
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[11]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[12]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[13]).Trim());
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, ((num8 != -1) ? num8.ToString() : ""));
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, ((cancelTransactionID != -1) ? cancelTransactionID.ToString() : ""));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, ((Utils.SQLObjectGetId(row[16]) != -1) ? Utils.SQLObjectGetId(row[16]).ToString() : ""));
-                        if (pInclReversals && (num9 == mExport.RecondID))
+                        if (pInclReversals && (reversedReconID == mExport.RecondID))
                         {
                             this.mExcelView.setCellFormat(this.mRow, this.mCol, "dd/MM/yyyy hh:mm");
                             this.mExcelView.setCellValue(this.mRow, this.mCol++, (Utils.SQLObjectGetDateTime(row[17]) == System.Data.SqlTypes.SqlDateTime.MinValue) ? "" : Utils.SQLObjectGetDateTime(row[17]).ToString());
                         }
-                        if (num8 > 0)
+                        if (cancelTransactionID > 0)
                             this.mExcelView.setRowFontColor(this.mRow, Color.Red);
-                        num2 += num5;
-                        num3 += num6;
-                        num4 += num7;
+                        totalExcl += rowExcl;
+                        totalTax += rowTax;
+                        totalAmount += rowAmount;
                     }
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
                     this.mExcelView.setCellValue(this.mRow, 9, "Total Returns (Charges)");
-                    this.mExcelView.setCellValue(this.mRow, 10, num2);
-                    this.mExcelView.setCellValue(this.mRow, 11, num3);
-                    this.mExcelView.setCellValue(this.mRow, 12, num4);
-                    this.mTotalQty += num;
-                    this.mTotalExcl += num2;
-                    this.mTotalTax += num3;
-                    this.mTotal += num4;
+                    this.mExcelView.setCellValue(this.mRow, 10, totalExcl);
+                    this.mExcelView.setCellValue(this.mRow, 11, totalTax);
+                    this.mExcelView.setCellValue(this.mRow, 12, totalAmount);
+                    this.mTotalQty += totalQty;
+                    this.mTotalExcl += totalExcl;
+                    this.mTotalTax += totalTax;
+                    this.mTotal += totalAmount;
                 }
             }
             catch (Exception exception)
@@ -723,10 +723,10 @@ namespace TorteBex.Day_End
 
         private void getExpenses(bool pSummarised, bool pInclReversals)
         {
-            int num = 0;
-            Decimal num2 = 0;
-            Decimal num3 = 0;
-            Decimal num4 = 0;
+            int totalQty = 0;
+            Decimal totalExcl = 0;
+            Decimal totalTax = 0;
+            Decimal totalAmount = 0;
             try
             {
                 if (pSummarised)
@@ -767,22 +767,22 @@ namespace TorteBex.Day_End
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDecimal(row[2]));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDecimal(row[3]));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDecimal(row[4]));
-                        num += Utils.SQLObjectGetId(row[1]);
-                        num2 += Utils.SQLObjectGetDecimal(row[2]);
-                        num3 += Utils.SQLObjectGetDecimal(row[3]);
-                        num4 += Utils.SQLObjectGetDecimal(row[4]);
+                        totalQty += Utils.SQLObjectGetId(row[1]);
+                        totalExcl += Utils.SQLObjectGetDecimal(row[2]);
+                        totalTax += Utils.SQLObjectGetDecimal(row[3]);
+                        totalAmount += Utils.SQLObjectGetDecimal(row[4]);
                     }
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
                     this.mExcelView.setCellValue(this.mRow, 1, "Total Cost of Sales (Expenses)");
-                    this.mExcelView.setCellValue(this.mRow, 2, num);
-                    this.mExcelView.setCellValue(this.mRow, 3, num2);
-                    this.mExcelView.setCellValue(this.mRow, 4, num3);
-                    this.mExcelView.setCellValue(this.mRow, 5, num4);
-                    this.mTotalQty += num;
-                    this.mTotalExcl += num2;
-                    this.mTotalTax += num3;
-                    this.mTotal += num4;
+                    this.mExcelView.setCellValue(this.mRow, 2, totalQty);
+                    this.mExcelView.setCellValue(this.mRow, 3, totalExcl);
+                    this.mExcelView.setCellValue(this.mRow, 4, totalTax);
+                    this.mExcelView.setCellValue(this.mRow, 5, totalAmount);
+                    this.mTotalQty += totalQty;
+                    this.mTotalExcl += totalExcl;
+                    this.mTotalTax += totalTax;
+                    this.mTotal += totalAmount;
                 }
                 else
                 {
@@ -802,16 +802,16 @@ namespace TorteBex.Day_End
                     {
                         this.mRow++;
                         this.mCol = 1;
-                        Decimal num5 = Utils.SQLObjectGetDecimal(row[15]);
-                        Decimal num6 = Utils.SQLObjectGetDecimal(row[9]);
-                        Decimal num7 = Utils.SQLObjectGetDecimal(row[10]);
-                        int num8 = Utils.SQLObjectGetId(row[14]);
-                        int num9 = Utils.SQLObjectGetId(row[18]);
-                        if (num9 == mExport.RecondID)
+                        Decimal rowExcl = Utils.SQLObjectGetDecimal(row[15]);
+                        Decimal rowTax = Utils.SQLObjectGetDecimal(row[9]);
+                        Decimal rowAmount = Utils.SQLObjectGetDecimal(row[10]);
+                        int cancelTransactionID = Utils.SQLObjectGetId(row[14]);
+                        int reversedReconID = Utils.SQLObjectGetId(row[18]);
+                        if (reversedReconID == mExport.RecondID)
                         {
-                            num5 *= -1;
-                            num6 *= -1;
-                            num7 *= -1;
+                            rowExcl *= -1;
+                            rowTax *= -1;
+                            rowAmount *= -1;
                         }
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetId(row[0]));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDateTime(row[1]).ToString());
@@ -822,35 +822,35 @@ namespace TorteBex.Day_End
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[6]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[7]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[8]).Trim());
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num5);
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num6);
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, num7);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowExcl);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowTax);
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, rowAmount);
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[11]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[12]).Trim());
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[13]).Trim());
-                        this.mExcelView.setCellValue(this.mRow, this.mCol++, ((num8 != -1) ? num8.ToString() : ""));
+                        this.mExcelView.setCellValue(this.mRow, this.mCol++, ((cancelTransactionID != -1) ? cancelTransactionID.ToString() : ""));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, ((Utils.SQLObjectGetId(row[16]) != -1) ? Utils.SQLObjectGetId(row[16]).ToString() : ""));
-                        if (pInclReversals && (num9 == mExport.RecondID))
+                        if (pInclReversals && (reversedReconID == mExport.RecondID))
                         {
                             this.mExcelView.setCellFormat(this.mRow, this.mCol, "dd/MM/yyyy hh:mm");
                             this.mExcelView.setCellValue(this.mRow, this.mCol++, (Utils.SQLObjectGetDateTime(row[17]) == System.Data.SqlTypes.SqlDateTime.MinValue) ? "" : Utils.SQLObjectGetDateTime(row[17]).ToString("dd/MM/yyyy"));
                         }
-                        if (num8 > 0)
+                        if (cancelTransactionID > 0)
                             this.mExcelView.setRowFontColor(this.mRow, Color.Red);
-                        num2 += num5;
-                        num3 += num6;
-                        num4 += num7;
+                        totalExcl += rowExcl;
+                        totalTax += rowTax;
+                        totalAmount += rowAmount;
                     }
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
                     this.mExcelView.setCellValue(this.mRow, 9, "Total Cost of Sales (Expenses)");
-                    this.mExcelView.setCellValue(this.mRow, 10, num2);
-                    this.mExcelView.setCellValue(this.mRow, 11, num3);
-                    this.mExcelView.setCellValue(this.mRow, 12, num4);
-                    this.mTotalQty += num;
-                    this.mTotalExcl += num2;
-                    this.mTotalTax += num3;
-                    this.mTotal += num4;
+                    this.mExcelView.setCellValue(this.mRow, 10, totalExcl);
+                    this.mExcelView.setCellValue(this.mRow, 11, totalTax);
+                    this.mExcelView.setCellValue(this.mRow, 12, totalAmount);
+                    this.mTotalQty += totalQty;
+                    this.mTotalExcl += totalExcl;
+                    this.mTotalTax += totalTax;
+                    this.mTotal += totalAmount;
                 }
             }
             catch (Exception exception)
@@ -867,7 +867,7 @@ namespace TorteBex.Day_End
         {
             string currency = "";
             int total = 0;
-            Decimal num5 = 0;
+            Decimal receiptsTotal = 0;
             string sQL;
             string query;
             Decimal payoutTotal = 0;
@@ -930,14 +930,14 @@ namespace TorteBex.Day_End
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, currentRowTotal);
 
                         total += Utils.SQLObjectGetId(aRow[1]);
-                        num5 += currentRowTotal;
+                        receiptsTotal += currentRowTotal;
                     }
 
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
                     this.mExcelView.setCellValue(this.mRow, 1, "Total Receipts");
                     this.mExcelView.setCellValue(this.mRow, 2, total);
-                    this.mExcelView.setCellValue(this.mRow, 5, num5);
+                    this.mExcelView.setCellValue(this.mRow, 5, receiptsTotal);
                 }
                 else
                 {
@@ -993,9 +993,9 @@ namespace TorteBex.Day_End
                     mExcelView.setCellValue(mRow++, 1, pIsSupplierPayment ? "Receipts & Supplier Payments" : "Receipts & Payments");
                     createHeader(true, false);
                     Decimal incl = 0;
-                    Decimal num8 = 0;
-                    Decimal num11 = 0;
-                    Decimal num13 = 0;
+                    Decimal totalAmount = 0;
+                    Decimal totalExcl = 0;
+                    Decimal totalTax = 0;
                     Decimal groupExcl = 0;
                     Decimal groupTax = 0;
                     Decimal groupAmount = 0;
@@ -1156,9 +1156,9 @@ namespace TorteBex.Day_End
                             cashTotal += rowAmount;
                         }
 
-                        num11 += rowExcl;
-                        num13 += rowTax;
-                        num8 += rowAmount;
+                        totalExcl += rowExcl;
+                        totalTax += rowTax;
+                        totalAmount += rowAmount;
                     }
 
                     this.mRow++;
@@ -1206,14 +1206,14 @@ namespace TorteBex.Day_End
                     mExcelView.setRowFontBold(this.mRow);
                     mExcelView.setColWidth(9, 15);
                     this.mExcelView.setCellValue(this.mRow, 9, "Total Receipts");
-                    this.mExcelView.setCellValue(this.mRow, 10, num11);
-                    this.mExcelView.setCellValue(this.mRow, 11, num13);
-                    this.mExcelView.setCellValue(this.mRow, 12, num8);
+                    this.mExcelView.setCellValue(this.mRow, 10, totalExcl);
+                    this.mExcelView.setCellValue(this.mRow, 11, totalTax);
+                    this.mExcelView.setCellValue(this.mRow, 12, totalAmount);
 
                     this.mTotalQty += total;
-                    this.mTotalExcl += num11;
-                    this.mTotalTax += num13;
-                    this.mTotal += num8;
+                    this.mTotalExcl += totalExcl;
+                    this.mTotalTax += totalTax;
+                    this.mTotal += totalAmount;
                 }
             }
             catch (Exception exception)
@@ -1229,10 +1229,10 @@ namespace TorteBex.Day_End
 
         private void getReversals(bool pSummarised, ReversalTypes pReversalTypes)
         {
-            int num = 0;
-            Decimal num2 = 0;
-            Decimal num3 = 0;
-            Decimal num4 = 0;
+            int totalQty = 0;
+            Decimal totalExcl = 0;
+            Decimal totalTax = 0;
+            Decimal totalAmount = 0;
             try
             {
                 if (pSummarised)
@@ -1271,22 +1271,22 @@ namespace TorteBex.Day_End
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDecimal(row[4]));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDecimal(row[5]));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDecimal(row[6]));
-                        num += Utils.SQLObjectGetId(row[3]);
-                        num2 += Utils.SQLObjectGetDecimal(row[4]);
-                        num3 += Utils.SQLObjectGetDecimal(row[5]);
-                        num4 += Utils.SQLObjectGetDecimal(row[6]);
+                        totalQty += Utils.SQLObjectGetId(row[3]);
+                        totalExcl += Utils.SQLObjectGetDecimal(row[4]);
+                        totalTax += Utils.SQLObjectGetDecimal(row[5]);
+                        totalAmount += Utils.SQLObjectGetDecimal(row[6]);
                     }
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
                     this.mExcelView.setCellValue(this.mRow, 1, "Total Corrections/Reversals");
-                    this.mExcelView.setCellValue(this.mRow, 2, num);
-                    this.mExcelView.setCellValue(this.mRow, 3, num2);
-                    this.mExcelView.setCellValue(this.mRow, 4, num3);
-                    this.mExcelView.setCellValue(this.mRow, 5, num4);
-                    this.mTotalQty += num;
-                    this.mTotalExcl += num2;
-                    this.mTotalTax += num3;
-                    this.mTotal += num4;
+                    this.mExcelView.setCellValue(this.mRow, 2, totalQty);
+                    this.mExcelView.setCellValue(this.mRow, 3, totalExcl);
+                    this.mExcelView.setCellValue(this.mRow, 4, totalTax);
+                    this.mExcelView.setCellValue(this.mRow, 5, totalAmount);
+                    this.mTotalQty += totalQty;
+                    this.mTotalExcl += totalExcl;
+                    this.mTotalTax += totalTax;
+                    this.mTotal += totalAmount;
                 }
                 else
                 {
@@ -1345,20 +1345,20 @@ namespace TorteBex.Day_End
                             this.mExcelView.setRowFontColor(this.mRow, Color.Red);
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, ((Utils.SQLObjectGetId(row[18]) != -1) ? Utils.SQLObjectGetId(row[18]).ToString() : ""));
                         this.mExcelView.setCellValue(this.mRow, this.mCol++, (Utils.SQLObjectGetDateTime(row[19]) == System.Data.SqlTypes.SqlDateTime.MinValue) ? "" : Utils.SQLObjectGetDateTime(row[19]).ToString());
-                        num2 += Utils.SQLObjectGetDecimal(row[20]);
-                        num3 += Utils.SQLObjectGetDecimal(row[12]);
-                        num4 += Utils.SQLObjectGetDecimal(row[13]);
+                        totalExcl += Utils.SQLObjectGetDecimal(row[20]);
+                        totalTax += Utils.SQLObjectGetDecimal(row[12]);
+                        totalAmount += Utils.SQLObjectGetDecimal(row[13]);
                     }
                     this.mRow++;
                     this.mExcelView.setRowFontBold(this.mRow);
                     this.mExcelView.setCellValue(this.mRow, 9, "Total Corrections/Reversals");
-                    this.mExcelView.setCellValue(this.mRow, 10, num2);
-                    this.mExcelView.setCellValue(this.mRow, 11, num3);
-                    this.mExcelView.setCellValue(this.mRow, 12, num4);
-                    this.mTotalQty += num;
-                    this.mTotalExcl += num2;
-                    this.mTotalTax += num3;
-                    this.mTotal += num4;
+                    this.mExcelView.setCellValue(this.mRow, 10, totalExcl);
+                    this.mExcelView.setCellValue(this.mRow, 11, totalTax);
+                    this.mExcelView.setCellValue(this.mRow, 12, totalAmount);
+                    this.mTotalQty += totalQty;
+                    this.mTotalExcl += totalExcl;
+                    this.mTotalTax += totalTax;
+                    this.mTotal += totalAmount;
                 }
             }
             catch (Exception exception)
