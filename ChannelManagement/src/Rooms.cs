@@ -122,21 +122,21 @@ namespace ChannelManagement
                         {
                             if (!vAccomm.IsActive)
                             {
-                                SdlRoom vSdlRoom2 = mWebRooms.FirstOrDefault(R => R.ProductID == vAccomm.ProductID);
+                                SdlRoom vWebRoom = mWebRooms.FirstOrDefault(R => R.ProductID == vAccomm.ProductID);
 
 
-                                if (vSdlRoom2 != null && vSdlRoom2.ProductID > 0)
+                                if (vWebRoom != null && vWebRoom.ProductID > 0)
                                 {
-                                    if (isRoomOnOtherProperty(vSdlRoom2.ProductTypeID))
+                                    if (isRoomOnOtherProperty(vWebRoom.ProductTypeID))
                                     {
                                         vID = -1;
                                     }
                                     else
                                     {
-                                        vID = vSdlRoom2.RoomID;
-                                        bool vShowCRS = vSdlRoom2.ShowCRS;
-                                        bool vShowLM = vSdlRoom2.ShowWebsite;
-                                        bool vShowIntegrator = vSdlRoom2.ShowIntegrator;
+                                        vID = vWebRoom.RoomID;
+                                        bool vShowCRS = vWebRoom.ShowCRS;
+                                        bool vShowLM = vWebRoom.ShowWebsite;
+                                        bool vShowIntegrator = vWebRoom.ShowIntegrator;
                                     }
 
                                 }
@@ -183,16 +183,16 @@ namespace ChannelManagement
                                 if (uploadSuccess)
                                 {
                                     vSdlRoom = new SdlRoom();
-                                    SdlRoom vSdlRoom2 = mWebRooms.FirstOrDefault(R => R.ProductID == vAccomm.ProductID);
+                                    SdlRoom vWebRoom = mWebRooms.FirstOrDefault(R => R.ProductID == vAccomm.ProductID);
 
-                                    if (vSdlRoom2 != null && vSdlRoom2.ProductID > 0)
+                                    if (vWebRoom != null && vWebRoom.ProductID > 0)
                                     {
-                                        if (mChannelID > 0 && !isRoomOnOtherProperty(vSdlRoom2.ProductTypeID))
+                                        if (mChannelID > 0 && !isRoomOnOtherProperty(vWebRoom.ProductTypeID))
                                         {
-                                            vID = vSdlRoom2.RoomID;
-                                            bool vShowCRS = vSdlRoom2.ShowCRS;
-                                            bool vShowLM = vSdlRoom2.ShowWebsite;
-                                            bool vShowIntegrator = vSdlRoom2.ShowIntegrator;
+                                            vID = vWebRoom.RoomID;
+                                            bool vShowCRS = vWebRoom.ShowCRS;
+                                            bool vShowLM = vWebRoom.ShowWebsite;
+                                            bool vShowIntegrator = vWebRoom.ShowIntegrator;
                                         }
                                         else
                                         {

@@ -585,7 +585,7 @@ namespace SdlUtils
 
         #region Reading
 
-        /// <summary>The expense type the program books a retained credit under (SClasses' ExpenseTypes.RetainedCredit).</summary>
+        /// <summary>The expense type the program books a retained credit under (SClasses' SStructures.ExpenseT.RetainedCredit).</summary>
         const int kRetainedCreditExpenseTypeID = 30;
 
         static bool read(ref List<JObject> pList, out string pError, Func<List<JObject>> pRead)
