@@ -671,8 +671,6 @@ namespace WEBHOST
                 Utils.WriteLog(X, Utils.LogType.Exception);
                 throw X;
             }
-
-            return new List<SdhTransaction>();
         }
 
         [HttpGet]
