@@ -31,10 +31,10 @@ namespace DatabaseHandlers
             return pValue ? "1" : "0";
         }
 
-        /// <summary>A date and time as a SQL literal ('yyyy-MM-dd HH:mm:ss').</summary>
+        /// <summary>A date and time as a SQL literal ('yyyyMMdd HH:mm:ss', which SQL Server reads alike under every language and date format).</summary>
         public static string SQLDate(DateTime pDate)
         {
-            return "'" + pDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
+            return "'" + pDate.ToString("yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
         }
 
         DatabaseHandler(string pDatabaseName)

@@ -947,7 +947,7 @@ namespace SdlUtils
                 return false;
             }
             DateCreated = pDateCreated;
-            return execute("UPDATE SdTransactions SET DateCreated = " + sqlDate(pDateCreated) + " WHERE TransactionID = " + TransactionID) > 0;
+            return execute("UPDATE SdTransactions SET DateCreated = " + DatabaseHandler.SQLDate(pDateCreated) + " WHERE TransactionID = " + TransactionID) > 0;
         }
 
         /// <summary>
@@ -1287,7 +1287,7 @@ namespace SdlUtils
                 {
                     lCharge.DateEffective = lMoved;
                     lCharge.EditTransaction(" - moved from " + lNight, pActiveUserID);
-                    execute("UPDATE SdTransactions SET DateEffective = " + sqlDate(lMoved) + " WHERE Cancel_TransactionID IS NULL AND LevySource_TransactionID = " + lCharge.TransactionID);
+                    execute("UPDATE SdTransactions SET DateEffective = " + DatabaseHandler.SQLDate(lMoved) + " WHERE Cancel_TransactionID IS NULL AND LevySource_TransactionID = " + lCharge.TransactionID);
                     lCharged.Add(lMoved);
                     pMessages.Add("The charge of " + lNight + " moved to " + lMoved.ToString("dd MMM yyyy"));
                 }
@@ -1422,10 +1422,10 @@ namespace SdlUtils
         public static List<HistoryTransaction> GetDebtorTransactionHistory(int pDebtorID, DateTime pStartDate, DateTime pEndDate)
         {
             string lWhere = " WHERE Cancel_TransactionID IS NULL AND AccountID = " + pDebtorID;
-            decimal lBalance = PosDb.Rows("SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK)" + lWhere + " AND DateEffective < " + sqlDate(pStartDate.Date), (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
+            decimal lBalance = PosDb.Rows("SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK)" + lWhere + " AND DateEffective < " + DatabaseHandler.SQLDate(pStartDate.Date), (D, R) => D.SQLGetDecimal(R, 0)).FirstOrDefault();
             List<HistoryTransaction> lHistory = new List<HistoryTransaction>();
-            foreach (SdhTransaction lTran in new SdhTransaction().LoadTransactions(lWhere + " AND DateEffective >= " + sqlDate(pStartDate.Date) + " AND DateEffective < " +
-                                                                                   sqlDate(pEndDate.Date.AddDays(1)) + " ORDER BY DateEffective, TransactionID"))
+            foreach (SdhTransaction lTran in new SdhTransaction().LoadTransactions(lWhere + " AND DateEffective >= " + DatabaseHandler.SQLDate(pStartDate.Date) + " AND DateEffective < " +
+                                                                                   DatabaseHandler.SQLDate(pEndDate.Date.AddDays(1)) + " ORDER BY DateEffective, TransactionID"))
             {
                 lBalance += lTran.Amount;
                 lHistory.Add(new HistoryTransaction()
@@ -1464,12 +1464,7 @@ namespace SdlUtils
 
         static string onDate(DateTime pDate)
         {
-            return " AND DateEffective >= " + sqlDate(pDate.Date) + " AND DateEffective < " + sqlDate(pDate.Date.AddDays(1));
-        }
-
-        static string sqlDate(DateTime pDate)
-        {
-            return "'" + pDate.ToString("yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
+            return " AND DateEffective >= " + DatabaseHandler.SQLDate(pDate.Date) + " AND DateEffective < " + DatabaseHandler.SQLDate(pDate.Date.AddDays(1));
         }
 
         #endregion

@@ -114,7 +114,7 @@ namespace SdlUtils
             try
             {
                 string lDateColumn = pGroupByDateCreated ? "DateCreated" : "DateEffective";
-                string lAsAt = "'" + pDate.Date.AddDays(1).AddSeconds(-1).ToString("yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
+                string lAsAt = DatabaseHandlers.DatabaseHandler.SQLDate(pDate.Date.AddDays(1).AddSeconds(-1));
                 List<DebtorAgeing> lDebtors = new List<DebtorAgeing>();
                 if (pAccounts)
                 {

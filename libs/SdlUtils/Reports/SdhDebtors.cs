@@ -131,7 +131,7 @@ namespace SdlUtils.SdhDebtors
     {
         public static List<DebtorTransactionsItem> GetReportData(DateTime pUpTo)
         {
-            string lUpTo = "'" + pUpTo.ToString("yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
+            string lUpTo = DatabaseHandlers.DatabaseHandler.SQLDate(pUpTo);
             DataTable lTable = SdlData.GetTable("SELECT T.AccountID, T.ReservationID, T.Amount, T.ProductID, T.LevyID, T.PaymentTypeID, T.ExpenseTypeID, " +
                 "(SELECT E.ShowRefund FROM SdlExpenseTypes E WITH (NOLOCK) WHERE E.ExpenseTypeID = T.ExpenseTypeID) AS IsRefund " +
                 "FROM SdTransactions T WITH (NOLOCK) LEFT OUTER JOIN SdReservations R WITH (NOLOCK) ON R.ReservationID = T.ReservationID " +
