@@ -258,22 +258,7 @@ namespace SdlUtils
             {
                 if (mValues == null)
                 {
-                    Dictionary<string, object> lValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-                    using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
-                    {
-                        lDb.CreateCommand("SELECT * FROM " + mTable + " WITH (NOLOCK) WHERE " + mKeyColumn + "=" + mKey, null);
-                        using (DbDataReader lReader = lDb.ExecuteReader())
-                        {
-                            if (lReader.Read())
-                            {
-                                for (int i = 0; i < lReader.FieldCount; i++)
-                                {
-                                    lValues[lReader.GetName(i)] = lReader.IsDBNull(i) ? null : lReader.GetValue(i);
-                                }
-                            }
-                        }
-                    }
-                    mValues = lValues;
+                    mValues = ReadRow(mTable, mKeyColumn, mKey);
                 }
                 mValues.TryGetValue(pColumn, out lValue);
             }
@@ -316,6 +301,27 @@ namespace SdlUtils
                 Utils.WriteLog(ex, Utils.LogType.EXCEPTION);
                 throw new Exception("Could not save " + mTable + " " + mKey, ex);
             }
+        }
+
+        /// <summary>The row's columns by name (empty where there is no row); a failed read leaves nothing cached behind.</summary>
+        public static Dictionary<string, object> ReadRow(string pTable, string pKeyColumn, int pKey)
+        {
+            Dictionary<string, object> lValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("SELECT * FROM " + pTable + " WITH (NOLOCK) WHERE " + pKeyColumn + "=" + pKey, null);
+                using (DbDataReader lReader = lDb.ExecuteReader())
+                {
+                    if (lReader.Read())
+                    {
+                        for (int i = 0; i < lReader.FieldCount; i++)
+                        {
+                            lValues[lReader.GetName(i)] = lReader.IsDBNull(i) ? null : lReader.GetValue(i);
+                        }
+                    }
+                }
+            }
+            return lValues;
         }
 
         /// <summary>The columns of the first row a query gives (nulls where there is no row or the column is NULL).</summary>

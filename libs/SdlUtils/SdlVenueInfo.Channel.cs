@@ -210,22 +210,7 @@ namespace SdlUtils
             {
                 return;
             }
-            Dictionary<string, object> lValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
-            {
-                lDb.CreateCommand("SELECT * FROM SdVenue WITH (NOLOCK) WHERE VenueID=" + VenueID, null);
-                using (DbDataReader lReader = lDb.ExecuteReader())
-                {
-                    if (lReader.Read())
-                    {
-                        for (int i = 0; i < lReader.FieldCount; i++)
-                        {
-                            lValues[lReader.GetName(i)] = lReader.IsDBNull(i) ? null : lReader.GetValue(i);
-                        }
-                    }
-                }
-            }
-            mChannelValues = lValues;
+            mChannelValues = ChannelRow.ReadRow("SdVenue", "VenueID", VenueID);
         }
 
         static List<string> splitList(string pValue)
