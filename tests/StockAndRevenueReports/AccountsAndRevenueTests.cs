@@ -55,12 +55,13 @@ namespace Lordalia.Tests.StockAndRevenueReports
         {
             Db.Execute("INSERT INTO SdlPOSRevenueCentres (POSRevenueID, Name) VALUES (9502, 'Spa 9502')");
             Db.Execute("INSERT INTO SdBudgets (POSRevenueID, BudgetYear, BudgetMonth, Amount) VALUES (9502, 2034, 5, 1000)");
+            Db.Execute("INSERT INTO SdlGLCodes (POSRevenueID, GLAccount, GLAccountDescription) VALUES (9502, '4950', 'Spa sales')");
             Db.Execute("INSERT INTO SdTransactions (TransactionID, ProductID, POSRevenueID, TerminalID, Amount, DateEffective) VALUES (950201, 1, 9502, 'SPA', 150, '2034-05-10'), (950202, 1, 9502, 'SPA', 50, '2034-05-02')");
 
             List<string[]> lSheet = WebStockReports.WebStockReportsData.GetSheet("GetRevenueCompareReport", "pRevenueID=9502&pStartDate=2034-05-10");
 
             string[] lRow = Sheet.Row(lSheet, "Spa 9502");
-            Assert.Equal(new[] { "150", "200", "200" }, new[] { lRow[4], lRow[5], lRow[6] });
+            Assert.Equal(new[] { "4950", "SPA", "150", "200", "200" }, new[] { lRow[1], lRow[3], lRow[4], lRow[5], lRow[6] });
             Assert.Equal(1000m, Sheet.Number(lSheet, "Month to Date Budget", 6));
         }
 

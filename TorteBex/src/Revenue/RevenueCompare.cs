@@ -213,9 +213,9 @@ namespace TorteBex.Revenue
                     if ((repTDispActual2 + repTDispBudget2) != 0)
                     {
                         mExcelView.setCellValue(mRow, mCol++, currentRevenueName);
-                        mExcelView.setCellValue(mRow, mCol++, repTerminalID == "" ? "Unspecified" : repTerminalID.Trim());
-                        mExcelView.setCellValue(mRow, mCol++, repDepName == "" ? "Unspecified" : repDepName.Trim());
                         mExcelView.setCellValue(mRow, mCol++, repDepGLCode);
+                        mExcelView.setCellValue(mRow, mCol++, repDepName == "" ? "Unspecified" : repDepName.Trim());
+                        mExcelView.setCellValue(mRow, mCol++, repTerminalID == "" ? "Unspecified" : repTerminalID.Trim());
                         mExcelView.setCellValue(mRow, mCol++, repTDispActual2.ToString("0.00"));
                         mExcelView.setCellValue(mRow, mCol++, repTDispBudget2.ToString("0.00"));
                         mExcelView.setCellValue(mRow, mCol++, repYAccumDisp2.ToString("0.00"));
