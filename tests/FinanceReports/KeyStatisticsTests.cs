@@ -14,7 +14,7 @@ namespace Lordalia.Tests.FinanceReports
         static readonly object mLock = new object();
         static int mRoom;
 
-        /// <summary>A room of its own type with one two-night stay of two adults from 10 January 2032.</summary>
+        /// <summary>A room of its own type with one two-night stay of two adults from 10 January 2032 (and a cancelled one from 20 January).</summary>
         static List<TypeStruct> room()
         {
             lock (mLock)
@@ -25,6 +25,7 @@ namespace Lordalia.Tests.FinanceReports
                     int lGuest = Seed.Contact("Kay", "Stats");
                     int lRes = Seed.Reservation(lGuest, new DateTime(2032, 1, 10), new DateTime(2032, 1, 12), mRoom, 2);
                     Seed.Transaction(300m, new DateTime(2032, 1, 10), "Suite night", "ReservationID=" + lRes, "TransferedFrom_ReservationID=" + lRes, "ProductID=" + mRoom);
+                    Db.Execute("UPDATE SdReservations SET ReservationStatusID = 5 WHERE ReservationID = " + Seed.Reservation(lGuest, new DateTime(2032, 1, 20), new DateTime(2032, 1, 25), mRoom, 2));
                 }
                 return new List<TypeStruct>() { new TypeStruct() { TypeID = mRoom } };
             }
@@ -37,6 +38,7 @@ namespace Lordalia.Tests.FinanceReports
             Report lReport = new KeyStats().KeyStatsReport(new DateTime(2032, 1, 1), new DateTime(2032, 1, 31), true, true, false, false, true, false, false, false, false, true, lTypes);
             string[] lRow = Xl.Row(Xl.Rows(lReport), "Pax per Room = 2");
             Assert.Equal(new[] { "2", "4", "300" }, new[] { lRow[2], lRow[4], lRow[10] });
+            Assert.Equal(2m / 31, decimal.Parse(lRow[3]), 4);
         }
 
         [Fact]

@@ -665,7 +665,7 @@ namespace TorteBex.Key_Statistics
                     "END END END END AS singleBN FROM SdReservations AS rnR (NOLOCK)" +
                     " INNER JOIN (SELECT P.ProductID, (SELECT PT.MaxPax FROM SdlProductTypes AS PT (NOLOCK) WHERE PT.ProductTypeID=P.ProductTypeID) AS maxPax FROM SdlProducts P (NOLOCK)) P ON rnR.ProductID = P.ProductID" +
                     " GROUP BY rnR.DateArrival, rnR.DateDepart, rnR.ReservationID) rnR ON rnR.ReservationID=R.ReservationID " +
-                    "WHERE R.DateArrival <= @EndDate AND R.DateDepart >=@StartDate AND R.ReservationStatusID = " + ((int)ResStatus.Cancelled).ToString() + " AND R.IsConfRoom = " + DatabaseHandler.SQLBoolean(false) +
+                    "WHERE R.DateArrival <= @EndDate AND R.DateDepart >=@StartDate AND R.ReservationStatusID = " + ((int)ReservationStatusTypes.Block).ToString() + " AND R.IsConfRoom = " + DatabaseHandler.SQLBoolean(false) +
                     " AND R.IsConference = " + DatabaseHandler.SQLBoolean(false) + " AND R.IsActive = " + DatabaseHandler.SQLBoolean(true) + getSelectedParametersString("R", pIncludeCompTypes, pShowGhostRooms, pProductTypes);
                 List<DBParam> paramList = new List<DBParam>();
                 DBParam param = new DBParam();
