@@ -109,7 +109,7 @@ namespace TorteBex.POS_And_Stock
             mCol++;
             mRow++;
 
-            var item = SdhProducts.LoadProductsListStruct(pCategoryID, pSubCategoryID, false, "").OrderBy(o => o.Name);
+            var item = SdhProducts.LoadProductsListStruct(pCategoryID, pSubCategoryID, pNotActive, "").OrderBy(o => o.Name);
 
             foreach (SdlUtils.Structs.ProductsList i in item)
             {
