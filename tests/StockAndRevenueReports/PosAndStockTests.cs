@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using SdlUtils;
 using TorteBex;
 using TorteBex.Other;
@@ -43,8 +45,15 @@ namespace Lordalia.Tests.StockAndRevenueReports
             Db.Execute("INSERT INTO SdPosTabs (PosTabID, Name, Covers, UserID, DateCreated, Open_POSTerminalID, IsDeleted) VALUES (9302, 'Table 9302', 4, 0, '2033-03-05 19:00', 'T9302', 0)");
             Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, ProductID, Amount, Tax1, TerminalID, DateEffective) VALUES (930201, 9302, 1, 200, 26, 'T9302', '2033-03-05')");
             Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, PaymentTypeID, Amount, TerminalID, DateEffective) VALUES (930202, 9302, 1, -200, 'T9302', '2033-03-05')");
+            // the next day: a Terrace table and, sorting first, a Bar table
+            Db.Execute("INSERT INTO SdlPOSRevenueCentres (POSRevenueID, Name) VALUES (9303, 'Bar 9303')");
+            Db.Execute("INSERT INTO SdPosTerminals (PosTerminalID, TerminalNo, RevGroup) VALUES (9303, 'T9303', 9303)");
+            Db.Execute("INSERT INTO SdPosTabs (PosTabID, Name, Covers, UserID, DateCreated, Open_POSTerminalID, IsDeleted) VALUES (9303, 'Table 9303', 2, 0, '2033-03-06 12:00', 'T9302', 0), (9304, 'Table 9304', 1, 0, '2033-03-06 13:00', 'T9303', 0)");
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, PosTabID, ProductID, Amount, Tax1, TerminalID, DateEffective) VALUES (930301, 9303, 1, 100, 13, 'T9302', '2033-03-06'), (930401, 9304, 1, 30, 4, 'T9303', '2033-03-06')");
 
-            List<string[]> lSheet = Sheet.Rows(new Covers().CoversReport(new DateTime(2033, 3, 5), new DateTime(2033, 3, 5, 23, 59, 59)));
+            List<string[]> lSheet = Sheet.Rows(new Covers().CoversReport(new DateTime(2033, 3, 5), new DateTime(2033, 3, 6, 23, 59, 59)));
+            // one Totals row a day (covers, income per head: 200/4, 130/3) and the grand total (330/7)
+            Assert.Equal(new[] { "4 50", "3 43.33", "7 47.14" }, lSheet.Where(r => r.Length > 10 && r[4] == "Totals :").Select(r => r[5] + " " + Math.Round(decimal.Parse(r[10], CultureInfo.InvariantCulture), 2).ToString(CultureInfo.InvariantCulture)));
 
             string[] lRow = Sheet.Row(lSheet, "Table 9302");
             Assert.Equal("Terrace", lRow[2]);
@@ -162,7 +171,7 @@ namespace Lordalia.Tests.StockAndRevenueReports
         {
             Db.Execute("INSERT INTO SdlProductTypes (ProductTypeID, Name, ProductTypeType) VALUES (9311, 'Cellar 9311', 3)");
             Db.Execute("INSERT INTO SdlProducts (ProductID, Name, Description, ProductTypeID, IsActive, StockItem, Purchase, MeasurementTypeID, SalesQuantity, BarCode) " +
-                       "VALUES (9311, 'Merlot', 'Merlot 750ml', 9311, 1, 1, 1, 1, 750, '600123')");
+                       "VALUES (9311, 'Merlot', 'Merlot 750ml', 9311, 1, 1, 1, 1, 750, '600123'), (9321, 'Shiraz', 'Shiraz 750ml', 9311, 0, 1, 1, 1, 750, '600124')");
             Db.Execute("INSERT INTO SdlStockSchedule (ScheduleID, StockListCreatedDateTime, StorageAreaID) VALUES (9311, '2033-09-01', 1)");
             Db.Execute("INSERT INTO SdlStockTake (ScheduleID, ProductID, ProductTypeID, StorageAreaID) VALUES (9311, 9311, 9311, 1)");
             SdlCache.ResetAll();
@@ -175,6 +184,8 @@ namespace Lordalia.Tests.StockAndRevenueReports
             string[] lRow = Sheet.Row(lList, "Merlot");
             Assert.Equal(new[] { "Merlot 750ml", "Cellar 9311" }, new[] { lRow[1], lRow[2] });
             Assert.Contains("750ml", lRow);
+            Assert.DoesNotContain(lList, r => r.Contains("Shiraz"));
+            Assert.Contains(Sheet.Rows(new ProductList().ProductListReport(true, false, 9311, -1)), r => r.Contains("Shiraz"));
             Assert.Contains("\"600123\"", Sheet.Row(lCountSheet, "Merlot"));
         }
 
