@@ -98,7 +98,10 @@ namespace Lordalia.Tests.StockAndRevenueReports
 
             Db.Execute("INSERT INTO SdlGLCodes (GLAccount, LevyID) VALUES ('2100/000', 9105), ('2100/001', 9105)");
             Db.Execute("INSERT INTO SdTransactions (TransactionID, MonthEndID, LevyID, Amount, DateEffective, DateCreated) VALUES (910503, 9105, 9105, 20, '2032-09-10', '2032-09-10')");
+            Db.Execute("UPDATE SdTransactions SET Tax2 = 2, Tax2Perc = 10 WHERE TransactionID = 910503");
             Assert.Equal(20m, Sheet.Number(Sheet.Rows(new ViewSelected().ViewSelectedReport(9105, false, false, (int)SdlUtils.Enums.ReportingFilter.Levies, false)), "Total Levies", 12));
+            string[] lLevy = Sheet.Row(Sheet.Rows(new ViewSelected().ViewSelectedReport(9105, true, false, (int)SdlUtils.Enums.ReportingFilter.Levies, false)), "2100/000");
+            Assert.Equal(new[] { "18", "2", "20" }, new[] { lLevy[4], lLevy[5], lLevy[6] });
         }
     }
 }
