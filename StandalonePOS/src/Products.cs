@@ -219,6 +219,7 @@ namespace StandalonePOS
                 resTran.Load(pResTransactionsID);
 
                 SdhTransaction tranSwop = new SdhTransaction();
+                decimal lTotal = pPosProducts.Sum(P => P.Qty * P.UnitPrice);
                 foreach (PosSwopDetails swop in pPosProducts)
                 {
                     tranSwop.Load(swop.TransactionID);
@@ -242,8 +243,8 @@ namespace StandalonePOS
 
                     if (pDoAutoAdjust)
                     {
-                        tranSwop.Amount = resTran.Amount;
-                        tranSwop.UnitPrice = resTran.Amount / ((tranSwop.Quantity > 0) ? tranSwop.Quantity : 1);
+                        tranSwop.Amount = lTotal != 0 ? resTran.Amount * swop.Qty * swop.UnitPrice / lTotal : resTran.Amount / pPosProducts.Count;
+                        tranSwop.UnitPrice = tranSwop.Amount / ((tranSwop.Quantity > 0) ? tranSwop.Quantity : 1);
                     }
                     else
                     {

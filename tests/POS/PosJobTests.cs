@@ -93,6 +93,18 @@ namespace Lordalia.Tests.POS
             Assert.Equal(50m, Convert.ToDecimal(lRow[1]));
             Assert.Equal("Acc", lRow[2]);
             Assert.NotNull(Scalar("SELECT Cancel_TransactionID FROM SdTransactions WHERE TransactionID=90801"));
+
+            // two lines against one reserved line of 50: the 50 is split by their values 45 and 30
+            int lBurger = Charge(lTab, kBurger, 1, 45), lCola = Charge(lTab, kCola, 2, 30);
+            Db.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, ContactID, ProductID, Quantity, Amount, UnitPrice, IsCashSale) VALUES (90800, 801, 831, " + kBurger + ", 1, 50, 50, 0)");
+            JToken lBoth = Post("loadPosSwopProducts", "", new[] { new { TransactionID = lBurger, ProductID = kBurger, Quantity = 1, UnitPrice = 45m, Amount = 45m },
+                                                                   new { TransactionID = lCola, ProductID = kCola, Quantity = 2, UnitPrice = 15m, Amount = 30m } });
+            Assert.Equal(2, lBoth.Count());
+            Assert.True((bool)Post("SwopPosProducts", "pResTransactionsID=90800&pDoAutoAdjust=true&pActiveUserID=" + kUser, lBoth));
+            Assert.Equal(30m, Convert.ToDecimal(Scalar("SELECT Amount FROM SdTransactions WHERE TransactionID=" + lBurger)));
+            Assert.Equal(20m, Convert.ToDecimal(Scalar("SELECT Amount FROM SdTransactions WHERE TransactionID=" + lCola)));
+            Assert.Equal(10m, Convert.ToDecimal(Scalar("SELECT UnitPrice FROM SdTransactions WHERE TransactionID=" + lCola)));
+            Assert.Equal(50m, Convert.ToDecimal(Scalar("SELECT SUM(Amount) FROM SdTransactions WHERE TransactionID IN (" + lBurger + ", " + lCola + ")")));
         }
 
         [Fact]
