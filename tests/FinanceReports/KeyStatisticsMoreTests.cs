@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text.RegularExpressions;
 using SdlUtils.Structs;
 using TorteBex;
 using TorteBex.Key_Statistics;
@@ -54,6 +57,10 @@ namespace Lordalia.Tests.FinanceReports
             KeyStatsGraphReportData lData = KeyStatsGraphs.GetKeyStatsGraphData(mArrival.AddDays(-9), mArrival.AddDays(20), true, false, false, true, false, false, false, false, true, true, lTypes);
             KeyStatsGraphTableItem lItem = lData.TableItems.Single(i => i.ReportType == "Pax per Room = 2");
             Assert.Equal(new object[] { 2, 4, 450m }, new object[] { lItem.RoomNights, lItem.BedNights, lItem.AccValue });
+            byte[] lBytes = new KeyStatsGraphs(mArrival, mArrival, true, false, false, false, false, false, true, true, true, true, lTypes).GetBytes();
+            Assert.Equal(2, Xl.Rows(lBytes).Count(r => r[0].StartsWith("Nationality for") || r[0].StartsWith("Business Source for")));
+            string lXml = new StreamReader(new ZipArchive(new MemoryStream(lBytes)).GetEntry("xl/drawings/drawing1.xml").Open()).ReadToEnd();
+            Assert.Equal(4, Regex.Matches(lXml, "pos x=\"\\d+\" y=\"\\d+").Cast<Match>().Select(m => m.Value).Distinct().Count());
         }
 
         [Fact]

@@ -17,6 +17,7 @@ namespace TorteBex.Key_Statistics
     private  ExcelApplication mExcelView;
     private  int mCol = 1;
     private  int mRow = 1;
+    private  int mShift;
 
     private const string mNamesCol = "A";
     private const string mKeyStatsRoomCol = "B";
@@ -104,7 +105,7 @@ namespace TorteBex.Key_Statistics
 
       if (pBusSource)
       {
-        mRow = 64;
+        mRow = 64 + mShift;
         printEstHeaderInfo();
         printReportName("Business Source for " + mStartDate.ToString("dd/MM/yyyy") + " to " + mEndDate.ToString("dd/MM/yyyy"));
         printStatsDetailedHeader("Business Source");
@@ -125,7 +126,7 @@ namespace TorteBex.Key_Statistics
 
       if (pResType)
       {
-        mRow = 64;
+        mRow = 64 + mShift;
         printEstHeaderInfo();
         printReportName("Reservation Types for " + mStartDate.ToString("dd/MM/yyyy") + " to " + mEndDate.ToString("dd/MM/yyyy"));
         printStatsDetailedHeader("Reservation Types");
@@ -146,7 +147,7 @@ namespace TorteBex.Key_Statistics
 
       if (pResPax)
       {
-        mRow = 64;
+        mRow = 64 + mShift;
         printEstHeaderInfo();
         printReportName("Reservation Adult Pax for " + mStartDate.ToString("dd/MM/yyyy") + " to " + mEndDate.ToString("dd/MM/yyyy"));
         printStatsDetailedHeader("Reservation Adult Pax");
@@ -168,7 +169,7 @@ namespace TorteBex.Key_Statistics
       if (pBookedBy)
       {
 
-        mRow = 64;
+        mRow = 64 + mShift;
         printEstHeaderInfo();
         printReportName("Booked By for " + mStartDate.ToString("dd/MM/yyyy") + " to " + mEndDate.ToString("dd/MM/yyyy"));
         printStatsDetailedHeader("Booked By");
@@ -190,7 +191,7 @@ namespace TorteBex.Key_Statistics
 
       if (pPayResp)
       {
-        mRow = 64;
+        mRow = 64 + mShift;
         printEstHeaderInfo();
         printReportName("Payment Responsibility for " + mStartDate.ToString("dd/MM/yyyy") + " to " + mEndDate.ToString("dd/MM/yyyy"));
         printStatsDetailedHeader("Payment Responsibility");
@@ -210,7 +211,7 @@ namespace TorteBex.Key_Statistics
 
       if (pResText1)
       {
-        mRow = 64;
+        mRow = 64 + mShift;
         printEstHeaderInfo();
         printReportName(SdlCache.ActiveVenue.ReservationText1.Trim() + " for " + mStartDate.ToString("dd/MM/yyyy") + " to " + mEndDate.ToString("dd/MM/yyyy"));
         printStatsDetailedHeader(SdlCache.ActiveVenue.ReservationText1.Trim());
@@ -841,13 +842,14 @@ namespace TorteBex.Key_Statistics
 
     private void printGraph(string pString, int pStartRow, int pEndRow)
     {
-      mExcelView.CreateChart(1, 120, 475, 300, pStartRow.ToString(), pEndRow.ToString(), mNamesCol, mKeyStatsRoomCol,
+      mExcelView.CreateChart(1, 120 + mShift * 15, 475, 300, pStartRow.ToString(), pEndRow.ToString(), mNamesCol, mKeyStatsRoomCol,
                             "Room Occupancy for " + mStartDate.ToString("dd MMMM yyyy") + " - " + mEndDate.ToString("dd MMMM yyyy") + " grouped by " + pString,
                              ExcelApplication.ChartTypes.xl3DPie);
 
-      mExcelView.CreateChart(1, 400, 475, 300, pStartRow.ToString(), pEndRow.ToString(), mNamesCol, mKeyStatsAccAmountCol,
+      mExcelView.CreateChart(1, 400 + mShift * 15, 475, 300, pStartRow.ToString(), pEndRow.ToString(), mNamesCol, mKeyStatsAccAmountCol,
                             "Accommodation Value for " + mStartDate.ToString("dd MMMM yyyy") + " - " + mEndDate.ToString("dd MMMM yyyy") + " grouped by " + pString,
                              ExcelApplication.ChartTypes.xl3DPie);
+      mShift = pEndRow;
     }
     #endregion
 
