@@ -129,7 +129,7 @@ namespace ChannelManagement
                     SPMS2CRS.ChannelProperty hubProperty;
                     using (MemoryStream stream = new MemoryStream(data))
                     {
-                        BinaryFormatter formatter = new BinaryFormatter();
+                        BinaryFormatter formatter = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         hubProperty = (SPMS2CRS.ChannelProperty)formatter.Deserialize(stream);
                     }
                     channelProperty = ChannelManagement.Classes.ChannelProperty.Map(hubProperty);
@@ -188,7 +188,7 @@ namespace ChannelManagement
                 SdlActivityLog.AddActivity("User successfully uploaded Booking.Com details.", ActivityCategory.ChannelManagement, -1, pActiveUserID);
                 using (MemoryStream stream = new MemoryStream(data))
                 {
-                    BinaryFormatter formatter = new BinaryFormatter();
+                    BinaryFormatter formatter = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                     upload = (SPMS2CRS.SdlDB.BDCUploadStruct)formatter.Deserialize(stream);
                 }
                 pChannelProperty = Classes.ChannelProperty.Map(upload.ChannelProperty);
@@ -346,7 +346,7 @@ namespace ChannelManagement
             {
                 using (MemoryStream stream = new MemoryStream(data))
                 {
-                    BinaryFormatter formatter = new BinaryFormatter();
+                    BinaryFormatter formatter = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                     hubImages = ((SPMS2CRS.SdlImage.ImageStruct[])formatter.Deserialize(stream)).ToList();
                 }
                 if (!SdlCache.ListIsNullOrEmpty(hubImages))
@@ -375,7 +375,7 @@ namespace ChannelManagement
             {
                 using (MemoryStream stream = new MemoryStream(data))
                 {
-                    BinaryFormatter formatter = new BinaryFormatter();
+                    BinaryFormatter formatter = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
 
                     image = (SPMS2CRS.SdlImage.ImageStruct)formatter.Deserialize(stream);
                 }

@@ -51,7 +51,7 @@ namespace ChannelManagement
                 {
                     using (MemoryStream stream = new MemoryStream(downloadedData))
                     {
-                        BinaryFormatter formatter = new BinaryFormatter();
+                        BinaryFormatter formatter = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         hubVenue = (SPMS2CRS.SdlVenue)formatter.Deserialize(stream);
                     }
                 }

@@ -909,7 +909,7 @@ namespace ChannelManagement
                             if (SdlCache.PMS2WEB.GetChannelRoomRates(pVenueID, pChannelID, pChannelPropertyID, out roomRates))
                             {
                                 MemoryStream streamRoomTypes = new MemoryStream(roomRates);
-                                BinaryFormatter bin = new BinaryFormatter();
+                                BinaryFormatter bin = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                                 roomTypePolicy = (List<SPMS2CRS.SdlRoomType.PolicySetup>)bin.Deserialize(streamRoomTypes);
                             }
                         }
@@ -993,7 +993,7 @@ namespace ChannelManagement
                 if (SdlCache.PMS2WEB.GetVenueChannelRateRules(pVenueID, pChannelID, pPublicRateID, out bytearrayRateRules))
                 {
                     MemoryStream streamRateRules = new MemoryStream(bytearrayRateRules);
-                    BinaryFormatter bin = new BinaryFormatter();
+                    BinaryFormatter bin = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                     rules = (SPMS2CRS.RateRule.Rule[])bin.Deserialize(streamRateRules);
                     streamRateRules.Close();
                 }
@@ -1114,7 +1114,7 @@ namespace ChannelManagement
                 if (SdlCache.PMS2WEB.GetVenueChannelRateRules(pVenueID, pChannelID, pPublicRateID, out bytearrayRateRules))
                 {
                     MemoryStream streamRateRules = new MemoryStream(bytearrayRateRules);
-                    BinaryFormatter bin = new BinaryFormatter();
+                    BinaryFormatter bin = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                     rules = (SPMS2CRS.RateRule.Rule[])bin.Deserialize(streamRateRules);
                     streamRateRules.Close();
                 }

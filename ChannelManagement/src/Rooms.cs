@@ -381,7 +381,7 @@ namespace ChannelManagement
                 {
                     using (MemoryStream vMemStr = new MemoryStream(vData))
                     {
-                        BinaryFormatter vBnfm = new BinaryFormatter();
+                        BinaryFormatter vBnfm = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         vRooms = (SdlRoom[])vBnfm.Deserialize(vMemStr);
                     }
 
@@ -413,7 +413,7 @@ namespace ChannelManagement
                 {
                     using (MemoryStream vMemStr = new MemoryStream(vData))
                     {
-                        BinaryFormatter vBnfm = new BinaryFormatter();
+                        BinaryFormatter vBnfm = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         vRooms = (SdlRoomType[])vBnfm.Deserialize(vMemStr);
                     }
                 }
@@ -469,7 +469,7 @@ namespace ChannelManagement
                 {
                     using (MemoryStream vMemStr = new MemoryStream(vData))
                     {
-                        BinaryFormatter vBnfm = new BinaryFormatter();
+                        BinaryFormatter vBnfm = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         vRooms = (List<SdlRoomType.PolicySetup>)vBnfm.Deserialize(vMemStr);
                     }
 
@@ -581,7 +581,7 @@ namespace ChannelManagement
                     {
                         using (MemoryStream vMemStr = new MemoryStream(rData))
                         {
-                            BinaryFormatter vBnfm = new BinaryFormatter();
+                            BinaryFormatter vBnfm = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                             vImages = (List<ImageStruct>)vBnfm.Deserialize(vMemStr);
                         }
                     }
@@ -648,7 +648,7 @@ namespace ChannelManagement
                 if (SdlCache.PMS2WEB.GetAllRoomTypeFacilities(out vData))
                 {
                     MemoryStream vMemStr = new MemoryStream(vData);
-                    BinaryFormatter vBnfm = new BinaryFormatter();
+                    BinaryFormatter vBnfm = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                     facilities = (List<SdlRoomType.RoomTypeFacility>)vBnfm.Deserialize(vMemStr);
                     vMemStr.Close();
 
@@ -726,7 +726,7 @@ namespace ChannelManagement
                 {
                     using (MemoryStream vMemStr = new MemoryStream(vData))
                     {
-                        BinaryFormatter vBnfm = new BinaryFormatter();
+                        BinaryFormatter vBnfm = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         vList = (List<int>)vBnfm.Deserialize(vMemStr);
                     }
 
@@ -754,7 +754,7 @@ namespace ChannelManagement
                 {
                     using (MemoryStream vMemStr = new MemoryStream(vData))
                     {
-                        BinaryFormatter vBnfm = new BinaryFormatter();
+                        BinaryFormatter vBnfm = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         channelRooms = (List<SdlRoom.ChannelRooms>)vBnfm.Deserialize(vMemStr);
                     }
 
@@ -780,7 +780,7 @@ namespace ChannelManagement
                 {
                     using (MemoryStream vMemStr = new MemoryStream(vData))
                     {
-                        BinaryFormatter vBnfm = new BinaryFormatter();
+                        BinaryFormatter vBnfm = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         channelRoomTypes = (List<SdlRoomType.ChannelRoomType>)vBnfm.Deserialize(vMemStr);
                     }
 

@@ -254,7 +254,7 @@ namespace ChannelManagement
                     //Process Returned product from WEB/CRS
                     using (MemoryStream memoryStream = new MemoryStream(lReturnData))
                     {
-                        BinaryFormatter binaryFormatter = new BinaryFormatter();
+                        BinaryFormatter binaryFormatter = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         returnProducts = (SPMS2CRS.SdlProduct[])binaryFormatter.Deserialize(memoryStream);
                     }
                 }

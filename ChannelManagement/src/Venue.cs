@@ -244,7 +244,7 @@ namespace ChannelManagement
                 {
                     using (mStream = new MemoryStream(downloadVenue))
                     {
-                        var f1 = new BinaryFormatter();
+                        var f1 = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         mVenue = (SdlVenue)f1.Deserialize(mStream);
                     }
                 }

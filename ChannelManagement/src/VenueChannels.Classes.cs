@@ -21,7 +21,7 @@ namespace ChannelManagement
                 {
                     using (MemoryStream memoryStream = new MemoryStream(channels))
                     {
-                        BinaryFormatter binaryFormatter = new BinaryFormatter();
+                        BinaryFormatter binaryFormatter = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         VenueChannels = ((VenueChannelInfo[])binaryFormatter.Deserialize(memoryStream)).ToList();
                     }
                 }
@@ -51,7 +51,7 @@ namespace ChannelManagement
                 {
                     using (MemoryStream memoryStream = new MemoryStream(saveComms))
                     {
-                        BinaryFormatter binaryFormatter = new BinaryFormatter();
+                        BinaryFormatter binaryFormatter = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         VenueChannelsSaveComms = ((SdlVenueChannel.SaveCommsStruct[])binaryFormatter.Deserialize(memoryStream)).ToList();
                     }
                 }

@@ -108,7 +108,7 @@ namespace SdlUtils
             {
                 return false;
             }
-            return ((SPMS2CRS.VenueChannelInfo[])ChannelHub.HubStore.Deserialize(lData)).Any(C => C.mChannel.ChannelID == pChannelID && !C.mChannel.OwnWebsiteChannel);
+            return ((SPMS2CRS.VenueChannelInfo[])ChannelHub.HubStore.Deserialize(lData, HubTypesBinder.Instance)).Any(C => C.mChannel.ChannelID == pChannelID && !C.mChannel.OwnWebsiteChannel);
         }
 
         /// <summary>True where the channel is the venue's own website on the hub.</summary>
@@ -116,7 +116,7 @@ namespace SdlUtils
         {
             byte[] lData;
             return PMS2WEB.DownloadVenueChannels(ActiveVenue.VenueID, out lData)
-                   && ((SPMS2CRS.VenueChannelInfo[])ChannelHub.HubStore.Deserialize(lData)).Any(C => C.mChannel.ChannelID == pChannelID && C.mChannel.OwnWebsiteChannel);
+                   && ((SPMS2CRS.VenueChannelInfo[])ChannelHub.HubStore.Deserialize(lData, HubTypesBinder.Instance)).Any(C => C.mChannel.ChannelID == pChannelID && C.mChannel.OwnWebsiteChannel);
         }
 
         #endregion

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
@@ -115,11 +116,11 @@ namespace ChannelHub
             }
         }
 
-        public static object Deserialize(byte[] pData)
+        public static object Deserialize(byte[] pData, SerializationBinder pBinder = null)
         {
             using (MemoryStream lStream = new MemoryStream(pData))
             {
-                return new BinaryFormatter().Deserialize(lStream);
+                return new BinaryFormatter() { Binder = pBinder }.Deserialize(lStream);
             }
         }
 

@@ -30,7 +30,7 @@ namespace ChannelManagement.Channels
                 {
                     using (MemoryStream hotelInformationStream = new MemoryStream(hotelInformation))
                     {
-                        BinaryFormatter hotelInformationResponse = new BinaryFormatter();
+                        BinaryFormatter hotelInformationResponse = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         tResponse = (PropertyInfoStruct)hotelInformationResponse.Deserialize(hotelInformationStream);
                     }
                 }
@@ -55,7 +55,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream tBRStream = new MemoryStream(tBDCCommissions))
                     {
-                        BinaryFormatter tBRResponse = new BinaryFormatter();
+                        BinaryFormatter tBRResponse = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         tPromotions = (List<SPMS2CRS.BDCPromotion>)tBRResponse.Deserialize(tBRStream);
                     }
 
@@ -119,7 +119,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream tBRStream = new MemoryStream(tBDCPromotions))
                     {
-                        BinaryFormatter tBRResponse = new BinaryFormatter();
+                        BinaryFormatter tBRResponse = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         tOpportunities = (List<SPMS2CRS.BDCOpportunity>)tBRResponse.Deserialize(tBRStream);
                     }
 
@@ -155,7 +155,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream tBRStream = new MemoryStream(tBRDescriptions))
                     {
-                        BinaryFormatter tBRResponse = new BinaryFormatter();
+                        BinaryFormatter tBRResponse = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         tDescriptions = (List<SPMS2CRS.RoomTypeDescription>)tBRResponse.Deserialize(tBRStream);
                     }
 
@@ -191,7 +191,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream tBRStream = new MemoryStream(tBRExpectations))
                     {
-                        BinaryFormatter tBRResponse = new BinaryFormatter();
+                        BinaryFormatter tBRResponse = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         tExpectations = (List<SPMS2CRS.RoomTypeExpectation>)tBRResponse.Deserialize(tBRStream);
                     }
 
@@ -226,7 +226,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream tBRStream = new MemoryStream(tRBDiscounts))
                     {
-                        BinaryFormatter tBRResponse = new BinaryFormatter();
+                        BinaryFormatter tBRResponse = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         tDiscounts = (List<SPMS2CRS.ChannelDiscount>)tBRResponse.Deserialize(tBRStream);
                     }
 
@@ -636,7 +636,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream tBRStream = new MemoryStream(tBRProperties))
                     {
-                        BinaryFormatter tBRResponse = new BinaryFormatter();
+                        BinaryFormatter tBRResponse = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         tBOProperties = (SPMS2CRS.ChannelProperty[])tBRResponse.Deserialize(tBRStream);
                     }
 
@@ -668,7 +668,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream tBRStream = new MemoryStream(tSetups))
                     {
-                        BinaryFormatter tBRResponse = new BinaryFormatter();
+                        BinaryFormatter tBRResponse = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         tRoomRateInfo = (List<SPMS2CRS.SdlRoomType.PolicySetup>)tBRResponse.Deserialize(tBRStream);
                     }
 
@@ -1320,7 +1320,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream tBRStream = new MemoryStream(tReasonsBR))
                     {
-                        BinaryFormatter tBRResponse = new BinaryFormatter();
+                        BinaryFormatter tBRResponse = new BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         tReasonsReponse = (List<SPMS2CRS.AirbnbCancelReason>)tBRResponse.Deserialize(tBRStream);
                     }
 

@@ -121,7 +121,7 @@ namespace ChannelManagement.Channels
             {
                 using (MemoryStream ms = new MemoryStream(bytes))
                 {
-                    System.Runtime.Serialization.Formatters.Binary.BinaryFormatter b = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    System.Runtime.Serialization.Formatters.Binary.BinaryFormatter b = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { Binder = HubTypesBinder.Instance };
 
                     O = ((List<SdlAgent>)b.Deserialize(ms)).OrderBy(A => A.Name).ToList();
                 }
@@ -762,7 +762,7 @@ namespace ChannelManagement.Channels
                 {
                     using (MemoryStream ms = new MemoryStream(array))
                     {
-                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         crsVenue = (SdlVenue)binForm.Deserialize(ms);
                     }
                 }
@@ -1012,7 +1012,7 @@ namespace ChannelManagement.Channels
                 {
                     using (MemoryStream ms = new MemoryStream(arr))
                     {
-                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         O = ((SdlProduct[])binForm.Deserialize(ms)).ToList();
                     }
                 }
@@ -1074,7 +1074,7 @@ namespace ChannelManagement.Channels
                 {
                     using (MemoryStream ms = new MemoryStream(temp))
                     {
-                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         Specials = ((SdlSpecial[])binForm.Deserialize(ms)).ToList();
                     }
 
@@ -1110,7 +1110,7 @@ namespace ChannelManagement.Channels
                 {
                     using (MemoryStream ms = new MemoryStream(temp))
                     {
-                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         O = ((SdlChannelVenueSpecial[])binForm.Deserialize(ms)).OrderByDescending(S => S.SpecialID).ToList();
                     }
                 }
@@ -1146,7 +1146,7 @@ namespace ChannelManagement.Channels
                 {
                     using (MemoryStream ms = new MemoryStream(temp))
                     {
-                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         SPMSFacilities = (List<SdlRoomType.RoomTypeFacility>)binForm.Deserialize(ms);
                     }
                 }
@@ -1225,7 +1225,7 @@ namespace ChannelManagement.Channels
                     List<SPMS2CRS.SdlLanguage> languages;
                     using (MemoryStream ms = new MemoryStream(temp))
                     {
-                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binForm = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { Binder = HubTypesBinder.Instance };
                         languages = (List<SPMS2CRS.SdlLanguage>)binForm.Deserialize(ms);
                     }
                     if (!SdlCache.ListIsNullOrEmpty(languages))

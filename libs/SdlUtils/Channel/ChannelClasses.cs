@@ -170,7 +170,7 @@ namespace SdlUtils
                 return false;
             }
             int lNew = 0;
-            List<SPMS2CRS.BDCGuestReview> lReviews = (List<SPMS2CRS.BDCGuestReview>)ChannelHub.HubStore.Deserialize(lData);
+            List<SPMS2CRS.BDCGuestReview> lReviews = (List<SPMS2CRS.BDCGuestReview>)ChannelHub.HubStore.Deserialize(lData, HubTypesBinder.Instance);
             foreach (SPMS2CRS.BDCGuestReview lReview in lReviews)
             {
                 string lComment = "Booking.com " + lReview.Score.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) + ": " + lReview.Comment;

@@ -380,7 +380,7 @@ namespace SdlUtils
         {
             byte[] lData;
             SPMS2CRS.ChannelProperty[] lProperties = SdlCache.PMS2WEB.DownloadChannelPropertyInfo(SdlCache.ActiveVenue.VenueID, (int)Enums.ChannelID.BookingCom, out lData)
-                ? (SPMS2CRS.ChannelProperty[])ChannelHub.HubStore.Deserialize(lData) : new SPMS2CRS.ChannelProperty[0];
+                ? (SPMS2CRS.ChannelProperty[])ChannelHub.HubStore.Deserialize(lData, HubTypesBinder.Instance) : new SPMS2CRS.ChannelProperty[0];
             if (lProperties.Length == 0)
             {
                 pMessage = "The venue has no Booking.com property on the channel hub";
